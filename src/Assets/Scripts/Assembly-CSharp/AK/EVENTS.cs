@@ -1,0 +1,6 @@
+public partial class AK
+{
+    public partial class EVENTS
+    {
+    }
+}

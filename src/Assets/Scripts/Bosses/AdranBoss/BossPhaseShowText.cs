@@ -1,0 +1,23 @@
+using UnityEngine;
+
+using Melbetix.Unity;
+using Melbetix.Unity.HUD;
+
+[System.Serializable]
+public class BossPhaseShowTextSettings
+{
+    public string Text;
+    public Color Color = Color.white;
+    public float TextScale = 4f;
+}
+
+public class BossPhaseShowText : BossPhaseAction<BossPhaseShowTextSettings>
+{
+    protected override void DoBossAction()
+    {
+        var settings = CurrentSettings;
+        Score.Show(settings.Text, transform.position, settings.Color, settings.TextScale, resourceName: "UI/UIScoreFlyoff");
+
+        FinishAction();
+    }
+}

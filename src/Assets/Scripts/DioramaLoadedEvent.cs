@@ -1,0 +1,8 @@
+public class DioramaLoadedEvent
+{
+    public string DioramaName { get; private set; }
+    public DioramaLoadedEvent(string dioramaName)
+    {
+        DioramaName = dioramaName;
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class EffectForNodeFollowingPlatform : MonoBehaviour {
+
+	public string EffectToPlay;
+
+}

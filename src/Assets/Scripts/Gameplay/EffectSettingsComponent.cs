@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class EffectSettingsComponent : MonoBehaviour {
+
+	public EffectSettings Settings = new EffectSettings();
+
+}

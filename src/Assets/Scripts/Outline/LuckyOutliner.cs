@@ -1,0 +1,52 @@
+using UnityEngine;
+using Melbetix.SuperLucky.Outline;
+
+namespace Melbetix.SuperLucky.Outline
+{
+    [RequireComponent(typeof(Renderer))]
+    public class LuckyOutliner : MonoBehaviour
+    {
+        public Color _color;
+        
+        Material _mat;
+        Renderer _renderer;
+
+        LuckyOutlineRenderer ORI;
+        OutlineRenderer.OutlineObject _outlineObject;
+
+        // Use this for initialization
+        void Start()
+        {
+            FindInstance();
+
+            _mat = new Material(Shader.Find("Hidden/Outline/Transparent"));
+            _mat.hideFlags = HideFlags.HideAndDontSave;
+            
+            _outlineObject = new OutlineRenderer.OutlineObject();
+            _outlineObject._Renderer = this.gameObject.GetComponent<Renderer>();
+            _outlineObject._Material = _mat;
+        }
+
+        void FindInstance()
+        {
+            ORI = LuckyOutlineRenderer.Instance;
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+            _mat.SetColor("_Color", _color);
+
+            if (ORI == null)
+            {
+                FindInstance();
+                if (ORI == null) return;
+            }
+
+            if (ORI.enabled)
+            {
+                ORI.DrawOutline(_outlineObject);
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Outline
+{
+    [RequireComponent(typeof(Renderer))]
+    public class Outliner : MonoBehaviour
+    {
+        public Color _color;
+        
+        Material _mat;
+        Renderer _renderer;
+
+        OutlineRenderer ORI;
+        OutlineRenderer.OutlineObject _outlineObject;
+
+        // Use this for initialization
+        void Start()
+        {
+            FindInstance();
+
+            _mat = new Material(Shader.Find("Hidden/Outline/Opaque"));
+            _mat.hideFlags = HideFlags.HideAndDontSave;
+            
+            _outlineObject = new OutlineRenderer.OutlineObject();
+            _outlineObject._Renderer = this.gameObject.GetComponent<Renderer>();
+            _outlineObject._Material = _mat;
+        }
+
+        void FindInstance()
+        {
+            ORI = OutlineRenderer.Instance;
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+            _mat.SetColor("_Color", _color);
+
+            if (ORI == null)
+            {
+                FindInstance();
+            }
+
+            if (ORI == null)
+                return;
+
+            ORI.DrawOutline(_outlineObject);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+ 
+public class CallActionOnDisable : MonoBehaviour {
+	public System.Action OnDisabled;
+ 
+	private void OnDisable() {
+		if(OnDisabled != null) {
+			OnDisabled();
+		}
+	}
+}

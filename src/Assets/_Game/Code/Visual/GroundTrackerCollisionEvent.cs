@@ -1,0 +1,9 @@
+public class GroundTrackerCollisionEvent
+{
+    public GroundTrackerCollisionEvent(GroundCollisionTracker tracker)
+    {
+        Tracker = tracker;
+    }
+
+    public GroundCollisionTracker Tracker { get; private set; }
+}

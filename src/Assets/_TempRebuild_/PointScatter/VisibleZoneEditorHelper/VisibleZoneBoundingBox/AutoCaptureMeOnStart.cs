@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+
+public class AutoCaptureMeOnStart : MonoBehaviour
+{
+    private void Start()
+    {
+        VisibleZoneBoundingBox.TryBoundsCapture(gameObject);
+    }
+}

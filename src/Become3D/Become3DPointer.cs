@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Become3dPointer : MonoBehaviour
+{
+
+    public GameObject OtherAnchor;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.StatTracking
+{
+    public class StatEventScriptableObject : ScriptableObject
+    {
+        public virtual IStatEvent GetCopyOfStatEvent()
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Gameplay.Pickups
+{
+    public class WorldPickupSpecialCoinData
+    {
+        public int Count = 0;
+    }
+}

@@ -1,0 +1,6 @@
+namespace Melbetix.SuperLucky.Gameplay.Npc
+{
+    public class NpcBurrowSplineWaypointController : NpcSplineWaypointController
+    {
+    }
+}

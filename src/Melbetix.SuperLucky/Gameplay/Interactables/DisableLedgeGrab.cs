@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Gameplay.Interactables
+{
+	public class DisableLedgeGrab : MonoBehaviour
+	{
+
+	}
+}

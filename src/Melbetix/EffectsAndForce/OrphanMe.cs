@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class OrphanMe : MonoBehaviour
+{
+    void Start()
+    {
+        this.transform.parent = null;
+    }
+}

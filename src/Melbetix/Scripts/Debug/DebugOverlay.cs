@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Melbetix.SuperLucky.Gameplay.Inputs;
+
+namespace Melbetix.SuperLucky.Debug
+{
+	public class DebugOverlay : MonoBehaviour
+	{
+		public static void Initialize()
+		{
+		}
+
+		public static void RegisterDebugOverlayProvider(IDebugOverlayProvider provider)
+		{
+		}
+
+		public static void RemoveDebugOverlayProvider(IDebugOverlayProvider provider)
+		{
+		}
+	}
+}

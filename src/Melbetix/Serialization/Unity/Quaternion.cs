@@ -1,0 +1,31 @@
+using System;
+using UnityEngine;
+
+using SimpleJSON;
+
+public class QuaternionSerializer : ObjectSerializer<Quaternion> { 
+	public QuaternionSerializer() : base(true) { }
+	
+	public override object DeserializeObject(JSONNode node, Type targetType) { 
+		JSONArray array = node.AsArray;
+		if(array != null) {
+			if(array.Count >= 4) {
+				return new Quaternion(array[0].AsFloat, array[1].AsFloat, array[2].AsFloat, array[3].AsFloat);
+			} else {
+				throw new Exception(string.Format("Array count for {0} ({1}) is < 4", DataType, array.Count));
+			}
+		} else {
+			throw new Exception(string.Format("Node for {0} is not a JSONArray!", DataType));
+		}
+	}
+	
+	protected override JSONNode SerializeType(Quaternion obj) {
+		JSONArray array = new JSONArray();
+
+		array.Add(new JSONData(obj.x));
+		array.Add(new JSONData(obj.y));
+		array.Add(new JSONData(obj.z));
+		array.Add(new JSONData(obj.w));
+		return array;
+	}
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class RandomStartTime : MonoBehaviour {
+
+	void Awake () {
+		Animator anim = GetComponent<Animator>();
+		
+		if (anim != null)
+		{
+			AnimatorStateInfo info = anim.GetCurrentAnimatorStateInfo(-1);
+
+			anim.Play(info.fullPathHash, -1, Random.value);
+		}
+	}
+		
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Melbetix.PlatformLifecycle
+{
+    public class ResumeEventArgs : EventArgs
+    {
+        public float SecondsSuspended { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+ 
+public class AutoDestroyParticleSystemOnceItCompletes : MonoBehaviour {
+	private void Update() {
+		if (GetComponent<ParticleSystem>() == null || GetComponent<ParticleSystem>().particleCount == 0) {
+			Destroy(gameObject);
+		}
+	}
+}

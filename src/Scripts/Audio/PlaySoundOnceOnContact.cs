@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace Melbetix.Unity.Audio
+{
+    public class PlaySoundOnceOnContact : MonoBehaviour
+    {
+        public string SFX;
+
+        private void OnCollisionEnter(Collision collision)
+        {
+            if (GetComponent<Rigidbody>() != null && !GetComponent<Rigidbody>().isKinematic)
+            {
+                if (!string.IsNullOrEmpty(SFX))
+                {
+                    MelbetixAudio.PostEventAt(SFX, transform.position);
+                    SFX = null;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.EditorHelpers
+{
+    public class ReadOnlyAttribute : PropertyAttribute
+    {
+         
+    }
+}

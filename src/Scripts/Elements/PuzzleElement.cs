@@ -1,0 +1,131 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class PuzzleElement : Element 
+{
+	[SerializeField]
+	private string _id;
+
+	static Dictionary<string,PuzzleElement> _tagsByName = new Dictionary<string, PuzzleElement>();
+
+	[SerializeField]
+	private List<string> _requiredPieces = new List<string>();
+
+	[SerializeField]
+	private List<string> _collectedPieces = new List<string>();
+
+	public string ID
+	{
+		get
+		{
+			return _id;
+		}
+		set
+		{
+			if (_id != value)
+			{	
+				if ( !string.IsNullOrEmpty( _id ) )
+				{
+					_tagsByName.Remove( _id );
+				}
+
+				_id = value;
+
+				if ( !string.IsNullOrEmpty( _id ) )
+				{
+					_tagsByName[_id] = this;
+				}
+			}
+		}
+	}
+
+	public List<string> RequiredPieces { get { return _requiredPieces; } }
+    public List<string> CollectedPieces { get { return _collectedPieces; } }
+	public bool IsCompleted { get { return CollectedPieces.Count >= RequiredPieces.Count; } }
+
+	public static void ApplyTo(GameObject targetObject, string newTag)
+	{
+		if (targetObject != null)
+		{
+			PuzzleElement CTagScript = targetObject.EnsureComponent<PuzzleElement>();
+			CTagScript.ID = newTag;
+		}
+	}
+
+	/// <summary>
+	/// Helper for ApplyTo() on a component's GameObject
+	/// </summary>
+	public static void ApplyTo(Component targetComponent, string newTag)
+	{
+		if (targetComponent != null)
+		{
+			ApplyTo(targetComponent.gameObject, newTag);
+		}
+	}
+
+	/// <summary>
+	/// Returns the puzzle element given an ID
+	/// </summary>
+	public static PuzzleElement Get(string targetTag)
+	{
+		PuzzleElement tag;
+		_tagsByName.TryGetValue(targetTag, out tag);
+		return tag;
+	}
+
+	/// <summary>
+	/// Returns the GameObject for a given puzzle element ID
+	/// </summary>
+	public static GameObject GetObject(string targetTag)
+	{
+		PuzzleElement tag;
+		_tagsByName.TryGetValue(targetTag, out tag);
+		if (tag != null)
+		{
+			return tag.gameObject;
+		}
+		else
+		{
+			return null;
+		}
+	}
+
+	public void RequirePiece( string name )
+	{
+		if ( !string.IsNullOrEmpty( name ) && !RequiredPieces.Contains( name ) )
+		{
+			RequiredPieces.Add( name );
+		}
+	}
+
+	public void CollectPiece( string name )
+	{
+		if ( !string.IsNullOrEmpty( name ) && !CollectedPieces.Contains( name ) && RequiredPieces.Contains( name ) )
+		{	
+			CollectedPieces.Add( name );
+
+			if ( IsCompleted )
+			{
+				Events.SendEvent( new PuzzleCompletedEvent( this ) );
+			}
+		}
+	}
+
+	public void CollectPiece( PuzzlePiece piece )
+	{
+		if ( piece != null )
+		{
+			CollectPiece( piece.ID );
+		}
+	}
+
+	void Awake()
+	{
+		if( string.IsNullOrEmpty(this._id))
+		{
+			this._id = this.name;
+		}
+
+		_tagsByName[this._id] = this;
+	}
+}

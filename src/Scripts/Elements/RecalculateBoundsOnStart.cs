@@ -1,0 +1,15 @@
+using UnityEngine;
+using Melbetix.SuperLucky.Components;
+
+public class RecalculateBoundsOnStart : MonoBehaviour
+{
+	public void Recalculate()
+	{
+		HelperFunctions.FindComponents<MeshFilter>( this ).ForEach( mf => mf.mesh.RecalculateBounds() );
+	}
+
+	void Start()
+	{
+		Recalculate();
+	}
+}

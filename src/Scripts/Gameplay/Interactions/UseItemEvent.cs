@@ -1,0 +1,13 @@
+using Melbetix.SuperLucky.Gameplay.Daemon.Collections;
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Interactions
+{
+	public class UseItemEvent : InteractionEvent
+	{
+		public UseItemEvent(Component sourceComponent) :
+			base(sourceComponent)
+		{
+		}
+	}
+}

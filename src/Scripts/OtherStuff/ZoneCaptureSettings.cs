@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ZoneCaptureSettings : MonoBehaviour
+{
+    public bool DoNotCaptureMe = true;
+}

@@ -1,0 +1,204 @@
+using Melbetix.SuperLucky.EditorHelpers;
+using Melbetix.SuperLucky.Gameplay.Player;
+using Melbetix.Unity.Events;
+using UnityEngine;
+
+public class chargeBall_Receiver : MonoBehaviour
+{
+	private bool charged;
+	public string PolarityColor = "Gold";
+	public bool isSwitch;
+	public GameObject activeMesh;
+	private bool batteryPresent;
+	public float chargeTransferDistance = 10f;
+	public bool canTransferCharge = true;
+	[SharedTrigger(VisualLinkType.Trigger, true)]
+	public string onTriggerName;
+	[SharedTrigger(VisualLinkType.Trigger, true)]
+	public string offTriggerName;
+
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+	}
+
+	private chargeBall_Receiver getChargeScript(GameObject target)
+	{
+		chargeBall_Receiver component = target.GetComponent<chargeBall_Receiver>();
+		return component;
+	}
+
+	private bool hasChargeScript(GameObject target)
+	{
+		if (target.GetComponent<chargeBall_Receiver>() != null)
+		{
+			return true;
+		}
+		return false;
+	}
+
+	private bool hasChargeBallScript(GameObject target)
+	{
+		if (target.GetComponent<chargeBall_proximity>() != null)
+		{
+			chargeBall_proximity component = target.GetComponent<chargeBall_proximity>();
+			if (component.PolarityColor == PolarityColor)
+			{
+				return true;
+			}
+			return false;
+		}
+		return false;
+	}
+
+	private bool isPlayer(GameObject target)
+	{
+		if (target.GetComponent<PlayerController>() != null)
+		{
+			return true;
+		}
+		return false;
+	}
+
+	private void chargeTransferOn()
+	{
+		if (!batteryPresent)
+		{
+			activateReceiver();
+		}
+	}
+
+	private void chargeTransferOff()
+	{
+		if (!batteryPresent)
+		{
+			disableReceiver();
+		}
+	}
+
+	private void activateReceiver()
+	{
+		if (!charged)
+		{
+			charged = true;
+			Renderer component = activeMesh.GetComponent<Renderer>();
+			component.enabled = true;
+			if (!isSwitch)
+			{
+				SharedTrigger.Send(this, onTriggerName, base.gameObject, ClockworkTriggerType.Manual);
+			}
+			else
+			{
+				SharedTrigger.SendSignal(this, onTriggerName, 1f, base.gameObject);
+			}
+			if (canTransferCharge)
+			{
+				Collider[] array = Physics.OverlapSphere(base.transform.position, chargeTransferDistance, 19);
+				for (int i = 0; i < array.Length; i++)
+				{
+					if (hasChargeScript(array[i].gameObject))
+					{
+						chargeBall_Receiver chargeScript = getChargeScript(array[i].gameObject);
+						chargeScript.chargeTransferOn();
+					}
+				}
+			}
+		}
+	}
+
+	private void OnTriggerEnter(Collider other)
+	{
+		if (hasChargeBallScript(other.gameObject))
+		{
+			batteryPresent = true;
+			activateReceiver();
+		}
+		else if (isPlayer(other.gameObject))
+		{
+			if (hasChargeBallScript(PlayerController.Instance.PickedUpObject.gameObject))
+			{
+				batteryPresent = true;
+				activateReceiver();
+			}
+		}
+		else if ((hasChargeScript(other.gameObject)) && (canTransferCharge))
+		{
+			chargeBall_Receiver chargeScript = getChargeScript(other.gameObject);
+			if (charged == true)
+			{
+				chargeScript.chargeTransferOn();
+			}
+			else if ((chargeScript.charged == true) && (charged == false))
+			{
+				activateReceiver();
+			}
+		}
+	}
+
+	private void disableReceiver()
+	{
+		if (charged)
+		{
+			charged = false;
+			Renderer component = activeMesh.GetComponent<Renderer>();
+			component.enabled = false;
+			if (!isSwitch)
+			{
+				SharedTrigger.Send(this, offTriggerName, base.gameObject, ClockworkTriggerType.Manual);
+			}
+			else
+			{
+				SharedTrigger.SendSignal(this, onTriggerName, 0f, base.gameObject);
+			}
+			if (canTransferCharge)
+			{
+				Collider[] array = Physics.OverlapSphere(base.transform.position, chargeTransferDistance, 19);
+				for (int i = 0; i < array.Length; i++)
+				{
+					if (hasChargeScript(array[i].gameObject))
+					{
+						chargeBall_Receiver chargeScript = getChargeScript(array[i].gameObject);
+						chargeScript.chargeTransferOff();
+					}
+				}
+			}
+		}
+	}
+
+	private void OnTriggerExit(Collider other)
+	{
+		if (hasChargeBallScript(other.gameObject))
+		{
+			batteryPresent = false;
+			disableReceiver();
+		}
+		else if (isPlayer(other.gameObject))
+		{
+			if (hasChargeBallScript(PlayerController.Instance.PickedUpObject.gameObject))
+			{
+				batteryPresent = false;
+				disableReceiver();
+			}
+		}
+		else if ((hasChargeScript(other.gameObject)) && (canTransferCharge))
+		{
+			chargeBall_Receiver chargeScript = getChargeScript(other.gameObject);
+			if (charged == true)
+			{
+				chargeScript.chargeTransferOff();
+			}
+			else if ((batteryPresent == false) && (chargeScript.charged == true))
+			{
+				disableReceiver();
+			}
+		}
+	}
+
+	private void OnDrawGizmos()
+	{
+		VisualLinkManager.DrawOutput(onTriggerName, this, VisualLinkType.Trigger);
+	}
+}

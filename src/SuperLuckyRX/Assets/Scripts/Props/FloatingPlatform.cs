@@ -1,0 +1,13 @@
+using UnityEngine;
+ 
+public class VanishingPlatform : MonoBehaviour
+{
+    void Start()
+    {
+    }
+ 
+    void Update()
+    {
+     
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.QuestSystem
+{
+	[CreateAssetMenu]
+	public class QuestItem : ScriptableObject
+	{
+	}
+}

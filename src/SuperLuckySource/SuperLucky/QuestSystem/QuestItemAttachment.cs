@@ -1,0 +1,31 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.QuestSystem
+{
+	public class QuestItemAttachment : Element
+	{
+		protected void Awake()
+		{
+			if (this._questItem != null)
+			{
+				this.QuestItemTag = this._questItem.name;
+			}
+		}
+
+		private void Start()
+		{
+			Receptacle.AddRemoveActivatorObject(this, true);
+		}
+
+		private void OnDestroy()
+		{
+			Receptacle.AddRemoveActivatorObject(this, false);
+		}
+
+		[HideInInspector]
+		public string QuestItemTag;
+
+		[SerializeField]
+		private QuestItem _questItem;
+	}
+}

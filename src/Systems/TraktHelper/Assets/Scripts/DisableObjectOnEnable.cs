@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class DisableObjectOnEnable : MonoBehaviour
+{
+    public GameObject ToDisable;
+
+    private void OnEnable()
+    {
+        if (ToDisable != null)
+        {
+            ToDisable.SetActive(false);
+        }
+    }
+}

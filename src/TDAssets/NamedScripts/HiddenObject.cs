@@ -1,0 +1,307 @@
+using System.Collections;
+using System.Collections.Generic;
+using Melbetix.SuperLucky.Camera;
+using Melbetix.SuperLucky.Gameplay.Player;
+using Melbetix.Unity.Events;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+public class HiddenObject : TriggerOnPlayerTrigger
+{
+	private class RendererMaterialInfo
+	{
+		public Renderer ReplacedRenderer;
+
+		public Material[] ReplacedMaterials;
+
+		public ShadowCastingMode CastShadows;
+
+		public bool ReceiveShadows;
+
+		public RendererMaterialInfo(Renderer toReplace)
+		{
+			ReplacedRenderer = toReplace;
+			ReplacedMaterials = toReplace.sharedMaterials;
+			CastShadows = ReplacedRenderer.shadowCastingMode;
+			ReceiveShadows = ReplacedRenderer.receiveShadows;
+		}
+
+		public void ReplaceMaterials(Material newMaterial)
+		{
+			if (ReplacedRenderer != null)
+			{
+				Material[] array = new Material[ReplacedMaterials.Length];
+				for (int i = 0; i < array.Length; i++)
+				{
+					array[i] = newMaterial;
+				}
+				ReplacedRenderer.sharedMaterials = array;
+				ReplacedRenderer.shadowCastingMode = ShadowCastingMode.Off;
+			}
+		}
+
+		public void ResetMaterials()
+		{
+			if (ReplacedRenderer != null)
+			{
+				ReplacedRenderer.sharedMaterials = ReplacedMaterials;
+				ReplacedRenderer.shadowCastingMode = CastShadows;
+				ReplacedRenderer.receiveShadows = ReceiveShadows;
+			}
+		}
+	}
+
+	public const float ShowDuration = 0.35f;
+
+	public const float HiddenRefraction = 0f;
+
+	public const string RefractionPropertyName = "_Refraction";
+
+	public const float StompRevealRange = 10f;
+
+	private static TypedObjectTracker<HiddenObject> _hiddenObjects = new TypedObjectTracker<HiddenObject>();
+
+	public bool CanDoFullReveal;
+
+	public Material HiddenObjectMaterial;
+
+	private List<RendererMaterialInfo> _replacedMaterials;
+
+	private float _revealedRefraction = 0.05f;
+
+	private float _showRemaining;
+
+	private float _visibleRemaining;
+
+	private float _hideRemaining;
+
+	public float ProximityRevealRange = 20f;
+
+	public float ConeHalfAngle = 15f;
+
+	public string PartialRevealEffect = "CoinAppear_Secret";
+
+	public bool DestroyIfNoResettable = true;
+
+	public const float ConeRange = 20f;
+
+	private bool _started;
+
+	public bool StartsHidden = true;
+
+	private bool _hidden = true;
+
+	public bool Hidden
+	{
+		get
+		{
+			return _hidden;
+		}
+	}
+
+	public static List<HiddenObject> GetCopyObjectList()
+	{
+		_hiddenObjects.BringOutTheDead();
+		List<HiddenObject> objects = _hiddenObjects.Objects;
+		List<HiddenObject> list = new List<HiddenObject>(objects.Count);
+		for (int i = 0; i < objects.Count; i++)
+		{
+			HiddenObject item = objects[i];
+			list.Add(item);
+		}
+		return list;
+	}
+
+	private IEnumerator Start()
+	{
+		_hiddenObjects.Track(this);
+		_started = true;
+		HiddenObjectMaterial = new Material(HiddenObjectMaterial);
+		_revealedRefraction = HiddenObjectMaterial.GetFloat("_Refraction");
+		List<Renderer> renderers = HelperFunctions.FindComponentsInChildren<Renderer>(this);
+		_replacedMaterials = new List<RendererMaterialInfo>(renderers.Count);
+		for (int s = 0; s < renderers.Count; s++)
+		{
+			Renderer renderer = renderers[s];
+			if (renderer is ParticleSystemRenderer || renderer is TrailRenderer)
+			{
+				renderer.enabled = false;
+				continue;
+			}
+			RendererMaterialInfo rendererMaterialInfo = new RendererMaterialInfo(renderer);
+			_replacedMaterials.Add(rendererMaterialInfo);
+			rendererMaterialInfo.ReplaceMaterials(HiddenObjectMaterial);
+		}
+		HiddenObjectMaterial.SetFloat("_Refraction", 0f);
+		GlobalEvents.Node.RegisterEventHandler<PlayerControllerActionStateChangeEvent>(OnPlayerActionStateChanged);
+		if (StartsHidden)
+		{
+			SetRendererState(false);
+		}
+		else
+		{
+			Reveal();
+		}
+		DelayedWork.AddRepeated(new DelayedWorkAction(this, RevealCheck, null), 10);
+		DelayedWork.AddDynamicallyStepped(PlayerController.Instance.gameObject, this, DoUpdate);
+		DisableProjectorAtRange[] componentsInChildren = GetComponentsInChildren<DisableProjectorAtRange>(true);
+		for (int i = 0; i < componentsInChildren.Length; i++)
+		{
+			Object.Destroy(componentsInChildren[i]);
+		}
+		ReplaceProjectorWithDecal[] componentsInChildren2 = GetComponentsInChildren<ReplaceProjectorWithDecal>(true);
+		for (int j = 0; j < componentsInChildren2.Length; j++)
+		{
+			Object.Destroy(componentsInChildren2[j]);
+		}
+		Projector[] componentsInChildren3 = GetComponentsInChildren<Projector>(true);
+		for (int k = 0; k < componentsInChildren3.Length; k++)
+		{
+			Object.Destroy(componentsInChildren3[k]);
+		}
+		if (DestroyIfNoResettable)
+		{
+			yield return new WaitForEndOfFrame();
+			if (base.transform.childCount == 0)
+			{
+				Object.Destroy(base.gameObject);
+			}
+		}
+	}
+
+	private void RevealCheck()
+	{
+		if (_hidden && PlayerController.Instance != null)
+		{
+			float num = (PlayerController.Instance.transform.position - base.transform.position).sqrMagnitude;
+			if (num < ProximityRevealRange * ProximityRevealRange)
+			{
+				if (CanDoFullReveal)
+				{
+					Reveal();
+				}
+				if (CameraMotor.Instance == null)
+				{
+					return;
+				}
+				Camera main = Camera.main;
+				if (main == null)
+				{
+					return;
+				}
+				Vector3 position = CameraMotor.Instance.CameraTransform.position;
+				Vector3 dir = base.transform.position - position;
+				if (dir.sqrMagnitude < 400f)
+				{
+					float num2 = Vector3.Angle(main.transform.forward, dir);
+					if (num2 < ConeHalfAngle)
+					{
+						if (CanDoFullReveal)
+						{
+							FullReveal();
+						}
+						else
+						{
+							Reveal();
+						}
+					}
+				}
+			}
+		}
+	}
+
+	private void SetRendererState(bool state)
+	{
+		for (int i = 0; i < _replacedMaterials.Count; i++)
+		{
+			RendererMaterialInfo rendererMaterialInfo = _replacedMaterials[i];
+			if (rendererMaterialInfo.ReplacedRenderer != null)
+			{
+				rendererMaterialInfo.ReplacedRenderer.enabled = state;
+			}
+		}
+	}
+
+	private void DoUpdate(float deltaTime)
+	{
+		if (_hidden && _showRemaining > 0f)
+		{
+			_showRemaining -= deltaTime / 0.35f;
+			if (_showRemaining <= 0f)
+			{
+				_showRemaining = 0f;
+				_visibleRemaining = 1f;
+			}
+			HiddenObjectMaterial.SetFloat("_Refraction", Mathf.Lerp(_revealedRefraction, 0f, _showRemaining));
+		}
+	}
+
+	public void Reveal()
+	{
+		if (_hidden)
+		{
+			if (_hideRemaining <= 0f && _showRemaining <= 0f && _visibleRemaining <= 0f)
+			{
+				EffectUtil.PlayEffect(this, PartialRevealEffect, false, false);
+			}
+			if (_visibleRemaining > 0f)
+			{
+				_visibleRemaining = 1f;
+			}
+			else if (_hideRemaining > 0f)
+			{
+				_showRemaining = _hideRemaining;
+			}
+			else if (_showRemaining <= 0f)
+			{
+				_showRemaining = 1f;
+			}
+			SetRendererState(true);
+		}
+	}
+
+	public void FullReveal(bool force = false)
+	{
+		if (!_hidden || (!force && !CanDoFullReveal))
+		{
+			return;
+		}
+		_hidden = false;
+		SetRendererState(true);
+		for (int i = 0; i < _replacedMaterials.Count; i++)
+		{
+			RendererMaterialInfo rendererMaterialInfo = _replacedMaterials[i];
+			rendererMaterialInfo.ResetMaterials();
+		}
+		PlayEffectOnEnable.PrimeAndPlay(base.gameObject);
+	}
+
+	protected override void OnPlayerEnter(PlayerController player)
+	{
+		FullReveal();
+	}
+
+	private void OnPlayerActionStateChanged(PlayerControllerActionStateChangeEvent e)
+	{
+		if (!(this == null) && e.CurrentState == PlayerActionState.Stomping)
+		{
+			float num = (e.Controller.transform.position - base.transform.position).sqrMagnitude;
+			if (num < 100f)
+			{
+				Reveal();
+			}
+		}
+	}
+
+	protected override void OnDestroy()
+	{
+		if (_started && HiddenObjectMaterial != null)
+		{
+			Object.DestroyImmediate(HiddenObjectMaterial);
+		}
+		if (GlobalEvents.HasInstance)
+		{
+			GlobalEvents.Node.RemoveEventHandler<PlayerControllerActionStateChangeEvent>(OnPlayerActionStateChanged);
+		}
+	}
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Melbetix.Unity.Events;
+
+public class BossPhaseAction<T> : Element
+{
+ [UnityEngine.SerializeField]
+ private string _actionName;
+ [SerializeField]
+ protected List<T> _phaseSettings = new List<T>();
+ private bool _canceled;
+ private BossController _boss;
+ public LocalEvents EventOverride;
+ public string ActionName
+ {
+  get
+  {
+   return this._actionName;
+  }
+ }
+ public bool DoingAction { get; private set; }
+ public bool Canceled
+ {
+  get
+  {
+   return this._canceled;
+  }
+  set
+  {
+   bool flag = this._canceled != value;
+   if (flag)
+   {
+    this._canceled = value;
+    bool canceled = this._canceled;
+    if (canceled)
+    {
+     this.OnCancel();
+     this.DoingAction = false;
+    }
+   }
+  }
+ }
+ public BossController Boss
+ {
+  get
+  {
+   bool flag = this._boss == null;
+   if (flag)
+   {
+    this._boss = HelperFunctions.FindComponentUpwards<BossController>(base.transform, false);
+   }
+   return this._boss;
+  }
+ }
+ public T CurrentSettings
+ {
+  get
+  {
+   bool flag = this._phaseSettings.Count > 0;
+   T result;
+   if (flag)
+   {
+    result = this._phaseSettings[Mathf.Clamp(this.Boss.CurrentPhase, 0, this._phaseSettings.Count - 1)];
+   }
+   else
+   {
+    result = default(T);
+   }
+   return result;
+  }
+ }
+ protected virtual void OnBossPhaseChange(BossPhaseChangedEvent e)
+ {
+  this.Canceled = true;
+ }
+ protected virtual void OnBossDeathEvent(BossDeathEvent e)
+ {
+ }
+ protected virtual void OnBossRequestActionEvent(BossRequestActionEvent e)
+ {
+  bool flag = this == null;
+  if (!flag)
+  {
+   bool flag2 = this.ActionName == e.ActionName;
+   if (flag2)
+   {
+    e.MarkReceived();
+    this.Canceled = false;
+    this.DoingAction = true;
+    this.DoBossAction();
+   }
+  }
+ }
+ protected virtual void DoBossAction()
+ {
+ }
+ protected virtual void OnCancel()
+ {
+ }
+ protected void FinishAction()
+ {
+  bool flag = this == null;
+  if (!flag)
+  {
+   this.DoingAction = false;
+   bool flag2 = !this.Canceled;
+   if (flag2)
+   {
+    base.Events.SendEvent(new BossActionCompletedEvent(this.Boss, this.ActionName));
+   }
+  }
+ }
+ protected virtual void Start()
+ {
+  EventNode node = this.EventOverride != null ? this.EventOverride.Events : this.Events;
+  node.RegisterEventHandler<BossPhaseChangedEvent>(new Action<BossPhaseChangedEvent>(this.OnBossPhaseChange));
+  node.RegisterEventHandler<BossDeathEvent>(new Action<BossDeathEvent>(this.OnBossDeathEvent));
+  node.RegisterEventHandler<BossRequestActionEvent>(new Action<BossRequestActionEvent>(this.OnBossRequestActionEvent));
+ }
+}

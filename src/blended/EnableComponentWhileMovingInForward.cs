@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class EnableComponentWhileMovingInForward : MonoBehaviour
+{
+ [SerializeField]
+ private Behaviour _componentToEnable;
+ private Vector3 _lastPosition;
+ private void Start()
+ {
+  this._lastPosition = base.transform.position;
+ }
+ private void Update()
+ {
+  bool flag = this._componentToEnable != null && base.transform.position != this._lastPosition;
+  if (flag)
+  {
+   Vector3 lhs = base.transform.position - this._lastPosition;
+   this._componentToEnable.enabled = (Vector3.Dot(base.transform.forward, lhs) > 0f);
+   this._lastPosition = base.transform.position;
+  }
+ }
+}

@@ -1,0 +1,46 @@
+using Melbetix.SuperLucky.Gameplay.Player;
+using UnityEngine;
+
+public class EnableObjectIfOnGround : MonoBehaviour
+{
+ public GameObject ObjectToEnable;
+ public bool OrientToPlayer = true;
+ public bool MatchGroundNormal = true;
+ public const float TraceDistance = 0.1f;
+ public const float RestOffset = 0.01f;
+ private static int _layerMask;
+ private void Start()
+ {
+  bool flag = this.ObjectToEnable == null;
+  if (!flag)
+  {
+   bool flag2 = EnableObjectIfOnGround._layerMask == 0;
+   if (flag2)
+   {
+    EnableObjectIfOnGround._layerMask = 1 << LayerMask.NameToLayer("Default");
+   }
+   RaycastHit hit;
+   bool flag3 = Physics.Raycast(base.transform.position, Vector3.down, out hit, 0.1f, EnableObjectIfOnGround._layerMask);
+   if (flag3)
+   {
+    base.transform.position = hit.point + Vector3.up * 0.01f;
+    HelperFunctions.TopLevelParent(base.transform).parent = hit.collider.transform;
+    Vector3 normal = hit.normal;
+    bool flag4 = this.OrientToPlayer && PlayerController.Instance != null;
+    if (flag4)
+    {
+     base.transform.rotation = PlayerController.Instance.transform.rotation;
+    }
+    bool matchGroundNormal = this.MatchGroundNormal;
+    if (matchGroundNormal)
+    {
+     float angle = Mathf.Atan2(normal.y, -normal.z) * 57.29578f - 90f;
+     float angle2 = Mathf.Atan2(normal.y, normal.x) * 57.29578f - 90f;
+     base.transform.rotation *= Quaternion.AngleAxis(angle, Vector3.right);
+     base.transform.rotation *= Quaternion.AngleAxis(angle2, Vector3.forward);
+    }
+    this.ObjectToEnable.SetActive(true);
+   }
+  }
+ }
+}

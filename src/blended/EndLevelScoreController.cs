@@ -1,0 +1,96 @@
+using UnityEngine;
+
+public class EndLevelScoreController : MonoBehaviour
+{
+ [SerializeField]
+ private int _totalBeansToSpawn = 100;
+ [SerializeField]
+ private float _boomDelay = 3f;
+ [SerializeField]
+ private int _initialBeanBurst = 10;
+ [SerializeField]
+ private float _beanRatioToSpawnPerSecond = 2f;
+ [SerializeField]
+ private GameObject _prefabToSpawn;
+ [SerializeField]
+ private GameObject _confettiParticle;
+ [SerializeField]
+ private Transform _spawnPosition;
+ private int _beansRemaining;
+ private float _currentBeansPerSecond;
+ private bool _startedSpawning;
+ private void SpawnBean()
+ {
+  bool flag = this._prefabToSpawn != null;
+  if (flag)
+  {
+   GameObject gameObject = Object.Instantiate<GameObject>(this._prefabToSpawn, this._spawnPosition.position, this._spawnPosition.rotation);
+   HelperFunctions.ToggleIgnoreCollision(gameObject.transform, base.transform, true, false);
+   bool flag2 = gameObject.GetComponent<Rigidbody>() != null;
+   if (flag2)
+   {
+    Vector3 a = Vector3.Scale(Random.onUnitSphere + Vector3.forward, new Vector3(4f, 4f, 20f));
+    Vector3 velocity = this._spawnPosition.right * a.x + this._spawnPosition.up * a.y + this._spawnPosition.forward * a.z;
+    gameObject.GetComponent<Rigidbody>().velocity = velocity;
+    gameObject.GetComponent<Rigidbody>().angularVelocity = Random.onUnitSphere * 2f;
+   }
+  }
+ }
+ private void SpawnBeanIfAnyRemain()
+ {
+  bool flag = this._beansRemaining > 0;
+  if (flag)
+  {
+   this._beansRemaining--;
+   this.SpawnBean();
+  }
+ }
+ private void Start()
+ {
+  HelperFunctions.DelayAction(this, new System.Action(this.Boom), this._boomDelay);
+ }
+ private void Boom()
+ {
+  bool flag = !this._startedSpawning;
+  if (flag)
+  {
+   this._startedSpawning = true;
+   bool flag2 = this._confettiParticle != null;
+   if (flag2)
+   {
+    this._confettiParticle.SetActive(true);
+   }
+   this._beansRemaining = this._totalBeansToSpawn;
+   for (int i = 0; i < this._initialBeanBurst; i++)
+   {
+    this.SpawnBeanIfAnyRemain();
+   }
+  }
+ }
+ private void Update()
+ {
+  bool startedSpawning = this._startedSpawning;
+  if (startedSpawning)
+  {
+   bool flag = this._beansRemaining > 0;
+   if (flag)
+   {
+    this._currentBeansPerSecond += (float)this._beansRemaining * this._beanRatioToSpawnPerSecond * Time.deltaTime;
+    int num = (int)this._currentBeansPerSecond;
+    bool flag2 = num > 0;
+    if (flag2)
+    {
+     this._currentBeansPerSecond -= (float)num;
+     for (int i = 0; i < num; i++)
+     {
+      this.SpawnBeanIfAnyRemain();
+     }
+    }
+   }
+   else
+   {
+    this._startedSpawning = false;
+   }
+  }
+ }
+}

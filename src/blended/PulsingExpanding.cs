@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using Melbetix.Unity.Audio;
+using Melbetix.SuperLucky.Camera;
+using UnityEngine;
+using Melbetix;
+
+public class PulseExpandEvent
+{
+ public PulseExpandEvent(PulsingExpanding expander, PulseExpandState state)
+ {
+  this.Expander = expander;
+  this.State = state;
+ }
+ public PulsingExpanding Expander { get; private set; }
+ public PulseExpandState State { get; private set; }
+}
+
+public class PulsingExpanding : Element
+{
+ private class ScaleTransform
+ {
+  public Vector3 BaseScale;
+  public Transform ToScale;
+  public ScaleTransform(Transform toScale)
+  {
+   this.ToScale = toScale;
+   this.BaseScale = this.ToScale.localScale;
+  }
+  public void Scale(Vector3 newScale)
+  {
+   this.ToScale.localScale = Vector3.Scale(this.BaseScale, newScale);
+  }
+ }
+
+ public string WarningSound;
+ public string ExpandingSound;
+ public string ExpandEffect;
+ public float WarningDuration = 0.65f;
+ public float ExpandDuration = 0.2f;
+ public float ExpandHoldDuration = 1f;
+ public float WarningScale = 1.5f;
+ public float ExpandedScale = 5f;
+ public float ShrinkDuration = 0.35f;
+ public bool DisablesCloseToCamera = true;
+ public float CloseToCameraDistance = 6f;
+ public float ExpandCancelDuration = 3f;
+ public KillPlayerOnHit DamageSource;
+ public FlashColorController FlashColorIndicator;
+ public Transform WarningIndicator;
+ public GameObject WarningPFX;
+ public List<Transform> ToScale = new List<Transform>();
+ public Color WarningColor = Color.red;
+ public Color DamageColor = Color.white;
+ private float WarningExpandDuration = 0.35f;
+ private Vector3 _baseScale;
+ private NPCElement _npc;
+ private AbstractGoTween _lethalTween;
+ private AbstractGoTween _indicatorTween;
+ private List<PulsingExpanding.ScaleTransform> _scaleTransforms = new List<PulsingExpanding.ScaleTransform>();
+ private int _waiting;
+ private int _lastStop;
+ public bool DoingSequence { get; private set; }
+ private GoTween CreateScaleTween(float duration, float scale, Transform target = null)
+ {
+  bool flag = target == null;
+  if (flag)
+  {
+   target = base.transform;
+  }
+  GoTweenConfig goTweenConfig = new GoTweenConfig();
+  goTweenConfig.scale(this._baseScale * scale, false);
+  goTweenConfig.setEaseType(GoEaseType.SineInOut);
+  GoTween result = new GoTween(target, duration, goTweenConfig, null);
+  return result;
+ }
+ private void OnWarn(AbstractGoTween tween)
+ {
+  base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Warning));
+  bool flag = base.gameObject.activeInHierarchy && this.CheckSafeFromCamera() && !string.IsNullOrEmpty(this.WarningSound);
+  if (flag)
+  {
+   bool flag2 = this._npc == null || this._npc.InVisualSimulationRange;
+   if (flag2)
+   {
+    MelbetixAudio.PostEventAttached(this.WarningSound, base.transform, null);
+    bool flag3 = this.WarningPFX != null;
+    if (flag3)
+    {
+     this.WarningPFX.SetActive(true);
+    }
+   }
+  }
+ }
+ private void OnExpand(AbstractGoTween tween)
+ {
+  bool flag = this.FlashColorIndicator != null;
+  if (flag)
+  {
+   this.FlashColorIndicator.FlashColor(this.DamageColor);
+  }
+  base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Expanding));
+  bool flag2 = base.gameObject.activeInHierarchy && this.CheckSafeFromCamera() && !string.IsNullOrEmpty(this.ExpandingSound);
+  if (flag2)
+  {
+   bool flag3 = this._npc == null || this._npc.InVisualSimulationRange;
+   if (flag3)
+   {
+    MelbetixAudio.PostEventAttached(this.ExpandingSound, base.transform, null);
+    EffectUtil.PlayEffect(this, this.ExpandEffect, false, false);
+   }
+  }
+  bool flag4 = this.WarningPFX != null;
+  if (flag4)
+  {
+   this.WarningPFX.SetActive(false);
+  }
+ }
+ private void OnShrink(AbstractGoTween tween)
+ {
+  base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Shrinking));
+  bool flag = this.WarningPFX != null;
+  if (flag)
+  {
+   this.WarningPFX.SetActive(false);
+  }
+ }
+ public void StopExpanding(float duration = -1f)
+ {
+  bool flag = Time.frameCount == this._lastStop;
+  if (!flag)
+  {
+   bool flag2 = this.FlashColorIndicator != null && this.DoingSequence;
+   if (flag2)
+   {
+    this.FlashColorIndicator.FlashColor(this.WarningColor, FlashColorType.InstantOnSineOff);
+   }
+   this._lastStop = Time.frameCount;
+   this.DoingSequence = false;
+   bool flag3 = this._lethalTween != null;
+   if (flag3)
+   {
+    this._lethalTween.pause();
+   }
+   Go.removeTween(this._lethalTween);
+   bool flag4 = this._indicatorTween != null;
+   if (flag4)
+   {
+    this._indicatorTween.pause();
+   }
+   Go.removeTween(this._indicatorTween);
+   GoTweenChain goTweenChain = new GoTweenChain();
+   GoTween goTween = this.CreateScaleTween(this.ShrinkDuration, 1f, null);
+   goTweenChain.append(goTween);
+   this._lethalTween = goTweenChain;
+   goTweenChain.play();
+   bool flag5 = this.WarningIndicator != null;
+   if (flag5)
+   {
+    GoTweenChain goTweenChain2 = new GoTweenChain();
+    goTweenChain2.append(goTween);
+    this._indicatorTween = goTweenChain2;
+    goTweenChain2.play();
+   }
+   base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Shrunk));
+   bool flag6 = this.DamageSource != null;
+   if (flag6)
+   {
+    this.DamageSource.enabled = false;
+   }
+   bool flag7 = this.WarningPFX != null;
+   if (flag7)
+   {
+    this.WarningPFX.SetActive(false);
+   }
+  }
+ }
+ private bool CheckSafeFromCamera()
+ {
+  bool result;
+  if (!this.DisablesCloseToCamera)
+  {
+   result = true;
+  }
+  else
+  {
+   bool flag = CameraMotor.Instance != null;
+   if (flag)
+   {
+    bool flag2 = (CameraMotor.Instance.CameraTransform.position - base.transform.position).sqrMagnitude < this.CloseToCameraDistance * this.CloseToCameraDistance;
+    if (flag2)
+    {
+     this.StopExpanding(-1f);
+     return false;
+    }
+   }
+   result = true;
+  }
+  return result;
+ }
+ private void LateUpdate()
+ {
+  Vector3 newScale = Vector3.Scale(base.transform.localScale, new Vector3(1f / this._baseScale.x, 1f / this._baseScale.y, 1f / this._baseScale.z));
+  for (int i = 0; i < this._scaleTransforms.Count; i++)
+  {
+   this._scaleTransforms[i].Scale(newScale);
+  }
+ }
+ private void OnTweenComplete(AbstractGoTween tween)
+ {
+  this.DoingSequence = false;
+  bool flag = this.DamageSource != null;
+  if (flag)
+  {
+   this.DamageSource.enabled = false;
+  }
+  base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Shrunk));
+ }
+ public void Expand()
+ {
+  this.DoingSequence = true;
+  bool flag = this.DamageSource != null;
+  if (flag)
+  {
+   this.DamageSource.enabled = true;
+  }
+  GoTweenChain goTweenChain = new GoTweenChain();
+  GoTween goTween = this.CreateScaleTween(this.WarningExpandDuration, this.WarningScale, null);
+  goTween.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnWarn));
+  goTweenChain.append(goTween);
+  goTweenChain.appendDelay(this.WarningDuration);
+  GoTween goTween2 = this.CreateScaleTween(this.ExpandDuration, this.ExpandedScale, null);
+  goTween2.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnExpand));
+  goTweenChain.append(goTween2);
+  goTweenChain.appendDelay(this.ExpandHoldDuration);
+  GoTween goTween3 = this.CreateScaleTween(this.ShrinkDuration, 1f, null);
+  goTween3.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnShrink));
+  goTweenChain.append(goTween3);
+  goTweenChain.setOnCompleteHandler(new Action<AbstractGoTween>(this.OnTweenComplete));
+  goTweenChain.play();
+  this._lethalTween = goTweenChain;
+  bool flag2 = this.FlashColorIndicator != null;
+  if (flag2)
+  {
+   this.FlashColorIndicator.FlashColor(this.WarningColor, FlashColorType.FadeOn);
+  }
+  bool flag3 = this.WarningIndicator != null;
+  if (flag3)
+  {
+   GoTweenChain goTweenChain2 = new GoTweenChain();
+   GoTween tween = this.CreateScaleTween(this.WarningExpandDuration, this.ExpandedScale, this.WarningIndicator);
+   GoTween tween2 = this.CreateScaleTween(this.ShrinkDuration, 1f, this.WarningIndicator);
+   goTweenChain2.append(tween);
+   goTweenChain2.appendDelay(this.WarningDuration + this.ExpandDuration + this.ExpandHoldDuration);
+   goTweenChain2.append(tween2);
+   goTweenChain2.play();
+   this._indicatorTween = goTweenChain2;
+  }
+ }
+ private void OnDisable()
+ {
+  this.DoingSequence = false;
+  bool flag = this._lethalTween != null;
+  if (flag)
+  {
+   this._lethalTween.pause();
+   Go.removeTween(this._lethalTween);
+  }
+ }
+ private void Start()
+ {
+  this._npc = HelperFunctions.FindComponentUpwards<NPCElement>(this, false);
+  this._baseScale = base.transform.localScale;
+  for (int i = 0; i < this.ToScale.Count; i++)
+  {
+   this._scaleTransforms.Add(new PulsingExpanding.ScaleTransform(this.ToScale[i]));
+  }
+ }
+}

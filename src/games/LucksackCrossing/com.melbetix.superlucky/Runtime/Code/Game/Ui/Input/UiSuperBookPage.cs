@@ -1,0 +1,20 @@
+using Melbetix.SuperLucky.Probuilder;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Melbetix.SuperLucky.Ui
+{
+  public class UiSuperBookPage : MonoBehaviour
+  {
+
+    private void Start()
+    {
+    }
+
+    private void Update()
+    {
+
+    }
+  }
+}
