@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Config.LevelSettings;
+using static Melbetix.SuperLucky.Config.LevelSettings;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Interactions;
 

@@ -1,4 +1,4 @@
-using Melbetix.SuperLucky.Config.LevelSettings;
+using static Melbetix.SuperLucky.Config.LevelSettings;
 
 using UnityEngine;
 

@@ -3,7 +3,7 @@ namespace Melbetix.SuperLucky.Ui
     using DownloadableContent;
     using Camera;
     using Global;
-    using GameHook;
+    using static GameHook;
     using UnityEngine;
     using Input;
     using Unity.Audio;

@@ -1,5 +1,5 @@
 using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Records.RecordStatManager;
+using static Melbetix.SuperLucky.Records.RecordStatManager;
 using Melbetix.SuperLucky.WorldMap;
 using Melbetix.Unity.Config;
 using Melbetix.Core.Debug;

@@ -1,4 +1,4 @@
-using Melbetix.SuperLucky.Records.RecordStatManager;
+using static Melbetix.SuperLucky.Records.RecordStatManager;
 
 namespace Melbetix.SuperLucky.StatTracking
 {

@@ -1,6 +1,6 @@
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Records.ObjectTable;
+using static Melbetix.SuperLucky.Records.ObjectTable;
 using Melbetix.SuperLucky.Telemetry;
 using Melbetix.Unity.Attributes;
 using Melbetix.Unity.Debug;

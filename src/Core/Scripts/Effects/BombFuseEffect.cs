@@ -1,5 +1,5 @@
 using Melbetix.Events;
-using Melbetix.Unity.ProjectileSystem.Projectile;
+using static Melbetix.Unity.ProjectileSystem.Projectile;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Effects

@@ -1,7 +1,7 @@
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Storage;
-using Melbetix.SuperLucky.UserManagement.TitleScreen;
+using static Melbetix.SuperLucky.UserManagement.TitleScreen;
 using Melbetix.Unity.Config;
 using UnityEngine;
 

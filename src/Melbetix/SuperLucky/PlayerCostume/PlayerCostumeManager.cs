@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Melbetix.Unity.Debug;
 using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Records.ObjectTable;
+using static Melbetix.SuperLucky.Records.ObjectTable;
 using Melbetix.Unity.Config;
 using Melbetix.SuperLucky.Achievements;
 using System.Linq;

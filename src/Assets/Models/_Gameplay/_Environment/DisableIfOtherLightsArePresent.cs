@@ -1,5 +1,5 @@
 using UnityEngine;
-using Melbetix.Unity.Events.GlobalEvents;
+using static Melbetix.Unity.Events.GlobalEvents;
 
 public class DisableIfOtherLightsArePresent : MonoBehaviour
 {

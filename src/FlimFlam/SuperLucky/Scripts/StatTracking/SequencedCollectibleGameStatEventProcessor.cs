@@ -1,4 +1,4 @@
-using Melbetix.SuperLucky.Records.RecordStatManager.StatStorage;
+using static Melbetix.SuperLucky.Records.RecordStatManager.StatStorage;
 using Melbetix.SuperLucky.Telemetry;
 
 namespace Melbetix.SuperLucky.StatTracking

@@ -1,7 +1,7 @@
 using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.EditorHelpers;
 using Melbetix.SuperLucky.Gameplay.NPCs.Abilities.TriggerAbilities;
-using Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable;
+using static Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable;
 using Melbetix.Unity.Config;
 using Melbetix.Unity.Events;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.UserManagement.TitleScreen;
+using static Melbetix.SuperLucky.UserManagement.TitleScreen;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui

@@ -1,5 +1,5 @@
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.UserManagement.TitleScreen;
+using static Melbetix.SuperLucky.UserManagement.TitleScreen;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui

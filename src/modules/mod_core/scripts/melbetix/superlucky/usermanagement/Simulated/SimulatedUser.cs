@@ -1,4 +1,4 @@
-using Melbetix.SuperLucky.Global.SimulatedRequests;
+using static Melbetix.SuperLucky.Global.SimulatedRequests;
 
 namespace Melbetix.SuperLucky.UserManagement.Simulated {
     public class SimulatedUser : IUser {

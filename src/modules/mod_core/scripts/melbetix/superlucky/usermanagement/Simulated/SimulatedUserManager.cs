@@ -1,6 +1,6 @@
 using InControl;
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Global.SimulatedRequests;
+using static Melbetix.SuperLucky.Global.SimulatedRequests;
 
 namespace Melbetix.SuperLucky.UserManagement.Simulated {
     public class SimulatedUserManager : IUserManager {
