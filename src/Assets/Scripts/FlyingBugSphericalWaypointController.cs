@@ -3,7 +3,7 @@ using UnityEngine;
 public class FlyingBugSphericalWaypointController : FlyingBugWaypointController {
   public float WanderDistance = 4.0f;
 
-  protected override void OnBugRequestWaypoint(Melbetix.SuperLucky.Events.FlyingBugControllerRequestWaypointEvent e) {
+  protected override void OnBugRequestWaypoint(FlyingBugControllerRequestWaypointEvent e) {
     e.Controller.CurrentWaypoint = this.OriginPosition + Random.insideUnitSphere * WanderDistance;
   }
 }

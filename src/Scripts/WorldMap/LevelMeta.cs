@@ -13,7 +13,7 @@ namespace Melbetix.SuperLucky.WorldMap
         public const string LevelMetaFolder    = "Prefabs/LevelMeta/";
         public const string HadPresentPrefix   = "had_book_";
 
-        public LevelType levelType;
+        public Melbetix.SuperLucky.Config.LevelSettings.LevelType levelType;
 
         public LevelInfo LevelInfo;
 

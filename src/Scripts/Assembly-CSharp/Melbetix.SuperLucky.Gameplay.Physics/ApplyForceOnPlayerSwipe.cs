@@ -1,3 +1,4 @@
+using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Gameplay.Player;
 using URandom = UnityEngine.Random;
 

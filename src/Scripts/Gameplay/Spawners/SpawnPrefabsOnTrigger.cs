@@ -85,7 +85,7 @@ namespace Melbetix.SuperLucky.Gameplay.Spawners {
             StartCoroutine(this.DoSpawn());
         }
 
-        void OnSwipeEvent(Interactions.SwipeInteractionEvent e) {
+        void OnSwipeEvent(Melbetix.SuperLucky.Interactions.SwipeInteractionEvent e) {
             if (DoThisOnStompInstead && e.IsStomp) {
                 StartCoroutine(DoSpawn());
                 return;
@@ -100,7 +100,7 @@ namespace Melbetix.SuperLucky.Gameplay.Spawners {
             }
             this.Events.RegisterEventHandler<BallHitEvent>(OnBallHitEvent);
             this.Events.RegisterEventHandler<Interactions.BurrowStateEvent>(OnBurrowEvent);
-            this.Events.RegisterEventHandler<Interactions.SwipeInteractionEvent>(OnSwipeEvent);
+            this.Events.RegisterEventHandler<Melbetix.SuperLucky.Interactions.SwipeInteractionEvent>(OnSwipeEvent);
         }
     }
 }

@@ -5,6 +5,7 @@ using Melbetix.SuperLucky.Gameplay;
 using Melbetix.SuperLucky.Gameplay.GameProgress;
 using GameProgressChangedEvent = Melbetix.SuperLucky.Gameplay.GameProgress.GameProgressRequirement.GameProgressChangedEvent;
 using Melbetix.SuperLucky.Gameplay.Player;
+using Melbetix.SuperLucky.Global;
 using TMPro;
 
 namespace Melbetix.SuperLucky.UnlockTracking

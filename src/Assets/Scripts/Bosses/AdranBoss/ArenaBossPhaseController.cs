@@ -158,7 +158,7 @@ public class ArenaBossPhaseController : BossPhaseAction<ArenaBossPhaseController
 
                     count += (HelperFunctions.CountShimmersInPrefab(spawn.ToSpawn) * spawn.HowMany);
 
-                    var npc = spawn.ToSpawn.GetComponent<Melbetix.SuperLucky.Gameplay.Enemies.NPCElement>();
+                    var npc = spawn.ToSpawn.GetComponent<NPCElement>();
                     if (npc != null && npc.CreatesCoinOnDeath == false)
                     {
                         count += spawn.HowMany;
