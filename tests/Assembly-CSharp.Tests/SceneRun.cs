@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SuperLucky.Tests
+{
+    // Loads scene files with the player's own loader and frame loop, in-process, each run in a fresh folder.
+    internal sealed class SceneRun
+    {
+        internal readonly string Folder = Path.Combine(Path.GetTempPath(), "superlucky-tests", Guid.NewGuid().ToString("N"));
+
+        internal SceneRun()
+        {
+            Directory.CreateDirectory(Folder);
+            Assembly.Load("Assembly-CSharp");
+            Assembly.Load("Assembly-CSharp-firstpass");
+            Engine.Reset();
+            PlayerPrefs.Unload();
+            Application.DataFolder = Path.Combine(Folder, "data");
+        }
+
+        internal SceneRun Scene(string name, string json)
+        {
+            File.WriteAllText(Path.Combine(Folder, name + ".json"), json.Replace('\'', '"'));
+            return this;
+        }
+
+        internal SceneRun Start(string name)
+        {
+            SceneLoader.Start(Path.Combine(Folder, name + ".json"));
+            return this;
+        }
+
+        internal SceneRun Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Engine.Step();
+            }
+            return this;
+        }
+
+        internal static GameObject Find(string name)
+        {
+            return Engine.LiveObjects().FirstOrDefault(go => go.name == name);
+        }
+
+        internal static T Get<T>(string name) where T : Component
+        {
+            return Find(name).GetComponent<T>();
+        }
+
+        internal static bool Logged(string text)
+        {
+            return Engine.Log.Any(line => line.Contains(text));
+        }
+    }
+}
