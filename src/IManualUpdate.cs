@@ -1,0 +1,5 @@
+// A behaviour updated by a ManualUpdate component instead of its own Update.
+public interface IManualUpdate
+{
+    void ManualUpdate();
+}

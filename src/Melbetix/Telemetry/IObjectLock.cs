@@ -1,0 +1,8 @@
+// Anything that can hold an object locked; ObjectLock combines several.
+namespace Melbetix.Telemetry
+{
+    public interface IObjectLock
+    {
+        bool IsLocked { get; }
+    }
+}
