@@ -23,7 +23,7 @@ namespace Melbetix.SuperLucky.EditorHelpers
 
         #region Constructors
 
-        public SharedTriggerAttribute(VisualLinkType linkType, bool isOutput)
+        public SharedTriggerAttribute(VisualLinkType linkType = VisualLinkType.Trigger, bool isOutput = false)
         {
             LinkType = linkType;
             IsOutput = isOutput;

@@ -11,7 +11,7 @@ public class BossPhaseWaitForTriggerSettings
 
 public class BossPhaseWaitForTrigger : BossPhaseAction<BossPhaseWaitForTriggerSettings>
 {
-    [SharedTrigger(VisualLinkType.Trigger, requireReceiver: false)]
+    [SharedTrigger(VisualLinkType.Trigger, false)]
     public string TriggerName;
     public string GlobalEventOnComplete;
 

@@ -7,7 +7,7 @@ namespace Melbetix.SuperLucky.Gameplay.BossBattle
     public class ChangeBossStateOnSharedTrigger : MonoBehaviour
     {
         [SerializeField]
-        [SharedTrigger(visualLinkType: VisualLinkType.Trigger)]
+        [SharedTrigger(linkType: VisualLinkType.Trigger)]
         private string _triggerToListenerFor;
         [SerializeField]
         private string _stateToChangeTo;

@@ -3,6 +3,7 @@
 using UnityEngine;
 using System;
 using System.ComponentModel;
+using Component = UnityEngine.Component;
 
 namespace Melbetix.Events
 {
