@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace Melbetix.Unity.Audio
 {
+    using Collision = UnityEngine.Collision;
     public class PlaySoundOnceOnContact : MonoBehaviour
     {
         public string SFX;

@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace Melbetix.Unity.Animation
 {
+	using Animator = UnityEngine.Animator;
 	public class RandomIdleVariation : StateMachineBehaviour {
 		
 		public float min = 0.0f;

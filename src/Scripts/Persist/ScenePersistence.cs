@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 
 namespace Melbetix.Unity.Persist
 {
+using Scene = UnityEngine.SceneManagement.Scene;
 public class ScenePersistence : Persistence
 {
 	public static ScenePersistence Instance { get; private set; } // optional

@@ -24,6 +24,7 @@ using UnityEngine.Serialization;
 
 namespace Melbetix.Unity.Events
 {
+    using Animator = UnityEngine.Animator;
     /// <summary>
     /// A component to assist with wiring in event stimulation directly in the editor
     /// </summary>

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 namespace Melbetix.SuperLucky.Outline
 {
+    using Camera = UnityEngine.Camera;
     [RequireComponent(typeof(Camera))]
     public class OutlineRenderer : MonoBehaviour
     {

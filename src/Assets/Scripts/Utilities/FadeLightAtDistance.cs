@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Utilities
 {
+    using Camera = UnityEngine.Camera;
     public class FadeLightAtDistance : MonoBehaviour
     {
         private Light                m_light;

@@ -9,6 +9,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui
 {
+    using Camera = UnityEngine.Camera;
     public class UiDialogueBox : MonoBehaviour
     {
         const float DisplayDuration = 0.25f;

@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace Melbetix.SuperLucky.Camera
 {
+	using Scene = UnityEngine.SceneManagement.Scene;
 	public class LevelColliderRendererMap
 	{
 		private Dictionary<Scene, Dictionary<Collider, Renderer[]>> _colliderRendererMap =

@@ -46,7 +46,7 @@ namespace Melbetix.SuperLucky.Global
 
         private readonly Dictionary<string, float> _signals = new Dictionary<string, float>();
         private readonly LevelColliderRendererMap _colliderRendererMap = new LevelColliderRendererMap();
-        private readonly List<Scene> _loadedScenes = new List<Scene>();
+        private readonly List<UnityEngine.SceneManagement.Scene> _loadedScenes = new List<UnityEngine.SceneManagement.Scene>();
         private bool _paused;
         private int _screenWidth;
         private int _screenHeight;
@@ -318,14 +318,14 @@ namespace Melbetix.SuperLucky.Global
             {
                 return;
             }
-            foreach (Scene gone in _loadedScenes.Where(s => !s.isLoaded))
+            foreach (var gone in _loadedScenes.Where(s => !s.isLoaded))
             {
                 _colliderRendererMap.RemoveSceneFromMap(gone);
             }
-            var now = new List<Scene>();
+            var now = new List<UnityEngine.SceneManagement.Scene>();
             for (int i = 0; i < SceneManager.sceneCount; i++)
             {
-                Scene scene = SceneManager.GetSceneAt(i);
+                var scene = SceneManager.GetSceneAt(i);
                 if (!_loadedScenes.Contains(scene))
                 {
                     _colliderRendererMap.BuildColliderRendererMap(scene);

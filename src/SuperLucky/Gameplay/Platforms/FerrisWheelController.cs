@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Platforms
 {
+    using Platform = LT.Platform;
     public class FerrisWheelController : Platform
     {
         [Tooltip("Receiving this trigger sets IsRunning to true.")]

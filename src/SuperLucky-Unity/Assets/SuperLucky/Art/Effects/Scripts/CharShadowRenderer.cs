@@ -5,6 +5,7 @@ using UnityEngine.Rendering;
 
 namespace Melbetix.SuperLucky.Effects
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Renders the registered renderers into a shadow texture from above the player, and publishes the shadow matrices to shaders
     /// </summary>

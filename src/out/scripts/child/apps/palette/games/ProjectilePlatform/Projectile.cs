@@ -13,6 +13,7 @@ using UnityEngine;
 
 namespace Melbetix.Unity.ProjectileSystem
 {
+    using Collision = UnityEngine.Collision;
     public class Projectile : Element
     {
         [HeaderAttribute("Damage")]
