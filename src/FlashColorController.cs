@@ -1,5 +1,6 @@
 // Flashes a colour over the renderers under it (through a material colour property) for hits and warnings, and fades
-// their alpha in or out.
+// their alpha in or out; its Lock holds while either runs.
+using Melbetix.Telemetry;
 using UnityEngine;
 
 public enum FlashColorType
@@ -28,6 +29,12 @@ public class FlashColorController : MonoBehaviour
     private float _alphaStart;
     private float _alphaDuration;
     private bool _alphaUnscaled;
+    private IObjectLock _lock;
+
+    public IObjectLock Lock
+    {
+        get { return _lock ?? (_lock = new ObjectLock.ConditionalLock(() => _flashing || _fading)); }
+    }
 
     public void FlashColor()
     {

@@ -843,7 +843,7 @@ public static class HelperFunctions
 		bool flag = cameraMotor != null;
 		if (flag)
 		{
-			bool flag2 = fadeDirection == CameraMotor.eFadeDirection.FadeIn;
+			bool flag2 = fadeDirection == CameraMotor.eFadeDirection.In;
 			if (flag2)
 			{
 				cameraMotor.FadeIn(duration, 0f, true);

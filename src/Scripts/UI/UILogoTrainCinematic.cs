@@ -214,7 +214,7 @@ namespace Melbetix.SuperLucky.Ui
                     {
                         SuperLuckyRecordManager.Instance.GlobalBlackboard.SetBool("Intro_Finished", true, this);
                     }
-                    GameHook.GameHook.Instance.LoadScene("Chapter01_Hub_Skyworld", GameHook.GameHook.LoadType.Start);
+                    GameHook.Instance.LoadScene("Chapter01_Hub_Skyworld", GameHook.LoadType.Start);
                 }
             }
         }

@@ -640,7 +640,7 @@ public class FoxHole : PlayerControlOverride
                 GameHook.Instance.LoadScene(TargetLevel, GameHook.LoadType.Start);
             }
             else
-                GameHook.Instance.LoadScene(TargetLevel, GameConfiguration.IsHubScene(TargetLevel) ? GameHook.LoadType.Transporter : GameHook.LoadType.Start);
+                GameHook.Instance.LoadScene(TargetLevel, GameConfiguration.IsHubScene(TargetLevel) ? GameHook.LoadType.HubTransition : GameHook.LoadType.Start);
             
             CheckpointManager.ExitOverride = TargetAnchorID;
         }

@@ -44,7 +44,7 @@ namespace Melbetix.SuperLucky.Player
 
 		public void ApplyCostume(PlayerCostume newCostume, bool uiMode = false)
 		{
-			newCostume.SwitchMode((uiMode) ? PlayerCostume.Mode.Ui : PlayerCostume.Mode.Normal);
+			newCostume.SwitchMode((uiMode) ? PlayerCostume.Mode.UI : PlayerCostume.Mode.Default);
 
 			var headCostume = newCostume as PlayerCostumeHead;
 			if (null != headCostume)

@@ -30,7 +30,7 @@ namespace Melbetix.SuperLucky.Ui
         {
             UiPreLevelScreen.ShowLevel(_levelToTransitionTo);
 
-            while (UiPreLevelScreen.GetLastShowResult() == UiPreLevelScreen.ShowLevelResult.Pending)
+            while (UiPreLevelScreen.GetLastShowResult() == UiPreLevelScreen.ShowLevelResult.None)
             {
                 yield return null;
             }

@@ -31,7 +31,7 @@ namespace Melbetix.SuperLucky.Ui
         {
             _qualitySlider = _qualitySetting.GetComponentInChildren<UIQualityLevelSlider>();
             UIQualityLevelSlider.OnQualitySliderChanged += OnQualitySliderChanged;
-            _textureSlider.SetValue((int)(GraphicsSettings.TextureQuality.Quarter - GraphicsSettings.Instance.TextureQualitySetting));
+            _textureSlider.SetValue((int)(GraphicsSettings.TextureQuality.Low - GraphicsSettings.Instance.TextureQualitySetting));
             _effectSlider.SetValue((int)GraphicsSettings.Instance.EffectQualitySetting);
             _shadowSlider.SetValue((int)GraphicsSettings.Instance.Shadows);
             _vsyncButtonToggle.Value = GraphicsSettings.Instance.VSyncEnabled;
@@ -40,7 +40,7 @@ namespace Melbetix.SuperLucky.Ui
         private void OnQualitySliderChanged(GraphicsSettings.Preset newPreset)
         {
             GraphicsSettings qualitySettings = new GraphicsSettings(newPreset, true);
-            _textureSlider.SetValue((int)(GraphicsSettings.TextureQuality.Quarter - qualitySettings.TextureQualitySetting));
+            _textureSlider.SetValue((int)(GraphicsSettings.TextureQuality.Low - qualitySettings.TextureQualitySetting));
             _effectSlider.SetValue((int)qualitySettings.EffectQualitySetting);
             _shadowSlider.SetValue((int)qualitySettings.Shadows);
         }
