@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.AmbientLife
 {
+    using Physics = UnityEngine.Physics;
     public class BirdPerchPosition : MonoBehaviour
     {
         public const float MaxTraceDistance = 4F;

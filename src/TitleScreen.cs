@@ -22,6 +22,7 @@ using UnityEngine;
 
 //Summary: Responsible for handling the deliniation between UIs, displaying text, and root components of the Title Screen.
 namespace Melbetix.SuperLucky.UserManagement {
+	using Game = global::Game;
 	public class TitleScreen : MonoBehaviour {
 		//Used to signal to the title screen to activate and deactivate the BonusContentUi.
 		public class BonusContentSelectedEvent { }

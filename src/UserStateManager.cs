@@ -15,6 +15,7 @@ using Melbetix.Unity.Config;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.UserManagement {
+	using Game = global::Game;
 	public class UserSignInCanceled {
 	}
 	//Responsible for keeping track of the current states of the player and

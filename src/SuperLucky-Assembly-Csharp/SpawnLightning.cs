@@ -5,6 +5,7 @@ using UnityEngine;
 #nullable disable
 namespace Melbetix.SuperLucky.Effects
 {
+  using Camera = UnityEngine.Camera;
   public class SpawnLightning : MonoBehaviour
   {
     [SerializeField]

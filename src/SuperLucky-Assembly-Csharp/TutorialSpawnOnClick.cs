@@ -4,6 +4,9 @@ using UnityEngine;
 #nullable disable
 namespace Melbetix.SuperLucky.Effects
 {
+  using Input = UnityEngine.Input;
+  using Camera = UnityEngine.Camera;
+  using Physics = UnityEngine.Physics;
   public class SpawnOnClick : MonoBehaviour
   {
     [SerializeField]

@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Utilities {
+	using Debug = UnityEngine.Debug;
 	[Serializable]
 	public class AnimatedProperty {
 		public enum UpdateMode {

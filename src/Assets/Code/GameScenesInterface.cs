@@ -8,6 +8,7 @@ using Debug = Melbetix.Unity.Debug.DebugMelbetix;
 
 namespace Melbetix.SuperLucky.Global
 {
+	using Debug = Melbetix.Unity.Debug.DebugMelbetix;
 	public static class GameScenesInterface
 	{
 		// JSON key for the list of scene paths

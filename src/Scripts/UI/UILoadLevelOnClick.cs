@@ -1,5 +1,6 @@
 namespace Melbetix.SuperLucky.Ui
 {
+    using Game = global::Game;
     using DownloadableContent;
     using Camera;
     using Global;

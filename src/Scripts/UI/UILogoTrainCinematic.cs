@@ -1,5 +1,6 @@
 namespace Melbetix.SuperLucky.Ui
 {
+    using Game = global::Game;
     using System;
     using System.Collections;
     using System.Collections.Generic;

@@ -9,6 +9,7 @@ using UnityStandardAssets.ImageEffects;
 
 namespace Melbetix.SuperLucky.Camera
 {
+	using Game = global::Game;
 	[RequireComponent(typeof(CameraSimulator))]
 	public class CameraManager : MonoBehaviour
 	{

@@ -18,6 +18,7 @@ using Mathf = UnityEngine.Mathf;
 
 namespace Melbetix.Unity.ProjectileSystem
 {
+    using Physics = UnityEngine.Physics;
     using Animator = UnityEngine.Animator;
     public class ProjectileSpawner : MonoBehaviour
     {

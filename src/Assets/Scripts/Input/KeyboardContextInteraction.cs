@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Input
 {
+    using Game = global::Game;
     public class KeyboardContextInteraction : MonoBehaviour
     {
         public string InputAction;

@@ -4,6 +4,7 @@ using Melbetix.SuperLucky.Gameplay;
 
 namespace Melbetix.SuperLucky.Outline
 {
+    using Physics = UnityEngine.Physics;
     public class GlobalSeeThroughValue : MonoBehaviour
     {
         public Transform Target;

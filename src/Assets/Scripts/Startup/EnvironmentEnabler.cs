@@ -3,6 +3,7 @@ using Melbetix.SuperLucky.Global;
 
 namespace Melbetix.SuperLucky.Startup
 {
+    using Game = global::Game;
     public class EnvironmentEnabler : MonoBehaviour
     {
         [System.Serializable]

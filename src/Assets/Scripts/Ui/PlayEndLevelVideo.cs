@@ -1,5 +1,6 @@
 namespace Melbetix.SuperLucky.Ui
 {
+	using Game = global::Game;
 	using Melbetix.SuperLucky.Camera;
 	using Melbetix.SuperLucky.Gameplay.Player;
 	using Melbetix.Unity;

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.PostProcess
 {
+    using Debug = UnityEngine.Debug;
 
     public class TimeOfDay : MonoBehaviour
     {

@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui
 {
+    using Camera = UnityEngine.Camera;
     public class UiBookAnimator : MonoBehaviour
     {
         [SerializeField]

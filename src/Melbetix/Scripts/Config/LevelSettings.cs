@@ -6,6 +6,7 @@ using Melbetix.SuperLucky;
 
 namespace Melbetix.SuperLucky.Config
 {
+	using Game = global::Game;
 	public class LevelSettings : MonoBehaviour
 	{
 		[SerializeField]

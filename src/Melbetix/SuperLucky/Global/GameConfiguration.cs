@@ -21,6 +21,7 @@ using UnityEngine.VR;
 
 namespace Melbetix.SuperLucky.Global
 {
+    using Game = global::Game;
     public class GameConfiguration : MonoBehaviour, ISignalListener
     {
         public const float ViewportAspectRatio = 16f / 9f;

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.LevelGeneration
 {
+    using Debug = UnityEngine.Debug;
     public class PlatformBlobbyPlacer : SubPlatformPlacer
     {
         [SerializeField]

@@ -5,6 +5,7 @@ using Melbetix.SuperLucky.EditorHelpers;
 
 namespace Melbetix.SuperLucky.Triggerable
 {
+	using Debug = UnityEngine.Debug;
 	public class ArenaTrigger : MonoBehaviour
 	{
 		public float DelayBeforeCompletionTrigger;

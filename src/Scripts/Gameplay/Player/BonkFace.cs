@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Player
 {
+	using Camera = UnityEngine.Camera;
 	public class BonkFace : InteractionReceiver<BonkInteractionEvent>
 	{
 		public float BounceDistance = 6f;

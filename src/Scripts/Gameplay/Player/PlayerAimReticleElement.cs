@@ -5,6 +5,8 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Player
 {
+	using Physics = UnityEngine.Physics;
+	using Camera = UnityEngine.Camera;
 	public class PlayerAimReticleElement : Element
 	{
 		public enum AimType

@@ -2,6 +2,7 @@ using UnityEngine;
 using Melbetix.Unity;
 
 namespace Melbetix.SuperLucky.Gameplay.Spawners {
+    using Physics = UnityEngine.Physics;
     public class MoveToGroundOnSpawn : MonoBehaviour {
         [SerializeField] private float _groundOffset = 0.075f;
         [SerializeField] private float _maxDistance = 1f;

@@ -19,6 +19,8 @@ using Debug = UnityEngine.Debug;
 
 namespace Melbetix.SuperLucky.Gameplay.Triggerable
 {
+    using Game = global::Game;
+    using Camera = UnityEngine.Camera;
     public partial class LevelEndingCoin : TriggerOnPlayerTrigger
     {
         [Serializable]

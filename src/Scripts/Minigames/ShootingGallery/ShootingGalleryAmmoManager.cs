@@ -1,5 +1,6 @@
 namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
 {
+    using Unity = global::Melbetix.Unity;
     using UnityEngine;
 
     public class ShootingGalleryAmmoManager : MonoBehaviour

@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.QuestSystem
 {
+	using Game = global::Game;
 	public class DestructionQuestTrackerItem : MonoBehaviour, ISerializeToObjectTable
 	{
 		public bool WasDestroyed

@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace Melbetix.SuperLucky.WorldMap
 {
+    using Scene = UnityEngine.SceneManagement.Scene;
     public class WorldMapManager : IWorldMapManager
     {
         private class ShamrockPair

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui
 {
+  using Game = global::Game;
   public class UiShowSkipButton : MonoBehaviour
   {
     [SerializeField]

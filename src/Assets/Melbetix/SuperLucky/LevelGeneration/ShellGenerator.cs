@@ -8,6 +8,7 @@ using UnityEngine.Rendering;
 
 namespace Melbetix.SuperLucky.LevelGeneration
 {
+	using Physics = UnityEngine.Physics;
 	public class ShellGenerator : LevelGenerationOperation
 	{
 		[SerializeField, Tooltip("Material to use on debug mesh.")]

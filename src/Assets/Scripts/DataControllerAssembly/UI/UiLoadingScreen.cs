@@ -7,6 +7,7 @@ using Melbetix.Unity.Debug;
 
 namespace Melbetix.SuperLucky.Ui
 {
+    using Game = global::Game;
     // There will only ever be one.
     public class UiLoadingScreen : MonoBehaviour
     {

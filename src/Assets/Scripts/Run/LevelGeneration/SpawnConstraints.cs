@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.LevelGeneration
 {
+	using Physics = UnityEngine.Physics;
 	public class SpawnConstraints : MonoBehaviour
 	{
 		public const float TraceOffset = 1f;

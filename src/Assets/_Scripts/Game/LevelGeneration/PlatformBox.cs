@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.LevelGeneration
 {
+    using Physics = UnityEngine.Physics;
     public class PlatformBox : MonoBehaviour
     {
         private const float DefaultSizeInset = 0f;

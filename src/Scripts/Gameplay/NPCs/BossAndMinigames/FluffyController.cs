@@ -8,6 +8,7 @@ using Debug = Melbetix.Unity.Debug.DebugMelbetix;
 
 namespace Melbetix.SuperLucky.Gameplay.BossBattle
 {
+    using Debug = Melbetix.Unity.Debug.DebugMelbetix;
     public class FluffyController : MonoBehaviour
     {
         private const float MinDistanceToFacePlayer = 1.5f;

@@ -4,6 +4,7 @@ using Debug = Melbetix.Unity.Debug.DebugMelbetix;
 
 namespace Melbetix.SuperLucky.Gameplay.BossBattle
 {
+    using Debug = Melbetix.Unity.Debug.DebugMelbetix;
     public class FluffyControllerLinker : MonoBehaviour
     {
         [SerializeField]

@@ -4,6 +4,7 @@ using Melbetix.Unity.ProjectileSystem;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.ProjectileSystem {
+    using Physics = UnityEngine.Physics;
     public class AoeOnProjectileDestroy : MonoBehaviour {
         [SerializeField] private float _range;
         [SerializeField] private string _destroyEffect;

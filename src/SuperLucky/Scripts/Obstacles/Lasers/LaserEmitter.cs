@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Obstacles.Lasers
 {
+    using Physics = UnityEngine.Physics;
     public class LaserEmitter : BaseLaserEmitter
     {
         public enum LaserState

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Interactions
 {
+    using Physics = UnityEngine.Physics;
     public class BounceInteractionEvent : InteractionEvent
     {
         public Vector3 Normal { get; private set; }

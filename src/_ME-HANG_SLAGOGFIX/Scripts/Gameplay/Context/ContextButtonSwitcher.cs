@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Context
 {
+    using Game = global::Game;
     public class ContextButtonSwitcher : MonoBehaviour
     {
         public GameObject GamepadContext;

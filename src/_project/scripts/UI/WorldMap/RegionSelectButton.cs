@@ -18,6 +18,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui
 {
+    using Game = global::Game;
     public class RegionSelectButton : MonoBehaviour , IMouseClickable
     {        
         public bool isUnlocked;

@@ -13,6 +13,7 @@ using UnityEngine.Video;
 
 namespace Melbetix.SuperLucky.Ui
 {
+    using Game = global::Game;
     public class UIIntroCinematic : MonoBehaviour
     {
         // Singleton

@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.LevelGeneration
 {
+    using Physics = UnityEngine.Physics;
     public class PlatformCellContainer : MonoBehaviour
     {
         [Serializable]

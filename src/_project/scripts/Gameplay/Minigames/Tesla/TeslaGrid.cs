@@ -7,6 +7,7 @@ using UnityEngine.Serialization;
 
 namespace Melbetix.SuperLucky.Gameplay.Minigames.Tesla
 {
+	using Debug = UnityEngine.Debug;
 	public class TeslaGrid : MonoBehaviour
 	{
 		[HideInInspector]

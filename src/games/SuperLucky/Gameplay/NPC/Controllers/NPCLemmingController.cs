@@ -2,6 +2,7 @@ using Melbetix.SuperLucky.Gameplay.Platforms;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Npc {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// "Mob_Lemming09"<br />
     /// Rises up from the ground and heads to a far-away location<br />

@@ -7,6 +7,7 @@ using UnityEngine.Serialization;
 
 namespace Melbetix.SuperLucky.Ui
 {
+  using Game = global::Game;
   public class UiOrganizeLevelButtons : MonoBehaviour
   {
     public Animator HideShowAnimator;

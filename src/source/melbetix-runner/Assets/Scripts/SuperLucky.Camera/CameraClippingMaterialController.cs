@@ -7,6 +7,7 @@ using Melbetix.SuperLucky.Global;
 
 namespace Melbetix.SuperLucky.Camera
 {
+	using Physics = UnityEngine.Physics;
 	public class CameraClippingMaterialController : MonoBehaviour
     {
         private const string _fadeKeyword = "USE_CAMERA_FADE";

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Effects
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Creates a global set of shader values for floating clouds, and a worley noise texture for displacment
     /// </summary>

@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Effects
 {
+    using Input = UnityEngine.Input;
     /// <summary>
     /// Debug Vfx Controller.
     /// </summary>

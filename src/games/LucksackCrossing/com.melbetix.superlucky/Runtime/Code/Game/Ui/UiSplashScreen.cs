@@ -12,6 +12,7 @@ using UnityEngine.Video;
 
 namespace Melbetix.SuperLucky.Ui
 {
+  using Game = global::Game;
   public class UiSplashScreen : MonoBehaviour
   {
     [Serializable]

@@ -13,6 +13,7 @@ using UnityEngine;
 
 namespace Melbetix.Unity.ProjectileSystem
 {
+    using Physics = UnityEngine.Physics;
     using Collision = UnityEngine.Collision;
     public class Projectile : Element
     {

@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace Melbetix.Unity.ProjectileSystem
 {
+    using Physics = UnityEngine.Physics;
     public class ProjectileLaser : Projectile
     {
         public float RaycastDistance = 100;
