@@ -1,4 +1,4 @@
-using static Melbetix.SuperLucky.Config.LevelSettings;
+using LevelSettings = Melbetix.SuperLucky.Config.LevelSettings;
 
 using UnityEngine;
 
