@@ -109,7 +109,7 @@ public class NPCJumpAtIntervalController : NPCControllerElement
 
         if (danceToBeat != null)
         {
-            danceToBeat.Lock.AddLock(CanJumpLock);
+            danceToBeat.Lock.AddLock(new ObjectLock.ConditionalLock(CanJumpLock));
         }
 
         for (int i = 0; i < JumpNodes.Count; i++)

@@ -1,3 +1,4 @@
+using Melbetix.Events;
 namespace Melbetix.SuperLucky.Gameplay.Npc
 {
   using Melbetix.SuperLucky.Interactions;

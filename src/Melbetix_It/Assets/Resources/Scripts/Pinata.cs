@@ -54,6 +54,6 @@ public class Pinata : MonoBehaviour {
     }
 
 	void Start () {
-		this.RegisterEventHandler<PlayerCollisionEvent>(OnPlayerHit, remote: true);
+		this.RegisterEventHandler<PlayerCollisionEvent>(OnPlayerHit, true);
 	}
 }

@@ -28,7 +28,7 @@ public class PlayerTriggerable : MonoBehaviour {
     }
 
     protected virtual void Start() {
-        this.RegisterEventHandler<PlayerCollisionEvent>(HandlePlayerCollisionEvent, remote: true);
+        this.RegisterEventHandler<PlayerCollisionEvent>(HandlePlayerCollisionEvent, true);
     }
 
     void OnTriggerEnter(Collider otherCollider) {

@@ -1,3 +1,4 @@
+using Melbetix.Events;
 using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Interactions;
 using UnityEngine;

@@ -35,7 +35,7 @@ public class LerpToParent : MonoBehaviour {
         _lastRotation = transform.rotation;
         this.RegisterEventHandler<PlayerWarpEvent>(e => {
             Warp();
-        }, subscribeToEventBus:true);
+        }, true);
     }
 
     void OnEnable() {
