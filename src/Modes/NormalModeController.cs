@@ -1,3 +1,4 @@
+using Melbetix.Unity.Config;
 using UnityEngine;
 
 public class NormalModeController : GameModeController

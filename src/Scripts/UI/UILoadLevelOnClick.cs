@@ -7,7 +7,7 @@ namespace Melbetix.SuperLucky.Ui
     using static GameHook;
     using UnityEngine;
     using Input;
-    using Unity.Audio;
+    using Melbetix.Unity.Audio;
     using Records;
     using UnityEngine.SceneManagement;
     using WorldMap;

@@ -14,7 +14,7 @@ namespace Melbetix.SuperLucky.Ui
     using UnityEngine.UI;
     using UnityEngine.Video;
     using Records;
-    using Unity.Debug;
+    using Melbetix.Unity.Debug;
 
     [RequireComponent(typeof(AudioSource), typeof(VideoPlayer))]
     public class UILogoTrainCinematic : MonoBehaviour

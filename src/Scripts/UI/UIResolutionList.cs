@@ -3,8 +3,8 @@ namespace Melbetix.SuperLucky.Ui
 	using System.Collections.Generic;
     using Input;
     using TMPro;
-    using Unity.Debug;
-	using Unity.Utility;
+    using Melbetix.Unity.Debug;
+	using Melbetix.Unity.Utility;
 	using UnityEngine;
 
 	public class UIResolutionList : UIScrollList, IMouseClickable

@@ -97,7 +97,7 @@ namespace Melbetix.SuperLucky.Gameplay.Triggerable
 
         private void Start()
         {
-            RegisterEventHandler<PlayerCollisionEvent>(OnPlayerCollision);
+            this.RegisterEventHandler<PlayerCollisionEvent>(OnPlayerCollision);
             DetermineCoinType();
         }
 

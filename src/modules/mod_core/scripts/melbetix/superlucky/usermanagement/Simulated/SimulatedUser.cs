@@ -1,4 +1,5 @@
 using static Melbetix.SuperLucky.Global.SimulatedRequests;
+using Melbetix.SuperLucky.Global;
 
 namespace Melbetix.SuperLucky.UserManagement.Simulated {
     public class SimulatedUser : IUser {
