@@ -87,7 +87,7 @@ public class FlashColorController : MonoBehaviour
                 : Mathf.Sin(t * Mathf.PI);
             foreach (Renderer r in Renderers)
             {
-                if (r != null)
+                if (r != null && r.material != null)
                 {
                     r.material.SetColor(FlashColorProperty, Color.Lerp(Color.clear, _flashColor, intensity));
                 }
@@ -100,7 +100,7 @@ public class FlashColorController : MonoBehaviour
             float t = _alphaDuration > 0f ? Mathf.Clamp01((now - _alphaStart) / _alphaDuration) : 1f;
             foreach (Renderer r in Renderers)
             {
-                if (r != null)
+                if (r != null && r.material != null)
                 {
                     Color color = r.material.color;
                     color.a = Mathf.Lerp(_alphaFrom, _alphaTo, t);
