@@ -34,8 +34,8 @@ public class UIButton : Element, IMouseClickable
         if (!PlayerInputManager.WasGamepadLastDeviceUsed && _upwardsList != null)
         {
             UISelectAttemptEvent e = new UISelectAttemptEvent(base.gameObject);
-            this.SendEvent(_upwardsList, e);
-            this.SendEvent(this, e);
+            _upwardsList.SendEvent(e);
+            this.SendEvent(e);
         }
     }
 

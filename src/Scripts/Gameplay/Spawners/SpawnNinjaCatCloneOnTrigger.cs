@@ -18,7 +18,7 @@ namespace Melbetix.SuperLucky.Gameplay.Spawners {
         private bool _invulnerableOnSpawn;
 
         void Start() {
-            this.Listen(OnTrigger, _triggerToListenFor);
+            SharedTrigger.Listen(this, OnTrigger, _triggerToListenFor);
         }
 
         void OnTrigger() {
