@@ -11,7 +11,7 @@ public class PersistentSettings : JSONPersistenceRecord
 
     private static PersistentSettings _instance;
 
-    public string CurrentSaveProfile = "Profile1.json";
+    public string CurrentSaveProfile = "Profile_1";
     public bool HorizontalCameraInputInverted;
     public bool VerticalCameraInputInverted;
     public bool SubtitlesEnabled = true;
