@@ -77,9 +77,10 @@ namespace Melbetix.SuperLucky.Global
             get { return Instance != null && !_quitting; }
         }
 
+        // Levels load by way of the blank scene only when the build has one.
         public static bool DisableBlankSceneLoadingHack
         {
-            get { return CheckForCommandLineArg("-NoBlankScene"); }
+            get { return SceneUtility.GetBuildIndexByScenePath("BlankScene") < 0; }
         }
 
         public static bool IsInHub
