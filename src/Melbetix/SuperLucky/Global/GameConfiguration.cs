@@ -21,7 +21,6 @@ using UnityEngine.VR;
 
 namespace Melbetix.SuperLucky.Global
 {
-    using Game = global::Game;
     public class GameConfiguration : MonoBehaviour, ISignalListener
     {
         public const float ViewportAspectRatio = 16f / 9f;
@@ -132,7 +131,7 @@ namespace Melbetix.SuperLucky.Global
 
         public static bool IsLoadingLevel()
         {
-            return Game.IsLoadingLevel;
+            return global::Game.IsLoadingLevel;
         }
 
         public static bool CheckForCommandLineArg(string arg)
@@ -279,7 +278,7 @@ namespace Melbetix.SuperLucky.Global
 
         private void Update()
         {
-            bool paused = Game.IsSimulationStopped || Time.timeScale <= 0f;
+            bool paused = global::Game.IsSimulationStopped || Time.timeScale <= 0f;
             if (paused != _paused)
             {
                 _paused = paused;
