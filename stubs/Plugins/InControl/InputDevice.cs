@@ -1,0 +1,202 @@
+// Stand-in for the InControl plug-in's devices (InputManager, InputDevice, its controls): one device whose controls read the presses and axes the scene file schedules.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace InControl
+{
+    public enum InputControlType
+    {
+        None,
+        LeftStickUp, LeftStickDown, LeftStickLeft, LeftStickRight, LeftStickButton,
+        RightStickUp, RightStickDown, RightStickLeft, RightStickRight, RightStickButton,
+        DPadUp, DPadDown, DPadLeft, DPadRight,
+        LeftTrigger, RightTrigger, LeftBumper, RightBumper,
+        Action1, Action2, Action3, Action4,
+        Back, Start, Options, Menu
+    }
+
+    public interface IInputControl
+    {
+        string LocTerm { get; }
+    }
+
+    public static class InputManager
+    {
+        static InputDevice _activeDevice;
+        static int _frame = -1;
+        static readonly Dictionary<string, float[]> _axes = new Dictionary<string, float[]>();
+        internal static readonly List<PlayerActionSet> ActionSets = new List<PlayerActionSet>();
+
+        public static InputDevice ActiveDevice
+        {
+            get { return _activeDevice ?? (_activeDevice = new InputDevice("Scene Input")); }
+        }
+
+        // Once a frame, on the first read: keeps last frame's axis values and lets listening action sets look for a binding.
+        static void Update()
+        {
+            if (_frame == Time.frameCount)
+            {
+                return;
+            }
+            _frame = Time.frameCount;
+            foreach (var axis in _axes)
+            {
+                axis.Value[0] = axis.Value[1];
+                axis.Value[1] = InputState.Axis(axis.Key);
+            }
+            foreach (var set in ActionSets.ToArray())
+            {
+                set.UpdateListening();
+            }
+        }
+
+        // A press by name, this frame or (previous) the frame before.
+        internal static bool Held(string name, bool previous)
+        {
+            Update();
+            return InputState.Held(name) ? !previous || !InputState.Down(name) : previous && InputState.Up(name);
+        }
+
+        // An axis by name, this frame or (previous) as it was at the last frame input was read.
+        internal static float Axis(string name, bool previous)
+        {
+            Update();
+            float[] values;
+            if (!_axes.TryGetValue(name, out values))
+            {
+                float value = InputState.Axis(name);
+                _axes[name] = values = new[] { value, value };
+            }
+            return values[previous ? 0 : 1];
+        }
+    }
+
+    public class InputDevice
+    {
+        readonly Dictionary<InputControlType, InputControl> _controls = new Dictionary<InputControlType, InputControl>();
+
+        public InputDevice(string name)
+        {
+            Name = name;
+            LeftStick = Stick("LeftStick");
+            RightStick = Stick("RightStick");
+        }
+
+        public string Name { get; private set; }
+        public Vector2 Vibration { get; private set; }
+        public TwoAxisInputControl LeftStick { get; private set; }
+        public TwoAxisInputControl RightStick { get; private set; }
+
+        public InputControl LeftStickButton { get { return GetControl(InputControlType.LeftStickButton); } }
+        public InputControl RightStickButton { get { return GetControl(InputControlType.RightStickButton); } }
+        public InputControl DPadUp { get { return GetControl(InputControlType.DPadUp); } }
+        public InputControl DPadDown { get { return GetControl(InputControlType.DPadDown); } }
+        public InputControl DPadLeft { get { return GetControl(InputControlType.DPadLeft); } }
+        public InputControl DPadRight { get { return GetControl(InputControlType.DPadRight); } }
+        public InputControl LeftTrigger { get { return GetControl(InputControlType.LeftTrigger); } }
+        public InputControl RightTrigger { get { return GetControl(InputControlType.RightTrigger); } }
+        public InputControl LeftBumper { get { return GetControl(InputControlType.LeftBumper); } }
+        public InputControl RightBumper { get { return GetControl(InputControlType.RightBumper); } }
+        public InputControl Action1 { get { return GetControl(InputControlType.Action1); } }
+        public InputControl Action2 { get { return GetControl(InputControlType.Action2); } }
+        public InputControl Action3 { get { return GetControl(InputControlType.Action3); } }
+        public InputControl Action4 { get { return GetControl(InputControlType.Action4); } }
+
+        public InputControl GetControl(InputControlType type)
+        {
+            InputControl control;
+            if (!_controls.TryGetValue(type, out control))
+            {
+                _controls[type] = control = new InputControl(type);
+            }
+            return control;
+        }
+
+        TwoAxisInputControl Stick(string name)
+        {
+            Func<string, InputControl> part = direction => GetControl((InputControlType)Enum.Parse(typeof(InputControlType), name + direction));
+            return new TwoAxisInputControl(part("Left"), part("Right"), part("Down"), part("Up"));
+        }
+
+        public void Vibrate(float leftMotor, float rightMotor)
+        {
+            Vibration = new Vector2(leftMotor, rightMotor);
+        }
+
+        public void StopVibration()
+        {
+            Vibration = Vector2.zero;
+        }
+    }
+
+    // A value from 0 up; pressed above one half. ClearInputState drops it for the rest of the frame.
+    public abstract class OneAxisInputControl
+    {
+        const float PressThreshold = 0.5f;
+        int _clearedFrame = -1;
+
+        internal abstract float Read(bool previous);
+
+        bool Cleared { get { return _clearedFrame == Time.frameCount; } }
+        public float Value { get { return Cleared ? 0f : Read(false); } }
+        public float LastValue { get { return Read(true); } }
+        public bool IsPressed { get { return Math.Abs(Value) > PressThreshold; } }
+        public bool WasPressed { get { return IsPressed && Math.Abs(LastValue) <= PressThreshold; } }
+        public bool WasReleased { get { return !Cleared && !IsPressed && Math.Abs(LastValue) > PressThreshold; } }
+        public bool HasChanged { get { return Value != LastValue; } }
+
+        public void ClearInputState()
+        {
+            _clearedFrame = Time.frameCount;
+        }
+    }
+
+    // Reads the press named like its type (Action1) or an axis of that name (LeftTrigger); a direction (LeftStickLeft) also follows the negative LeftStickX axis.
+    public class InputControl : OneAxisInputControl
+    {
+        static readonly string[] Directions = { "Left", "Right", "Down", "Up" };
+        readonly string _name;
+        readonly string _axis;
+        readonly float _sign;
+
+        internal InputControl(InputControlType target)
+        {
+            Target = target;
+            _name = target.ToString();
+            int direction = Array.FindIndex(Directions, _name.EndsWith);
+            if (direction >= 0)
+            {
+                _axis = _name.Substring(0, _name.Length - Directions[direction].Length) + (direction < 2 ? "X" : "Y");
+                _sign = direction % 2 == 0 ? -1f : 1f;
+            }
+        }
+
+        public InputControlType Target { get; private set; }
+
+        internal override float Read(bool previous)
+        {
+            float value = InputManager.Held(_name, previous) ? 1f : InputManager.Axis(_name, previous);
+            return _axis == null ? value : Math.Max(value, _sign * InputManager.Axis(_axis, previous));
+        }
+    }
+
+    public class TwoAxisInputControl
+    {
+        readonly OneAxisInputControl[] _parts;
+
+        internal TwoAxisInputControl(OneAxisInputControl left, OneAxisInputControl right, OneAxisInputControl down, OneAxisInputControl up)
+        {
+            _parts = new[] { left, right, down, up };
+        }
+
+        public float X { get { return _parts[1].Value - _parts[0].Value; } }
+        public float Y { get { return _parts[3].Value - _parts[2].Value; } }
+        public Vector2 Value { get { return new Vector2(X, Y); } }
+    }
+
+    public class InControlInputModule : MonoBehaviour
+    {
+    }
+}
