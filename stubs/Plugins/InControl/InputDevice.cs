@@ -34,7 +34,7 @@ namespace InControl
         }
 
         // Once a frame, on the first read: keeps last frame's axis values and lets listening action sets look for a binding.
-        static void Update()
+        internal static void Update()
         {
             if (_frame == Time.frameCount)
             {

@@ -100,6 +100,7 @@ namespace InControl
 
         internal override float Read(bool previous)
         {
+            InputManager.Update();
             var device = Owner.Device ?? InputManager.ActiveDevice;
             float value = 0f;
             foreach (var binding in _bindings)

@@ -146,12 +146,11 @@ namespace SimpleJSON
         internal override void Write(StringBuilder sb)
         {
             sb.Append('{');
+            string separator = string.Empty;
             foreach (var item in _items)
             {
-                if (sb[sb.Length - 1] != '{')
-                {
-                    sb.Append(',');
-                }
+                sb.Append(separator);
+                separator = ",";
                 sb.Append(JsonConvert.ToString(item.Key)).Append(':');
                 Write(sb, item.Value);
             }
