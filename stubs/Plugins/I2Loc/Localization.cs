@@ -55,19 +55,22 @@ namespace I2.Loc
     {
         public const string FontTerm = "Font";
         static List<LanguageSourceData> _sources;
+        static string _sourcesPath;
         static string _language;
 
         public static event Action OnLocalizeEvent;
 
-        // Loaded on first use from I2Languages.json in Application.streamingAssetsPath, if it is there.
+        // Loaded on first use (again when the streaming assets folder changes) from I2Languages.json there, if it is there.
         public static List<LanguageSourceData> Sources
         {
             get
             {
-                if (_sources == null)
+                string path = Path.Combine(Application.streamingAssetsPath, "I2Languages.json");
+                if (_sources == null || path != _sourcesPath)
                 {
                     _sources = new List<LanguageSourceData>();
-                    string path = Path.Combine(Application.streamingAssetsPath, "I2Languages.json");
+                    _sourcesPath = path;
+                    _language = null;
                     if (File.Exists(path))
                     {
                         _sources.Add(JsonConvert.DeserializeObject<LanguageSourceData>(File.ReadAllText(path)));

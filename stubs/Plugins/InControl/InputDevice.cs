@@ -33,12 +33,16 @@ namespace InControl
             get { return _activeDevice ?? (_activeDevice = new InputDevice("Scene Input")); }
         }
 
-        // Once a frame, on the first read: keeps last frame's axis values and lets listening action sets look for a binding.
+        // Once a frame, on the first read: keeps last frame's axis values (forgotten when a new run restarts the frame count) and lets listening action sets look for a binding.
         internal static void Update()
         {
             if (_frame == Time.frameCount)
             {
                 return;
+            }
+            if (Time.frameCount < _frame)
+            {
+                _axes.Clear();
             }
             _frame = Time.frameCount;
             foreach (var axis in _axes)
