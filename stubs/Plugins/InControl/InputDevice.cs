@@ -63,6 +63,17 @@ namespace InControl
             return InputState.Held(name) ? !previous || !InputState.Down(name) : previous && InputState.Up(name);
         }
 
+        // A press or axis by name: its scheduled value (1 for a plain press) while it is held, else 0.
+        internal static float Level(string name, bool previous)
+        {
+            if (!Held(name, previous))
+            {
+                return 0f;
+            }
+            float value = Axis(name, previous);
+            return value != 0f ? value : 1f;
+        }
+
         // An axis by name, this frame or (previous) as it was at the last frame input was read.
         internal static float Axis(string name, bool previous)
         {
@@ -157,7 +168,7 @@ namespace InControl
         }
     }
 
-    // Reads the press named like its type (Action1) or an axis of that name (LeftTrigger); a direction (LeftStickLeft) also follows the negative LeftStickX axis.
+    // Reads the press or axis named like its type (Action1, LeftTrigger); a direction (LeftStickLeft) also follows its stick's axis (LeftStickX, negative side).
     public class InputControl : OneAxisInputControl
     {
         static readonly string[] Directions = { "Left", "Right", "Down", "Up" };
@@ -181,8 +192,8 @@ namespace InControl
 
         internal override float Read(bool previous)
         {
-            float value = InputManager.Held(_name, previous) ? 1f : InputManager.Axis(_name, previous);
-            return _axis == null ? value : Math.Max(value, _sign * InputManager.Axis(_axis, previous));
+            float value = InputManager.Level(_name, previous);
+            return _axis == null ? value : Math.Max(value, _sign * InputManager.Level(_axis, previous));
         }
     }
 
