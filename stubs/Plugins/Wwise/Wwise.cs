@@ -136,13 +136,13 @@ public static class AkSoundEngine
         var beat = 60f / BeatsPerMinute;
         foreach (var playing in _playing.ToArray())
         {
-            if ((playing.flags & MusicSync) == 0)
+            var music = (playing.flags & MusicSync) != 0;
+            if (!ReferenceEquals(playing.gameObject, null) && playing.gameObject == null || !music && Time.frameCount > playing.frame)
             {
-                if (Time.frameCount > playing.frame)
-                    Stop(playing);
+                Stop(playing);
                 continue;
             }
-            if (playing.paused)
+            if (!music || playing.paused)
                 continue;
             if (playing.time < 0f)
             {

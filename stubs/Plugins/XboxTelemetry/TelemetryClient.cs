@@ -32,7 +32,7 @@ namespace Microsoft.Xbox.Telemetry.UnityClient
     {
         public static string BuildName
         {
-            get { return Application.productName; }
+            get { return "SuperLucky"; }
         }
 
         public static string BuildBranch
@@ -52,7 +52,7 @@ namespace Microsoft.Xbox.Telemetry.UnityClient
 
         public static string ChangelistId
         {
-            get { return Application.version; }
+            get { return "0"; }
         }
     }
 }
