@@ -11,14 +11,14 @@ namespace UnityEngine
 
     public sealed class AudioSource : Behaviour
     {
-        bool _playing, _paused, _awoken;
-        float _delay;
+        [System.NonSerialized] bool _playing, _paused;
+        [System.NonSerialized] float _delay;
         public AudioClip clip;
         public bool playOnAwake = true, loop, mute;
         public float volume = 1f, pitch = 1f;
         public float time;
 
-        public bool isPlaying { get { Awaken(); return _playing && !_paused; } }
+        public bool isPlaying { get { return _playing && !_paused; } }
 
         public void Play()
         {
@@ -27,7 +27,7 @@ namespace UnityEngine
 
         public void PlayDelayed(float delay)
         {
-            _awoken = _playing = true;
+            _playing = true;
             _paused = false;
             _delay = delay;
             time = 0f;
@@ -35,7 +35,6 @@ namespace UnityEngine
 
         public void Stop()
         {
-            _awoken = true;
             _playing = _paused = false;
             time = 0f;
         }
@@ -45,7 +44,6 @@ namespace UnityEngine
 
         internal override void EngineUpdate()
         {
-            Awaken();
             if (!_playing || _paused) return;
             float dt = Time.deltaTime;
             if (_delay > 0f)
@@ -61,11 +59,8 @@ namespace UnityEngine
             else Stop();
         }
 
-        // A playOnAwake source starts the first time it is looked at or updated.
-        void Awaken()
+        internal override void EngineAwake()
         {
-            if (_awoken) return;
-            _awoken = true;
             if (playOnAwake && clip != null) Play();
         }
     }

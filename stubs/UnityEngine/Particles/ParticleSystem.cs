@@ -6,8 +6,8 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         readonly List<Particle> _particles = new List<Particle>();
-        bool _playing, _paused, _emitting, _awoken;
-        float _toEmit;
+        [System.NonSerialized] bool _playing, _paused, _emitting, _awoken;
+        [System.NonSerialized] float _toEmit;
         public float duration = 5f;
         public bool loop = true;
         public bool playOnAwake = true;
@@ -146,7 +146,7 @@ namespace UnityEngine
             if (!_paused) Advance(Time.deltaTime);
         }
 
-        // A playOnAwake system starts playing the first time it is looked at or updated.
+        // A playOnAwake system starts playing the first time it is looked at or updated (the engine's awake hook is for Behaviours).
         void Awaken()
         {
             if (_awoken) return;

@@ -58,24 +58,24 @@ namespace UnityEngine
         // Appends every instance's vertices (moved by its matrix) and triangles into this mesh.
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
         {
-            List<Vector3> vertices = new List<Vector3>(), normals = new List<Vector3>();
+            List<Vector3> points = new List<Vector3>(), normals = new List<Vector3>();
             List<Vector2> uv = new List<Vector2>();
             List<int> triangles = new List<int>();
             foreach (CombineInstance item in combine)
             {
                 if (item.mesh == null) continue;
                 Matrix4x4 m = useMatrices ? item.transform : Matrix4x4.identity;
-                int offset = vertices.Count;
-                foreach (Vector3 v in item.mesh._vertices) vertices.Add(m.MultiplyPoint3x4(v));
+                int offset = points.Count;
+                foreach (Vector3 v in item.mesh._vertices) points.Add(m.MultiplyPoint3x4(v));
                 foreach (Vector3 n in item.mesh._normals) normals.Add(m.MultiplyVector(n).normalized);
                 uv.AddRange(item.mesh._uv);
                 foreach (int t in item.mesh._triangles) triangles.Add(t + offset);
             }
             Clear();
-            _normals = normals.Count == vertices.Count ? normals.ToArray() : new Vector3[0];
-            _uv = uv.Count == vertices.Count ? uv.ToArray() : new Vector2[0];
+            _normals = normals.Count == points.Count ? normals.ToArray() : new Vector3[0];
+            _uv = uv.Count == points.Count ? uv.ToArray() : new Vector2[0];
             _triangles = triangles.ToArray();
-            vertices = vertices.ToArray();
+            vertices = points.ToArray();
         }
     }
 
@@ -88,10 +88,21 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
-        readonly HashSet<string> _keywords = new HashSet<string>();
+        struct Property
+        {
+            public int id;
+            public object value;
+        }
+
+        // Lists rather than sets or maps, so that Instantiate copies them.
+        List<Property> _values = new List<Property>();
+        List<string> _keywords = new List<string>();
         public Shader shader;
         public int renderQueue = -1;
+
+        Material()
+        {
+        }
 
         public Material(Shader shader)
         {
@@ -103,40 +114,40 @@ namespace UnityEngine
             name = source.name;
             shader = source.shader;
             renderQueue = source.renderQueue;
-            values = new Dictionary<int, object>(source.values);
-            _keywords = new HashSet<string>(source._keywords);
+            _values = new List<Property>(source._values);
+            _keywords = new List<string>(source._keywords);
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public string[] shaderKeywords { get { return new List<string>(_keywords).ToArray(); } set { _keywords.Clear(); _keywords.UnionWith(value); } }
+        public string[] shaderKeywords { get { return _keywords.ToArray(); } set { _keywords = new List<string>(value); } }
 
-        public bool HasProperty(string name) { return values.ContainsKey(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return values.ContainsKey(nameID); }
-        public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
+        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
+        public bool HasProperty(int nameID) { return _values.FindIndex(p => p.id == nameID) >= 0; }
+        public void EnableKeyword(string keyword) { if (!_keywords.Contains(keyword)) _keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
         public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
 
-        public void SetFloat(string name, float value) { values[Shader.PropertyToID(name)] = value; }
-        public void SetFloat(int nameID, float value) { values[nameID] = value; }
-        public void SetInt(string name, int value) { values[Shader.PropertyToID(name)] = (float)value; }
-        public void SetInt(int nameID, int value) { values[nameID] = (float)value; }
-        public void SetColor(string name, Color value) { values[Shader.PropertyToID(name)] = value; }
-        public void SetColor(int nameID, Color value) { values[nameID] = value; }
-        public void SetVector(string name, Vector4 value) { values[Shader.PropertyToID(name)] = value; }
-        public void SetVector(int nameID, Vector4 value) { values[nameID] = value; }
-        public void SetTexture(string name, Texture value) { values[Shader.PropertyToID(name)] = value; }
-        public void SetTexture(int nameID, Texture value) { values[nameID] = value; }
-        public void SetMatrix(string name, Matrix4x4 value) { values[Shader.PropertyToID(name)] = value; }
+        public void SetFloat(string name, float value) { Set(Shader.PropertyToID(name), value); }
+        public void SetFloat(int nameID, float value) { Set(nameID, value); }
+        public void SetInt(string name, int value) { Set(Shader.PropertyToID(name), (float)value); }
+        public void SetInt(int nameID, int value) { Set(nameID, (float)value); }
+        public void SetColor(string name, Color value) { Set(Shader.PropertyToID(name), (Vector4)value); }
+        public void SetColor(int nameID, Color value) { Set(nameID, (Vector4)value); }
+        public void SetVector(string name, Vector4 value) { Set(Shader.PropertyToID(name), value); }
+        public void SetVector(int nameID, Vector4 value) { Set(nameID, value); }
+        public void SetTexture(string name, Texture value) { Set(Shader.PropertyToID(name), value); }
+        public void SetTexture(int nameID, Texture value) { Set(nameID, value); }
+        public void SetMatrix(string name, Matrix4x4 value) { Set(Shader.PropertyToID(name), value); }
 
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
+        public float GetFloat(string name) { return Get<float>(Shader.PropertyToID(name)); }
         public float GetFloat(int nameID) { return Get<float>(nameID); }
         public int GetInt(string name) { return (int)GetFloat(name); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-        public Color GetColor(int nameID) { object v; return values.TryGetValue(nameID, out v) && v is Vector4 ? (Color)(Vector4)v : Get<Color>(nameID); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { object v; return values.TryGetValue(nameID, out v) && v is Color ? (Vector4)(Color)v : Get<Vector4>(nameID); }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
+        public Color GetColor(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
+        public Color GetColor(int nameID) { return Get<Vector4>(nameID); }
+        public Vector4 GetVector(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
+        public Vector4 GetVector(int nameID) { return Get<Vector4>(nameID); }
+        public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return Get<Texture>(nameID); }
 
         // Offset and scale of a texture live in its "_ST" vector (scale xy, offset zw), as in Unity.
@@ -160,10 +171,18 @@ namespace UnityEngine
             return HasProperty(name + "_ST") ? GetVector(name + "_ST") : new Vector4(1f, 1f, 0f, 0f);
         }
 
+        void Set(int nameID, object value)
+        {
+            int i = _values.FindIndex(p => p.id == nameID);
+            Property property = new Property { id = nameID, value = value };
+            if (i < 0) _values.Add(property);
+            else _values[i] = property;
+        }
+
         T Get<T>(int nameID)
         {
-            object v;
-            return values.TryGetValue(nameID, out v) && v is T ? (T)v : default(T);
+            int i = _values.FindIndex(p => p.id == nameID);
+            return i >= 0 && _values[i].value is T ? (T)_values[i].value : default(T);
         }
     }
 
@@ -267,7 +286,11 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         Color[] _pixels;
-        public TextureFormat format;
+        public TextureFormat format = TextureFormat.RGBA32;
+
+        Texture2D()
+        {
+        }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
         {
@@ -278,13 +301,11 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             format = textureFormat;
-            _pixels = new Color[width * height];
         }
 
-        public void SetPixel(int x, int y, Color color) { _pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) { return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
-        public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
+        Color[] pixels { get { return _pixels ?? (_pixels = new Color[width * height]); } }
+        public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
+        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         // Nothing is ever drawn, so the screen or render texture read here holds black.
@@ -350,8 +371,12 @@ namespace UnityEngine
 
     public sealed class Texture3D : Texture
     {
-        Color[] _pixels;
+        Color[] _pixels = new Color[0];
         public int depth;
+
+        Texture3D()
+        {
+        }
 
         public Texture3D(int width, int height, int depth, TextureFormat format, bool mipChain)
         {
@@ -359,7 +384,6 @@ namespace UnityEngine
             this.height = height;
             this.depth = depth;
             dimension = TextureDimension.Tex3D;
-            _pixels = new Color[width * height * depth];
         }
 
         public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
@@ -376,6 +400,10 @@ namespace UnityEngine
         public bool autoGenerateMips = true, useMipMap, enableRandomWrite;
         public int volumeDepth = 1;
         public static RenderTexture active;
+
+        RenderTexture()
+        {
+        }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
         {

@@ -22,8 +22,8 @@ namespace UnityEngine.Video
         VideoSource _source;
         VideoClip _clip;
         string _url = "";
-        bool _preparing, _playing, _paused, _started, _awoken;
-        double _time;
+        [System.NonSerialized] bool _preparing, _playing, _paused, _started, _prepared;
+        [System.NonSerialized] double _time;
         public bool playOnAwake = true, isLooping, sendFrameReadyEvents;
         public float playbackSpeed = 1f;
         public Camera targetCamera;
@@ -36,8 +36,8 @@ namespace UnityEngine.Video
         public VideoSource source { get { return _source; } set { if (value != _source) Unload(); _source = value; } }
         public VideoClip clip { get { return _clip; } set { if (value != _clip) Unload(); _clip = value; } }
         public string url { get { return _url; } set { if (value != _url) Unload(); _url = value; } }
-        public bool isPrepared { get; private set; }
-        public bool isPlaying { get { Awaken(); return _playing && !_paused; } }
+        public bool isPrepared { get { return _prepared; } }
+        public bool isPlaying { get { return _playing && !_paused; } }
         public bool isPaused { get { return _paused; } }
         public double length { get { return _source == VideoSource.VideoClip && _clip != null ? _clip.length : 0.0; } }
         public double frameRate { get { return _clip != null ? _clip.frameRate : 0.0; } }
@@ -59,8 +59,7 @@ namespace UnityEngine.Video
         // Preparing finishes (or fails) on the next frame, as Unity's does some time later.
         public void Prepare()
         {
-            _awoken = true;
-            if (!isPrepared) _preparing = true;
+            if (!_prepared) _preparing = true;
         }
 
         public void Play()
@@ -70,28 +69,18 @@ namespace UnityEngine.Video
             _paused = false;
         }
 
-        public void Pause()
-        {
-            _awoken = true;
-            _paused = true;
-        }
-
-        public void Stop()
-        {
-            _awoken = true;
-            Unload();
-        }
+        public void Pause() { _paused = true; }
+        public void Stop() { Unload(); }
 
         void Unload()
         {
             _playing = _paused = _preparing = _started = false;
-            isPrepared = false;
+            _prepared = false;
             _time = 0.0;
         }
 
         internal override void EngineUpdate()
         {
-            Awaken();
             if (_preparing)
             {
                 _preparing = false;
@@ -101,11 +90,11 @@ namespace UnityEngine.Video
                     if (errorReceived != null) errorReceived(this, "VideoPlayer has no " + (_source == VideoSource.VideoClip ? "clip" : "url") + " to play");
                     return;
                 }
-                isPrepared = true;
+                _prepared = true;
                 if (prepareCompleted != null) prepareCompleted(this);
                 return;
             }
-            if (!isPrepared || !_playing || _paused) return;
+            if (!_prepared || !_playing || _paused) return;
             if (!_started)
             {
                 _started = true;
@@ -119,11 +108,8 @@ namespace UnityEngine.Video
             else _playing = false;
         }
 
-        // A playOnAwake player starts the first time it is looked at or updated.
-        void Awaken()
+        internal override void EngineAwake()
         {
-            if (_awoken) return;
-            _awoken = true;
             if (playOnAwake && hasContent) Play();
         }
     }
@@ -143,8 +129,8 @@ namespace UnityEngine
 {
     public sealed class MovieTexture : Texture
     {
-        float _startTime;
-        bool _playing;
+        [System.NonSerialized] float _startTime;
+        [System.NonSerialized] bool _playing;
         public float duration;
         public bool loop;
 
