@@ -150,25 +150,19 @@ namespace UnityEngine
         public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return Get<Texture>(nameID); }
 
-        // Offset and scale of a texture live in its "_ST" vector (scale xy, offset zw), as in Unity.
-        public void SetTextureOffset(string name, Vector2 value)
+        // A texture's scale (xy) and offset (zw) are kept under the negated id of its property.
+        public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
+        public Vector2 GetTextureOffset(string name) { Vector4 st = TextureST(Shader.PropertyToID(name)); return new Vector2(st.z, st.w); }
+
+        public void SetTextureOffset(int nameID, Vector2 value)
         {
-            Vector4 st = TextureST(name);
-            SetVector(name + "_ST", new Vector4(st.x, st.y, value.x, value.y));
+            Vector4 st = TextureST(nameID);
+            Set(-nameID, new Vector4(st.x, st.y, value.x, value.y));
         }
 
-        public void SetTextureScale(string name, Vector2 value)
+        Vector4 TextureST(int nameID)
         {
-            Vector4 st = TextureST(name);
-            SetVector(name + "_ST", new Vector4(value.x, value.y, st.z, st.w));
-        }
-
-        public Vector2 GetTextureOffset(string name) { Vector4 st = TextureST(name); return new Vector2(st.z, st.w); }
-        public Vector2 GetTextureScale(string name) { Vector4 st = TextureST(name); return new Vector2(st.x, st.y); }
-
-        Vector4 TextureST(string name)
-        {
-            return HasProperty(name + "_ST") ? GetVector(name + "_ST") : new Vector4(1f, 1f, 0f, 0f);
+            return HasProperty(-nameID) ? Get<Vector4>(-nameID) : new Vector4(1f, 1f, 0f, 0f);
         }
 
         void Set(int nameID, object value)

@@ -213,6 +213,7 @@ namespace UnityEngine.Rendering
         public void Clear() { }
         public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) { }
         public void SetRenderTarget(RenderTargetIdentifier rt) { }
+        public void SetRenderTarget(RenderTargetIdentifier color, RenderTargetIdentifier depth) { }
         public void SetGlobalTexture(string name, RenderTargetIdentifier value) { }
         public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) { }
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { }
