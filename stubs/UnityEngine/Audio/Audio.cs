@@ -4,9 +4,7 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length;
-        public int frequency = 44100, channels = 2;
         public AudioDataLoadState loadState = AudioDataLoadState.Loaded;
-        public int samples { get { return (int)(length * frequency); } }
     }
 
     public sealed class AudioSource : Behaviour
@@ -14,7 +12,7 @@ namespace UnityEngine
         [System.NonSerialized] bool _playing, _paused;
         [System.NonSerialized] float _delay;
         public AudioClip clip;
-        public bool playOnAwake = true, loop, mute;
+        public bool playOnAwake = true, loop;
         public float volume = 1f, pitch = 1f;
         public float time;
 

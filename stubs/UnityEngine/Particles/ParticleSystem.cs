@@ -16,14 +16,13 @@ namespace UnityEngine
         public int maxParticles = 1000;
         public uint randomSeed;
         public bool enableEmission = true;
-        public MinMaxCurve rateOverTime = 10f;
+        MinMaxCurve _rate = 10f;
         public float time;
 
         public struct Particle
         {
             public Vector3 position, velocity;
-            public float startSize, startLifetime, remainingLifetime;
-            public Color32 startColor;
+            public float startLifetime, remainingLifetime;
         }
 
         public struct MinMaxCurve
@@ -49,16 +48,14 @@ namespace UnityEngine
             readonly ParticleSystem _system;
             internal EmissionModule(ParticleSystem system) { _system = system; }
             public bool enabled { get { return _system.enableEmission; } set { _system.enableEmission = value; } }
-            public MinMaxCurve rate { get { return _system.rateOverTime; } set { _system.rateOverTime = value; } }
-            public MinMaxCurve rateOverTime { get { return _system.rateOverTime; } set { _system.rateOverTime = value; } }
+            public MinMaxCurve rate { get { return _system._rate; } set { _system._rate = value; } }
         }
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
-        public float emissionRate { get { return rateOverTime.constant; } set { rateOverTime = value; } }
+        public float emissionRate { get { return _rate.constant; } set { _rate = value; } }
         public int particleCount { get { return _particles.Count; } }
         public bool isPlaying { get { Awaken(); return _playing && !_paused; } }
-        public bool isPaused { get { return _paused; } }
 
         public bool IsAlive(bool withChildren = true)
         {
@@ -89,11 +86,6 @@ namespace UnityEngine
             }
         }
 
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem system in Systems(withChildren)) system._paused = true;
-        }
-
         public void Clear(bool withChildren = true)
         {
             foreach (ParticleSystem system in Systems(withChildren)) system._particles.Clear();
@@ -121,8 +113,8 @@ namespace UnityEngine
             {
                 _particles.Add(new Particle
                 {
-                    position = transform.position, velocity = transform.forward * startSpeed, startSize = startSize,
-                    startLifetime = startLifetime, remainingLifetime = startLifetime, startColor = startColor
+                    position = transform.position, velocity = transform.forward * startSpeed,
+                    startLifetime = startLifetime, remainingLifetime = startLifetime
                 });
             }
         }
@@ -168,7 +160,7 @@ namespace UnityEngine
             time += dt;
             if (_emitting && enableEmission)
             {
-                _toEmit += rateOverTime.constant * dt;
+                _toEmit += _rate.constant * dt;
                 int count = (int)_toEmit;
                 _toEmit -= count;
                 Emit(count);

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
         Vector2[] _uv = new Vector2[0];
-        Color[] _colors = new Color[0];
         int[] _triangles = new int[0];
         public Bounds bounds;
 
@@ -23,9 +22,7 @@ namespace UnityEngine
 
         public Vector3[] normals { get { return (Vector3[])_normals.Clone(); } set { _normals = (Vector3[])value.Clone(); } }
         public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = (Vector2[])value.Clone(); } }
-        public Color[] colors { get { return (Color[])_colors.Clone(); } set { _colors = (Color[])value.Clone(); } }
         public int[] triangles { get { return (int[])_triangles.Clone(); } set { _triangles = (int[])value.Clone(); } }
-        public int vertexCount { get { return _vertices.Length; } }
 
         internal Mesh Copy()
         {
@@ -44,7 +41,6 @@ namespace UnityEngine
             _vertices = new Vector3[0];
             _normals = new Vector3[0];
             _uv = new Vector2[0];
-            _colors = new Color[0];
             _triangles = new int[0];
             bounds = new Bounds();
         }
@@ -98,7 +94,6 @@ namespace UnityEngine
         List<Property> _values = new List<Property>();
         List<string> _keywords = new List<string>();
         public Shader shader;
-        public int renderQueue = -1;
 
         Material()
         {
@@ -113,14 +108,12 @@ namespace UnityEngine
         {
             name = source.name;
             shader = source.shader;
-            renderQueue = source.renderQueue;
             _values = new List<Property>(source._values);
             _keywords = new List<string>(source._keywords);
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public string[] shaderKeywords { get { return _keywords.ToArray(); } set { _keywords = new List<string>(value); } }
 
         public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
         public bool HasProperty(int nameID) { return _values.FindIndex(p => p.id == nameID) >= 0; }
@@ -138,11 +131,9 @@ namespace UnityEngine
         public void SetVector(int nameID, Vector4 value) { Set(nameID, value); }
         public void SetTexture(string name, Texture value) { Set(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { Set(nameID, value); }
-        public void SetMatrix(string name, Matrix4x4 value) { Set(Shader.PropertyToID(name), value); }
 
         public float GetFloat(string name) { return Get<float>(Shader.PropertyToID(name)); }
         public float GetFloat(int nameID) { return Get<float>(nameID); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public Color GetColor(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return Get<Vector4>(nameID); }
         public Vector4 GetVector(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
@@ -184,8 +175,6 @@ namespace UnityEngine
     {
         readonly Dictionary<int, object> _values = new Dictionary<int, object>();
 
-        public bool isEmpty { get { return _values.Count == 0; } }
-        public void Clear() { _values.Clear(); }
         public void SetFloat(string name, float value) { _values[Shader.PropertyToID(name)] = value; }
         public void SetFloat(int nameID, float value) { _values[nameID] = value; }
         public void SetColor(string name, Color value) { _values[Shader.PropertyToID(name)] = value; }
@@ -427,9 +416,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture;
-        public Rect rect;
-        public Vector2 pivot;
     }
 
     public sealed class ComputeShader : Object

@@ -49,8 +49,6 @@ namespace UnityEngine
             set { _aspect = value; }
         }
 
-        public void ResetAspect() { _aspect = null; }
-
         // Camera space looks down -Z, as in Unity.
         public Matrix4x4 worldToCameraMatrix
         {

@@ -15,7 +15,6 @@ namespace UnityEngine
         public bool receiveShadows = true;
         public bool useLightProbes = true;
         public int lightmapIndex = -1;
-        public int sortingOrder;
         public bool isPartOfStaticBatch { get { return false; } }
 
         public Material[] sharedMaterials
@@ -121,8 +120,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh;
-        public Transform[] bones = new Transform[0];
-        public Transform rootBone;
 
         internal override Bounds MeshBounds { get { return sharedMesh != null ? sharedMesh.bounds : localBounds; } }
     }
@@ -177,8 +174,6 @@ namespace UnityEngine
 
     public sealed class TrailRenderer : Renderer
     {
-        public float time = 5f;
-
         // No trail points are kept, so there is nothing to clear.
         public void Clear()
         {
@@ -198,16 +193,12 @@ namespace UnityEngine
     public sealed class Projector : Behaviour
     {
         public Material material;
-        public float nearClipPlane = 0.1f, farClipPlane = 100f;
-        public float fieldOfView = 60f, aspectRatio = 1f;
-        public bool orthographic;
-        public float orthographicSize = 10f;
+        public float farClipPlane = 100f, aspectRatio = 1f, orthographicSize = 10f;
     }
 
     public sealed class LensFlare : Behaviour
     {
         public float brightness = 1f;
-        public Color color = Color.white;
     }
 
     public sealed class TextMesh : Component

@@ -9,7 +9,7 @@ namespace UnityEngine
         public static bool fog;
         public static Color fogColor = Color.gray;
         public static FogMode fogMode = FogMode.ExponentialSquared;
-        public static float fogDensity = 0.01f, fogStartDistance = 0f, fogEndDistance = 300f;
+        public static float fogStartDistance = 0f, fogEndDistance = 300f;
         public static AmbientMode ambientMode = AmbientMode.Skybox;
         public static Color ambientSkyColor = Color.gray, ambientEquatorColor = Color.gray, ambientGroundColor = Color.gray;
         public static Material skybox;
@@ -60,7 +60,6 @@ namespace UnityEngine
 
     public sealed class LightmapData
     {
-        public Texture2D lightmapColor, lightmapDir;
     }
 
     public static class LightmapSettings
@@ -108,11 +107,8 @@ namespace UnityEngine
     public sealed class Display
     {
         public static Display main = new Display();
-        public static Display[] displays = { main };
         public int renderingWidth { get { return Screen.width; } }
         public int renderingHeight { get { return Screen.height; } }
-        public int systemWidth { get { return Screen.width; } }
-        public int systemHeight { get { return Screen.height; } }
         public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
     }
 

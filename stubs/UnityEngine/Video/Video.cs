@@ -38,11 +38,9 @@ namespace UnityEngine.Video
         public string url { get { return _url; } set { if (value != _url) Unload(); _url = value; } }
         public bool isPrepared { get { return _prepared; } }
         public bool isPlaying { get { return _playing && !_paused; } }
-        public bool isPaused { get { return _paused; } }
         public double length { get { return _source == VideoSource.VideoClip && _clip != null ? _clip.length : 0.0; } }
-        public double frameRate { get { return _clip != null ? _clip.frameRate : 0.0; } }
-        public ulong frameCount { get { return (ulong)(length * frameRate); } }
-        public long frame { get { return isPrepared ? (long)(_time * frameRate) : -1; } }
+        public ulong frameCount { get { return length > 0.0 ? _clip.frameCount : 0; } }
+        public long frame { get { return _prepared && length > 0.0 ? (long)(_time * _clip.frameRate) : -1; } }
         bool hasContent { get { return _source == VideoSource.VideoClip ? _clip != null : !string.IsNullOrEmpty(_url); } }
 
         public double time
