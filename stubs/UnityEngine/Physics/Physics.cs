@@ -239,6 +239,7 @@ namespace UnityEngine
                 body.Step(step);
             }
             Collider[] colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+            Bounds[] boxes = colliders.Select(c => c.bounds).ToArray();
             var now = new Dictionary<(Collider, Collider), bool>();
             for (int i = 0; i < colliders.Length; i++)
             {
@@ -246,7 +247,7 @@ namespace UnityEngine
                 {
                     Collider a = colliders[i], b = colliders[j];
                     bool trigger = a.isTrigger || b.isTrigger;
-                    if (Reports(a, b, trigger) && a.bounds.Intersects(b.bounds))
+                    if (boxes[i].Intersects(boxes[j]) && Reports(a, b, trigger))
                     {
                         now[Pair(a, b)] = trigger;
                     }
