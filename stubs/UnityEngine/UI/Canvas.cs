@@ -21,6 +21,7 @@ namespace UnityEngine
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
