@@ -9,6 +9,7 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject gameObjectField;
+        internal bool awakeCalled;
 
         public GameObject gameObject
         {
@@ -42,7 +43,7 @@ namespace UnityEngine
         {
         }
 
-        // Called once, when an engine Behaviour first becomes active (where Unity would start playOnAwake work).
+        // Called once, when an engine component first becomes active and enabled (where Unity would start playOnAwake work).
         internal virtual void EngineAwake()
         {
         }
@@ -156,7 +157,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool enabledField = true;
-        internal bool awakeCalled;
         internal bool enableCalled;
         internal bool started;
 

@@ -204,8 +204,6 @@ namespace UnityEngine
         internal static SceneData ActiveSceneData;
         internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad", "", -1);
         internal static bool QuitRequested;
-        // Until the physics stand-in is merged in, the fixed step's physics hook does nothing.
-        internal static Action<float> PhysicsStep = step => { };
         static int tick;
         static int updatePhaseTick;
 
@@ -334,10 +332,10 @@ namespace UnityEngine
                     Messages.Call(mb, "OnEnable", null);
                 }
             }
-            else if (c is Behaviour b && !b.awakeCalled)
+            else if (!(c is MonoBehaviour) && !c.awakeCalled && (!(c is Behaviour b) || b.enabledField))
             {
-                b.awakeCalled = true;
-                b.EngineAwake();
+                c.awakeCalled = true;
+                c.EngineAwake();
             }
         }
 
@@ -623,7 +621,7 @@ namespace UnityEngine
             {
                 Time.BeginFixedStep();
                 CallOnEnabled("FixedUpdate");
-                PhysicsStep(Time.fixedDeltaTime);
+                Physics.Simulate(Time.fixedDeltaTime);
                 ResumeCoroutines(1);
                 Time.EndFixedStep();
             }

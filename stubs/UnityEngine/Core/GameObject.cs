@@ -152,7 +152,20 @@ namespace UnityEngine
             components.Add(c);
             if (c is Transform t && transformField != null)
             {
-                components.Remove(transformField);
+                Transform previous = transformField;
+                t.localPosition = previous.localPosition;
+                t.localRotation = previous.localRotation;
+                t.localScale = previous.localScale;
+                int index = previous.GetSiblingIndex();
+                Transform parent = previous.parent;
+                previous.SetParentRaw(null);
+                t.SetParentRaw(parent);
+                t.SetSiblingIndex(index);
+                foreach (Transform child in previous.children.ToArray())
+                {
+                    child.SetParentRaw(t);
+                }
+                components.Remove(previous);
                 components.Remove(c);
                 components.Insert(0, c);
                 transformField = t;
@@ -393,6 +406,26 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return Engine.LiveObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
+        }
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            if (type == PrimitiveType.Sphere)
+            {
+                go.AddComponent<SphereCollider>();
+            }
+            else if (type == PrimitiveType.Capsule)
+            {
+                go.AddComponent<CapsuleCollider>();
+            }
+            else
+            {
+                go.AddComponent<BoxCollider>();
+            }
+            return go;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's JsonUtility, VR settings and MissingReferenceException (Unity engine).
+// Stand-in for UnityEngine's JsonUtility, WWW, VR settings and MissingReferenceException (Unity engine).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,35 @@ namespace UnityEngine
     {
         public MissingReferenceException(string message) : base(message)
         {
+        }
+    }
+
+    // Reads a local file (a path or a file:// url) at once; nothing else is reachable.
+    public class WWW : CustomYieldInstruction
+    {
+        readonly string path;
+
+        public WWW(string url)
+        {
+            path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
+            if (!System.IO.File.Exists(path))
+            {
+                error = "Cannot read " + url;
+            }
+        }
+
+        public string error { get; }
+
+        public override bool keepWaiting
+        {
+            get { return false; }
+        }
+
+        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
+        {
+            var clip = new AudioClip();
+            clip.name = System.IO.Path.GetFileNameWithoutExtension(path);
+            return clip;
         }
     }
 

@@ -215,9 +215,24 @@ namespace UnityEngine
             Engine.QuitRequested = true;
         }
 
+        public static string productName
+        {
+            get { return "SuperLucky"; }
+        }
+
+        public static string version
+        {
+            get { return "1.0"; }
+        }
+
         public static AsyncOperation LoadLevelAsync(string levelName)
         {
             return SceneManagement.SceneManager.LoadSceneAsync(levelName);
+        }
+
+        public static AsyncOperation LoadLevelAsync(int index)
+        {
+            return SceneManagement.SceneManager.LoadSceneAsync(index);
         }
     }
 
