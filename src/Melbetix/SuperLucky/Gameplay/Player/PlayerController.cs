@@ -299,7 +299,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         private void UpdateGround()
         {
             bool wasGrounded = MoveState == PlayerMoveState.Grounded;
-            RaycastHit hit;
+            RaycastHit hit = default(RaycastHit);
             bool rising = _velocity.y > 0.01f && Time.time < LastJump + MinTimeAfterJumpBeforeBeingGrounded;
             TouchingGround = !rising && CastSolid(transform.position + Vector3.up * StepHeight, Vector3.down, StepHeight + GroundSkin, out hit);
             if (TouchingGround && ControllerState != PlayerControllerState.Climbing)
