@@ -131,12 +131,13 @@ namespace Melbetix.SuperLucky.Gameplay.Pickups
             }
             direction.y = 0f;
             Vector3 velocity = direction.normalized * ThrowSpeed + Vector3.up * ThrowUpwardSpeed;
+            var throwEvent = new ThrowInteractionEvent(this, velocity);
+            item.SendEvent(throwEvent);
             var body = item.GetComponent<Rigidbody>();
-            if (body != null)
+            if (body != null && throwEvent.IsSilentOrAccepted)
             {
                 body.velocity = velocity;
             }
-            item.SendEvent(new ThrowInteractionEvent(this, velocity));
             item.SendEvent(new ThrownEvent(transform, velocity));
             _nextPickupTime = Time.time + DelayAfterDrop;
         }
