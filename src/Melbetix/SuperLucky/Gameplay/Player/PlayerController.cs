@@ -231,7 +231,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                 return;
             }
 
-            UpdateGround();
+            UpdateGround(ActiveMotor == null);
 
             if (ActiveMotor != null)
             {
@@ -296,7 +296,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         #endregion
 
         #region Movement
-        private void UpdateGround()
+        private void UpdateGround(bool snap)
         {
             bool wasGrounded = MoveState == PlayerMoveState.Grounded;
             RaycastHit hit = default(RaycastHit);
@@ -306,7 +306,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             {
                 _ground = hit.collider;
                 _groundNormal = hit.normal;
-                if (_velocity.y <= 0f)
+                if (snap && _velocity.y <= 0f)
                 {
                     SetPosition(new Vector3(transform.position.x, hit.point.y, transform.position.z));
                     _velocity.y = 0f;
