@@ -3,7 +3,8 @@ using Melbetix.SuperLucky.Gameplay.Npc.Companion;
 using Melbetix.SuperLucky.Gameplay.Player;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Elements.Companion;
+namespace Melbetix.SuperLucky.Elements.Companion
+{
 
 public class FlashlightOnPlayerProvidedTarget : NPCModifier
 {
@@ -161,4 +162,5 @@ public class FlashlightOnPlayerProvidedTarget : NPCModifier
 			_distanceToAimTarget = Vector3.Distance(_companion.ReticleState.ReticleWorldPosition, _spotLight.transform.position) + 3f;
 		}
 	}
+}
 }

@@ -2,7 +2,8 @@ using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.ProjectileSystem;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Npc.Companion;
+namespace Melbetix.SuperLucky.Gameplay.Npc.Companion
+{
 
 public class FireAtPlayerProvidedTarget : NPCModifier
 {
@@ -36,4 +37,5 @@ public class FireAtPlayerProvidedTarget : NPCModifier
 	private void OnDrawGizmos()
 	{
 	}
+}
 }

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using Melbetix.SuperLucky.Gameplay.Player;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Npc.Companion;
+namespace Melbetix.SuperLucky.Gameplay.Npc.Companion
+{
 
 public class PlayerCompanionManager : MonoBehaviour
 {
@@ -52,4 +53,5 @@ public class PlayerCompanionManager : MonoBehaviour
 			companion.CompanionAnchor = companion.gameObject;
 		}
 	}
+}
 }
