@@ -1,6 +1,5 @@
 using UnityEngine;
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Particles;
 using Melbetix.SuperLucky.Camera;
 
 public class DetachAndFollowParent : MonoBehaviour

@@ -3,7 +3,6 @@ using UnityEngine;
 using Melbetix.Core.Extensions;
 using Melbetix.Unity.Events;
 using Melbetix.Unity.Extensions;
-using Melbetix.Unity.Pooling;
 
 public class MoveToTargetOnStart : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using System;
-using LT.Events;
 using Melbetix;
 using Melbetix.Unity.Events;
 using Melbetix.Unity.Debug;

@@ -1,8 +1,6 @@
 using Melbetix.Events;
 using Melbetix.SuperLucky.Gameplay.Burrow;
-using Melbetix.SuperLucky.Gameplay.Cameras;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Player.Ska;
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Telemetry;
 using Melbetix.Unity.Audio;

@@ -10,7 +10,6 @@ using Melbetix.SuperLucky.Global;
 
 
 using Melbetix.Events;
-using Melbetix.Inspector;
 using Melbetix.Unity.Events;
 using Debug = UnityEngine.Debug;
 

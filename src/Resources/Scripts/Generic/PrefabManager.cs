@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Melbetix.Unity.GameSetMatch;
-using Melbetix.SuperLucky.Gameplay.Collectables;
-using Melbetix.SuperLucky.Gameplay.Elements;
 using Melbetix.Unity;
 
 public class PrefabManager : MonoBehaviour

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Melbetix.SuperLucky.Unity.Misc;
-using Melbetix.SuperLucky.Common;
 
 public class SetActiveBasedOnExistingMappedTransforms : MonoBehaviour
 {

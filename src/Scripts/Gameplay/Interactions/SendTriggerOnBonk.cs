@@ -1,6 +1,5 @@
 using Melbetix.Unity.EditorHelpers;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Visuals.Anim;
 using Melbetix.SuperLucky.Interactions;
 
 namespace Melbetix.SuperLucky.Gameplay.Interactions

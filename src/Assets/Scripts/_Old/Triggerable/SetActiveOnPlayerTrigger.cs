@@ -2,7 +2,6 @@ using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Events;
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Progress;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky._Old.Triggerable
