@@ -1,6 +1,5 @@
 using System;
 using Melbetix.SuperLucky.Player;
-using PlayHaven;
 using UnityEngine;
 using Melbetix.Unity.Events;
 

@@ -1,4 +1,4 @@
-namespace SuperLucky.Gameplay.Minigames.Marble
+namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
 {
     using Melbetix.SuperLucky;
     using Melbetix.SuperLucky.Effects;

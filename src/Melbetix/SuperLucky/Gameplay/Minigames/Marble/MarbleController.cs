@@ -1,0 +1,30 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
+{
+    // The marble of the ball minigames: a rolling rigidbody that sockets catch and launch, and that counts as
+    // the player for triggers.
+    [RequireComponent(typeof(Rigidbody))]
+    public class MarbleController : MonoBehaviour
+    {
+        public float Radius = 0.5f;
+
+        public Rigidbody Body { get; private set; }
+        public bool WasLaunched { get; private set; }
+
+        private void Awake()
+        {
+            Body = GetComponent<Rigidbody>();
+        }
+
+        public bool GetIsValid()
+        {
+            return this != null && isActiveAndEnabled && Body != null;
+        }
+
+        public void NotifyLaunch()
+        {
+            WasLaunched = true;
+        }
+    }
+}

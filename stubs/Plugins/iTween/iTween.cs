@@ -1,0 +1,19 @@
+// Stand-in for iTween (Pixelplacement tween library): the path interpolation the game calls.
+using UnityEngine;
+
+public class iTween : MonoBehaviour
+{
+    // The point at percent (0..1) along a Catmull-Rom path through the points, end points doubled as controls.
+    public static Vector3 PointOnPath(Vector3[] path, float percent)
+    {
+        Vector3[] pts = new Vector3[path.Length + 2];
+        System.Array.Copy(path, 0, pts, 1, path.Length);
+        pts[0] = pts[1] + (pts[1] - pts[2]);
+        pts[pts.Length - 1] = pts[pts.Length - 2] + (pts[pts.Length - 2] - pts[pts.Length - 3]);
+        int numSections = pts.Length - 3;
+        int currPt = Mathf.Min(Mathf.FloorToInt(Mathf.Clamp01(percent) * numSections), numSections - 1);
+        float u = Mathf.Clamp01(percent) * numSections - currPt;
+        Vector3 a = pts[currPt], b = pts[currPt + 1], c = pts[currPt + 2], d = pts[currPt + 3];
+        return 0.5f * ((-a + 3f * b - 3f * c + d) * (u * u * u) + (2f * a - 5f * b + 4f * c - d) * (u * u) + (-a + c) * u + 2f * b);
+    }
+}
