@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using SimpleJSON;
 using Melbetix.Data.Tree;
 
-using Melbetix.Core.Logging;
 using Melbetix.Unity.Debug;
 
 public abstract class ObjectSerializer {
