@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Components;
 
 public class RecalculateBoundsOnStart : MonoBehaviour
 {

@@ -4,12 +4,10 @@ using Melbetix.Unity.Debug;
 using Melbetix.Unity.Events;
 using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.Config;
-using Melbetix.SuperLucky.Geometry;
 using Melbetix.SuperLucky.Interactions;
 using System.Collections.Generic;
 using UnityEngine;
 
-using ToonyTown;
 
 public class LerpMaterialPropertyOnCameraEnter : TriggerOnCameraEyeTrigger
 {

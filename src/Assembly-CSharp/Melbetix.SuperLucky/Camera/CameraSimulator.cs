@@ -2,31 +2,13 @@ namespace Melbetix.SuperLucky.Camera
 {
     using Melbetix.SuperLucky.Audio;
     using Melbetix.SuperLucky.Config;
-    using Melbetix.SuperLucky.Console;
-    using Melbetix.SuperLucky.Debug.Inspector;
     using Melbetix.SuperLucky.Debug;
-    using Melbetix.SuperLucky.Gameplay.Level;
     using Melbetix.SuperLucky.Gameplay.Player;
-    using Melbetix.SuperLucky.Gameplay.VisualEffects;
     using Melbetix.SuperLucky.Gameplay;
     using Melbetix.SuperLucky.Global;
-    using Melbetix.SuperLucky.Localization;
-    using Melbetix.SuperLucky.Networking.LeaderBoard;
-    using Melbetix.SuperLucky.Networking.Matchmaking;
-    using Melbetix.SuperLucky.Networking.Promises;
-    using Melbetix.SuperLucky.Networking.State;
-    using Melbetix.SuperLucky.Networking;
-    using Melbetix.SuperLucky.Notification.Services;
-    using Melbetix.SuperLucky.Notification;
-    using Melbetix.SuperLucky.Rendering;
-    using Melbetix.SuperLucky.Report;
-    using Melbetix.SuperLucky.Reporting;
     using Melbetix.SuperLucky.Ui;
-    using Melbetix.SuperLucky.Util;
     using Melbetix.Unity.Config;
     using Melbetix.Unity.Extensions;
-    using Melbetix.Unity.ObjectAllocation;
-    using Melbetix.Unity.Webcam;
     using UnityEngine;
 
     /// <summary>

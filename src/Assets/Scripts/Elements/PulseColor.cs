@@ -1,7 +1,6 @@
 using UnityEngine;
 using Melbetix.Unity.Events;
 using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Components;
 
 public class PulseColor : MonoBehaviour
 {

@@ -11,7 +11,7 @@ namespace Melbetix.SuperLucky.Outline
         Material _mat;
         Renderer _renderer;
 
-        LuckyOutlineRenderer ORI;
+        OutlineRenderer ORI;
         OutlineRenderer.OutlineObject _outlineObject;
 
         // Use this for initialization
@@ -29,7 +29,7 @@ namespace Melbetix.SuperLucky.Outline
 
         void FindInstance()
         {
-            ORI = LuckyOutlineRenderer.Instance;
+            ORI = OutlineRenderer.Instance;
         }
 
         // Update is called once per frame

@@ -2,15 +2,10 @@ using System.Collections.Generic;
 using Melbetix.Unity.Debug;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Melbetix.Unity.HeadsUpDisplay;
-using Kingdoms.Gameplay.Localization;
-using Melbetix.Unity.Scene;
 using Melbetix.Unity.Extensions;
 using Melbetix;
 using Melbetix.Unity;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Achievements;
-using Melbetix.Unity.UI;
 
 public class MelbetixPostProcessEffect : MonoBehaviour
 {

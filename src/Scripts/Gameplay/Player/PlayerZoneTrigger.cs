@@ -5,7 +5,6 @@ using UnityEngine;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.Events;
-using Melbetix.SuperLucky.Scene;
 using Melbetix.Unity.Debug;
 
 public class PlayerZoneTrigger : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Unity.Misc;
 
 public class SineOffset : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Common;
 using Melbetix.SuperLucky.Interactions;
 
 public class SlowMotionOnDamage : Element

@@ -2,7 +2,6 @@ using UnityEngine;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.Unity.Utility;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Options;
 
 namespace Melbetix.SuperLucky.Camera
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Melbetix.SuperLucky.Unity.Misc;
 using System;
 
 public class SceneMaterialFadeController : MonoBehaviour
