@@ -102,6 +102,19 @@ namespace UnityEngine
             }
         }
 
+        bool _wasVisible;
+
+        // As Unity does once a frame after culling: OnBecameVisible/OnBecameInvisible when the renderer comes into or leaves the view.
+        internal override void EngineUpdate()
+        {
+            bool visible = isVisible;
+            if (visible != _wasVisible)
+            {
+                _wasVisible = visible;
+                gameObject.SendEngineMessage(visible ? "OnBecameVisible" : "OnBecameInvisible", null);
+            }
+        }
+
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
             _block = properties == null ? null : properties.Copy();
