@@ -1,12 +1,9 @@
-using Melbetix.Assets.SuperLucky.UserManagement;
-using Melbetix.SuperLucky.Records.Sequences;
 using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.Achievements;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.DownloadableContent;
 using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Platform;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Storage;
 using Melbetix.SuperLucky.StatTracking;

@@ -1,5 +1,4 @@
 using Melbetix.Unity.Diagnostics;
-using Robo;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -3,7 +3,6 @@ using Melbetix.Unity.Audio;
 using UnityEngine;
 using I2.Loc;
 using TMPro;
-using Melbetix.SuperLucky.Data;
 
 public class UINormalModeContent : Element
 {

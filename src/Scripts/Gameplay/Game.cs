@@ -4,7 +4,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using I2.SuperLucky.Localization;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.UserManagement;

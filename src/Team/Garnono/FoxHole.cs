@@ -4,8 +4,6 @@ using System.Collections;
 using Melbetix.SuperLucky;
 using Melbetix.Unity;
 using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Camera.Layered;
-using Melbetix.SuperLucky.Checkpoint;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Gameplay.Context;
 using Melbetix.SuperLucky.Achievements;

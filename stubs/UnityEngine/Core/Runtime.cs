@@ -528,6 +528,11 @@ namespace UnityEngine
         }
     }
 
+    [AttributeUsage(AttributeTargets.Field)]
+    public class TextAreaAttribute : PropertyAttribute
+    {
+    }
+
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class TooltipAttribute : PropertyAttribute
     {

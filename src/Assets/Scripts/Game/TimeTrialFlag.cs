@@ -1,7 +1,6 @@
 using System;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky._Old.Checkpoint;
-using Melbetix.Unity.Logic;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif

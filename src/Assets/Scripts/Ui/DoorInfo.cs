@@ -1,6 +1,5 @@
 using Melbetix.SuperLucky.EditorHelpers;
 using Melbetix.SuperLucky.Gameplay.GameProgress;
-using Melbetix.SuperLucky.Level;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Sequences;
 using Melbetix.SuperLucky.Gameplay.Trinkets;
@@ -13,7 +12,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Log;
 using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Global;
 

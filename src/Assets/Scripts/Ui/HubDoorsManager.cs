@@ -4,10 +4,8 @@ namespace Melbetix.SuperLucky.Ui
 	using System.Collections.Generic;
 	using DebugMelbetix = Melbetix.Unity.Debug.DebugMelbetix;
 	using I2.Loc;
-	using Melbetix.Platform;
 	using Melbetix.SuperLucky;
 	using Melbetix.SuperLucky.Records;
-	using Melbetix.SuperLucky.Ui.Transitions;
 	using Melbetix.SuperLucky.WorldMap;
 	using Melbetix.Unity;
 	using Melbetix.Unity.Config;

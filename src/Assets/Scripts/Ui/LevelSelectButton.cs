@@ -6,7 +6,6 @@ namespace Melbetix.SuperLucky.Ui
 	using Melbetix.SuperLucky.WorldMap;
 	using Melbetix.Unity;
 	using Melbetix.Unity.Audio;
-	using Melbetix.Unity.Pool;
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;

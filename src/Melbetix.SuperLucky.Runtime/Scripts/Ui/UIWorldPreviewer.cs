@@ -1,8 +1,6 @@
-using Coffee.UIExtensions;
 using I2.Loc;
 using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Mario;
 using Melbetix.SuperLucky.Storage;
 using Melbetix.SuperLucky.WorldMap;
 using Melbetix.Unity.Config;

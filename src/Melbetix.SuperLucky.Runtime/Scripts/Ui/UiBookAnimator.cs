@@ -1,7 +1,6 @@
 using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.PostProcess;
 using Melbetix.SuperLucky.Storage;
-using Melbetix.SuperLucky.UserManagement.Profiles;
 using Melbetix.Unity.Config;
 using System.Collections;
 using UnityEngine;

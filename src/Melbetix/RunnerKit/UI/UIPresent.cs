@@ -1,5 +1,4 @@
 using System.Collections;
-using Melbetix.SuperLucky.Data;
 using UnityEngine;
 using System.Collections.Generic;
 using Melbetix.Unity;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Melbetix.Unity.Config;
 using UnityEngine;
 using Melbetix.SuperLucky.WorldMap;
-using Melbetix.SuperLucky.Data;
 using Melbetix.Unity.Debug;
 
 public class UIPresentBookDisplay : MonoBehaviour {

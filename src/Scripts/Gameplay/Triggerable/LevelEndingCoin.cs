@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Melbetix.Events;
-using Melbetix.SuperLucky.Characters;
-using Melbetix.SuperLucky.Gameplay.Menus;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Sequences;
 using Melbetix.SuperLucky.Gsfu;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Ui;
 using Melbetix.Unity.Audio;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Timing;
-using Melbetix.Unity.Ui;
 using UnityEngine;
 using Array = System.Array;
 using Debug = UnityEngine.Debug;

@@ -19,10 +19,8 @@ using InControl;
 using Melbetix.SuperLucky.Achievements;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.Gameplay.Checkpoints;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Progression;
 using Melbetix.SuperLucky.QuestSystem;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Sequences;
@@ -32,7 +30,6 @@ using Melbetix.Unity.Animation;
 using Melbetix.Unity.Audio;
 using Melbetix.Unity.Config;
 using Melbetix.Unity.Debug;
-using Melbetix.Unity.Experimental;
 
 public class GameHook : MonoBehaviour {
 	public enum LoadType {

@@ -5,7 +5,6 @@ using SimpleJSON;
 
 using Melbetix.Unity;
 using Melbetix.Unity.Events;
-using Melbetix.Data.Tree;
 
 using System.Collections.Generic;
 

@@ -3,16 +3,10 @@ using System.Collections;
 
 using Melbetix;
 using Melbetix.SuperLucky.Camera;
-using Melbetix.Effects;
-using Melbetix.Audio;
-using Melbetix.Dialog;
-using Melbetix.Input;
 using Melbetix.SuperLucky.Input;
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Sound;
 using Melbetix.Unity;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Dialog;
 
 public class UIDemoBootScene : MonoBehaviour 
 {

@@ -1,12 +1,9 @@
-using Melbetix.Unity.Dialog;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Melbetix.Com;
 using Melbetix.Events;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Util.Attributes;
 using Melbetix.Unity.Audio;
 using Melbetix.Unity.Config;
 using TMPro;

@@ -1,4 +1,3 @@
-using Melbetix.Unity.Util;
 using UnityEngine;
 
 public class UIHeartContainer : UIObjectContainer

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Melbetix.SuperLucky;
-using Melbetix.SuperLucky.Badges;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Config;
 using Melbetix.SuperLucky.Effects;

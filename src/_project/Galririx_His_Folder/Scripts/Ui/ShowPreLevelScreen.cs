@@ -4,7 +4,6 @@ using Melbetix.SuperLucky.WorldMap;
 using Melbetix.Unity.Events;
 using System.Collections;
 using UnityEngine;
-using Melbetix.QA;
 
 namespace Melbetix.SuperLucky.Ui
 {

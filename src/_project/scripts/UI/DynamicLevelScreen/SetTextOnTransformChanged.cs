@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Melbetix.QA;
 
 namespace Melbetix.SuperLucky.Ui
 {

@@ -1,10 +1,6 @@
 using I2.Loc;
-using Melbetix.QA;
 using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.DataModel;
-using Melbetix.SuperLucky.DataModel.Data.Chapter;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.PlayerActions;
 using Melbetix.SuperLucky.Input;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.StatTracking;

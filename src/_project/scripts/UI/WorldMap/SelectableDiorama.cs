@@ -1,7 +1,6 @@
 using Melbetix.Unity;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Events;
-using Sparkfire.Extensions.Transforms;
 using Melbetix.SuperLucky.Sequences;
 using System.Collections.Generic;
 using UnityEngine;

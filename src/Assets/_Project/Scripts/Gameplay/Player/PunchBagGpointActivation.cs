@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Characters;
 using Melbetix.SuperLucky.EditorHelpers;
 using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Events;

@@ -1,6 +1,3 @@
-using DarkTonic.MasterAudio;
-using Melbetix.Core.Placeholder;
-using Melbetix.SuperLucky.Gameplay.Enemies;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.Debug;
 using System.Collections.Generic;

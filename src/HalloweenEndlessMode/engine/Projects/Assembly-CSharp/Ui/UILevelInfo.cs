@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Melbetix.Unity.Ui;
 using UnityEngine;
 
 public class UILevelInfo : MonoBehaviour

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using DarkTonic.MasterAudio;
 using Melbetix.Core;
 using Melbetix.Events;
-using Melbetix.SuperLucky.Gameplay.Ui;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Input;
 using Melbetix.SuperLucky.Ui;

@@ -1,4 +1,3 @@
-using DarkTonic.MasterAudio;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Input;
 using Melbetix.Unity.Audio;

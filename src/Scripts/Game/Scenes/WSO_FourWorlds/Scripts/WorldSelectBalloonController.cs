@@ -2,13 +2,10 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using Melbetix.Unity.Extensions;
-using Melbetix.Unity.AI;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.UI;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Input;
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.DataLogging;
 
 // If no world is selected, use the left stick to pick a world and Action1 to confirm.
 // Because so many things housed inside the SuperCharacters directory are namespaced (for some reason), I've placed all namespace

@@ -6,26 +6,17 @@ using System.Collections.Generic;
 
 using Melbetix.Core.Pool;
 using Melbetix.Events;
-using Melbetix.Foundation;
 using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.Audio;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.Foundation;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Levels;
-using Melbetix.SuperLucky.Platform;
-using Melbetix.SuperLucky.Profiles;
-using Melbetix.SuperLucky.Profiles.BuiltIn;
 using Melbetix.SuperLucky.WorldMap;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Components;
 using Melbetix.Unity.Config;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Sdk;
-using Melbetix.Unity.Util;
 
 using TMPro;
 

@@ -2,7 +2,6 @@ using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Ui;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Objects;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.UnlockTracking

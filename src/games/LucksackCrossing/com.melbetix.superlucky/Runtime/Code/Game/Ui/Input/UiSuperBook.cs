@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Probuilder;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
