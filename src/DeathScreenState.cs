@@ -1,9 +1,0 @@
-// What the death screen shows: nothing, the lives left, a life being lost, the defeat, or the reload.
-public enum DeathScreenState
-{
-    Hidden,
-    ShowingLives,
-    ShowingLivesLost,
-    ShowingDefeat,
-    ShowingReload
-}
