@@ -5,7 +5,6 @@ using View = PoolMan.View;
 using Melbetix.Unity.Audio;
 
 using System.Collections;
-using Melbetix.SuperLucky.Gameplay.GameModes;
 using Melbetix.SuperLucky.Records;
 
 public class UISetTextToTime : MonoBehaviour

@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using Melbetix.SuperLucky.Gameplay.Pickups;
 using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Gameplay.GameModes;
 using Melbetix.SuperLucky.WorldMap;
 using Melbetix.Unity.Config;
 

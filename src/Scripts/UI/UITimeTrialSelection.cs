@@ -3,7 +3,6 @@ using System.Collections;
 
 using TMPro;
 using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Gameplay.GameModes;
 
 
 public class UITimeTrialSelection : Element

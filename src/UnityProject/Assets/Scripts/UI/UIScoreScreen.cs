@@ -5,7 +5,6 @@ using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Config;
 using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.GameMode;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.UI;
 using Melbetix.Unity.Audio;
