@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Unity.Misc;
 using Melbetix.Unity.Audio;
 using Melbetix.Unity.Debug;
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Melbetix.Unity.Allocs;
 using Melbetix.Unity;
 using System.Collections;
-using Melbetix.SuperLucky.Unity.Misc;
 
 #if UNITY_EDITOR
 using UnityEditor;
