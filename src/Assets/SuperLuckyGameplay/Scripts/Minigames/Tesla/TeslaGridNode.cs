@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RhiaHelpers;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Minigames.Tesla
