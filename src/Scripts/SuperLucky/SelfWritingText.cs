@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.UI.Animations;
 using Melbetix.Unity.Events;
 using Melbetix.Unity.Audio;
 using UnityEngine;

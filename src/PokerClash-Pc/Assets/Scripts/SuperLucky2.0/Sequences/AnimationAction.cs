@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using Melbetix.Collections;
 
 namespace Melbetix.SuperLucky.Sequences
 {
