@@ -20,6 +20,7 @@ namespace UnityEngine
         public DepthTextureMode depthTextureMode;
         public bool allowMSAA = true, useOcclusionCulling = true, layerCullSpherical;
         public float[] layerCullDistances = new float[32];
+        public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
         public static Camera main
         {
