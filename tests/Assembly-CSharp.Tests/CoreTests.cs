@@ -1,0 +1,164 @@
+using System;
+using System.Threading;
+using Melbetix.Core.Pool;
+using Melbetix.SuperLucky.Global;
+using Melbetix.SuperLucky.Triggerable;
+using Melbetix.SuperLucky.Utilities;
+using Melbetix.Unity.Events;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class CoreTests
+    {
+        // J16: a named trigger reaches every listener through GlobalEvents; a local_ trigger only the LocalEvents that
+        // the sender's RelaySharedTrigger points at; a nameless one nothing; an application event sent from another
+        // thread arrives on the main thread at the next frame.
+        [Fact]
+        public void EventsAndSharedTriggersReachTheirHandlers()
+        {
+            SceneRun run = new SceneRun().Scene("Events", @"{
+              'objects': [
+                { 'name': 'CrateA', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'smash' } } ] },
+                { 'name': 'CrateB', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'smash' } } ] },
+                { 'name': 'Box', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'local_pop' } } ] },
+                { 'name': 'Other', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'local_pop' } } ] },
+                { 'name': 'Lever', 'components': [ { 'type': 'RelaySharedTrigger', 'fields': { 'Target': '@Box' } },
+                                                   { 'type': 'SendTrigger', 'fields': { 'TriggerToSend': 'local_pop' } } ] } ] }")
+                .Start("Events").Frames(2);
+
+            SharedTrigger.Send("", null);
+            SceneRun.Get<SendTrigger>("Lever").SendTheTrigger();
+            run.Frames(1);
+            Assert.NotNull(SceneRun.Find("CrateA"));
+            Assert.Null(SceneRun.Find("Box"));
+            Assert.NotNull(SceneRun.Find("Other"));
+
+            SharedTrigger.Send("smash", null);
+            string received = null;
+            ApplicationEvents.Node.RegisterEventHandler<string>(s => received = s + "@" + Thread.CurrentThread.ManagedThreadId);
+            var worker = new Thread(() => ApplicationEvents.SendEventThreadSafe("saved"));
+            worker.Start();
+            worker.Join();
+            Assert.Null(received);
+            run.Frames(1);
+            Assert.Null(SceneRun.Find("CrateA"));
+            Assert.Null(SceneRun.Find("CrateB"));
+            Assert.Equal("saved@" + Thread.CurrentThread.ManagedThreadId, received);
+        }
+
+        // J17: a trigger runs down a chain: the crate destroyed by 'smash' sends 'crate_gone' as it goes, a relay turns
+        // that into 'relay_out', and the gate opens the door only once it has both 'relay_out' and 'bell'.
+        [Fact]
+        public void TriggerChainCarriesToItsEnd()
+        {
+            SceneRun run = new SceneRun().Scene("Chain", @"{
+              'objects': [
+                { 'name': 'Crate', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'smash' } },
+                                                   { 'type': 'SendSharedTriggerOnDestroy', 'fields': { '_trigger': 'crate_gone' } } ] },
+                { 'name': 'Relay', 'components': [ { 'type': 'ReceiveTriggerSendTrigger', 'fields': { '_receiveTriggers': ['crate_gone'], '_sendTrigger': 'relay_out' } } ] },
+                { 'name': 'Gate', 'components': [ { 'type': 'SendTriggerOnAllTriggersReceived',
+                                                    'fields': { '_triggerToSend': 'open', '_allSharedTriggersReceived': ['relay_out', 'bell'] } } ] },
+                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'open' } } ] } ] }")
+                .Start("Chain").Frames(2);
+
+            SharedTrigger.Send("smash", null);
+            run.Frames(2);
+            Assert.Null(SceneRun.Find("Crate"));
+            Assert.NotNull(SceneRun.Find("Door"));
+
+            SharedTrigger.Send("bell", null);
+            run.Frames(1);
+            Assert.Null(SceneRun.Find("Door"));
+        }
+
+        // J18: scene utilities enable, spawn, attach, follow and orient as their fields say; a follower whose
+        // target is gone removes itself.
+        [Fact]
+        public void SceneUtilitiesDoWhatTheirFieldsSay()
+        {
+            SceneRun run = new SceneRun().Scene("Utils", @"{
+              'objects': [
+                { 'name': 'Hidden', 'active': false },
+                { 'name': 'Enabler', 'components': [ { 'type': 'EnableOnStart', 'fields': { '_targetObject': '@Hidden' } } ] },
+                { 'name': 'Line', 'position': [0, 0, 0], 'components': [ { 'type': 'SpawnLineOfThings',
+                    'fields': { 'Prefab': '@prefab:Post', 'MinSpacing': 1, 'MaxSpacing': 1, 'MinRange': 0, 'MaxRange': 3.5 } } ] },
+                { 'name': 'Mast', 'position': [5, 0, 0], 'rotation': [0, 90, 0] },
+                { 'name': 'Flag', 'components': [ { 'type': 'AttachToTargetOnStart', 'fields': { 'TargetParent': '@Mast', 'LocalOffset': [0, 2, 0] } } ] },
+                { 'name': 'Dog', 'components': [ { 'type': 'FollowTarget', 'fields': { 'Target': '@Mast' } },
+                                                 { 'type': 'MatchOrientation', 'fields': { '_targetTransform': '@Mast', '_ratio': 0.5 } } ] },
+                { 'name': 'Stray', 'components': [ { 'type': 'FollowTarget', 'fields': { 'DiesWhenTargetIsNull': true } } ] } ],
+              'prefabs': [ { 'name': 'Post' } ] }").Start("Utils").Frames(3);
+
+            Assert.True(SceneRun.Find("Hidden").activeSelf);
+            Transform line = SceneRun.Find("Line").transform;
+            Assert.Equal(3, line.childCount);
+            Assert.Equal(3f, line.GetChild(2).position.z, 3);
+            Transform flag = SceneRun.Find("Flag").transform;
+            Assert.Same(SceneRun.Find("Mast").transform, flag.parent);
+            Assert.Equal(new Vector3(5, 2, 0), flag.position);
+            SceneRun.Find("Mast").transform.position = new Vector3(7, 0, 0);
+            run.Frames(1);
+            Assert.Equal(7f, SceneRun.Find("Dog").transform.position.x, 3);
+            Assert.Equal(45f, SceneRun.Find("Dog").transform.eulerAngles.y, 1);
+            Assert.Null(SceneRun.Find("Stray"));
+        }
+
+        // J20: a limited pool hands out new objects up to its cap, then recycles the oldest; handed-back (inactive)
+        // objects are reused first; the tracked pool hides what a pass did not grab; a pool that cannot grow refuses.
+        [Fact]
+        public void PoolsHandOutAndRecycle()
+        {
+            SceneRun run = new SceneRun().Scene("Pools", @"{
+              'objects': [ { 'name': 'Spawner', 'components': [ { 'type': 'RandomPrefabPool',
+                  'fields': { '_prefabPool': [ { '_prefab': '@prefab:Coin', '_weight': 1 } ] } } ] } ],
+              'prefabs': [ { 'name': 'Coin' } ] }").Start("Pools").Frames(2);
+
+            GameObject prefab = SceneRun.Get<RandomPrefabPool>("Spawner").GetPrefab();
+            GameObject a = LimitedPrefabPool.GetPooledObject(prefab, Vector3.zero, Quaternion.identity, true, 2);
+            GameObject b = LimitedPrefabPool.GetPooledObject(prefab, Vector3.one, Quaternion.identity, true, 2);
+            Assert.NotSame(a, b);
+            Assert.Same(a, LimitedPrefabPool.GetPooledObject(prefab, Vector3.up, Quaternion.identity, true, 2));
+            Assert.Equal(Vector3.up, a.transform.position);
+            b.SetActive(false);
+            Assert.Same(b, LimitedPrefabPool.GetPooledObject(prefab, Vector3.zero, Quaternion.identity, true, 2));
+
+            var tracked = new TrackedPrefabPool(prefab);
+            tracked.Begin();
+            GameObject first = tracked.GrabObject();
+            GameObject second = tracked.GrabObject();
+            tracked.End();
+            tracked.Begin();
+            Assert.Same(first, tracked.GrabObject());
+            tracked.End();
+            Assert.True(first.activeSelf);
+            Assert.False(second.activeSelf);
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => new ObjectPool<GameObject>(() => null, null, 1, 0));
+        }
+
+        // J21: a two-joint arm, tip 2.2 away, bends its tip onto the target its MoveJointToTransform names by unique tag; an arm
+        // whose tag names nothing stays as it is.
+        [Fact]
+        public void JointChainReachesItsTarget()
+        {
+            SceneRun run = new SceneRun().Scene("Arm", @"{
+              'objects': [
+                { 'name': 'Goal', 'position': [1.2, 1.2, 0], 'components': [ { 'type': 'UniqueTag', 'fields': { 'Tag': 'goal' } } ] },
+                { 'name': 'Shoulder', 'components': [ { 'type': 'KinematicJoint', 'fields': { 'BoneEnd': '@Elbow' } } ] },
+                { 'name': 'Elbow', 'parent': 'Shoulder', 'position': [0, 1, 0],
+                  'components': [ { 'type': 'KinematicJoint', 'fields': { 'BoneEnd': '@Hand', 'Parent': '@Shoulder/KinematicJoint' } },
+                                  { 'type': 'MoveJointToTransform', 'fields': { 'Joint': '@Elbow/KinematicJoint', 'Target': { 'Tag': 'goal' } } } ] },
+                { 'name': 'Hand', 'parent': 'Elbow', 'position': [0, 2, 0] },
+                { 'name': 'Lost', 'position': [5, 0, 0], 'components': [ { 'type': 'KinematicJoint', 'fields': { 'BoneEnd': '@LostEnd' } },
+                                  { 'type': 'MoveJointToTransform', 'fields': { 'Joint': '@Lost/KinematicJoint', 'Target': { 'Tag': 'nowhere' } } } ] },
+                { 'name': 'LostEnd', 'parent': 'Lost', 'position': [0, 1, 0] } ] }").Start("Arm").Frames(120);
+
+            // The solver stops once the tip is within its closing distance (a squared distance of 0.1).
+            float miss = (SceneRun.Find("Hand").transform.position - new Vector3(1.2f, 1.2f, 0)).magnitude;
+            Assert.True(miss < Mathf.Sqrt(KinematicJoint.ClosingDistance) + 0.05f, "tip misses by " + miss);
+            Assert.Equal(new Vector3(5, 1, 0), SceneRun.Find("LostEnd").transform.position);
+        }
+    }
+}
