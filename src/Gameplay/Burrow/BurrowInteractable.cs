@@ -1,4 +1,5 @@
 using Melbetix.SuperLucky.Gameplay.Player;
+using static Melbetix.SuperLucky.Gameplay.Player.BurrowStateEvent;
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.Unity.Utility;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.Unity.Geometry;
 using Melbetix.SuperLucky.Gameplay.Player;
 
 namespace Melbetix.SuperLucky.Gameplay {

@@ -542,7 +542,7 @@ public class FoxHole : PlayerControlOverride
             player.OverrideLastGroundContactPosition(hit.point);
             if (_shouldWarpCamera)
             {
-                CameraMotor.Instance.Warp(retainViewRotation: true);
+                CameraMotor.Instance.Warp();
             }
         }
         else

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Melbetix.Unity.Events;
-using Melbetix.SuperLucky.Gameplay.AI;
 
 // SIMPLE - Sent to requrest that an animation trigger be called on the active character.
 //   Used to make the player animate when they enter the starter platform

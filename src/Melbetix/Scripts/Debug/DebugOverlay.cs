@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Melbetix.SuperLucky.Gameplay.Inputs;
 
 namespace Melbetix.SuperLucky.Debug
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Melbetix.SuperLucky.Gameplay.Inputs;
 
 namespace Melbetix.SuperLucky.Debug
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Melbetix.Unity.Debug;
-using Melbetix.Utility;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Interactions

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Scene;
-using Melbetix.SuperLucky.Util;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Events;
 using UnityEngine;

@@ -6,10 +6,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Melbetix.Com;
-using Melbetix.Effects;
-using Melbetix.PauseSystem;
-using Melbetix.SuperLucky.Behaviors;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Input;
 using Melbetix.Unity;
@@ -17,7 +13,6 @@ using Melbetix.Unity.Debug;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.Unity.Displays;
 using Melbetix.Unity.Displays.ShadowText;
-using Melbetix.Unity.Foundation;
 using UnityEngine;
 
 public class UIDevControls : MonoBehaviour

@@ -1,6 +1,5 @@
 using Melbetix.SuperLucky.Gameplay;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.Gameplay;
 using System;
 using UnityEngine;
 

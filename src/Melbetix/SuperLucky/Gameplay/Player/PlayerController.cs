@@ -202,6 +202,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             Events.RegisterEventHandler<BounceInteractionEvent>(OnBounce);
             Events.RegisterEventHandler<BurrowStateEvent>(OnBurrowStateEvent);
             Events.RegisterEventHandler<ForceDirectionChangeEvent>(OnForceDirectionChange);
+            Events.RegisterEventHandler<PlayerAimReticleInitializationEvent>(e => ReticleState = e.ReticleState);
         }
 
         private void Start()

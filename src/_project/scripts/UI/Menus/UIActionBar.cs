@@ -1,8 +1,5 @@
 using InControl;
-using Melbetix.QA;
 using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.DataModel;
-using Melbetix.SuperLucky.DataModel.Data.Chapter;
 using Melbetix.SuperLucky.Input;
 using Melbetix.SuperLucky.Records;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using Melbetix.SuperLucky.Input;
 using TMPro;
 using InControl;
 using I2.Loc;
-using Melbetix.SuperLucky.DataModel;
-using Melbetix.SuperLucky.DataModel.Data.Chapter;
 using Melbetix.SuperLucky.Records;
 using UnityEngine;
 

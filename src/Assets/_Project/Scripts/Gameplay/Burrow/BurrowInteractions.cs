@@ -2,26 +2,18 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Melbetix.Events;
-using Melbetix.Utility;
 using Melbetix.Unity;
 using Melbetix.Unity.Debug;
-using Melbetix.Unity.Core;
 using Melbetix.Unity.Events;
 using Melbetix.Unity.Utility;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Characters;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Interaction;
-using Melbetix.SuperLucky.Gameplay.Attacks;
-using Melbetix.SuperLucky.Gameplay.Props;
 using Melbetix.SuperLucky.Gameplay.Pickups;
-using Melbetix.SuperLucky.Gameplay.Story;
 using Melbetix.SuperLucky.Gameplay.Motors.Player;
 using Melbetix.SuperLucky.EditorHelpers;
 using Melbetix.SuperLucky.Gameplay.Motors;
-using Melbetix.SuperLucky.Gameplay.Tutorial;
 using Melbetix.SuperLucky.Gameplay.Trinkets;
 
 namespace Melbetix.SuperLucky.Gameplay.Burrow

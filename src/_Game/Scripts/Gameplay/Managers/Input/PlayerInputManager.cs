@@ -2,7 +2,6 @@ using InControl;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Gameplay.Motors.Player;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Screens;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.UserManagement;
 using Melbetix.Unity.Config;

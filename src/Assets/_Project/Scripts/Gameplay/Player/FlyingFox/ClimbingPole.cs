@@ -4,13 +4,9 @@ using Melbetix.Unity.Events;
 using Melbetix.Unity.Utility;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Characters;
-using Melbetix.SuperLucky.Global.Input;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Props;
 using Melbetix.SuperLucky.Gameplay.Motors.Player;
 using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Unity.Interaction;
 
 namespace Melbetix.SuperLucky.Gameplay
 {

@@ -8,7 +8,6 @@ using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.EditorHelpers;
 using Melbetix.SuperLucky.Gameplay.Motors.Player;
-using Melbetix.SuperLucky.Characters;
 
 namespace Melbetix.SuperLucky.Gameplay.Player
 {

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using Melbetix.SuperLucky.Input;
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Ui
+{
+    // A vertical list of choices scrolled one step at a time with the UI up/down actions (or DoInput from a click);
+    // subclasses fill ListChoices, show the window of labels in UpdateLabels and bloop the arrow of the direction.
+    public abstract class UIScrollList : Element
+    {
+        public List<string> ListChoices = new List<string>();
+        public int ScrollListSelectionIndex;
+        public float ScrollRepeatDelay = 0.25f;
+
+        private float _nextScroll;
+
+        protected void Start()
+        {
+            UpdateLabels(0);
+        }
+
+        protected virtual void Update()
+        {
+            float y = UIInputManager.Up.IsPressed ? 1f : (UIInputManager.Down.IsPressed ? -1f : 0f);
+            if (y == 0f)
+            {
+                _nextScroll = 0f;
+                return;
+            }
+            if (Time.unscaledTime >= _nextScroll)
+            {
+                _nextScroll = Time.unscaledTime + ScrollRepeatDelay;
+                DoInput(0f, y);
+            }
+        }
+
+        // A step through the list: up (y > 0) goes to the previous choice, down to the next.
+        public void DoInput(float x, float y)
+        {
+            int delta = y > 0f ? -1 : (y < 0f ? 1 : 0);
+            int index = Mathf.Clamp(ScrollListSelectionIndex + delta, 0, Mathf.Max(0, ListChoices.Count - 1));
+            if (delta == 0 || index == ScrollListSelectionIndex)
+            {
+                return;
+            }
+            BloopArrow(-delta);
+            SetSelection(index);
+        }
+
+        public virtual void SetSelection(int index)
+        {
+            if (index < 0)
+            {
+                return;
+            }
+            UpdateLabels(index - ScrollListSelectionIndex);
+        }
+
+        protected abstract void BloopArrow(int delta);
+
+        protected abstract void UpdateLabels(int selectionDelta);
+    }
+}
