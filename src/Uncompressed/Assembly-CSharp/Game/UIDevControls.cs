@@ -11,8 +11,6 @@ using Melbetix.SuperLucky.Input;
 using Melbetix.Unity;
 using Melbetix.Unity.Debug;
 using Melbetix.SuperLucky.Camera;
-using Melbetix.Unity.Displays;
-using Melbetix.Unity.Displays.ShadowText;
 using UnityEngine;
 
 public class UIDevControls : MonoBehaviour

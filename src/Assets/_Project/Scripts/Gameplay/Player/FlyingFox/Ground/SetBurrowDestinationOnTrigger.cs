@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using Melbetix.Unity;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Utility;
