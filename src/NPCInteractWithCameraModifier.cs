@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.NPCs;
 using Melbetix.SuperLucky.Camera;
 
 public class NPCInteractWithCameraModifier : NPCModifier

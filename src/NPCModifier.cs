@@ -1,5 +1,4 @@
 using Melbetix.Unity.Events;
-using Melbetix.SuperLucky.NPCs;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.Debug;
 using Melbetix.SuperLucky.Interactions;

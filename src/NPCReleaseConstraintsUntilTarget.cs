@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.NPCs;
 
 public class NPCReleaseConstraintsUntilTarget : NPCModifier
 {

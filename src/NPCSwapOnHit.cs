@@ -1,6 +1,5 @@
 using System;
 using Melbetix.Unity.Events;
-using Melbetix.SuperLucky.NPCs;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.Debug;
 using Melbetix.SuperLucky.Interactions;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.NPCs;
 using Melbetix.SuperLucky.Camera;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.Debug;

@@ -5,7 +5,6 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
   using Melbetix.SuperLucky.Gameplay.Player;
   using Melbetix.SuperLucky.Gameplay.Character;
   using Melbetix.SuperLucky.Gameplay.Platforms;
-  using Melbetix.SuperLucky.Gameplay.UI;
   using UnityEngine;
 
   public class NpcStationarySmashController : NPCControllerElement

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.GameStates;
 using UnityEngine;
 
 public class LookAtTarget : MonoBehaviour {

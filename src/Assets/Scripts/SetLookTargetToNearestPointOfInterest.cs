@@ -1,7 +1,6 @@
 using Melbetix.SuperLucky.Camera;
 using UnityEngine;
 using Melbetix.SuperLucky;
-using Melbetix.SuperLucky.GameStates;
 
 public class SetLookTargetToNearestPointOfInterest : MonoBehaviour {
   public bool OnlyTargetPlayer;

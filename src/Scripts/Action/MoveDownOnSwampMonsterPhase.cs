@@ -1,4 +1,3 @@
-using Melbetix.Unity.Events.BossEvents;
 using UnityEngine;
 
 public class MoveDownOnSwampMonsterPhase : MonoBehaviour

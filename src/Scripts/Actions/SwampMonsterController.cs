@@ -1,7 +1,6 @@
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.Unity;
 using Melbetix.SuperLucky;
-using Melbetix.Unity.Events.BossEvents;
 using System.Collections.Generic;
 using Melbetix.Unity.Audio;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Melbetix;
-using Melbetix.Unity.Events.BossEvents;
 using UnityEngine;
 
 [Serializable]

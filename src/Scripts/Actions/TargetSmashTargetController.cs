@@ -6,7 +6,6 @@ using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.Unity;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Events.BossEvents;
 using UnityEngine;
 
 public class TargetSmashTargetController : Element

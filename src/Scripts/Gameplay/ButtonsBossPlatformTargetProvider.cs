@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Melbetix.Unity.Awake;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Gameplay.BossBattle;
 

@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Gameplay.Enemies;
 using UnityEngine;
 
 public class NPCAmbushController : NPCControllerElement

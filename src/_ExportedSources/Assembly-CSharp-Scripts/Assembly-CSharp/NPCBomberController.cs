@@ -1,5 +1,4 @@
 using System.Collections;
-using Melbetix.SuperLucky.Gameplay.Enemies;
 using UnityEngine;
 
 public class NPCBomberController : NPCControllerElement

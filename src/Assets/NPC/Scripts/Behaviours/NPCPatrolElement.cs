@@ -6,10 +6,7 @@ using UnityEngine;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Utility;
 using UObject = UnityEngine.Object;
-using Object = Melbetix.Unity.Lib.UnityObject;
-using Melbetix.SuperLucky._Playtest.KillPlane;
-using Melbetix.SuperLucky._Old.Library;
-using Melbetix.SuperLucky.Helpers;
+using Object = UnityEngine.Object;
 using Melbetix.SuperLucky._Old.Checkpoint;
 
 public class NPCPatrolElement : NPCControllerElement

@@ -3,9 +3,7 @@ using UnityEngine;
 
 using Melbetix.Unity.Debug;
 using UObject = UnityEngine.Object;
-using Object = Melbetix.Unity.Lib.UnityObject;
-using Melbetix.SuperLucky._Old.Library;
-using Melbetix.SuperLucky.Helpers;
+using Object = UnityEngine.Object;
 
 public class NPCSplitterElement : Element
 {

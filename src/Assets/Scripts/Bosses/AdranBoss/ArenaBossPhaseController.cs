@@ -4,16 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Melbetix.Unity;
-using Melbetix.Unity.Abilities;
-using Melbetix.Unity.Enemies;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Pickups;
-using Melbetix.Unity.Pooling;
 
 using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Gameplay.Settings;
 using Melbetix.SuperLucky.Gameplay.Pickups;
-using Melbetix.SuperLucky.Gameplay.Enemies;
 
 public class ArenaBossPhaseController : BossPhaseAction<ArenaBossPhaseControllerSettings>, IGrantShimmers {
     private class SpawnInfo

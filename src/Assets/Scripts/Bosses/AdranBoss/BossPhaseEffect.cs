@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Melbetix.Unity.Pooling;
 using Melbetix.Unity.Audio;
 
 [System.Serializable]

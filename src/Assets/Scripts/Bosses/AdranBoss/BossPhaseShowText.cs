@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Melbetix.Unity;
-using Melbetix.Unity.HUD;
 
 [System.Serializable]
 public class BossPhaseShowTextSettings

@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Gameplay.World;
 using UnityEngine;
 
 public class NPCDanceToBeat : NPCModifier

@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Utility;
 using System;
 using UnityEngine;
 

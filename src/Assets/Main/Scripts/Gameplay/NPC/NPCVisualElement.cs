@@ -1,8 +1,5 @@
-using AutoBuild;
 using Melbetix.Core;
-using Melbetix.Core.Events;
 using Melbetix.SuperLucky.Gameplay.Interactions;
-using Melbetix.SuperLucky.Gameplay.Interactions.Events;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Interactions;
 using UnityEngine;

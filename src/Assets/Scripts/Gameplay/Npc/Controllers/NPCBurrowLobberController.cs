@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Data;
 using UnityEngine;
 
 using System.Collections.Generic;

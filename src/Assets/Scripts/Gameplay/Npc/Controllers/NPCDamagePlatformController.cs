@@ -1,5 +1,3 @@
-using Melbetix.SuperLucky.Gameplay.Companions;
-using Melbetix.SuperLucky.Data;
 using UnityEngine;
 
 

@@ -6,8 +6,6 @@ using Melbetix.Unity.Events;
 using Melbetix.Unity.Physics;
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Gameplay.Npc;
-using Melbetix.SuperLucky.Gameplay.Effects;
-using Melbetix.SuperLucky.Gameplay.Fx;
 using Melbetix.SuperLucky.Gameplay.Pickups;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Gameplay.Physics;

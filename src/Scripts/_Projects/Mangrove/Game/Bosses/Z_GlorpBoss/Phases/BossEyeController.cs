@@ -1,10 +1,8 @@
 using System;
 using Melbetix.Events;
 using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Spirals;
 using Melbetix.Unity.Audio;
 using Melbetix.Unity.Debug;
-using Melbetix.Utils.Data;
 using UnityEngine;
 
 [Serializable]

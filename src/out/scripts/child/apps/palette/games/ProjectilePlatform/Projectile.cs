@@ -1,7 +1,6 @@
 using System;
 using Melbetix.Events;
 using Melbetix.SuperLucky.Audio;
-using Melbetix.SuperLucky.Game;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.Unity.Config;
