@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProBuilder2.Common;
 using System.Collections.Generic;
 
 public class BouncingLogController : MonoBehaviour

@@ -4,7 +4,6 @@ using Melbetix.Unity;
 using Melbetix.SuperLucky.Gameplay.Player;
 using LT;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Gameplay.Visuals.Editor;
 using Melbetix;
 using Melbetix.Unity.Debug;
 /// <summary>

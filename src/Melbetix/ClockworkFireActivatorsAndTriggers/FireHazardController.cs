@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.NPC.Base;
 using System.Collections.Generic;
 using UnityEngine;
 

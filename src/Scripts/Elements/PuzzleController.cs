@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Common;
 
 public class PuzzleController : Element 
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using Melbetix.Unity.Events;
 using Melbetix.Events;
 using Melbetix.SuperLucky;
-using Melbetix.SuperLucky.Geometry;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Gameplay.Pickups;
 using Melbetix.SuperLucky.Interactions;

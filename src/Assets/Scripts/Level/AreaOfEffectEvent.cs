@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Gameplay.AI;
 using Melbetix.Unity.Events;
 using UnityEngine;
 

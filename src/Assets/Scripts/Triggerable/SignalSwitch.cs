@@ -2,7 +2,6 @@ using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Records;
 using static Melbetix.SuperLucky.Records.ObjectTable;
 using Melbetix.SuperLucky.Telemetry;
-using Melbetix.Unity.Attributes;
 using Melbetix.Unity.Debug;
 using UnityEngine;
 using Melbetix.Unity.Events;

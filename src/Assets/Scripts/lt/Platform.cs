@@ -1,7 +1,5 @@
-using LT.PropCollectable;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.Debug;
-using Melbetix.Unity.GameObjects;
 using UnityEngine;
 
 namespace LT

@@ -1,9 +1,7 @@
 using Melbetix;
 using Melbetix.Events;
 using Melbetix.Unity;
-using Melbetix.Unity.Achievements;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Scene;
 using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Gameplay.Player;
 using UnityEngine;

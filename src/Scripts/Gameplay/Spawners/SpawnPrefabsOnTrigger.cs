@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Melbetix.Unity;
-using Melbetix.Unity.Geometry;
 using Melbetix.SuperLucky.Gameplay.Player;
 
 namespace Melbetix.SuperLucky.Gameplay.Spawners {

@@ -7,7 +7,6 @@ using Melbetix.Unity.Audio;
 using Melbetix.Unity.Events;
 using Melbetix.Unity.Storage;
 using Melbetix.Unity.Utility;
-using SuperLucky.GameFramework;
 using UnityEngine;
 
 namespace SuperLucky.Gameplay.Platforms

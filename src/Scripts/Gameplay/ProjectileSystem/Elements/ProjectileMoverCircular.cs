@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Gameplay.PlayerInput;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.ProjectileSystem {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Melbetix.SuperLucky.Gameplay.Player;
 using UnityEngine;
 using Melbetix.Events;
-using Melbetix.SuperLucky.Gameplay.Environment;
 
 public class DisableGravityWhileColliding : MonoBehaviour
 {

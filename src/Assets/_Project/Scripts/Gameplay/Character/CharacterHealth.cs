@@ -1,15 +1,9 @@
 using Melbetix.Events;
 using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Characters;
 using Melbetix.Unity.Utility;
 using Melbetix.Unity;
-using Melbetix.SuperLucky.Quests.Tasks;
-using Melbetix.SuperLucky.Game.Scheduling;
 using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Gameplay.Character.Health;
-using Melbetix.SuperLucky.Global.Logging;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.UI.ResetDeathOptions;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 
