@@ -6,9 +6,6 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
     using Melbetix.SuperLucky.Gameplay;
     using Melbetix.SuperLucky.Gameplay.Minigames.Marble;
     using Melbetix.SuperLucky.Gameplay.Player;
-    using Melbetix.SuperLucky.Scripting;
-    using Melbetix.Unity.Events;
-    using Melbetix.Unity.Events.Receivers;
     using UnityEngine;
 
     public class MarbleSocket : MonoBehaviour
