@@ -1,16 +1,9 @@
 using Melbetix.SuperLucky.Achievements;
-using Melbetix.SuperLucky.Events.Filters;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Records.Sequences;
-using Melbetix.SuperLucky.Records.Stats;
-using Melbetix.SuperLucky.Records.Stats.Ints;
 using Melbetix.SuperLucky.StatTracking;
 using Melbetix.SuperLucky.Storage;
 using Melbetix.SuperLucky.Ui;
-using Melbetix.SuperLucky.Upgrades;
-using Melbetix.SuperLucky.Variables;
-using Melbetix.SuperLucky.Variables.Definitions;
 using Melbetix.Unity.Config;
 using UnityEngine;
 

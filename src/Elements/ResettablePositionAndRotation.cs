@@ -1,5 +1,4 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Common;
 using Melbetix.SuperLucky._Old.Checkpoint;
 
 [RequireComponent(typeof(Resettable))]

@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Tools;
 using Melbetix.Unity.Debug;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Melbetix.Events;
-using Melbetix.SuperLucky.Interactibles;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Melbetix.Unity.Attributes;
 using UnityEngine;
 using Melbetix.Unity.Debug;
 
