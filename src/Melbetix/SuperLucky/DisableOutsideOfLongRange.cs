@@ -2,8 +2,6 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky
 {
-    using Camera = UnityEngine.Camera;
-
     /// <summary>
     /// Turns the children of its object off while the main camera is farther away than Range, and on again
     /// when it comes back; other visibility components read Disabled before turning the object on.
@@ -16,7 +14,7 @@ namespace Melbetix.SuperLucky
 
         private void Update()
         {
-            Camera cam = Camera.main;
+            UnityEngine.Camera cam = UnityEngine.Camera.main;
             if (cam == null)
                 return;
             bool outside = (cam.transform.position - transform.position).sqrMagnitude > Range * Range;

@@ -61,6 +61,7 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
+        public float weight { get; internal set; }
     }
 
     public class Animator : Behaviour
@@ -203,7 +204,7 @@ namespace UnityEngine
                 return new AnimatorClipInfo[0];
             }
             s.clip = s.clip ?? new AnimationClip { name = s.name, length = s.length };
-            return new[] { new AnimatorClipInfo { clip = s.clip } };
+            return new[] { new AnimatorClipInfo { clip = s.clip, weight = 1f } };
         }
 
         // Each frame: pending Play calls take effect, time advances, transitions fire, behaviours get OnStateUpdate.

@@ -12,9 +12,14 @@ namespace Melbetix.Unity.Utility
             SineStop
         }
 
-        public static bool IsZero(float value)
+        public static bool IsZero(this float value)
         {
             return Mathf.Abs(value) <= Mathf.Epsilon;
+        }
+
+        public static bool Approximately(this float value, float other)
+        {
+            return Mathf.Approximately(value, other);
         }
 
         // The point of the segment from start to end nearest to point.
