@@ -20,6 +20,7 @@ namespace UnityEngine
         public DepthTextureMode depthTextureMode;
         public bool allowMSAA = true, useOcclusionCulling = true, layerCullSpherical;
         public float[] layerCullDistances = new float[32];
+        public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
         public static Camera main
         {
@@ -39,8 +40,8 @@ namespace UnityEngine
         }
 
         public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
-        public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
-        public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
+        public int pixelWidth { get { return targetTexture != null ? targetTexture.width : (int)(Screen.width * rect.width); } }
+        public int pixelHeight { get { return targetTexture != null ? targetTexture.height : (int)(Screen.height * rect.height); } }
         public RenderTexture activeTexture { get { return targetTexture; } }
 
         public float aspect
