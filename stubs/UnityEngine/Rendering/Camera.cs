@@ -40,8 +40,8 @@ namespace UnityEngine
         }
 
         public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
-        public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
-        public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
+        public int pixelWidth { get { return targetTexture != null ? targetTexture.width : (int)(Screen.width * rect.width); } }
+        public int pixelHeight { get { return targetTexture != null ? targetTexture.height : (int)(Screen.height * rect.height); } }
         public RenderTexture activeTexture { get { return targetTexture; } }
 
         public float aspect
