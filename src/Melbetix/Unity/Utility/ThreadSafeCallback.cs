@@ -4,22 +4,21 @@ using UnityEngine;
 
 namespace Melbetix.Unity.Utility
 {
-    // Runs actions handed over from any thread on the main thread, in the next Update of a hidden kept object.
+    // Runs work handed over from any thread on the main thread, at the next frame's Update.
     public class ThreadSafeCallback : MonoBehaviour
     {
-        private static readonly Queue<Action> Pending = new Queue<Action>();
-        private static ThreadSafeCallback _runner;
+        private static readonly Queue<Action> _pending = new Queue<Action>();
+        private static ThreadSafeCallback _instance;
 
         public static void RunOnMainThread(Action action)
         {
-            lock (Pending)
+            lock (_pending)
             {
-                Pending.Enqueue(action);
-                if (_runner == null)
+                _pending.Enqueue(action);
+                if (_instance == null)
                 {
-                    var go = new GameObject("ThreadSafeCallback");
-                    DontDestroyOnLoad(go);
-                    _runner = go.AddComponent<ThreadSafeCallback>();
+                    _instance = new GameObject("_ThreadSafeCallback").AddComponent<ThreadSafeCallback>();
+                    DontDestroyOnLoad(_instance.gameObject);
                 }
             }
         }
@@ -28,16 +27,16 @@ namespace Melbetix.Unity.Utility
         {
             while (true)
             {
-                Action next;
-                lock (Pending)
+                Action action;
+                lock (_pending)
                 {
-                    if (Pending.Count == 0)
+                    if (_pending.Count == 0)
                     {
                         return;
                     }
-                    next = Pending.Dequeue();
+                    action = _pending.Dequeue();
                 }
-                next();
+                action();
             }
         }
     }

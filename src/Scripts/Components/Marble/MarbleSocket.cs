@@ -1,4 +1,4 @@
-namespace SuperLucky.Gameplay.Minigames.Marble
+namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
 {
     using Melbetix.SuperLucky;
     using Melbetix.SuperLucky.Effects;
@@ -6,9 +6,6 @@ namespace SuperLucky.Gameplay.Minigames.Marble
     using Melbetix.SuperLucky.Gameplay;
     using Melbetix.SuperLucky.Gameplay.Minigames.Marble;
     using Melbetix.SuperLucky.Gameplay.Player;
-    using Melbetix.SuperLucky.Scripting;
-    using Melbetix.Unity.Events;
-    using Melbetix.Unity.Events.Receivers;
     using UnityEngine;
 
     public class MarbleSocket : MonoBehaviour
