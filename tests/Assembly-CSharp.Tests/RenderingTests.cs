@@ -39,5 +39,49 @@ namespace SuperLucky.Tests
             run.Frames(3);
             Assert.True(SceneRun.Find("Shaker").transform.position.y < 5f);
         }
+
+        private const string Regions = @"{
+              'objects': [
+                { 'name': 'Player', 'tag': 'Player' },
+                { 'name': 'Eye', 'parent': 'Player', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'R0', 'position': [0, 0, 0], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R1', 'position': [0, 0, 8], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R2', 'position': [0, 0, 16], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R3', 'position': [0, 0, 24], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R4', 'position': [0, 0, 32], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R5', 'position': [0, 0, 40], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R6', 'position': [0, 0, 48], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R7', 'position': [0, 0, 56], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'Visibility', 'components': [ { 'type': 'VisibilityRegionManager', 'fields': {
+                    'TrackedRenderers': [], 'TrackedObjects': [ '@R0', '@R1', '@R2', '@R3', '@R4', '@R5', '@R6', '@R7' ], '_indexLookup': [ -1, 0, 1, 2, 3, 4, 5, 6 ],
+                    'VisibilityDataList': [ { 'Position': [0, 0, 0], 'Renderers': [], 'Objects': [ '@R0' ] }, { 'Position': [0, 0, 8], 'Renderers': [], 'Objects': [ '@R1' ] }, { 'Position': [0, 0, 16], 'Renderers': [], 'Objects': [ '@R2' ] }, { 'Position': [0, 0, 24], 'Renderers': [], 'Objects': [ '@R3' ] }, { 'Position': [0, 0, 32], 'Renderers': [], 'Objects': [ '@R4' ] }, { 'Position': [0, 0, 40], 'Renderers': [], 'Objects': [ '@R5' ] }, { 'Position': [0, 0, 48], 'Renderers': [], 'Objects': [ '@R6' ] }, { 'Position': [0, 0, 56], 'Renderers': [], 'Objects': [ '@R7' ] } ] } } ] } ] }";
+
+        private static string Shown()
+        {
+            string shown = "";
+            for (int i = 0; i < 8; i++) shown += SceneRun.Get<Renderer>("R" + i).enabled ? i.ToString() : "";
+            return shown;
+        }
+
+        // J45: the visibility regions near the camera that the player carries are drawn, the others are not.
+        [Fact]
+        public void VisibilityRegionsFollowThePlayer()
+        {
+            SceneRun run = new SceneRun().Scene("Forest.built", Regions).Start("Forest.built").Frames(2);
+            Assert.Equal("012", Shown());
+
+            SceneRun.Find("Player").transform.position = new Vector3(0f, 0f, 40f);
+            run.Frames(2);
+            Assert.Equal("4567", Shown());
+        }
+
+        // A visibility manager left in a scene that is not a built level removes itself.
+        [Fact]
+        public void VisibilityManagerOutsideBuiltLevelLeaves()
+        {
+            new SceneRun().Scene("Forest", Regions).Start("Forest").Frames(2);
+            Assert.Null(SceneRun.Find("Visibility"));
+            Assert.True(VisibilityRegionManager.Instance == null);
+        }
     }
 }
