@@ -83,5 +83,37 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("Visibility"));
             Assert.True(VisibilityRegionManager.Instance == null);
         }
+        private static string Grad(string from, string to)
+        {
+            return "{ 'colorKeys': [ { 'color': " + from + ", 'time': 0 }, { 'color': " + to + ", 'time': 1 } ] }";
+        }
+
+        // J44: the time of day turns the sun and shifts sun, fog and sky colours over its cycle; the fog control
+        // passes them to the shaders and the ambient light. A second fog control in the level removes itself.
+        [Fact]
+        public void TimeOfDayDrivesSunFogAndSky()
+        {
+            SceneRun run = new SceneRun().Scene("Dusk", (@"{
+              'objects': [
+                { 'name': 'Sun', 'rotation': [30, 0, 0], 'components': [
+                    { 'type': 'UnityEngine.Light', 'fields': { 'color': [1, 1, 1] } },
+                    { 'type': 'Melbetix.SuperLucky.PostProcess.SunLight' } ] },
+                { 'name': 'Fog', 'components': [ { 'type': 'Melbetix.SuperLucky.PostProcess.GlobalFogControl', 'fields': { 'FogColor': [0.5, 0.5, 0.5] } } ] },
+                { 'name': 'Fog2', 'components': [ { 'type': 'Melbetix.SuperLucky.PostProcess.GlobalFogControl' } ] },
+                { 'name': 'Clock', 'components': [ { 'type': 'Melbetix.SuperLucky.PostProcess.TimeOfDay', 'fields': {
+                    'ActivateCycleOnPlay': true, '_cycleTime': 1, '_lerpCurve': [[0, 0], [1, 1]], '_godRays': [[0, 1], [1, 0]],
+                    '_sunColor': SUN, '_fogColor': FOG, '_skyColor': SKY, '_horizonColor': SKY } } ] } ] }")
+                .Replace("SUN", Grad("[1, 1, 1]", "[1, 0, 0]")).Replace("FOG", Grad("[0.5, 0.5, 0.5]", "[0, 0, 0]")).Replace("SKY", Grad("[0, 0, 1]", "[1, 0.5, 0]")))
+                .Start("Dusk").Frames(30);
+
+            Light sun = SceneRun.Get<Light>("Sun");
+            Assert.Equal(0.5f, sun.color.g, 1);
+            run.Frames(40);
+            Assert.Equal(Color.red, sun.color);
+            Assert.True(sun.transform.forward.y < -0.9f);
+            Assert.Equal(Color.black, Melbetix.SuperLucky.PostProcess.GlobalFogControl.Instance.FogColor);
+            Assert.True(RenderSettings.ambientSkyColor.r > RenderSettings.ambientSkyColor.b);
+            Assert.Null(SceneRun.Get<Melbetix.SuperLucky.PostProcess.GlobalFogControl>("Fog2"));
+        }
     }
 }
