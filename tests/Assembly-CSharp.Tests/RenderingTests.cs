@@ -1,3 +1,4 @@
+using System.Linq;
 using Melbetix.SuperLucky.Effects;
 using UnityEngine;
 using Xunit;
@@ -114,6 +115,36 @@ namespace SuperLucky.Tests
             Assert.Equal(Color.black, Melbetix.SuperLucky.PostProcess.GlobalFogControl.Instance.FogColor);
             Assert.True(RenderSettings.ambientSkyColor.r > RenderSettings.ambientSkyColor.b);
             Assert.Null(SceneRun.Get<Melbetix.SuperLucky.PostProcess.GlobalFogControl>("Fog2"));
+        }
+        // J46: an effect asked for on demand appears where it is asked for, from its named prefab and its plain prefabs,
+        // and goes once its particles are done; a blank or unknown effect name in the list plays nothing.
+        [Fact]
+        public void EffectOnDemandAppearsAndGoes()
+        {
+            SceneRun run = new SceneRun().Scene("Fx", @"{
+              'objects': [ ],
+              'prefabs': [
+                { 'name': 'Sparkle', 'path': 'Effects/Sparkle', 'components': [
+                    { 'type': 'UnityEngine.ParticleSystem', 'fields': { 'duration': 0.3, 'loop': false, 'startLifetime': 0.4 } },
+                    { 'type': 'ParticleSystemReturnToPoolOnFinish' } ] },
+                { 'name': 'Puff', 'components': [ ] } ],
+              'assets': [ { 'name': 'LandingFx', 'path': 'Data/LandingFx', 'type': 'Melbetix.SuperLucky.Effects.EffectData',
+                            'fields': { '_effectStrings': [ 'Sparkle', '', 'Nope' ], '_soundEffects': [ ], '_effectPrefabs': [ '@prefab:Puff' ] } } ] }").Start("Fx").Frames(1);
+
+            EffectData landing = Resources.Load<EffectData>("Data/LandingFx");
+            landing.DoEffects(new Vector3(4f, 0f, 2f), Quaternion.identity, false);
+            landing.DoEffects(new Vector3(-3f, 1f, 0f), Quaternion.identity, false);
+            run.Frames(10);
+
+            GameObject[] sparkles = Engine.LiveObjects().Where(go => go.name == "Sparkle").ToArray();
+            Assert.Equal(2, sparkles.Length);
+            Assert.Equal(new Vector3(4f, 0f, 2f), sparkles[0].transform.position);
+            Assert.True(sparkles[1].activeSelf && sparkles[1].GetComponent<ParticleSystem>().particleCount > 0);
+            Assert.Contains(Engine.LiveObjects(), go => go.name == "Puff(Clone)" && go.transform.position == new Vector3(-3f, 1f, 0f));
+            Assert.Equal(4, Engine.LiveObjects().Count(go => go.name == "Sparkle" || go.name == "Puff(Clone)"));
+
+            run.Frames(80);
+            Assert.All(sparkles, s => Assert.False(s.activeSelf));
         }
     }
 }
