@@ -190,7 +190,7 @@ public class ArenaBossPhaseController : BossPhaseAction<ArenaBossPhaseController
     protected override void DoBossAction()
     {
         StartCoroutine(DoBossActionRoutine());
-        SharedTrigger.Send(this, OnWaveBeginTrigger);
+        SharedTrigger.Send(this, OnWaveBeginTrigger, gameObject);
     }
 
     [SharedTrigger(VisualLinkType.Trigger)]

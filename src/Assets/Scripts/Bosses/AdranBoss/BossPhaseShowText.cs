@@ -15,7 +15,7 @@ public class BossPhaseShowText : BossPhaseAction<BossPhaseShowTextSettings>
     protected override void DoBossAction()
     {
         var settings = CurrentSettings;
-        Score.Show(settings.Text, transform.position, settings.Color, settings.TextScale, resourceName: "UI/UIScoreFlyoff");
+        Score.Show(settings.Text, transform.position, settings.Color, settings.TextScale, prefabName: "UI/UIScoreFlyoff");
 
         FinishAction();
     }

@@ -803,7 +803,7 @@ public class NPCElement : Element, ITargetable, IGrantShimmers
                                                                 1,
                                                                 dir,
                                                                 PlayerController.Instance.AttackController.TailSwipeSmashSpeed,
-                                                                PlayerController.Instance.AttackController.TailSwipeNoTargetSpeed);
+                                                                PlayerController.Instance.AttackController.TailSwipeNoTargetSpeed, null, null, false);
                 }
                 if (obj == null) continue;
                 swipeEvent.Ignore(obj);
