@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Melbetix.SuperLucky.Gameplay.Interactables;
+using Melbetix.SuperLucky.Gameplay.Interactables.RespawnController;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Npc.Boss
