@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using Melbetix.Unity;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Utility;
@@ -8,7 +7,6 @@ using Melbetix.SuperLucky.Interactions;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.EditorHelpers;
 using Melbetix.SuperLucky.Gameplay.Motors.Player;
-using Melbetix.SuperLucky.Characters;
 
 namespace Melbetix.SuperLucky.Gameplay.Player
 {
