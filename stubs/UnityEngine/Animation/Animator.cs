@@ -221,6 +221,10 @@ namespace UnityEngine
                     Switch(i, l.pending, l.pendingTime);
                     continue;
                 }
+                if (l.current == null)
+                {
+                    continue;
+                }
                 l.time += Time.deltaTime * speed;
                 foreach (Transition t in l.current.transitions)
                 {
