@@ -128,7 +128,7 @@ namespace Melbetix.Unity.Audio
             }
         }
 
-        public static void SetRTPC(string rtpcName, float value, GameObject go)
+        public static void SetRTPC(string rtpcName, float value, GameObject go = null)
         {
             var engine = MelbetixAudioEngine.Instance;
             if (engine != null)

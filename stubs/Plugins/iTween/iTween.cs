@@ -1,4 +1,5 @@
-// Stand-in for iTween (Pixelplacement tween library): the path interpolation the game calls.
+// Stand-in for iTween (Pixelplacement tween library): the path interpolation and the scale tween the game calls.
+using System.Collections;
 using UnityEngine;
 
 public class iTween : MonoBehaviour
@@ -15,5 +16,39 @@ public class iTween : MonoBehaviour
         float u = Mathf.Clamp01(percent) * numSections - currPt;
         Vector3 a = pts[currPt], b = pts[currPt + 1], c = pts[currPt + 2], d = pts[currPt + 3];
         return 0.5f * ((-a + 3f * b - 3f * c + d) * (u * u * u) + (2f * a - 5f * b + 4f * c - d) * (u * u) + (-a + c) * u + 2f * b);
+    }
+
+    Vector3 _from, _to;
+    float _time, _elapsed;
+
+    // Arguments as name/value pairs, as iTween takes them.
+    public static Hashtable Hash(params object[] args)
+    {
+        var table = new Hashtable();
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            table[args[i]] = args[i + 1];
+        }
+        return table;
+    }
+
+    // Tweens the target's local scale to "scale" over "time" seconds (easing is not modelled).
+    public static void ScaleTo(GameObject target, Hashtable args)
+    {
+        var tween = target.AddComponent<iTween>();
+        tween._from = target.transform.localScale;
+        tween._to = (Vector3)args["scale"];
+        tween._time = args.ContainsKey("time") ? System.Convert.ToSingle(args["time"]) : 1f;
+    }
+
+    void Update()
+    {
+        _elapsed += Time.deltaTime;
+        float t = _time > 0f ? Mathf.Clamp01(_elapsed / _time) : 1f;
+        transform.localScale = Vector3.Lerp(_from, _to, t);
+        if (t >= 1f)
+        {
+            Destroy(this);
+        }
     }
 }
