@@ -45,7 +45,7 @@ public class UIBootScene : MonoBehaviour
             yield return null;
         }
         yield return new WaitForEndOfFrame();
-        CameraMotor.Instance.FadeIn(0.75f, 0f, ignoreDebug: true);
+        CameraMotor.Instance.FadeIn(0.75f, 0f, overrideCurrentFade: true);
     }
 
     private IEnumerator NextItemRoutine()
@@ -81,7 +81,7 @@ public class UIBootScene : MonoBehaviour
         }
         else
         {
-            CameraMotor.Instance.FadeOut(1f, 0f, ignoreDebug: true);
+            CameraMotor.Instance.FadeOut(1f, 0f, overrideCurrentFade: true);
             yield return new WaitForSeconds(1.5f);
             yield return Game.LoadNextLevelAsync();
         }

@@ -40,7 +40,7 @@ public class UICreditsSceneController : MonoBehaviour
             _doingTheThing = true;
             if (CameraMotor.Instance != null)
             {
-                CameraMotor.Instance.FadeOut(FadeOutDuration, 0f, ignoreDebug: true);
+                CameraMotor.Instance.FadeOut(FadeOutDuration, 0f, overrideCurrentFade: true);
                 yield return new WaitForSeconds(FadeOutDuration);
             }
             yield return Game.LoadNextLevelAsync();

@@ -12,7 +12,7 @@ public partial class UISetObjectCountToKeyCount : MonoBehaviour
     {
         if(UseLevelData)
         {
-            Refresh();
+            Refresh(StaticData.Get<ScoreScreenData>().LevelName, StaticData.Get<ScoreScreenData>().LevelToShow);
         }
     }
 
@@ -20,7 +20,7 @@ public partial class UISetObjectCountToKeyCount : MonoBehaviour
     {
         if (UseLevelData)
         {
-            Refresh();
+            Refresh(StaticData.Get<ScoreScreenData>().LevelName, StaticData.Get<ScoreScreenData>().LevelToShow);
         }
     }
 

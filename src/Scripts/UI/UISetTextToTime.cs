@@ -1,7 +1,6 @@
 using UnityEngine;
 using TMPro;
 
-using View = PoolMan.View;
 using Melbetix.Unity.Audio;
 
 using System.Collections;
