@@ -1,9 +1,11 @@
 using System;
+using System.IO;
 using System.Threading;
 using Melbetix.Core.Pool;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Triggerable;
 using Melbetix.SuperLucky.Utilities;
+using Melbetix.Unity.Config;
 using Melbetix.Unity.Events;
 using UnityEngine;
 using Xunit;
@@ -136,6 +138,30 @@ namespace SuperLucky.Tests
             Assert.False(second.activeSelf);
 
             Assert.Throws<ArgumentOutOfRangeException>(() => new ObjectPool<GameObject>(() => null, null, 1, 0));
+        }
+
+        // J20: a config file's values are read by type (int, float, bool, string); a missing file leaves it unread.
+        [Fact]
+        public void ConfigFileValuesAreRead()
+        {
+            new SceneRun();
+            string folder = Path.Combine(Application.streamingAssetsPath, "Config");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "core-test.cfg.json"), "{ \"lives\": \"3\", \"gravity\": \"9.5\", \"cheats\": \"false\", \"hub\": \"Meadow\" }");
+
+            var config = new BasicConfigData("core-test.cfg.json");
+            Assert.True(config.Init());
+            int lives = 0;
+            float gravity = 0f;
+            string hub = null;
+            Assert.True(config.GetValue("LIVES", ref lives));
+            Assert.True(config.GetValue("gravity", ref gravity));
+            Assert.True(config.GetValue("hub", ref hub));
+            Assert.Equal(3, lives);
+            Assert.Equal(9.5f, gravity);
+            Assert.Equal("Meadow", hub);
+            Assert.False(config.BoolConfigs["cheats"]);
+            Assert.False(new BasicConfigData("missing.cfg.json").Init());
         }
 
         // J21: a two-joint arm, tip 2.2 away, bends its tip onto the target its MoveJointToTransform names by unique tag; an arm
