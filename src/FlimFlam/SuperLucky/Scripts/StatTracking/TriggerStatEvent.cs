@@ -1,6 +1,5 @@
 using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Gameplay.NPCs.Abilities.TriggerAbilities;
 using static Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable;
 using Melbetix.Unity.Config;
 using Melbetix.Unity.Events;
