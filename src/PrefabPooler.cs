@@ -72,6 +72,22 @@ public class PrefabPooler : MonoBehaviour
         pool.Free.Push(instance);
     }
 
+    // Before a level change: the pools were registered by the level being left, so their idle instances are
+    // destroyed and the registrations dropped (instances handed out go with their scene).
+    public void CleanUpPools()
+    {
+        foreach (var pool in _pools.Values)
+        {
+            while (pool.Free.Count > 0)
+            {
+                var go = pool.Free.Pop();
+                if (go != null)
+                    Destroy(go);
+            }
+        }
+        _pools.Clear();
+    }
+
     private void Grow(GameObject prefab, Pool pool, int count)
     {
         for (int i = 0; i < count; i++)

@@ -201,6 +201,7 @@ namespace UnityEngine
         public float range = 10f;
         public float spotAngle = 30f;
         public LightShadows shadows = LightShadows.None;
+        public int cullingMask = -1;
     }
 
     public sealed class Projector : Behaviour

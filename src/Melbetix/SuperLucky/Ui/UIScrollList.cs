@@ -4,9 +4,11 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui
 {
-    // A vertical list of choices scrolled one step at a time with the UI up/down actions (or DoInput from a click);
-    // subclasses fill ListChoices, show the window of labels in UpdateLabels and bloop the arrow of the direction.
-    public abstract class UIScrollList : Element
+    // A UIList whose one list object (the picker button) scrolls through a longer vertical list of choices, one step
+    // at a time with the UI up/down actions (or DoInput from a click), unless something holds ListNavigationLock (a
+    // key being rebound); subclasses fill ListChoices, show the window of labels in UpdateLabels (colouring them with
+    // the list's SetColor/SelectedColor) and bloop the arrow of the direction.
+    public abstract class UIScrollList : UIList
     {
         public List<string> ListChoices = new List<string>();
         public int ScrollListSelectionIndex;
@@ -14,8 +16,9 @@ namespace Melbetix.SuperLucky.Ui
 
         private float _nextScroll;
 
-        protected void Start()
+        public new void Start()
         {
+            base.Start();
             UpdateLabels(0);
         }
 
@@ -35,8 +38,12 @@ namespace Melbetix.SuperLucky.Ui
         }
 
         // A step through the list: up (y > 0) goes to the previous choice, down to the next.
-        public void DoInput(float x, float y)
+        public new void DoInput(float x, float y)
         {
+            if (ListNavigationLock != null && ListNavigationLock.CheckLocks())
+            {
+                return;
+            }
             int delta = y > 0f ? -1 : (y < 0f ? 1 : 0);
             int index = Mathf.Clamp(ScrollListSelectionIndex + delta, 0, Mathf.Max(0, ListChoices.Count - 1));
             if (delta == 0 || index == ScrollListSelectionIndex)
@@ -47,7 +54,7 @@ namespace Melbetix.SuperLucky.Ui
             SetSelection(index);
         }
 
-        public virtual void SetSelection(int index)
+        public override void SetSelection(int index)
         {
             if (index < 0)
             {

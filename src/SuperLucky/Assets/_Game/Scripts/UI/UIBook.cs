@@ -1229,7 +1229,7 @@ public class UIBook : Element {
 	}
 
 	private void LoadIntroScene() {
-		Game.Instance.SetActiveMode((GameModeController)null);
+		Game.Instance.SetActiveMode((string)null);
 		PlayLevel("ScoreBook_Treehouse");
 	}
 
