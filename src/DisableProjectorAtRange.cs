@@ -1,26 +1,25 @@
+using Melbetix.SuperLucky.Gameplay.Player;
 using UnityEngine;
 
-// Turns its projector (a blob shadow, a decal) off while the main camera is farther than Range from it, and back on
-// when the camera comes near again.
-[RequireComponent(typeof(Projector))]
+// Turns its projector (a blob shadow or decal) off while the player is farther away than its range, on again when near.
 public class DisableProjectorAtRange : MonoBehaviour
 {
-    public float Range = 30f;
+    [SerializeField]
+    private float _range = 30f;
 
     private Projector _projector;
 
-    private void Start()
+    private void Awake()
     {
         _projector = GetComponent<Projector>();
     }
 
     private void Update()
     {
-        Camera cam = Camera.main;
-        if (_projector == null || cam == null)
+        if (_projector == null || PlayerController.Instance == null)
         {
             return;
         }
-        _projector.enabled = (cam.transform.position - transform.position).sqrMagnitude <= Range * Range;
+        _projector.enabled = (PlayerController.Instance.transform.position - transform.position).sqrMagnitude <= _range * _range;
     }
 }
