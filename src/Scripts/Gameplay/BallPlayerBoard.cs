@@ -1,4 +1,4 @@
-using Melbetix.Timing; using Melbetix.SuperLucky.Gameplay.Minigames.Marble;
+using Melbetix.SuperLucky.Gameplay.Minigames.Marble;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.Platforms 

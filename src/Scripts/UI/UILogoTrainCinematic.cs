@@ -6,7 +6,6 @@ namespace Melbetix.SuperLucky.Ui
     using System.Collections.Generic;
     using Melbetix.Unity.Audio;
 
-    using DG.Tweening;
     using Global;
     using TMPro;
     using UnityEngine;

@@ -1,26 +1,15 @@
 using System;
 using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Cinematics;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.SuperLucky.Gameplay.Tracking;
-using Melbetix.SuperLucky.Levels;
-using Melbetix.SuperLucky.Levels.Info.Profile;
-using Melbetix.SuperLucky.Misc.Utility;
 using Melbetix.SuperLucky.QuestSystem;
-using Melbetix.SuperLucky.QuestSystem.Objectives;
 using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Room;
-using Melbetix.SuperLucky.Inventory;
-using Melbetix.SuperLucky.UI.Scenes;
-using Melbetix.SuperLucky.UI.Toast;
 using Melbetix.SuperLucky.UnlockTracking;
 using TMPro;
 using UnityEngine;
 using System.Collections;
 using Melbetix.Unity.Debug;
-using Melbetix.Unity.Purchases;
 using Melbetix.Unity.Config;
-using Melbetix.Unity.CommerceServices;
 using Melbetix.SuperLucky.Gsfu;
 
 namespace Melbetix.SuperLucky.Rewards

@@ -4,18 +4,12 @@ using System.Collections.Generic;
 using Melbetix;
 
 using Melbetix.Unity;
-using Melbetix.Unity.Input;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Characters;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Pooling;
 
 using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Gameplay.Settings;
 using Melbetix.SuperLucky.Gameplay.Pickups;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Enemies;
-using Melbetix.SuperLucky.Sagas;
 
 public class BallMatchingPuzzle : PuzzleController
 {

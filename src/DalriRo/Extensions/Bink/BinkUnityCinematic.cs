@@ -13,7 +13,6 @@ using Melbetix.Unity.Debug;
 using Melbetix.SuperLucky.Ui;
 using Melbetix.Unity.Cryptography;
 using Melbetix.SuperLucky.Records;
-using Melbetix.Unity.Tools;
 
 namespace Melbetix.Unity.Bink
 {

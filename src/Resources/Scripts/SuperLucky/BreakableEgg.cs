@@ -1,11 +1,9 @@
 using Melbetix;
 using Melbetix.SuperLucky.Gameplay.Player;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Collision;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Events;
 using Melbetix.Unity.Extensions;
-using Melbetix.Unity.Serialization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

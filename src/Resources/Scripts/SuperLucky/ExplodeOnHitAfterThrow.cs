@@ -4,8 +4,6 @@ using Melbetix.SuperLucky.Gameplay.Pickups;
 using Melbetix.Unity.Events;
 using Melbetix.Unity.Debug;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Scene;
-using Melbetix.Audio.BnkWrappers;
 using Melbetix.Core;
 
 public class ExplodeOnHitAfterThrow : Element

@@ -1,4 +1,3 @@
-using Melbetix.SuperLucky.Gameplay.Daemon.Collections;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Interactions

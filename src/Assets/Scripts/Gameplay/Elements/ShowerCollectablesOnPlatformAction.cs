@@ -4,8 +4,6 @@ using Melbetix.SuperLucky;
 using Melbetix.SuperLucky.Effects;
 using Melbetix.SuperLucky.Gameplay;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Moving.Driving;
-using Melbetix.SuperLucky.Gameplay.Moving.Follower;
 using Melbetix.SuperLucky.Global;
 
 /// <summary>

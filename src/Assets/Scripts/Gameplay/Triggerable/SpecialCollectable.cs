@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.HUD;
 using Melbetix.Unity.Debug;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Gameplay.PlayerActions;
 using Melbetix.Unity.Events;
-using Melbetix.SuperLucky.Echoes;
 using Melbetix.SuperLucky.WorldMap;
 using UnityEngine.Video;
 

@@ -1,5 +1,4 @@
 using Melbetix.SuperLucky.Audio;
-using Melbetix.SuperLucky.Gameplay.PlayerActions;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.StatTracking;
 using Melbetix.SuperLucky.WorldMap;

@@ -4,7 +4,6 @@ using I2.Loc;
 using Melbetix.SuperLucky.Achievements;
 using Melbetix.SuperLucky.Records;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Cinematics;
 using Melbetix.Unity.Config;
 using Melbetix.Unity.Debug;
 using TMPro;

@@ -4,7 +4,6 @@ using Melbetix.SuperLucky.Camera;
 using UnityEngine;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Gameplay.Player;
-
 namespace Melbetix.SuperLucky.Sequences
 {
     public class CinematicSequence : PlayerControlOverride
