@@ -78,6 +78,14 @@ public static class Go
     }
 }
 
+public static class GoKitTweenExtensions
+{
+    public static GoTween scaleTo(this Transform self, float duration, Vector3 endValue, bool isRelative = false)
+    {
+        return Go.to(self, duration, new GoTweenConfig().scale(endValue, isRelative));
+    }
+}
+
 internal class GoKitRunner : MonoBehaviour
 {
     private void Update()

@@ -59,5 +59,30 @@ namespace Melbetix.SuperLucky.Ui
         protected abstract void BloopArrow(int delta);
 
         protected abstract void UpdateLabels(int selectionDelta);
+
+        public Color SelectedColor = Color.white;
+        public Color UnselectedColor = Color.black;
+        public string ColorProperty = "_FaceColor";
+        public string UnderlayProperty = "_UnderlayColor";
+
+        // Tints the index-th child of the list (its instanced materials): face colour, and the alternate as underlay.
+        protected void SetColor(int index, Color color, Color alternate, bool useHalfAlphaForUnderlay, bool forceInitializeMaterials = false)
+        {
+            if (index < 0 || index >= transform.childCount)
+            {
+                return;
+            }
+            var materials = transform.GetChild(index).GetComponentInChildren<InstancedMaterials>();
+            if (materials == null)
+            {
+                return;
+            }
+            materials.SetColor(ColorProperty, color, forceInitializeMaterials);
+            if (useHalfAlphaForUnderlay)
+            {
+                alternate.a *= 0.25f;
+            }
+            materials.SetColor(UnderlayProperty, alternate, forceInitializeMaterials);
+        }
     }
 }

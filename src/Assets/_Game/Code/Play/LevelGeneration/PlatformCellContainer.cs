@@ -65,7 +65,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
             private const float OutwardsTraceOffset = 100;
             private const float DownwardsTraceOffset = 0.25f;
 
-            public EdgeInfo(int x, int y, Vector3 localPosition, Vector3 localDirection, Transform anchor, Cell cell)
+            public EdgeInfo(int x, int y, Vector3 localPosition, Vector3 localDirection, Transform anchor, Cell cell = null)
             {
                 X = x;
                 Y = y;
