@@ -116,6 +116,11 @@ namespace Melbetix.SuperLucky.LevelGeneration
             return true;
         }
 
+        static GameObject AnyPlatform(PlacementRegion region)
+        {
+            return region.SpawnedPlatforms[UnityEngine.Random.Range(0, region.SpawnedPlatforms.Count)];
+        }
+
         public void DoClutterPlacement()
         {
             foreach (var region in _placementRegions)
@@ -136,9 +141,9 @@ namespace Melbetix.SuperLucky.LevelGeneration
                         var placer = instance.GetComponent<SubObjectPlacer>();
                         bool placed = placer == null;
                         for (int attempt = 0; !placed && attempt < _clutterAttempts; ++attempt)
-                            placed = placer.TryPlacement(region.SpawnedPlatforms.RandomSample());
+                            placed = placer.TryPlacement(AnyPlatform(region));
                         if (placer == null)
-                            instance.transform.position = region.SpawnedPlatforms.RandomSample().transform.position;
+                            instance.transform.position = AnyPlatform(region).transform.position;
                         if (!placed)
                             Destroy(instance);
                     }
