@@ -96,7 +96,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames
                 return;
             _running = false;
             Result = e.Result;
-            Debug.Log("Minigame over: " + e.Result);
+            UnityEngine.Debug.Log("Minigame over: " + e.Result);
             GlobalEvents.Node.SendExplicitEvent(new MinigameOverEvent(e.Result));
         }
     }
