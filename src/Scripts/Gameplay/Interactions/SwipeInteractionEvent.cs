@@ -31,7 +31,7 @@ namespace Melbetix.SuperLucky.Interactions
 			}
 		}
 
-		public SwipeInteractionEvent(Component source, Collider target, int damageAmount, int comboNumber, Vector3 direction, float speed, float noTargetSpeed, Action<UnityEngine.Object> ignoreCallback, List<GameObject> targetedObjects, bool isStomp) : 
+		public SwipeInteractionEvent(Component source, Collider target, int damageAmount, int comboNumber, Vector3 direction, float speed, float noTargetSpeed, Action<UnityEngine.Object> ignoreCallback = null, List<GameObject> targetedObjects = null, bool isStomp = false) : 
 			base(source)
 		{
 			Target = target;

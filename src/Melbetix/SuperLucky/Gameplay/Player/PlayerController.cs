@@ -18,7 +18,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
     // The player character. Each fixed step it reads PlayerInputManager and moves its Rigidbody (walking, jumping,
     // climbing a pole, burrowing, gliding), or hands the body to the Motor mapped to its current state; it tells what
     // it touches through PlayerTriggerEvent/PlayerCollisionEvent and reacts to the interaction events sent to it.
-    public class PlayerController : Element
+    public class PlayerController : Element, Melbetix.Unity.Entities.IPlayer
     {
         [Serializable]
         public class StateMotor
@@ -33,6 +33,11 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         }
 
         public static PlayerController Instance { get; private set; }
+
+        public Transform GetTransform()
+        {
+            return transform;
+        }
         public static PlayerController PrefabReference { get; set; }
         public static string OverrideRespawnEvent;
 
