@@ -133,6 +133,8 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh;
+        public Transform rootBone;
+        public Transform[] bones = new Transform[0];
 
         internal override Bounds MeshBounds { get { return sharedMesh != null ? sharedMesh.bounds : localBounds; } }
     }

@@ -1,16 +1,18 @@
 using System.Collections.Generic;
 using Melbetix.SuperLucky.Input;
+using Melbetix.SuperLucky.Utilities;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui
 {
     // A vertical list of choices scrolled one step at a time with the UI up/down actions (or DoInput from a click);
-    // subclasses fill ListChoices, show the window of labels in UpdateLabels and bloop the arrow of the direction.
+    // while something holds ListNavigationLock (a key being rebound) the list does not scroll; subclasses fill ListChoices, show the window of labels in UpdateLabels and bloop the arrow of the direction.
     public abstract class UIScrollList : Element
     {
         public List<string> ListChoices = new List<string>();
         public int ScrollListSelectionIndex;
         public float ScrollRepeatDelay = 0.25f;
+        public ExistenceLock ListNavigationLock = new ExistenceLock(null);
 
         private float _nextScroll;
 
@@ -22,7 +24,7 @@ namespace Melbetix.SuperLucky.Ui
         protected virtual void Update()
         {
             float y = UIInputManager.Up.IsPressed ? 1f : (UIInputManager.Down.IsPressed ? -1f : 0f);
-            if (y == 0f)
+            if (y == 0f || ListNavigationLock.CheckLocks())
             {
                 _nextScroll = 0f;
                 return;
