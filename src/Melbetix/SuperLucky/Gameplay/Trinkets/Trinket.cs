@@ -9,6 +9,8 @@ namespace Melbetix.SuperLucky.Gameplay.Trinkets
     public class Trinket : TriggerOnPlayerTrigger, ISerializeToObjectTable
     {
         public bool IgnorePermanence;
+        // Off when something beside it (FlourishOnTrinketCollect) plays out the collection and removes it.
+        public bool HideOnCollect = true;
 
         public event Action OnCollectCallback;
 
@@ -46,7 +48,7 @@ namespace Melbetix.SuperLucky.Gameplay.Trinkets
             {
                 OnCollectCallback();
             }
-            else
+            if (HideOnCollect)
             {
                 gameObject.SetActive(false);
             }
