@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,27 @@ namespace SuperLucky.Tests
                 .Start("BadMover").Frames(30);
 
             Assert.Equal(new Vector3(1f, 2f, 3f), SceneRun.Find("Circler").transform.position);
+        }
+
+        // J63: Shift+F2 starts PerfLogger's frame-time log and Shift+F2 again writes it out; F4 asks for a layer the
+        // game does not have (DetailSmall), which it reports instead of toggling.
+        [Fact]
+        public void PerfLoggerWritesItsFrameTimesOnItsKeys()
+        {
+            new SceneRun().Scene("Perf", @"{
+              'objects': [
+                { 'name': 'Cam', 'tag': 'MainCamera', 'position': [1, 2, 3], 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Perf', 'components': [ { 'type': 'PerfLogger' } ] } ],
+              'input': [ { 'frame': 5, 'key': 'LeftShift', 'frames': 2 }, { 'frame': 5, 'key': 'F2' },
+                         { 'frame': 25, 'key': 'LeftShift', 'frames': 2 }, { 'frame': 25, 'key': 'F2' }, { 'frame': 30, 'key': 'F4' } ] }")
+                .Start("Perf").Frames(35);
+
+            string[] logs = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "PerfLogs"));
+            string[] lines = File.ReadAllLines(Assert.Single(logs));
+            Assert.Equal("Frame,FrameTime,90hz,60hz,30hz,CamPos", lines[0]);
+            Assert.InRange(lines.Length, 19, 22);
+            Assert.EndsWith(",1_2_3", lines[1]);
+            Assert.True(SceneRun.Logged("ToggleLayer failed to find layer index for layer: DetailSmall"));
         }
     }
 }
