@@ -339,7 +339,7 @@ public class CheckpointManager : MonoBehaviour
 		ExitOverride = null;
 		ClearTemporaryStates();
 
-		if (QuestManager.Instance)
+		if (QuestManager.Instance != null)
 		{
 			QuestManager.Instance.ClearQuestData();
 		}

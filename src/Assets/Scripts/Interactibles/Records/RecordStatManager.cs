@@ -265,7 +265,7 @@ namespace Melbetix.SuperLucky.Records
                 return Mathf.RoundToInt(GetValue());
             }
 
-            public void Increment(float howMuch)
+            public void Increment(float howMuch = 1f)
             {
                 SetValue(GetValue() + howMuch);
             }

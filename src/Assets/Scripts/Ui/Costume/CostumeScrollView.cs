@@ -89,7 +89,7 @@ namespace Melbetix.SuperLucky.Ui.Costume
 
         private CostumeCellDto.State GetUnlockState(PlayerCostume costume)
         {
-            if (costume.UnlockStatus.Result != Dlc.UnlockStatus.ResultType.Unlocked)
+            if (costume.UnlockStatus.Result != UnlockTracking.UnlockableContentManager.UnlockResultType.Unlocked)
             {
                 return CostumeCellDto.State.Undiscovered;
             }
