@@ -2,6 +2,7 @@ using System.IO;
 using System.Threading;
 using Melbetix.SuperLucky.Storage;
 using Melbetix.SuperLucky.Storage.Steam;
+using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -39,6 +40,34 @@ namespace SuperLucky.Tests
             reader.Read("SaveFile", s => { read = new byte[s.Length]; s.Read(read, 0, read.Length); });
             second.Frames(3);
             Assert.Equal(new byte[] { 7, 8, 9 }, read);
+        }
+
+        // J14 (JSON part): a level's progress record (ints, floats, bools, collected items, extra data) is written
+        // through the game's JSON serializer to the save folder and read back equal in a second run; a damaged
+        // file is met as GameDB meets it (logged, read as nothing), leaving a record at its defaults.
+        [Fact]
+        public void LevelProgressReadsBackEqualInASecondRunAndADamagedFileReadsAsNothing()
+        {
+            const string scene = "{ 'objects': [ { 'name': 'Ground', 'components': [ ] } ] }";
+            new SceneRun().Scene("Save", scene).Start("Save").Frames(1);
+            string data = Application.DataFolder;
+            var level = new LevelProgressionRecord { HighScore = 1200, BestTime = 61.5f, LevelComplete = true, New = false };
+            level.CollectItem("key_2");
+            level.SetValue("deaths", 3);
+            string path = JSONPersistenceRecord.ConvertToSavePath("Level1.json");
+            GameDB.SaveJSONWithPath(Serialization.SerializeObject(level), path);
+            File.WriteAllText(JSONPersistenceRecord.ConvertToSavePath("Level2.json"), "{ \"HighScore\": [ 1200, ");
+
+            new SceneRun().Scene("Save", scene).Start("Save").Frames(1);
+            Application.DataFolder = data;
+            var read = (LevelProgressionRecord)Serialization.CreateObject(GameDB.LoadJSONFromPath(path), typeof(LevelProgressionRecord));
+            Assert.Equal(1200, read.HighScore);
+            Assert.Equal(61.5f, read.BestTime);
+            Assert.True(read.LevelComplete && !read.New && !read.Unlocked);
+            Assert.True(read.HasCollectedItem("key_2") && !read.HasCollectedItem("key_1"));
+            Assert.Equal(3, read.GetValue<int>("deaths"));
+            JSONNode damaged = GameDB.LoadJSONFromPath(JSONPersistenceRecord.ConvertToSavePath("Level2.json"));
+            Assert.Null(damaged);
         }
     }
 }
