@@ -657,6 +657,15 @@ namespace UnityEngine
             destroyQueue.Clear();
         }
 
+        // The player window gains or loses focus (as when the game is sent to the background): OnApplicationFocus to all.
+        internal static void Focus(bool focus)
+        {
+            foreach (GameObject go in LiveObjects())
+            {
+                Messages.Send(go, "OnApplicationFocus", focus, false);
+            }
+        }
+
         internal static void Quit()
         {
             foreach (GameObject go in LiveObjects())

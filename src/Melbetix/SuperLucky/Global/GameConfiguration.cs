@@ -33,7 +33,8 @@ namespace Melbetix.SuperLucky.Global
             "Melbetix.SuperLucky.StatTracking.StatTracker",
             "Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager",
             "Melbetix.SuperLucky.Storage.Steam.SteamStorageManager",
-            "Melbetix.SuperLucky.DownloadableContent.Steam.SteamDownloadableContentManager"
+            "Melbetix.SuperLucky.DownloadableContent.Steam.SteamDownloadableContentManager",
+            "Melbetix.PlatformLifecycle.StandaloneLifecycleManager"
         };
 
         public string BuildId = "dev";
