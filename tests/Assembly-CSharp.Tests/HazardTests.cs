@@ -7,12 +7,15 @@ namespace SuperLucky.Tests
     {
         const string Box = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [1, 1, 1] } }";
 
-        // J22: a rider standing on a moving platform is carried with it; one beside it is not.
+        // J22: a rider standing on a moving platform is carried with it, one beside it is not; a submerged platform
+        // rises, stays its time to live, sinks and is gone.
         [Fact]
         public void MovingPlatformCarriesItsRider()
         {
             string body = "{ 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Physics.StickToTrackablePlatforms' }";
-            new SceneRun().Scene("Lift", @"{ 'objects': [
+            SceneRun run = new SceneRun().Scene("Lift", @"{ 'objects': [
+                { 'name': 'Raft', 'position': [9, -1, 0], 'components': [ { 'type': 'SubmergedPlatform',
+                    'fields': { '_riseHeightOffset': 2, '_riseDuration': 0.5, '_fallDuration': 0.5, '_timeToLive': 3 } } ] },
                 { 'name': 'Lift', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } },
                     { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } },
                     { 'type': 'MoveAlongLine', 'fields': { 'Direction': [1, 0, 0], 'Length': 3, 'Speed': 1, '_pingPong': false } },
@@ -23,6 +26,11 @@ namespace SuperLucky.Tests
             Assert.Equal(2f, SceneRun.Find("Lift").transform.position.x, 2);
             Assert.InRange(SceneRun.Find("Rider").transform.position.x, 1.8f, 2f);
             Assert.Equal(0f, SceneRun.Find("Bystander").transform.position.x, 3);
+            Assert.InRange(SceneRun.Find("Raft").transform.position.y, 0.9f, 1f);
+            run.Frames(45);
+            Assert.InRange(SceneRun.Find("Raft").transform.position.y, -0.5f, 0.5f);
+            run.Frames(25);
+            Assert.Null(SceneRun.Find("Raft"));
         }
 
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
