@@ -1,32 +1,34 @@
 using System.Collections;
 using UnityEngine;
 
-// Put on an object that starts hidden: DoTheThing plays the effect where it stands, then shows the object once the
-// effect has had Delay seconds (its own object is inactive, so a short-lived helper object runs the wait).
+// For an object kept inactive until its turn: DoTheThing plays Effect where it stands, then enables it after Delay.
 public class PlayEffectBeforeEnable : MonoBehaviour
 {
     public string Effect;
     public float Delay = 0.5f;
 
+    private class Runner : MonoBehaviour
+    {
+    }
+
     public void DoTheThing()
     {
-        EffectUtil.PlayEffect(this, Effect, false);
+        if (!string.IsNullOrEmpty(Effect))
+            EffectUtil.PlayEffect(this, Effect, false);
         if (Delay <= 0f)
         {
             gameObject.SetActive(true);
             return;
         }
-        var runner = new GameObject(name + " (before enable)").AddComponent<PlayEffectBeforeEnable>();
-        runner.StartCoroutine(EnableAfterDelay(runner.gameObject));
+        var runner = new GameObject("PlayEffectBeforeEnable").AddComponent<Runner>();
+        runner.StartCoroutine(EnableLater(runner.gameObject));
     }
 
-    private IEnumerator EnableAfterDelay(GameObject runner)
+    private IEnumerator EnableLater(GameObject runner)
     {
         yield return new WaitForSeconds(Delay);
         if (this != null)
-        {
             gameObject.SetActive(true);
-        }
         Destroy(runner);
     }
 }

@@ -1,0 +1,150 @@
+using System.Linq;
+using Melbetix.SuperLucky.Effects;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class RenderingTests
+    {
+        // J47: motion and material effects move and change their objects frame by frame; scrolling UVs on an object with no renderer does nothing.
+        [Fact]
+        public void MotionEffectsMoveTheirObjects()
+        {
+            SceneRun run = new SceneRun().Scene("Motion", @"{
+              'objects': [
+                { 'name': 'Bob', 'position': [0, 0, 0], 'components': [ { 'type': 'SineOffset', 'fields': { 'Axis': [0, 1, 0], 'Frequency': 3.14159, 'Amplitude': 2 } } ] },
+                { 'name': 'Ball', 'components': [
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false, 'velocity': [3, 0, 0] } },
+                    { 'type': 'Melbetix.Unity.Effects.OrientToVelocity' } ] },
+                { 'name': 'Log', 'components': [
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false, 'velocity': [0, 0, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Effects.RollByVelocity' } ] },
+                { 'name': 'Shaker', 'position': [0, 5, 0], 'components': [ { 'type': 'ObjectShake' } ] },
+                { 'name': 'River', 'components': [
+                    { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Water' } },
+                    { 'type': 'Melbetix.SuperLucky.Effects.AnimatedUVs', 'fields': { 'RandomDirection': false, 'uvAnimationRate': [0.5, 0] } } ] },
+                { 'name': 'Mist', 'components': [ { 'type': 'Melbetix.SuperLucky.Effects.AnimatedUVs' } ] } ],
+              'assets': [ { 'name': 'Water', 'path': 'Materials/Water', 'type': 'UnityEngine.Material' } ] }").Start("Motion").Frames(30);
+
+            // Half a second: sin(pi * 0.5) * 2 lifts the bob by 2.
+            Assert.Equal(2f, SceneRun.Find("Bob").transform.position.y, 1);
+            Transform ball = SceneRun.Find("Ball").transform;
+            Assert.True(ball.position.x > 1f);
+            Assert.Equal(-1f, ball.forward.x, 2);
+            Assert.True(Vector3.Angle(Vector3.up, SceneRun.Find("Log").transform.up) > 30f);
+            Assert.Equal(0.25f, SceneRun.Get<Renderer>("River").materials[0].GetTextureOffset("_MainTex").x, 2);
+            Assert.False(SceneRun.Logged("Exception"));
+
+            ObjectShake.DoShake(2f);
+            run.Frames(3);
+            Assert.True(SceneRun.Find("Shaker").transform.position.y < 5f);
+        }
+
+        private const string Regions = @"{
+              'objects': [
+                { 'name': 'Player', 'tag': 'Player' },
+                { 'name': 'Eye', 'parent': 'Player', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'R0', 'position': [0, 0, 0], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R1', 'position': [0, 0, 8], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R2', 'position': [0, 0, 16], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R3', 'position': [0, 0, 24], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R4', 'position': [0, 0, 32], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R5', 'position': [0, 0, 40], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R6', 'position': [0, 0, 48], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'R7', 'position': [0, 0, 56], 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] },
+                { 'name': 'Visibility', 'components': [ { 'type': 'VisibilityRegionManager', 'fields': {
+                    'TrackedRenderers': [], 'TrackedObjects': [ '@R0', '@R1', '@R2', '@R3', '@R4', '@R5', '@R6', '@R7' ], '_indexLookup': [ -1, 0, 1, 2, 3, 4, 5, 6 ],
+                    'VisibilityDataList': [ { 'Position': [0, 0, 0], 'Renderers': [], 'Objects': [ '@R0' ] }, { 'Position': [0, 0, 8], 'Renderers': [], 'Objects': [ '@R1' ] }, { 'Position': [0, 0, 16], 'Renderers': [], 'Objects': [ '@R2' ] }, { 'Position': [0, 0, 24], 'Renderers': [], 'Objects': [ '@R3' ] }, { 'Position': [0, 0, 32], 'Renderers': [], 'Objects': [ '@R4' ] }, { 'Position': [0, 0, 40], 'Renderers': [], 'Objects': [ '@R5' ] }, { 'Position': [0, 0, 48], 'Renderers': [], 'Objects': [ '@R6' ] }, { 'Position': [0, 0, 56], 'Renderers': [], 'Objects': [ '@R7' ] } ] } } ] } ] }";
+
+        private static string Shown()
+        {
+            string shown = "";
+            for (int i = 0; i < 8; i++) shown += SceneRun.Get<Renderer>("R" + i).enabled ? i.ToString() : "";
+            return shown;
+        }
+
+        // J45: the visibility regions near the camera that the player carries are drawn, the others are not.
+        [Fact]
+        public void VisibilityRegionsFollowThePlayer()
+        {
+            SceneRun run = new SceneRun().Scene("Forest.built", Regions).Start("Forest.built").Frames(2);
+            Assert.Equal("012", Shown());
+
+            SceneRun.Find("Player").transform.position = new Vector3(0f, 0f, 40f);
+            run.Frames(2);
+            Assert.Equal("4567", Shown());
+        }
+
+        // A visibility manager left in a scene that is not a built level removes itself.
+        [Fact]
+        public void VisibilityManagerOutsideBuiltLevelLeaves()
+        {
+            new SceneRun().Scene("Forest", Regions).Start("Forest").Frames(2);
+            Assert.Null(SceneRun.Find("Visibility"));
+            Assert.True(VisibilityRegionManager.Instance == null);
+        }
+        private static string Grad(string from, string to)
+        {
+            return "{ 'colorKeys': [ { 'color': " + from + ", 'time': 0 }, { 'color': " + to + ", 'time': 1 } ] }";
+        }
+
+        // J44: the time of day turns the sun and shifts sun, fog and sky colours over its cycle; the fog control
+        // passes them to the shaders and the ambient light. A second fog control in the level removes itself.
+        [Fact]
+        public void TimeOfDayDrivesSunFogAndSky()
+        {
+            SceneRun run = new SceneRun().Scene("Dusk", (@"{
+              'objects': [
+                { 'name': 'Sun', 'rotation': [30, 0, 0], 'components': [
+                    { 'type': 'UnityEngine.Light', 'fields': { 'color': [1, 1, 1] } },
+                    { 'type': 'Melbetix.SuperLucky.PostProcess.SunLight' } ] },
+                { 'name': 'Fog', 'components': [ { 'type': 'Melbetix.SuperLucky.PostProcess.GlobalFogControl', 'fields': { 'FogColor': [0.5, 0.5, 0.5] } } ] },
+                { 'name': 'Fog2', 'components': [ { 'type': 'Melbetix.SuperLucky.PostProcess.GlobalFogControl' } ] },
+                { 'name': 'Clock', 'components': [ { 'type': 'Melbetix.SuperLucky.PostProcess.TimeOfDay', 'fields': {
+                    'ActivateCycleOnPlay': true, '_cycleTime': 1, '_lerpCurve': [[0, 0], [1, 1]], '_godRays': [[0, 1], [1, 0]],
+                    '_sunColor': SUN, '_fogColor': FOG, '_skyColor': SKY, '_horizonColor': SKY } } ] } ] }")
+                .Replace("SUN", Grad("[1, 1, 1]", "[1, 0, 0]")).Replace("FOG", Grad("[0.5, 0.5, 0.5]", "[0, 0, 0]")).Replace("SKY", Grad("[0, 0, 1]", "[1, 0.5, 0]")))
+                .Start("Dusk").Frames(30);
+
+            Light sun = SceneRun.Get<Light>("Sun");
+            Assert.Equal(0.5f, sun.color.g, 1);
+            run.Frames(40);
+            Assert.Equal(Color.red, sun.color);
+            Assert.True(sun.transform.forward.y < -0.9f);
+            Assert.Equal(Color.black, Melbetix.SuperLucky.PostProcess.GlobalFogControl.Instance.FogColor);
+            Assert.True(RenderSettings.ambientSkyColor.r > RenderSettings.ambientSkyColor.b);
+            Assert.Null(SceneRun.Get<Melbetix.SuperLucky.PostProcess.GlobalFogControl>("Fog2"));
+        }
+        // J46: an effect asked for on demand appears where it is asked for, from its named prefab and its plain prefabs,
+        // and goes once its particles are done; a blank or unknown effect name in the list plays nothing.
+        [Fact]
+        public void EffectOnDemandAppearsAndGoes()
+        {
+            SceneRun run = new SceneRun().Scene("Fx", @"{
+              'objects': [ ],
+              'prefabs': [
+                { 'name': 'Sparkle', 'path': 'Effects/Sparkle', 'components': [
+                    { 'type': 'UnityEngine.ParticleSystem', 'fields': { 'duration': 0.3, 'loop': false, 'startLifetime': 0.4 } },
+                    { 'type': 'ParticleSystemReturnToPoolOnFinish' } ] },
+                { 'name': 'Puff', 'components': [ ] } ],
+              'assets': [ { 'name': 'LandingFx', 'path': 'Data/LandingFx', 'type': 'Melbetix.SuperLucky.Effects.EffectData',
+                            'fields': { '_effectStrings': [ 'Sparkle', '', 'Nope' ], '_soundEffects': [ ], '_effectPrefabs': [ '@prefab:Puff' ] } } ] }").Start("Fx").Frames(1);
+
+            EffectData landing = Resources.Load<EffectData>("Data/LandingFx");
+            landing.DoEffects(new Vector3(4f, 0f, 2f), Quaternion.identity, false);
+            landing.DoEffects(new Vector3(-3f, 1f, 0f), Quaternion.identity, false);
+            run.Frames(10);
+
+            GameObject[] sparkles = Engine.LiveObjects().Where(go => go.name == "Sparkle").ToArray();
+            Assert.Equal(2, sparkles.Length);
+            Assert.Equal(new Vector3(4f, 0f, 2f), sparkles[0].transform.position);
+            Assert.True(sparkles[1].activeSelf && sparkles[1].GetComponent<ParticleSystem>().particleCount > 0);
+            Assert.Contains(Engine.LiveObjects(), go => go.name == "Puff(Clone)" && go.transform.position == new Vector3(-3f, 1f, 0f));
+            Assert.Equal(4, Engine.LiveObjects().Count(go => go.name == "Sparkle" || go.name == "Puff(Clone)"));
+
+            run.Frames(80);
+            Assert.All(sparkles, s => Assert.False(s.activeSelf));
+        }
+    }
+}
