@@ -100,7 +100,7 @@ public class BallMatchingPuzzle : PuzzleController
     {
         if (AnnounceAnchor != null)
         {
-            Score.Show("Bonus Time!", AnnounceAnchor.position, Color.green, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Bonus Time!", AnnounceAnchor.position, Color.green, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
         }
 
         if (BonusSpawns.Count == 0) { yield break; }
@@ -126,16 +126,16 @@ public class BallMatchingPuzzle : PuzzleController
         bool anySpawned = true;
         if (AnnounceAnchor != null)
         {
-            Score.Show("Match colors!", AnnounceAnchor.position, Color.white, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Match colors!", AnnounceAnchor.position, Color.white, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
             yield return new WaitForSeconds(1f);
 
-            Score.Show("Ready!", AnnounceAnchor.position, Color.white, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Ready!", AnnounceAnchor.position, Color.white, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
             yield return new WaitForSeconds(1f);
 
-            Score.Show("Set!", AnnounceAnchor.position, Color.yellow, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Set!", AnnounceAnchor.position, Color.yellow, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
             yield return new WaitForSeconds(1f);
 
-            Score.Show("Go!", AnnounceAnchor.position, Color.green, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Go!", AnnounceAnchor.position, Color.green, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
         }
 
      

@@ -6,6 +6,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
     using Melbetix.SuperLucky.Gameplay;
     using Melbetix.SuperLucky.Gameplay.Minigames.Marble;
     using Melbetix.SuperLucky.Gameplay.Player;
+    using Melbetix.Unity.Events;
     using UnityEngine;
 
     public class MarbleSocket : MonoBehaviour
@@ -83,7 +84,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
             if (_socketed != state)
             {
                 Debug.Log($"Socketed: {state}");
-                _ = SharedTrigger.Send(this, state ? _marbleEnterTrigger : _marbleExitTrigger, gameObject, ClockworkTriggerType.Manual);
+                SharedTrigger.Send(this, state ? _marbleEnterTrigger : _marbleExitTrigger, gameObject, ClockworkTriggerType.Manual);
 
                 _socketed = state;
                 if (state)
@@ -91,7 +92,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
                     _socketBeginTime = Time.time;
                     if (_marbleSocketEffect != null)
                     {
-                        _ = _marbleSocketEffect.DoEffects((_socketPosition ?? transform).position, transform.rotation, true);
+                        _marbleSocketEffect.DoEffects((_socketPosition ?? transform).position, transform.rotation, true);
                     }
                 }
 
@@ -193,12 +194,12 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
                 m.Body.AddForce(_socketPosition.forward * _marbleLaunchVelocity, ForceMode.VelocityChange);
             }
 
-            _ = SharedTrigger.Send(this, _activationTrigger, gameObject, ClockworkTriggerType.Manual);
+            SharedTrigger.Send(this, _activationTrigger, gameObject, ClockworkTriggerType.Manual);
 
             if (_socketActivateEffect != null)
             {
                 Transform position = _socketPosition ?? this.transform;
-                _ = _socketActivateEffect.DoEffects(position.position, transform.rotation, true);
+                _socketActivateEffect.DoEffects(position.position, transform.rotation, true);
             }
         }
 
