@@ -456,3 +456,11 @@ public class GoSpline
         return 0.5f * (2f * p1 + (p2 - p0) * u + (2f * p0 - 5f * p1 + 4f * p2 - p3) * (u * u) + (3f * p1 - p0 - 3f * p2 + p3) * (u * u * u));
     }
 }
+
+public static class GoKitTweenExtensions
+{
+    public static GoTween scaleTo(this Transform self, float duration, Vector3 endValue, bool isRelative = false)
+    {
+        return Go.to(self, duration, new GoTweenConfig().scale(endValue, isRelative));
+    }
+}

@@ -357,7 +357,7 @@ namespace Melbetix.Unity.ProjectileSystem
                         _spawnedSplineProjectiles.Add(projectileSpline);
                         projectileSpline.Speed = Speed;
                         projectileSpline.GoBackwards = GoBackwards;
-                        projectileSpline.StartFollowingSpline(FollowSpline);
+                        projectileSpline.StartFollowingSpline(FollowSpline, true);
                     }
                     else
                     {

@@ -27,7 +27,7 @@ public class CollisionTracker : MonoBehaviour
 	private System.Collections.Generic.List< Contact >	_contacts					= new System.Collections.Generic.List< Contact >();
 	private ObjectPool< Contact >						_contactPool				= new ObjectPool<Contact>(() => new Contact(),
 																											(c) => c.Reset(),
-																											initialSize:32, incrementSize:8); 
+																											initialSize:32, growSize:8); 
 
 	public Contact GetMostRecentContact()
 	{

@@ -77,7 +77,7 @@ namespace Melbetix.SuperLucky.Gameplay.Pickups
 				return;
 			}
 
-			_pointPool = new ObjectPool<Vector3[]>(() => { return new Vector3[_spawnCount]; });
+			_pointPool = new ObjectPool<Vector3[]>(() => { return new Vector3[_spawnCount]; }, null, 1, 1);
 		}
 
 		private void SetLinePoints(Vector3[] points, Vector3 position, Quaternion rotation)
