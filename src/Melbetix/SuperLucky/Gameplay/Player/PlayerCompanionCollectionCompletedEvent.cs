@@ -1,4 +1,4 @@
-namespace Melbetix.SuperLucky.Gameplay.Npc.Companion
+namespace Melbetix.SuperLucky.Gameplay.Player
 {
     // Sent when a companion has collected what it was sent to (Collectable), or gave up on it (null).
     public class PlayerCompanionCollectionCompletedEvent
