@@ -78,6 +78,14 @@ public static class Go
     }
 }
 
+public static class GoKitTweenExtensions
+{
+    public static GoTween scaleTo(this Transform self, float duration, Vector3 endValue, bool isRelative = false)
+    {
+        return Go.to(self, duration, new GoTweenConfig().scale(endValue, isRelative));
+    }
+}
+
 internal class GoKitRunner : MonoBehaviour
 {
     private void Update()
@@ -454,13 +462,5 @@ public class GoSpline
         var p0 = segment > 1 ? nodes[segment - 2] : p1;
         var p3 = segment < nodes.Count - 1 ? nodes[segment + 1] : p2;
         return 0.5f * (2f * p1 + (p2 - p0) * u + (2f * p0 - 5f * p1 + 4f * p2 - p3) * (u * u) + (3f * p1 - p0 - 3f * p2 + p3) * (u * u * u));
-    }
-}
-
-public static class GoKitTweenExtensions
-{
-    public static GoTween scaleTo(this Transform self, float duration, Vector3 endValue, bool isRelative = false)
-    {
-        return Go.to(self, duration, new GoTweenConfig().scale(endValue, isRelative));
     }
 }

@@ -14,12 +14,12 @@ namespace Melbetix.SuperLucky.QuestSystem
 
 		private void Start()
 		{
-			Receptacle.AddRemoveActivatorObject(this, true);
+			Receptacle.Receptacle.AddRemoveActivatorObject(this, true);
 		}
 
 		private void OnDestroy()
 		{
-			Receptacle.AddRemoveActivatorObject(this, false);
+			Receptacle.Receptacle.AddRemoveActivatorObject(this, false);
 		}
 
 		[HideInInspector]
