@@ -75,6 +75,92 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("Door"));
         }
 
+        // J17: the player stepping into trigger volumes sets them off: the lamp is lit while the player is inside, the
+        // plate sends 'smash' to the crate; a crab (not the player) on the plate sets off nothing. Two clockwork
+        // platforms tick on a 0.5 s clock, one turning on every tick, one on every second; one naming a clock nobody placed gets one made, ticking
+        // every second (the default).
+        [Fact]
+        public void PlayerTriggersAndClockworkTicks()
+        {
+            const string box = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [1, 1, 1], 'isTrigger': true } }";
+            const string body = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [1, 1, 1] } }, { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }";
+            const string platform = "'type': 'ClockworkPlatform', 'fields': { 'RotationPerMajorTick': 90, 'RotationDuration': 0.2, 'RotationAxis': [0, 1, 0], ";
+            SceneRun run = new SceneRun().Scene("Walk", @"{
+              'objects': [
+                { 'name': 'Lamp' },
+                { 'name': 'Zone', 'position': [2, 0, 0], 'components': [ " + box + @", { 'type': 'ToggleOnPlayerPresence', 'fields': { 'ToActivate': '@Lamp' } } ] },
+                { 'name': 'Plate', 'position': [6, 0, 0], 'components': [ " + box + @", { 'type': 'SendTriggerOnPlayerTrigger', 'fields': { 'TriggerToSend': 'smash' } } ] },
+                { 'name': 'Crate', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'smash' } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [-5, 0, 0], 'components': [ " + body + @", { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Crab', 'tag': 'Enemy', 'position': [-9, 0, 0], 'components': [ " + body + @" ] },
+                { 'name': 'Clock', 'components': [ { 'type': 'ClockworkTimeController', 'fields': { 'ClockName': 'gears', 'TickInterval': 0.5 } } ] },
+                { 'name': 'Fast', 'components': [ { " + platform + @"'ClockName': 'gears' } } ] },
+                { 'name': 'Slow', 'components': [ { " + platform + @"'ClockName': 'gears', 'ActionInterval': 2 } } ] },
+                { 'name': 'Other', 'components': [ { " + platform + @"'ClockName': 'springs' } } ] } ] }")
+                .Start("Walk").Frames(20);
+
+            Assert.False(SceneRun.Find("Lamp").activeSelf);
+            SceneRun.Find("Crab").transform.position = new Vector3(6, 0, 0);
+            SceneRun.Find("Player").transform.position = new Vector3(2, 0, 0);
+            run.Frames(2);
+            Assert.True(SceneRun.Find("Lamp").activeSelf);
+            Assert.NotNull(SceneRun.Find("Crate"));
+            SceneRun.Find("Player").transform.position = new Vector3(6, 0, 0);
+            run.Frames(23);
+            Assert.False(SceneRun.Find("Lamp").activeSelf);
+            Assert.Null(SceneRun.Find("Crate"));
+            Assert.Equal(90f, SceneRun.Find("Fast").transform.eulerAngles.y, 0);
+            Assert.Equal(0f, SceneRun.Find("Other").transform.eulerAngles.y, 0);
+            run.Frames(30);
+            Assert.Equal(180f, SceneRun.Find("Fast").transform.eulerAngles.y, 0);
+            Assert.Equal(90f, SceneRun.Find("Slow").transform.eulerAngles.y, 0);
+            Assert.Equal(90f, SceneRun.Find("Other").transform.eulerAngles.y, 0);
+        }
+
+        // J19: a tween, a delayed action, a static coroutine and a single piece of delayed work all finish on time;
+        // a tween whose component is gone stops without calling back.
+        [Fact]
+        public void TweensAndDelayedWorkFinishOnTime()
+        {
+            SceneRun run = new SceneRun().Scene("Timed", @"{
+              'objects': [ { 'name': 'Ball' }, { 'name': 'Ghost', 'components': [ { 'type': 'UnityEngine.BoxCollider' } ] }, { 'name': 'Timer', 'components': [ { 'type': 'ToggleOnPlayerPresence' } ] } ] }")
+                .Start("Timed").Frames(1);
+
+            Transform ball = SceneRun.Find("Ball").transform;
+            bool tweened = false, delayed = false, coroutine = false, worked = false, ghostCalled = false;
+            GenericTween.MoveTo(ball, new Vector3(4, 0, 0), 0.5f).OnComplete = () => tweened = true;
+            GenericTween.Create(SceneRun.Get<BoxCollider>("Ghost"), r => ghostCalled = true, 0.5f);
+            UnityEngine.Object.DestroyImmediate(SceneRun.Get<BoxCollider>("Ghost"));
+            SceneRun.Get<ToggleOnPlayerPresence>("Timer").DelayAction(() => delayed = true, 0.5f);
+            StaticCoroutine.Do(() => coroutine = true, 0.5f);
+            DelayedWork.AddSingle(new DelayedWorkAction(ball, () => worked = true));
+            run.Frames(1);
+            Assert.True(worked);
+            Assert.False(ghostCalled);
+            run.Frames(25);
+            Assert.False(tweened || delayed || coroutine);
+            Assert.InRange(ball.position.x, 1f, 3.9f);
+            run.Frames(10);
+            Assert.True(tweened && delayed && coroutine);
+            Assert.Equal(4f, ball.position.x, 3);
+        }
+
+        // J20: resolving a service with no setup yet instantiates the Setup prefab, whose GameConfiguration creates the
+        // services it names and registers them under their interfaces; a name of no class is reported and skipped.
+        [Fact]
+        public void TypeRegistryResolvesConfiguredServices()
+        {
+            SceneRun run = new SceneRun().Scene("Services", @"{ 'objects': [ ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration',
+                'fields': { 'Services': [ 'Melbetix.SuperLucky.Nowhere.NoManager', 'Melbetix.SuperLucky.StatTracking.StatTracker', 'Melbetix.SuperLucky.Global.EntityManager' ] } } ] } ] }")
+                .Start("Services").Frames(1);
+
+            Assert.IsType<Melbetix.SuperLucky.StatTracking.StatTracker>(TypeRegistry.Resolve<Melbetix.SuperLucky.StatTracking.IStatTracker>());
+            Assert.NotNull(SceneRun.Find("_Setup"));
+            Assert.IsType<Melbetix.SuperLucky.Global.EntityManager>(TypeRegistry.Resolve<Melbetix.Unity.Entities.IEntityManager>());
+            Assert.True(SceneRun.Logged("no service class Melbetix.SuperLucky.Nowhere.NoManager"));
+        }
+
         // J18: scene utilities enable, spawn, attach, follow and orient as their fields say; a follower whose
         // target is gone removes itself.
         [Fact]
