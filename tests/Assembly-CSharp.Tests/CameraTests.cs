@@ -5,6 +5,65 @@ namespace SuperLucky.Tests
 {
     public class CameraTests
     {
+        // J11: the rig's framing camera follows the walking player at the default distance, closes in inside a camera zone
+        // entered through the player's zone trigger and backs off once it is left; a MoveMainCameraToMe pins the camera
+        // and fades the screen in over its time, as a CameraFadeController fades its own overlay out over its time.
+        [Fact]
+        public void GameplayCameraFollowsFramesPinsAndFades()
+        {
+            SceneRun run = new SceneRun().Scene("Rig", @"{
+              'objects': [
+                { 'name': 'Rig', 'components': [
+                    { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
+                      '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
+                { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Fade', 'parent': 'FlatCam', 'components': [ { 'type': 'MelbetixScreenOverlay', 'fields': { 'TypeOfOverlay': 'FadeOverlay' } } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.1, 0], 'components': [
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'UnityEngine.CapsuleCollider' },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }, { 'type': 'PlayerZoneTrigger', 'fields': { '_delayBeforePoppingZone': 0.2 } },
+                    { 'type': 'DebugMoveOnLine', 'fields': { 'Length': 40.0, 'Speed': 10.0 } } ] },
+                { 'name': 'Floor', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [100, 1, 10] } } ] },
+                { 'name': 'Zone', 'position': [10, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 4, 4] } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.CameraZone', 'fields': { 'FlatScreenZoneSettings': '@asset:Close' } } ] },
+                { 'name': 'Fader', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraFadeController' } ] },
+                { 'name': 'FaderOverlay', 'parent': 'Fader', 'components': [ { 'type': 'MelbetixScreenOverlay', 'fields': { 'TypeOfOverlay': 'FadeOverlay' } } ] },
+                { 'name': 'Pin', 'active': false, 'position': [3, 7, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.MoveMainCameraToMe' } ] } ],
+              'assets': [
+                { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } },
+                { 'name': 'Close', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 4, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ] } ] }").Start("Rig").Frames(30);
+
+            Transform camera = SceneRun.Find("Rig").transform, player = SceneRun.Find("Player").transform;
+            // The camera moves before the player in a frame, so it is one step (under 0.2) behind along x.
+            System.Action<float> framedAt = distance =>
+            {
+                Assert.InRange(player.position.x - camera.position.x, 0f, 0.2f);
+                Assert.Equal(new Vector2(0.9f, -distance), new Vector2(camera.position.y - player.position.y, camera.position.z - player.position.z));
+            };
+            framedAt(10f);
+            run.Frames(40);
+            Assert.InRange(player.position.x, 8f, 12f);
+            framedAt(4f);
+            run.Frames(90);
+            framedAt(10f);
+
+            MelbetixScreenOverlay screen = SceneRun.Get<MelbetixScreenOverlay>("Fade"), fader = SceneRun.Get<MelbetixScreenOverlay>("FaderOverlay");
+            Assert.Equal(1f, screen.OverlayIntensity);
+            SceneRun.Find("Pin").SetActive(true);
+            SceneRun.Get<Melbetix.SuperLucky.Camera.CameraFadeController>("Fader").FadeOut(0.5f);
+            run.Frames(20);
+            Assert.Equal(new Vector3(3f, 7f, -20f), camera.position);
+            Assert.InRange(screen.OverlayIntensity, 0.5f, 0.9f);
+            Assert.InRange(fader.OverlayIntensity, 0.3f, 0.8f);
+            run.Frames(50);
+            Assert.Equal(new Vector3(3f, 7f, -20f), camera.position);
+            Assert.False(screen.enabled);
+            Assert.True(SceneRun.Get<Melbetix.SuperLucky.Camera.CameraFadeController>("Fader").IsFadedOut());
+        }
+
         // J12: things carried by the camera follow it (at their anchor, or at its eye without one), and a wall between
         // the camera and the player fades out until the player steps out from behind it; one that only hides turns off.
         [Fact]
