@@ -5,14 +5,9 @@ namespace SuperLucky.Tests
 {
     public class CameraTests
     {
-        // J11: the rig's framing camera follows the walking player at the default distance, closes in inside a camera zone
-        // entered through the player's zone trigger and backs off once it is left; a MoveMainCameraToMe pins the camera
-        // and fades the screen in over its time, as a CameraFadeController fades its own overlay out over its time.
-        [Fact]
-        public void GameplayCameraFollowsFramesPinsAndFades()
-        {
-            SceneRun run = new SceneRun().Scene("Rig", @"{
-              'objects': [
+        // The gameplay camera rig as the game builds it (CameraManager with its flat-screen FramingCamera, cameras and
+        // listener), the Setup prefab it starts, and a player walking along x on a floor.
+        private const string RigAndPlayer = @"
                 { 'name': 'Rig', 'components': [
                     { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
                       '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },
@@ -25,16 +20,29 @@ namespace SuperLucky.Tests
                     { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'UnityEngine.CapsuleCollider' },
                     { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }, { 'type': 'PlayerZoneTrigger', 'fields': { '_delayBeforePoppingZone': 0.2 } },
                     { 'type': 'DebugMoveOnLine', 'fields': { 'Length': 40.0, 'Speed': 10.0 } } ] },
-                { 'name': 'Floor', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [100, 1, 10] } } ] },
+                { 'name': 'Floor', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [100, 1, 10] } } ] },";
+
+        private const string RigAssets = @"
+              'assets': [
+                { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } },
+                { 'name': 'Close', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 4, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ] } ]";
+
+        // J11: the rig's framing camera follows the walking player at the default distance, closes in inside a camera zone
+        // entered through the player's zone trigger and backs off once it is left; a MoveMainCameraToMe pins the camera
+        // and fades the screen in over its time, as a CameraFadeController fades its own overlay out over its time.
+        [Fact]
+        public void GameplayCameraFollowsFramesPinsAndFades()
+        {
+            SceneRun run = new SceneRun().Scene("Rig", @"{
+              'objects': [
+" + RigAndPlayer + @"
                 { 'name': 'Zone', 'position': [10, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 4, 4] } },
                     { 'type': 'Melbetix.SuperLucky.Camera.CameraZone', 'fields': { 'FlatScreenZoneSettings': '@asset:Close' } } ] },
                 { 'name': 'Fader', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraFadeController' } ] },
                 { 'name': 'FaderOverlay', 'parent': 'Fader', 'components': [ { 'type': 'MelbetixScreenOverlay', 'fields': { 'TypeOfOverlay': 'FadeOverlay' } } ] },
                 { 'name': 'Pin', 'active': false, 'position': [3, 7, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.MoveMainCameraToMe' } ] } ],
-              'assets': [
-                { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } },
-                { 'name': 'Close', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 4, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } } ],
-              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ] } ] }").Start("Rig").Frames(30);
+" + RigAssets + @"}").Start("Rig").Frames(30);
 
             Transform camera = SceneRun.Find("Rig").transform, player = SceneRun.Find("Player").transform;
             // The camera moves before the player in a frame, so it is one step (under 0.2) behind along x.
@@ -62,6 +70,29 @@ namespace SuperLucky.Tests
             Assert.Equal(new Vector3(3f, 7f, -20f), camera.position);
             Assert.False(screen.enabled);
             Assert.True(SceneRun.Get<Melbetix.SuperLucky.Camera.CameraFadeController>("Fader").IsFadedOut());
+        }
+
+        // J12: as the rig's camera follows the player, a billboard turns (level) to face it, a badge copies its rotation and
+        // a visor rides at its eye turned as it is; a VR-only follower stays put in flat-screen mode.
+        [Fact]
+        public void BillboardsAndFollowersTrackTheMotorCamera()
+        {
+            SceneRun run = new SceneRun().Scene("Billboards", @"{
+              'objects': [
+" + RigAndPlayer + @"
+                { 'name': 'Sign', 'position': [6, 3, 5], 'components': [ { 'type': 'FaceCameraPosition', 'fields': { '_useLateUpdate': true, '_allowVerticalRotation': false } } ] },
+                { 'name': 'Badge', 'position': [2, 1, 2], 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.CopyCameraRotation' } ] },
+                { 'name': 'Visor', 'components': [ { 'type': 'FollowCameraOrientation' } ] },
+                { 'name': 'VrHud', 'position': [1, 2, 3], 'components': [ { 'type': 'FollowCameraPosition' } ] } ],
+" + RigAssets + @"}").Start("Billboards").Frames(40);
+
+            Transform camera = SceneRun.Find("FlatCam").transform, sign = SceneRun.Find("Sign").transform;
+            Vector3 toCamera = camera.position - sign.position;
+            Assert.InRange(Vector3.Angle(new Vector3(toCamera.x, 0f, toCamera.z), sign.forward), 0f, 0.1f);
+            Assert.InRange(Vector3.Angle(camera.forward, SceneRun.Find("Badge").transform.forward), 0f, 0.1f);
+            Assert.Equal(camera.position, SceneRun.Find("Visor").transform.position);
+            Assert.InRange(Quaternion.Angle(camera.rotation, SceneRun.Find("Visor").transform.rotation), 0f, 0.1f);
+            Assert.Equal(new Vector3(1f, 2f, 3f), SceneRun.Find("VrHud").transform.position);
         }
 
         // J12: things carried by the camera follow it (at their anchor, or at its eye without one), and a wall between
