@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Melbetix.SuperLucky.Gameplay.MineCartSystem
 {
-    // Marks a pickup as a mine-cart boost: a pickup of effect MineCartBoost looks for it on itself or its children.
+    // Marks a pickup on a mine-cart track as a boost: the pickup's MineCartBoost effect looks for it on the pickup.
     public class MineCartBoostTrigger : MonoBehaviour
     {
     }
