@@ -1,7 +1,9 @@
 using System.IO;
 using System.Threading;
 using Melbetix.SuperLucky.Storage;
+using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Storage.Steam;
+using Melbetix.Unity.Config;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -68,6 +70,66 @@ namespace SuperLucky.Tests
             Assert.Equal(3, read.GetValue<int>("deaths"));
             JSONNode damaged = GameDB.LoadJSONFromPath(JSONPersistenceRecord.ConvertToSavePath("Level2.json"));
             Assert.Null(damaged);
+        }
+
+        private const string RecordScene = "{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] } ],"
+            + " 'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }";
+
+        // Starts a run as the title screen does: the storage manager, then the record manager reading the save.
+        private static SuperLuckyRecordManager StartRecords(SceneRun run)
+        {
+            run.Scene("Records", RecordScene).Start("Records").Frames(1);
+            IStorageManager storage = TypeRegistry.Resolve<IStorageManager>();
+            storage.Initialize();
+            SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && SuperLuckyRecordManager.GetState() == InitializationState.Initializing; i++)
+            {
+                run.Frames(1);
+                Thread.Sleep(5);
+            }
+            Assert.Equal(InitializationState.Initialized, SuperLuckyRecordManager.GetState());
+            return SuperLuckyRecordManager.Instance;
+        }
+
+        // J14 (records): profile stats (numbers, a string), a level's collected item and its end-of-level stats are
+        // written through the binary record serializer and the platform storage, and read back equal in a second
+        // run; a damaged save file is met as the binary reader meets it (its version is refused; the profile starts afresh).
+        [Fact]
+        public void RecordsOfProfileAndLevelReadBackEqualInASecondRunAndADamagedSaveStartsAfresh()
+        {
+            var first = new SceneRun();
+            string data = Application.DataFolder;
+            SuperLuckyRecordManager records = StartRecords(first);
+            records.ProfileStats.TotalLives.SetValue(5);
+            records.ProfileStats.LastVisitedHub.SetValue("SkyHub");
+            records.SetActiveLevelContainer("Level1");
+            records.LevelStats.TotalCoins.SetValue(40);
+            records.LevelStats.CollectItem("lucky_letter_l");
+            records.SaveEndOfLevel();
+            string file = Path.Combine(Application.persistentDataPath, "SteamRemoteStorage", "SaveFile.dat");
+            for (int i = 0; i < 200 && !File.Exists(file); i++)
+            {
+                first.Frames(1);
+                Thread.Sleep(5);
+            }
+            first.Frames(2);
+
+            var second = new SceneRun();
+            Application.DataFolder = data;
+            records = StartRecords(second);
+            Assert.Equal(5, records.ProfileStats.TotalLives.GetIntValue());
+            Assert.Equal("SkyHub", records.ProfileStats.LastVisitedHub.GetValue());
+            Assert.Equal(40, records.ProfileStats.PendingCoins.GetIntValue());
+            Assert.Equal(1, records.ProfileStats.TotalLevelsCompleted.GetIntValue());
+            SuperLuckyLevelStats level = records.GetLevelStats("Level1");
+            Assert.True(level.WasLevelComplete() && level.HasCollectedItem("lucky_letter_l") && !level.HasCollectedItem("lucky_letter_u"));
+
+            var third = new SceneRun();
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Application.persistentDataPath, "SteamRemoteStorage", "x")));
+            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "SteamRemoteStorage", "SaveFile.dat"), new byte[] { 9, 0, 0, 0, 1, 2 });
+            records = StartRecords(third);
+            Assert.True(SceneRun.Logged("Version mismatch in binary save file"));
+            Assert.Equal(0, records.ProfileStats.TotalLives.GetIntValue());
         }
     }
 }
