@@ -1,0 +1,53 @@
+using System.Threading;
+using Melbetix.SuperLucky.Records;
+using Melbetix.SuperLucky.Storage;
+using Melbetix.Unity.Config;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class CheckpointTests
+    {
+        // J13: with the records started (the Setup prefab) a checkpoint is marked; a resettable crate then moves and a
+        // second resettable is broken; the level is loaded again, as after a death: the crate is back where the
+        // checkpoint saw it, the broken one (whole at the checkpoint) is back, and the checkpoint position is kept.
+        // (GameHook's own reload needs the boot's scene list and UI input, not wired here.)
+        [Fact]
+        public void DeathAfterCheckpointReloadsTheLevelWithResettablesAsAtTheCheckpoint()
+        {
+            const string scene = "{ 'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] } ],"
+                + " 'objects': ["
+                + " { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',"
+                + "   '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },"
+                + "   { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },"
+                + " { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },"
+                + " { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },"
+                + " { 'name': 'Crate', 'position': [3, 0, 0], 'components': [ { 'type': 'ResettablePositionAndRotation' } ] },"
+                + " { 'name': 'Pot', 'position': [5, 0, 0], 'components': [ { 'type': 'Melbetix.SuperLucky._Old.Checkpoint.Resettable' } ] } ],"
+                + " 'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } },"
+                + " { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }";
+            var run = new SceneRun().Scene("Level1", scene).Start("Level1");
+            TypeRegistry.Resolve<IStorageManager>().Initialize();
+            SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && SuperLuckyRecordManager.GetState() == InitializationState.Initializing; i++)
+            {
+                run.Frames(1);
+                Thread.Sleep(5);
+            }
+            run.Frames(2);
+            CheckpointManager.MarkCheckpoint(new Vector3(1, 0, 0));
+            SceneRun.Find("Crate").transform.position = new Vector3(9, 0, 0);
+            Object.Destroy(SceneRun.Find("Pot"));
+            run.Frames(2);
+            Assert.Null(SceneRun.Find("Pot"));
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level1");
+            run.Frames(3);
+            Assert.Equal(new Vector3(3, 0, 0), SceneRun.Find("Crate").transform.position);
+            Assert.NotNull(SceneRun.Find("Pot"));
+            Assert.True(CheckpointManager.HasCheckpoint);
+            Assert.Equal(new Vector3(1, 0, 0), CheckpointManager.CheckpointPosition);
+        }
+    }
+}
