@@ -54,5 +54,69 @@ namespace SuperLucky.Tests
             Assert.EndsWith(",1_2_3", lines[1]);
             Assert.True(SceneRun.Logged("ToggleLayer failed to find layer index for layer: DetailSmall"));
         }
+
+        // The scene's player: the game's configuration and level settings, a floor, and the player with its body,
+        // capsule, input manager and controller; a cutscene object with a PlayerControlOverride.
+        private const string PlayerObjects = @"
+            { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+            { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
+        private static object Member(string obj, string component, string member)
+        {
+            Component c = SceneRun.Find(obj).GetComponent(component);
+            return c.GetType().GetProperty(member).GetValue(c);
+        }
+
+        // J8: the stick walks the player along the floor (readers see it grounded, in its default state); while a
+        // PlayerControlOverride has taken control the stick does nothing, and after it lets go the stick walks it again.
+        [Fact]
+        public void PlayerWalksWithTheStickUnlessControlIsTaken()
+        {
+            SceneRun run = new SceneRun().Scene("Walk", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'Cutscene', 'components': [ { 'type': 'PlayerControlOverride' } ] } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 100 } ] }").Start("Walk").Frames(35);
+
+            Transform player = SceneRun.Find("Player").transform;
+            Assert.InRange(player.position.x, 2f, 3.5f);
+            Assert.Equal(true, Member("Player", "PlayerController", "TouchingGround"));
+            Assert.Equal("Default", Member("Player", "PlayerController", "ControllerState").ToString());
+
+            Component cutscene = SceneRun.Find("Cutscene").GetComponent("PlayerControlOverride");
+            cutscene.GetType().GetMethod("TakeControl").Invoke(cutscene, null);
+            run.Frames(30);
+            float held = player.position.x;
+            run.Frames(20);
+            Assert.Equal(true, Member("Player", "PlayerController", "UnderExternalControl"));
+            Assert.Equal(held, player.position.x, 2);
+
+            cutscene.GetType().GetMethod("ReleaseControl").Invoke(cutscene, null);
+            run.Frames(20);
+            Assert.Equal(false, Member("Player", "PlayerController", "UnderExternalControl"));
+            Assert.True(player.position.x > held + 1f);
+        }
+
+        // J9: falling with jump held, the player glides through the motor mapped to its gliding state; inside an air
+        // gust the glide motor turns to rising and the player goes up.
+        [Fact]
+        public void AirGustLiftsTheGlidingPlayer()
+        {
+            SceneRun run = new SceneRun().Scene("Gust", @"{ 'objects': [ " + PlayerObjects.Replace("'position': [0, 0.05, 0]", "'position': [0, 6, 0]")
+                    .Replace("UnityEngine.CapsuleCollider", "UnityEngine.CharacterController").Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }",
+                    @"{ 'type': 'Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerGlideMotor' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController', 'fields': { 'CanGlide': true,
+                        'StateMotors': [ { 'State': 'Gliding', 'Motor': '@Player/Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerGlideMotor' } ] } }") + @",
+                { 'name': 'Gust', 'position': [0, 3, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 2, 4] } },
+                    { 'type': 'Melbetix.SuperLucky.Interactions.AirGust' } ] } ],
+              'input': [ { 'frame': 2, 'press': 'Action1', 'frames': 200 } ] }").Start("Gust").Frames(100);
+
+            Assert.Equal("Gliding", Member("Player", "PlayerController", "ControllerState").ToString());
+            Assert.Equal("PlayerGlideMotor", Member("Player", "PlayerController", "ActiveMotor").GetType().Name);
+            Assert.Equal(true, Member("Player", "PlayerGlideMotor", "IsRising"));
+            float y = SceneRun.Find("Player").transform.position.y;
+            run.Frames(10);
+            Assert.True(SceneRun.Find("Player").transform.position.y > y);
+        }
     }
 }
