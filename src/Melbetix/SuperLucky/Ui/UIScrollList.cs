@@ -1,30 +1,31 @@
 using System.Collections.Generic;
 using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Utilities;
 using UnityEngine;
 
 namespace Melbetix.SuperLucky.Ui
 {
-    // A vertical list of choices scrolled one step at a time with the UI up/down actions (or DoInput from a click);
-    // while something holds ListNavigationLock (a key being rebound) the list does not scroll; subclasses fill ListChoices, show the window of labels in UpdateLabels and bloop the arrow of the direction.
-    public abstract class UIScrollList : Element
+    // A UIList whose one list object (the picker button) scrolls through a longer vertical list of choices, one step
+    // at a time with the UI up/down actions (or DoInput from a click), unless something holds ListNavigationLock (a
+    // key being rebound); subclasses fill ListChoices, show the window of labels in UpdateLabels (colouring them with
+    // the list's SetColor/SelectedColor) and bloop the arrow of the direction.
+    public abstract class UIScrollList : UIList
     {
         public List<string> ListChoices = new List<string>();
         public int ScrollListSelectionIndex;
         public float ScrollRepeatDelay = 0.25f;
-        public ExistenceLock ListNavigationLock = new ExistenceLock(null);
 
         private float _nextScroll;
 
-        protected void Start()
+        public new void Start()
         {
+            base.Start();
             UpdateLabels(0);
         }
 
         protected virtual void Update()
         {
             float y = UIInputManager.Up.IsPressed ? 1f : (UIInputManager.Down.IsPressed ? -1f : 0f);
-            if (y == 0f || ListNavigationLock.CheckLocks())
+            if (y == 0f)
             {
                 _nextScroll = 0f;
                 return;
@@ -37,8 +38,12 @@ namespace Melbetix.SuperLucky.Ui
         }
 
         // A step through the list: up (y > 0) goes to the previous choice, down to the next.
-        public void DoInput(float x, float y)
+        public new void DoInput(float x, float y)
         {
+            if (ListNavigationLock != null && ListNavigationLock.CheckLocks())
+            {
+                return;
+            }
             int delta = y > 0f ? -1 : (y < 0f ? 1 : 0);
             int index = Mathf.Clamp(ScrollListSelectionIndex + delta, 0, Mathf.Max(0, ListChoices.Count - 1));
             if (delta == 0 || index == ScrollListSelectionIndex)
@@ -49,7 +54,7 @@ namespace Melbetix.SuperLucky.Ui
             SetSelection(index);
         }
 
-        public virtual void SetSelection(int index)
+        public override void SetSelection(int index)
         {
             if (index < 0)
             {
