@@ -279,6 +279,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            InitSerializedDefaults(so, 0);
             Messages.Call(so, "Awake", null);
             Messages.Call(so, "OnEnable", null);
             return so;

@@ -148,6 +148,7 @@ namespace UnityEngine
         internal Component AddComponentInternal(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            InitSerializedDefaults(c, 0);
             c.gameObjectField = this;
             components.Add(c);
             if (c is Transform t && transformField != null)

@@ -253,6 +253,43 @@ namespace UnityEngine
             return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || (t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && !typeof(IDictionary).IsAssignableFrom(t));
         }
 
+        // As Unity's serializer leaves them: serialized strings "", arrays and lists empty, [Serializable] classes made.
+        internal static void InitSerializedDefaults(object target, int depth)
+        {
+            if (target.GetType().Assembly == typeof(Object).Assembly || depth > 3)
+            {
+                return;
+            }
+            IEnumerable<FieldInfo> fields = target is Object ? SerializedFields(target.GetType())
+                : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)));
+            foreach (FieldInfo f in fields)
+            {
+                if (f.GetValue(target) != null)
+                {
+                    continue;
+                }
+                Type t = f.FieldType;
+                if (t == typeof(string))
+                {
+                    f.SetValue(target, "");
+                }
+                else if (t.IsArray)
+                {
+                    f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                }
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    f.SetValue(target, Activator.CreateInstance(t));
+                }
+                else if (t.IsClass && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    object value = Activator.CreateInstance(t, true);
+                    InitSerializedDefaults(value, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
+        }
+
         internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in SerializedFields(from.GetType()))

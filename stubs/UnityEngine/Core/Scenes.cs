@@ -212,6 +212,7 @@ namespace UnityEngine
             {
                 Type type = Engine.FindType((string)entry["type"] ?? "ScriptableObject") ?? throw new Exception("Scene " + name + ": unknown type " + entry["type"]);
                 var asset = (Object)Activator.CreateInstance(type, true);
+                Object.InitSerializedDefaults(asset, 0);
                 asset.name = (string)entry["name"] ?? "";
                 builder.Assets[asset.name] = asset;
                 builder.Fields.Add((asset, entry["fields"] as JObject));
