@@ -1,3 +1,5 @@
+using Melbetix.SuperLucky.Gameplay.Character;
+using Melbetix.SuperLucky.Gameplay.Player;
 using UnityEngine;
 using Xunit;
 
@@ -6,6 +8,66 @@ namespace SuperLucky.Tests
     public class HazardTests
     {
         const string Box = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [1, 1, 1] } }";
+
+        // The player on the ground: capsule, body, health (invulnerable half a second after a hit), controller.
+        static string Player(int health, string more = "")
+        {
+            return @"{ 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 1, 0], 'components': [
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'radius': 0.4, 'height': 2 } }, { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': " + health + ", 'MaxHealth': " + health + @", 'InvulnerableTimeAfterDamage': 0.5 } }, "
+                    + more + "{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+        }
+
+        // A trigger box at x, y that moves along a line (for a hazard coming at the player).
+        static string Mover(string name, int x, int y, string direction, int length, int speed, string hazard)
+        {
+            return "{ 'name': '" + name + "', 'position': [" + x + ", " + y + @", 0], 'components': [
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 1, 1] } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.MoveAlongLine', 'fields': { 'Direction': " + direction + ", 'Length': " + length + ", 'Speed': " + speed + @", '_pingPong': false } },
+                    " + hazard + " ] }";
+        }
+
+        // J32: the player's collision source hands each spike's contact to it, the spike answers with damage, and the
+        // player's health takes it: two spikes touched at once cost one heart (the invulnerability after a hit), a
+        // spike that answers only to collisions ignores a trigger contact, and the saw arriving later takes the last
+        // heart and the player dies.
+        [Fact]
+        public void ContactsBecomeDamageUntilThePlayerDies()
+        {
+            string spike = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 1, 1] } }, { 'type': 'Melbetix.SuperLucky.Interactions.DamageInteractionSource'";
+            SceneRun run = new SceneRun().Scene("Spikes", @"{ 'objects': [ " + Player(2, "{ 'type': 'Melbetix.SuperLucky.Interactions.CollisionInteractionSource' }, ") + @",
+                { 'name': 'SpikeA', 'position': [0, 1, 0], 'components': [ " + spike + @" } ] },
+                { 'name': 'SpikeB', 'position': [0, 1, 0.3], 'components': [ " + spike + @" } ] },
+                " + Mover("Blunt", -6, 1, "[1, 0, 0]", 6, 8, "{ 'type': 'Melbetix.SuperLucky.Interactions.DamageInteractionSource', 'fields': { 'RespondsTo': 'Collision' } }") + @",
+                " + Mover("Saw", 6, 1, "[-1, 0, 0]", 6, 6, "{ 'type': 'Melbetix.SuperLucky.Interactions.DamageInteractionSource' }") + " ] }").Start("Spikes").Frames(45);
+
+            Assert.Equal(1, SceneRun.Get<CharacterHealth>("Player").CurrentHealth);
+            Assert.False(SceneRun.Get<PlayerController>("Player").IsDead);
+            run.Frames(20);
+            Assert.Equal(0, SceneRun.Get<CharacterHealth>("Player").CurrentHealth);
+            Assert.True(SceneRun.Get<PlayerController>("Player").IsDead);
+        }
+
+        // J33: the damage ring hurts the player standing on its edge once each invulnerability window, and the crusher
+        // (a lethal kill volume) coming down kills the player whatever the health left.
+        [Fact]
+        public void DamageRingHurtsOnItsScheduleAndCrusherKills()
+        {
+            SceneRun run = new SceneRun().Scene("Hazards", @"{ 'objects': [ " + Player(5) + @",
+                { 'name': 'Ring', 'position': [3, 0, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Obstacles.DamageRing', 'fields': { '_ringLocalRadius': 3, '_edgeRadius': 0.5, '_ringHeight': 3 } } ] },
+                " + Mover("Crusher", 0, 8, "[0, -1, 0]", 7, 4, "{ 'type': 'KillPlayerOnHit', 'fields': { 'AlwaysLethal': true } }") + " ] }").Start("Hazards").Frames(20);
+
+            CharacterHealth health = SceneRun.Get<CharacterHealth>("Player");
+            Assert.Equal(4, health.CurrentHealth);
+            run.Frames(25);
+            Assert.Equal(3, health.CurrentHealth);
+            Assert.False(SceneRun.Get<PlayerController>("Player").IsDead);
+            run.Frames(30);
+            Assert.True(SceneRun.Get<PlayerController>("Player").IsDead);
+            Assert.Equal(3, health.CurrentHealth);
+        }
 
         // J22: a rider standing on a moving platform is carried with it, one beside it is not; a submerged platform
         // rises, stays its time to live, sinks and is gone.
