@@ -79,6 +79,7 @@ namespace Melbetix.SuperLucky.Global
 		//------------------------------------------------------------------------------------------------------------------------------------------------------------
 		public static void Initialize(bool isAssetBundleBuild)
 		{
+			_scenePathsList.Clear();
 			if (isAssetBundleBuild)
 			{
 				IsUsingAssetBundles = true;

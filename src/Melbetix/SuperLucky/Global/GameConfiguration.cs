@@ -259,6 +259,7 @@ namespace Melbetix.SuperLucky.Global
             DontDestroyOnLoad(transform.root.gameObject);
             SharedTrigger.RegisterGlobalSignalListener(this);
             RegisterServices();
+            GameScenesInterface.Initialize(false);
             _levelLoadStartTime = Time.realtimeSinceStartup;
             _screenWidth = Screen.width;
             _screenHeight = Screen.height;
