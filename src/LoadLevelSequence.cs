@@ -1,12 +1,12 @@
 using UnityEngine;
 
 // The door portal's sequence: when the player enters it, the level it leads to loads. The pre-level screen
-// disables it while it asks the player first.
+// disables it while it asks the player first; enabled again with the player still inside, it loads.
 public class LoadLevelSequence : MonoBehaviour
 {
     public string TransitionToLevel;
 
-    private void OnTriggerEnter(Collider other)
+    private void OnTriggerStay(Collider other)
     {
         if (enabled && other.CompareTag("Player") && !string.IsNullOrEmpty(TransitionToLevel))
         {

@@ -43,5 +43,46 @@ namespace SuperLucky.Tests
             Assert.NotNull(SceneRun.Find("Spinner"));
             Assert.Single(Engine.LiveObjects(), go => go.name == "_Setup");
         }
+
+        // J5: the player walks into a hub door portal; its SharedTriggerable sends the screen trigger, the pre-level
+        // screen shows the level's localized name from the world map's level meta, and confirming loads that level.
+        [Fact]
+        public void PreLevelScreenShowsLevelNameAndConfirmLoadsIt()
+        {
+            SceneRun run = new SceneRun().Scene("Hub", @"{ 'scenes': ['Hub', 'Forest'],
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Fade', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraFadeController' } ] },
+                { 'name': 'Records', 'components': [ { 'type': 'Melbetix.SuperLucky.Records.SuperLuckyRecordManager' } ] },
+                { 'name': 'PreLevel', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiPreLevelScreen', 'fields': { '_visualRoot': '@PreLevel/Visual',
+                    '_fadeController': '@Fade/Melbetix.SuperLucky.Camera.CameraFadeController', '_levelNameText': '@PreLevel/Visual/Name/TMPro.TextMeshPro' } } ],
+                  'children': [ { 'name': 'Visual', 'children': [ { 'name': 'Name', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ] } ] },
+                { 'name': 'Doors', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.HubDoorsManager' } ] },
+                { 'name': 'Portal', 'components': [ { 'type': 'BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 4, 4] } },
+                    { 'type': 'LoadLevelSequence', 'enabled': false, 'fields': { 'TransitionToLevel': 'Forest' } },
+                    { 'type': 'Melbetix.SuperLucky.Ui.ShowPreLevelScreen', 'fields': { '_screenTrigger': 'show_pre_level', '_doorPortalLoadLevelSequence': '@Portal/LoadLevelSequence' } },
+                    { 'type': 'Melbetix.Unity.Events.SharedTriggerable', 'fields': { '_role': 'Sender', '_stimulus': 'OnPlayerEnterExit', '_sendTrigger': 'show_pre_level' } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -3], 'components': [ { 'type': 'CharacterController' },
+                    { 'type': 'Rigidbody', 'fields': { 'useGravity': false, 'velocity': [0, 0, 1] } } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [
+                    'Melbetix.SuperLucky.WorldMap.WorldMapManager', 'Melbetix.SuperLucky.StatTracking.StatTracker',
+                    'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager', 'Melbetix.SuperLucky.Storage.Steam.SteamStorageManager' ] } } ],
+                'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'Melbetix.SuperLucky.WorldMap.RegionList', 'fields': { '_regions': ['Hub'] } },
+                { 'name': 'ForestMeta', 'path': 'Prefabs/LevelMeta/Hub/Forest', 'type': 'Melbetix.SuperLucky.WorldMap.LevelMeta',
+                  'fields': { 'LevelInfo': { 'Scene': 'Forest', 'LocalizationKey': 'Forest Falls' } } } ],
+              'input': [ { 'frame': 150, 'key': 'Space' } ] }")
+                .Scene("Forest", @"{ 'objects': [ { 'name': 'ForestGround' } ] }").Start("Hub").Frames(140);
+
+            Assert.True(SceneRun.Find("Visual").activeInHierarchy);
+            Assert.Equal("Forest Falls", SceneRun.Get<TMPro.TextMeshPro>("Name").text);
+            Assert.False(SceneRun.Get<LoadLevelSequence>("Portal").enabled);
+
+            run.Frames(260);
+            Assert.Null(SceneRun.Find("Portal"));
+            Assert.NotNull(SceneRun.Find("ForestGround"));
+        }
     }
 }
