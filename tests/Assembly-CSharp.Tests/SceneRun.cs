@@ -21,7 +21,16 @@ namespace SuperLucky.Tests
             Assembly.Load("Assembly-CSharp-firstpass");
             Engine.Reset();
             PlayerPrefs.Unload();
+            // Each run is a fresh start of the program: the game's static service registries start empty.
+            ClearStatic("Melbetix.Unity.Config.TypeRegistry", "Types");
+            ClearStatic("Melbetix.SuperLucky.Global.GameConfiguration", "RegisteredServices");
             Application.DataFolder = Path.Combine(Folder, "data");
+        }
+
+        static void ClearStatic(string type, string field)
+        {
+            object collection = Engine.FindType(type).GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
+            collection.GetType().GetMethod("Clear").Invoke(collection, null);
         }
 
         internal SceneRun Scene(string name, string json)
