@@ -43,5 +43,36 @@ namespace SuperLucky.Tests
             Assert.Equal(first, Build(7));
             Assert.NotEqual(first, Build(8));
         }
+    
+
+        // J53: the generator scene builds from the seed and the socket choice the crafting menu stored.
+        [Fact]
+        public void DeckGeneratorUsesTheCraftedSeedAndSockets()
+        {
+            var run = new SceneRun().Scene("Deck", @"{
+              'objects': [
+                { 'name': 'Short', 'position': [0, -100, 0], 'components': [
+                  { 'type': 'Melbetix.SuperLucky.LevelGeneration.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Short/In', 'EndConnector': '@Short/Out' } } ],
+                  'children': [ { 'name': 'In', 'position': [0, 0, -1] }, { 'name': 'Out', 'position': [0, 0, 1] } ] },
+                { 'name': 'Rock', 'position': [0, -100, 0] },
+                { 'name': 'Placer', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.PlatformSnapPlacer' } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator', 'fields': {
+                  '_seed': 3, '_cardFolder': 'Cards', '_platformCategories': [ 'Platforms' ], '_placer': '@Placer/Melbetix.SuperLucky.LevelGeneration.PlatformSnapPlacer' } } ] } ],
+              'prefabs': [
+                { 'name': 'Meadow', 'path': 'Cards/Meadow', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.GenerationSocket',
+                  'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Short' } } ] },
+                { 'name': 'Cave', 'path': 'Cards/Cave', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.GenerationSocket',
+                  'fields': { '_typeID': 'Cave', '_categoryID': 'Platforms', '_platforms': '@Rock' } } ] } ] }");
+            var crafted = StaticData.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator.PersistedGenerationData>();
+            crafted.Seed = 11;
+            crafted.SeedWasSelected = true;
+            crafted.SocketFilterList = new System.Collections.Generic.List<string> { "Meadow" };
+            run.Start("Deck").Frames(3);
+
+            var generator = SceneRun.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator>("Generator");
+            Assert.Equal(11, generator.Seed);
+            Assert.True(generator.PlacedPlatformCount >= 3);
+            Assert.All(generator.PlacedPlatforms, platform => Assert.Equal("Short", platform.name));
+        }
     }
 }
