@@ -57,7 +57,22 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public int layer { get; set; }
+        int _layer;
+
+        // As in Unity, a layer outside 0..31 (NameToLayer of an unknown name) is refused with an error.
+        public int layer
+        {
+            get { return _layer; }
+            set
+            {
+                if (value < 0 || value > 31)
+                {
+                    Debug.LogError("A game object can only be in one layer. The layer needs to be in the range [0...31]");
+                    return;
+                }
+                _layer = value;
+            }
+        }
 
         public bool isStatic { get; set; }
 
