@@ -1,4 +1,5 @@
 using TMPro;
+using UnityEngine;
 using Xunit;
 
 namespace SuperLucky.Tests
@@ -25,6 +26,34 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Get<SelfWritingText>("Line1").IsComplete);
             run.Frames(20);
             Assert.Equal("Bye", SceneRun.Get<SelfWritingText>("Line2").CurrentText);
+        }
+    
+
+        // J60: a text bubble sequence shows each line in turn, moving the bubble to its speaker, keeps its place for a
+        // line without one, and closes after the last.
+        [Fact]
+        public void BubbleSequencePagesThroughItsLines()
+        {
+            SceneRun run = new SceneRun().Scene("Talk", @"{
+              'objects': [
+                { 'name': 'Bear', 'position': [0, 0, 0] },
+                { 'name': 'Fox', 'position': [5, 0, 0] },
+                { 'name': 'Bubble', 'components': [ { 'type': 'TMPro.TextMeshPro' },
+                  { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubble', 'fields': { 'Text': '@Bubble/TMPro.TextMeshPro', 'RolloutSpeed': 100, 'HoldTime': 0.25 } },
+                  { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubbleSequencer', 'fields': { 'SequencedDialogueInfos': [
+                    { 'Term': 'Hello', 'Transform': '@Bear' }, { 'Term': 'Hi there', 'Transform': '@Fox' }, { 'Term': 'Bye' } ] } } ] } ] }").Start("Talk").Frames(5);
+
+            TMPro.TextMeshPro text = SceneRun.Get<TMPro.TextMeshPro>("Bubble");
+            Transform bubble = SceneRun.Find("Bubble").transform;
+            Assert.Equal("Hello", text.text);
+            run.Frames(20);
+            Assert.Equal("Hi there", text.text);
+            Assert.Equal(new Vector3(5, 2, 0), bubble.position);
+            run.Frames(25);
+            Assert.Equal("Bye", text.text);
+            Assert.Equal(new Vector3(5, 2, 0), bubble.position);
+            run.Frames(25);
+            Assert.Equal(string.Empty, text.text);
         }
     }
 }
