@@ -1,0 +1,64 @@
+using Melbetix.SuperLucky.Gameplay.BossBattle;
+using Melbetix.Unity.Events;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class NpcBossTests
+    {
+        const string Arena = @"{
+          'objects': [
+            { 'name': 'Boss', 'components': [
+                { 'type': 'BossBattleManager', 'fields': { '_validStates': [ 'Dancing', 'RoundOver', 'Defeated' ], '_initialState': 'Dancing' } },
+                { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'defeated_for_round', '_stateToChangeTo': 'RoundOver' } },
+                { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'defeated_boss', '_stateToChangeTo': 'Defeated' } } ] },
+            { 'name': 'Disco', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Up', 'length': 1.0 } ] } },
+                { 'type': 'DiscoBallController', 'fields': { '_discoBallTailswipeTrigger': 'disco_swiped', '_triggerToSendOnDamageTaken': 'disco_hit',
+                    '_discoBallAnimator': '@Disco/UnityEngine.Animator', '_meowmaladeAnimator': '@Disco/UnityEngine.Animator' } } ] },
+            { 'name': 'Floor', 'components': [ { 'type': 'DanceFloor', 'fields': { '_tilePrefab': '@prefab:TILE', '_floorWidth': 5, '_floorHeight': 4 } } ] } ],
+          'prefabs': [ { 'name': 'Tile', 'components': [ { 'type': 'DanceFloorTile' } ] }, { 'name': 'Plain', 'components': [ ] } ] }";
+
+        static void Swipe(SceneRun run, int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                SharedTrigger.Send("disco_swiped", null);
+                run.Frames(2);
+            }
+        }
+
+        // J31/J29: the dance floor lays its tiles; the disco ball takes tail swipes only while vulnerable, loses a round
+        // every third hit, and the battle manager's state follows its shared triggers until the boss is beaten.
+        [Fact]
+        public void DiscoBallBossIsBeatenOverThreeRounds()
+        {
+            SceneRun run = new SceneRun().Scene("Disco", Arena.Replace("TILE", "Tile")).Start("Disco").Frames(5);
+            Assert.Equal(20, SceneRun.Find("Floor").GetComponentsInChildren<MelbeTix.Superlucky.Gameplay.BossBattle.DanceFloorTile>().Length);
+            var boss = SceneRun.Get<BossBattleManager>("Boss");
+            var disco = SceneRun.Get<DiscoBallController>("Disco");
+
+            Swipe(run, 3);
+            Assert.Equal("Dancing", boss.GetCurrentState());
+
+            disco.SetStateToVulnerable();
+            Swipe(run, 3);
+            Assert.Equal("RoundOver", boss.GetCurrentState());
+            for (int round = 0; round < 2; round++)
+            {
+                disco.SetStateToVulnerable();
+                Swipe(run, 3);
+            }
+            Assert.Equal("Defeated", boss.GetCurrentState());
+        }
+
+        // J31: a dance floor whose tile prefab lacks the DanceFloorTile part says so and lays no tiles.
+        [Fact]
+        public void DanceFloorWithoutTilePartLaysNothing()
+        {
+            new SceneRun().Scene("Disco", Arena.Replace("TILE", "Plain")).Start("Disco").Frames(5);
+            Assert.True(SceneRun.Logged("NULL DanceFloorTile component on tile prefab Plain"));
+            Assert.Equal(0, SceneRun.Find("Floor").transform.childCount);
+        }
+    }
+}
