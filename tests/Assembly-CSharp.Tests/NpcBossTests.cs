@@ -60,5 +60,24 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Logged("NULL DanceFloorTile component on tile prefab Plain"));
             Assert.Equal(0, SceneRun.Find("Floor").transform.childCount);
         }
+            // J30: the attack randomizer, asked again by the attack animation's events, runs through every easy pattern
+        // once before any comes back.
+        [Fact]
+        public void AttackRandomizerUsesEveryPatternBeforeRepeating()
+        {
+            SceneRun run = new SceneRun().Scene("Attacks", @"{
+              'objects': [ { 'name': 'Boss', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'length': 1.0 } ] } },
+                { 'type': 'BossAttackRandomizer', 'fields': { 'ShouldRandomizeAttacks': true, 'NoRepeats': true, 'EasyPatterns': 4,
+                    'AttackAnimations': '@Boss/UnityEngine.Animator' } } ] } ] }").Start("Attacks").Frames(2);
+            var boss = SceneRun.Find("Boss");
+            var animator = boss.GetComponent<Animator>();
+            var seen = new System.Collections.Generic.HashSet<int> { animator.GetInteger("EasyAttack") };
+            for (int i = 0; i < 3; i++)
+            {
+                boss.SendMessage("RandomizeEasyAnimation");
+                seen.Add(animator.GetInteger("EasyAttack"));
+            }
+            Assert.Equal(new[] { 0, 1, 2, 3 }, System.Linq.Enumerable.OrderBy(seen, x => x));
+        }
     }
 }
