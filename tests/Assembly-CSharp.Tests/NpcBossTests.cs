@@ -79,5 +79,27 @@ namespace SuperLucky.Tests
             }
             Assert.Equal(new[] { 0, 1, 2, 3 }, System.Linq.Enumerable.OrderBy(seen, x => x));
         }
+            // J31: Tess's seat steps up by its offset on each trigger, goes home on the final one and says so; the battle
+        // manager takes that trigger as its next state.
+        [Fact]
+        public void TessSeatStepsAndReturnsHome()
+        {
+            SceneRun run = new SceneRun().Scene("Tess", @"{
+              'objects': [
+                { 'name': 'Seat', 'position': [0, 1, 0], 'components': [ { 'type': 'TessBossMovingSeat', 'fields': { '_listenTrigger': 'seat_step',
+                    '_finalListenTrigger': 'seat_final', '_finalCompleteTrigger': 'seat_home', '_positionOffset': [0, 2, 0], '_moveSpeed': 10.0 } } ] },
+                { 'name': 'Boss', 'components': [ { 'type': 'BossBattleManager', 'fields': { '_validStates': [ 'Fighting', 'Done' ], '_initialState': 'Fighting' } },
+                    { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'seat_home', '_stateToChangeTo': 'Done' } } ] } ] }").Start("Tess").Frames(2);
+            SharedTrigger.Send("seat_step", null);
+            SharedTrigger.Send("seat_step", null);
+            run.Frames(60);
+            Assert.Equal(5f, SceneRun.Find("Seat").transform.position.y, 2);
+            Assert.Equal("Fighting", SceneRun.Get<BossBattleManager>("Boss").GetCurrentState());
+
+            SharedTrigger.Send("seat_final", null);
+            run.Frames(60);
+            Assert.Equal(1f, SceneRun.Find("Seat").transform.position.y, 1);
+            Assert.Equal("Done", SceneRun.Get<BossBattleManager>("Boss").GetCurrentState());
+        }
     }
 }
