@@ -133,6 +133,8 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh;
+        public Transform rootBone;
+        public Transform[] bones = new Transform[0];
 
         internal override Bounds MeshBounds { get { return sharedMesh != null ? sharedMesh.bounds : localBounds; } }
     }
@@ -201,6 +203,7 @@ namespace UnityEngine
         public float range = 10f;
         public float spotAngle = 30f;
         public LightShadows shadows = LightShadows.None;
+        public int cullingMask = -1;
     }
 
     public sealed class Projector : Behaviour

@@ -4,18 +4,12 @@ using System.Collections.Generic;
 using Melbetix;
 
 using Melbetix.Unity;
-using Melbetix.Unity.Input;
 using Melbetix.Unity.Audio;
-using Melbetix.Unity.Characters;
 using Melbetix.Unity.Events;
-using Melbetix.Unity.Pooling;
 
 using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Gameplay.Settings;
 using Melbetix.SuperLucky.Gameplay.Pickups;
 using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Enemies;
-using Melbetix.SuperLucky.Sagas;
 
 public class BallMatchingPuzzle : PuzzleController
 {
@@ -106,7 +100,7 @@ public class BallMatchingPuzzle : PuzzleController
     {
         if (AnnounceAnchor != null)
         {
-            Score.Show("Bonus Time!", AnnounceAnchor.position, Color.green, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Bonus Time!", AnnounceAnchor.position, Color.green, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
         }
 
         if (BonusSpawns.Count == 0) { yield break; }
@@ -132,16 +126,16 @@ public class BallMatchingPuzzle : PuzzleController
         bool anySpawned = true;
         if (AnnounceAnchor != null)
         {
-            Score.Show("Match colors!", AnnounceAnchor.position, Color.white, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Match colors!", AnnounceAnchor.position, Color.white, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
             yield return new WaitForSeconds(1f);
 
-            Score.Show("Ready!", AnnounceAnchor.position, Color.white, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Ready!", AnnounceAnchor.position, Color.white, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
             yield return new WaitForSeconds(1f);
 
-            Score.Show("Set!", AnnounceAnchor.position, Color.yellow, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Set!", AnnounceAnchor.position, Color.yellow, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
             yield return new WaitForSeconds(1f);
 
-            Score.Show("Go!", AnnounceAnchor.position, Color.green, AnnounceTextScale, resourceName: "UI/UIScoreFlyoff");
+            Score.Show("Go!", AnnounceAnchor.position, Color.green, AnnounceTextScale, prefabName: "UI/UIScoreFlyoff");
         }
 
      
