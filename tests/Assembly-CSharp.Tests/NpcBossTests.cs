@@ -7,6 +7,8 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
+        const string Player = @"{ 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
         const string Arena = @"{
           'objects': [
             { 'name': 'Boss', 'components': [
@@ -60,7 +62,8 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Logged("NULL DanceFloorTile component on tile prefab Plain"));
             Assert.Equal(0, SceneRun.Find("Floor").transform.childCount);
         }
-            // J30: the attack randomizer, asked again by the attack animation's events, runs through every easy pattern
+
+        // J30: the attack randomizer, asked again by the attack animation's events, runs through every easy pattern
         // once before any comes back.
         [Fact]
         public void AttackRandomizerUsesEveryPatternBeforeRepeating()
@@ -79,7 +82,8 @@ namespace SuperLucky.Tests
             }
             Assert.Equal(new[] { 0, 1, 2, 3 }, System.Linq.Enumerable.OrderBy(seen, x => x));
         }
-            // J31: Tess's seat steps up by its offset on each trigger, goes home on the final one and says so; the battle
+
+        // J31: Tess's seat steps up by its offset on each trigger, goes home on the final one and says so; the battle
         // manager takes that trigger as its next state.
         [Fact]
         public void TessSeatStepsAndReturnsHome()
@@ -100,6 +104,39 @@ namespace SuperLucky.Tests
             run.Frames(60);
             Assert.Equal(1f, SceneRun.Find("Seat").transform.position.y, 1);
             Assert.Equal("Done", SceneRun.Get<BossBattleManager>("Boss").GetCurrentState());
+        }
+
+        // J29: the boss runs its phases in order; each action (enable objects, wait for a trigger) runs and the next
+        // starts when the last completes; the wave's enemies gone sends the trigger that ends phase one.
+        [Fact]
+        public void BossRunsPhaseActionsInOrder()
+        {
+            SceneRun run = new SceneRun().Scene("Arena", @"{
+              'objects': [ " + Player + @",
+                { 'name': 'Boss', 'components': [
+                    { 'type': 'BossController', 'fields': { '_phases': [
+                        { 'Actions': [ { 'ActionName': 'OpenWave', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'WaitCleared', 'DelayAfterCompleted': 0.1 } ] },
+                        { 'PhaseStartDelay': 0.2, 'Actions': [ { 'ActionName': 'OpenExit', 'DelayAfterCompleted': 0.1 } ], 'MoveToNextPhaseWhenActionsAreCompleted': false } ] } },
+                    { 'type': 'BossPhaseEnableObject', 'fields': { '_actionName': 'OpenWave', '_phaseSettings': [ { 'ToEnable': [ '@Wave' ] } ] } },
+                    { 'type': 'BossPhaseWaitForTrigger', 'fields': { '_actionName': 'WaitCleared', 'TriggerName': 'WaveCleared' } },
+                    { 'type': 'BossPhaseEnableObject', 'fields': { '_actionName': 'OpenExit', '_phaseSettings': [ { 'ToEnable': [ ] }, { 'ToEnable': [ '@Exit' ] } ] } } ] },
+                { 'name': 'Wave', 'active': false, 'components': [
+                    { 'type': 'SuperLucky.Scripts.Utilities.SendTriggerWhenObjectsDestroyed', 'fields': { '_objectsToTrack': [ '@Enemy1', '@Enemy2' ], '_triggerToSend': 'WaveCleared' } } ] },
+                { 'name': 'Enemy1', 'parent': 'Wave' }, { 'name': 'Enemy2', 'parent': 'Wave' },
+                { 'name': 'Exit', 'active': false } ] }").Start("Arena").Frames(30);
+
+            var boss = SceneRun.Get<BossController>("Boss");
+            Assert.True(SceneRun.Find("Wave").activeSelf);
+            Assert.Equal(0, boss.CurrentPhase);
+            Assert.False(SceneRun.Find("Exit").activeSelf);
+
+            Object.Destroy(SceneRun.Find("Enemy1"));
+            run.Frames(30);
+            Assert.Equal(0, boss.CurrentPhase);
+            Object.Destroy(SceneRun.Find("Enemy2"));
+            run.Frames(60);
+            Assert.Equal(1, boss.CurrentPhase);
+            Assert.True(SceneRun.Find("Exit").activeSelf);
         }
     }
 }

@@ -323,6 +323,11 @@ namespace UnityEngine
                 }
                 foreach (var (target, fields) in Fields)
                 {
+                    // Unity's serializer never leaves a string field null: an unset one loads as "".
+                    foreach (FieldInfo f in Object.SerializedFields(target.GetType()).Where(f => f.FieldType == typeof(string) && f.GetValue(target) == null))
+                    {
+                        f.SetValue(target, "");
+                    }
                     if (fields != null)
                     {
                         foreach (JProperty property in fields.Properties())
