@@ -9,6 +9,10 @@ namespace SuperLucky.Tests
     {
         const string Player = @"{ 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
 
+        // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup) and the level's settings, which NPCs read.
+        const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] }";
+        const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' } ] }";
+
         const string Arena = @"{
           'objects': [
             { 'name': 'Boss', 'components': [
@@ -156,6 +160,33 @@ namespace SuperLucky.Tests
             Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
             run.Frames(60);
             Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+        }
+
+        // J25: a flying NPC's patrol controller, run by its NPCElement each physics frame, takes it through its
+        // waypoints in turn with its air motor, and loops back to the first.
+        [Fact]
+        public void NpcPatrolsItsWaypoints()
+        {
+            SceneRun run = new SceneRun().Scene("Patrol", @"{
+              'objects': [ " + Player + ", " + Level + @",
+                { 'name': 'P1', 'position': [4, 0, 0] }, { 'name': 'P2', 'position': [4, 0, 4] },
+                { 'name': 'Bat', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement' },
+                    { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } },
+                    { 'type': 'NPCPatrolElement', 'fields': { 'PatrolPoints': [ '@P1', '@P2' ], 'PatrolSpeed': 4.0, 'WaitAtPoint': 0.2 } } ] } ],
+              'prefabs': [ " + Setup + " ] }").Start("Patrol").Frames(60);
+            Transform bat = SceneRun.Find("Bat").transform;
+            Assert.Equal(4f, bat.position.x, 0);
+            Assert.InRange(bat.position.z, -0.6f, 0.6f);
+
+            float furthest = 0f, backAfter = 9f;
+            for (int i = 0; i < 200; i++)
+            {
+                run.Frames(1);
+                furthest = Mathf.Max(furthest, bat.position.z);
+                backAfter = furthest > 3.5f ? Mathf.Min(backAfter, bat.position.z) : backAfter;
+            }
+            Assert.InRange(furthest, 3.5f, 4.6f);
+            Assert.InRange(backAfter, -0.6f, 0.6f);
         }
     }
 }
