@@ -1,4 +1,6 @@
 using Melbetix.SuperLucky.Gameplay.BossBattle;
+using Melbetix.Events;
+using Melbetix.SuperLucky.Interactions;
 using Melbetix.Unity.Events;
 using UnityEngine;
 using Xunit;
@@ -187,6 +189,31 @@ namespace SuperLucky.Tests
             }
             Assert.InRange(furthest, 3.5f, 4.6f);
             Assert.InRange(backAfter, -0.6f, 0.6f);
+        }
+
+        // J26: a hit of a damage type the NPC's flip response answers flips it for the hit's duration; a tail
+        // swipe, a type its mask leaves out, does not.
+        [Fact]
+        public void DamagedNpcFlipsOnlyOnItsDamageTypes()
+        {
+            SceneRun run = new SceneRun().Scene("Hit", @"{
+              'objects': [ " + Player + ", " + Level + @",
+                { 'name': 'Crab', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement' },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Character.CharacterHealth', 'fields': { 'CurrentHealth': 2, 'MaxHealth': 2 } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Npc.Modifiers.NpcFlipOnDamaged', 'fields': { 'DamageMask': 1 } } ] } ],
+              'prefabs': [ " + Setup + " ] }").Start("Hit").Frames(5);
+            var crab = SceneRun.Get<NPCElement>("Crab");
+            var player = SceneRun.Find("Player").transform;
+
+            crab.transform.SendEvent(new DamageInteractionEvent(player, DamageType.Default, 1, DeathType.Damage, Vector3.forward, 0.5f));
+            run.Frames(5);
+            Assert.True(crab.IsFlipped);
+            run.Frames(60);
+            Assert.False(crab.IsFlipped);
+
+            crab.transform.SendEvent(new DamageInteractionEvent(player, DamageType.TailSwiped, 1, DeathType.Damage, Vector3.forward, 0.5f));
+            run.Frames(5);
+            Assert.False(crab.IsFlipped);
         }
     }
 }
