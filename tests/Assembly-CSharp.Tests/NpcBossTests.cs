@@ -1,0 +1,219 @@
+using Melbetix.SuperLucky.Gameplay.BossBattle;
+using Melbetix.Events;
+using Melbetix.SuperLucky.Interactions;
+using Melbetix.Unity.Events;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class NpcBossTests
+    {
+        const string Player = @"{ 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
+        // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup) and the level's settings, which NPCs read.
+        const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] }";
+        const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' } ] }";
+
+        const string Arena = @"{
+          'objects': [
+            { 'name': 'Boss', 'components': [
+                { 'type': 'BossBattleManager', 'fields': { '_validStates': [ 'Dancing', 'RoundOver', 'Defeated' ], '_initialState': 'Dancing' } },
+                { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'defeated_for_round', '_stateToChangeTo': 'RoundOver' } },
+                { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'defeated_boss', '_stateToChangeTo': 'Defeated' } } ] },
+            { 'name': 'Disco', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Up', 'length': 1.0 } ] } },
+                { 'type': 'DiscoBallController', 'fields': { '_discoBallTailswipeTrigger': 'disco_swiped', '_triggerToSendOnDamageTaken': 'disco_hit',
+                    '_discoBallAnimator': '@Disco/UnityEngine.Animator', '_meowmaladeAnimator': '@Disco/UnityEngine.Animator' } } ] },
+            { 'name': 'Floor', 'components': [ { 'type': 'DanceFloor', 'fields': { '_tilePrefab': '@prefab:TILE', '_floorWidth': 5, '_floorHeight': 4 } } ] } ],
+          'prefabs': [ { 'name': 'Tile', 'components': [ { 'type': 'DanceFloorTile' } ] }, { 'name': 'Plain', 'components': [ ] } ] }";
+
+        static void Swipe(SceneRun run, int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                SharedTrigger.Send("disco_swiped", null);
+                run.Frames(2);
+            }
+        }
+
+        // J31/J29: the dance floor lays its tiles; the disco ball takes tail swipes only while vulnerable, loses a round
+        // every third hit, and the battle manager's state follows its shared triggers until the boss is beaten.
+        [Fact]
+        public void DiscoBallBossIsBeatenOverThreeRounds()
+        {
+            SceneRun run = new SceneRun().Scene("Disco", Arena.Replace("TILE", "Tile")).Start("Disco").Frames(5);
+            Assert.Equal(20, SceneRun.Find("Floor").GetComponentsInChildren<MelbeTix.Superlucky.Gameplay.BossBattle.DanceFloorTile>().Length);
+            var boss = SceneRun.Get<BossBattleManager>("Boss");
+            var disco = SceneRun.Get<DiscoBallController>("Disco");
+
+            Swipe(run, 3);
+            Assert.Equal("Dancing", boss.GetCurrentState());
+
+            disco.SetStateToVulnerable();
+            Swipe(run, 3);
+            Assert.Equal("RoundOver", boss.GetCurrentState());
+            for (int round = 0; round < 2; round++)
+            {
+                disco.SetStateToVulnerable();
+                Swipe(run, 3);
+            }
+            Assert.Equal("Defeated", boss.GetCurrentState());
+        }
+
+        // J31: a dance floor whose tile prefab lacks the DanceFloorTile part says so and lays no tiles.
+        [Fact]
+        public void DanceFloorWithoutTilePartLaysNothing()
+        {
+            new SceneRun().Scene("Disco", Arena.Replace("TILE", "Plain")).Start("Disco").Frames(5);
+            Assert.True(SceneRun.Logged("NULL DanceFloorTile component on tile prefab Plain"));
+            Assert.Equal(0, SceneRun.Find("Floor").transform.childCount);
+        }
+
+        // J30: the attack randomizer, asked again by the attack animation's events, runs through every easy pattern
+        // once before any comes back.
+        [Fact]
+        public void AttackRandomizerUsesEveryPatternBeforeRepeating()
+        {
+            SceneRun run = new SceneRun().Scene("Attacks", @"{
+              'objects': [ { 'name': 'Boss', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'length': 1.0 } ] } },
+                { 'type': 'BossAttackRandomizer', 'fields': { 'ShouldRandomizeAttacks': true, 'NoRepeats': true, 'EasyPatterns': 4,
+                    'AttackAnimations': '@Boss/UnityEngine.Animator' } } ] } ] }").Start("Attacks").Frames(2);
+            var boss = SceneRun.Find("Boss");
+            var animator = boss.GetComponent<Animator>();
+            var seen = new System.Collections.Generic.HashSet<int> { animator.GetInteger("EasyAttack") };
+            for (int i = 0; i < 3; i++)
+            {
+                boss.SendMessage("RandomizeEasyAnimation");
+                seen.Add(animator.GetInteger("EasyAttack"));
+            }
+            Assert.Equal(new[] { 0, 1, 2, 3 }, System.Linq.Enumerable.OrderBy(seen, x => x));
+        }
+
+        // J31: Tess's seat steps up by its offset on each trigger, goes home on the final one and says so; the battle
+        // manager takes that trigger as its next state.
+        [Fact]
+        public void TessSeatStepsAndReturnsHome()
+        {
+            SceneRun run = new SceneRun().Scene("Tess", @"{
+              'objects': [
+                { 'name': 'Seat', 'position': [0, 1, 0], 'components': [ { 'type': 'TessBossMovingSeat', 'fields': { '_listenTrigger': 'seat_step',
+                    '_finalListenTrigger': 'seat_final', '_finalCompleteTrigger': 'seat_home', '_positionOffset': [0, 2, 0], '_moveSpeed': 10.0 } } ] },
+                { 'name': 'Boss', 'components': [ { 'type': 'BossBattleManager', 'fields': { '_validStates': [ 'Fighting', 'Done' ], '_initialState': 'Fighting' } },
+                    { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'seat_home', '_stateToChangeTo': 'Done' } } ] } ] }").Start("Tess").Frames(2);
+            SharedTrigger.Send("seat_step", null);
+            SharedTrigger.Send("seat_step", null);
+            run.Frames(60);
+            Assert.Equal(5f, SceneRun.Find("Seat").transform.position.y, 2);
+            Assert.Equal("Fighting", SceneRun.Get<BossBattleManager>("Boss").GetCurrentState());
+
+            SharedTrigger.Send("seat_final", null);
+            run.Frames(60);
+            Assert.Equal(1f, SceneRun.Find("Seat").transform.position.y, 1);
+            Assert.Equal("Done", SceneRun.Get<BossBattleManager>("Boss").GetCurrentState());
+        }
+
+        // J29: the boss runs its phases in order; each action (enable objects, wait for a trigger) runs and the next
+        // starts when the last completes; the wave's enemies gone sends the trigger that ends phase one.
+        [Fact]
+        public void BossRunsPhaseActionsInOrder()
+        {
+            SceneRun run = new SceneRun().Scene("Arena", @"{
+              'objects': [ " + Player + @",
+                { 'name': 'Boss', 'components': [
+                    { 'type': 'BossController', 'fields': { '_phases': [
+                        { 'Actions': [ { 'ActionName': 'OpenWave', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'WaitCleared', 'DelayAfterCompleted': 0.1 } ] },
+                        { 'PhaseStartDelay': 0.2, 'Actions': [ { 'ActionName': 'OpenExit', 'DelayAfterCompleted': 0.1 } ], 'MoveToNextPhaseWhenActionsAreCompleted': false } ] } },
+                    { 'type': 'BossPhaseEnableObject', 'fields': { '_actionName': 'OpenWave', '_phaseSettings': [ { 'ToEnable': [ '@Wave' ] } ] } },
+                    { 'type': 'BossPhaseWaitForTrigger', 'fields': { '_actionName': 'WaitCleared', 'TriggerName': 'WaveCleared' } },
+                    { 'type': 'BossPhaseEnableObject', 'fields': { '_actionName': 'OpenExit', '_phaseSettings': [ { 'ToEnable': [ ] }, { 'ToEnable': [ '@Exit' ] } ] } } ] },
+                { 'name': 'Wave', 'active': false, 'components': [
+                    { 'type': 'SuperLucky.Scripts.Utilities.SendTriggerWhenObjectsDestroyed', 'fields': { '_objectsToTrack': [ '@Enemy1', '@Enemy2' ], '_triggerToSend': 'WaveCleared' } } ] },
+                { 'name': 'Enemy1', 'parent': 'Wave' }, { 'name': 'Enemy2', 'parent': 'Wave' },
+                { 'name': 'Exit', 'active': false } ] }").Start("Arena").Frames(30);
+
+            var boss = SceneRun.Get<BossController>("Boss");
+            Assert.True(SceneRun.Find("Wave").activeSelf);
+            Assert.Equal(0, boss.CurrentPhase);
+            Assert.False(SceneRun.Find("Exit").activeSelf);
+
+            Object.Destroy(SceneRun.Find("Enemy1"));
+            run.Frames(30);
+            Assert.Equal(0, boss.CurrentPhase);
+            Object.Destroy(SceneRun.Find("Enemy2"));
+            run.Frames(60);
+            Assert.Equal(1, boss.CurrentPhase);
+            Assert.True(SceneRun.Find("Exit").activeSelf);
+        }
+
+        // J28: the periodic spawner puts its prefab at its anchors every quarter second, up to its limit of three.
+        [Fact]
+        public void PeriodicSpawnerSpawnsOnItsPeriodUpToItsLimit()
+        {
+            SceneRun run = new SceneRun().Scene("Spawner", @"{
+              'objects': [ " + Player + @",
+                { 'name': 'A', 'position': [4, 0, 0] },
+                { 'name': 'Spawner', 'components': [ { 'type': 'PeriodicPrefabSpawner', 'fields': { 'ToSpawn': '@prefab:Imp', 'SpawnAnchors': [ '@A' ],
+                    'MaximumSpawns': 3, 'MaxActive': 5, 'SpawnDelay': { 'MinValue': 0.25, 'MaxValue': 0.25 }, 'LaunchToSpawnPoint': false } } ] } ],
+              'prefabs': [ { 'name': 'Imp', 'components': [ ] } ] }").Start("Spawner").Frames(10);
+            Assert.Single(Engine.LiveObjects(), go => go.name == "Imp(Clone)");
+            Assert.Equal(4f, SceneRun.Find("Imp(Clone)").transform.position.x, 2);
+
+            run.Frames(25);
+            Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+            run.Frames(60);
+            Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+        }
+
+        // J25: a flying NPC's patrol controller, run by its NPCElement each physics frame, takes it through its
+        // waypoints in turn with its air motor, and loops back to the first.
+        [Fact]
+        public void NpcPatrolsItsWaypoints()
+        {
+            SceneRun run = new SceneRun().Scene("Patrol", @"{
+              'objects': [ " + Player + ", " + Level + @",
+                { 'name': 'P1', 'position': [4, 0, 0] }, { 'name': 'P2', 'position': [4, 0, 4] },
+                { 'name': 'Bat', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement' },
+                    { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } },
+                    { 'type': 'NPCPatrolElement', 'fields': { 'PatrolPoints': [ '@P1', '@P2' ], 'PatrolSpeed': 4.0, 'WaitAtPoint': 0.2 } } ] } ],
+              'prefabs': [ " + Setup + " ] }").Start("Patrol").Frames(60);
+            Transform bat = SceneRun.Find("Bat").transform;
+            Assert.Equal(4f, bat.position.x, 0);
+            Assert.InRange(bat.position.z, -0.6f, 0.6f);
+
+            float furthest = 0f, backAfter = 9f;
+            for (int i = 0; i < 200; i++)
+            {
+                run.Frames(1);
+                furthest = Mathf.Max(furthest, bat.position.z);
+                backAfter = furthest > 3.5f ? Mathf.Min(backAfter, bat.position.z) : backAfter;
+            }
+            Assert.InRange(furthest, 3.5f, 4.6f);
+            Assert.InRange(backAfter, -0.6f, 0.6f);
+        }
+
+        // J26: a hit of a damage type the NPC's flip response answers flips it for the hit's duration; a tail
+        // swipe, a type its mask leaves out, does not.
+        [Fact]
+        public void DamagedNpcFlipsOnlyOnItsDamageTypes()
+        {
+            SceneRun run = new SceneRun().Scene("Hit", @"{
+              'objects': [ " + Player + ", " + Level + @",
+                { 'name': 'Crab', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement' },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Character.CharacterHealth', 'fields': { 'CurrentHealth': 2, 'MaxHealth': 2 } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Npc.Modifiers.NpcFlipOnDamaged', 'fields': { 'DamageMask': 1 } } ] } ],
+              'prefabs': [ " + Setup + " ] }").Start("Hit").Frames(5);
+            var crab = SceneRun.Get<NPCElement>("Crab");
+            var player = SceneRun.Find("Player").transform;
+
+            crab.transform.SendEvent(new DamageInteractionEvent(player, DamageType.Default, 1, DeathType.Damage, Vector3.forward, 0.5f));
+            run.Frames(5);
+            Assert.True(crab.IsFlipped);
+            run.Frames(60);
+            Assert.False(crab.IsFlipped);
+
+            crab.transform.SendEvent(new DamageInteractionEvent(player, DamageType.TailSwiped, 1, DeathType.Damage, Vector3.forward, 0.5f));
+            run.Frames(5);
+            Assert.False(crab.IsFlipped);
+        }
+    }
+}
