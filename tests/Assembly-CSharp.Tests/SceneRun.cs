@@ -25,6 +25,7 @@ namespace SuperLucky.Tests
             ClearStatic("Melbetix.Unity.Config.TypeRegistry", "Types");
             ClearStatic("Melbetix.SuperLucky.Global.GameConfiguration", "RegisteredServices");
             Application.DataFolder = Path.Combine(Folder, "data");
+            Application.StreamingAssetsFolder = Path.Combine(Folder, "StreamingAssets");
         }
 
         static void ClearStatic(string type, string field)
