@@ -19,22 +19,31 @@ namespace SuperLucky.Tests
                 { 'name': 'FarSign', 'position': [30, 0, 0], 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.Ui.AutoSignReceiver' } ] },
                 { 'name': 'Sign', 'position': [3, 0, 0], 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'I2.Loc.Localize' },
                   { 'type': 'Melbetix.SuperLucky.Ui.AutoSignReceiver' } ] } ] }");
+            string shared = Application.StreamingAssetsFolder;
+            Application.StreamingAssetsFolder = Path.Combine(run.Folder, "StreamingAssets");
             Directory.CreateDirectory(Application.streamingAssetsPath);
             File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{
               'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' }, { 'Name': 'German', 'Code': 'de' } ],
               'mTerms': [ { 'Term': 'Door/Meadow', 'Languages': [ 'Meadow', 'Wiese' ] } ] }".Replace('\'', '"'));
-            run.Start("Signs").Frames(2);
+            try
+            {
+                run.Start("Signs").Frames(2);
 
-            var door = SceneRun.Get<Melbetix.SuperLucky.Ui.AutoSignSender>("Door");
-            door.TrySendAutoText("Door/Meadow");
-            Assert.Equal("Meadow", SceneRun.Get<TextMeshPro>("Sign").text);
-            Assert.NotEqual("Door/Meadow", SceneRun.Get<TextMeshPro>("FarSign").text);
+                var door = SceneRun.Get<Melbetix.SuperLucky.Ui.AutoSignSender>("Door");
+                door.TrySendAutoText("Door/Meadow");
+                Assert.Equal("Meadow", SceneRun.Get<TextMeshPro>("Sign").text);
+                Assert.NotEqual("Door/Meadow", SceneRun.Get<TextMeshPro>("FarSign").text);
 
-            LocalizationManager.CurrentLanguage = "German";
-            Assert.Equal("Wiese", SceneRun.Get<TextMeshPro>("Sign").text);
+                LocalizationManager.CurrentLanguage = "German";
+                Assert.Equal("Wiese", SceneRun.Get<TextMeshPro>("Sign").text);
 
-            door.TrySendAutoText("Door/Meadow");
-            Assert.True(SceneRun.Logged("Unable to set text for AutoSignSender: Door"));
+                door.TrySendAutoText("Door/Meadow");
+                Assert.True(SceneRun.Logged("Unable to set text for AutoSignSender: Door"));
+            }
+            finally
+            {
+                Application.StreamingAssetsFolder = shared;
+            }
         }
     }
 }
