@@ -274,6 +274,35 @@ namespace Steamworks
         }
     }
 
+    // The local user's achievements, kept in memory for the run.
+    public static class SteamUserStats
+    {
+        private static readonly Dictionary<string, bool> _achieved = new Dictionary<string, bool>();
+
+        public static bool SetAchievement(string pchName)
+        {
+            _achieved[pchName] = true;
+            return true;
+        }
+
+        public static bool GetAchievement(string pchName, out bool pbAchieved)
+        {
+            return _achieved.TryGetValue(pchName, out pbAchieved);
+        }
+
+        public static bool IndicateAchievementProgress(string pchName, uint nCurProgress, uint nMaxProgress)
+        {
+            if (!_achieved.ContainsKey(pchName))
+                _achieved[pchName] = false;
+            return true;
+        }
+
+        public static bool StoreStats()
+        {
+            return true;
+        }
+    }
+
     // The app's DLCs: none unless a test marks one, which also posts DlcInstalled_t as Steam does.
     public static class SteamApps
     {

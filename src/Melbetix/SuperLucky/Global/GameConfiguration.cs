@@ -29,6 +29,7 @@ namespace Melbetix.SuperLucky.Global
         public List<string> Services = new List<string>
         {
             "Melbetix.SuperLucky.Global.EntityManager",
+            "Melbetix.SuperLucky.Achievements.SteamAchievementHandler",
             "Melbetix.SuperLucky.WorldMap.WorldMapManager",
             "Melbetix.SuperLucky.StatTracking.StatTracker",
             "Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager",
