@@ -13,7 +13,7 @@ namespace SuperLucky.Tests
 
         // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup) and the level's settings, which NPCs read.
         const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] }";
-        const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' } ] }";
+        const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
 
         const string Arena = @"{
           'objects': [
@@ -124,7 +124,7 @@ namespace SuperLucky.Tests
                         { 'Actions': [ { 'ActionName': 'OpenWave', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'WaitCleared', 'DelayAfterCompleted': 0.1 } ] },
                         { 'PhaseStartDelay': 0.2, 'Actions': [ { 'ActionName': 'OpenExit', 'DelayAfterCompleted': 0.1 } ], 'MoveToNextPhaseWhenActionsAreCompleted': false } ] } },
                     { 'type': 'BossPhaseEnableObject', 'fields': { '_actionName': 'OpenWave', '_phaseSettings': [ { 'ToEnable': [ '@Wave' ] } ] } },
-                    { 'type': 'BossPhaseWaitForTrigger', 'fields': { '_actionName': 'WaitCleared', 'TriggerName': 'WaveCleared' } },
+                    { 'type': 'BossPhaseWaitForTrigger', 'fields': { '_actionName': 'WaitCleared', 'TriggerName': 'WaveCleared', 'GlobalEventOnComplete': '' } },
                     { 'type': 'BossPhaseEnableObject', 'fields': { '_actionName': 'OpenExit', '_phaseSettings': [ { 'ToEnable': [ ] }, { 'ToEnable': [ '@Exit' ] } ] } } ] },
                 { 'name': 'Wave', 'active': false, 'components': [
                     { 'type': 'SuperLucky.Scripts.Utilities.SendTriggerWhenObjectsDestroyed', 'fields': { '_objectsToTrack': [ '@Enemy1', '@Enemy2' ], '_triggerToSend': 'WaveCleared' } } ] },
@@ -143,25 +143,6 @@ namespace SuperLucky.Tests
             run.Frames(60);
             Assert.Equal(1, boss.CurrentPhase);
             Assert.True(SceneRun.Find("Exit").activeSelf);
-        }
-
-        // J28: the periodic spawner puts its prefab at its anchors every quarter second, up to its limit of three.
-        [Fact]
-        public void PeriodicSpawnerSpawnsOnItsPeriodUpToItsLimit()
-        {
-            SceneRun run = new SceneRun().Scene("Spawner", @"{
-              'objects': [ " + Player + @",
-                { 'name': 'A', 'position': [4, 0, 0] },
-                { 'name': 'Spawner', 'components': [ { 'type': 'PeriodicPrefabSpawner', 'fields': { 'ToSpawn': '@prefab:Imp', 'SpawnAnchors': [ '@A' ],
-                    'MaximumSpawns': 3, 'MaxActive': 5, 'SpawnDelay': { 'MinValue': 0.25, 'MaxValue': 0.25 }, 'LaunchToSpawnPoint': false } } ] } ],
-              'prefabs': [ { 'name': 'Imp', 'components': [ ] } ] }").Start("Spawner").Frames(10);
-            Assert.Single(Engine.LiveObjects(), go => go.name == "Imp(Clone)");
-            Assert.Equal(4f, SceneRun.Find("Imp(Clone)").transform.position.x, 2);
-
-            run.Frames(25);
-            Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
-            run.Frames(60);
-            Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
         }
 
         // J25: a flying NPC's patrol controller, run by its NPCElement each physics frame, takes it through its

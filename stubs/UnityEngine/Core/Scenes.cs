@@ -490,7 +490,7 @@ namespace UnityEngine
             }
             if (token is JObject obj && !type.IsPrimitive && !typeof(Object).IsAssignableFrom(type))
             {
-                object instance = Activator.CreateInstance(type, true);
+                object instance = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); // Unity builds serialized classes without a default constructor uninitialized
                 foreach (JProperty property in obj.Properties())
                 {
                     SetMember(instance, property.Name, property.Value, builder);
