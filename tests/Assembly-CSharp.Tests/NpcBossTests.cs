@@ -196,5 +196,24 @@ namespace SuperLucky.Tests
             run.Frames(5);
             Assert.False(crab.IsFlipped);
         }
+
+        // J28: the periodic spawner puts its prefab at its anchors every quarter second, up to its limit of three.
+        [Fact]
+        public void PeriodicSpawnerSpawnsOnItsPeriodUpToItsLimit()
+        {
+            SceneRun run = new SceneRun().Scene("Spawner", @"{
+              'objects': [ " + Player + ", " + Level + @",
+                { 'name': 'A', 'position': [4, 0, 0] },
+                { 'name': 'Spawner', 'components': [ { 'type': 'PeriodicPrefabSpawner', 'fields': { 'ToSpawn': '@prefab:Imp', 'SpawnAnchors': [ '@A' ],
+                    'MaximumSpawns': 3, 'MaxActive': 5, 'SpawnDelay': { 'MinValue': 0.25, 'MaxValue': 0.25 }, 'LaunchToSpawnPoint': false } } ] } ],
+              'prefabs': [ { 'name': 'Imp', 'components': [ ] }, " + Setup + " ] }").Start("Spawner").Frames(10);
+            Assert.Single(Engine.LiveObjects(), go => go.name == "Imp(Clone)");
+            Assert.Equal(4f, SceneRun.Find("Imp(Clone)").transform.position.x, 2);
+
+            run.Frames(25);
+            Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+            run.Frames(60);
+            Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+        }
     }
 }
