@@ -50,6 +50,30 @@ namespace SuperLucky.Tests
             Assert.Equal("saved@" + Thread.CurrentThread.ManagedThreadId, received);
         }
 
+        // J16: what is sent on an object's LocalEvents reaches its handler: the hands picking up the gem send a
+        // PickupInteractionEvent on the gem's LocalEvents, whose LuckySharedTriggerable sends 'gem_taken' (the door goes);
+        // the boss marker sends a BossNextStageEvent on GlobalEvents as it is destroyed.
+        [Fact]
+        public void LocalAndGlobalEventsReachTheirHandlers()
+        {
+            SceneRun run = new SceneRun().Scene("Sent", @"{
+              'objects': [
+                { 'name': 'Hands', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Pickups.PickupController' } ] },
+                { 'name': 'Gem', 'components': [ { 'type': 'LuckySharedTriggerable', 'fields': { '_role': 'Sender', '_stimulus': 'ProjectSpecific',
+                    'LuckyStimulus': 'OnPickupCarryable', '_sendTrigger': 'gem_taken' } } ] },
+                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'gem_taken' } } ] },
+                { 'name': 'Marker', 'components': [ { 'type': 'EmitBossNextStageEventOnDestroy', 'fields': { 'BossName': 'Swamp' } } ] } ] }")
+                .Start("Sent").Frames(2);
+
+            BossNextStageEvent stage = null;
+            GlobalEvents.Node.RegisterEventHandler<BossNextStageEvent>(e => stage = e);
+            SceneRun.Get<Melbetix.SuperLucky.Gameplay.Pickups.PickupController>("Hands").Pickup(SceneRun.Find("Gem").transform);
+            UnityEngine.Object.Destroy(SceneRun.Find("Marker"));
+            run.Frames(2);
+            Assert.Null(SceneRun.Find("Door"));
+            Assert.True(stage != null && stage.Is("swamp"));
+        }
+
         // J17: a trigger runs down a chain: the crate destroyed by 'smash' sends 'crate_gone' as it goes, a relay turns
         // that into 'relay_out', and the gate opens the door only once it has both 'relay_out' and 'bell'.
         [Fact]
@@ -271,6 +295,32 @@ namespace SuperLucky.Tests
             float miss = (SceneRun.Find("Hand").transform.position - new Vector3(1.2f, 1.2f, 0)).magnitude;
             Assert.True(miss < Mathf.Sqrt(KinematicJoint.ClosingDistance) + 0.05f, "tip misses by " + miss);
             Assert.Equal(new Vector3(5, 1, 0), SceneRun.Find("LostEnd").transform.position);
+        }
+
+        // J21: the rigidbody helpers act on a body as their fields say: speed is capped at 5, extra gravity pulls a
+        // weightless body down, the animation-event helpers freeze X and add a push on the next step.
+        [Fact]
+        public void RigidbodyHelpersActOnTheirBody()
+        {
+            const string body = "{ 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }";
+            SceneRun run = new SceneRun().Scene("Bodies", @"{
+              'objects': [
+                { 'name': 'Fast', 'components': [ " + body + @", { 'type': 'Melbetix.SuperLucky.Gameplay.Physics.ClampVelocity', 'fields': { '_maximumSpeed': 5 } } ] },
+                { 'name': 'Heavy', 'position': [10, 0, 0], 'components': [ " + body + @", { 'type': 'GravityModifier', 'fields': { '_modifier': 1 } } ] },
+                { 'name': 'Crate', 'position': [20, 0, 0], 'components': [ " + body + @",
+                    { 'type': 'FreezeRigidBody', 'fields': { 'rb': '@Crate/UnityEngine.Rigidbody', 'px': true } },
+                    { 'type': 'RigidBodyPeriodicForce', 'fields': { 'rb': '@Crate/UnityEngine.Rigidbody', 'force': [0, 0, 50] } } ] } ] }")
+                .Start("Bodies").Frames(1);
+
+            SceneRun.Get<Rigidbody>("Fast").velocity = new Vector3(30, 40, 0);
+            SceneRun.Find("Crate").SendMessage("ToggleRigidBodyParams");
+            SceneRun.Find("Crate").SendMessage("DoForce");
+            run.Frames(3);
+            Assert.Equal(5f, SceneRun.Get<Rigidbody>("Fast").velocity.magnitude, 2);
+            Assert.True(SceneRun.Get<Rigidbody>("Heavy").velocity.y < 0);
+            Rigidbody crate = SceneRun.Get<Rigidbody>("Crate");
+            Assert.Equal(RigidbodyConstraints.FreezePositionX, crate.constraints);
+            Assert.Equal(1f, crate.velocity.z, 2);
         }
     }
 }
