@@ -95,6 +95,43 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("Raft"));
         }
 
+        // J22: each kind of platform moves as its fields say: the sine bob rises by its height, the rotating one turns
+        // its degrees a second, the moving one waits its delay then goes from start to end in its time, the bobbing one
+        // knocked upwards is pulled back, and the bounce pad launches the player landing on it.
+        [Fact]
+        public void PlatformsMoveAsTheirFieldsSay()
+        {
+            string kinematic = "{ 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } }";
+            SceneRun run = new SceneRun().Scene("Platforms", @"{ 'objects': [
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Sine', 'position': [-6, 2, 0], 'components': [ " + kinematic + @", { 'type': 'PlatformSineBobbing', 'fields': { 'BobHeight': 2, 'Interval': 3.1416, 'isAdditive': false } } ] },
+                { 'name': 'Wheel', 'position': [-3, 2, 0], 'components': [ " + kinematic + @", { 'type': 'PlatformRotating', 'fields': { '_rotationPerSecond': 90, '_localAxis': [0, 1, 0] } } ] },
+                { 'name': 'End', 'position': [4, 2, 6] },
+                { 'name': 'Mover', 'position': [4, 2, 0], 'components': [ " + kinematic + @", { 'type': 'PlatformMoving', 'fields': { 'EndPoint': '@End', 'TranslationTime': 1, 'ForwardDelay': 0.5, 'BackwardDelay': 5 } } ] },
+                { 'name': 'Bob', 'position': [8, 2, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false, 'velocity': [0, 3, 0] } }, { 'type': 'PlatformBobbing', 'fields': { 'Force': 4, 'Torque': 0 } } ] },
+                { 'name': 'Pad', 'position': [0, 0.25, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [2, 0.5, 2] } }, " + kinematic + @", { 'type': 'PlatformBounce', 'fields': { 'DefaultBounceHeight': 5 } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 3, 0], 'components': [
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'radius': 0.4, 'height': 2 } }, { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 3, 'MaxHealth': 3 } },
+                    { 'type': 'Melbetix.SuperLucky.Interactions.CollisionInteractionSource' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] } ] }").Start("Platforms");
+            run.Frames(30);
+            Assert.Equal(4f, SceneRun.Find("Sine").transform.position.y, 1);
+            Assert.Equal(45f, SceneRun.Find("Wheel").transform.eulerAngles.y, 0);
+            Assert.Equal(0f, SceneRun.Find("Mover").transform.position.z, 3);
+            Assert.InRange(SceneRun.Find("Bob").transform.position.y, 3f, 3.5f);
+            float high = 0;
+            for (int i = 0; i < 60; i++)
+            {
+                run.Frames(1);
+                high = Mathf.Max(high, SceneRun.Find("Player").transform.position.y);
+            }
+            Assert.Equal(0f, SceneRun.Find("Sine").transform.position.y, 1);
+            Assert.Equal(135f, SceneRun.Find("Wheel").transform.eulerAngles.y, 0);
+            Assert.Equal(6f, SceneRun.Find("Mover").transform.position.z, 2);
+            Assert.InRange(SceneRun.Find("Bob").transform.position.y, 1.5f, 2.2f);
+            Assert.InRange(high, 4.5f, 5.5f);
+        }
+
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
         // touched after that is left alone.
         [Fact]
