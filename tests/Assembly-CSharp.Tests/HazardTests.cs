@@ -132,6 +132,30 @@ namespace SuperLucky.Tests
             Assert.InRange(high, 4.5f, 5.5f);
         }
 
+        // J22: a sinking platform waits its delay once the player lands on it, sinks by its movement with the player on
+        // it, and rises again after its time; one nobody stands on stays put.
+        [Fact]
+        public void SinkingPlatformSinksUnderThePlayerAndRises()
+        {
+            string sinking = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } }, { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } }, "
+                + "{ 'type': 'PlatformSinking', 'fields': { '_movement': [0, -3, 0], '_sinkDelay': 0.5, '_sinkDuration': 1, '_delayBeforeRising': 1, '_riseDuration': 1 } }";
+            SceneRun run = new SceneRun().Scene("Sinking", @"{ 'objects': [
+                { 'name': 'Floor', 'position': [0, -0.5, 0], 'components': [ " + sinking + @" ] },
+                { 'name': 'Empty', 'position': [8, -0.5, 0], 'components': [ " + sinking + @" ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 1, 0], 'components': [
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'radius': 0.4, 'height': 2 } }, { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 3, 'MaxHealth': 3 } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] } ] }").Start("Sinking");
+            run.Frames(30);
+            Assert.Equal(-0.5f, SceneRun.Find("Floor").transform.position.y, 3);
+            run.Frames(75);
+            Assert.Equal(-3.5f, SceneRun.Find("Floor").transform.position.y, 2);
+            Assert.InRange(SceneRun.Find("Player").transform.position.y, -3.1f, -2.9f);
+            Assert.Equal(-0.5f, SceneRun.Find("Empty").transform.position.y, 3);
+            run.Frames(135);
+            Assert.Equal(-0.5f, SceneRun.Find("Floor").transform.position.y, 2);
+            Assert.InRange(SceneRun.Find("Player").transform.position.y, -0.1f, 0.1f);
+        }
+
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
         // touched after that is left alone.
         [Fact]
