@@ -157,23 +157,31 @@ namespace SuperLucky.Tests
         }
 
         // J22: a crumbling rock the player lands on rumbles in place for its duration, then falls its distance and
-        // stays there; one nobody touches stays put.
+        // stays there; one nobody touches stays put; a folding platform gives its animator its speed and starts folding
+        // only after its initial delay.
         [Fact]
-        public void RockRumblesThenFallsWhenHit()
+        public void RockCrumblesWhenHitAndFoldingPlatformWaitsItsDelay()
         {
             string rock = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } }, { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } }, "
                 + "{ 'type': 'RumbleAndFallOnPlayerHit', 'fields': { 'RumbleDuration': 0.5, 'FallDistance': 6, 'FallSpeed': -10, 'FallAcceleration': -20 } }";
             SceneRun run = new SceneRun().Scene("Rocks", @"{ 'objects': [
                 { 'name': 'Rock', 'position': [0, -0.5, 0], 'components': [ " + rock + @" ] },
                 { 'name': 'Still', 'position': [8, -0.5, 0], 'components': [ " + rock + @" ] },
+                { 'name': 'Fold', 'position': [-8, 0, 0], 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                    { 'name': 'Flat', 'transitions': [ { 'when': 'Move', 'to': 'Folding' } ] }, { 'name': 'Folding', 'length': 5 } ] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.FoldingPlatformI', 'fields': { 'Speed': 2, 'InitialDelay': 1 } } ] },
                 { 'name': 'Player', 'tag': 'Player', 'position': [0, 1.5, 0], 'components': [
                     { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'radius': 0.4, 'height': 2 } }, { 'type': 'UnityEngine.Rigidbody' },
                     { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 3, 'MaxHealth': 3 } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] } ] }").Start("Rocks");
             run.Frames(30);
             Assert.InRange(SceneRun.Find("Rock").transform.position.y, -0.75f, -0.25f);
+            Animator fold = SceneRun.Get<Animator>("Fold");
+            Assert.Equal(2f, fold.GetFloat("Speed"));
+            Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Flat"));
             run.Frames(90);
             Assert.Equal(-6.5f, SceneRun.Find("Rock").transform.position.y, 2);
             Assert.Equal(-0.5f, SceneRun.Find("Still").transform.position.y, 3);
+            Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Folding"));
         }
 
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
