@@ -77,8 +77,18 @@ namespace UnityEngine
             public bool loop;
             public List<string> behaviours = new List<string>();
             public List<Transition> transitions = new List<Transition>();
+            public List<ClipEvent> events = new List<ClipEvent>();
             [NonSerialized] internal List<StateMachineBehaviour> instances;
             [NonSerialized] internal AnimationClip clip;
+        }
+
+        // An animation event of the state's clip: `function` is sent to the animator's object when the state's time passes `time`.
+        [Serializable]
+        public class ClipEvent
+        {
+            public float time;
+            public string function;
+            public string stringParameter;
         }
 
         // Goes to state `to` when the trigger or bool `when` is set, or, with no `when`, when the state has played through.
@@ -226,7 +236,9 @@ namespace UnityEngine
                 {
                     continue;
                 }
+                float before = l.time;
                 l.time += Time.deltaTime * speed;
+                SendEvents(l.current, before, l.time);
                 foreach (Transition t in l.current.transitions)
                 {
                     int id = StringToHash(t.when);
@@ -243,6 +255,20 @@ namespace UnityEngine
                 foreach (StateMachineBehaviour b in Behaviours(l.current))
                 {
                     b.OnStateUpdate(this, Info(l.current, l.time), i);
+                }
+            }
+        }
+
+        // Events whose time falls in [from, to), every loop of a looping state.
+        void SendEvents(State s, float from, float to)
+        {
+            foreach (ClipEvent e in s.events)
+            {
+                float length = s.length > 0f ? s.length : 1f;
+                bool passed = s.loop ? Mathf.Floor((to - e.time) / length) > Mathf.Floor((from - e.time) / length) : from <= e.time && e.time < to;
+                if (passed)
+                {
+                    gameObject.SendMessage(e.function, string.IsNullOrEmpty(e.stringParameter) ? null : e.stringParameter, SendMessageOptions.DontRequireReceiver);
                 }
             }
         }
