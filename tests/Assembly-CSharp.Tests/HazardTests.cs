@@ -162,14 +162,29 @@ namespace SuperLucky.Tests
         [Fact]
         public void RockCrumblesWhenHitAndFoldingPlatformWaitsItsDelay()
         {
+            // A flip clip's events: free the flip, stop on the last loop, move the pivot as the flip lands.
+            string flip = "[ { 'time': 0.1, 'function': 'StartFlipping' }, { 'time': 0.5, 'function': 'StopFlipping' }, { 'time': 0.9, 'function': 'MoveFoldingPlatform' } ]";
             string rock = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } }, { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } }, "
                 + "{ 'type': 'RumbleAndFallOnPlayerHit', 'fields': { 'RumbleDuration': 0.5, 'FallDistance': 6, 'FallSpeed': -10, 'FallAcceleration': -20 } }";
             SceneRun run = new SceneRun().Scene("Rocks", @"{ 'objects': [
                 { 'name': 'Rock', 'position': [0, -0.5, 0], 'components': [ " + rock + @" ] },
                 { 'name': 'Still', 'position': [8, -0.5, 0], 'components': [ " + rock + @" ] },
-                { 'name': 'Fold', 'position': [-8, 0, 0], 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
-                    { 'name': 'Flat', 'transitions': [ { 'when': 'Move', 'to': 'Folding' } ] }, { 'name': 'Folding', 'length': 5 } ] } },
-                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.FoldingPlatformI', 'fields': { 'Speed': 2, 'InitialDelay': 1 } } ] },
+                { 'name': 'Fold', 'position': [-8, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } },
+                    { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                    { 'name': 'Flat', 'transitions': [ { 'when': 'Move', 'to': 'Folding' } ] },
+                    { 'name': 'Folding', 'length': 2, 'events': [ { 'time': 0, 'function': 'StartAnimationEvent' }, { 'time': 2, 'function': 'EndAnimationEvent' } ], 'transitions': [ { 'to': 'Folded' } ] },
+                    { 'name': 'Folded', 'transitions': [ { 'when': 'Move', 'to': 'Unfolding' } ] },
+                    { 'name': 'Unfolding', 'length': 1, 'events': [ { 'time': 1, 'function': 'StartAnimationEvent' } ], 'transitions': [ { 'to': 'Flat' } ] } ] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.FoldingPlatformI', 'fields': { 'Speed': 2, 'InitialDelay': 1,
+                      'DisableCollisionWhileRaising': true, 'CollidersToDisable': [ '@Fold/UnityEngine.BoxCollider' ] } } ] },
+                { 'name': 'Turn', 'position': [-16, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } },
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'center': [0, -1, 0], 'size': [4, 1, 4] } },
+                    { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                    { 'name': 'Idle', 'transitions': [ { 'when': 'StartAnimating', 'to': 'Flip' } ] },
+                    { 'name': 'Flip', 'loop': true, 'events': " + flip + @", 'transitions': [ { 'when': 'StartReverse', 'to': 'Reverse' } ] },
+                    { 'name': 'Reverse', 'loop': true, 'events': " + flip + @", 'transitions': [ { 'when': 'EndReverse', 'to': 'Flip' } ] } ] } },
+                    { 'type': 'Melbetix.Assets.SuperLucky.Gameplay.Platforms.FoldingPlatformTurnover', 'fields': { 'WaitForPlayer': false, 'LoopCount': 2, 'ShouldReverse': true,
+                      'TopBlockCollider': '@Turn/UnityEngine.BoxCollider', 'BottomBlockCollider': '@Turn/UnityEngine.BoxCollider' } } ] },
                 { 'name': 'Player', 'tag': 'Player', 'position': [0, 1.5, 0], 'components': [
                     { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'radius': 0.4, 'height': 2 } }, { 'type': 'UnityEngine.Rigidbody' },
                     { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 3, 'MaxHealth': 3 } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] } ] }").Start("Rocks");
@@ -182,6 +197,37 @@ namespace SuperLucky.Tests
             Assert.Equal(-6.5f, SceneRun.Find("Rock").transform.position.y, 2);
             Assert.Equal(-0.5f, SceneRun.Find("Still").transform.position.y, 3);
             Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Folding"));
+            Collider foldBox = SceneRun.Get<BoxCollider>("Fold");
+            Assert.False(foldBox.enabled);
+            Transform turn = SceneRun.Find("Turn").transform;
+            Animator turnAnimator = SceneRun.Get<Animator>("Turn");
+            // The folding platform rises with its collider off and rests folded for UpTime / Speed with it on, unfolds, rests
+            // DownTime / Speed and rises again; the turnover platform moves its pivot 4.5 on each flip, stops on its last loop
+            // and flips back the other way, its colliders off for the fixed step of each move.
+            Assert.Equal(4.5f, turn.localPosition.z, 3);
+            Assert.True(turnAnimator.GetCurrentAnimatorStateInfo(0).IsName("Reverse"));
+            run.Frames(50);
+            Assert.False(foldBox.enabled);
+            for (int f = 0; f < 15 && turn.localPosition.z > 1f; f++)
+            {
+                run.Frames(1);
+            }
+            Assert.Equal(0f, turn.localPosition.z, 3);
+            Assert.False(SceneRun.Get<BoxCollider>("Turn").enabled);
+            run.Frames(1);
+            Assert.True(SceneRun.Get<BoxCollider>("Turn").enabled);
+            run.Frames(30);
+            Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Folded"));
+            Assert.True(foldBox.enabled);
+            run.Frames(60);
+            Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Unfolding"));
+            Assert.True(turnAnimator.GetCurrentAnimatorStateInfo(0).IsName("Flip"));
+            Assert.Equal(0f, turn.localPosition.z, 3);
+            run.Frames(30);
+            Assert.Equal(4.5f, turn.localPosition.z, 3);
+            run.Frames(30);
+            Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Folding"));
+            Assert.False(foldBox.enabled);
         }
 
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
