@@ -158,7 +158,8 @@ namespace SuperLucky.Tests
 
         // J22: a crumbling rock the player lands on rumbles in place for its duration, then falls its distance and
         // stays there; one nobody touches stays put; a folding platform gives its animator its speed and starts folding
-        // only after its initial delay.
+        // only after its initial delay, then folds and comes back on its clip events; a turnover platform flips and
+        // comes back on its clip events.
         [Fact]
         public void RockCrumblesWhenHitAndFoldingPlatformWaitsItsDelay()
         {
