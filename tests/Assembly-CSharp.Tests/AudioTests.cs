@@ -25,5 +25,52 @@ namespace SuperLucky.Tests
             Assert.InRange(posts.Count(line => line.Contains("PostEvent Drum_Hit on ")), 4, 5);
             Assert.Equal(posts.Length - 1, posts.Count(line => line.Contains("PostEvent Drum_Hit on ")));
         }
+    
+
+        // J48/J49: on the music's beats and bars a dancer's animator dances with the beat's place in the bar, a bush
+        // tweens to the step of its list for that beat (none past its list's end), a bar sends its trigger, and an
+        // RTPC follows the distance to its target while in range; a dancer with no animator keeps still.
+        [Fact]
+        public void MusicAndDistanceDriveDancersTweensAndRtpcs()
+        {
+            SceneRun run = new SceneRun().Scene("Dance", @"{
+              'objects': [
+                { 'name': 'Audio', 'components': [ { 'type': 'Melbetix.Unity.Audio.Wwise.MelbetixAudioEngineWwise' } ] },
+                { 'name': 'Music', 'components': [ { 'type': 'Melbetix.Unity.Audio.MusicPlayInitialization', 'fields': { 'MusicPlayEvent': 'Music_Meadow' } } ] },
+                { 'name': 'Dancer', 'components': [
+                    { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Dance', 'to': 'Hop' } ] }, { 'name': 'Hop' } ] } },
+                    { 'type': 'DanceToBeat', 'fields': { 'Animator': '@Dancer/UnityEngine.Animator' } } ] },
+                { 'name': 'Still', 'components': [ { 'type': 'DanceToBeat' } ] },
+                { 'name': 'Bush', 'components': [ { 'type': 'TweenToMusic', 'fields': { 'TweenDuration': 0.1,
+                    'Tweens': [ { 'Position': [0, 0, 0], 'Scale': [1, 1, 1] }, { 'Position': [0, 2, 0], 'Scale': [1, 1, 1] } ] } } ] },
+                { 'name': 'Bar', 'components': [ { 'type': 'Melbetix.SuperLucky.Audio.SendTriggerOnMusicBar', 'fields': { '_barTriggerName': 'Bar' } } ] },
+                { 'name': 'Drum', 'components': [ { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'Bar', 'PlaySound': 'Drum_Roll' } } ] },
+                { 'name': 'Listener', 'position': [4, 0, 0] },
+                { 'name': 'Far', 'position': [40, 0, 0] },
+                { 'name': 'Stream', 'components': [ { 'type': 'AudioRTPCFromDistance', 'fields': { '_RTPCName': 'Water', '_RTPCMax': 2, '_targetGameObject': '@Listener' } } ] },
+                { 'name': 'Falls', 'components': [ { 'type': 'AudioRTPCFromDistance', 'fields': { '_RTPCName': 'Water', '_targetGameObject': '@Far' } } ] } ] }").Start("Dance").Frames(3);
+
+            // 120 bpm: a beat each half second; the second beat of the bar (tick 1) comes about 0.5 s after the first.
+            Animator dancer = SceneRun.Get<Animator>("Dancer");
+            string steps = "";
+            int tick = -1;
+            for (int frame = 0; frame < 250; frame++)
+            {
+                run.Frames(1);
+                if (dancer.GetInteger("DanceTick") != tick)
+                {
+                    tick = dancer.GetInteger("DanceTick");
+                    run.Frames(10);
+                    steps += tick + ":" + Mathf.Round(SceneRun.Find("Bush").transform.localPosition.y) + " ";
+                }
+            }
+            // Ticks 2 and 3 are past the bush's two steps: it stays where tick 1 put it.
+            Assert.StartsWith("1:2 2:2 3:2 0:0 1:2", steps.Substring(steps.IndexOf("1:")));
+            Assert.True(dancer.GetCurrentAnimatorStateInfo(0).IsName("Hop"));
+            Assert.True(SceneRun.Logged("PostEvent Drum_Roll on "));
+            Assert.Equal(0.8f, AkSoundEngine.GetRTPCValue("Water", SceneRun.Find("Stream")), 3);
+            Assert.Equal(0f, AkSoundEngine.GetRTPCValue("Water", SceneRun.Find("Falls")));
+            Assert.False(SceneRun.Logged("Exception"));
+        }
     }
 }
