@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Melbetix.Events;
 using Melbetix.SuperLucky.Input;
 using UnityEngine;
 
@@ -7,7 +8,8 @@ namespace Melbetix.SuperLucky.Ui
     // A UIList whose one list object (the picker button) scrolls through a longer vertical list of choices, one step
     // at a time with the UI up/down actions (or DoInput from a click), unless something holds ListNavigationLock (a
     // key being rebound); subclasses fill ListChoices, show the window of labels in UpdateLabels (colouring them with
-    // the list's SetColor/SelectedColor) and bloop the arrow of the direction.
+    // the list's SetColor/SelectedColor) and bloop the arrow of the direction. Forward clicks the picker button, as
+    // UIList clicks its selected object.
     public abstract class UIScrollList : UIList
     {
         public List<string> ListChoices = new List<string>();
@@ -24,6 +26,10 @@ namespace Melbetix.SuperLucky.Ui
 
         protected virtual void Update()
         {
+            if (UIInputManager.Forward.WasPressed && SelectionIndex >= 0 && SelectionIndex < ListObjects.Count && ListObjects[SelectionIndex] != null)
+            {
+                ListObjects[SelectionIndex].transform.SendEvent(new UIClickEvent(ListObjects[SelectionIndex]));
+            }
             float y = UIInputManager.Up.IsPressed ? 1f : (UIInputManager.Down.IsPressed ? -1f : 0f);
             if (y == 0f)
             {
