@@ -1,3 +1,4 @@
+using System.IO;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -30,7 +31,8 @@ namespace SuperLucky.Tests
     
 
         // J60: a text bubble sequence shows each line in turn, moving the bubble to its speaker, keeps its place for a
-        // line without one, and closes after the last.
+        // line without one, and closes after the last; its formatting rules put the [keyword]'s term in bold and the
+        // text animator waves the keyword's letters only.
         [Fact]
         public void BubbleSequencePagesThroughItsLines()
         {
@@ -39,13 +41,24 @@ namespace SuperLucky.Tests
                 { 'name': 'Bear', 'position': [0, 0, 0] },
                 { 'name': 'Fox', 'position': [5, 0, 0] },
                 { 'name': 'Bubble', 'components': [ { 'type': 'TMPro.TextMeshPro' },
-                  { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubble', 'fields': { 'Text': '@Bubble/TMPro.TextMeshPro', 'RolloutSpeed': 100, 'HoldTime': 0.25 } },
+                  { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextAnimator' },
+                  { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubble', 'fields': { 'Text': '@Bubble/TMPro.TextMeshPro', 'RolloutSpeed': 100, 'HoldTime': 0.25,
+                    'TextAnimator': '@Bubble/Melbetix.SuperLucky.DialogueSystem.TextAnimator', 'TextFormatting': '@asset:Formatting' } },
                   { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubbleSequencer', 'fields': { 'SequencedDialogueInfos': [
-                    { 'Term': 'Hello', 'Transform': '@Bear' }, { 'Term': 'Hi there', 'Transform': '@Fox' }, { 'Term': 'Bye' } ] } } ] } ] }").Start("Talk").Frames(5);
+                    { 'Term': '[Gem] hi', 'Transform': '@Bear' }, { 'Term': 'Hi there', 'Transform': '@Fox' }, { 'Term': 'Bye' } ] } } ] } ],
+              'assets': [ { 'name': 'Wave', 'type': 'Melbetix.SuperLucky.DialogueSystem.TextAnimation', 'fields': { 'Intensity': 100 } },
+                { 'name': 'Rules', 'type': 'Melbetix.SuperLucky.DialogueSystem.TextFormatRules', 'fields': { 'Rules': [ { 'Keyword': 'Gem', 'BeginTag': '<b>', 'EndTag': '</b>', 'TextAnimation': '@asset:Wave' } ] } },
+                { 'name': 'Formatting', 'type': 'Melbetix.SuperLucky.DialogueSystem.TextFormatting', 'fields': { 'TextFormatRules': [ '@asset:Rules' ] } } ] }");
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), "{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ], 'mTerms': [ { 'Term': 'Gem', 'Languages': [ 'gem' ] } ] }".Replace('\'', '"'));
+            run.Start("Talk").Frames(5);
 
             TMPro.TextMeshPro text = SceneRun.Get<TMPro.TextMeshPro>("Bubble");
             Transform bubble = SceneRun.Find("Bubble").transform;
-            Assert.Equal("Hello", text.text);
+            Assert.Equal("<b>gem</b> hi", text.text);
+            Vector3[] letters = text.mesh.vertices;
+            Assert.True(Mathf.Abs(letters[0].y) + Mathf.Abs(letters[4].y) + Mathf.Abs(letters[8].y) > 0.1f);
+            Assert.Equal(0f, letters[12].y);
             run.Frames(20);
             Assert.Equal("Hi there", text.text);
             Assert.Equal(new Vector3(5, 2, 0), bubble.position);
