@@ -146,5 +146,54 @@ namespace SuperLucky.Tests
             run.Frames(80);
             Assert.All(sparkles, s => Assert.False(s.activeSelf));
         }
+    
+
+        private const string Options = @"{
+              'objects': [
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Main Camera', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'enabled': false, 'fields': { 'CameraTransform': '@Main Camera' } } ] },
+                { 'name': 'Lamp', 'position': [0, 0, 15], 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'intensity': 2 } },
+                    { 'type': 'Melbetix.SuperLucky.Utilities.FadeLightAtDistance', 'fields': { '_fadeStartDistance': 10, '_fadeZoneSize': 10 } } ] },
+                { 'name': 'Torch', 'position': [0, 0, 30], 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'intensity': 2 } },
+                    { 'type': 'Melbetix.SuperLucky.Utilities.FadeLightAtDistance', 'fields': { '_fadeStartDistance': 10, '_fadeZoneSize': 10 } } ] },
+                { 'name': 'Advanced', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UIAdvancedGraphics', 'fields': { '_qualitySetting': '@Advanced/Quality',
+                    '_textureSlider': '@Advanced/Texture/UISlider', '_effectSlider': '@Advanced/Effects/UISlider', '_shadowSlider': '@Advanced/Shadows/UISlider',
+                    '_vsyncButtonToggle': '@Advanced/VSync/Melbetix.SuperLucky.Ui.UIButtonToggle' } } ],
+                  'children': [
+                    { 'name': 'Quality', 'components': [ { 'type': 'UISlider' }, { 'type': 'UIQualityLevelSlider', 'fields': { 'Slider': '@Advanced/Quality/UISlider' } } ] },
+                    { 'name': 'Texture', 'components': [ { 'type': 'UISlider', 'fields': { 'MaxValue': 3 } } ] },
+                    { 'name': 'Effects', 'components': [ { 'type': 'UISlider', 'fields': { 'MaxValue': 2 } } ] },
+                    { 'name': 'Shadows', 'components': [ { 'type': 'UISlider', 'fields': { 'MaxValue': 2 } } ] },
+                    { 'name': 'VSync', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggle' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ] }";
+
+        // J44/J45: lights fade with the camera's distance (the far one goes out); the game starts on the graphics preset
+        // this machine is classed at, and a preset picked in the advanced options is applied when they close and kept
+        // for the next start.
+        [Fact]
+        public void LightsFadeAndTheChosenGraphicsPresetIsAppliedAndKept()
+        {
+            SceneRun run = new SceneRun().Scene("Options", Options).Start("Options").Frames(30);
+            Assert.Equal(1f, SceneRun.Get<Light>("Lamp").intensity, 2);
+            Assert.False(SceneRun.Get<Light>("Torch").enabled);
+            Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.Preset.graphics_low, Melbetix.Unity.Utility.GraphicsSettings.Instance.CurrentPreset);
+            Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
+
+            SceneRun.Get<UISlider>("Quality").SetValue(2f);
+            run.Frames(2);
+            Assert.Equal(2f, SceneRun.Get<UISlider>("Shadows").Value);
+            SceneRun.Find("Advanced").SetActive(false);
+            run.Frames(2);
+            Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
+            Assert.Equal(1, QualitySettings.GetQualityLevel());
+
+            string data = Application.DataFolder;
+            QualitySettings.shadows = ShadowQuality.Disable;
+            SceneRun second = new SceneRun();
+            Application.DataFolder = data;
+            second.Scene("Options", Options).Start("Options").Frames(3);
+            Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.Preset.graphics_high, Melbetix.Unity.Utility.GraphicsSettings.Instance.CurrentPreset);
+            Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
+        }
     }
 }

@@ -239,6 +239,7 @@ public class GameHook : MonoBehaviour {
 			var perf = HelperFunctions.EnsureComponent<PerfLogger>( gameObject );
 		}
 
+		GraphicsSettings.Load();
 		if( !GraphicsSettings.ValidateCurrentMachineMeetsMinSpec() )
 		{
             UIMessage.Show( "Warning", "Your machine" + "\n" + "does not meet" + "\n" + "the min spec" + "\n" + "for running" + "\n" + "this game." );
