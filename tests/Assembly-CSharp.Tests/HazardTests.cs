@@ -231,6 +231,67 @@ namespace SuperLucky.Tests
             Assert.False(foldBox.enabled);
         }
 
+        // J22: the conveyor belt gives its surface its speed and carries the player standing on it onto the balancing
+        // platform, which tips towards the side the player stands on; the updraft halves gravity for a ball inside it.
+        [Fact]
+        public void ConveyorCarriesPlayerOntoBalancingPlatformAndUpdraftLifts()
+        {
+            string ball = "{ 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } }, { 'type': 'UnityEngine.Rigidbody' }";
+            SceneRun run = new SceneRun().Scene("Belt", @"{ 'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Belt', 'position': [-3, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [6, 1, 4] } },
+                    { 'type': 'SurfaceModifier' }, { 'type': 'ConveyorBelt', 'fields': { 'GroundDeltaPerSecond': [2, 0, 0] } } ] },
+                { 'name': 'Seesaw', 'position': [3, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [6, 1, 2] } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } },
+                    { 'type': 'PlatformBalancing', 'fields': { '_lockX': true, '_maxAngle': 30, '_distanceForMaxAngle': 2, '_lerpSpeed': 4 } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [-3, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Draft', 'position': [0, 4, -10], 'rotation': [-90, 0, 0], 'components': [
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 8, 4] } }, { 'type': 'ApplyUpdraft' } ] },
+                { 'name': 'Ball', 'position': [0, 6, -10], 'components': [ " + ball + @" ] },
+                { 'name': 'Stone', 'position': [6, 6, -10], 'components': [ " + ball + " ] } ] }").Start("Belt").Frames(60);
+
+            Assert.InRange(SceneRun.Find("Player").transform.position.x, -1.1f, -0.9f);
+            Assert.Equal(0f, SceneRun.Find("Seesaw").transform.eulerAngles.z, 3);
+            // Half gravity for one second: 6 - 2.45 (a little less while the body is first tracked), against 6 - 4.9.
+            Assert.InRange(SceneRun.Find("Ball").transform.position.y, 3.2f, 3.6f);
+            Assert.Equal(1.1f, SceneRun.Find("Stone").transform.position.y, 0);
+            run.Frames(40);
+            Assert.Equal(0f, SceneRun.Find("Player").transform.position.x, 0);
+            Assert.InRange(SceneRun.Find("Seesaw").transform.eulerAngles.z, 15f, 30f);
+        }
+
+        // J22: the node-following platform goes round its nodes at its speed (an entry with nothing to move is skipped),
+        // the spline animator runs its spline at its speed and stops at the end, and the ferris wheel turns its degrees a
+        // second carrying its seat round, kept upright by its rotation reference.
+        [Fact]
+        public void PathPlatformsFollowNodesSplineAndWheel()
+        {
+            SceneRun run = new SceneRun().Scene("Paths", @"{ 'objects': [
+                { 'name': 'N1', 'position': [0, 5, 10] }, { 'name': 'N2', 'position': [4, 5, 10] }, { 'name': 'Ride', 'position': [0, 5, 10] },
+                { 'name': 'Nodes', 'components': [ { 'type': 'PlatformNodeFollowing', 'fields': { 'ToFollow': [ '@N1', '@N2' ], 'Speed': 4, 'ToMove': [ { 'ToMove': '@Ride' }, { 'Offset': 1 } ] } } ] },
+                { 'name': 'S1', 'position': [0, 0, 20] }, { 'name': 'S2', 'position': [10, 0, 20] },
+                { 'name': 'Rail', 'components': [ { 'type': 'Melbetix.Spline', 'fields': { 'Nodes': [ '@S1', '@S2' ] } } ] },
+                { 'name': 'Car', 'position': [0, 0, 20], 'components': [ { 'type': 'Melbetix.Unity.Animation.MelbetixSplineAnimator',
+                    'fields': { '_followSpline': '@Rail/Melbetix.Spline', '_followSplineOnStart': true, 'Speed': 10 } } ] },
+                { 'name': 'Up' }, { 'name': 'Seat', 'position': [0, 14, -10] },
+                { 'name': 'Wheel', 'position': [0, 10, -10], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.FerrisWheelController',
+                    'fields': { 'RotationSpeed': 90, 'PlatformRotationReference': '@Up', 'Platforms': [ { 'ToMove': '@Seat' } ] } } ] } ] }").Start("Paths").Frames(30);
+
+            Assert.Equal(2f, SceneRun.Find("Ride").transform.position.x, 0);
+            Assert.Equal(5f, SceneRun.Find("Car").transform.position.x, 0);
+            Assert.Equal(new Vector3(-2.83f, 12.83f, -10f).ToString(), SceneRun.Find("Seat").transform.position.ToString());
+            run.Frames(60);
+            // Round the loop: out to N2 in a second, back towards N1.
+            Assert.Equal(2f, SceneRun.Find("Ride").transform.position.x, 0);
+            Assert.True(SceneRun.Find("Car").GetComponent<Melbetix.Unity.Animation.MelbetixSplineAnimator>().ReachedEnd);
+            Assert.Equal(10f, SceneRun.Find("Car").transform.position.x, 2);
+            Assert.Equal(new Vector3(-2.83f, 7.17f, -10f).ToString(), SceneRun.Find("Seat").transform.position.ToString());
+            Assert.Equal(Quaternion.identity, SceneRun.Find("Seat").transform.rotation);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
         // touched after that is left alone.
         [Fact]

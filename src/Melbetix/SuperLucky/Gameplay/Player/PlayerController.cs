@@ -386,7 +386,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                 var modifier = _ground.GetComponent<SurfaceModifier>();
                 if (modifier != null)
                 {
-                    xz += _ground.transform.rotation * modifier.DeltaPerSecond * dt;
+                    SetPosition(transform.position + _ground.transform.rotation * modifier.DeltaPerSecond * dt);
                 }
             }
             _velocity.x = xz.x;
