@@ -292,6 +292,54 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Logged("[Exception]"));
         }
 
+        // J34: the spawner fires its pooled projectile, which flies forward at its speed, hits the player for its damage
+        // and goes back to the pool; the laser sequence switches its spawned emitters by each keyframe's mask (a missing
+        // emitter location is skipped), the one aimed at the player hurting it once extended, and all end off.
+        [Fact]
+        public void ProjectilesHitAndLasersFollowTheirSequence()
+        {
+            const string lasers = "Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.";
+            SceneRun run = new SceneRun().Scene("Fire", @"{ 'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 2.0, 'radius': 0.4, 'center': [0, 1, 0] } },
+                    { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 5, 'MaxHealth': 5, 'InvulnerableTimeAfterDamage': 1.5 } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Cannon', 'position': [-8, 1, 0], 'rotation': [0, 90, 0], 'components': [ { 'type': 'Melbetix.Unity.ProjectileSystem.ProjectileSpawner',
+                    'fields': { 'ProjectilePrefab': '@prefab:Bolt', 'Cooldown': 10, 'Speed': 8, 'UseGravity': false } } ] },
+                { 'name': 'Templates', 'active': false, 'children': [ { 'name': 'Laser', 'components': [ { 'type': '" + lasers + @"LaserEmitter',
+                    'fields': { '_rayDistance': 10, '_rayVisual': '@Templates/Laser/Ray', '_warningVisual': '@Templates/Laser/Warn' } } ], 'children': [
+                    { 'name': 'Ray', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] }, { 'name': 'Warn', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] } ] } ] },
+                { 'name': 'L1', 'position': [0, 1, -6] }, { 'name': 'L2', 'position': [5, 1, -6] },
+                { 'name': 'Rig', 'components': [ { 'type': '" + lasers + @"LaserEmitterSpawner', 'fields': { '_laserEmitterPrefab': '@Templates/Laser', '_emitterLocations': [ '@L1', null, '@L2' ] } },
+                    { 'type': '" + lasers + "LaserSequencePlayer', 'fields': { '_isPlaying': true, '_keyFrameDuration': 1.5, '_spawner': '@Rig/" + lasers + @"LaserEmitterSpawner', '_activeSequence': '@asset:Seq' } } ] } ],
+              'prefabs': [ { 'name': 'Bolt', 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } },
+                    { 'type': 'Melbetix.Unity.ProjectileSystem.Projectile' }, { 'type': 'Melbetix.Unity.ProjectileSystem.ProjectileMover' } ] } ],
+              'assets': [ { 'name': 'Seq', 'type': '" + lasers + "LaserSequence', 'fields': { '_keyFrames': [ { '_laserMask': 2 }, { '_laserMask': 0 }, { '_laserMask': 1 }, { '_laserMask': 0 } ] } } ] }").Start("Fire").Frames(72);
+
+            CharacterHealth health = SceneRun.Get<CharacterHealth>("Player");
+            var spawner = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserEmitterSpawner>("Rig");
+            Assert.Equal(2, spawner.EmitterCount);
+            var aimed = (Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserEmitter)spawner.GetEmitter(0);
+            var aside = (Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserEmitter)spawner.GetEmitter(1);
+            GameObject bolt = Object.FindObjectOfType<Melbetix.Unity.ProjectileSystem.Projectile>().gameObject;
+            Assert.InRange(bolt.transform.position.x, -3f, -1f);
+            Assert.Equal(5, health.CurrentHealth);
+            Assert.Equal("Hidden Extended", aimed.State + " " + aside.State);
+            run.Frames(48);
+            Assert.Equal(4, health.CurrentHealth);
+            Assert.False(bolt.activeSelf);
+            Assert.Equal("Hidden Hidden", aimed.State + " " + aside.State);
+            run.Frames(120);
+            Assert.Equal("Extended Hidden", aimed.State + " " + aside.State);
+            Assert.Equal(3, health.CurrentHealth);
+            run.Frames(150);
+            Assert.Equal("Hidden Hidden", aimed.State + " " + aside.State);
+            Assert.Equal(3, health.CurrentHealth);
+            Assert.True(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserSequencePlayer>("Rig").IsDone);
+        }
+
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
         // touched after that is left alone.
         [Fact]
