@@ -294,11 +294,13 @@ namespace SuperLucky.Tests
 
         // J34: the spawner fires its pooled projectile, which flies forward at its speed, hits the player for its damage
         // and goes back to the pool; the laser sequence switches its spawned emitters by each keyframe's mask (a missing
-        // emitter location is skipped), the one aimed at the player hurting it once extended, and all end off.
+        // emitter location is skipped), the one aimed at the player hurting it once extended, and all end off; posts in
+        // reach of each other get one electric arc stretched between them.
         [Fact]
-        public void ProjectilesHitAndLasersFollowTheirSequence()
+        public void ProjectilesHitLasersFollowTheirSequenceAndArcsJoinPosts()
         {
             const string lasers = "Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.";
+            const string post = "{ 'type': 'Melbetix.SuperLucky.Obstacles.AutoArcOnStart', 'fields': { '_arcPrefab': '@prefab:Arc', '_arcRadius': 4 } }";
             SceneRun run = new SceneRun().Scene("Fire", @"{ 'objects': [
                 { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
                 { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
@@ -311,10 +313,12 @@ namespace SuperLucky.Tests
                 { 'name': 'Templates', 'active': false, 'children': [ { 'name': 'Laser', 'components': [ { 'type': '" + lasers + @"LaserEmitter',
                     'fields': { '_rayDistance': 10, '_rayVisual': '@Templates/Laser/Ray', '_warningVisual': '@Templates/Laser/Warn' } } ], 'children': [
                     { 'name': 'Ray', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] }, { 'name': 'Warn', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] } ] } ] },
+                { 'name': 'P1', 'position': [0, 3, 8], 'components': [ " + post + @" ] }, { 'name': 'P2', 'position': [3, 3, 8], 'components': [ " + post + @" ] },
+                { 'name': 'P3', 'position': [20, 3, 8], 'components': [ " + post + @" ] },
                 { 'name': 'L1', 'position': [0, 1, -6] }, { 'name': 'L2', 'position': [5, 1, -6] },
                 { 'name': 'Rig', 'components': [ { 'type': '" + lasers + @"LaserEmitterSpawner', 'fields': { '_laserEmitterPrefab': '@Templates/Laser', '_emitterLocations': [ '@L1', null, '@L2' ] } },
                     { 'type': '" + lasers + "LaserSequencePlayer', 'fields': { '_isPlaying': true, '_keyFrameDuration': 1.5, '_spawner': '@Rig/" + lasers + @"LaserEmitterSpawner', '_activeSequence': '@asset:Seq' } } ] } ],
-              'prefabs': [ { 'name': 'Bolt', 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } },
+              'prefabs': [ { 'name': 'Arc', 'components': [ { 'type': 'Melbetix.SuperLucky.Obstacles.ArcBetweenAnchors' } ] }, { 'name': 'Bolt', 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } },
                     { 'type': 'Melbetix.Unity.ProjectileSystem.Projectile' }, { 'type': 'Melbetix.Unity.ProjectileSystem.ProjectileMover' } ] } ],
               'assets': [ { 'name': 'Seq', 'type': '" + lasers + "LaserSequence', 'fields': { '_keyFrames': [ { '_laserMask': 2 }, { '_laserMask': 0 }, { '_laserMask': 1 }, { '_laserMask': 0 } ] } } ] }").Start("Fire").Frames(72);
 
@@ -338,6 +342,10 @@ namespace SuperLucky.Tests
             Assert.Equal("Hidden Hidden", aimed.State + " " + aside.State);
             Assert.Equal(3, health.CurrentHealth);
             Assert.True(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserSequencePlayer>("Rig").IsDone);
+            // One arc, stretched between the two posts in reach of each other; the far post has none.
+            Transform arc = Assert.Single(Object.FindObjectsOfType<Melbetix.SuperLucky.Obstacles.ArcBetweenAnchors>()).transform;
+            Assert.Equal(new Vector3(1.5f, 3f, 8f), arc.position);
+            Assert.Equal(3f, arc.localScale.z, 3);
         }
 
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
