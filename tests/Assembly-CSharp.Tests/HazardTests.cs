@@ -231,6 +231,123 @@ namespace SuperLucky.Tests
             Assert.False(foldBox.enabled);
         }
 
+        // J22: the conveyor belt gives its surface its speed and carries the player standing on it onto the balancing
+        // platform, which tips towards the side the player stands on; the updraft halves gravity for a ball inside it.
+        [Fact]
+        public void ConveyorCarriesPlayerOntoBalancingPlatformAndUpdraftLifts()
+        {
+            string ball = "{ 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } }, { 'type': 'UnityEngine.Rigidbody' }";
+            SceneRun run = new SceneRun().Scene("Belt", @"{ 'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Belt', 'position': [-3, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [6, 1, 4] } },
+                    { 'type': 'SurfaceModifier' }, { 'type': 'ConveyorBelt', 'fields': { 'GroundDeltaPerSecond': [2, 0, 0] } } ] },
+                { 'name': 'Seesaw', 'position': [3, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [6, 1, 2] } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } },
+                    { 'type': 'PlatformBalancing', 'fields': { '_lockX': true, '_maxAngle': 30, '_distanceForMaxAngle': 2, '_lerpSpeed': 4 } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [-3, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Draft', 'position': [0, 4, -10], 'rotation': [-90, 0, 0], 'components': [
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 8, 4] } }, { 'type': 'ApplyUpdraft' } ] },
+                { 'name': 'Ball', 'position': [0, 6, -10], 'components': [ " + ball + @" ] },
+                { 'name': 'Stone', 'position': [6, 6, -10], 'components': [ " + ball + " ] } ] }").Start("Belt").Frames(60);
+
+            Assert.InRange(SceneRun.Find("Player").transform.position.x, -1.1f, -0.9f);
+            Assert.Equal(0f, SceneRun.Find("Seesaw").transform.eulerAngles.z, 3);
+            // Half gravity for one second: 6 - 2.45 (a little less while the body is first tracked), against 6 - 4.9.
+            Assert.InRange(SceneRun.Find("Ball").transform.position.y, 3.2f, 3.6f);
+            Assert.Equal(1.1f, SceneRun.Find("Stone").transform.position.y, 0);
+            run.Frames(40);
+            Assert.Equal(0f, SceneRun.Find("Player").transform.position.x, 0);
+            Assert.InRange(SceneRun.Find("Seesaw").transform.eulerAngles.z, 15f, 30f);
+        }
+
+        // J22: the node-following platform goes round its nodes at its speed (an entry with nothing to move is skipped),
+        // the spline animator runs its spline at its speed and stops at the end, and the ferris wheel turns its degrees a
+        // second carrying its seat round, kept upright by its rotation reference.
+        [Fact]
+        public void PathPlatformsFollowNodesSplineAndWheel()
+        {
+            SceneRun run = new SceneRun().Scene("Paths", @"{ 'objects': [
+                { 'name': 'N1', 'position': [0, 5, 10] }, { 'name': 'N2', 'position': [4, 5, 10] }, { 'name': 'Ride', 'position': [0, 5, 10] },
+                { 'name': 'Nodes', 'components': [ { 'type': 'PlatformNodeFollowing', 'fields': { 'ToFollow': [ '@N1', '@N2' ], 'Speed': 4, 'ToMove': [ { 'ToMove': '@Ride' }, { 'Offset': 1 } ] } } ] },
+                { 'name': 'S1', 'position': [0, 0, 20] }, { 'name': 'S2', 'position': [10, 0, 20] },
+                { 'name': 'Rail', 'components': [ { 'type': 'Melbetix.Spline', 'fields': { 'Nodes': [ '@S1', '@S2' ] } } ] },
+                { 'name': 'Car', 'position': [0, 0, 20], 'components': [ { 'type': 'Melbetix.Unity.Animation.MelbetixSplineAnimator',
+                    'fields': { '_followSpline': '@Rail/Melbetix.Spline', '_followSplineOnStart': true, 'Speed': 10 } } ] },
+                { 'name': 'Up' }, { 'name': 'Seat', 'position': [0, 14, -10] },
+                { 'name': 'Wheel', 'position': [0, 10, -10], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.FerrisWheelController',
+                    'fields': { 'RotationSpeed': 90, 'PlatformRotationReference': '@Up', 'Platforms': [ { 'ToMove': '@Seat' } ] } } ] } ] }").Start("Paths").Frames(30);
+
+            Assert.Equal(2f, SceneRun.Find("Ride").transform.position.x, 0);
+            Assert.Equal(5f, SceneRun.Find("Car").transform.position.x, 0);
+            Assert.Equal(new Vector3(-2.83f, 12.83f, -10f).ToString(), SceneRun.Find("Seat").transform.position.ToString());
+            run.Frames(60);
+            // Round the loop: out to N2 in a second, back towards N1.
+            Assert.Equal(2f, SceneRun.Find("Ride").transform.position.x, 0);
+            Assert.True(SceneRun.Find("Car").GetComponent<Melbetix.Unity.Animation.MelbetixSplineAnimator>().ReachedEnd);
+            Assert.Equal(10f, SceneRun.Find("Car").transform.position.x, 2);
+            Assert.Equal(new Vector3(-2.83f, 7.17f, -10f).ToString(), SceneRun.Find("Seat").transform.position.ToString());
+            Assert.Equal(Quaternion.identity, SceneRun.Find("Seat").transform.rotation);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
+        // J34: the spawner fires its pooled projectile, which flies forward at its speed, hits the player for its damage
+        // and goes back to the pool; the laser sequence switches its spawned emitters by each keyframe's mask (a missing
+        // emitter location is skipped), the one aimed at the player hurting it once extended, and all end off; posts in
+        // reach of each other get one electric arc stretched between them.
+        [Fact]
+        public void ProjectilesHitLasersFollowTheirSequenceAndArcsJoinPosts()
+        {
+            const string lasers = "Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.";
+            const string post = "{ 'type': 'Melbetix.SuperLucky.Obstacles.AutoArcOnStart', 'fields': { '_arcPrefab': '@prefab:Arc', '_arcRadius': 4 } }";
+            SceneRun run = new SceneRun().Scene("Fire", @"{ 'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 2.0, 'radius': 0.4, 'center': [0, 1, 0] } },
+                    { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 5, 'MaxHealth': 5, 'InvulnerableTimeAfterDamage': 1.5 } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Cannon', 'position': [-8, 1, 0], 'rotation': [0, 90, 0], 'components': [ { 'type': 'Melbetix.Unity.ProjectileSystem.ProjectileSpawner',
+                    'fields': { 'ProjectilePrefab': '@prefab:Bolt', 'Cooldown': 10, 'Speed': 8, 'UseGravity': false } } ] },
+                { 'name': 'Templates', 'active': false, 'children': [ { 'name': 'Laser', 'components': [ { 'type': '" + lasers + @"LaserEmitter',
+                    'fields': { '_rayDistance': 10, '_rayVisual': '@Templates/Laser/Ray', '_warningVisual': '@Templates/Laser/Warn' } } ], 'children': [
+                    { 'name': 'Ray', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] }, { 'name': 'Warn', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] } ] } ] },
+                { 'name': 'P1', 'position': [0, 3, 8], 'components': [ " + post + @" ] }, { 'name': 'P2', 'position': [3, 3, 8], 'components': [ " + post + @" ] },
+                { 'name': 'P3', 'position': [20, 3, 8], 'components': [ " + post + @" ] },
+                { 'name': 'L1', 'position': [0, 1, -6] }, { 'name': 'L2', 'position': [5, 1, -6] },
+                { 'name': 'Rig', 'components': [ { 'type': '" + lasers + @"LaserEmitterSpawner', 'fields': { '_laserEmitterPrefab': '@Templates/Laser', '_emitterLocations': [ '@L1', null, '@L2' ] } },
+                    { 'type': '" + lasers + "LaserSequencePlayer', 'fields': { '_isPlaying': true, '_keyFrameDuration': 1.5, '_spawner': '@Rig/" + lasers + @"LaserEmitterSpawner', '_activeSequence': '@asset:Seq' } } ] } ],
+              'prefabs': [ { 'name': 'Arc', 'components': [ { 'type': 'Melbetix.SuperLucky.Obstacles.ArcBetweenAnchors' } ] }, { 'name': 'Bolt', 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } },
+                    { 'type': 'Melbetix.Unity.ProjectileSystem.Projectile' }, { 'type': 'Melbetix.Unity.ProjectileSystem.ProjectileMover' } ] } ],
+              'assets': [ { 'name': 'Seq', 'type': '" + lasers + "LaserSequence', 'fields': { '_keyFrames': [ { '_laserMask': 2 }, { '_laserMask': 0 }, { '_laserMask': 1 }, { '_laserMask': 0 } ] } } ] }").Start("Fire").Frames(72);
+
+            CharacterHealth health = SceneRun.Get<CharacterHealth>("Player");
+            var spawner = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserEmitterSpawner>("Rig");
+            Assert.Equal(2, spawner.EmitterCount);
+            var aimed = (Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserEmitter)spawner.GetEmitter(0);
+            var aside = (Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserEmitter)spawner.GetEmitter(1);
+            GameObject bolt = Object.FindObjectOfType<Melbetix.Unity.ProjectileSystem.Projectile>().gameObject;
+            Assert.InRange(bolt.transform.position.x, -3f, -1f);
+            Assert.Equal(5, health.CurrentHealth);
+            Assert.Equal("Hidden Extended", aimed.State + " " + aside.State);
+            run.Frames(48);
+            Assert.Equal(4, health.CurrentHealth);
+            Assert.False(bolt.activeSelf);
+            Assert.Equal("Hidden Hidden", aimed.State + " " + aside.State);
+            run.Frames(120);
+            Assert.Equal("Extended Hidden", aimed.State + " " + aside.State);
+            Assert.Equal(3, health.CurrentHealth);
+            run.Frames(150);
+            Assert.Equal("Hidden Hidden", aimed.State + " " + aside.State);
+            Assert.Equal(3, health.CurrentHealth);
+            Assert.True(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Obstacles.Lasers.LaserSequencePlayer>("Rig").IsDone);
+            // One arc, stretched between the two posts in reach of each other; the far post has none.
+            Transform arc = Assert.Single(Object.FindObjectsOfType<Melbetix.SuperLucky.Obstacles.ArcBetweenAnchors>()).transform;
+            Assert.Equal(new Vector3(1.5f, 3f, 8f), arc.position);
+            Assert.Equal(3f, arc.localScale.z, 3);
+        }
+
         // J35: switch tiles touched by the player turn on; the counter reveals its reward when all are on, and a tile
         // touched after that is left alone.
         [Fact]
