@@ -84,5 +84,39 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("Portal"));
             Assert.NotNull(SceneRun.Find("ForestGround"));
         }
+
+        // J4: the title screen shows the no-profile menu while no user is signed in; its profile button signs one in,
+        // storage and records load, and the new-profile menu replaces it with the user's name shown (no stats manager nor
+        // achievement handler is registered: the screen's own null checks skip the stats and region progress).
+        [Fact]
+        public void TitleScreenWaitsForSignInAndStorageThenShowsNewProfileMenu()
+        {
+            SceneRun run = new SceneRun().Scene("TitleScreen", @"{
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Records', 'components': [ { 'type': 'Melbetix.SuperLucky.Records.SuperLuckyRecordManager' } ] },
+                { 'name': 'Dlc', 'components': [ { 'type': 'Melbetix.SuperLucky.DownloadableContent.DownloadableContentStateManager' } ] },
+                { 'name': 'Title', 'components': [ { 'type': 'Melbetix.SuperLucky.UserManagement.TitleScreen', 'fields': {
+                    '_menuLists': ['@NoProfile', '@NewProfile', '@ExistingProfile', '@NeedController'], '_userNameText': '@UserName/TMPro.TextMeshProUGUI' } } ] },
+                { 'name': 'UserName', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' } ] },
+                { 'name': 'NoProfile', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': ['@NoProfile/SignIn'] } } ],
+                  'children': [ { 'name': 'SignIn', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiShowProfileSelectorOnClick' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] },
+                { 'name': 'NewProfile' }, { 'name': 'ExistingProfile' }, { 'name': 'NeedController' } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [
+                    'Melbetix.SuperLucky.UserManagement.Placeholder.PlaceholderUserManager', 'Melbetix.SuperLucky.Storage.Steam.SteamStorageManager',
+                    'Melbetix.SuperLucky.DownloadableContent.Steam.SteamDownloadableContentManager' ] } } ],
+                'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'input': [ { 'frame': 90, 'key': 'Space' } ] }").Start("TitleScreen").Frames(80);
+
+            Assert.True(SceneRun.Find("NoProfile").activeSelf);
+            Assert.False(SceneRun.Find("NewProfile").activeSelf);
+            Assert.Equal(string.Empty, SceneRun.Get<TMPro.TextMeshProUGUI>("UserName").text ?? string.Empty);
+
+            run.Frames(60);
+            Assert.False(SceneRun.Find("NoProfile").activeSelf);
+            Assert.True(SceneRun.Find("NewProfile").activeSelf);
+            Assert.False(SceneRun.Find("ExistingProfile").activeSelf);
+            Assert.Equal("Profile 1", SceneRun.Get<TMPro.TextMeshProUGUI>("UserName").text);
+        }
     }
 }
