@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -117,6 +119,53 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Find("NewProfile").activeSelf);
             Assert.False(SceneRun.Find("ExistingProfile").activeSelf);
             Assert.Equal("Profile 1", SceneRun.Get<TMPro.TextMeshProUGUI>("UserName").text);
+        }
+
+        // J6: the intro plays its clips in turn (a definition without a clip fails to prepare and is passed over) with the
+        // long clip's subtitles shown at their frames, then loads the hub; pressing the progress key twice skips to it.
+        [Fact]
+        public void IntroVideoShowsSubtitlesThenLoadsHubWhenItEndsOrIsSkipped()
+        {
+            Func<string, SceneRun> intro = input => new SceneRun().Scene("Intro", @"{ 'scenes': ['Intro', 'Hub'],
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Video', 'components': [ { 'type': 'UnityEngine.Video.VideoPlayer', 'fields': { 'playOnAwake': false } },
+                    { 'type': 'Melbetix.SuperLucky.Ui.UIIntroCinematic', 'fields': { '_subtitleText': '@Subtitle/TMPro.TextMeshPro',
+                      '_subtitleLocalizeComponent': '@Subtitle/I2.Loc.Localize', '_doSequenceOnStart': true, '_loadNextLevelAfterSequence': true,
+                      '_nextLevelToLoad': 'Hub', '_videosToShowWithSubtitles': [ { 'VideoToShow': '@asset:Logo', 'Subtitles': [] }, { 'Subtitles': [] },
+                        { 'VideoToShow': '@asset:Story', 'AudioFileToPlay': 'Intro_Story', 'Subtitles': [ { 'StartFrame': 30, 'EndFrame': 60, 'StringToDisplay': 'intro_1' },
+                          { 'StartFrame': 75, 'EndFrame': 100, 'StringToDisplay': 'intro_2' } ] } ] } } ] },
+                { 'name': 'Subtitle', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'I2.Loc.Localize' } ] },
+                { 'name': 'Skip', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiShowSkipButton', 'fields': { '_buttonPrompt': '@Prompt', '_levelToLoadTo': 'Hub' } } ] },
+                { 'name': 'Prompt', 'active': false } ],
+              'assets': [ { 'name': 'Logo', 'path': 'Video/Logo', 'type': 'UnityEngine.Video.VideoClip', 'fields': { 'length': 1.0 } },
+                { 'name': 'Story', 'path': 'Video/Story', 'type': 'UnityEngine.Video.VideoClip', 'fields': { 'length': 4.0 } } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [
+                    'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
+                'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                  { 'name': 'Audio', 'components': [ { 'type': 'MelbetixAudioEngineWwise' } ] } ] } ],
+              'input': [" + input + "] }").Scene("Hub", "{ 'objects': [ { 'name': 'HubGround' } ] }");
+            SceneRun run = intro("");
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ],
+              'mTerms': [ { 'Term': 'intro_1', 'Languages': [ 'Long ago...' ] }, { 'Term': 'intro_2', 'Languages': [ 'a clover fell.' ] } ] }".Replace('\'', '"'));
+            run.Start("Intro").Frames(150);
+            Assert.True(SceneRun.Logged("Failed to prepare video"));
+            Assert.True(SceneRun.Logged("PostEvent Intro_Story"));
+            Assert.Equal("Long ago...", SceneRun.Get<TMPro.TextMeshPro>("Subtitle").text);
+            run.Frames(80);
+            Assert.Equal("a clover fell.", SceneRun.Get<TMPro.TextMeshPro>("Subtitle").text);
+            Assert.Null(SceneRun.Find("HubGround"));
+            run.Frames(150);
+            Assert.Null(SceneRun.Find("Video"));
+            Assert.NotNull(SceneRun.Find("HubGround"));
+
+            run = intro("{ 'frame': 20, 'key': 'Space' }, { 'frame': 40, 'key': 'Space' }").Start("Intro").Frames(30);
+            Assert.True(SceneRun.Find("Prompt").activeSelf);
+            run.Frames(60);
+            Assert.NotNull(SceneRun.Find("HubGround"));
         }
     }
 }
