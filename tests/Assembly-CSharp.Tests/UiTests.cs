@@ -33,5 +33,70 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Logged("Menu_Play"));
             Assert.False(SceneRun.Logged("Menu_Quit"));
         }
+
+        // J42: the heart display makes one heart per point of the player's maximum health once the level has run a
+        // second (the heart prefab leaves its full/empty pictures unset, which the heart checks for); a spike hit empties
+        // the last heart, the life hover shows the lives, and a health pickup fills it again; a toast shows its title and
+        // goes after its idle time.
+        [Fact]
+        public void HeartDisplayFollowsPlayerHealthAndToastShowsThenGoes()
+        {
+            SceneRun run = new SceneRun().Scene("Title", @"{ 'scenes': ['Title', 'Level'], 'objects': [ { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [
+                    'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager', 'Melbetix.SuperLucky.Storage.Steam.SteamStorageManager' ] } } ],
+                'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                  { 'name': 'Records', 'components': [ { 'type': 'Melbetix.SuperLucky.Records.SuperLuckyRecordManager' } ] } ] } ] }").Scene("Level", @"{
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [60, 1, 60] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 3, 'MaxHealth': 3, 'InvulnerableTimeAfterDamage': 0.5 } },
+                    { 'type': 'Melbetix.SuperLucky.Interactions.CollisionInteractionSource' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Spike', 'position': [12, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.MoveAlongLine', 'fields': { 'Direction': [-1, 0, 0], 'Length': 13, 'Speed': 6, '_pingPong': false } },
+                    { 'type': 'Melbetix.SuperLucky.Interactions.DamageInteractionSource' } ] },
+                { 'name': 'HealthPickup', 'position': [3, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddHealth' } } ] },
+                { 'name': 'Hearts', 'components': [ { 'type': 'UIHeartDisplay', 'fields': { '_heartPrefab': '@prefab:Heart', '_rotateFaceCamera': false } } ] },
+                { 'name': 'Hover', 'components': [ { 'type': 'UIPlayerHover', 'fields': { 'LifeCountText': '@Lives/TMPro.TextMeshPro' } } ] },
+                { 'name': 'Lives', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                { 'name': 'Toast', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiToast', 'fields': { '_title': '@Toast/Title/TMPro.TextMeshPro', '_animator': '@Toast/UnityEngine.Animator',
+                    '_idleVisibilityTime': 2.0 } }, { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Hidden', 'behaviours': ['Reset'], 'transitions': [ { 'when': 'BeVisible', 'to': 'Showing' } ] },
+                      { 'name': 'Showing', 'length': 0.25, 'behaviours': ['Next'], 'transitions': [ { 'to': 'Visible' } ] },
+                      { 'name': 'Visible', 'behaviours': ['Next'], 'transitions': [ { 'when': '!BeVisible', 'to': 'Hiding' } ] },
+                      { 'name': 'Hiding', 'length': 0.25, 'behaviours': ['Next'], 'transitions': [ { 'to': 'Hidden' } ] } ] } } ],
+                  'children': [ { 'name': 'Title', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ] } ],
+              'prefabs': [ { 'name': 'Heart', 'children': [ { 'name': 'Shown' } ], 'components': [ { 'type': 'UIHeartContainer', 'fields': { '_toShow': '@Heart/Shown', 'SetVisibleOnStart': true } },
+                  { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Full', 'transitions': [ { 'when': 'Lost', 'to': 'Empty' } ] },
+                    { 'name': 'Empty', 'transitions': [ { 'when': 'Gained', 'to': 'Full' } ] } ] } } ] } ],
+              'assets': [ { 'name': 'Next', 'type': 'Melbetix.SuperLucky.Animators.SetIntegerOnStateEnter', 'fields': { '_property': 'State', '_value': 1, '_addValue': true } },
+                { 'name': 'Reset', 'type': 'Melbetix.SuperLucky.Animators.SetIntegerOnStateEnter', 'fields': { '_property': 'State', '_value': 0 } } ],
+              'input': [ { 'frame': 180, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }").Start("Title").Frames(1);
+            // What the title screen does before any level: storage and then the records load.
+            Melbetix.Unity.Config.TypeRegistry.Resolve<Melbetix.SuperLucky.Storage.IStorageManager>().Initialize();
+            Melbetix.SuperLucky.Records.SuperLuckyRecordManager.Instance.Initialize();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level");
+            run.Frames(80);
+            Melbetix.SuperLucky.Ui.UiToast.Show("prologue", Melbetix.SuperLucky.Ui.ToastContent.CreateRaw("Prologue", "Intro watched", (Sprite)null));
+            Transform hearts = SceneRun.Find("Hearts").transform;
+            Assert.Equal(3, hearts.childCount);
+            Assert.Equal(3, UIHeartDisplay.Instance.LastHealthValue);
+
+            run.Frames(80);
+            Assert.Equal(2, UIHeartDisplay.Instance.LastHealthValue);
+            Assert.True(hearts.GetChild(2).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Empty"));
+            Assert.True(hearts.GetChild(1).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Full"));
+            Assert.Equal("0", SceneRun.Get<TMPro.TextMeshPro>("Lives").text);
+            Assert.Equal("Prologue", SceneRun.Get<TMPro.TextMeshPro>("Title").text);
+            Assert.True(SceneRun.Get<Animator>("Toast").GetCurrentAnimatorStateInfo(0).IsName("Visible"));
+
+            run.Frames(100);
+            Assert.Null(SceneRun.Find("HealthPickup"));
+            Assert.Equal(3, UIHeartDisplay.Instance.LastHealthValue);
+            Assert.True(hearts.GetChild(2).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Full"));
+            Assert.True(SceneRun.Get<Animator>("Toast").GetCurrentAnimatorStateInfo(0).IsName("Hidden"));
+        }
     }
 }

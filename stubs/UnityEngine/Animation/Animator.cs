@@ -91,7 +91,7 @@ namespace UnityEngine
             public string stringParameter;
         }
 
-        // Goes to state `to` when the trigger or bool `when` is set, or, with no `when`, when the state has played through.
+        // Goes to state `to` when the trigger or bool `when` is set (`!Name`: when it is not), or, with no `when`, when the state has played through.
         [Serializable]
         public class Transition
         {
@@ -241,8 +241,9 @@ namespace UnityEngine
                 SendEvents(l.current, before, l.time);
                 foreach (Transition t in l.current.transitions)
                 {
-                    int id = StringToHash(t.when);
-                    if (string.IsNullOrEmpty(t.when) ? l.time >= l.current.length : GetFloat(id) != 0f)
+                    bool unset = t.when != null && t.when.StartsWith("!");
+                    int id = StringToHash(unset ? t.when.Substring(1) : t.when);
+                    if (string.IsNullOrEmpty(t.when) ? l.time >= l.current.length : (GetFloat(id) != 0f) != unset)
                     {
                         if (triggers.Contains(id))
                         {
