@@ -17,7 +17,7 @@ namespace SuperLucky.Tests
 
         // J36: the player's tail swipe turns the rotating cube by its degrees and sets the spinner spinning; a second swipe
         // beyond the spinner's maximum triggers only bounces it; a ball hitting a spawner breaks it into its prefabs and
-        // primes the socket it rolls into.
+        // primes the socket it rolls through until it leaves.
         [Fact]
         public void SwipesAndBallsTurnSpinAndBreakThings()
         {
@@ -26,7 +26,8 @@ namespace SuperLucky.Tests
                 { 'name': 'Spinner', 'position': [-1, 0.5, 0], 'components': [ " + Box + @", { 'type': 'SpinOnTailSwipe', 'fields': { 'MaximumTriggers': 1, 'SpinSpeed': 360, 'SpinSpeedReductionPerSecond': 720, 'SpinSpeedReductionDelay': 0.25 } } ] },
                 { 'name': 'Ball', 'position': [10, 0.5, 0], 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } },
                     { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false, 'velocity': [0, 0, 6] } }, { 'type': 'BallEventEmitter', 'fields': { 'AllowCollectablePickups': false } } ] },
-                { 'name': 'Pot', 'position': [10, 0.5, 3], 'components': [ " + Box + @", { 'type': 'PrimeOnBallHitEvent' },
+                { 'name': 'Socket', 'position': [10, 0.5, 6], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'PrimeOnBallHitEvent' } ] },
+                { 'name': 'Pot', 'position': [10, 0.5, 3], 'components': [ " + Box + @",
                     { 'type': 'Melbetix.SuperLucky.Gameplay.Spawners.SpawnPrefabsOnTrigger', 'fields': { 'ToSpawnPrefab': '@prefab:Gem', 'PrefabSpawnCount': 3, 'DisappearEffect': '' } } ] } ],
               'prefabs': [ { 'name': 'Gem', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } } ] } ],
               'input': [ { 'frame': 5, 'press': 'Action3' }, { 'frame': 60, 'press': 'Action3' } ] }").Start("Swipe").Frames(30);
@@ -39,9 +40,11 @@ namespace SuperLucky.Tests
             run.Frames(25);
             spun = SceneRun.Find("Spinner").transform.eulerAngles.y;
             Assert.InRange(spun, 170f, 185f);
+            Assert.True(SceneRun.Get<PrimeOnBallHitEvent>("Socket").Primed);
             run.Frames(35);
             Assert.Equal(180f, SceneRun.Find("Cube").transform.eulerAngles.y, 1);
             Assert.Equal(spun, SceneRun.Find("Spinner").transform.eulerAngles.y, 0);
+            Assert.False(SceneRun.Get<PrimeOnBallHitEvent>("Socket").Primed);
         }
     }
 }
