@@ -46,5 +46,51 @@ namespace SuperLucky.Tests
             Assert.Equal(spun, SceneRun.Find("Spinner").transform.eulerAngles.y, 0);
             Assert.False(SceneRun.Get<PrimeOnBallHitEvent>("Socket").Primed);
         }
+
+        // A foxberry at x, z (a FairyCollectable the player picks up by walking through it), under parent, with more components.
+        static string Berry(string name, int x, int z, string parent = "", string more = "")
+        {
+            return "{ 'name': '" + name + "', " + (parent == "" ? "" : "'parent': '" + parent + "', ") + "'position': [" + x + ", 0.5, " + z + @"], 'components': [
+                { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, " + more + "{ 'type': 'Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable', 'fields': { 'PickupEffect': 'FoxBerry' } } ] }";
+        }
+
+        // J37: walking along a line the player picks up a timed sequence's triggering berry, which brings out its berries one by
+        // one, and collects them in time: the reward comes out; a second sequence whose berries lie off the path runs out of
+        // time and resets (berries back, hidden, and its triggering berry back). The player then picks up the two pieces its
+        // puzzle requires and the puzzle is complete; a piece naming a puzzle that does not exist is left uncollected.
+        [Fact]
+        public void TimedSequencesAndPuzzlesAreSolvedByTheirParts()
+        {
+            string piece = "{ 'type': 'PuzzlePiece', 'fields': { 'PuzzleID': '{0}', 'ID': '{1}' } }, ";
+            SceneRun run = new SceneRun().Scene("Puzzles", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Sequence', 'position': [3, 0.5, 0], 'components': [ { 'type': 'TimedSequenceChallenge', 'fields': { 'TriggeringObject': '@Start', 'Reward': '@Prize', 'ActivationDuration': 0.6, 'GracePeriodAfterActivationComplete': 2 } } ] },
+                " + Berry("Start", 2, 0) + ", " + Berry("S1", 4, 0, "Sequence") + ", " + Berry("S2", 6, 0, "Sequence") + ", " + Berry("S3", 8, 0, "Sequence") + @",
+                { 'name': 'Prize', 'position': [3, 2, 0] }, { 'name': 'Missed', 'position': [3, 2, 6] },
+                { 'name': 'Late', 'position': [4, 0.5, 6], 'components': [ { 'type': 'TimedSequenceChallenge', 'fields': { 'TriggeringObject': '@LateStart', 'Reward': '@Missed', 'ActivationDuration': 0.3, 'GracePeriodAfterActivationComplete': 2 } } ] },
+                " + Berry("LateStart", 1, 0) + ", " + Berry("L1", 4, 6, "Late") + ", " + Berry("L2", 6, 6, "Late") + @",
+                { 'name': 'Puzzle', 'components': [ { 'type': 'PuzzleElement', 'fields': { '_requiredPieces': [ 'a', 'b' ] } }, { 'type': 'PuzzleController' } ] },
+                " + Berry("PieceA", 10, 0, "", piece.Replace("{0}", "Puzzle").Replace("{1}", "a")) + ", " + Berry("PieceB", 12, 0, "", piece.Replace("{0}", "Puzzle").Replace("{1}", "b"))
+                + ", " + Berry("Stray", 14, 0, "", piece.Replace("{0}", "Nope").Replace("{1}", "c")) + @" ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 150 } ] }").Start("Puzzles").Frames(2);
+
+            Assert.False(SceneRun.Find("Prize").activeSelf);
+            Assert.False(SceneRun.Find("S1").activeSelf);
+            PuzzlePiece stray = SceneRun.Get<PuzzlePiece>("Stray");
+            run.Frames(28);
+            Assert.True(SceneRun.Find("S1").activeSelf);
+            Assert.False(SceneRun.Find("S2").activeSelf);
+            run.Frames(132);
+            Assert.Null(SceneRun.Find("Sequence"));
+            Assert.True(SceneRun.Find("Prize").activeSelf);
+            Assert.False(SceneRun.Find("Missed").activeSelf);
+            Assert.Null(SceneRun.Find("L1"));
+            Assert.False(SceneRun.Find("L1(Clone)(Clone)").activeSelf);
+            Assert.True(Engine.LiveObjects().Single(go => go.name.StartsWith("LateStart") && go.activeSelf).transform.position.x == 1f);
+            PuzzleElement puzzle = SceneRun.Get<PuzzleElement>("Puzzle");
+            Assert.True(puzzle.IsCompleted);
+            Assert.Equal(new[] { "a", "b" }, puzzle.CollectedPieces);
+            Assert.Null(SceneRun.Find("Stray"));
+            Assert.False(stray.IsCollected);
+        }
     }
 }

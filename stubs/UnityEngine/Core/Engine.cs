@@ -573,7 +573,10 @@ namespace UnityEngine
                 CancelInvoke(mb, null);
                 if (mb.awakeCalled)
                 {
+                    // As in Unity, the component still compares as alive while its own OnDestroy runs.
+                    mb.destroyed = false;
                     Messages.Call(mb, "OnDestroy", null);
+                    mb.destroyed = true;
                 }
             }
         }
