@@ -1,0 +1,96 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class PuzzleTests
+    {
+        const string Box = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [1, 1, 1] } }";
+
+        // The game's configuration and level settings, and the player on a floor: body, capsule, input manager and controller (Action3 is its tail swipe).
+        const string Player = @"{ 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+            { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
+        // J36: the player's tail swipe turns the rotating cube by its degrees and sets the spinner spinning; a second swipe
+        // beyond the spinner's maximum triggers only bounces it; a ball hitting a spawner breaks it into its prefabs and
+        // primes the socket it rolls through until it leaves.
+        [Fact]
+        public void SwipesAndBallsTurnSpinAndBreakThings()
+        {
+            SceneRun run = new SceneRun().Scene("Swipe", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Cube', 'position': [1, 0.5, 0], 'components': [ " + Box + @", { 'type': 'RotateOnTailSwipe', 'fields': { 'DegreesToRotate': 90 } } ] },
+                { 'name': 'Spinner', 'position': [-1, 0.5, 0], 'components': [ " + Box + @", { 'type': 'SpinOnTailSwipe', 'fields': { 'MaximumTriggers': 1, 'SpinSpeed': 360, 'SpinSpeedReductionPerSecond': 720, 'SpinSpeedReductionDelay': 0.25 } } ] },
+                { 'name': 'Ball', 'position': [10, 0.5, 0], 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false, 'velocity': [0, 0, 6] } }, { 'type': 'BallEventEmitter', 'fields': { 'AllowCollectablePickups': false } } ] },
+                { 'name': 'Socket', 'position': [10, 0.5, 6], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'PrimeOnBallHitEvent' } ] },
+                { 'name': 'Pot', 'position': [10, 0.5, 3], 'components': [ " + Box + @",
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Spawners.SpawnPrefabsOnTrigger', 'fields': { 'ToSpawnPrefab': '@prefab:Gem', 'PrefabSpawnCount': 3, 'DisappearEffect': '' } } ] } ],
+              'prefabs': [ { 'name': 'Gem', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } } ] } ],
+              'input': [ { 'frame': 5, 'press': 'Action3' }, { 'frame': 60, 'press': 'Action3' } ] }").Start("Swipe").Frames(30);
+
+            Assert.Equal(90f, SceneRun.Find("Cube").transform.eulerAngles.y, 1);
+            float spun = SceneRun.Find("Spinner").transform.eulerAngles.y;
+            Assert.InRange(spun, 100f, 170f);
+            Assert.Null(SceneRun.Find("Pot"));
+            Assert.Equal(3, Engine.LiveObjects().Count(go => go.name.StartsWith("Gem")));
+            run.Frames(25);
+            spun = SceneRun.Find("Spinner").transform.eulerAngles.y;
+            Assert.InRange(spun, 170f, 185f);
+            Assert.True(SceneRun.Get<PrimeOnBallHitEvent>("Socket").Primed);
+            run.Frames(35);
+            Assert.Equal(180f, SceneRun.Find("Cube").transform.eulerAngles.y, 1);
+            Assert.Equal(spun, SceneRun.Find("Spinner").transform.eulerAngles.y, 0);
+            Assert.False(SceneRun.Get<PrimeOnBallHitEvent>("Socket").Primed);
+        }
+
+        // A foxberry at x, z (a FairyCollectable the player picks up by walking through it), under parent, with more components.
+        static string Berry(string name, int x, int z, string parent = "", string more = "")
+        {
+            return "{ 'name': '" + name + "', " + (parent == "" ? "" : "'parent': '" + parent + "', ") + "'position': [" + x + ", 0.5, " + z + @"], 'components': [
+                { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, " + more + "{ 'type': 'Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable', 'fields': { 'PickupEffect': 'FoxBerry' } } ] }";
+        }
+
+        // J37: walking along a line the player picks up a timed sequence's triggering berry, which brings out its berries one by
+        // one, and collects them in time: the reward comes out; a second sequence whose berries lie off the path runs out of
+        // time and resets (berries back, hidden, and its triggering berry back). The player then picks up the two pieces its
+        // puzzle requires and the puzzle is complete; a piece naming a puzzle that does not exist is left uncollected.
+        [Fact]
+        public void TimedSequencesAndPuzzlesAreSolvedByTheirParts()
+        {
+            string piece = "{ 'type': 'PuzzlePiece', 'fields': { 'PuzzleID': '{0}', 'ID': '{1}' } }, ";
+            SceneRun run = new SceneRun().Scene("Puzzles", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Sequence', 'position': [3, 0.5, 0], 'components': [ { 'type': 'TimedSequenceChallenge', 'fields': { 'TriggeringObject': '@Start', 'Reward': '@Prize', 'ActivationDuration': 0.6, 'GracePeriodAfterActivationComplete': 2 } } ] },
+                " + Berry("Start", 2, 0) + ", " + Berry("S1", 4, 0, "Sequence") + ", " + Berry("S2", 6, 0, "Sequence") + ", " + Berry("S3", 8, 0, "Sequence") + @",
+                { 'name': 'Prize', 'position': [3, 2, 0] }, { 'name': 'Missed', 'position': [3, 2, 6] },
+                { 'name': 'Late', 'position': [4, 0.5, 6], 'components': [ { 'type': 'TimedSequenceChallenge', 'fields': { 'TriggeringObject': '@LateStart', 'Reward': '@Missed', 'ActivationDuration': 0.3, 'GracePeriodAfterActivationComplete': 2 } } ] },
+                " + Berry("LateStart", 1, 0) + ", " + Berry("L1", 4, 6, "Late") + ", " + Berry("L2", 6, 6, "Late") + @",
+                { 'name': 'Puzzle', 'components': [ { 'type': 'PuzzleElement', 'fields': { '_requiredPieces': [ 'a', 'b' ] } }, { 'type': 'PuzzleController' } ] },
+                " + Berry("PieceA", 10, 0, "", piece.Replace("{0}", "Puzzle").Replace("{1}", "a")) + ", " + Berry("PieceB", 12, 0, "", piece.Replace("{0}", "Puzzle").Replace("{1}", "b"))
+                + ", " + Berry("Stray", 14, 0, "", piece.Replace("{0}", "Nope").Replace("{1}", "c")) + @" ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 150 } ] }").Start("Puzzles").Frames(2);
+
+            Assert.False(SceneRun.Find("Prize").activeSelf);
+            Assert.False(SceneRun.Find("S1").activeSelf);
+            PuzzlePiece stray = SceneRun.Get<PuzzlePiece>("Stray");
+            run.Frames(28);
+            Assert.True(SceneRun.Find("S1").activeSelf);
+            Assert.False(SceneRun.Find("S2").activeSelf);
+            run.Frames(132);
+            Assert.Null(SceneRun.Find("Sequence"));
+            Assert.True(SceneRun.Find("Prize").activeSelf);
+            Assert.False(SceneRun.Find("Missed").activeSelf);
+            Assert.Null(SceneRun.Find("L1"));
+            Assert.False(SceneRun.Find("L1(Clone)(Clone)").activeSelf);
+            Assert.True(Engine.LiveObjects().Single(go => go.name.StartsWith("LateStart") && go.activeSelf).transform.position.x == 1f);
+            PuzzleElement puzzle = SceneRun.Get<PuzzleElement>("Puzzle");
+            Assert.True(puzzle.IsCompleted);
+            Assert.Equal(new[] { "a", "b" }, puzzle.CollectedPieces);
+            Assert.Null(SceneRun.Find("Stray"));
+            Assert.False(stray.IsCollected);
+        }
+    }
+}
