@@ -69,6 +69,34 @@ namespace SuperLucky.Tests
             Assert.Equal(3, health.CurrentHealth);
         }
 
+        // J33: a clock-timed fire jet goes warning, on and off on its clock's ticks; its flame hurts the player standing
+        // in it only while on; a jet naming no damage trigger still keeps its time.
+        [Fact]
+        public void ClockTimedFireHurtsOnlyWhileOn()
+        {
+            SceneRun run = new SceneRun().Scene("Fire", @"{ 'objects': [ " + Player(9) + @",
+                { 'name': 'Clock', 'components': [ { 'type': 'ClockworkTimeController', 'fields': { 'ClockName': 'fire', 'TickInterval': 0.25 } } ] },
+                { 'name': 'Jet', 'components': [ { 'type': 'FireHazardController', 'fields': { 'ClockName': 'fire', 'WarningTicks': 1, 'OnTicks': 2, 'OffTicks': 3, 'DamageTrigger': '@Jet/Flame' } } ],
+                  'children': [ { 'name': 'Flame', 'position': [0, 1, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 2, 2] } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } }, { 'type': 'KillPlayerOnHit', 'fields': { 'AlwaysLethal': false } } ] } ] },
+                { 'name': 'Dry', 'components': [ { 'type': 'FireHazardController', 'fields': { 'ClockName': 'fire', 'WarningTicks': 1, 'OnTicks': 2, 'OffTicks': 3 } } ] } ] }").Start("Fire");
+
+            CharacterHealth health = SceneRun.Get<CharacterHealth>("Player");
+            string states = "";
+            for (int frame = 0; frame < 240; frame++)
+            {
+                int before = health.CurrentHealth;
+                run.Frames(1);
+                bool on = SceneRun.Find("Flame").activeSelf;
+                Assert.True(on || health.CurrentHealth == before);
+                string state = on ? "On" : "Off";
+                if (!states.EndsWith(state)) states += " " + state;
+            }
+            Assert.StartsWith(" Off On Off On Off", states);
+            Assert.Equal(6, health.CurrentHealth);
+            Assert.False(SceneRun.Logged("Exception"));
+        }
+
         // J22: a rider standing on a moving platform is carried with it, one beside it is not; a submerged platform
         // rises, stays its time to live, sinks and is gone.
         [Fact]

@@ -60,7 +60,7 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
                     _worldPickup = GetComponentInChildren<WorldPickup>();
                 }
 
-                if (_worldPickup == null)
+                if (_trinket == null && _worldPickup == null)
                 {
                     isValid = false;
 
