@@ -136,5 +136,36 @@ namespace SuperLucky.Tests
             run.Frames(45);
             Assert.True(player.position.y > y + 1f);
         }
+
+        // J9: walking through a speed boost pickup raises the player's walk speed for the boost's duration (the pickup
+        // is used up); a burrow mound the player walks over is left alone, one it burrows into gives up its trinket
+        // and speeds up the burrow; a mound with no pickup under it says so. (The burrow press is not buffered: it is
+        // made on a frame that a fixed step follows.)
+        [Fact]
+        public void SpeedBoostAndBurrowMoundsActOnThePlayer()
+        {
+            const string mound = @"{ 'name': 'MoundN', 'position': [X, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 2, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Burrow.CollectPickupOnBurrowInteraction', 'fields': { '_interactOnPlayerEnter': true, '_hasBurrowSpeedBoost': true,
+                        '_amountToModifyBurrowSpeed': 5.0, '_durationToModifyBurrowSpeed': 10.0,
+                        '_trinket': '@TrinketN/Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' } } ], 'children': [ { 'name': 'TrinketN', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' } ] } ] }";
+            SceneRun run = new SceneRun().Scene("Boost", @"{ 'objects': [ " + PlayerObjects.Replace("{ 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }",
+                    "{ 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Player.PlayerBoostModifier', 'fields': { 'DefaultBoostDuration': 1.0 } }") + @",
+                { 'name': 'Boost', 'position': [1, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'Melbetix.SuperLucky.Player.PlayerBoostTrigger' } ] },
+                " + mound.Replace("N", "1").Replace("X", "4") + "," + mound.Replace("N", "2").Replace("X", "14") + @",
+                { 'name': 'EmptyMound', 'position': [0, 0, 10], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Burrow.CollectPickupOnBurrowInteraction' } ] } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 300 }, { 'frame': 61, 'press': 'LeftTrigger' } ] }").Start("Boost").Frames(30);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.Null(SceneRun.Find("Boost"));
+            Assert.Equal(10f, player.WalkSpeed);
+            run.Frames(60);
+            Assert.Equal(7f, player.WalkSpeed);
+            Assert.True(player.IsBurrowing);
+            Assert.True(SceneRun.Find("Trinket1").activeSelf);
+            Assert.True(SceneRun.Logged("No Pickup for Burrow to collect"));
+            run.Frames(20);
+            Assert.False(SceneRun.Find("Trinket2").activeSelf);
+            Assert.True(player.IsBurrowing && player.Velocity.magnitude > 12f);
+        }
     }
 }
