@@ -167,5 +167,78 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Find("Trinket2").activeSelf);
             Assert.True(player.IsBurrowing && player.Velocity.magnitude > 12f);
         }
+
+        // J10: the records (title screen) start first, then the level with Lucky: the swapper dresses him in the costumes
+        // owned and active by default; a costume not owned is refused; one granted and activated swaps the head mesh
+        // and puts its hat on the head bone. A second run reads the records back: the new head is still on.
+        [Fact]
+        public void CostumeChoiceSwapsThePartsAndSurvivesASaveAndReload()
+        {
+            const string costumes = "ScriptableObjectInstances/PlayerCostumes/";
+            string records = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] } ],
+              'prefabs': [ { 'name': 'HeadA', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer', 'fields': { 'sharedMesh': '@asset:HeadMeshA' } } ] },
+                { 'name': 'HeadB', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer', 'fields': { 'sharedMesh': '@asset:HeadMeshB' } } ] },
+                { 'name': 'BodyA', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer', 'fields': { 'sharedMesh': '@asset:BodyMeshA' } } ] },
+                { 'name': 'Hat', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
+                { 'name': 'HeadMeshA', 'type': 'UnityEngine.Mesh' }, { 'name': 'HeadMeshB', 'type': 'UnityEngine.Mesh' }, { 'name': 'BodyMeshA', 'type': 'UnityEngine.Mesh' },
+                { 'name': 'LuckyHead', 'path': 'C/LuckyHead', 'type': 'PlayerCostumeHead', 'fields': { 'OwnedByDefault': true, 'Head': '@prefab:HeadA' } },
+                { 'name': 'PirateHead', 'path': 'C/PirateHead', 'type': 'PlayerCostumeHead', 'fields': { 'Head': '@prefab:HeadB', 'Attachments': [ { 'BoneName': 'HeadBone', 'MeshRenderer': '@prefab:Hat' } ] } },
+                { 'name': 'NinjaHead', 'path': 'C/NinjaHead', 'type': 'PlayerCostumeHead', 'fields': { 'Head': '@prefab:HeadB' } },
+                { 'name': 'LuckyBody', 'path': 'C/LuckyBody', 'type': 'PlayerCostumeBody', 'fields': { 'OwnedByDefault': true, 'Body': '@prefab:BodyA' } } ] }";
+            const string lucky = @"{ 'objects': [ { 'name': 'Lucky', 'components': [ { 'type': 'PlayerCostumeSwapper', 'fields': { '_headLuckyMeshPrefabComponent': '@Lucky/Head',
+                '_bodyLuckyMeshPrefabComponent': '@Lucky/Body', '_feetLuckyMeshPrefabComponent': '@Lucky/Feet', '_capeLuckyMeshPrefabComponent': '@Lucky/Cape' } } ],
+              'children': [ { 'name': 'Head', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ], 'children': [ { 'name': 'HeadBone' } ] },
+                { 'name': 'Body', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] }, { 'name': 'Feet', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] },
+                { 'name': 'Cape', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] } ] } ] }";
+            records = records.Replace("C/", costumes);
+            System.Func<SceneRun, SceneRun> startLevel = run =>
+            {
+                run.Scene("Records", records).Scene("Lucky", lucky).Start("Records").Frames(1);
+                Melbetix.Unity.Config.TypeRegistry.Resolve<Melbetix.SuperLucky.Storage.IStorageManager>().Initialize();
+                Melbetix.SuperLucky.Records.SuperLuckyRecordManager.Instance.Initialize();
+                for (int i = 0; i < 200 && Melbetix.SuperLucky.Records.SuperLuckyRecordManager.GetState() == Melbetix.SuperLucky.Storage.InitializationState.Initializing; i++)
+                {
+                    run.Frames(1);
+                    System.Threading.Thread.Sleep(5);
+                }
+                UnityEngine.SceneManagement.SceneManager.LoadScene("Lucky", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                return run.Frames(2);
+            };
+            System.Func<string, string> mesh = part => SceneRun.Find(part).GetComponent<SkinnedMeshRenderer>().sharedMesh?.name;
+
+            var first = new SceneRun();
+            string data = Application.DataFolder;
+            string file = Path.Combine(Application.persistentDataPath, "SteamRemoteStorage", "SaveFile.dat");
+            startLevel(first);
+            var manager = Melbetix.SuperLucky.Player.PlayerCostumeManager.Instance;
+            System.Func<string, Melbetix.SuperLucky.Player.PlayerCostume> costume = name => Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>(costumes + name);
+            Assert.Equal("HeadMeshA", mesh("Head"));
+            Assert.Equal("BodyMeshA", mesh("Body"));
+            Assert.False(SceneRun.Find("Cape").activeSelf);
+            Assert.False(manager.TryActivateCostume(costume("NinjaHead")));
+            Assert.Equal("HeadMeshA", mesh("Head"));
+            manager.GrantOwnershipForCostume(costume("PirateHead"));
+            Assert.True(manager.TryActivateCostume(costume("PirateHead")));
+            Assert.Equal("HeadMeshB", mesh("Head"));
+            Assert.Equal(1, SceneRun.Find("HeadBone").transform.childCount);
+            System.DateTime before = File.GetLastWriteTimeUtc(file);
+            for (int i = 0; i < 400 && File.GetLastWriteTimeUtc(file) == before; i++)
+            {
+                first.Frames(1);
+                System.Threading.Thread.Sleep(5);
+            }
+            first.Frames(2);
+
+            var second = new SceneRun();
+            Application.DataFolder = data;
+            startLevel(second);
+            manager = Melbetix.SuperLucky.Player.PlayerCostumeManager.Instance;
+            Assert.Equal("PirateHead", manager.ActiveCostumeHead.name);
+            Assert.True(manager.DoesPlayerOwnCostume(costume("PirateHead")) && !manager.DoesPlayerOwnCostume(costume("NinjaHead")));
+            Assert.Equal("HeadMeshB", mesh("Head"));
+            Assert.Equal(1, SceneRun.Find("HeadBone").transform.childCount);
+        }
+
     }
 }
