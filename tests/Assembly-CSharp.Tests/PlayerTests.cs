@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using Melbetix.SuperLucky.Gameplay.Npc.Companion;
 using UnityEngine;
 using Xunit;
 
@@ -240,5 +242,31 @@ namespace SuperLucky.Tests
             Assert.Equal(1, SceneRun.Find("HeadBone").transform.childCount);
         }
 
+        // J27: walking through fairy pickups that add a companion spawns a companion each (an NPC chasing its target);
+        // the player's companion manager gives the first two its two anchor slots and they follow the player there as
+        // it walks on; a third, past the manager's limit, gets no slot and stays where it was spawned.
+        [Fact]
+        public void CompanionsFromFairiesFollowThePlayerUpToTheLimit()
+        {
+            const string fairy = @"{ 'name': 'FairyN', 'position': [X, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'FairyCollectable', 'fields': { 'PickupEffect': 'AddCompanion', '_spawnOnPickup': '@prefab:Sprite' } } ] }";
+            SceneRun run = new SceneRun().Scene("Fairies", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'AnchorL', 'parent': 'Player', 'position': [-1.5, 1, -1] }, { 'name': 'AnchorR', 'parent': 'Player', 'position': [1.5, 1, -1] },
+                { 'name': 'Companions', 'parent': 'Player', 'components': [ { 'type': 'PlayerCompanionManager', 'fields': { 'MaxCompanions': 2, 'CompanionAnchorList': [ '@AnchorL', '@AnchorR' ] } } ] },
+                " + fairy.Replace("N", "1").Replace("X", "2") + "," + fairy.Replace("N", "2").Replace("X", "4") + "," + fairy.Replace("N", "3").Replace("X", "6") + @" ],
+              'prefabs': [ { 'name': 'Sprite', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement', 'fields': { 'ActiveController': '@prefab:Sprite' } },
+                    { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } }, { 'type': 'NPCChasingController', 'fields': { 'ChaseSpeed': 9.0, 'MaximumChaseDuration': 0.0 } },
+                    { 'type': 'CompanionElement' }, { 'type': 'CompanionFollowPlayerElement' } ] } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 90 } ] }").Start("Fairies").Frames(160);
+
+            var sprites = Engine.LiveObjects().Where(go => go.name.StartsWith("Sprite")).Select(go => go.GetComponent<CompanionElement>()).ToArray();
+            Assert.Equal(3, sprites.Length);
+            Transform player = SceneRun.Find("Player").transform;
+            Assert.True(player.position.x > 8f);
+            Assert.Equal(new[] { "AnchorL", "AnchorR", sprites[2].name }, sprites.Select(c => c.CompanionAnchor.name));
+            Assert.True(Vector3.Distance(sprites[0].transform.position, SceneRun.Find("AnchorL").transform.position) < 1.5f);
+            Assert.True(Vector3.Distance(sprites[1].transform.position, SceneRun.Find("AnchorR").transform.position) < 1.5f);
+            Assert.InRange(sprites[2].transform.position.x, 5.5f, 6.5f);
+        }
     }
 }
