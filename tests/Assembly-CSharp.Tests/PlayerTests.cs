@@ -243,30 +243,39 @@ namespace SuperLucky.Tests
         }
 
         // J27: walking through fairy pickups that add a companion spawns a companion each (an NPC chasing its target);
-        // the player's companion manager gives the first two its two anchor slots and they follow the player there as
-        // it walks on; a third, past the manager's limit, gets no slot and stays where it was spawned.
+        // the player's companion manager gives the first two its two anchor slots: the first follows the player there
+        // as it walks on, the second, a glider, perches on the player's head and lets it glide; a third, past the
+        // manager's limit, gets no slot and stays where it was spawned.
         [Fact]
-        public void CompanionsFromFairiesFollowThePlayerUpToTheLimit()
+        public void CompanionsFromFairiesFollowAndGlideWithThePlayerUpToTheLimit()
         {
             const string fairy = @"{ 'name': 'FairyN', 'position': [X, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
-                    { 'type': 'FairyCollectable', 'fields': { 'PickupEffect': 'AddCompanion', '_spawnOnPickup': '@prefab:Sprite' } } ] }";
+                    { 'type': 'FairyCollectable', 'fields': { 'PickupEffect': 'AddCompanion', '_spawnOnPickup': '@prefab:#' } } ] }";
+            const string companion = @"{ 'name': '#', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement', 'fields': { 'ActiveController': '@prefab:#' } },
+                    { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } }, { 'type': 'NPCChasingController', 'fields': { 'ChaseSpeed': 9.0, 'MaximumChaseDuration': 0.0 } },
+                    { 'type': 'CompanionElement' }, { 'type': 'CompanionFollowPlayerElement' } ] }";
             SceneRun run = new SceneRun().Scene("Fairies", @"{ 'objects': [ " + PlayerObjects + @",
                 { 'name': 'AnchorL', 'parent': 'Player', 'position': [-1.5, 1, -1] }, { 'name': 'AnchorR', 'parent': 'Player', 'position': [1.5, 1, -1] },
+                { 'name': 'Perch', 'parent': 'Player', 'position': [0, 1.2, 0] }, { 'name': 'Visual', 'parent': 'Player', 'components': [
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController', 'fields': { 'PerchTransform': '@Perch' } } ] },
                 { 'name': 'Companions', 'parent': 'Player', 'components': [ { 'type': 'PlayerCompanionManager', 'fields': { 'MaxCompanions': 2, 'CompanionAnchorList': [ '@AnchorL', '@AnchorR' ] } } ] },
-                " + fairy.Replace("N", "1").Replace("X", "2") + "," + fairy.Replace("N", "2").Replace("X", "4") + "," + fairy.Replace("N", "3").Replace("X", "6") + @" ],
-              'prefabs': [ { 'name': 'Sprite', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement', 'fields': { 'ActiveController': '@prefab:Sprite' } },
-                    { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } }, { 'type': 'NPCChasingController', 'fields': { 'ChaseSpeed': 9.0, 'MaximumChaseDuration': 0.0 } },
-                    { 'type': 'CompanionElement' }, { 'type': 'CompanionFollowPlayerElement' } ] } ],
-              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 90 } ] }").Start("Fairies").Frames(160);
+                " + fairy.Replace("N", "1").Replace("X", "2").Replace("#", "Sprite") + "," + fairy.Replace("N", "2").Replace("X", "4").Replace("#", "Glider") + ","
+                  + fairy.Replace("N", "3").Replace("X", "6").Replace("#", "Sprite") + @" ],
+              'prefabs': [ " + companion.Replace("#", "Sprite") + "," + companion.Replace("#", "Glider").Replace("} ] }", "}, { 'type': 'CompanionGlide' } ] }") + @" ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 90 }, { 'frame': 170, 'press': 'Action1', 'frames': 60 } ] }").Start("Fairies").Frames(160);
 
             var sprites = Engine.LiveObjects().Where(go => go.name.StartsWith("Sprite")).Select(go => go.GetComponent<CompanionElement>()).ToArray();
-            Assert.Equal(3, sprites.Length);
-            Transform player = SceneRun.Find("Player").transform;
-            Assert.True(player.position.x > 8f);
-            Assert.Equal(new[] { "AnchorL", "AnchorR", sprites[2].name }, sprites.Select(c => c.CompanionAnchor.name));
+            var glider = SceneRun.Get<CompanionElement>("Glider(Clone)");
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.Equal(2, sprites.Length);
+            Assert.True(player.transform.position.x > 8f);
+            Assert.Equal(new[] { "AnchorL", "AnchorR", sprites[1].name }, new[] { sprites[0], glider, sprites[1] }.Select(c => c.CompanionAnchor.name));
             Assert.True(Vector3.Distance(sprites[0].transform.position, SceneRun.Find("AnchorL").transform.position) < 1.5f);
-            Assert.True(Vector3.Distance(sprites[1].transform.position, SceneRun.Find("AnchorR").transform.position) < 1.5f);
-            Assert.InRange(sprites[2].transform.position.x, 5.5f, 6.5f);
+            Assert.Equal("Perch", glider.transform.parent.name);
+            Assert.True(player.CanGlide);
+            Assert.InRange(sprites[1].transform.position.x, 5.5f, 6.5f);
+            run.Frames(55);
+            Assert.Equal("Gliding", player.ControllerState.ToString());
         }
     }
 }
