@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using Melbetix.SuperLucky.Gameplay.Npc.Companion;
 using UnityEngine;
 using Xunit;
 
@@ -135,6 +137,145 @@ namespace SuperLucky.Tests
             float y = player.position.y;
             run.Frames(45);
             Assert.True(player.position.y > y + 1f);
+        }
+
+        // J9: walking through a speed boost pickup raises the player's walk speed for the boost's duration (the pickup
+        // is used up); a burrow mound the player walks over is left alone, one it burrows into gives up its trinket
+        // and speeds up the burrow; a mound with no pickup under it says so. (The burrow press is not buffered: it is
+        // made on a frame that a fixed step follows.)
+        [Fact]
+        public void SpeedBoostAndBurrowMoundsActOnThePlayer()
+        {
+            const string mound = @"{ 'name': 'MoundN', 'position': [X, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 2, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Burrow.CollectPickupOnBurrowInteraction', 'fields': { '_interactOnPlayerEnter': true, '_hasBurrowSpeedBoost': true,
+                        '_amountToModifyBurrowSpeed': 5.0, '_durationToModifyBurrowSpeed': 10.0,
+                        '_trinket': '@TrinketN/Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' } } ], 'children': [ { 'name': 'TrinketN', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' } ] } ] }";
+            SceneRun run = new SceneRun().Scene("Boost", @"{ 'objects': [ " + PlayerObjects.Replace("{ 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }",
+                    "{ 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Player.PlayerBoostModifier', 'fields': { 'DefaultBoostDuration': 1.0 } }") + @",
+                { 'name': 'Boost', 'position': [1, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'Melbetix.SuperLucky.Player.PlayerBoostTrigger' } ] },
+                " + mound.Replace("N", "1").Replace("X", "4") + "," + mound.Replace("N", "2").Replace("X", "14") + @",
+                { 'name': 'EmptyMound', 'position': [0, 0, 10], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Burrow.CollectPickupOnBurrowInteraction' } ] } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 300 }, { 'frame': 61, 'press': 'LeftTrigger' } ] }").Start("Boost").Frames(30);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.Null(SceneRun.Find("Boost"));
+            Assert.Equal(10f, player.WalkSpeed);
+            run.Frames(60);
+            Assert.Equal(7f, player.WalkSpeed);
+            Assert.True(player.IsBurrowing);
+            Assert.True(SceneRun.Find("Trinket1").activeSelf);
+            Assert.True(SceneRun.Logged("No Pickup for Burrow to collect"));
+            run.Frames(20);
+            Assert.False(SceneRun.Find("Trinket2").activeSelf);
+            Assert.True(player.IsBurrowing && player.Velocity.magnitude > 12f);
+        }
+
+        // J10: the records (title screen) start first, then the level with Lucky: the swapper dresses him in the costumes
+        // owned and active by default; a costume not owned is refused; one granted and activated swaps the head mesh
+        // and puts its hat on the head bone. A second run reads the records back: the new head is still on.
+        [Fact]
+        public void CostumeChoiceSwapsThePartsAndSurvivesASaveAndReload()
+        {
+            const string costumes = "ScriptableObjectInstances/PlayerCostumes/";
+            string records = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] } ],
+              'prefabs': [ { 'name': 'HeadA', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer', 'fields': { 'sharedMesh': '@asset:HeadMeshA' } } ] },
+                { 'name': 'HeadB', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer', 'fields': { 'sharedMesh': '@asset:HeadMeshB' } } ] },
+                { 'name': 'BodyA', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer', 'fields': { 'sharedMesh': '@asset:BodyMeshA' } } ] },
+                { 'name': 'Hat', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
+                { 'name': 'HeadMeshA', 'type': 'UnityEngine.Mesh' }, { 'name': 'HeadMeshB', 'type': 'UnityEngine.Mesh' }, { 'name': 'BodyMeshA', 'type': 'UnityEngine.Mesh' },
+                { 'name': 'LuckyHead', 'path': 'C/LuckyHead', 'type': 'PlayerCostumeHead', 'fields': { 'OwnedByDefault': true, 'Head': '@prefab:HeadA' } },
+                { 'name': 'PirateHead', 'path': 'C/PirateHead', 'type': 'PlayerCostumeHead', 'fields': { 'Head': '@prefab:HeadB', 'Attachments': [ { 'BoneName': 'HeadBone', 'MeshRenderer': '@prefab:Hat' } ] } },
+                { 'name': 'NinjaHead', 'path': 'C/NinjaHead', 'type': 'PlayerCostumeHead', 'fields': { 'Head': '@prefab:HeadB' } },
+                { 'name': 'LuckyBody', 'path': 'C/LuckyBody', 'type': 'PlayerCostumeBody', 'fields': { 'OwnedByDefault': true, 'Body': '@prefab:BodyA' } } ] }";
+            const string lucky = @"{ 'objects': [ { 'name': 'Lucky', 'components': [ { 'type': 'PlayerCostumeSwapper', 'fields': { '_headLuckyMeshPrefabComponent': '@Lucky/Head',
+                '_bodyLuckyMeshPrefabComponent': '@Lucky/Body', '_feetLuckyMeshPrefabComponent': '@Lucky/Feet', '_capeLuckyMeshPrefabComponent': '@Lucky/Cape' } } ],
+              'children': [ { 'name': 'Head', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ], 'children': [ { 'name': 'HeadBone' } ] },
+                { 'name': 'Body', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] }, { 'name': 'Feet', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] },
+                { 'name': 'Cape', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] } ] } ] }";
+            records = records.Replace("C/", costumes);
+            System.Func<SceneRun, SceneRun> startLevel = run =>
+            {
+                run.Scene("Records", records).Scene("Lucky", lucky).Start("Records").Frames(1);
+                Melbetix.Unity.Config.TypeRegistry.Resolve<Melbetix.SuperLucky.Storage.IStorageManager>().Initialize();
+                Melbetix.SuperLucky.Records.SuperLuckyRecordManager.Instance.Initialize();
+                for (int i = 0; i < 200 && Melbetix.SuperLucky.Records.SuperLuckyRecordManager.GetState() == Melbetix.SuperLucky.Storage.InitializationState.Initializing; i++)
+                {
+                    run.Frames(1);
+                    System.Threading.Thread.Sleep(5);
+                }
+                UnityEngine.SceneManagement.SceneManager.LoadScene("Lucky", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                return run.Frames(2);
+            };
+            System.Func<string, string> mesh = part => SceneRun.Find(part).GetComponent<SkinnedMeshRenderer>().sharedMesh?.name;
+
+            var first = new SceneRun();
+            string data = Application.DataFolder;
+            string file = Path.Combine(Application.persistentDataPath, "SteamRemoteStorage", "SaveFile.dat");
+            startLevel(first);
+            var manager = Melbetix.SuperLucky.Player.PlayerCostumeManager.Instance;
+            System.Func<string, Melbetix.SuperLucky.Player.PlayerCostume> costume = name => Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>(costumes + name);
+            Assert.Equal("HeadMeshA", mesh("Head"));
+            Assert.Equal("BodyMeshA", mesh("Body"));
+            Assert.False(SceneRun.Find("Cape").activeSelf);
+            Assert.False(manager.TryActivateCostume(costume("NinjaHead")));
+            Assert.Equal("HeadMeshA", mesh("Head"));
+            manager.GrantOwnershipForCostume(costume("PirateHead"));
+            Assert.True(manager.TryActivateCostume(costume("PirateHead")));
+            Assert.Equal("HeadMeshB", mesh("Head"));
+            Assert.Equal(1, SceneRun.Find("HeadBone").transform.childCount);
+            System.DateTime before = File.GetLastWriteTimeUtc(file);
+            for (int i = 0; i < 400 && File.GetLastWriteTimeUtc(file) == before; i++)
+            {
+                first.Frames(1);
+                System.Threading.Thread.Sleep(5);
+            }
+            first.Frames(2);
+
+            var second = new SceneRun();
+            Application.DataFolder = data;
+            startLevel(second);
+            manager = Melbetix.SuperLucky.Player.PlayerCostumeManager.Instance;
+            Assert.Equal("PirateHead", manager.ActiveCostumeHead.name);
+            Assert.True(manager.DoesPlayerOwnCostume(costume("PirateHead")) && !manager.DoesPlayerOwnCostume(costume("NinjaHead")));
+            Assert.Equal("HeadMeshB", mesh("Head"));
+            Assert.Equal(1, SceneRun.Find("HeadBone").transform.childCount);
+        }
+
+        // J27: walking through fairy pickups that add a companion spawns a companion each (an NPC chasing its target);
+        // the player's companion manager gives the first two its two anchor slots: the first follows the player there
+        // as it walks on, the second, a glider, perches on the player's head and lets it glide; a third, past the
+        // manager's limit, gets no slot and stays where it was spawned.
+        [Fact]
+        public void CompanionsFromFairiesFollowAndGlideWithThePlayerUpToTheLimit()
+        {
+            const string fairy = @"{ 'name': 'FairyN', 'position': [X, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'FairyCollectable', 'fields': { 'PickupEffect': 'AddCompanion', '_spawnOnPickup': '@prefab:#' } } ] }";
+            const string companion = @"{ 'name': '#', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement', 'fields': { 'ActiveController': '@prefab:#' } },
+                    { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } }, { 'type': 'NPCChasingController', 'fields': { 'ChaseSpeed': 9.0, 'MaximumChaseDuration': 0.0 } },
+                    { 'type': 'CompanionElement' }, { 'type': 'CompanionFollowPlayerElement' } ] }";
+            SceneRun run = new SceneRun().Scene("Fairies", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'AnchorL', 'parent': 'Player', 'position': [-1.5, 1, -1] }, { 'name': 'AnchorR', 'parent': 'Player', 'position': [1.5, 1, -1] },
+                { 'name': 'Perch', 'parent': 'Player', 'position': [0, 1.2, 0] }, { 'name': 'Visual', 'parent': 'Player', 'components': [
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController', 'fields': { 'PerchTransform': '@Perch' } } ] },
+                { 'name': 'Companions', 'parent': 'Player', 'components': [ { 'type': 'PlayerCompanionManager', 'fields': { 'MaxCompanions': 2, 'CompanionAnchorList': [ '@AnchorL', '@AnchorR' ] } } ] },
+                " + fairy.Replace("N", "1").Replace("X", "2").Replace("#", "Sprite") + "," + fairy.Replace("N", "2").Replace("X", "4").Replace("#", "Glider") + ","
+                  + fairy.Replace("N", "3").Replace("X", "6").Replace("#", "Sprite") + @" ],
+              'prefabs': [ " + companion.Replace("#", "Sprite") + "," + companion.Replace("#", "Glider").Replace("} ] }", "}, { 'type': 'CompanionGlide' } ] }") + @" ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 90 }, { 'frame': 170, 'press': 'Action1', 'frames': 60 } ] }").Start("Fairies").Frames(160);
+
+            var sprites = Engine.LiveObjects().Where(go => go.name.StartsWith("Sprite")).Select(go => go.GetComponent<CompanionElement>()).ToArray();
+            var glider = SceneRun.Get<CompanionElement>("Glider(Clone)");
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.Equal(2, sprites.Length);
+            Assert.True(player.transform.position.x > 8f);
+            Assert.Equal(new[] { "AnchorL", "AnchorR", sprites[1].name }, new[] { sprites[0], glider, sprites[1] }.Select(c => c.CompanionAnchor.name));
+            Assert.True(Vector3.Distance(sprites[0].transform.position, SceneRun.Find("AnchorL").transform.position) < 1.5f);
+            Assert.Equal("Perch", glider.transform.parent.name);
+            Assert.True(player.CanGlide);
+            Assert.InRange(sprites[1].transform.position.x, 5.5f, 6.5f);
+            run.Frames(55);
+            Assert.Equal("Gliding", player.ControllerState.ToString());
         }
     }
 }
