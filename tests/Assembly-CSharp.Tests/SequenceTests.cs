@@ -67,5 +67,84 @@ namespace SuperLucky.Tests
             run.Frames(30);
             Assert.InRange(credits.position.y, 3f, 7f);
         }
+        // J7: in a scene with the camera rig and the player, a cinematic started by its clip event takes control from the
+        // player, holds it at its placement with its field of view and gives both back when its time is up; one that only
+        // ends on its trigger holds the player until that trigger. A ChoreographyController plays queued events one at a
+        // time, a priority one first; an event queued from an object with no controller above it is refused.
+        [Fact]
+        public void CinematicsHoldThePlayerAndChoreographyPlaysInTurn()
+        {
+            SceneRun run = new SceneRun().Scene("Cine", @"{
+              'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Rig', 'components': [
+                    { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
+                      '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
+                { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera', 'fields': { 'fieldOfView': 60 } } ] },
+                { 'name': 'Fade', 'parent': 'FlatCam', 'components': [ { 'type': 'MelbetixScreenOverlay', 'fields': { 'TypeOfOverlay': 'FadeOverlay' } } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Visual', 'parent': 'Player', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] },
+                { 'name': 'Porch', 'components': [
+                    { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Go', 'length': 5, 'events': [ { 'time': 0.1, 'function': 'StartSequence' } ] } ] } },
+                    { 'type': 'Melbetix.SuperLucky.Sequences.CinematicSequence', 'fields': { '_cinematicDuration': 1.0, '_sequenceEnterFadeOutTime': 0.2,
+                      '_cinematicPlayerPlacement': '@Mark', '_cinematicFOV': 40 } } ] },
+                { 'name': 'Mark', 'position': [3, 0.05, 0] },
+                { 'name': 'Gate', 'components': [
+                    { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Go', 'length': 5, 'events': [ { 'time': 2.0, 'function': 'StartSequence' } ] } ] } },
+                    { 'type': 'Melbetix.SuperLucky.Sequences.CinematicSequence', 'fields': { '_cinematicDuration': 0.5, '_onlyEndOnTrigger': true, '_endTrigger': 'gate_open' } } ] },
+                { 'name': 'Menu', 'components': [ { 'type': 'ChoreographyController' } ] },
+                { 'name': 'Button', 'parent': 'Menu' } ],
+              'input': [ { 'frame': 1, 'axis': 'LeftStickX', 'value': -1.0, 'frames': 300 } ] }").Start("Cine").Frames(2);
+
+            List<string> played = new List<string>();
+            System.Func<string, System.Func<IEnumerator>> bloop = name => () => Bloop(name, played);
+            Transform button = SceneRun.Find("Button").transform;
+            Assert.True(ChoreographyController.AddLast(bloop("a"), button));
+            Assert.True(ChoreographyController.AddLast(bloop("b"), button));
+            Assert.True(ChoreographyController.AddFirst(bloop("first"), button));
+            Assert.False(ChoreographyController.AddLast(bloop("lost"), SceneRun.Find("Ground").transform));
+
+            run.Frames(38);
+            Transform player = SceneRun.Find("Player").transform;
+            Component controller = SceneRun.Find("Player").GetComponent("PlayerController");
+            System.Func<bool> held = () => (bool)controller.GetType().GetProperty("UnderExternalControl").GetValue(controller);
+            Assert.True(held());
+            Assert.Equal(new Vector3(3f, 0.05f, 0f), player.position);
+            Assert.Equal(40f, Camera.main.fieldOfView);
+            Assert.Equal(new[] { "first+", "first-", "a+" }, played);
+            run.Frames(60);
+            Assert.False(held());
+            Assert.False(SceneRun.Find("Porch").activeSelf);
+            Assert.Equal(60f, Camera.main.fieldOfView);
+            Assert.Equal(new[] { "first+", "first-", "a+", "a-", "b+", "b-" }, played);
+
+            float x = player.position.x;
+            run.Frames(15);
+            Assert.True(player.position.x < x - 0.5f);
+            run.Frames(45);
+            Assert.True(held());
+            x = player.position.x;
+            run.Frames(60);
+            Assert.True(held());
+            Assert.Equal(x, player.position.x, 2);
+            Assert.False(SceneRun.Logged("[Exception]"));
+            SharedTrigger.Send("gate_open", null);
+            run.Frames(2);
+            Assert.False(held());
+            Assert.False(SceneRun.Find("Gate").activeSelf);
+        }
+
+        private static IEnumerator Bloop(string name, List<string> played)
+        {
+            played.Add(name + "+");
+            yield return new WaitForSeconds(0.4f);
+            played.Add(name + "-");
+        }
     }
 }
