@@ -1,5 +1,15 @@
+using System.Threading;
+using Melbetix.Events;
 using Melbetix.PlatformLifecycle;
+using Melbetix.SuperLucky.DownloadableContent;
 using Melbetix.SuperLucky.Global;
+using Melbetix.SuperLucky.Records;
+using Melbetix.SuperLucky.StatTracking;
+using Melbetix.SuperLucky.Storage;
+using Melbetix.Unity.Config;
+using Melbetix.Unity.Events;
+using Microsoft.Xbox.Telemetry.UnityClient;
+using Steamworks;
 using Melbetix.SuperLucky.UserManagement;
 using Melbetix.SuperLucky.UserManagement.Simulated;
 using UnityEngine;
@@ -38,6 +48,117 @@ namespace SuperLucky.Tests
             Assert.Equal(1, suspends);
             Assert.Equal(1, resumes);
             Assert.False(lifecycle.InBackground());
+        }
+
+        // The setup with the record manager, a brute whose defeat is a shared trigger and a lucky letter whose pickup posts
+        // stat events, as the level's TriggerStatEvents do.
+        private const string StatScene = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] },
+            { 'name': 'Brute', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'SharedTrigger', '_triggerListener': 'brute_down', '_statEventScriptableObject': '@asset:BruteDown' } } ] },
+            { 'name': 'LetterL', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'CollectableCollected', '_statEventScriptableObject': '@asset:LuckyL' } } ] } ],
+          'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
+            { 'name': 'BruteDown', 'type': 'EnemyDefeatedStatEventAsset', 'fields': { 'StatEvent': { 'EnemyName': 'Brute', 'Count': 1 } } },
+            { 'name': 'LuckyL', 'type': 'SequencedCollectibleStatEventAsset', 'fields': { 'SequencedStatEvent': { 'Type': 'Lucky', 'SequenceIdx': 0, 'Count': 1 } } } ] }";
+
+        private static SuperLuckyRecordManager StartRecords(SceneRun run)
+        {
+            run.Scene("Stats", StatScene).Start("Stats").Frames(1);
+            TypeRegistry.Resolve<IStorageManager>().Initialize();
+            SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && SuperLuckyRecordManager.GetState() == InitializationState.Initializing; i++)
+            {
+                run.Frames(1);
+                Thread.Sleep(5);
+            }
+            SuperLuckyRecordManager.Instance.SetActiveLevelContainer("Level1");
+            return SuperLuckyRecordManager.Instance;
+        }
+
+        // J56: two scores and two defeats of the brute (its shared trigger) wait as merged stat events until the checkpoint,
+        // then go into the level, region and global stats; a score posted before a lost life is dropped with it.
+        [Fact]
+        public void StatEventsReachLevelRegionAndGlobalStatsAtTheCheckpoint()
+        {
+            SuperLuckyRecordManager records = StartRecords(new SceneRun());
+            RecordStatManager.StatStorage run = records.CurrentLevelStatManager.RunStats, disk = records.ProfileStatManager.DiskStats;
+            Score.IncrementScore(50);
+            Score.IncrementScore(25);
+            SharedTrigger.Send("brute_down", null);
+            SharedTrigger.Send("brute_down", null);
+            Assert.Equal(0f, run.GetStat("EnemyDefeated"));
+            records.SaveCheckpoint();
+            Assert.Equal(75, Score.CurrentScore);
+            Assert.Equal(75f, disk.GetStat("Score.NoLevel.CurrentScore"));
+            Assert.Equal(75f, disk.GetStat("Score.NoLevel.HighScore"));
+            Assert.Equal(2f, run.GetStat("EnemyDefeated.NoLevel.Brute"));
+            Assert.Equal(2f, run.GetStat("EnemyDefeated.NoRegion.Brute"));
+            Assert.Equal(2f, run.GetStat("EnemyDefeated.Brute"));
+            Assert.Equal(2f, run.GetStat("EnemyDefeated"));
+
+            Score.IncrementScore(10);
+            TypeRegistry.Resolve<IStatTracker>().OnLifeLost();
+            records.SaveCheckpoint();
+            Assert.Equal(75f, disk.GetStat("Score.NoLevel.CurrentScore"));
+        }
+
+        // J57: picking up the lucky letter posts its stat, which at the checkpoint fires an ItemCollected telemetry event;
+        // the Steam achievement handler made by GameConfiguration reports progress below 100 without unlocking, and
+        // unlocks at 100 and on a direct unlock.
+        [Fact]
+        public void CollectedLetterFiresTelemetryAndAchievementsUnlockThroughTheHandler()
+        {
+            SuperLuckyRecordManager records = StartRecords(new SceneRun());
+            int fired = TelemetryClientManager.GetClientManager().FiredEvents.Count;
+            SceneRun.Find("LetterL").transform.SendEvent(new Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable.FairyPickupCollectedEvent(default(Melbetix.SuperLucky.Gameplay.Pickups.PickupEffect)));
+            records.SaveCheckpoint();
+            Assert.Equal(1f, records.ProfileStatManager.DiskStats.GetStat("SequencedCollectible.NoLevel.Lucky.0"));
+            var item = Assert.IsType<Melbetix.SuperLucky.Telemetry.TelemetryClientWrapper.ItemCollectedEvent>(Assert.Single(System.Linq.Enumerable.Skip(TelemetryClientManager.GetClientManager().FiredEvents, fired)));
+            Assert.True(SceneRun.Logged("[Telemetry] ItemCollectedEvent"));
+
+            IAchievementHandler achievements = TypeRegistry.Resolve<IAchievementHandler>();
+            achievements.UpdateAchievementProgress("ACH_PRICERIGHT", 50);
+            achievements.UpdateAchievementProgress("ACH_LUCKY", 100);
+            achievements.UnlockAchievement("Foxhole");
+            bool achieved;
+            Assert.True(SteamUserStats.GetAchievement("ACH_PRICERIGHT", out achieved) && !achieved);
+            Assert.True(SteamUserStats.GetAchievement("ACH_LUCKY", out achieved) && achieved);
+            Assert.True(SteamUserStats.GetAchievement("Foxhole", out achieved) && achieved);
+        }
+
+        // J59: the DLC state manager on the setup finds the two Steam DLCs, reports them unlicensed as the store answers,
+        // and licensed once Steam says one is installed; an app id the game does not know is logged; on the restricted
+        // SKU the objects marked DestroyIfRestrictedSku go.
+        [Fact]
+        public void DlcPackagesAreFoundUnlicensedUntilInstalledAndRestrictedObjectsGo()
+        {
+            SceneRun scene = new SceneRun().Scene("Dlc", @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration', 'fields': { 'IsRestrictedSKU': true } },
+                { 'type': 'DownloadableContentStateManager' } ] },
+              { 'name': 'StoreSign', 'components': [ { 'type': 'DestroyIfRestrictedSku' } ] }, { 'name': 'DlcDoor', 'components': [ { 'type': 'DestroyIfRestrictedSku' } ] },
+              { 'name': 'Ground', 'components': [ ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }").Start("Dlc").Frames(2);
+            Assert.Null(SceneRun.Find("StoreSign"));
+            Assert.Null(SceneRun.Find("DlcDoor"));
+            Assert.NotNull(SceneRun.Find("Ground"));
+
+            DownloadableContentStateManager dlc = DownloadableContentStateManager.Instance;
+            int changes = 0;
+            DownloadableContentStateManager.OnEntitlementsChanged = () => changes++;
+            dlc.Initialize();
+            dlc.RefreshEntitlements();
+            Assert.Equal(0, changes);
+            SteamApps.SetDlcInstalled(new AppId_t(849930), false);
+            SteamApps.SetDlcInstalled(new AppId_t(849931), false);
+            SteamApps.SetDlcInstalled(new AppId_t(123), false);
+            dlc.RefreshEntitlements();
+            Assert.Equal(2, changes);
+            Assert.False(dlc.IsUserEntitledToDlc(DownloadableContentStateManager.DlcPackageId.Dlc1));
+            Assert.False(dlc.IsUserEntitledToDlc(DownloadableContentStateManager.DlcPackageId.Dlc2));
+            Assert.True(SceneRun.Logged("Could not match package identifier for AppId: 123"));
+
+            SteamApps.SetDlcInstalled(new AppId_t(849931), true);
+            scene.Frames(2);
+            Assert.False(dlc.IsUserEntitledToDlc(DownloadableContentStateManager.DlcPackageId.Dlc1));
+            Assert.True(dlc.IsUserEntitledToDlc(DownloadableContentStateManager.DlcPackageId.Dlc2));
+            Assert.Equal(2, changes);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Melbetix.SuperLucky.StatTracking
             {
                 if (pending.GetType() == statEvent.GetType() && pending.CanMergeWith(statEvent))
                 {
-                    pending.MergeWith(statEvent);
+                    statEvent.MergeWith(pending);
                     return;
                 }
             }
