@@ -126,6 +126,7 @@ namespace Melbetix.SuperLucky.Input
         void Start()
         {
             InitializeBindings();
+            LoadBindings();
         }
 
         void OnDestroy()
