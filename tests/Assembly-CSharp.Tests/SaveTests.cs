@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Melbetix.SuperLucky.Storage;
 using Melbetix.SuperLucky.Records;
@@ -130,6 +131,44 @@ namespace SuperLucky.Tests
             records = StartRecords(third);
             Assert.True(SceneRun.Logged("Version mismatch in binary save file"));
             Assert.Equal(0, records.ProfileStats.TotalLives.GetIntValue());
+        }
+
+        // J15: the profile menu creates a slot button per profile name under its list; Space on the delete button asks
+        // in the yes/no dialogue and Yes deletes the save through the storage manager; Down twice and Space select the
+        // second slot as the persistent settings' save profile, and the menu goes. A menu whose slot prefab lacks
+        // UISelectProfileOnClick reports it and makes no slots.
+        [Fact]
+        public void ProfileSlotsAreCreatedTheSaveDeletedAndASlotSelected()
+        {
+            SceneRun run = new SceneRun().Scene("Profiles", @"{ 'objects': [
+                { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager',
+                  'Melbetix.SuperLucky.Storage.Steam.SteamStorageManager' ] } }, { 'type': 'SuperLuckyRecordManager' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                { 'name': 'Menu', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@Menu/Delete' ], 'LayoutStart': '@Menu/Slots', 'LayoutOffset': [0, -1, 0] } },
+                    { 'type': 'UISaveProfileMenu', 'fields': { 'ProfilePrefab': '@prefab:Slot', 'ProfileNames': [ 'Lucky', 'Clover' ] } } ],
+                  'children': [ { 'name': 'Delete', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiDeleteSaveFile' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] }, { 'name': 'Slots' } ] },
+                { 'name': 'BadMenu', 'components': [ { 'type': 'UIList' }, { 'type': 'UISaveProfileMenu', 'fields': { 'ProfilePrefab': '@prefab:Plain', 'ProfileNames': [ 'Odd' ] } } ] } ],
+              'prefabs': [ { 'name': 'Slot', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'UISelectProfileOnClick', 'fields': { 'ProfileText': '@prefab:Slot' } },
+                  { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] }, { 'name': 'Plain' },
+                { 'name': 'UiDialogueBoxYesNo', 'path': 'Prefabs/UI/UiDialogueBoxYesNo', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@UiDialogueBoxYesNo/Yes', '@UiDialogueBoxYesNo/No' ] } },
+                    { 'type': 'Melbetix.SuperLucky.Ui.UiDialogueBox', 'fields': { '_confirmButton': '@UiDialogueBoxYesNo/Yes/Melbetix.SuperLucky.Ui.UiDialogueBoxButton', '_cancelButton': '@UiDialogueBoxYesNo/No/Melbetix.SuperLucky.Ui.UiDialogueBoxButton' } } ],
+                  'children': [ { 'name': 'Yes', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiDialogueBoxButton' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] },
+                    { 'name': 'No', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiDialogueBoxButton' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ],
+              'input': [ { 'frame': 10, 'key': 'Space' }, { 'frame': 30, 'key': 'Space' }, { 'frame': 60, 'key': 'DownArrow' }, { 'frame': 75, 'key': 'DownArrow' }, { 'frame': 90, 'key': 'Space' } ] }").Start("Profiles").Frames(2);
+            string save = Path.Combine(Application.persistentDataPath, "SteamRemoteStorage", "SaveFile.dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(save));
+            File.WriteAllBytes(save, new byte[] { 1, 2, 3 });
+            UIList menu = SceneRun.Get<UIList>("Menu");
+            Assert.Equal(3, menu.ListObjects.Count);
+            Assert.Equal(new[] { "Profile_1", "Profile_2" }, new[] { menu.ListObjects[1], menu.ListObjects[2] }.Select(b => b.GetComponent<UISelectProfileOnClick>().ProfileFile));
+            Assert.Equal("Clover", menu.ListObjects[2].GetComponent<TMPro.TextMeshPro>().text);
+            Assert.True(SceneRun.Logged("Buttons don't have UISelectProfileOnClick component!"));
+            Assert.Empty(SceneRun.Get<UIList>("BadMenu").ListObjects);
+
+            run.Frames(40);
+            Assert.False(File.Exists(save));
+            run.Frames(60);
+            Assert.Null(SceneRun.Find("Menu"));
+            Assert.Equal("Profile_2", PersistentSettings.Instance.CurrentSaveProfile);
         }
     }
 }

@@ -345,7 +345,7 @@ namespace UnityEngine
                 if (found == null && path.Contains("/"))
                 {
                     string[] parts = path.Split(new[] { '/' }, 2);
-                    GameObject root = Placed.FirstOrDefault(go => go.name == parts[0]) ?? GameObject.Find(parts[0]);
+                    GameObject root = Placed.FirstOrDefault(go => go.name == parts[0]) ?? GameObject.Find(parts[0]) ?? (Prefabs.TryGetValue(parts[0], out GameObject prefab) ? prefab : null);
                     Transform child = root == null ? null : root.transform.Find(parts[1]);
                     found = child == null ? null : child.gameObject;
                 }
