@@ -1,0 +1,87 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class ProgressionTests
+    {
+        // The game's statics that outlive a scene (as they would a level load): a fresh program starts them empty.
+        private static void FreshStatics()
+        {
+            foreach (var (type, name) in new[] { ("Game", "_instance"), ("Game", "<ActiveMode>k__BackingField"), ("TimeTrialFlag", "<First>k__BackingField"),
+                ("TimeTrialFlag", "<Last>k__BackingField"), ("TimeTrialFlag", "<Current>k__BackingField") })
+            {
+                Engine.FindType(type).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
+        }
+
+        // The level's player: the level settings, a floor, and the player with its body, capsule, input manager and controller.
+        private const string LevelPlayer = @"
+            { 'name': 'LevelConfig', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+            { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
+        // J39: the game's setup holds the normal, red coin and time trial modes (they register themselves). Loading the
+        // level in red coin mode drops what DestroyIfMode/DestroyIfNotMode filter out (one DestroyIfMode lists no modes,
+        // which it checks for, and stays) and shows the red coin intro; switching to time trial and loading again shows its
+        // intro and puts a start line at the player; leaving the start line starts the timer; the first flag is current
+        // and the level may not be left before the flags are collected.
+        [Fact]
+        public void GameModesSwitchFilterObjectsAndTimeTheTrialFromItsStartLine()
+        {
+            FreshStatics();
+            var run = new SceneRun().Scene("Title", @"{ 'objects': [ { 'name': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' } ], 'children': [
+                { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                { 'name': 'RedCoin', 'components': [ { 'type': 'RedCoinModeController', 'fields': { '_id': 'redcoin', 'IntroUI': '@prefab:RedCoinIntro' } } ] },
+                { 'name': 'TimeTrial', 'components': [ { 'type': 'TimeTrialModeController', 'fields': { '_id': 'timetrial', 'IntroUI': '@prefab:TrialIntro', 'SceneStartPrefab': '@prefab:StartLine' } } ] } ] } ],
+              'prefabs': [ { 'name': 'RedCoinIntro' }, { 'name': 'TrialIntro' },
+                { 'name': 'StartLine', 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'isTrigger': true } }, { 'type': 'TimeTrialStart', 'fields': { 'Radius': 2.0 } } ] },
+                { 'name': 'Flyoff', 'path': 'Prefabs/UI/UIScoreFlyoff', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }")
+                .Scene("Level", @"{ 'objects': [ " + LevelPlayer + @",
+                { 'name': 'NotInRedCoin', 'components': [ { 'type': 'DestroyIfMode', 'fields': { 'ModeNames': [ 'redcoin' ] } } ] },
+                { 'name': 'NoModesListed', 'components': [ { 'type': 'DestroyIfMode' } ] },
+                { 'name': 'OnlyNormal', 'components': [ { 'type': 'DestroyIfNotMode', 'fields': { 'RequiredMode': 'normal' } } ] },
+                { 'name': 'OnlyRedCoin', 'components': [ { 'type': 'DestroyIfNotMode', 'fields': { 'RequiredMode': 'redcoin' } } ] },
+                { 'name': 'Flag1', 'position': [10, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'TimeTrialFlag', 'fields': { 'Next': '@Flag2/TimeTrialFlag', 'Visual': '@Flag1Visual' } } ] },
+                { 'name': 'Flag1Visual', 'parent': 'Flag1' },
+                { 'name': 'Flag2', 'position': [20, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'TimeTrialFlag', 'fields': { 'Previous': '@Flag1/TimeTrialFlag' } } ] } ] }")
+                .Start("Title").Frames(2);
+
+            Game.Instance.SetActiveMode("redcoin");
+            Game.LoadLevel("Level");
+            run.Frames(30);
+            Assert.Null(SceneRun.Find("NotInRedCoin"));
+            Assert.Null(SceneRun.Find("OnlyNormal"));
+            Assert.NotNull(SceneRun.Find("OnlyRedCoin"));
+            Assert.NotNull(SceneRun.Find("NoModesListed"));
+            Assert.NotNull(SceneRun.Find("RedCoinIntro(Clone)"));
+            Assert.False(SceneRun.Find("Flag1Visual").activeSelf);
+
+            Game.Instance.SetActiveMode("timetrial");
+            Game.LoadLevel("Level");
+            run.Frames(30);
+            Assert.Same(SceneRun.Get<TimeTrialModeController>("TimeTrial"), Game.ActiveMode);
+            Assert.NotNull(SceneRun.Find("TrialIntro(Clone)"));
+            Assert.NotNull(SceneRun.Find("NotInRedCoin"));
+            Assert.Null(SceneRun.Find("OnlyRedCoin"));
+            Assert.NotNull(SceneRun.Find("StartLine(Clone)"));
+            Assert.Equal(0f, TimeTrialModeController.CurrentTime);
+
+            SceneRun.Find("Player").transform.position = new Vector3(5, 0.05f, 0);
+            run.Frames(61);
+            Assert.Null(SceneRun.Find("StartLine(Clone)"));
+            Assert.Equal(1f, TimeTrialModeController.CurrentTime, 1);
+            Assert.True(SceneRun.Find("Flag1Visual").activeSelf);
+            Assert.Same(SceneRun.Get<TimeTrialFlag>("Flag1"), TimeTrialFlag.Current);
+            Assert.False(Game.ActiveMode.CanContinueToNextLevel());
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+    }
+}
