@@ -1,5 +1,10 @@
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using Melbetix.SuperLucky.Records;
+using Melbetix.SuperLucky.Storage;
+using Melbetix.SuperLucky.WorldMap;
+using Melbetix.Unity.Config;
 using UnityEngine;
 using Xunit;
 
@@ -81,6 +86,77 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Find("Flag1Visual").activeSelf);
             Assert.Same(SceneRun.Get<TimeTrialFlag>("Flag1"), TimeTrialFlag.Current);
             Assert.False(Game.ActiveMode.CanContinueToNextLevel());
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
+        // The boot: the game's setup (configuration, records, UI input) and the world map's data: two regions, the first
+        // with two main levels and its hub, the second with one main level.
+        private const string Boot = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ],
+                'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a', 'chapter_b' ] } },
+                { 'name': 'A1', 'path': 'Prefabs/LevelMeta/chapter_a/A1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A1', 'IsMain': true, 'NumberOfShamrocksInLevel': 3 } } },
+                { 'name': 'A2', 'path': 'Prefabs/LevelMeta/chapter_a/A2', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A2', 'IsMain': true, 'NumberOfShamrocksInLevel': 2 } } },
+                { 'name': 'AHub', 'path': 'Prefabs/LevelMeta/chapter_a/AHub', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'chapter_a_hub', 'NumberOfShamrocksInLevel': 9 } } },
+                { 'name': 'B1', 'path': 'Prefabs/LevelMeta/chapter_b/B1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'B1', 'IsMain': true, 'NumberOfShamrocksInLevel': 4 } } } ] }";
+
+        // Starts the boot as the title screen does: the storage manager, then the record manager reading the save.
+        private static SceneRun StartRecords(SceneRun run)
+        {
+            run.Scene("Boot", Boot).Start("Boot").Frames(1);
+            TypeRegistry.Resolve<IStorageManager>().Initialize();
+            SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && SuperLuckyRecordManager.GetState() == InitializationState.Initializing; i++)
+            {
+                run.Frames(1);
+                Thread.Sleep(5);
+            }
+            Assert.Equal(InitializationState.Initialized, SuperLuckyRecordManager.GetState());
+            return run;
+        }
+
+        private static void UntilFrame(SceneRun run, int frame)
+        {
+            run.Frames(frame - Time.frameCount);
+        }
+
+        // J40: the world map manager lists the regions and their levels (main levels' shamrocks, its hub);
+        // the book lays out a button per region; opened, Right turns to Veggie Village, where Space loads nothing (it is
+        // still locked in the records: the code checks); Left turns back to Sky World (open from the start): Space loads its hub.
+        [Fact]
+        public void WorldMapListsRegionsAndLoadsTheChosenUnlockedRegion()
+        {
+            FreshStatics();
+            var run = StartRecords(new SceneRun().Scene("WorldMap", @"{ 'objects': [
+                { 'name': 'Book', 'components': [ { 'type': 'WorldSwapping', 'fields': { '_regionButtons': [ '@SkyButton', '@VeggieButton' ],
+                    '_regionButtonGroup': '@Buttons', '_regionText': '@RegionText/TMPro.TextMeshPro', '_startSequenceListener': 'OpenBook' } } ] },
+                { 'name': 'RegionText', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                { 'name': 'Buttons', 'children': [
+                  { 'name': 'SkyButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Sky World', '_regionHubScene': 'SkyHub' } } ] },
+                  { 'name': 'VeggieButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Veggie Village', '_regionHubScene': 'VeggieHub' } } ] } ] } ],
+              'input': [ { 'frame': 300, 'key': 'RightArrow' }, { 'frame': 320, 'key': 'Space' }, { 'frame': 340, 'key': 'LeftArrow' }, { 'frame': 360, 'key': 'Space' } ] }")
+                .Scene("SkyHub", "{ 'objects': [ { 'name': 'SkyHubGround' } ] }").Scene("VeggieHub", "{ 'objects': [ { 'name': 'VeggieHubGround' } ] }"));
+            var worldMap = TypeRegistry.Resolve<IWorldMapManager>();
+            Assert.Equal(new[] { "chapter_a", "chapter_b" }, worldMap.GetAllRegionInfos().Keys);
+            Assert.Equal(5, worldMap.GetRegionTotalShamrockCount("chapter_a"));
+            Assert.Equal(4, worldMap.GetRegionTotalShamrockCount("chapter_b"));
+            Assert.Equal(3, worldMap.GetAllRegionInfos()["chapter_a"].LevelInfoCount);
+            Assert.Equal("chapter_a_hub", worldMap.GetAllRegionInfos()["chapter_a"].GetRegionHubLevel().Scene);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("WorldMap");
+            run.Frames(2);
+            Assert.Equal("chapter_b", SceneRun.Get<Melbetix.SuperLucky.Ui.RegionSelectButton>("VeggieButton").RegionId);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenBook", (GameObject)null);
+            run.Frames(1);
+            Assert.Equal("Sky World", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
+            UntilFrame(run, 335);
+            Assert.Equal("Veggie Village", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
+            Assert.NotNull(SceneRun.Find("Book"));
+            UntilFrame(run, 355);
+            Assert.Equal("Sky World", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
+            UntilFrame(run, 380);
+            Assert.Null(SceneRun.Find("Book"));
+            Assert.NotNull(SceneRun.Find("SkyHubGround"));
+            Assert.Null(SceneRun.Find("VeggieHubGround"));
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
     }
