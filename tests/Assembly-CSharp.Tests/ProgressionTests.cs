@@ -90,13 +90,13 @@ namespace SuperLucky.Tests
         }
 
         // The boot: the game's setup (configuration, records, UI input) and the world map's data: two regions, the first
-        // with two main levels and its hub, the second with one main level.
+        // with two main levels (the second a boss) and its hub (a boss door), the second with one main level.
         private const string Boot = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ],
                 'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
               'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a', 'chapter_b' ] } },
                 { 'name': 'A1', 'path': 'Prefabs/LevelMeta/chapter_a/A1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A1', 'IsMain': true, 'NumberOfShamrocksInLevel': 3 } } },
-                { 'name': 'A2', 'path': 'Prefabs/LevelMeta/chapter_a/A2', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A2', 'IsMain': true, 'NumberOfShamrocksInLevel': 2 } } },
-                { 'name': 'AHub', 'path': 'Prefabs/LevelMeta/chapter_a/AHub', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'chapter_a_hub', 'NumberOfShamrocksInLevel': 9 } } },
+                { 'name': 'A2', 'path': 'Prefabs/LevelMeta/chapter_a/A2', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A2', 'IsMain': true, 'IsBoss': true, 'NumberOfShamrocksInLevel': 2 } } },
+                { 'name': 'AHub', 'path': 'Prefabs/LevelMeta/chapter_a/AHub', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'chapter_a_hub', 'IsBoss': true, 'NumberOfShamrocksInLevel': 9 } } },
                 { 'name': 'B1', 'path': 'Prefabs/LevelMeta/chapter_b/B1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'B1', 'IsMain': true, 'NumberOfShamrocksInLevel': 4 } } } ] }";
 
         // Starts the boot as the title screen does: the storage manager, then the record manager reading the save.
@@ -157,6 +157,71 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("Book"));
             Assert.NotNull(SceneRun.Find("SkyHubGround"));
             Assert.Null(SceneRun.Find("VeggieHubGround"));
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
+        // Hub doors of region chapter_a (levels A1, A2, hub), each with a lock, an unlock pad and an opening sequence.
+        private static string Door(int n, int shamrocks)
+        {
+            return $@"{{ 'name': 'Door{n}', 'components': [ {{ 'type': 'DoorInfo', 'fields': {{ '_unlockByShamrockCount': {(shamrocks > 0 ? "true" : "false")}, '_numShamrocksRequired': {shamrocks},
+                '_unlockTrigger': 'OpenDoor{n}', '_unlockTriggerer': '@Pad{n}', '_shamrockUnlockSequence': '@Opening{n}', '_lockedContent': '@Lock{n}' }} }} ] }},
+                {{ 'name': 'Pad{n}', 'active': false }}, {{ 'name': 'Opening{n}', 'active': false }}, {{ 'name': 'Lock{n}' }}, ";
+        }
+
+        // J41: with two shamrocks of A1 in the save, the hub's first door opens; the boss door needing 2 shows its unlock
+        // pad and opens on its trigger, the one needing 5 stays shut on its trigger (the count is checked); the unlock
+        // tracker unlocks the costume whose blackboard requirement is met when a quest update tells it progress changed
+        // (not the one still unmet) and shows it; UnlockNextRegion opens Veggie Village on its trigger; a destruction
+        // quest is satisfied only when both of its crates are broken.
+        [Fact]
+        public void UnlocksHubDoorsAndQuestsFollowProgress()
+        {
+            FreshStatics();
+            var run = StartRecords(new SceneRun().Scene("Hub", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer + ", " + Door(1, 0) + Door(2, 2) + Door(3, 5) + @"
+                { 'name': 'Doors', 'components': [ { 'type': 'HubDoorsManager', 'fields': { 'Doors': [ '@Door1', '@Door2', '@Door3' ], '_regionName': 'chapter_a' } } ] },
+                { 'name': 'Unlocks', 'components': [ { 'type': 'UnlockTracker' } ] },
+                { 'name': 'QuestGiver', 'components': [ { 'type': 'SharedTriggerable', 'fields': { '_role': 'Receiver', '_receiveTrigger': 'QuestDone',
+                    '_reaction': 'UpdateQuest', '_questToUpdate': '@asset:MoleQuest', '_questProgressToUpdate': 'Completed' } } ] },
+                { 'name': 'VeggieGate', 'components': [ { 'type': 'UnlockNextRegion', 'fields': { 'regionToUnlock': 'VeggieVillage', '_startType': 'Trigger', '_triggerToListenFor': 'OpenVeggie' } } ] },
+                { 'name': 'Crates', 'components': [ { 'type': 'RecordRootComponent', 'fields': { '_objectTypeID': 'crates' } }, { 'type': 'DestructionQuestTracker', 'fields': { '_quest': '@asset:CrateQuest' } } ],
+                  'children': [ { 'name': 'Crate1', 'components': [ { 'type': 'DestructionQuestTrackerItem' } ] }, { 'name': 'Crate2', 'components': [ { 'type': 'DestructionQuestTrackerItem' } ] } ] } ],
+              'prefabs': [ { 'name': 'Flyoff', 'path': 'Prefabs/UI/UIScoreFlyoffLong', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+              'assets': [ { 'name': 'Mole', 'path': 'UnlockableData/Mole', 'type': 'Unlockable', 'fields': { 'UnlockString': 'Mole costume', 'UnlockRequirements': [ { 'RequiredBlackboardString': 'met_mole' } ] } },
+                { 'name': 'Crown', 'path': 'UnlockableData/Crown', 'type': 'Unlockable', 'fields': { 'UnlockString': 'Crown', 'UnlockRequirements': [ { 'RequiredBlackboardString': 'beat_boss' } ] } },
+                { 'name': 'MoleQuest', 'type': 'Quest' }, { 'name': 'CrateQuest', 'type': 'Quest' } ] }"));
+            var records = SuperLuckyRecordManager.Instance;
+            records.GetLevelStats("A1").CollectItem("shamrock1");
+            records.GetLevelStats("A1").CollectItem("shamrock2");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Hub");
+            run.Frames(5);
+            Assert.False(SceneRun.Find("Lock1").activeSelf);
+            Assert.True(SceneRun.Find("Pad2").activeSelf);
+            Assert.False(SceneRun.Find("Pad3").activeSelf);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenDoor2", (GameObject)null);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenDoor3", (GameObject)null);
+            run.Frames(2);
+            Assert.True(SceneRun.Find("Opening2").activeSelf);
+            Assert.True(records.GetLevelStats("A2").IsLevelUnlocked());
+            Assert.False(SceneRun.Find("Opening3").activeSelf);
+            Assert.False(records.GetLevelStats("chapter_a_hub").IsLevelUnlocked());
+
+            records.GlobalBlackboard.SetBool("met_mole", true, null);
+            Melbetix.Unity.Events.SharedTrigger.Send("QuestDone", (GameObject)null);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenVeggie", (GameObject)null);
+            run.Frames(3);
+            var tracker = SceneRun.Get<Melbetix.SuperLucky.UnlockTracking.UnlockTracker>("Unlocks");
+            Assert.True(tracker.IsItemUnlocked(Resources.Load<Melbetix.SuperLucky.UnlockTracking.Unlockable>("UnlockableData/Mole")));
+            Assert.False(tracker.IsItemUnlocked(Resources.Load<Melbetix.SuperLucky.UnlockTracking.Unlockable>("UnlockableData/Crown")));
+            Assert.Equal("Mole costume", SceneRun.Get<TMPro.TextMeshPro>("Flyoff(Clone)").text);
+            Assert.Equal(Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.Completed, Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.GetQuest("MoleQuest").Progress);
+            Assert.Equal(1, records.ProfileStats.VeggieVillageUnlocked.GetIntValue());
+
+            Object.Destroy(SceneRun.Find("Crate1"));
+            run.Frames(1);
+            Assert.Equal(Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.NotStarted, Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.GetQuest("CrateQuest").Progress);
+            Object.Destroy(SceneRun.Find("Crate2"));
+            run.Frames(1);
+            Assert.Equal(Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.Satisfied, Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.GetQuest("CrateQuest").Progress);
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
     }

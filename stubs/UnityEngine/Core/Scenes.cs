@@ -117,6 +117,24 @@ namespace UnityEngine
             return resources.Select(r => r.asset).Where(a => a != null && !(a is GameObject)).Distinct();
         }
 
+        // Unity also makes assets of classes without a default constructor: uninitialized, with the engine's own base constructed.
+        static object NewAsset(Type type)
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (type.GetConstructor(any, null, Type.EmptyTypes, null) != null)
+            {
+                return Activator.CreateInstance(type, true);
+            }
+            object asset = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            Type engineBase = type.BaseType;
+            while (engineBase.GetConstructor(any, null, Type.EmptyTypes, null) == null)
+            {
+                engineBase = engineBase.BaseType;
+            }
+            engineBase.GetConstructor(any, null, Type.EmptyTypes, null).Invoke(asset, null);
+            return asset;
+        }
+
         internal static IEnumerable<Object> ResourceAssets(string path, bool all)
         {
             path = path.Trim('/');
@@ -211,7 +229,7 @@ namespace UnityEngine
             foreach (JObject entry in Children(json, "assets"))
             {
                 Type type = Engine.FindType((string)entry["type"] ?? "ScriptableObject") ?? throw new Exception("Scene " + name + ": unknown type " + entry["type"]);
-                var asset = (Object)Activator.CreateInstance(type, true);
+                var asset = (Object)NewAsset(type);
                 Object.InitSerializedDefaults(asset, 0);
                 asset.name = (string)entry["name"] ?? "";
                 builder.Assets[asset.name] = asset;
