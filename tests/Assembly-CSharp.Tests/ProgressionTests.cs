@@ -224,5 +224,50 @@ namespace SuperLucky.Tests
             Assert.Equal(Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.Satisfied, Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.GetQuest("CrateQuest").Progress);
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
+
+        // J38: the level's end coin, reached on a first completion, shows gold: Lucky is held facing the camera, the coin's
+        // XP goes to the profile (the leveling chart is empty, which the sequence checks for), the level is saved as
+        // complete and the score screen load names Level2 as the level after it, then loads the loaded level again (the
+        // book, in the game); reached there again, the coin is silver and gives its smaller XP.
+        [Fact]
+        public void LevelEndCoinCompletesTheLevelUpdatesTheRecordsAndLoadsOn()
+        {
+            FreshStatics();
+            var run = StartRecords(new SceneRun().Scene("Level1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer.Replace("PlayerController' } ]",
+                "PlayerController' }, { 'type': 'UnityEngine.Animator' }, { 'type': 'PlayerVisualController' }, { 'type': 'PlayerHeadLookController' } ]") + @",
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@Cam', '_flatScreenListener': '@Listener',
+                    '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },
+                  { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@Cam' } } ] },
+                { 'name': 'Cam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'EndCoin', 'position': [6, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 4, 2] } },
+                  { 'type': 'Melbetix.SuperLucky.Gameplay.Triggerable.LevelEndingCoin', 'fields': { '_levelToTransitionTo': 'Level2', '_coinHeightAboveLucky': 2.0,
+                    '_coins': [ { 'Coin': '@GoldCoin', 'XpReward': 50 }, { 'Coin': '@SilverCoin', 'XpReward': 10 } ] } } ] },
+                { 'name': 'GoldCoin', 'parent': 'EndCoin' }, { 'name': 'SilverCoin', 'parent': 'EndCoin' } ],
+              'prefabs': [ { 'name': 'GsfuData', 'path': 'Prefabs/GsfuData', 'components': [ { 'type': 'GsfuDataSerializer' } ] } ],
+              'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } } ] }"));
+            var records = SuperLuckyRecordManager.Instance;
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level1");
+            run.Frames(3);
+            for (int pass = 0; pass < 2; pass++)
+            {
+                Assert.Equal(pass == 0, SceneRun.Find("GoldCoin").activeSelf);
+                Assert.Equal(pass == 1, SceneRun.Find("SilverCoin").activeSelf);
+                var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+                player.transform.position = new Vector3(6, 0.05f, 0);
+                run.Frames(5);
+                Assert.False(player.MovementEnabled);
+                Assert.True(Vector3.Distance(new Vector3(6, 2.05f, 0), SceneRun.Find(pass == 0 ? "GoldCoin" : "SilverCoin").transform.position) < 0.1f);
+                run.Frames(100);
+                Assert.Equal(pass == 0 ? 50 : 60, records.ProfileStatManager.SetupStat("LuckyXp", records.ProfileStatManager.DiskStats).GetIntValue());
+                Assert.True(records.GetLevelStats("Level1").WasLevelComplete());
+                Assert.Equal(1, records.ProfileStats.TotalLevelsCompleted.GetIntValue());
+                Assert.Equal("Level2", StaticData.Get<ScoreScreenData>().LevelAfterScoreScreen);
+                run.Frames(80);
+                Assert.NotEqual(new Vector3(6, 0.05f, 0), SceneRun.Find("Player").transform.position);
+            }
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
     }
 }
