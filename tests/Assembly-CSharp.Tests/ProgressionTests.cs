@@ -1,0 +1,273 @@
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Melbetix.SuperLucky.Records;
+using Melbetix.SuperLucky.Storage;
+using Melbetix.SuperLucky.WorldMap;
+using Melbetix.Unity.Config;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class ProgressionTests
+    {
+        // The game's statics that outlive a scene (as they would a level load): a fresh program starts them empty.
+        private static void FreshStatics()
+        {
+            foreach (var (type, name) in new[] { ("Game", "_instance"), ("Game", "<ActiveMode>k__BackingField"), ("TimeTrialFlag", "<First>k__BackingField"),
+                ("TimeTrialFlag", "<Last>k__BackingField"), ("TimeTrialFlag", "<Current>k__BackingField") })
+            {
+                Engine.FindType(type).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
+        }
+
+        // The level's player: the level settings, a floor, and the player with its body, capsule, input manager and controller.
+        private const string LevelPlayer = @"
+            { 'name': 'LevelConfig', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+            { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
+        // J39: the game's setup holds the normal, red coin and time trial modes (they register themselves). Loading the
+        // level in red coin mode drops what DestroyIfMode/DestroyIfNotMode filter out (one DestroyIfMode lists no modes,
+        // which it checks for, and stays) and shows the red coin intro; switching to time trial and loading again shows its
+        // intro and puts a start line at the player; leaving the start line starts the timer; the first flag is current
+        // and the level may not be left before the flags are collected.
+        [Fact]
+        public void GameModesSwitchFilterObjectsAndTimeTheTrialFromItsStartLine()
+        {
+            FreshStatics();
+            var run = new SceneRun().Scene("Title", @"{ 'objects': [ { 'name': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' } ], 'children': [
+                { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                { 'name': 'RedCoin', 'components': [ { 'type': 'RedCoinModeController', 'fields': { '_id': 'redcoin', 'IntroUI': '@prefab:RedCoinIntro' } } ] },
+                { 'name': 'TimeTrial', 'components': [ { 'type': 'TimeTrialModeController', 'fields': { '_id': 'timetrial', 'IntroUI': '@prefab:TrialIntro', 'SceneStartPrefab': '@prefab:StartLine' } } ] } ] } ],
+              'prefabs': [ { 'name': 'RedCoinIntro' }, { 'name': 'TrialIntro' },
+                { 'name': 'StartLine', 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'isTrigger': true } }, { 'type': 'TimeTrialStart', 'fields': { 'Radius': 2.0 } } ] },
+                { 'name': 'Flyoff', 'path': 'Prefabs/UI/UIScoreFlyoff', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }")
+                .Scene("Level", @"{ 'objects': [ " + LevelPlayer + @",
+                { 'name': 'NotInRedCoin', 'components': [ { 'type': 'DestroyIfMode', 'fields': { 'ModeNames': [ 'redcoin' ] } } ] },
+                { 'name': 'NoModesListed', 'components': [ { 'type': 'DestroyIfMode' } ] },
+                { 'name': 'OnlyNormal', 'components': [ { 'type': 'DestroyIfNotMode', 'fields': { 'RequiredMode': 'normal' } } ] },
+                { 'name': 'OnlyRedCoin', 'components': [ { 'type': 'DestroyIfNotMode', 'fields': { 'RequiredMode': 'redcoin' } } ] },
+                { 'name': 'Flag1', 'position': [10, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'TimeTrialFlag', 'fields': { 'Next': '@Flag2/TimeTrialFlag', 'Visual': '@Flag1Visual' } } ] },
+                { 'name': 'Flag1Visual', 'parent': 'Flag1' },
+                { 'name': 'Flag2', 'position': [20, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'TimeTrialFlag', 'fields': { 'Previous': '@Flag1/TimeTrialFlag' } } ] } ] }")
+                .Start("Title").Frames(2);
+
+            Game.Instance.SetActiveMode("redcoin");
+            Game.LoadLevel("Level");
+            run.Frames(30);
+            Assert.Null(SceneRun.Find("NotInRedCoin"));
+            Assert.Null(SceneRun.Find("OnlyNormal"));
+            Assert.NotNull(SceneRun.Find("OnlyRedCoin"));
+            Assert.NotNull(SceneRun.Find("NoModesListed"));
+            Assert.NotNull(SceneRun.Find("RedCoinIntro(Clone)"));
+            Assert.False(SceneRun.Find("Flag1Visual").activeSelf);
+
+            Game.Instance.SetActiveMode("timetrial");
+            Game.LoadLevel("Level");
+            run.Frames(30);
+            Assert.Same(SceneRun.Get<TimeTrialModeController>("TimeTrial"), Game.ActiveMode);
+            Assert.NotNull(SceneRun.Find("TrialIntro(Clone)"));
+            Assert.NotNull(SceneRun.Find("NotInRedCoin"));
+            Assert.Null(SceneRun.Find("OnlyRedCoin"));
+            Assert.NotNull(SceneRun.Find("StartLine(Clone)"));
+            Assert.Equal(0f, TimeTrialModeController.CurrentTime);
+
+            SceneRun.Find("Player").transform.position = new Vector3(5, 0.05f, 0);
+            run.Frames(61);
+            Assert.Null(SceneRun.Find("StartLine(Clone)"));
+            Assert.Equal(1f, TimeTrialModeController.CurrentTime, 1);
+            Assert.True(SceneRun.Find("Flag1Visual").activeSelf);
+            Assert.Same(SceneRun.Get<TimeTrialFlag>("Flag1"), TimeTrialFlag.Current);
+            Assert.False(Game.ActiveMode.CanContinueToNextLevel());
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
+        // The boot: the game's setup (configuration, records, UI input) and the world map's data: two regions, the first
+        // with two main levels (the second a boss) and its hub (a boss door), the second with one main level.
+        private const string Boot = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ],
+                'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a', 'chapter_b' ] } },
+                { 'name': 'A1', 'path': 'Prefabs/LevelMeta/chapter_a/A1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A1', 'IsMain': true, 'NumberOfShamrocksInLevel': 3 } } },
+                { 'name': 'A2', 'path': 'Prefabs/LevelMeta/chapter_a/A2', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A2', 'IsMain': true, 'IsBoss': true, 'NumberOfShamrocksInLevel': 2 } } },
+                { 'name': 'AHub', 'path': 'Prefabs/LevelMeta/chapter_a/AHub', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'chapter_a_hub', 'IsBoss': true, 'NumberOfShamrocksInLevel': 9 } } },
+                { 'name': 'B1', 'path': 'Prefabs/LevelMeta/chapter_b/B1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'B1', 'IsMain': true, 'NumberOfShamrocksInLevel': 4 } } } ] }";
+
+        // Starts the boot as the title screen does: the storage manager, then the record manager reading the save.
+        private static SceneRun StartRecords(SceneRun run)
+        {
+            run.Scene("Boot", Boot).Start("Boot").Frames(1);
+            TypeRegistry.Resolve<IStorageManager>().Initialize();
+            SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && SuperLuckyRecordManager.GetState() == InitializationState.Initializing; i++)
+            {
+                run.Frames(1);
+                Thread.Sleep(5);
+            }
+            Assert.Equal(InitializationState.Initialized, SuperLuckyRecordManager.GetState());
+            return run;
+        }
+
+        private static void UntilFrame(SceneRun run, int frame)
+        {
+            run.Frames(frame - Time.frameCount);
+        }
+
+        // J40: the world map manager lists the regions and their levels (main levels' shamrocks, its hub);
+        // the book lays out a button per region; opened, Right turns to Veggie Village, where Space loads nothing (it is
+        // still locked in the records: the code checks); Left turns back to Sky World (open from the start): Space loads its hub.
+        [Fact]
+        public void WorldMapListsRegionsAndLoadsTheChosenUnlockedRegion()
+        {
+            FreshStatics();
+            var run = StartRecords(new SceneRun().Scene("WorldMap", @"{ 'objects': [
+                { 'name': 'Book', 'components': [ { 'type': 'WorldSwapping', 'fields': { '_regionButtons': [ '@SkyButton', '@VeggieButton' ],
+                    '_regionButtonGroup': '@Buttons', '_regionText': '@RegionText/TMPro.TextMeshPro', '_startSequenceListener': 'OpenBook' } } ] },
+                { 'name': 'RegionText', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                { 'name': 'Buttons', 'children': [
+                  { 'name': 'SkyButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Sky World', '_regionHubScene': 'SkyHub' } } ] },
+                  { 'name': 'VeggieButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Veggie Village', '_regionHubScene': 'VeggieHub' } } ] } ] } ],
+              'input': [ { 'frame': 300, 'key': 'RightArrow' }, { 'frame': 320, 'key': 'Space' }, { 'frame': 340, 'key': 'LeftArrow' }, { 'frame': 360, 'key': 'Space' } ] }")
+                .Scene("SkyHub", "{ 'objects': [ { 'name': 'SkyHubGround' } ] }").Scene("VeggieHub", "{ 'objects': [ { 'name': 'VeggieHubGround' } ] }"));
+            var worldMap = TypeRegistry.Resolve<IWorldMapManager>();
+            Assert.Equal(new[] { "chapter_a", "chapter_b" }, worldMap.GetAllRegionInfos().Keys);
+            Assert.Equal(5, worldMap.GetRegionTotalShamrockCount("chapter_a"));
+            Assert.Equal(4, worldMap.GetRegionTotalShamrockCount("chapter_b"));
+            Assert.Equal(3, worldMap.GetAllRegionInfos()["chapter_a"].LevelInfoCount);
+            Assert.Equal("chapter_a_hub", worldMap.GetAllRegionInfos()["chapter_a"].GetRegionHubLevel().Scene);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("WorldMap");
+            run.Frames(2);
+            Assert.Equal("chapter_b", SceneRun.Get<Melbetix.SuperLucky.Ui.RegionSelectButton>("VeggieButton").RegionId);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenBook", (GameObject)null);
+            run.Frames(1);
+            Assert.Equal("Sky World", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
+            UntilFrame(run, 335);
+            Assert.Equal("Veggie Village", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
+            Assert.NotNull(SceneRun.Find("Book"));
+            UntilFrame(run, 355);
+            Assert.Equal("Sky World", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
+            UntilFrame(run, 380);
+            Assert.Null(SceneRun.Find("Book"));
+            Assert.NotNull(SceneRun.Find("SkyHubGround"));
+            Assert.Null(SceneRun.Find("VeggieHubGround"));
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
+        // Hub doors of region chapter_a (levels A1, A2, hub), each with a lock, an unlock pad and an opening sequence.
+        private static string Door(int n, int shamrocks)
+        {
+            return $@"{{ 'name': 'Door{n}', 'components': [ {{ 'type': 'DoorInfo', 'fields': {{ '_unlockByShamrockCount': {(shamrocks > 0 ? "true" : "false")}, '_numShamrocksRequired': {shamrocks},
+                '_unlockTrigger': 'OpenDoor{n}', '_unlockTriggerer': '@Pad{n}', '_shamrockUnlockSequence': '@Opening{n}', '_lockedContent': '@Lock{n}' }} }} ] }},
+                {{ 'name': 'Pad{n}', 'active': false }}, {{ 'name': 'Opening{n}', 'active': false }}, {{ 'name': 'Lock{n}' }}, ";
+        }
+
+        // J41: with two shamrocks of A1 in the save, the hub's first door opens; the boss door needing 2 shows its unlock
+        // pad and opens on its trigger, the one needing 5 stays shut on its trigger (the count is checked); the unlock
+        // tracker unlocks the costume whose blackboard requirement is met when a quest update tells it progress changed
+        // (not the one still unmet) and shows it; UnlockNextRegion opens Veggie Village on its trigger; a destruction
+        // quest is satisfied only when both of its crates are broken.
+        [Fact]
+        public void UnlocksHubDoorsAndQuestsFollowProgress()
+        {
+            FreshStatics();
+            var run = StartRecords(new SceneRun().Scene("Hub", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer + ", " + Door(1, 0) + Door(2, 2) + Door(3, 5) + @"
+                { 'name': 'Doors', 'components': [ { 'type': 'HubDoorsManager', 'fields': { 'Doors': [ '@Door1', '@Door2', '@Door3' ], '_regionName': 'chapter_a' } } ] },
+                { 'name': 'Unlocks', 'components': [ { 'type': 'UnlockTracker' } ] },
+                { 'name': 'QuestGiver', 'components': [ { 'type': 'SharedTriggerable', 'fields': { '_role': 'Receiver', '_receiveTrigger': 'QuestDone',
+                    '_reaction': 'UpdateQuest', '_questToUpdate': '@asset:MoleQuest', '_questProgressToUpdate': 'Completed' } } ] },
+                { 'name': 'VeggieGate', 'components': [ { 'type': 'UnlockNextRegion', 'fields': { 'regionToUnlock': 'VeggieVillage', '_startType': 'Trigger', '_triggerToListenFor': 'OpenVeggie' } } ] },
+                { 'name': 'Crates', 'components': [ { 'type': 'RecordRootComponent', 'fields': { '_objectTypeID': 'crates' } }, { 'type': 'DestructionQuestTracker', 'fields': { '_quest': '@asset:CrateQuest' } } ],
+                  'children': [ { 'name': 'Crate1', 'components': [ { 'type': 'DestructionQuestTrackerItem' } ] }, { 'name': 'Crate2', 'components': [ { 'type': 'DestructionQuestTrackerItem' } ] } ] } ],
+              'prefabs': [ { 'name': 'Flyoff', 'path': 'Prefabs/UI/UIScoreFlyoffLong', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+              'assets': [ { 'name': 'Mole', 'path': 'UnlockableData/Mole', 'type': 'Unlockable', 'fields': { 'UnlockString': 'Mole costume', 'UnlockRequirements': [ { 'RequiredBlackboardString': 'met_mole' } ] } },
+                { 'name': 'Crown', 'path': 'UnlockableData/Crown', 'type': 'Unlockable', 'fields': { 'UnlockString': 'Crown', 'UnlockRequirements': [ { 'RequiredBlackboardString': 'beat_boss' } ] } },
+                { 'name': 'MoleQuest', 'type': 'Quest' }, { 'name': 'CrateQuest', 'type': 'Quest' } ] }"));
+            var records = SuperLuckyRecordManager.Instance;
+            records.GetLevelStats("A1").CollectItem("shamrock1");
+            records.GetLevelStats("A1").CollectItem("shamrock2");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Hub");
+            run.Frames(5);
+            Assert.False(SceneRun.Find("Lock1").activeSelf);
+            Assert.True(SceneRun.Find("Pad2").activeSelf);
+            Assert.False(SceneRun.Find("Pad3").activeSelf);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenDoor2", (GameObject)null);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenDoor3", (GameObject)null);
+            run.Frames(2);
+            Assert.True(SceneRun.Find("Opening2").activeSelf);
+            Assert.True(records.GetLevelStats("A2").IsLevelUnlocked());
+            Assert.False(SceneRun.Find("Opening3").activeSelf);
+            Assert.False(records.GetLevelStats("chapter_a_hub").IsLevelUnlocked());
+
+            records.GlobalBlackboard.SetBool("met_mole", true, null);
+            Melbetix.Unity.Events.SharedTrigger.Send("QuestDone", (GameObject)null);
+            Melbetix.Unity.Events.SharedTrigger.Send("OpenVeggie", (GameObject)null);
+            run.Frames(3);
+            var tracker = SceneRun.Get<Melbetix.SuperLucky.UnlockTracking.UnlockTracker>("Unlocks");
+            Assert.True(tracker.IsItemUnlocked(Resources.Load<Melbetix.SuperLucky.UnlockTracking.Unlockable>("UnlockableData/Mole")));
+            Assert.False(tracker.IsItemUnlocked(Resources.Load<Melbetix.SuperLucky.UnlockTracking.Unlockable>("UnlockableData/Crown")));
+            Assert.Equal("Mole costume", SceneRun.Get<TMPro.TextMeshPro>("Flyoff(Clone)").text);
+            Assert.Equal(Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.Completed, Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.GetQuest("MoleQuest").Progress);
+            Assert.Equal(1, records.ProfileStats.VeggieVillageUnlocked.GetIntValue());
+
+            Object.Destroy(SceneRun.Find("Crate1"));
+            run.Frames(1);
+            Assert.Equal(Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.NotStarted, Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.GetQuest("CrateQuest").Progress);
+            Object.Destroy(SceneRun.Find("Crate2"));
+            run.Frames(1);
+            Assert.Equal(Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.Satisfied, Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.GetQuest("CrateQuest").Progress);
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
+        // J38: the level's end coin, reached on a first completion, shows gold: Lucky is held facing the camera, the coin's
+        // XP goes to the profile (the leveling chart is empty, which the sequence checks for), the level is saved as
+        // complete and the score screen load names Level2 as the level after it, then loads the loaded level again (the
+        // book, in the game); reached there again, the coin is silver and gives its smaller XP.
+        [Fact]
+        public void LevelEndCoinCompletesTheLevelUpdatesTheRecordsAndLoadsOn()
+        {
+            FreshStatics();
+            var run = StartRecords(new SceneRun().Scene("Level1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer.Replace("PlayerController' } ]",
+                "PlayerController' }, { 'type': 'UnityEngine.Animator' }, { 'type': 'PlayerVisualController' }, { 'type': 'PlayerHeadLookController' } ]") + @",
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@Cam', '_flatScreenListener': '@Listener',
+                    '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },
+                  { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@Cam' } } ] },
+                { 'name': 'Cam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'EndCoin', 'position': [6, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 4, 2] } },
+                  { 'type': 'Melbetix.SuperLucky.Gameplay.Triggerable.LevelEndingCoin', 'fields': { '_levelToTransitionTo': 'Level2', '_coinHeightAboveLucky': 2.0,
+                    '_coins': [ { 'Coin': '@GoldCoin', 'XpReward': 50 }, { 'Coin': '@SilverCoin', 'XpReward': 10 } ] } } ] },
+                { 'name': 'GoldCoin', 'parent': 'EndCoin' }, { 'name': 'SilverCoin', 'parent': 'EndCoin' } ],
+              'prefabs': [ { 'name': 'GsfuData', 'path': 'Prefabs/GsfuData', 'components': [ { 'type': 'GsfuDataSerializer' } ] } ],
+              'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } } ] }"));
+            var records = SuperLuckyRecordManager.Instance;
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level1");
+            run.Frames(3);
+            for (int pass = 0; pass < 2; pass++)
+            {
+                Assert.Equal(pass == 0, SceneRun.Find("GoldCoin").activeSelf);
+                Assert.Equal(pass == 1, SceneRun.Find("SilverCoin").activeSelf);
+                var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+                player.transform.position = new Vector3(6, 0.05f, 0);
+                run.Frames(5);
+                Assert.False(player.MovementEnabled);
+                Assert.True(Vector3.Distance(new Vector3(6, 2.05f, 0), SceneRun.Find(pass == 0 ? "GoldCoin" : "SilverCoin").transform.position) < 0.1f);
+                run.Frames(100);
+                Assert.Equal(pass == 0 ? 50 : 60, records.ProfileStatManager.SetupStat("LuckyXp", records.ProfileStatManager.DiskStats).GetIntValue());
+                Assert.True(records.GetLevelStats("Level1").WasLevelComplete());
+                Assert.Equal(1, records.ProfileStats.TotalLevelsCompleted.GetIntValue());
+                Assert.Equal("Level2", StaticData.Get<ScoreScreenData>().LevelAfterScoreScreen);
+                run.Frames(80);
+                Assert.NotEqual(new Vector3(6, 0.05f, 0), SceneRun.Find("Player").transform.position);
+            }
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+    }
+}
