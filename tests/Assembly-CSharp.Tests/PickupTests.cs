@@ -1,0 +1,70 @@
+using System.Linq;
+using Melbetix.SuperLucky.Gameplay.Character;
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class PickupTests
+    {
+        // The scene's player: the game's configuration and level settings, a floor, and the player with its body,
+        // capsule, input manager, health, pickup controller and controller.
+        private const string PlayerObjects = @"
+            { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+            { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [60, 1, 60] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 1, 'MaxHealth': 3 } },
+                { 'type': 'PickupController' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
+        private static GameObject[] All(string name)
+        {
+            return Engine.LiveObjects().Where(go => go.name == name).ToArray();
+        }
+
+        // J23: walking through two health pickups collects both (health 1 -> 3, the pickups are gone); a spawner drops
+        // four pickups in its PickupSpawnData ring (radius 2) while one given no spawn data drops none; orbiting pickups
+        // circle their centre; a tail swipe breaks the pinata into its three beans, and a second swipe past its last
+        // spray setting sprays nothing more.
+        [Fact]
+        public void PlayerCollectsPickupsSpawnersDropThemInTheirPatternAndAPinataBreaks()
+        {
+            SceneRun run = new SceneRun().Scene("Pickups", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'Heart', 'position': [2, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddHealth' } } ] },
+                { 'name': 'Heart', 'position': [3.5, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddHealth' } } ] },
+                { 'name': 'Spawner', 'position': [0, 0.5, 20], 'components': [ { 'type': 'SpawnPickupOnEnable', 'fields': { '_pickupSpawnData': '@asset:Ring' } } ] },
+                { 'name': 'EmptySpawner', 'position': [0, 0.5, -20], 'components': [ { 'type': 'SpawnPickupOnEnable' } ] },
+                { 'name': 'Orbit', 'position': [-20, 0.5, 0], 'components': [ { 'type': 'OrbitingPickups', 'fields': { 'SpawnPrefab': '@prefab:Gem', 'PickupCount': 2, 'Radius': 1.0, 'Speed': 90.0, 'SpawnTime': 0 } } ] },
+                { 'name': 'Pinata', 'position': [6, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'TailSwipePinata', 'fields': { 'ToSpray': [ { 'Prefab': '@prefab:Bean', 'Count': 3, 'SprayDuration': 0.1, 'SpawnRadius': 0.5, 'LaunchRadius': 2.0, 'MinimumSpeed': 5.0 } ] } } ] } ],
+              'prefabs': [ { 'name': 'Coin', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddScore' } } ] },
+                           { 'name': 'Gem', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddScore' } } ] },
+                           { 'name': 'Bean', 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider' } ] } ],
+              'assets': [ { 'name': 'Ring', 'path': 'Pickups/Ring', 'type': 'PickupSpawnData', 'fields': { '_spawnType': 'Prefab', '_spawnCount': 4, '_prefab': '@prefab:Coin',
+                    '_pattern': 'Ring', '_delivery': 'BloopIn', '_deliveryRadius': 2.0, '_deliveryDuration': 0 } } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 50 }, { 'frame': 80, 'press': 'Action3' }, { 'frame': 120, 'press': 'Action3' } ] }")
+                .Start("Pickups").Frames(10);
+
+            Vector3 gem = All("Gem(Clone)")[0].transform.position;
+            run.Frames(60);
+            Assert.Equal(3, SceneRun.Get<CharacterHealth>("Player").CurrentHealth);
+            Assert.Empty(All("Heart"));
+            GameObject[] coins = All("Coin(Clone)");
+            Assert.Equal(4, coins.Length);
+            Assert.All(coins, c => Assert.Equal(2f, Vector3.Distance(c.transform.position, new Vector3(0, 0.5f, 20)), 2));
+            Assert.Equal(4, Engine.LiveObjects().Count(go => go.name.EndsWith("(Clone)") && go.name != "Gem(Clone)"));
+            GameObject[] gems = All("Gem(Clone)");
+            Assert.Equal(2, gems.Length);
+            Assert.NotEqual(gem, gems[0].transform.position);
+            Assert.All(gems, g => Assert.Equal(1f, Vector3.Distance(g.transform.position, new Vector3(-20, 0.5f, 0)), 2));
+
+            run.Frames(30);
+            Assert.Equal(3, All("Bean(Clone)").Length);
+            run.Frames(40);
+            Assert.Equal(3, All("Bean(Clone)").Length);
+            Assert.Equal(1, SceneRun.Get<TailSwipePinata>("Pinata").CurrentIndex);
+        }
+    }
+}
