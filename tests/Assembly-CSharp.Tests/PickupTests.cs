@@ -66,5 +66,42 @@ namespace SuperLucky.Tests
             Assert.Equal(3, All("Bean(Clone)").Length);
             Assert.Equal(1, SceneRun.Get<TailSwipePinata>("Pinata").CurrentIndex);
         }
+
+        // J24: a dispenser with no spawn points of its own (which it checks for) drops a bomb at itself; the player picks
+        // it up with the action button (the dispenser then drops a second one) and throws it: the throw modifier turns
+        // its flight 45 degrees upward at speed 10, and primed by the throw it explodes on the wall it hits, destroying
+        // the crate within its damage radius but not the one beyond it. A dispenser without a prefab says so.
+        [Fact]
+        public void PlayerCarriesAndThrowsADispensedBombThatExplodesOnHit()
+        {
+            SceneRun run = new SceneRun().Scene("Throw", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'Dispenser', 'position': [0, 0.5, 1], 'components': [ { 'type': 'ItemDispenser', 'fields': { '_itemPrefab': '@prefab:Bomb', 'DispenseDelay': 0.2 } } ] },
+                { 'name': 'EmptyDispenser', 'position': [-10, 0.5, 0], 'components': [ { 'type': 'ItemDispenser' } ] },
+                { 'name': 'Wall', 'position': [0, 4, 5], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [6, 6, 1] } } ] },
+                { 'name': 'NearCrate', 'position': [1.5, 5, 3.5], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [0.5, 0.5, 0.5] } }, { 'type': 'DestroyOnDamage' } ] },
+                { 'name': 'FarCrate', 'position': [8, 0.5, 4], 'components': [ { 'type': 'UnityEngine.BoxCollider' }, { 'type': 'DestroyOnDamage' } ] } ],
+              'prefabs': [ { 'name': 'Bomb', 'tag': 'Carryable', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } },
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [0.5, 0.5, 0.5] } }, { 'type': 'ThrowModifier', 'fields': { 'Angle': -45.0, 'Speed': 10.0 } },
+                    { 'type': 'ExplodeOnHitAfterThrow', 'fields': { 'DamageRadius': 3.0 } } ] } ],
+              'input': [ { 'frame': 30, 'press': 'Action3' }, { 'frame': 60, 'press': 'Action3' } ] }").Start("Throw").Frames(20);
+
+            Assert.Single(All("Bomb(Clone)"));
+            run.Frames(30);
+            GameObject bomb = All("Bomb(Clone)").Single(b => b.transform.parent == SceneRun.Find("Player").transform);
+            Assert.Equal(2, All("Bomb(Clone)").Length);
+            Assert.True(SceneRun.Logged("No prefab!"));
+
+            run.Frames(14);
+            Vector3 velocity = bomb.GetComponent<Rigidbody>().velocity;
+            Assert.Equal(7.07f, velocity.y, 1);
+            Assert.Equal(7.07f, velocity.z, 1);
+            Assert.True(bomb.GetComponent<ExplodeOnHitAfterThrow>().Primed);
+
+            run.Frames(40);
+            Assert.True(bomb == null);
+            Assert.Null(SceneRun.Find("NearCrate"));
+            Assert.NotNull(SceneRun.Find("FarCrate"));
+            Assert.Single(All("Bomb(Clone)"));
+        }
     }
 }
