@@ -5,7 +5,9 @@ namespace SuperLucky.Tests
 {
     public class AnimationTests
     {
-        // J50: a timed trigger moves the animator into a state whose behaviours set a bool and turn a layer off; a behaviour left without its property name sets nothing.
+        // J50: a timed trigger moves the animator into a state whose behaviours set a bool, a random idle variation in
+        // its range and turn a layer off; a behaviour left without its property name sets nothing; a periodic trigger
+        // blinks the eyes' layer after its longest delay first.
         [Fact]
         public void StateBehavioursActWhenTheirStateIsEntered()
         {
@@ -14,17 +16,20 @@ namespace SuperLucky.Tests
                 { 'name': 'Frog', 'components': [
                   { 'type': 'UnityEngine.Animator', 'fields': { 'layers': ['Base Layer', 'Blink'], 'states': [
                     { 'name': 'Idle', 'transitions': [ { 'when': 'Go', 'to': 'Wave' } ] },
-                    { 'name': 'Wave', 'behaviours': [ 'SetWaving', 'SetNothing', 'TurnOffLayerOnStateEnter' ] },
-                    { 'name': 'Blinking', 'layer': 1 } ] } },
+                    { 'name': 'Wave', 'behaviours': [ 'SetWaving', 'SetNothing', 'Vary', 'TurnOffLayerOnStateEnter' ] },
+                    { 'name': 'Open', 'layer': 1, 'transitions': [ { 'when': 'Blink', 'to': 'Blinking' } ] }, { 'name': 'Blinking', 'layer': 1 } ] } },
+                  { 'type': 'PeriodicAnimationTrigger', 'fields': { '_animator': '@Frog/UnityEngine.Animator', '_animationTrigger': 'Blink', '_minDelay': 0.3, '_maxDelay': 0.6, '_doubleBlinkChance': 0 } },
                   { 'type': 'Melbetix.Unity.Animator.DelayedAnimationTrigger',
                     'fields': { 'AnimationTrigger': 'Go', 'AnimationIntName': 'Mood', 'AnimationInt': 3, 'RandomDelay': { 'MinValue': 0.5, 'MaxValue': 0.5 } } } ] } ],
               'assets': [
                 { 'name': 'SetWaving', 'type': 'Melbetix.SuperLucky.Animators.SetBoolOnStateEnter', 'fields': { '_property': 'Waving', '_value': true } },
+                { 'name': 'Vary', 'type': 'Melbetix.Unity.Animation.RandomIdleVariation', 'fields': { 'min': 0.2, 'max': 0.4 } },
                 { 'name': 'SetNothing', 'type': 'Melbetix.SuperLucky.Animators.SetBoolOnStateEnter', 'fields': { '_value': true } } ] }").Start("Anim").Frames(20);
 
             Animator animator = SceneRun.Get<Animator>("Frog");
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
             Assert.Equal(1f, animator.GetLayerWeight(1));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(1).IsName("Open"));
 
             run.Frames(30);
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
@@ -32,6 +37,8 @@ namespace SuperLucky.Tests
             Assert.True(animator.GetBool("Waving"));
             Assert.False(animator.GetBool(""));
             Assert.Equal(0f, animator.GetLayerWeight(1));
+            Assert.InRange(animator.GetFloat("IdleVariation"), 0.2f, 0.4f);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(1).IsName("Blinking"));
         }
         // J51: the player walks into a perched bird, which flies up before the camera, hovers and settles on a free perch;
         // fish, a butterfly and a flock move about where they were put; a spawner keeps two flying bugs that take waypoints
