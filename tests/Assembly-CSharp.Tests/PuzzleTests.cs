@@ -92,5 +92,41 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("Stray"));
             Assert.False(stray.IsCollected);
         }
+
+        // J37: walking right (the camera rig of CameraTests in place) the player crosses a teleport platform with no target
+        // and walks on; it walks into a teleport block, is drawn into it and comes out at the block's target, walks on over a
+        // teleport platform there and, once the screen has faded out, lands at the platform's target.
+        [Fact]
+        public void TeleportBlocksAndPlatformsMoveThePlayer()
+        {
+            string trigger = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, ";
+            SceneRun run = new SceneRun().Scene("Teleport", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Rig', 'components': [
+                    { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
+                      '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
+                { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Fade', 'parent': 'FlatCam', 'components': [ { 'type': 'MelbetixScreenOverlay', 'fields': { 'TypeOfOverlay': 'FadeOverlay' } } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'Nowhere', 'position': [2, 0.5, 0], 'components': [ " + trigger + @"{ 'type': 'TeleportPlatform' } ] },
+                { 'name': 'Block', 'position': [5, 0.5, 0], 'components': [ " + Box + @", { 'type': 'TeleportBlock', 'fields': { '_target': '@Exit' } } ] },
+                { 'name': 'Exit', 'position': [0, 0.05, 10] },
+                { 'name': 'Pad', 'position': [4, 0.5, 11], 'components': [ " + trigger + @"{ 'type': 'TeleportPlatform', 'fields': { 'TeleportTarget': '@Landing', '_flatScreenCameraSettingsAfterTeleport': '@asset:Wide' } } ] },
+                { 'name': 'Landing', 'position': [-10, 0.05, -5] } ],
+              'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 200 } ] }").Start("Teleport");
+            Transform player = SceneRun.Find("Player").transform;
+            run.Frames(30);
+            Assert.InRange(player.position.x, 2f, 3f);
+            Assert.Equal(0f, player.position.z);
+            run.Frames(80);
+            Assert.InRange(player.position.x, -0.1f, 0.1f);
+            Assert.InRange(player.position.z, 10f, 10.5f);
+            run.Frames(110);
+            Assert.InRange(player.position.x, 10.5f, 11.5f);
+            Assert.InRange(Melbetix.SuperLucky.Camera.CameraMotor.Instance.CurrentFadeIntensity, 0.5f, 1f);
+            run.Frames(10);
+            Assert.Equal(new Vector2(-10f, -5f), new Vector2(player.position.x, player.position.z));
+        }
     }
 }

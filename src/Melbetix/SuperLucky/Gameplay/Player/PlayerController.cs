@@ -568,7 +568,8 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                 Vector3 into = Vector3.Project(xz, new Vector3(hit.normal.x, 0f, hit.normal.z).normalized);
                 if (Vector3.Dot(into, hit.normal) < 0f)
                 {
-                    _velocity -= into;
+                    // The body still closes the gap and comes to rest against the wall, touching it.
+                    _velocity -= into * (1f - Mathf.Clamp01((hit.distance - Radius) / (xz.magnitude * dt)));
                 }
             }
             if (_body != null && !_body.isKinematic)
