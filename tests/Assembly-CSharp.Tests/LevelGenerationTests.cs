@@ -45,32 +45,62 @@ namespace SuperLucky.Tests
         }
     
 
-        // J53: the generator scene builds from the seed and the socket choice the crafting menu stored.
+        // J53: the crafting menu lists a tile per card socket (one without platforms is reported and left out); picking the
+        // Meadow tile and pressing Craft stores a seed and reloads into DeckLevelGenerationTest, whose generator builds from them.
         [Fact]
-        public void DeckGeneratorUsesTheCraftedSeedAndSockets()
+        public void CraftingMenuStoresSeedAndTheGeneratorSceneBuildsFromIt()
         {
-            var run = new SceneRun().Scene("Deck", @"{
+            const string Lg = "Melbetix.SuperLucky.LevelGeneration.";
+            var run = new SceneRun().Scene("Craft", @"{ 'scenes': ['Craft', 'DeckLevelGenerationTest'],
               'objects': [
-                { 'name': 'Short', 'position': [0, -100, 0], 'components': [
-                  { 'type': 'Melbetix.SuperLucky.LevelGeneration.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Short/In', 'EndConnector': '@Short/Out' } } ],
-                  'children': [ { 'name': 'In', 'position': [0, 0, -1] }, { 'name': 'Out', 'position': [0, 0, 1] } ] },
-                { 'name': 'Rock', 'position': [0, -100, 0] },
-                { 'name': 'Placer', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.PlatformSnapPlacer' } ] },
-                { 'name': 'Generator', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator', 'fields': {
-                  '_seed': 3, '_cardFolder': 'Cards', '_platformCategories': [ 'Platforms' ], '_placer': '@Placer/Melbetix.SuperLucky.LevelGeneration.PlatformSnapPlacer' } } ] } ],
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam',
+                    '_flatScreenListener': '@Listener', '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ],
+                  'children': [ { 'name': 'FlatCam', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                    { 'name': 'VrCam', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener' } ] },
+                { 'name': 'UiCam', 'active': false, 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Crafting', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem' }, { 'type': 'InControl.InControlInputModule' },
+                    { 'type': 'Melbetix.SuperLucky.Ui.UiLevelCrafting', 'fields': { '_uiCamera': '@UiCam/UnityEngine.Camera', '_rowSelectWorld': '@Crafting/World',
+                      '_rowSelectPlatforms': '@Crafting/Platforms', '_rowSelectHazards': '@Crafting/Hazards', '_rowSelectExtras': '@Crafting/Extras',
+                      '_tilePrefab': '@prefab:Tile', '_cardFolder': 'Cards', '_platformCategories': [ 'Platforms' ] } } ],
+                  'children': [ { 'name': 'World' }, { 'name': 'Platforms' }, { 'name': 'Hazards' }, { 'name': 'Extras' } ] } ],
               'prefabs': [
-                { 'name': 'Meadow', 'path': 'Cards/Meadow', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.GenerationSocket',
-                  'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Short' } } ] },
-                { 'name': 'Cave', 'path': 'Cards/Cave', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.GenerationSocket',
-                  'fields': { '_typeID': 'Cave', '_categoryID': 'Platforms', '_platforms': '@Rock' } } ] } ] }");
-            var crafted = StaticData.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator.PersistedGenerationData>();
-            crafted.Seed = 11;
-            crafted.SeedWasSelected = true;
-            crafted.SocketFilterList = new System.Collections.Generic.List<string> { "Meadow" };
-            run.Start("Deck").Frames(3);
+                { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ],
+                  'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                    { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] },
+                { 'name': 'Tile', 'components': [ { 'type': 'UnityEngine.UI.Button' }, { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ],
+                  'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Label', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' } ] } ] },
+                { 'name': 'Short', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Short/In', 'EndConnector': '@Short/Out' } } ],
+                  'children': [ { 'name': 'In', 'position': [0, 0, -1] }, { 'name': 'Out', 'position': [0, 0, 1] } ] },
+                { 'name': 'Rock' },
+                { 'name': 'Meadow', 'path': 'Cards/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@prefab:Short' } } ] },
+                { 'name': 'Cave', 'path': 'Cards/Cave', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Cave', '_categoryID': 'Platforms', '_platforms': '@prefab:Rock' } } ] },
+                { 'name': 'Broken', 'path': 'Cards/Broken', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Broken', '_categoryID': 'Platforms' } } ] } ] }".Replace("LG.", Lg))
+                .Scene("DeckLevelGenerationTest", @"{ 'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } },
+                    { 'type': 'UnityEngine.CapsuleCollider' }, { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Placer', 'components': [ { 'type': 'LG.PlatformSnapPlacer' } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'LG.DeckBasedLevelGenerator', 'fields': { '_cardFolder': 'Cards',
+                  '_platformCategories': [ 'Platforms' ], '_placer': '@Placer/LG.PlatformSnapPlacer' } } ] } ] }".Replace("LG.", Lg))
+                .Start("Craft").Frames(10);
 
+            Transform platforms = SceneRun.Find("Platforms").transform;
+            Assert.Equal(2, platforms.childCount);
+            Assert.True(SceneRun.Logged("No target object for socket: Broken"));
+            var meadow = Enumerable.Range(0, 2).Select(i => platforms.GetChild(i).GetComponent<Melbetix.SuperLucky.Ui.UiImageTile>())
+                .Single(tile => tile.GetComponentInChildren<TMPro.TMP_Text>().text == "Meadow");
+            meadow.OnClick();
+            Melbetix.SuperLucky.Ui.UiLevelCrafting.Instance.OnCraftButtonClicked();
+            var crafted = StaticData.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator.PersistedGenerationData>();
+            Assert.Equal(new[] { "Meadow" }, crafted.SocketFilterList);
+            run.Frames(200);
+
+            Assert.Null(SceneRun.Find("Crafting"));
             var generator = SceneRun.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator>("Generator");
-            Assert.Equal(11, generator.Seed);
+            Assert.Equal(crafted.Seed, generator.Seed);
             Assert.True(generator.PlacedPlatformCount >= 3);
             Assert.All(generator.PlacedPlatforms, platform => Assert.Equal("Short", platform.name));
         }
