@@ -45,6 +45,41 @@ namespace SuperLucky.Tests
         }
     
 
+        // J52: the generator's collectables go through their GenericObjectPlacer: SpawnConstraints keep each gem on a ground
+        // cell of a pad (never its slope cell, at the pad's top), its CellClaimer claims the pad's other ground cell, so a
+        // pad holds one gem; gems that find no free cell are dropped.
+        [Fact]
+        public void ConstraintsAndClaimsKeepOneGemPerPadOnGround()
+        {
+            const string Lg = "Melbetix.SuperLucky.LevelGeneration.";
+            new SceneRun().Scene("Gems", @"{
+              'objects': [
+                { 'name': 'Pieces', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Pad', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Gems', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Gem', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Placer', 'components': [ { 'type': 'LG.PlatformSnapPlacer' } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'LG.RegionBasedLevelGenerator', 'fields': { '_seed': 5, '_socketResourceFolders': [ 'Sockets' ],
+                  '_placer': '@Placer/LG.PlatformSnapPlacer', '_collectableSet': '@Gems/LG.ObjectSet', '_collectableSpawnsPerLevel': 20,
+                  '_minRegionCount': 2, '_maxRegionCount': 3, '_minRegionPlatformCount': 2, '_maxRegionPlatformCount': 4,
+                  '_platformSetSockets': [ { '_tickets': 1, '_categoryConstraint': 'Platforms', '_slot': 'Main' } ] } } ] } ],
+              'prefabs': [
+                { 'name': 'Meadow', 'path': 'Sockets/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Pieces' } } ] },
+                { 'name': 'Pad', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Pad/In', 'EndConnector': '@Pad/Out' } },
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [9, 1, 3], 'center': [0, -0.5, 0] } },
+                    { 'type': 'LG.PlatformCellContainer', 'fields': { '_cellSize': 3, '_localOrigin': [-4.5, 0, -1.5], '_localRotation': [0, 0, 0, 1],
+                      '_rows': [ { '_columns': [ { '_cellType': 'Ground' }, { '_cellType': 'Slope' }, { '_cellType': 'Ground' } ] } ] } } ],
+                  'children': [ { 'name': 'In', 'position': [0, 0, -1.5] }, { 'name': 'Out', 'position': [0, 0, 1.5] } ] },
+                { 'name': 'Gem', 'components': [ { 'type': 'LG.SpawnConstraints' }, { 'type': 'LG.GenericObjectPlacer' },
+                    { 'type': 'LG.CellClaimer', 'fields': { '_claimType': 'Circle', '_claimRadius': 6.5 } } ] } ] }".Replace("LG.", Lg)).Start("Gems").Frames(3);
+
+            Transform placer = SceneRun.Find("Placer").transform;
+            var pads = Enumerable.Range(0, placer.childCount).Select(i => placer.GetChild(i).position).ToList();
+            var gems = Engine.LiveObjects().Where(go => go.name == "Gem").Select(go => go.transform.position).ToList();
+            Assert.True(pads.Count >= 4, pads.Count.ToString());
+            Assert.InRange(gems.Count, 2, pads.Count);
+            Assert.All(gems, gem => Assert.True(Mathf.Abs(Mathf.Abs(gem.x) - 3f) < 0.01f && Mathf.Abs(gem.y) < 0.01f, gem.ToString()));
+            Assert.Equal(gems.Count, gems.Select(gem => pads.FindIndex(pad => Mathf.Abs(pad.z - gem.z) < 1.5f)).Where(pad => pad >= 0).Distinct().Count());
+        }
+
         // J53: the crafting menu lists a tile per card socket (one without platforms is reported and left out); picking the
         // Meadow tile and pressing Craft stores a seed and reloads into DeckLevelGenerationTest, whose generator builds from them.
         [Fact]
