@@ -45,32 +45,97 @@ namespace SuperLucky.Tests
         }
     
 
-        // J53: the generator scene builds from the seed and the socket choice the crafting menu stored.
+        // J52: the generator's collectables go through their GenericObjectPlacer: SpawnConstraints keep each gem on a ground
+        // cell of a pad (never its slope cell, at the pad's top), its CellClaimer claims the pad's other ground cell, so a
+        // pad holds one gem; gems that find no free cell are dropped.
         [Fact]
-        public void DeckGeneratorUsesTheCraftedSeedAndSockets()
+        public void ConstraintsAndClaimsKeepOneGemPerPadOnGround()
         {
-            var run = new SceneRun().Scene("Deck", @"{
+            const string Lg = "Melbetix.SuperLucky.LevelGeneration.";
+            new SceneRun().Scene("Gems", @"{
               'objects': [
-                { 'name': 'Short', 'position': [0, -100, 0], 'components': [
-                  { 'type': 'Melbetix.SuperLucky.LevelGeneration.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Short/In', 'EndConnector': '@Short/Out' } } ],
-                  'children': [ { 'name': 'In', 'position': [0, 0, -1] }, { 'name': 'Out', 'position': [0, 0, 1] } ] },
-                { 'name': 'Rock', 'position': [0, -100, 0] },
-                { 'name': 'Placer', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.PlatformSnapPlacer' } ] },
-                { 'name': 'Generator', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator', 'fields': {
-                  '_seed': 3, '_cardFolder': 'Cards', '_platformCategories': [ 'Platforms' ], '_placer': '@Placer/Melbetix.SuperLucky.LevelGeneration.PlatformSnapPlacer' } } ] } ],
+                { 'name': 'Pieces', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Pad', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Gems', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Gem', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Placer', 'components': [ { 'type': 'LG.PlatformSnapPlacer' } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'LG.RegionBasedLevelGenerator', 'fields': { '_seed': 5, '_socketResourceFolders': [ 'Sockets' ],
+                  '_placer': '@Placer/LG.PlatformSnapPlacer', '_collectableSet': '@Gems/LG.ObjectSet', '_collectableSpawnsPerLevel': 20,
+                  '_minRegionCount': 2, '_maxRegionCount': 3, '_minRegionPlatformCount': 2, '_maxRegionPlatformCount': 4,
+                  '_platformSetSockets': [ { '_tickets': 1, '_categoryConstraint': 'Platforms', '_slot': 'Main' } ] } } ] } ],
               'prefabs': [
-                { 'name': 'Meadow', 'path': 'Cards/Meadow', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.GenerationSocket',
-                  'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Short' } } ] },
-                { 'name': 'Cave', 'path': 'Cards/Cave', 'components': [ { 'type': 'Melbetix.SuperLucky.LevelGeneration.GenerationSocket',
-                  'fields': { '_typeID': 'Cave', '_categoryID': 'Platforms', '_platforms': '@Rock' } } ] } ] }");
-            var crafted = StaticData.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator.PersistedGenerationData>();
-            crafted.Seed = 11;
-            crafted.SeedWasSelected = true;
-            crafted.SocketFilterList = new System.Collections.Generic.List<string> { "Meadow" };
-            run.Start("Deck").Frames(3);
+                { 'name': 'Meadow', 'path': 'Sockets/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Pieces' } } ] },
+                { 'name': 'Pad', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Pad/In', 'EndConnector': '@Pad/Out' } },
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [9, 1, 3], 'center': [0, -0.5, 0] } },
+                    { 'type': 'LG.PlatformCellContainer', 'fields': { '_cellSize': 3, '_localOrigin': [-4.5, 0, -1.5], '_localRotation': [0, 0, 0, 1],
+                      '_rows': [ { '_columns': [ { '_cellType': 'Ground' }, { '_cellType': 'Slope' }, { '_cellType': 'Ground' } ] } ] } } ],
+                  'children': [ { 'name': 'In', 'position': [0, 0, -1.5] }, { 'name': 'Out', 'position': [0, 0, 1.5] } ] },
+                { 'name': 'Gem', 'components': [ { 'type': 'LG.SpawnConstraints' }, { 'type': 'LG.GenericObjectPlacer' },
+                    { 'type': 'LG.CellClaimer', 'fields': { '_claimType': 'Circle', '_claimRadius': 6.5 } } ] } ] }".Replace("LG.", Lg)).Start("Gems").Frames(3);
 
+            Transform placer = SceneRun.Find("Placer").transform;
+            var pads = Enumerable.Range(0, placer.childCount).Select(i => placer.GetChild(i).position).ToList();
+            var gems = Engine.LiveObjects().Where(go => go.name == "Gem").Select(go => go.transform.position).ToList();
+            Assert.True(pads.Count >= 4, pads.Count.ToString());
+            Assert.InRange(gems.Count, 2, pads.Count);
+            Assert.All(gems, gem => Assert.True(Mathf.Abs(Mathf.Abs(gem.x) - 3f) < 0.01f && Mathf.Abs(gem.y) < 0.01f, gem.ToString()));
+            Assert.Equal(gems.Count, gems.Select(gem => pads.FindIndex(pad => Mathf.Abs(pad.z - gem.z) < 1.5f)).Where(pad => pad >= 0).Distinct().Count());
+        }
+
+        // J53: the crafting menu lists a tile per card socket (one without platforms is reported and left out); picking the
+        // Meadow tile and pressing Craft stores a seed and reloads into DeckLevelGenerationTest, whose generator builds from them.
+        [Fact]
+        public void CraftingMenuStoresSeedAndTheGeneratorSceneBuildsFromIt()
+        {
+            const string Lg = "Melbetix.SuperLucky.LevelGeneration.";
+            var run = new SceneRun().Scene("Craft", @"{ 'scenes': ['Craft', 'DeckLevelGenerationTest'],
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam',
+                    '_flatScreenListener': '@Listener', '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ],
+                  'children': [ { 'name': 'FlatCam', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                    { 'name': 'VrCam', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener' } ] },
+                { 'name': 'UiCam', 'active': false, 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Crafting', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem' }, { 'type': 'InControl.InControlInputModule' },
+                    { 'type': 'Melbetix.SuperLucky.Ui.UiLevelCrafting', 'fields': { '_uiCamera': '@UiCam/UnityEngine.Camera', '_rowSelectWorld': '@Crafting/World',
+                      '_rowSelectPlatforms': '@Crafting/Platforms', '_rowSelectHazards': '@Crafting/Hazards', '_rowSelectExtras': '@Crafting/Extras',
+                      '_tilePrefab': '@prefab:Tile', '_cardFolder': 'Cards', '_platformCategories': [ 'Platforms' ] } } ],
+                  'children': [ { 'name': 'World' }, { 'name': 'Platforms' }, { 'name': 'Hazards' }, { 'name': 'Extras' } ] } ],
+              'prefabs': [
+                { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ],
+                  'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                    { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] },
+                { 'name': 'Tile', 'components': [ { 'type': 'UnityEngine.UI.Button' }, { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ],
+                  'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Label', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' } ] } ] },
+                { 'name': 'Short', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Short/In', 'EndConnector': '@Short/Out' } } ],
+                  'children': [ { 'name': 'In', 'position': [0, 0, -1] }, { 'name': 'Out', 'position': [0, 0, 1] } ] },
+                { 'name': 'Rock' },
+                { 'name': 'Meadow', 'path': 'Cards/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@prefab:Short' } } ] },
+                { 'name': 'Cave', 'path': 'Cards/Cave', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Cave', '_categoryID': 'Platforms', '_platforms': '@prefab:Rock' } } ] },
+                { 'name': 'Broken', 'path': 'Cards/Broken', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Broken', '_categoryID': 'Platforms' } } ] } ] }".Replace("LG.", Lg))
+                .Scene("DeckLevelGenerationTest", @"{ 'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } },
+                    { 'type': 'UnityEngine.CapsuleCollider' }, { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Placer', 'components': [ { 'type': 'LG.PlatformSnapPlacer' } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'LG.DeckBasedLevelGenerator', 'fields': { '_cardFolder': 'Cards',
+                  '_platformCategories': [ 'Platforms' ], '_placer': '@Placer/LG.PlatformSnapPlacer' } } ] } ] }".Replace("LG.", Lg))
+                .Start("Craft").Frames(10);
+
+            Transform platforms = SceneRun.Find("Platforms").transform;
+            Assert.Equal(2, platforms.childCount);
+            Assert.True(SceneRun.Logged("No target object for socket: Broken"));
+            var meadow = Enumerable.Range(0, 2).Select(i => platforms.GetChild(i).GetComponent<Melbetix.SuperLucky.Ui.UiImageTile>())
+                .Single(tile => tile.GetComponentInChildren<TMPro.TMP_Text>().text == "Meadow");
+            meadow.OnClick();
+            Melbetix.SuperLucky.Ui.UiLevelCrafting.Instance.OnCraftButtonClicked();
+            var crafted = StaticData.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator.PersistedGenerationData>();
+            Assert.Equal(new[] { "Meadow" }, crafted.SocketFilterList);
+            run.Frames(200);
+
+            Assert.Null(SceneRun.Find("Crafting"));
             var generator = SceneRun.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator>("Generator");
-            Assert.Equal(11, generator.Seed);
+            Assert.Equal(crafted.Seed, generator.Seed);
             Assert.True(generator.PlacedPlatformCount >= 3);
             Assert.All(generator.PlacedPlatforms, platform => Assert.Equal("Short", platform.name));
         }
