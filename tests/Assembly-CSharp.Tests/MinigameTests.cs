@@ -90,5 +90,51 @@ namespace SuperLucky.Tests
             run.Frames(1);
             Assert.True(SceneRun.Logged("PostEvent Grid_Done"));
         }
+
+        // J55: the marble drops into the cannon, which holds it at its mouth and stops the board tilting; the jump
+        // fires it and, a moment later, the board tilts with the stick again. The ghost grabs the rolled-up player,
+        // sends its trigger and flings the player off on the same jump. The ghost mosh spawner fills its ground with
+        // a row of ghosts each way; one left without its ghost prefab (its own check) spawns none.
+        [Fact]
+        public void MarbleCannonFiresAndGhostGrabsAndFlings()
+        {
+            SceneRun run = new SceneRun().Scene("Marble", @"{
+              'objects': [ " + PlayerAndFloor.Replace("'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }", @"'Melbetix.SuperLucky.Gameplay.Player.PlayerRollingMotor' },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController', 'fields': { 'StateMotors': [ { 'State': 'Default', 'Motor': '@Player/Melbetix.SuperLucky.Gameplay.Player.PlayerRollingMotor' } ] } } ],
+                  'children': [ { 'name': 'Visual', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] } ] }") + @",
+                { 'name': 'Ghost', 'position': [0, 0.5, 0], 'components': [ { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'isTrigger': true, 'radius': 1 } },
+                    { 'type': 'GhostGrab', 'fields': { '_grabPositionOverride': true, '_grabOverridePosition': '@Hand', '_triggerToSendOnGrab': 'grabbed' } },
+                    { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'grabbed', 'PlaySound': 'Ghost_Grab' } } ],
+                  'children': [ { 'name': 'Hand', 'position': [1, 0, 0] } ] },
+                { 'name': 'Board', 'position': [0, 0, 20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.BallPlayerBoard' } ] },
+                { 'name': 'Cannon', 'position': [0, 0, 20], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 2, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleCannon', 'fields': { '_force': 10, '_reflect': false, '_bounceLayerMask': 1, '_launchPoint': '@Mouth', '_targetTime': 0.5 } } ],
+                  'children': [ { 'name': 'Mouth', 'position': [0, 1, 0] } ] },
+                { 'name': 'Marble', 'position': [0, 0.5, 20], 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } }, { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleController' } ] },
+                { 'name': 'Mosh', 'position': [100, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [13, 1, 13] } },
+                    { 'type': 'GhostMoshSpawner', 'fields': { '_ghostCollider': '@Ghost/UnityEngine.CapsuleCollider', '_ghostPrefab': '@prefab:Spook' } } ] },
+                { 'name': 'EmptyMosh', 'position': [-100, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [13, 1, 13] } },
+                    { 'type': 'GhostMoshSpawner', 'fields': { '_ghostCollider': '@Ghost/UnityEngine.CapsuleCollider' } } ] } ],
+              'prefabs': [ { 'name': 'Spook' } ],
+              'input': [ { 'frame': 1, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 200 }, { 'frame': 60, 'press': 'Action1', 'frames': 2 } ] }").Start("Marble").Frames(50);
+
+            Transform marble = SceneRun.Find("Marble").transform, board = SceneRun.Find("Board").transform, player = SceneRun.Find("Player").transform;
+            Assert.Equal(new Vector3(0f, 1f, 20f), marble.position);
+            Assert.True(marble.GetComponent<Rigidbody>().isKinematic);
+            Assert.Equal(Quaternion.identity, board.localRotation);
+            Assert.Same(SceneRun.Find("Ghost").transform, player.parent);
+            Assert.Equal(new Vector3(1f, 0.5f, 0f), player.position);
+            Assert.True(SceneRun.Logged("PostEvent Ghost_Grab"));
+            run.Frames(60);
+            Assert.False(marble.GetComponent<Rigidbody>().isKinematic);
+            Assert.True(marble.position.z > 21f);
+            Assert.True(board.localRotation.eulerAngles.z > 300f && board.localRotation.eulerAngles.z < 350f);
+            Assert.Null(player.parent);
+            Assert.True(player.position.x > 1.5f);
+            Assert.Equal(4, SceneRun.Find("Mosh").transform.childCount);
+            Assert.Equal(0, SceneRun.Find("EmptyMosh").transform.childCount);
+            Assert.True(SceneRun.Logged("Ghost reference(s) unset"));
+        }
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
 {
     // The marble of the ball minigames: a rolling rigidbody that sockets catch and launch, and that counts as
-    // the player for triggers.
+    // the player for triggers. The tilting board of its minigame is told which marble it carries.
     [RequireComponent(typeof(Rigidbody))]
     public class MarbleController : MonoBehaviour
     {
@@ -15,6 +15,15 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
         private void Awake()
         {
             Body = GetComponent<Rigidbody>();
+        }
+
+        private void Start()
+        {
+            var board = FindObjectOfType<Platforms.BallPlayerBoard>();
+            if (board != null)
+            {
+                board.SetMarble(this);
+            }
         }
 
         public bool GetIsValid()
