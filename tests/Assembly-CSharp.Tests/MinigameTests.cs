@@ -136,5 +136,48 @@ namespace SuperLucky.Tests
             Assert.Equal(0, SceneRun.Find("EmptyMosh").transform.childCount);
             Assert.True(SceneRun.Logged("Ghost reference(s) unset"));
         }
+
+        // J55: the player's tail swipes knock the puck's hit lights out one by one and it goes once the last is out;
+        // a puck without hit lights (its own check) says so and stays. Fluffy, set playing through its linker, hops
+        // from node to node of its sequence and sends its trigger at the last; a linker without a Fluffy says so.
+        [Fact]
+        public void PuckIsKnockedOutAndFluffyHopsToTheEnd()
+        {
+            SceneRun run = new SceneRun().Scene("Hop", @"{
+              'objects': [ " + PlayerAndFloor + @",
+                { 'name': 'Puck', 'position': [0, 0.5, 1], 'components': [ { 'type': 'UnityEngine.BoxCollider' },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.HockeyPuck.PuckController', 'fields': { '_hitIndicators': ['@Light1', '@Light2'], '_delayBeforeDestroy': 0.5 } } ],
+                  'children': [ { 'name': 'Light1' }, { 'name': 'Light2' } ] },
+                { 'name': 'BarePuck', 'position': [1, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.HockeyPuck.PuckController' } ] },
+                { 'name': 'Fluffy', 'position': [10, 0, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.BossBattle.FluffyController', 'fields': {
+                    '_sequenceSelector': '@Path', '_jumpDuration': 0.5, '_jumpDelay': 0.2, '_triggerOnComplete': 'fluffy_done' } },
+                    { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'fluffy_done', 'PlaySound': 'Fluffy_Done' } } ] },
+                { 'name': 'Path', 'components': [ { 'type': 'Melbetix.SuperLucky.Sequences.NodeSequence', 'fields': { '_transforms': ['@N1', '@N2'] } },
+                    { 'type': 'Melbetix.SuperLucky.Sequences.NodeSequenceSelector', 'fields': { '_sequences': ['@Path/Melbetix.SuperLucky.Sequences.NodeSequence'] } } ] },
+                { 'name': 'N1', 'position': [10, 0, 5] }, { 'name': 'N2', 'position': [10, 0, 10] },
+                { 'name': 'Linker', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker', 'fields': { '_fluffyController': '@Fluffy' } } ] },
+                { 'name': 'BareLinker', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker' } ] } ],
+              'input': [ { 'frame': 10, 'press': 'Action3', 'frames': 2 }, { 'frame': 50, 'press': 'Action3', 'frames': 2 } ] }").Start("Hop").Frames(30);
+
+            Assert.False(SceneRun.Find("Light2").activeSelf);
+            Assert.True(SceneRun.Find("Light1").activeSelf);
+            run.Frames(30);
+            Assert.False(SceneRun.Find("Light1").activeSelf);
+            run.Frames(40);
+            Assert.Null(SceneRun.Find("Puck"));
+            Assert.NotNull(SceneRun.Find("BarePuck"));
+            Assert.True(SceneRun.Logged("[PuckController] Missing REQUIRED 'Hit Indicators' for 'BarePuck'"));
+
+            SceneRun.Get<Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker>("Linker").SetIsPlaying(true);
+            SceneRun.Get<Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker>("BareLinker").SetIsPlaying(true);
+            Assert.True(SceneRun.Logged("can't SetIsPlaying because it's linked controller doesn't exist!"));
+            run.Frames(40);
+            Transform fluffy = SceneRun.Find("Fluffy").transform;
+            Assert.True(Vector3.Distance(new Vector3(10f, 0f, 5f), fluffy.position) < 0.01f);
+            Assert.False(SceneRun.Logged("PostEvent Fluffy_Done"));
+            run.Frames(60);
+            Assert.True(Vector3.Distance(new Vector3(10f, 0f, 10f), fluffy.position) < 0.01f);
+            Assert.True(SceneRun.Logged("PostEvent Fluffy_Done"));
+        }
     }
 }
