@@ -233,5 +233,27 @@ namespace SuperLucky.Tests
             Assert.True(Vector3.Distance(new Vector3(10f, 0f, 10f), fluffy.position) < 0.01f);
             Assert.True(SceneRun.Logged("PostEvent Fluffy_Done"));
         }
+    
+
+        // J55: the basketball picked up and thrown by the player flies off, and goes back to its start once its reset
+        // time has passed since the throw.
+        [Fact]
+        public void ThrownBasketballReturnsAfterItsResetTime()
+        {
+            SceneRun run = new SceneRun().Scene("Court", @"{ 'objects': [ " + PlayerAndFloor.Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }",
+                    "{ 'type': 'PickupController' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }") + @",
+                { 'name': 'Ball', 'tag': 'Carryable', 'position': [0, 0.5, 1], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } },
+                    { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } }, { 'type': 'ResetBasketballAfterDrop', 'fields': { '_resetDuration': 1 } } ] } ],
+              'input': [ { 'frame': 10, 'press': 'Action3' }, { 'frame': 40, 'press': 'Action3' } ] }").Start("Court").Frames(30);
+
+            Transform ball = SceneRun.Find("Ball").transform;
+            Assert.Equal(SceneRun.Find("Player").transform, ball.parent);
+            run.Frames(40);
+            Assert.Null(ball.parent);
+            Assert.True(Vector3.Distance(new Vector3(0f, 0.5f, 1f), ball.position) > 2f);
+            run.Frames(60);
+            Assert.Equal(new Vector3(0f, 0.5f, 1f), ball.position);
+            Assert.Equal(Vector3.zero, ball.GetComponent<Rigidbody>().velocity);
+        }
     }
 }
