@@ -11,6 +11,12 @@ namespace SuperLucky.Tests
     {
         const string Player = @"{ 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
 
+        // The player as the game builds it (body, capsule, input manager, controller), standing on a floor.
+        const string Lucky = @"{ 'name': 'Ground', 'position': [0, -0.5, -10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [80, 1, 80] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, -20], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
         // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup) and the level's settings, which NPCs read.
         const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] }";
         const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
@@ -170,6 +176,50 @@ namespace SuperLucky.Tests
             }
             Assert.InRange(furthest, 3.5f, 4.6f);
             Assert.InRange(backAfter, -0.6f, 0.6f);
+        }
+
+        // A turret NPC: its NPCElement runs the turret controller, aiming with its air motor at the target its
+        // NPCTargetPlayerElement picks; 'anchor' is its launch anchor ('null': none). Its body is frozen in place (the
+        // runner below keeps its height the same way: it would hop off on alert).
+        static string Turret(string name, int x, string anchor)
+        {
+            return @"{ 'name': '" + name + "', 'position': [" + x + @", 0, -14], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'constraints': 14 } },
+                { 'type': 'NPCElement', 'fields': { 'ActiveController': '@" + name + @"/NPCTurretController' } }, { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } },
+                { 'type': 'NPCTargetPlayerElement' }, { 'type': 'NPCTurretController', 'fields': { 'ProjectilePrefab': '@prefab:" + name + @"Shot',
+                    'LaunchAnchor': " + anchor + @", 'LockDuration': 0.5, 'ProjectileIsLobbed': false } } ] }";
+        }
+
+        // J25: a turret turns to the player in its aggro range and fires at it, one out of range does not, nor one
+        // without a launch anchor; a fleeing NPC, patrolling until it sees the player, runs away from it.
+        [Fact]
+        public void TurretsFireAtPlayerInRangeAndFleeingNpcRunsAway()
+        {
+            string shots = "";
+            foreach (string name in new[] { "Near", "Far", "Bare" })
+            {
+                shots += "{ 'name': '" + name + "Shot', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } } ] }, ";
+            }
+            new SceneRun().Scene("Npcs", @"{
+              'objects': [ " + Lucky + ", " + Level + ", " + Turret("Near", 0, "'@Near'") + ", " + Turret("Far", 30, "'@Far'") + ", " + Turret("Bare", -5, "null") + @",
+                { 'name': 'R1', 'position': [5, 0, -12] },
+                { 'name': 'Runner', 'position': [4, 0, -16], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'constraints': 116 } },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'NPCElement', 'fields': { 'ActiveController': '@Runner/NPCFleeingController' } }, { 'type': 'GroundWaypointMotor' },
+                    { 'type': 'NPCTargetPlayerElement', 'fields': { 'LimitedSightRange': false } }, { 'type': 'NPCPatrolElement', 'fields': { 'PatrolPoints': [ '@R1' ], 'PatrolSpeed': 4.0 } },
+                    { 'type': 'NPCFleeingController' } ] } ],
+              'prefabs': [ " + shots + Setup + " ] }").Start("Npcs").Frames(400);
+
+            GameObject shot = SceneRun.Find("NearShot(Clone)");
+            Assert.NotNull(shot);
+            Vector3 toPlayer = SceneRun.Find("Player").transform.position - SceneRun.Find("Near").transform.position;
+            Assert.InRange(Vector3.Angle(shot.GetComponent<Rigidbody>().velocity, toPlayer), 0f, 20f);
+            Assert.True(shot.transform.position.z < -15f);
+            Assert.Null(SceneRun.Find("FarShot(Clone)"));
+            Assert.Null(SceneRun.Find("BareShot(Clone)"));
+            Assert.Same(SceneRun.Find("Player"), SceneRun.Get<NPCElement>("Bare").Target);
+
+            Vector3 fromPlayer = SceneRun.Find("Runner").transform.position - SceneRun.Find("Player").transform.position;
+            Assert.True(fromPlayer.magnitude > 12f, fromPlayer.ToString());
         }
 
         // J26: a hit of a damage type the NPC's flip response answers flips it for the hit's duration; a tail
