@@ -247,6 +247,41 @@ namespace SuperLucky.Tests
             Assert.False(crab.IsFlipped);
         }
 
+        // J26: the player's tail swipe stuns an NPC and knocks it away (one that cannot be stunned is only knocked
+        // away); landing in spikes that hurt NPCs, it dies: its death pieces drop and its ghost shows and stays (the
+        // other has no ghost set, which its death response checks for).
+        [Fact]
+        public void SwipedNpcIsStunnedKnockedIntoSpikesAndDropsItsPieces()
+        {
+            string npc = @"{ 'name': 'NAME', 'position': [X, 0, -19], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'NPCElement', 'fields': { 'CanBeStunned': STUN, 'DeathPieces': [ '@prefab:Bone', '@prefab:Bone' ] } },
+                { 'type': 'GroundWaypointMotor' }, { 'type': 'NPCKnockbackOnSwipe' }, { 'type': 'NPCEnableObjectOnDeath', 'fields': { 'ToShowOnDeath': GHOST } } ] }";
+            SceneRun run = new SceneRun().Scene("Swipe", @"{
+              'objects': [ " + Lucky + ", " + Level + ", " + npc.Replace("NAME", "Imp").Replace("X", "0.5").Replace("STUN", "true").Replace("GHOST", "'@Ghost'") + ", "
+                + npc.Replace("NAME", "Rock").Replace("X", "-0.5").Replace("STUN", "false").Replace("GHOST", "null") + @",
+                { 'name': 'Ghost', 'parent': 'Imp', 'active': false },
+                { 'name': 'Spikes', 'position': [0, 0, -15], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [20, 2, 2] } },
+                    { 'type': 'KillPlayerOnHit', 'fields': { 'DamageNPC': true } } ] } ],
+              'prefabs': [ { 'name': 'Bone', 'components': [ { 'type': 'UnityEngine.Rigidbody' } ] }, " + Setup + " ] }").Start("Swipe").Frames(5);
+            var imp = SceneRun.Get<NPCElement>("Imp");
+            var rock = SceneRun.Get<NPCElement>("Rock");
+
+            SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player").TailSwipe(Vector3.forward);
+            run.Frames(2);
+            Assert.True(imp.IsStunned);
+            Assert.False(rock.IsStunned);
+            Assert.True(imp.GetComponent<Rigidbody>().velocity.z > 1f && rock.GetComponent<Rigidbody>().velocity.z > 1f);
+
+            run.Frames(260);
+            Assert.Null(SceneRun.Find("Imp"));
+            Assert.Null(SceneRun.Find("Rock"));
+            Assert.Equal(4, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Bone(Clone)"));
+            Assert.True(SceneRun.Find("Ghost").activeSelf);
+            Assert.Null(SceneRun.Find("Ghost").transform.parent);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // J28: the periodic spawner puts its prefab at its anchors every quarter second, up to its limit of three.
         [Fact]
         public void PeriodicSpawnerSpawnsOnItsPeriodUpToItsLimit()
