@@ -95,6 +95,50 @@ namespace SuperLucky.Tests
             Assert.Equal(new[] { 0, 1, 2, 3 }, System.Linq.Enumerable.OrderBy(seen, x => x));
         }
 
+        // J30: the boss's phase requests its attacks in turn: the hammer swings (its clip's events drop the damage ring
+        // at the hammer's contact point and end the action), enemies spawn at each spawn point, and the headbutt aims
+        // at the player straight ahead, then, asked alone, at the player off to its left; an attack asked for by a
+        // name no action has is reported.
+        [Fact]
+        public void BossAttacksRunWhenRequested()
+        {
+            string boss = "Melbetix.SuperLucky.Gameplay.Npc.Boss.";
+            SceneRun run = new SceneRun().Scene("Attacks", @"{
+              'objects': [ " + Lucky + ", " + Level + @",
+                { 'name': 'Boss', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                        { 'name': 'Idle', 'length': 1.0, 'loop': true, 'transitions': [ { 'when': 'Hammer', 'to': 'Smash' }, { 'when': 'HeadbuttCenter', 'to': 'ButtCenter' },
+                            { 'when': 'HeadbuttLeft', 'to': 'ButtLeft' }, { 'when': 'HeadbuttRight', 'to': 'ButtRight' } ] },
+                        { 'name': 'Smash', 'length': 0.6, 'transitions': [ { 'to': 'Idle' } ],
+                            'events': [ { 'time': 0.3, 'function': 'SpawnDamageRing' }, { 'time': 0.5, 'function': 'ActionCompleted' } ] },
+                        { 'name': 'ButtCenter', 'length': 1.0, 'transitions': [ { 'when': 'HeadbuttLeft', 'to': 'ButtLeft' } ] },
+                        { 'name': 'ButtLeft', 'length': 1.0 }, { 'name': 'ButtRight', 'length': 1.0 } ] } },
+                    { 'type': 'BossController', 'fields': { '_phases': [ { 'PhaseStartDelay': 0.1, 'Actions': [ { 'ActionName': 'Hammer', 'DelayAfterCompleted': 0.1 },
+                        { 'ActionName': 'Spawn', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'Headbutt' } ] } ] } },
+                    { 'type': '" + boss + @"HammerBossAction', 'fields': { 'ActionName': 'Hammer', 'Animator': '@Boss/UnityEngine.Animator',
+                        'HammerContactTransform': '@Hand', 'DamageRing': '@prefab:Ring' } },
+                    { 'type': '" + boss + @"SpawnEnemiesBossAction', 'fields': { 'ActionName': 'Spawn', 'EnemyPrefab': '@prefab:Imp', 'SpawnTransforms': [ '@S1', '@S2' ] } },
+                    { 'type': '" + boss + @"HeadbuttBossAction', 'fields': { 'ActionName': 'Headbutt', 'HeadButtAnimator': '@Boss/UnityEngine.Animator' } } ] },
+                { 'name': 'Hand', 'parent': 'Boss', 'position': [0, 0, -3] }, { 'name': 'S1', 'position': [-6, 0, -5] }, { 'name': 'S2', 'position': [6, 0, -5] } ],
+              'prefabs': [ { 'name': 'Ring', 'components': [ ] }, { 'name': 'Imp', 'components': [ ] }, " + Setup + " ] }").Start("Attacks").Frames(15);
+            var animator = SceneRun.Get<Animator>("Boss");
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Smash"));
+            Assert.Null(SceneRun.Find("Ring(Clone)"));
+            Assert.Null(SceneRun.Find("Imp(Clone)"));
+
+            run.Frames(60);
+            Assert.Equal(-3f, SceneRun.Find("Ring(Clone)").transform.position.z, 2);
+            var imps = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+            Assert.Equal(new[] { -6f, 6f }, System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(imps, go => go.transform.position.x), x => x));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("ButtCenter"));
+
+            SceneRun.Find("Player").transform.position = new Vector3(-8f, 0.05f, -20f);
+            SceneRun.Get<BossController>("Boss").DoStandaloneAction("Headbutt");
+            run.Frames(2);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("ButtLeft"));
+            SceneRun.Get<BossController>("Boss").DoStandaloneAction("Roar");
+            Assert.True(SceneRun.Logged("Standalone action not handled:Roar"));
+        }
+
         // J31: Tess's seat steps up by its offset on each trigger, goes home on the final one and says so; the battle
         // manager takes that trigger as its next state.
         [Fact]
