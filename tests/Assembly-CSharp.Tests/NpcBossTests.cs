@@ -11,6 +11,12 @@ namespace SuperLucky.Tests
     {
         const string Player = @"{ 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
 
+        // The player as the game builds it (body, capsule, input manager, controller), standing on a floor.
+        const string Lucky = @"{ 'name': 'Ground', 'position': [0, -0.5, -10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [80, 1, 80] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, -20], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+
         // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup) and the level's settings, which NPCs read.
         const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] }";
         const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
@@ -87,6 +93,50 @@ namespace SuperLucky.Tests
                 seen.Add(animator.GetInteger("EasyAttack"));
             }
             Assert.Equal(new[] { 0, 1, 2, 3 }, System.Linq.Enumerable.OrderBy(seen, x => x));
+        }
+
+        // J30: the boss's phase requests its attacks in turn: the hammer swings (its clip's events drop the damage ring
+        // at the hammer's contact point and end the action), enemies spawn at each spawn point, and the headbutt aims
+        // at the player straight ahead, then, asked alone, at the player off to its left; an attack asked for by a
+        // name no action has is reported.
+        [Fact]
+        public void BossAttacksRunWhenRequested()
+        {
+            string boss = "Melbetix.SuperLucky.Gameplay.Npc.Boss.";
+            SceneRun run = new SceneRun().Scene("Attacks", @"{
+              'objects': [ " + Lucky + ", " + Level + @",
+                { 'name': 'Boss', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                        { 'name': 'Idle', 'length': 1.0, 'loop': true, 'transitions': [ { 'when': 'Hammer', 'to': 'Smash' }, { 'when': 'HeadbuttCenter', 'to': 'ButtCenter' },
+                            { 'when': 'HeadbuttLeft', 'to': 'ButtLeft' }, { 'when': 'HeadbuttRight', 'to': 'ButtRight' } ] },
+                        { 'name': 'Smash', 'length': 0.6, 'transitions': [ { 'to': 'Idle' } ],
+                            'events': [ { 'time': 0.3, 'function': 'SpawnDamageRing' }, { 'time': 0.5, 'function': 'ActionCompleted' } ] },
+                        { 'name': 'ButtCenter', 'length': 1.0, 'transitions': [ { 'when': 'HeadbuttLeft', 'to': 'ButtLeft' } ] },
+                        { 'name': 'ButtLeft', 'length': 1.0 }, { 'name': 'ButtRight', 'length': 1.0 } ] } },
+                    { 'type': 'BossController', 'fields': { '_phases': [ { 'PhaseStartDelay': 0.1, 'Actions': [ { 'ActionName': 'Hammer', 'DelayAfterCompleted': 0.1 },
+                        { 'ActionName': 'Spawn', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'Headbutt' } ] } ] } },
+                    { 'type': '" + boss + @"HammerBossAction', 'fields': { 'ActionName': 'Hammer', 'Animator': '@Boss/UnityEngine.Animator',
+                        'HammerContactTransform': '@Hand', 'DamageRing': '@prefab:Ring' } },
+                    { 'type': '" + boss + @"SpawnEnemiesBossAction', 'fields': { 'ActionName': 'Spawn', 'EnemyPrefab': '@prefab:Imp', 'SpawnTransforms': [ '@S1', '@S2' ] } },
+                    { 'type': '" + boss + @"HeadbuttBossAction', 'fields': { 'ActionName': 'Headbutt', 'HeadButtAnimator': '@Boss/UnityEngine.Animator' } } ] },
+                { 'name': 'Hand', 'parent': 'Boss', 'position': [0, 0, -3] }, { 'name': 'S1', 'position': [-6, 0, -5] }, { 'name': 'S2', 'position': [6, 0, -5] } ],
+              'prefabs': [ { 'name': 'Ring', 'components': [ ] }, { 'name': 'Imp', 'components': [ ] }, " + Setup + " ] }").Start("Attacks").Frames(15);
+            var animator = SceneRun.Get<Animator>("Boss");
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Smash"));
+            Assert.Null(SceneRun.Find("Ring(Clone)"));
+            Assert.Null(SceneRun.Find("Imp(Clone)"));
+
+            run.Frames(60);
+            Assert.Equal(-3f, SceneRun.Find("Ring(Clone)").transform.position.z, 2);
+            var imps = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+            Assert.Equal(new[] { -6f, 6f }, System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(imps, go => go.transform.position.x), x => x));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("ButtCenter"));
+
+            SceneRun.Find("Player").transform.position = new Vector3(-8f, 0.05f, -20f);
+            SceneRun.Get<BossController>("Boss").DoStandaloneAction("Headbutt");
+            run.Frames(2);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("ButtLeft"));
+            SceneRun.Get<BossController>("Boss").DoStandaloneAction("Roar");
+            Assert.True(SceneRun.Logged("Standalone action not handled:Roar"));
         }
 
         // J31: Tess's seat steps up by its offset on each trigger, goes home on the final one and says so; the battle
@@ -172,6 +222,50 @@ namespace SuperLucky.Tests
             Assert.InRange(backAfter, -0.6f, 0.6f);
         }
 
+        // A turret NPC: its NPCElement runs the turret controller, aiming with its air motor at the target its
+        // NPCTargetPlayerElement picks; 'anchor' is its launch anchor ('null': none). Its body is frozen in place (the
+        // runner below keeps its height the same way: it would hop off on alert).
+        static string Turret(string name, int x, string anchor)
+        {
+            return @"{ 'name': '" + name + "', 'position': [" + x + @", 0, -14], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'constraints': 14 } },
+                { 'type': 'NPCElement', 'fields': { 'ActiveController': '@" + name + @"/NPCTurretController' } }, { 'type': 'AirWaypointMotor', 'fields': { 'BobHeight': 0.0 } },
+                { 'type': 'NPCTargetPlayerElement' }, { 'type': 'NPCTurretController', 'fields': { 'ProjectilePrefab': '@prefab:" + name + @"Shot',
+                    'LaunchAnchor': " + anchor + @", 'LockDuration': 0.5, 'ProjectileIsLobbed': false } } ] }";
+        }
+
+        // J25: a turret turns to the player in its aggro range and fires at it, one out of range does not, nor one
+        // without a launch anchor; a fleeing NPC, patrolling until it sees the player, runs away from it.
+        [Fact]
+        public void TurretsFireAtPlayerInRangeAndFleeingNpcRunsAway()
+        {
+            string shots = "";
+            foreach (string name in new[] { "Near", "Far", "Bare" })
+            {
+                shots += "{ 'name': '" + name + "Shot', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } } ] }, ";
+            }
+            new SceneRun().Scene("Npcs", @"{
+              'objects': [ " + Lucky + ", " + Level + ", " + Turret("Near", 0, "'@Near'") + ", " + Turret("Far", 30, "'@Far'") + ", " + Turret("Bare", -5, "null") + @",
+                { 'name': 'R1', 'position': [5, 0, -12] },
+                { 'name': 'Runner', 'position': [4, 0, -16], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'constraints': 116 } },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'NPCElement', 'fields': { 'ActiveController': '@Runner/NPCFleeingController' } }, { 'type': 'GroundWaypointMotor' },
+                    { 'type': 'NPCTargetPlayerElement', 'fields': { 'LimitedSightRange': false } }, { 'type': 'NPCPatrolElement', 'fields': { 'PatrolPoints': [ '@R1' ], 'PatrolSpeed': 4.0 } },
+                    { 'type': 'NPCFleeingController' } ] } ],
+              'prefabs': [ " + shots + Setup + " ] }").Start("Npcs").Frames(400);
+
+            GameObject shot = SceneRun.Find("NearShot(Clone)");
+            Assert.NotNull(shot);
+            Vector3 toPlayer = SceneRun.Find("Player").transform.position - SceneRun.Find("Near").transform.position;
+            Assert.InRange(Vector3.Angle(shot.GetComponent<Rigidbody>().velocity, toPlayer), 0f, 20f);
+            Assert.True(shot.transform.position.z < -15f);
+            Assert.Null(SceneRun.Find("FarShot(Clone)"));
+            Assert.Null(SceneRun.Find("BareShot(Clone)"));
+            Assert.Same(SceneRun.Find("Player"), SceneRun.Get<NPCElement>("Bare").Target);
+
+            Vector3 fromPlayer = SceneRun.Find("Runner").transform.position - SceneRun.Find("Player").transform.position;
+            Assert.True(fromPlayer.magnitude > 12f, fromPlayer.ToString());
+        }
+
         // J26: a hit of a damage type the NPC's flip response answers flips it for the hit's duration; a tail
         // swipe, a type its mask leaves out, does not.
         [Fact]
@@ -195,6 +289,41 @@ namespace SuperLucky.Tests
             crab.transform.SendEvent(new DamageInteractionEvent(player, DamageType.TailSwiped, 1, DeathType.Damage, Vector3.forward, 0.5f));
             run.Frames(5);
             Assert.False(crab.IsFlipped);
+        }
+
+        // J26: the player's tail swipe stuns an NPC and knocks it away (one that cannot be stunned is only knocked
+        // away); landing in spikes that hurt NPCs, it dies: its death pieces drop and its ghost shows and stays (the
+        // other has no ghost set, which its death response checks for).
+        [Fact]
+        public void SwipedNpcIsStunnedKnockedIntoSpikesAndDropsItsPieces()
+        {
+            string npc = @"{ 'name': 'NAME', 'position': [X, 0, -19], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'NPCElement', 'fields': { 'CanBeStunned': STUN, 'DeathPieces': [ '@prefab:Bone', '@prefab:Bone' ] } },
+                { 'type': 'GroundWaypointMotor' }, { 'type': 'NPCKnockbackOnSwipe' }, { 'type': 'NPCEnableObjectOnDeath', 'fields': { 'ToShowOnDeath': GHOST } } ] }";
+            SceneRun run = new SceneRun().Scene("Swipe", @"{
+              'objects': [ " + Lucky + ", " + Level + ", " + npc.Replace("NAME", "Imp").Replace("X", "0.5").Replace("STUN", "true").Replace("GHOST", "'@Ghost'") + ", "
+                + npc.Replace("NAME", "Rock").Replace("X", "-0.5").Replace("STUN", "false").Replace("GHOST", "null") + @",
+                { 'name': 'Ghost', 'parent': 'Imp', 'active': false },
+                { 'name': 'Spikes', 'position': [0, 0, -15], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [20, 2, 2] } },
+                    { 'type': 'KillPlayerOnHit', 'fields': { 'DamageNPC': true } } ] } ],
+              'prefabs': [ { 'name': 'Bone', 'components': [ { 'type': 'UnityEngine.Rigidbody' } ] }, " + Setup + " ] }").Start("Swipe").Frames(5);
+            var imp = SceneRun.Get<NPCElement>("Imp");
+            var rock = SceneRun.Get<NPCElement>("Rock");
+
+            SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player").TailSwipe(Vector3.forward);
+            run.Frames(2);
+            Assert.True(imp.IsStunned);
+            Assert.False(rock.IsStunned);
+            Assert.True(imp.GetComponent<Rigidbody>().velocity.z > 1f && rock.GetComponent<Rigidbody>().velocity.z > 1f);
+
+            run.Frames(260);
+            Assert.Null(SceneRun.Find("Imp"));
+            Assert.Null(SceneRun.Find("Rock"));
+            Assert.Equal(4, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Bone(Clone)"));
+            Assert.True(SceneRun.Find("Ghost").activeSelf);
+            Assert.Null(SceneRun.Find("Ghost").transform.parent);
+            Assert.False(SceneRun.Logged("[Exception]"));
         }
 
         // J28: the periodic spawner puts its prefab at its anchors every quarter second, up to its limit of three.
