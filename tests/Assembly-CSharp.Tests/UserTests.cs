@@ -1,6 +1,8 @@
 using System.Threading;
 using Melbetix.Events;
 using Melbetix.PlatformLifecycle;
+using Melbetix.SuperLucky.Achievements;
+using Melbetix.SuperLucky.Ui;
 using Melbetix.SuperLucky.DownloadableContent;
 using Melbetix.SuperLucky.Global;
 using Melbetix.SuperLucky.Records;
@@ -50,12 +52,19 @@ namespace SuperLucky.Tests
             Assert.False(lifecycle.InBackground());
         }
 
-        // The setup with the record manager, a brute whose defeat is a shared trigger and a lucky letter whose pickup posts
-        // stat events, as the level's TriggerStatEvents do.
+        // The setup with the record manager and the game hook, a brute whose defeat is a shared trigger, a lucky letter whose
+        // pickup and the level's end post stat events, as the level's TriggerStatEvents do; region chapter_a holds Clover1
+        // with its two shamrock trinkets (inactive until the records are up).
         private const string StatScene = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] },
+            { 'name': 'Hook', 'components': [ { 'type': 'GameHook' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
             { 'name': 'Brute', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'SharedTrigger', '_triggerListener': 'brute_down', '_statEventScriptableObject': '@asset:BruteDown' } } ] },
+            { 'name': 'LevelEnd', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'SharedTrigger', '_triggerListener': 'level_done', '_statEventScriptableObject': '@asset:LevelDone' } } ] },
+            { 'name': 'Shamrock1', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'RememberTrinketCollection', 'fields': { '_itemId': 'shamrock1' } } ] },
+            { 'name': 'Shamrock2', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'RememberTrinketCollection', 'fields': { '_itemId': 'shamrock2' } } ] },
             { 'name': 'LetterL', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'CollectableCollected', '_statEventScriptableObject': '@asset:LuckyL' } } ] } ],
-          'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
+          'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a' ] } },
+            { 'name': 'Clover1Meta', 'path': 'Prefabs/LevelMeta/chapter_a/Clover1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'Clover1', 'NumberOfShamrocksInLevel': 2, 'IsMain': true } } },
+            { 'name': 'LevelDone', 'type': 'LevelCompleteStatEventAsset' },
             { 'name': 'BruteDown', 'type': 'EnemyDefeatedStatEventAsset', 'fields': { 'StatEvent': { 'EnemyName': 'Brute', 'Count': 1 } } },
             { 'name': 'LuckyL', 'type': 'SequencedCollectibleStatEventAsset', 'fields': { 'SequencedStatEvent': { 'Type': 'Lucky', 'SequenceIdx': 0, 'Count': 1 } } } ] }";
 
@@ -106,7 +115,8 @@ namespace SuperLucky.Tests
         [Fact]
         public void CollectedLetterFiresTelemetryAndAchievementsUnlockThroughTheHandler()
         {
-            SuperLuckyRecordManager records = StartRecords(new SceneRun());
+            SceneRun run = new SceneRun();
+            SuperLuckyRecordManager records = StartRecords(run);
             int fired = TelemetryClientManager.GetClientManager().FiredEvents.Count;
             SceneRun.Find("LetterL").transform.SendEvent(new Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable.FairyPickupCollectedEvent(default(Melbetix.SuperLucky.Gameplay.Pickups.PickupEffect)));
             records.SaveCheckpoint();
@@ -122,6 +132,31 @@ namespace SuperLucky.Tests
             Assert.True(SteamUserStats.GetAchievement("ACH_PRICERIGHT", out achieved) && !achieved);
             Assert.True(SteamUserStats.GetAchievement("ACH_LUCKY", out achieved) && achieved);
             Assert.True(SteamUserStats.GetAchievement("Foxhole", out achieved) && achieved);
+
+            // In Clover1, its shamrocks, collected one by one, bring chapter_a's clover achievement (the check the hub door runs)
+            // from progress (one short of the region's two) to unlocked.
+            records.SetActiveLevelContainer("Clover1");
+            string clovers = AchievementTable.AchievementIdToString(AchievementTable.Achievements.ACH_CLOVERS_SKYWORLD);
+            foreach (string shamrock in new[] { "Shamrock1", "Shamrock2" })
+            {
+                SceneRun.Find(shamrock).SetActive(true);
+                run.Frames(1);
+                SceneRun.Get<Melbetix.SuperLucky.Gameplay.Trinkets.Trinket>(shamrock).TriggerCollect();
+                HubDoorsManager.CheckForShamrockRegionAchievementComplete("chapter_a");
+                Assert.True(SteamUserStats.GetAchievement(clovers, out achieved));
+                Assert.Equal(shamrock == "Shamrock2", achieved);
+            }
+
+            // The level's end posts its stat; the save at the end of the level (as the ending coin makes) writes its time
+            // into the level's stat, the level complete into its record and the profile's count of completed levels.
+            float time = GameHook.Instance.CurrentTime;
+            SharedTrigger.Send("level_done", null);
+            records.SaveEndOfLevel();
+            Assert.Equal(time, records.ProfileStatManager.DiskStats.GetStat("LevelComplete.NoLevel.LastTime"));
+            Assert.True(records.ProfileStatManager.DiskStats.Stats.ContainsKey("LevelComplete.NoLevel.BestTime"));
+            Assert.True(records.GetLevelStats("Clover1").WasLevelComplete());
+            Assert.Equal(1, records.ProfileStats.TotalLevelsCompleted.GetIntValue());
+            Assert.DoesNotContain(Engine.Log, line => line.Contains("[Exception]"));
         }
 
         // J59: the DLC state manager on the setup finds the two Steam DLCs, reports them unlicensed as the store answers,
