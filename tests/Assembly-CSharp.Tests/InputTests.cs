@@ -14,13 +14,19 @@ namespace SuperLucky.Tests
             { 'name': 'Player', 'tag': 'Player', 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
                 { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
             { 'name': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' },
-                { 'type': 'Melbetix.SuperLucky.Input.GlobalInputManager' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ],
-          'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ],
+                { 'type': 'Melbetix.SuperLucky.Input.GlobalInputManager' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } OBJECTS ],
+          'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
+            { 'name': 'Quad', 'type': 'Mesh', 'fields': { 'vertices': [ [-1, -1, -0.1], [1, 1, 0.1] ] } } ],
           'input': [ { 'frame': 5, 'key': 'Space', 'frames': 3 }, KEYS ] }";
 
-        private static SceneRun Run(string keys)
+        // A camera looking at the reset button (its face a mesh for its MouseCollider), which the mouse points at.
+        private const string ResetButton = @", { 'name': 'Cam', 'tag': 'MainCamera', 'position': [0, 3, -10], 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+            { 'name': 'Reset', 'position': [0, 3, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiResetKeyBindingOnClick' } ],
+              'children': [ { 'name': 'Face', 'components': [ { 'type': 'UnityEngine.MeshFilter', 'fields': { 'sharedMesh': '@asset:Quad' } } ] } ] }";
+
+        private static SceneRun Run(string keys, string objects = "")
         {
-            return new SceneRun().Scene("Input", InputScene.Replace("KEYS", keys)).Start("Input");
+            return new SceneRun().Scene("Input", InputScene.Replace("KEYS", keys).Replace("OBJECTS", objects)).Start("Input");
         }
 
         // Whether the player's jump action was pressed in any of the next frames (the player's jump clears it once used).
@@ -36,7 +42,8 @@ namespace SuperLucky.Tests
         }
 
         // J62: Space is the player's jump and the UI's forward; jump is rebound (W, already MoveForward, is refused)
-        // to J and saved; a second run loads it at start (J jumps, Space does not), and a reset brings Space back.
+        // to J and saved; a second run loads it at start (J jumps, Space does not), and a mouse click on the reset button
+        // (through its MouseCollider) brings Space back.
         [Fact]
         public void JumpReboundToJIsSavedAndLoadedInASecondRunAndReset()
         {
@@ -57,12 +64,12 @@ namespace SuperLucky.Tests
 
             SceneRun second = new SceneRun();
             Application.DataFolder = data;
-            second.Scene("Input", InputScene.Replace("KEYS", "{ 'frame': 15, 'key': 'J', 'frames': 3 }, { 'frame': 25, 'key': 'Space', 'frames': 3 }"));
+            second.Scene("Input", InputScene.Replace("OBJECTS", ResetButton).Replace("KEYS",
+                "{ 'frame': 15, 'key': 'J', 'frames': 3 }, { 'frame': 21, 'mouse': [960, 540] }, { 'frame': 25, 'key': 'Space', 'frames': 3 }"));
             Assert.False(Jumped(second.Start("Input"), 10));
             Assert.True(Jumped(second, 10));
-            Assert.False(SceneRun.Logged("[Exception]"));
-            PlayerInputManager.InitializeBindings();
             Assert.True(Jumped(second, 10));
+            Assert.False(SceneRun.Logged("[Exception]"));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop (Unity engine): messages found by name, coroutines, Invoke, deferred Destroy and the frame order.
+// Stand-in for the Unity player loop (Unity engine): messages found by name, mouse events, coroutines, Invoke, deferred Destroy and the frame order.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -218,6 +218,7 @@ namespace UnityEngine
             invokes.Clear();
             destroyQueue.Clear();
             timedDestroys.Clear();
+            mouseOver = null;
             Log.Clear();
             SceneLoader.Reset();
             Time.Reset();
@@ -614,6 +615,31 @@ namespace UnityEngine
         }
 
         // One frame in Unity's order: scene loads, Start, FixedUpdate and physics, Update, coroutines, LateUpdate, end of frame.
+        static GameObject mouseOver;
+
+        // Unity's mouse events: the collider under the mouse, seen through the cameras that take events (the deepest
+        // camera first), gets OnMouseEnter, then OnMouseOver each frame, and OnMouseExit once the mouse leaves it.
+        static void SendMouseEvents()
+        {
+            GameObject hit = null;
+            foreach (Camera camera in Camera.allCameras.OrderByDescending(c => c.depth))
+            {
+                int mask = camera.eventMask & camera.cullingMask;
+                if (mask != 0 && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit info, camera.farClipPlane, mask))
+                {
+                    hit = info.collider.gameObject;
+                    break;
+                }
+            }
+            if (mouseOver != hit)
+            {
+                if (mouseOver != null) mouseOver.SendEngineMessage("OnMouseExit", null);
+                if (hit != null) hit.SendEngineMessage("OnMouseEnter", null);
+                mouseOver = hit;
+            }
+            if (hit != null) hit.SendEngineMessage("OnMouseOver", null);
+        }
+
         internal static void Step()
         {
             Time.BeginFrame();
@@ -628,6 +654,7 @@ namespace UnityEngine
                 ResumeCoroutines(1);
                 Time.EndFixedStep();
             }
+            SendMouseEvents();
             tick++;
             updatePhaseTick = tick;
             RunStarts();
