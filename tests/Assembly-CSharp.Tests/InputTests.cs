@@ -1,6 +1,9 @@
+using System.Linq;
 using InControl;
 using Melbetix.SuperLucky.Input;
+using Melbetix.SuperLucky.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace SuperLucky.Tests
@@ -14,9 +17,11 @@ namespace SuperLucky.Tests
             { 'name': 'Player', 'tag': 'Player', 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
                 { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
             { 'name': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' },
-                { 'type': 'Melbetix.SuperLucky.Input.GlobalInputManager' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } OBJECTS ],
+                { 'type': 'Melbetix.SuperLucky.Input.GlobalInputManager' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager', 'fields': { '_iconMap': '@asset:Icons' } } ] } OBJECTS ],
           'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
-            { 'name': 'Quad', 'type': 'Mesh', 'fields': { 'vertices': [ [-1, -1, -0.1], [1, 1, 0.1] ] } } ],
+            { 'name': 'Quad', 'type': 'Mesh', 'fields': { 'vertices': [ [-1, -1, -0.1], [1, 1, 0.1] ] } }, { 'name': 'SpaceIcon', 'type': 'Texture2D' }, { 'name': 'PadIcon', 'type': 'Texture2D' },
+            { 'name': 'Icons', 'type': 'Melbetix.SuperLucky.Input.InputIconMap', 'fields': { '_keyMappings': [ { 'Name': 'Space', 'Icon': '@asset:SpaceIcon' } ],
+                '_deviceMappings': [ { 'Name': 'Action1', 'Icon': '@asset:PadIcon' } ] } } ],
           'input': [ { 'frame': 5, 'key': 'Space', 'frames': 3 }, KEYS ] }";
 
         // A camera looking at the reset button (its face a mesh for its MouseCollider), which the mouse points at.
@@ -69,6 +74,38 @@ namespace SuperLucky.Tests
             Assert.False(Jumped(second.Start("Input"), 10));
             Assert.True(Jumped(second, 10));
             Assert.True(Jumped(second, 10));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
+        // A context prompt with its gamepad and keyboard versions, one with only a gamepad version, and an action bar
+        // whose cell shows a binding's icon (with its key term).
+        private const string IconObjects = @", { 'name': 'Prompt', 'components': [ { 'type': 'ContextButtonSwitcher', 'fields': { 'GamepadContext': '@Pad', 'KeyboardContext': '@Keys' } } ] },
+            { 'name': 'Pad' }, { 'name': 'Keys' }, { 'name': 'Lone' },
+            { 'name': 'HalfPrompt', 'components': [ { 'type': 'ContextButtonSwitcher', 'fields': { 'GamepadContext': '@Lone' } } ] },
+            { 'name': 'Bar', 'components': [ { 'type': 'UnityEngine.RectTransform' }, { 'type': 'UIActionBar', 'fields': { '_actionBarCell': '@Cell/UIActionBarCell' } } ], 'children': [
+              { 'name': 'Cell', 'components': [ { 'type': 'UnityEngine.RectTransform' }, { 'type': 'I2.Loc.Localize' },
+                  { 'type': 'UIActionBarCell', 'fields': { '_actionText': '@Cell/I2.Loc.Localize', '_actionIcon': '@Icon/UnityEngine.UI.RawImage' } } ], 'children': [
+                { 'name': 'Icon', 'components': [ { 'type': 'UnityEngine.UI.RawImage' }, { 'type': 'TMPro.TextMeshProUGUI' }, { 'type': 'I2.Loc.Localize' } ] } ] } ] }";
+
+        // J62: after Space a context prompt shows its keyboard version and the action bar jump's Space icon, after the
+        // pad's Action1 the gamepad version and the Action1 icon; a prompt without a keyboard version (which the switcher
+        // checks for) is left as it was.
+        [Fact]
+        public void InputIconsFollowTheDevice()
+        {
+            SceneRun run = Run("{ 'frame': 15, 'press': 'Action1' }", IconObjects).Frames(10);
+            UIActionBar bar = SceneRun.Get<UIActionBar>("Bar");
+            GameObject pad = SceneRun.Find("Pad"), keys = SceneRun.Find("Keys");
+            System.Func<string> icon = () => string.Join(",", bar.GetComponentsInChildren<RawImage>().Select(i => i.texture.name));
+            bar.SetActions(new IInputControl[] { PlayerInputManager.PlayerActions.GetPlayerActionByName("Jump") }, PlayerInputManager.WasGamepadLastDeviceUsed);
+            run.Frames(1);
+            Assert.True(keys.activeSelf && !pad.activeSelf && SceneRun.Find("Lone").activeSelf);
+            Assert.Equal("SpaceIcon", icon());
+            run.Frames(10);
+            bar.RefreshActions(PlayerInputManager.WasGamepadLastDeviceUsed);
+            run.Frames(1);
+            Assert.True(pad.activeSelf && !keys.activeSelf);
+            Assert.Equal("PadIcon", icon());
             Assert.False(SceneRun.Logged("[Exception]"));
         }
     }
