@@ -57,6 +57,26 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Logged("ToggleLayer failed to find layer index for layer: DetailSmall"));
         }
 
+        // J63: this build's ConfigUtility reads no config file (its loading is compiled only into editor/ALLOW_CONFIGS builds), so
+        // even with enableDevControls set in StreamingAssets/Config/user.cfg.json a dev-only panel is hidden and its release
+        // stand-in shown; a ConfigSetActive without a target (which it checks for) does nothing; each removes itself.
+        [Fact]
+        public void DevOnlyObjectsStayHiddenInThisBuildEvenWithTheirConfigFlag()
+        {
+            SceneRun run = new SceneRun();
+            Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Config"));
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Config", "user.cfg.json"), "{ \"enableDevControls\": \"true\" }");
+            run.Scene("Dev", @"{ 'objects': [ { 'name': 'DevPanel' }, { 'name': 'ReleasePanel', 'active': false },
+                { 'name': 'Switches', 'components': [ { 'type': 'ConfigSetActive', 'fields': { 'ConfigName': 'enableDevControls', 'Action': 'Enable', 'Target': '@DevPanel' } },
+                    { 'type': 'ConfigSetActive', 'fields': { 'ConfigName': 'enableDevControls', 'Action': 'Disable', 'Target': '@ReleasePanel' } },
+                    { 'type': 'ConfigSetActive', 'fields': { 'ConfigName': 'enableDevControls', 'Action': 'Disable' } } ] } ] }").Start("Dev").Frames(3);
+
+            Assert.False(SceneRun.Find("DevPanel").activeSelf);
+            Assert.True(SceneRun.Find("ReleasePanel").activeSelf && SceneRun.Find("Switches").activeSelf);
+            Assert.Null(SceneRun.Find("Switches").GetComponent("ConfigSetActive"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // The scene's player: the game's configuration and level settings, a floor, and the player with its body,
         // capsule, input manager and controller; a cutscene object with a PlayerControlOverride.
         private const string PlayerObjects = @"
