@@ -98,5 +98,34 @@ namespace SuperLucky.Tests
             Assert.True(hearts.GetChild(2).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Full"));
             Assert.True(SceneRun.Get<Animator>("Toast").GetCurrentAnimatorStateInfo(0).IsName("Hidden"));
         }
+        // J43: Escape in a level brings up the pause menu prefab, which holds the game's time (its UIPause has no focus
+        // target, which it checks for); Escape again closes it (and does not reopen it) and time runs on.
+        [Fact]
+        public void PauseMenuPausesAndResumes()
+        {
+            SceneRun run = new SceneRun().Scene("Level", @"{
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [20, 1, 20] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
+                  'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                    { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] },
+                { 'name': 'UIPawsMenu', 'path': 'Prefabs/UI/UIPawsMenu', 'components': [ { 'type': 'UIPauseScreen' }, { 'type': 'UIPause', 'fields': { 'PauseWhenPlayerGetsControl': false } },
+                    { 'type': 'UICloseOnButtonPress', 'fields': { 'MinimumDelay': 0.5 } } ] } ],
+              'input': [ { 'frame': 90, 'key': 'Escape' }, { 'frame': 150, 'key': 'Escape' } ] }").Start("Level").Frames(120);
+
+            Assert.NotNull(UIPauseScreen.Instance);
+            Assert.True(TimeController.IsGamePaused());
+            Assert.Single(Engine.LiveObjects(), go => go.GetComponent<UIPause>() != null);
+
+            run.Frames(60);
+            Assert.Null(UIPauseScreen.Instance);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.DoesNotContain(Engine.LiveObjects(), go => go.GetComponent<UIPause>() != null);
+        }
     }
 }
