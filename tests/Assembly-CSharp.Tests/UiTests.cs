@@ -127,5 +127,69 @@ namespace SuperLucky.Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.DoesNotContain(Engine.LiveObjects(), go => go.GetComponent<UIPause>() != null);
         }
+        private const string OptionsMenu = @"{
+              'objects': [
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Options', 'active': false, 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': ['@Options/Fullscreen', '@Options/Subtitles', '@Options/Speed'] } } ],
+                  'children': [
+                    { 'name': 'Fullscreen', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' },
+                        { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggleFullscreen', 'fields': { '_label': '@Options/Fullscreen/TMPro.TextMeshPro' } } ] },
+                    { 'name': 'Subtitles', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' },
+                        { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggleSubtitles', 'fields': { '_label': '@Options/Subtitles/TMPro.TextMeshPro' } } ] },
+                    { 'name': 'Speed', 'components': [ { 'type': 'UISlider', 'fields': { 'Value': 0.5, 'Rounding': 0.25, 'InputCooldown': 0.5, 'MouseClickable': '@Options/Speed/Bar' } },
+                        { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'Melbetix.SuperLucky.Ui.UICameraSpeedSlider', 'fields': { 'Slider': '@Options/Speed/UISlider' } } ],
+                      'children': [ { 'name': 'Bar', 'components': [ { 'type': 'UnityEngine.MeshFilter', 'fields': { 'sharedMesh': '@asset:Bar' } } ] } ] } ] },
+                { 'name': 'Resolutions', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UIResolutionList', 'fields': { 'ListObjects': ['@Resolutions/Picker'],
+                    '_activePickerButton': '@Resolutions/Picker/Melbetix.SuperLucky.Ui.UISetResolutionOnClick', '_upArrow': '@Resolutions/Up/UnityEngine.Animator', '_downArrow': '@Resolutions/Down/UnityEngine.Animator',
+                    '_visibleLabels': ['@Resolutions/L0/TMPro.TextMeshPro', '@Resolutions/L1/TMPro.TextMeshPro', '@Resolutions/Picker/TMPro.TextMeshPro', '@Resolutions/L3/TMPro.TextMeshPro', '@Resolutions/L4/TMPro.TextMeshPro'] } } ],
+                  'children': [ { 'name': 'Picker', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.Ui.UISetResolutionOnClick' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] },
+                    { 'name': 'L0', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] }, { 'name': 'L1', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                    { 'name': 'L3', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] }, { 'name': 'L4', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                    { 'name': 'Up', 'components': [ { 'type': 'UnityEngine.Animator' } ] }, { 'name': 'Down', 'components': [ { 'type': 'UnityEngine.Animator' } ] } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
+                  'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Bar', 'type': 'UnityEngine.Mesh', 'fields': { 'vertices': [ [-2, 0, 0], [2, 0.2, 0] ] } } ],
+              'input': [ { 'frame': 20, 'key': 'Space' }, { 'frame': 40, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 60, 'key': 'Space' }, { 'frame': 80, 'key': 'DownArrow', 'frames': 2 },
+                { 'frame': 100, 'key': 'RightArrow' }, { 'frame': 140, 'key': 'UpArrow' }, { 'frame': 160, 'key': 'DownArrow' }, { 'frame': 180, 'key': 'Space' } ] }";
+
+        // J43: in the options menu Space turns full screen off, Down and Space turn subtitles off and Right raises the
+        // camera speed a step; closing it keeps the settings, and in the resolution list Up at the top does nothing
+        // (the list's own bound), Down and Space pick and apply the next resolution. A second start reads them all back.
+        [Fact]
+        public void OptionsChangeTheirSettingsAndKeepThem()
+        {
+            // Each run is a fresh start of the program: no settings are read yet.
+            System.Reflection.FieldInfo settings = typeof(PersistentSettings).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            settings.SetValue(null, null);
+            SceneRun run = new SceneRun().Scene("Options", OptionsMenu).Start("Options").Frames(5);
+            SceneRun.Find("Options").SetActive(true);
+            run.Frames(115);
+            var graphics = Melbetix.Unity.Utility.GraphicsSettings.Instance;
+            Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.FullScreen.Off, graphics.FullScreenSetting);
+            Assert.False(PersistentSettings.Instance.SubtitlesEnabled);
+            Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
+            Assert.Equal(1280, Screen.width);
+
+            SceneRun.Find("Options").SetActive(false);
+            SceneRun.Find("Resolutions").SetActive(true);
+            run.Frames(30);
+            Assert.Equal("1280 x 720", SceneRun.Get<TMPro.TextMeshPro>("Picker").text);
+            run.Frames(40);
+            Assert.Equal(1600, Screen.width);
+            Assert.False(Screen.fullScreen);
+
+            string data = Application.DataFolder;
+            settings.SetValue(null, null);
+            Screen.SetResolution(1280, 720, true);
+            SceneRun second = new SceneRun();
+            Application.DataFolder = data;
+            second.Scene("Options", OptionsMenu).Start("Options").Frames(1);
+            Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.FullScreen.Off, Melbetix.Unity.Utility.GraphicsSettings.Instance.FullScreenSetting);
+            Assert.False(Screen.fullScreen);
+            Assert.Equal(1600, Screen.width);
+            Assert.False(PersistentSettings.Instance.SubtitlesEnabled);
+            Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
+            settings.SetValue(null, null);
+        }
     }
 }
