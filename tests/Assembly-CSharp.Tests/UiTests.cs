@@ -191,5 +191,50 @@ namespace SuperLucky.Tests
             Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
             settings.SetValue(null, null);
         }
+        // J42: in level A1 the player runs through two shamrock trinkets and a trinket with no item id (which the
+        // remembering code checks for and records nothing); the hub's shamrock display, refreshed as the hub loads,
+        // shows the two collected out of the game's three.
+        [Fact]
+        public void CollectedShamrocksShowInTheHubDisplay()
+        {
+            const string trinket = @"{ 'name': 'TN', 'position': [X, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.RememberTrinketCollection', 'fields': { '_itemId': 'ID' } } ] }";
+            SceneRun run = new SceneRun().Scene("Boot", @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ],
+                'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a', 'chapter_b', 'chapter_c', 'chapter_d', 'chapter_e' ] } },
+                { 'name': 'A1', 'path': 'Prefabs/LevelMeta/chapter_a/A1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A1', 'IsMain': true, 'NumberOfShamrocksInLevel': 3 } } } ] }")
+              .Scene("A1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }, "
+                + trinket.Replace("N", "1").Replace("X", "3").Replace("ID", "shamrock1") + ", " + trinket.Replace("N", "2").Replace("X", "6").Replace("ID", "")
+                + ", " + trinket.Replace("N", "3").Replace("X", "9").Replace("ID", "shamrock3") + @" ],
+              'input': [ { 'frame': 10, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 100 } ] }")
+              .Scene("chapter_a_hub", @"{ 'objects': [ { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Doors', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.HubDoorsManager', 'fields': { '_regionName': 'chapter_a' } } ] },
+                { 'name': 'Shamrocks', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiShamrockDisplay', 'fields': { '_inHubDisplay': '@Shamrocks/Hub', '_inLevelDisplay': '@Shamrocks/Level',
+                    '_collectedText': '@Shamrocks/Hub/Collected/TMPro.TextMeshPro', '_totalText': '@Shamrocks/Hub/Total/TMPro.TextMeshPro' } } ],
+                  'children': [ { 'name': 'Hub', 'children': [ { 'name': 'Collected', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                    { 'name': 'Total', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ] }, { 'name': 'Level' } ] } ] }").Start("Boot").Frames(1);
+            Melbetix.Unity.Config.TypeRegistry.Resolve<Melbetix.SuperLucky.Storage.IStorageManager>().Initialize();
+            Melbetix.SuperLucky.Records.SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && Melbetix.SuperLucky.Records.SuperLuckyRecordManager.GetState() != Melbetix.SuperLucky.Storage.InitializationState.Initialized; i++)
+            {
+                run.Frames(1);
+                System.Threading.Thread.Sleep(5);
+            }
+            UnityEngine.SceneManagement.SceneManager.LoadScene("A1");
+            run.Frames(150);
+            Assert.All(new[] { "T1", "T2", "T3" }, t => Assert.False(SceneRun.Find(t).activeSelf));
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("chapter_a_hub");
+            run.Frames(5);
+            Assert.True(SceneRun.Find("Hub").activeSelf);
+            Assert.False(SceneRun.Find("Level").activeSelf);
+            Assert.Equal("2", SceneRun.Get<TMPro.TextMeshPro>("Collected").text);
+            Assert.Equal("3", SceneRun.Get<TMPro.TextMeshPro>("Total").text);
+        }
     }
 }
