@@ -98,5 +98,143 @@ namespace SuperLucky.Tests
             Assert.True(hearts.GetChild(2).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Full"));
             Assert.True(SceneRun.Get<Animator>("Toast").GetCurrentAnimatorStateInfo(0).IsName("Hidden"));
         }
+        // J43: Escape in a level brings up the pause menu prefab, which holds the game's time (its UIPause has no focus
+        // target, which it checks for); Escape again closes it (and does not reopen it) and time runs on.
+        [Fact]
+        public void PauseMenuPausesAndResumes()
+        {
+            SceneRun run = new SceneRun().Scene("Level", @"{
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [20, 1, 20] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
+                  'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                    { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] },
+                { 'name': 'UIPawsMenu', 'path': 'Prefabs/UI/UIPawsMenu', 'components': [ { 'type': 'UIPauseScreen' }, { 'type': 'UIPause', 'fields': { 'PauseWhenPlayerGetsControl': false } },
+                    { 'type': 'UICloseOnButtonPress', 'fields': { 'MinimumDelay': 0.5 } } ] } ],
+              'input': [ { 'frame': 90, 'key': 'Escape' }, { 'frame': 150, 'key': 'Escape' } ] }").Start("Level").Frames(120);
+
+            Assert.NotNull(UIPauseScreen.Instance);
+            Assert.True(TimeController.IsGamePaused());
+            Assert.Single(Engine.LiveObjects(), go => go.GetComponent<UIPause>() != null);
+
+            run.Frames(60);
+            Assert.Null(UIPauseScreen.Instance);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.DoesNotContain(Engine.LiveObjects(), go => go.GetComponent<UIPause>() != null);
+        }
+        private const string OptionsMenu = @"{
+              'objects': [
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Options', 'active': false, 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': ['@Options/Fullscreen', '@Options/Subtitles', '@Options/Speed'] } } ],
+                  'children': [
+                    { 'name': 'Fullscreen', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' },
+                        { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggleFullscreen', 'fields': { '_label': '@Options/Fullscreen/TMPro.TextMeshPro' } } ] },
+                    { 'name': 'Subtitles', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' },
+                        { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggleSubtitles', 'fields': { '_label': '@Options/Subtitles/TMPro.TextMeshPro' } } ] },
+                    { 'name': 'Speed', 'components': [ { 'type': 'UISlider', 'fields': { 'Value': 0.5, 'Rounding': 0.25, 'InputCooldown': 0.5, 'MouseClickable': '@Options/Speed/Bar' } },
+                        { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'Melbetix.SuperLucky.Ui.UICameraSpeedSlider', 'fields': { 'Slider': '@Options/Speed/UISlider' } } ],
+                      'children': [ { 'name': 'Bar', 'components': [ { 'type': 'UnityEngine.MeshFilter', 'fields': { 'sharedMesh': '@asset:Bar' } } ] } ] } ] },
+                { 'name': 'Resolutions', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UIResolutionList', 'fields': { 'ListObjects': ['@Resolutions/Picker'],
+                    '_activePickerButton': '@Resolutions/Picker/Melbetix.SuperLucky.Ui.UISetResolutionOnClick', '_upArrow': '@Resolutions/Up/UnityEngine.Animator', '_downArrow': '@Resolutions/Down/UnityEngine.Animator',
+                    '_visibleLabels': ['@Resolutions/L0/TMPro.TextMeshPro', '@Resolutions/L1/TMPro.TextMeshPro', '@Resolutions/Picker/TMPro.TextMeshPro', '@Resolutions/L3/TMPro.TextMeshPro', '@Resolutions/L4/TMPro.TextMeshPro'] } } ],
+                  'children': [ { 'name': 'Picker', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.Ui.UISetResolutionOnClick' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] },
+                    { 'name': 'L0', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] }, { 'name': 'L1', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                    { 'name': 'L3', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] }, { 'name': 'L4', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                    { 'name': 'Up', 'components': [ { 'type': 'UnityEngine.Animator' } ] }, { 'name': 'Down', 'components': [ { 'type': 'UnityEngine.Animator' } ] } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
+                  'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Bar', 'type': 'UnityEngine.Mesh', 'fields': { 'vertices': [ [-2, 0, 0], [2, 0.2, 0] ] } } ],
+              'input': [ { 'frame': 20, 'key': 'Space' }, { 'frame': 40, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 60, 'key': 'Space' }, { 'frame': 80, 'key': 'DownArrow', 'frames': 2 },
+                { 'frame': 100, 'key': 'RightArrow' }, { 'frame': 140, 'key': 'UpArrow' }, { 'frame': 160, 'key': 'DownArrow' }, { 'frame': 180, 'key': 'Space' } ] }";
+
+        // J43: in the options menu Space turns full screen off, Down and Space turn subtitles off and Right raises the
+        // camera speed a step; closing it keeps the settings, and in the resolution list Up at the top does nothing
+        // (the list's own bound), Down and Space pick and apply the next resolution. A second start reads them all back.
+        [Fact]
+        public void OptionsChangeTheirSettingsAndKeepThem()
+        {
+            // Each run is a fresh start of the program: no settings are read yet.
+            System.Reflection.FieldInfo settings = typeof(PersistentSettings).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            settings.SetValue(null, null);
+            SceneRun run = new SceneRun().Scene("Options", OptionsMenu).Start("Options").Frames(5);
+            SceneRun.Find("Options").SetActive(true);
+            run.Frames(115);
+            var graphics = Melbetix.Unity.Utility.GraphicsSettings.Instance;
+            Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.FullScreen.Off, graphics.FullScreenSetting);
+            Assert.False(PersistentSettings.Instance.SubtitlesEnabled);
+            Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
+            Assert.Equal(1280, Screen.width);
+
+            SceneRun.Find("Options").SetActive(false);
+            SceneRun.Find("Resolutions").SetActive(true);
+            run.Frames(30);
+            Assert.Equal("1280 x 720", SceneRun.Get<TMPro.TextMeshPro>("Picker").text);
+            run.Frames(40);
+            Assert.Equal(1600, Screen.width);
+            Assert.False(Screen.fullScreen);
+
+            string data = Application.DataFolder;
+            settings.SetValue(null, null);
+            Screen.SetResolution(1280, 720, true);
+            SceneRun second = new SceneRun();
+            Application.DataFolder = data;
+            second.Scene("Options", OptionsMenu).Start("Options").Frames(1);
+            Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.FullScreen.Off, Melbetix.Unity.Utility.GraphicsSettings.Instance.FullScreenSetting);
+            Assert.False(Screen.fullScreen);
+            Assert.Equal(1600, Screen.width);
+            Assert.False(PersistentSettings.Instance.SubtitlesEnabled);
+            Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
+            settings.SetValue(null, null);
+        }
+        // J42: in level A1 the player runs through two shamrock trinkets and a trinket with no item id (which the
+        // remembering code checks for and records nothing); the hub's shamrock display, refreshed as the hub loads,
+        // shows the two collected out of the game's three.
+        [Fact]
+        public void CollectedShamrocksShowInTheHubDisplay()
+        {
+            const string trinket = @"{ 'name': 'TN', 'position': [X, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.RememberTrinketCollection', 'fields': { '_itemId': 'ID' } } ] }";
+            SceneRun run = new SceneRun().Scene("Boot", @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ],
+                'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a', 'chapter_b', 'chapter_c', 'chapter_d', 'chapter_e' ] } },
+                { 'name': 'A1', 'path': 'Prefabs/LevelMeta/chapter_a/A1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A1', 'IsMain': true, 'NumberOfShamrocksInLevel': 3 } } } ] }")
+              .Scene("A1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }, "
+                + trinket.Replace("N", "1").Replace("X", "3").Replace("ID", "shamrock1") + ", " + trinket.Replace("N", "2").Replace("X", "6").Replace("ID", "")
+                + ", " + trinket.Replace("N", "3").Replace("X", "9").Replace("ID", "shamrock3") + @" ],
+              'input': [ { 'frame': 10, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 100 } ] }")
+              .Scene("chapter_a_hub", @"{ 'objects': [ { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Doors', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.HubDoorsManager', 'fields': { '_regionName': 'chapter_a' } } ] },
+                { 'name': 'Shamrocks', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiShamrockDisplay', 'fields': { '_inHubDisplay': '@Shamrocks/Hub', '_inLevelDisplay': '@Shamrocks/Level',
+                    '_collectedText': '@Shamrocks/Hub/Collected/TMPro.TextMeshPro', '_totalText': '@Shamrocks/Hub/Total/TMPro.TextMeshPro' } } ],
+                  'children': [ { 'name': 'Hub', 'children': [ { 'name': 'Collected', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                    { 'name': 'Total', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ] }, { 'name': 'Level' } ] } ] }").Start("Boot").Frames(1);
+            Melbetix.Unity.Config.TypeRegistry.Resolve<Melbetix.SuperLucky.Storage.IStorageManager>().Initialize();
+            Melbetix.SuperLucky.Records.SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && Melbetix.SuperLucky.Records.SuperLuckyRecordManager.GetState() != Melbetix.SuperLucky.Storage.InitializationState.Initialized; i++)
+            {
+                run.Frames(1);
+                System.Threading.Thread.Sleep(5);
+            }
+            UnityEngine.SceneManagement.SceneManager.LoadScene("A1");
+            run.Frames(150);
+            Assert.All(new[] { "T1", "T2", "T3" }, t => Assert.False(SceneRun.Find(t).activeSelf));
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("chapter_a_hub");
+            run.Frames(5);
+            Assert.True(SceneRun.Find("Hub").activeSelf);
+            Assert.False(SceneRun.Find("Level").activeSelf);
+            Assert.Equal("2", SceneRun.Get<TMPro.TextMeshPro>("Collected").text);
+            Assert.Equal("3", SceneRun.Get<TMPro.TextMeshPro>("Total").text);
+        }
     }
 }
