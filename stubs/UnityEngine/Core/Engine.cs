@@ -223,6 +223,7 @@ namespace UnityEngine
             SceneLoader.Reset();
             Time.Reset();
             QuitRequested = false;
+            Screen.SetResolution(1920, 1080, true);
         }
 
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
