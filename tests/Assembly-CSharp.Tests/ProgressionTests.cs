@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Storage;
@@ -12,16 +11,6 @@ namespace SuperLucky.Tests
 {
     public class ProgressionTests
     {
-        // The game's statics that outlive a scene (as they would a level load): a fresh program starts them empty.
-        private static void FreshStatics()
-        {
-            foreach (var (type, name) in new[] { ("Game", "_instance"), ("Game", "<ActiveMode>k__BackingField"), ("TimeTrialFlag", "<First>k__BackingField"),
-                ("TimeTrialFlag", "<Last>k__BackingField"), ("TimeTrialFlag", "<Current>k__BackingField") })
-            {
-                Engine.FindType(type).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            }
-        }
-
         // The level's player: the level settings, a floor, and the player with its body, capsule, input manager and controller.
         private const string LevelPlayer = @"
             { 'name': 'LevelConfig', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
@@ -38,7 +27,6 @@ namespace SuperLucky.Tests
         [Fact]
         public void GameModesSwitchFilterObjectsAndTimeTheTrialFromItsStartLine()
         {
-            FreshStatics();
             var run = new SceneRun().Scene("Title", @"{ 'objects': [ { 'name': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' } ], 'children': [
                 { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
                 { 'name': 'RedCoin', 'components': [ { 'type': 'RedCoinModeController', 'fields': { '_id': 'redcoin', 'IntroUI': '@prefab:RedCoinIntro' } } ] },
@@ -125,7 +113,6 @@ namespace SuperLucky.Tests
         [Fact]
         public void WorldMapListsRegionsAndLoadsTheChosenUnlockedRegion()
         {
-            FreshStatics();
             var run = StartRecords(new SceneRun().Scene("WorldMap", @"{ 'objects': [
                 { 'name': 'Book', 'components': [ { 'type': 'WorldSwapping', 'fields': { '_regionButtons': [ '@SkyButton', '@VeggieButton' ],
                     '_regionButtonGroup': '@Buttons', '_regionText': '@RegionText/TMPro.TextMeshPro', '_startSequenceListener': 'OpenBook' } } ] },
@@ -176,7 +163,6 @@ namespace SuperLucky.Tests
         [Fact]
         public void UnlocksHubDoorsAndQuestsFollowProgress()
         {
-            FreshStatics();
             var run = StartRecords(new SceneRun().Scene("Hub", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer + ", " + Door(1, 0) + Door(2, 2) + Door(3, 5) + @"
                 { 'name': 'Doors', 'components': [ { 'type': 'HubDoorsManager', 'fields': { 'Doors': [ '@Door1', '@Door2', '@Door3' ], '_regionName': 'chapter_a' } } ] },
                 { 'name': 'Unlocks', 'components': [ { 'type': 'UnlockTracker' } ] },
@@ -232,7 +218,6 @@ namespace SuperLucky.Tests
         [Fact]
         public void LevelEndCoinCompletesTheLevelUpdatesTheRecordsAndLoadsOn()
         {
-            FreshStatics();
             var run = StartRecords(new SceneRun().Scene("Level1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer.Replace("PlayerController' } ]",
                 "PlayerController' }, { 'type': 'UnityEngine.Animator' }, { 'type': 'PlayerVisualController' }, { 'type': 'PlayerHeadLookController' } ]") + @",
                 { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },

@@ -21,9 +21,15 @@ namespace SuperLucky.Tests
             Assembly.Load("Assembly-CSharp-firstpass");
             Engine.Reset();
             PlayerPrefs.Unload();
-            // Each run is a fresh start of the program: the game's static service registries start empty.
+            // Each run is a fresh start of the program: the game's static service registries start empty, and the
+            // statics that outlive a level load (game, mode, time-trial flags, settings) are not set yet.
             ClearStatic("Melbetix.Unity.Config.TypeRegistry", "Types");
             ClearStatic("Melbetix.SuperLucky.Global.GameConfiguration", "RegisteredServices");
+            foreach (var (type, name) in new[] { ("Game", "_instance"), ("Game", "<ActiveMode>k__BackingField"), ("TimeTrialFlag", "<First>k__BackingField"),
+                ("TimeTrialFlag", "<Last>k__BackingField"), ("TimeTrialFlag", "<Current>k__BackingField"), ("PersistentSettings", "_instance") })
+            {
+                Engine.FindType(type).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
             Application.DataFolder = Path.Combine(Folder, "data");
             Application.StreamingAssetsFolder = Path.Combine(Folder, "StreamingAssets");
         }

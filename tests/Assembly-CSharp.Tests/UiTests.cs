@@ -158,9 +158,6 @@ namespace SuperLucky.Tests
         [Fact]
         public void OptionsChangeTheirSettingsAndKeepThem()
         {
-            // Each run is a fresh start of the program: no settings are read yet.
-            System.Reflection.FieldInfo settings = typeof(PersistentSettings).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-            settings.SetValue(null, null);
             SceneRun run = new SceneRun().Scene("Options", OptionsMenu).Start("Options").Frames(5);
             SceneRun.Find("Options").SetActive(true);
             run.Frames(115);
@@ -179,8 +176,6 @@ namespace SuperLucky.Tests
             Assert.False(Screen.fullScreen);
 
             string data = Application.DataFolder;
-            settings.SetValue(null, null);
-            Screen.SetResolution(1280, 720, true);
             SceneRun second = new SceneRun();
             Application.DataFolder = data;
             second.Scene("Options", OptionsMenu).Start("Options").Frames(1);
@@ -189,7 +184,6 @@ namespace SuperLucky.Tests
             Assert.Equal(1600, Screen.width);
             Assert.False(PersistentSettings.Instance.SubtitlesEnabled);
             Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
-            settings.SetValue(null, null);
         }
         // J42: in level A1 the player runs through two shamrock trinkets and a trinket with no item id (which the
         // remembering code checks for and records nothing); the hub's shamrock display, refreshed as the hub loads,
