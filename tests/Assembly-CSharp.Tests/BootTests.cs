@@ -167,5 +167,51 @@ namespace SuperLucky.Tests
             run.Frames(60);
             Assert.NotNull(SceneRun.Find("HubGround"));
         }
+
+        // J6: PlayCinematicVideo (on start) asks CinematicVideo for the intro; no CinematicVideo is there, so the Bink
+        // cinematic plays its movies in turn, shows the story's subtitles at their frames, then loads the hub. An in-world
+        // BinkTriggerable screen opens its movies on enable (a missing file is logged and passed over) and shows the main one.
+        [Fact]
+        public void BinkIntroPlaysMoviesWithSubtitlesThenLoadsHubAndScreenSkipsMissingMovie()
+        {
+            SceneRun run = new SceneRun().Scene("Intro", @"{ 'scenes': ['Intro', 'Hub'],
+              'objects': [
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Cinematic', 'components': [ { 'type': 'Melbetix.Unity.Bink.BinkUnityCinematic', 'fields': { '_videoType': 'Intro',
+                    '_subtitleText': '@Subtitle/TMPro.TextMeshPro', '_subtitleTextLoc': '@Subtitle/I2.Loc.Localize', '_loadNextLevelAfterSequence': true,
+                    '_nextLevelToLoad': 'Hub', '_videosToShowWithSubtitles': [ { 'VideoToShow4k': 'Logo.bk2', 'Subtitles': [] },
+                      { 'VideoToShow4k': 'Story.bk2', 'WiseAudioTrack': 'Intro_Story', 'Subtitles': [ { 'StartFrame': 15, 'EndFrame': 45, 'StringToDisplay': 'intro_1' },
+                        { 'StartFrame': 60, 'EndFrame': 80, 'StringToDisplay': 'intro_2' } ] } ] } } ] },
+                { 'name': 'Play', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.PlayCinematicVideo', 'fields': { '_videoType': 'Intro', '_mode': 'OnStart' } } ] },
+                { 'name': 'Subtitle', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'I2.Loc.Localize' } ] },
+                { 'name': 'Screen', 'components': [ { 'type': 'Melbetix.Unity.Bink.BinkTriggerable', 'fields': { '_screenMaterial': '@asset:ScreenMat',
+                    '_videos': [ { 'VideoToShow': 'Gone.bk2' }, { 'VideoToShow': 'Logo.bk2' } ], '_mainVideoIndex': 1 } } ] } ],
+              'assets': [ { 'name': 'ScreenMat', 'path': 'Materials/Screen', 'type': 'UnityEngine.Material' } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [
+                    'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
+                'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                  { 'name': 'Audio', 'components': [ { 'type': 'MelbetixAudioEngineWwise' } ] } ] } ] }")
+                .Scene("Hub", "{ 'objects': [ { 'name': 'HubGround' } ] }");
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Logo.bk2"), "{ \"frames\": 30, \"fps\": 30 }");
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Story.bk2"), "{ \"frames\": 90, \"fps\": 30 }");
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ],
+              'mTerms': [ { 'Term': 'intro_1', 'Languages': [ 'Long ago...' ] }, { 'Term': 'intro_2', 'Languages': [ 'a clover fell.' ] } ] }".Replace('\'', '"'));
+            run.Start("Intro").Frames(40);
+            Assert.True(SceneRun.Logged("Gone.bk2 does not exist"));
+            Assert.IsType<RenderTexture>(Resources.Load<Material>("Materials/Screen").mainTexture);
+            Assert.False(SceneRun.Logged("PostEvent Intro_Story"));
+            run.Frames(80);
+            Assert.True(SceneRun.Logged("PostEvent Intro_Story"));
+            Assert.Equal("Long ago...", SceneRun.Get<TMPro.TextMeshPro>("Subtitle").text);
+            run.Frames(70);
+            Assert.Equal("a clover fell.", SceneRun.Get<TMPro.TextMeshPro>("Subtitle").text);
+            Assert.Null(SceneRun.Find("HubGround"));
+            run.Frames(150);
+            Assert.Null(SceneRun.Find("Cinematic"));
+            Assert.NotNull(SceneRun.Find("HubGround"));
+        }
     }
 }
