@@ -67,6 +67,44 @@ namespace SuperLucky.Tests
             Assert.Equal(1, SceneRun.Get<TailSwipePinata>("Pinata").CurrentIndex);
         }
 
+        // J23: in the normal mode the player runs through a fairy (health 1 -> 2, the fairy bursts) into a shimmer
+        // stone, which spawns its CollectableStar from the PrefabManager and hands it to the player (a health star:
+        // 2 -> 3), then switches its beam off; a swooshed coin reports its trinket reward and plays its effect, while
+        // one given no reward data (which the reward code checks for) just vanishes without an effect.
+        [Fact]
+        public void FairyShimmerStoneAndSwooshedCoinsAreCollected()
+        {
+            SceneRun run = new SceneRun().Scene("Collect", @"{ 'objects': [ " + PlayerObjects.Replace("GameConfiguration' }",
+                    "GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.StatTracking.StatTracker', 'Melbetix.SuperLucky.WorldMap.WorldMapManager' ] } }") + @",
+                { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                { 'name': 'Prefabs', 'components': [ { 'type': 'PrefabManager', 'fields': { '_prefabMappingList': [ { '_typeName': 'CollectableStar', '_prefab': '@prefab:Star' } ] } } ] },
+                { 'name': 'Fairy', 'position': [1.5, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable', 'fields': { 'PickupEffect': 'AddHealth' } } ] },
+                { 'name': 'Stone', 'position': [3.5, 1, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [1, 2, 4] } },
+                    { 'type': 'ShimmerOnTouch', 'fields': { 'ToDisableWhenAllCollected': '@Stone/Beam' } } ], 'children': [ { 'name': 'Beam' } ] },
+                { 'name': 'Swoosh', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Pickups.AutoPickupCoinFromSwoosh', 'fields': { '_rewardData': '@asset:Reward', '_effectData': '@asset:Effect' } } ] },
+                { 'name': 'Unrewarded', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Pickups.AutoPickupCoinFromSwoosh', 'fields': { '_effectData': '@asset:Effect' } } ] } ],
+              'prefabs': [ { 'name': 'Star', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddHealth' } } ] },
+                { 'name': 'Sparkle' } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
+                { 'name': 'Defeat', 'type': 'Melbetix.SuperLucky.StatTracking.EnemyDefeatedStatEventAsset', 'fields': { 'StatEvent': { 'EnemyName': 'Coin', 'Count': 1 } } },
+                { 'name': 'Reward', 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.TrinketRewardData', 'fields': { 'StatEventOnCollect': '@asset:Defeat' } },
+                { 'name': 'Effect', 'type': 'Melbetix.SuperLucky.Effects.EffectData', 'fields': { '_effectStrings': [], '_soundEffects': [], '_effectPrefabs': [ '@prefab:Sparkle' ] } } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }").Start("Collect").Frames(2);
+
+            Assert.Null(SceneRun.Find("Swoosh"));
+            Assert.Null(SceneRun.Find("Unrewarded"));
+            Assert.Single(All("Sparkle(Clone)"));
+            Game.Instance.SetActiveMode("normal");
+            run.Frames(18);
+            Assert.Equal(2, SceneRun.Get<CharacterHealth>("Player").CurrentHealth);
+            run.Frames(40);
+            Assert.Null(SceneRun.Find("Fairy"));
+            Assert.Equal(3, SceneRun.Get<CharacterHealth>("Player").CurrentHealth);
+            Assert.False(SceneRun.Find("Beam").activeSelf);
+            Assert.Empty(All("Star(Clone)"));
+        }
+
         // J24: a dispenser with no spawn points of its own (which it checks for) drops a bomb at itself; the player picks
         // it up with the action button (the dispenser then drops a second one) and throws it: the throw modifier turns
         // its flight 45 degrees upward at speed 10, and primed by the throw it explodes on the wall it hits, destroying
