@@ -190,6 +190,40 @@ namespace SuperLucky.Tests
             Assert.True(player.IsBurrowing && player.Velocity.magnitude > 12f);
         }
 
+        // J9: in a level with water physics gravity is halved; the player walks through a swinging pole hung without its
+        // end anchor (which the pole and the player check for: not grabbed, not swung), onto one that hangs from its pivot;
+        // the stick swings it and the player with it, the pole marks the ground below its pivot, and a jump leaves it with
+        // the swing's speed and the slower take-off of the halved gravity (full gravity: 7). Without the water it is back.
+        [Fact]
+        public void PlayerSwingsOnAHangingPoleInHalvedWaterGravity()
+        {
+            const string pole = @"{ 'name': 'PoleN', 'position': [X, 5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [0.6, 5, 0.6], 'center': [0, -2.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.SwingingPole', 'fields': { 'StartAnchor': '@PoleN/Top', 'EndAnchor': '@PoleN/Bottom' } } ],
+                  'children': [ { 'name': 'Top', 'position': [0, -0.5, 0] }, { 'name': 'Bottom', 'position': [0, -4.5, 0] } ] }";
+            SceneRun run = new SceneRun().Scene("Swing", @"{ 'objects': [ " + PlayerObjects + @", { 'name': 'Water', 'components': [ { 'type': 'WaterPhysics' } ] },
+                " + pole.Replace("N", "1").Replace("X", "1.5").Replace(", 'EndAnchor': '@Pole1/Bottom'", "") + "," + pole.Replace("N", "2").Replace("X", "3") + @" ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 100 }, { 'frame': 110, 'press': 'Action1' } ] }").Start("Swing").Frames(40);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.Equal(-9.81f / 2f, Physics.gravity.y, 3);
+            Assert.Equal("Climbing", player.ControllerState.ToString());
+            Assert.Equal("Pole2", player.ActivePole.name);
+            Assert.Equal(Quaternion.identity, SceneRun.Find("Pole1").transform.rotation);
+            run.Frames(60);
+            Transform bottom = SceneRun.Find("Pole2").transform.Find("Bottom");
+            Assert.True(bottom.position.x > 3.3f);
+            Assert.True(Vector3.Distance(bottom.position, player.transform.position) < 0.05f);
+            Assert.Equal(new Vector3(3f, 0.5f, 0f), player.LastGroundContactPosition);
+            Assert.Equal(Quaternion.identity, SceneRun.Find("Pole1").transform.rotation);
+            run.Frames(11);
+            Assert.Null(player.ActivePole);
+            Assert.True(player.Velocity.x > 0.3f);
+            Assert.InRange(player.Velocity.y, 4.5f, 5.5f);
+            Object.Destroy(SceneRun.Find("Water"));
+            run.Frames(1);
+            Assert.Equal(-9.81f, Physics.gravity.y, 3);
+        }
+
         // J10: the records (title screen) start first, then the level with Lucky: the swapper dresses him in the costumes
         // owned and active by default; a costume not owned is refused; one granted and activated swaps the head mesh
         // and puts its hat on the head bone. A second run reads the records back: the new head is still on.
