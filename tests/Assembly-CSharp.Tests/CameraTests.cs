@@ -132,5 +132,36 @@ namespace SuperLucky.Tests
             Assert.Equal(1f, wall.sharedMaterial.GetColor("_Color").a, 3);
             Assert.True(SceneRun.Get<Renderer>("Pillar").enabled);
         }
+
+        // J12: in the options list Space turns horizontal camera inversion on (its label shows the on term), Down and two
+        // Spaces turn vertical inversion on and off again (its label has no Localize, which the toggle checks for); the
+        // next level's GameHook applies them to the rig's framing camera.
+        [Fact]
+        public void InvertCameraOptionsToggleAndReachTheCamera()
+        {
+            SceneRun run = new SceneRun().Scene("Options", @"{
+              'objects': [ { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Options', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': ['@Options/Horizontal', '@Options/Vertical'] } } ],
+                  'children': [
+                    { 'name': 'Horizontal', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'I2.Loc.Localize' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' },
+                        { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggleInvertHorizontalCameraInput', 'fields': { '_label': '@Options/Horizontal/TMPro.TextMeshPro', '_onLocTerm': 'on', '_offLocTerm': 'off' } } ] },
+                    { 'name': 'Vertical', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' },
+                        { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggleInvertVerticalCameraInput', 'fields': { '_label': '@Options/Vertical/TMPro.TextMeshPro' } } ] } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ],
+                  'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'input': [ { 'frame': 20, 'key': 'Space' }, { 'frame': 40, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 60, 'key': 'Space' }, { 'frame': 70, 'key': 'Space' } ] }")
+              .Scene("Level", @"{ 'objects': [ " + RigAndPlayer + @" { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] } ], " + RigAssets + "}").Start("Options").Frames(65);
+            Assert.True(PersistentSettings.Instance.HorizontalCameraInputInverted && PersistentSettings.Instance.VerticalCameraInputInverted);
+            Assert.Equal("on", SceneRun.Get<I2.Loc.Localize>("Horizontal").Term);
+            run.Frames(15);
+            Assert.False(PersistentSettings.Instance.VerticalCameraInputInverted);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level");
+            run.Frames(5);
+            var framing = SceneRun.Get<Melbetix.SuperLucky.Camera.FramingCamera>("Rig");
+            Assert.True(framing.IsOrbitInverted);
+            Assert.False(framing.IsPitchInverted);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
