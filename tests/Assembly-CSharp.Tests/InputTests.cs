@@ -108,5 +108,31 @@ namespace SuperLucky.Tests
             Assert.Equal("PadIcon", icon());
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J62: the controller-missing screen (its prefab as UIControllerMissing.Show loads it, one headset text left unset,
+        // which the screen checks for) shows the controller texts and its screen-on effect for a missing controller, the
+        // headset texts in their place when the headset is missing too, and goes with its screen-off effect once destroyed.
+        [Fact]
+        public void ControllerMissingScreenShowsWhatIsMissing()
+        {
+            SceneRun run = new SceneRun().Scene("Input", InputScene.Replace("OBJECTS", "").Replace("KEYS", "{ 'frame': 50, 'key': 'J' }").Replace("'input': [", @"'prefabs': [
+                { 'name': 'Missing', 'path': 'Prefabs/UI/UIControllerMissing', 'components': [ { 'type': 'UIControllerMissing', 'fields': { 'NoControllerTitleText': '@Missing/PadTitle',
+                    'NoControllerBodyText': '@Missing/PadBody', 'NoHeadsetTitleText': '@Missing/HeadsetTitle' } } ], 'children': [ { 'name': 'PadTitle' }, { 'name': 'PadBody' }, { 'name': 'HeadsetTitle' } ] },
+                { 'name': 'ScreenOn', 'path': 'Effects/peripheral_disconnected_screen_on' }, { 'name': 'ScreenOff', 'path': 'Effects/peripheral_disconnected_screen_off' } ],
+              'input': [")).Start("Input").Frames(5);
+            System.Func<GameObject, string> shown = screen => string.Join(",", screen.GetComponentsInChildren<Transform>().Select(t => t.name));
+            GameObject pad = UIControllerMissing.Show(true, false);
+            run.Frames(2);
+            Assert.Equal("Missing(Clone),PadTitle,PadBody,ScreenOn", shown(pad));
+            GameObject headset = UIControllerMissing.Show(true, true);
+            run.Frames(2);
+            Assert.Equal("Missing(Clone),HeadsetTitle,ScreenOn", shown(headset));
+            pad.GetComponent<UIControllerMissing>().Destroy();
+            headset.GetComponent<UIControllerMissing>().Destroy();
+            run.Frames(2);
+            Assert.DoesNotContain(Engine.LiveObjects(), go => go.GetComponent<UIControllerMissing>() != null);
+            Assert.Equal(2, Engine.LiveObjects().Count(go => go.name == "ScreenOff"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
