@@ -9,6 +9,62 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
+        // J30/J31: the swamp monster's eyes (boss events through their override node, hits on their own) take one hit
+        // each; with both hit the boss goes to its next phase: the eyes open again, the head rises to its show point and
+        // the phase action shifts the platforms; in phase two the platform rumbles, drops its rope and sinks away.
+        [Fact]
+        public void SwampMonsterEyesDriveItsPhases()
+        {
+            string eye = @"{ 'name': 'NAME', 'parent': 'Boss', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' },
+                { 'type': 'BossEyeController', 'fields': { 'EventOverride': '@Boss/Melbetix.Unity.Events.LocalEvents' } } ] }";
+            SceneRun run = new SceneRun().Scene("Swamp", @"{
+              'objects': [ " + Player + ", " + Level + @",
+                { 'name': 'Boss', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'BossController', 'fields': { '_phases': [
+                        { 'Actions': [ { 'ActionName': 'nothing' } ], 'MoveToNextPhaseWhenActionsAreCompleted': false },
+                        { 'Actions': [ { 'ActionName': 'nothing' } ], 'MoveToNextPhaseWhenActionsAreCompleted': false },
+                        { 'Actions': [ { 'ActionName': 'nothing' } ], 'MoveToNextPhaseWhenActionsAreCompleted': false } ] } },
+                    { 'type': 'SwampMonsterController', 'fields': { '_headTransform': '@Head', '_headShowPosition': '@Show', '_riseDuration': 0.5, 'CelebrationBeginDelay': 100.0 } },
+                    { 'type': 'BossPhaseEnableObject', 'fields': { '_actionName': 'shift_platforms', '_phaseSettings': [ { 'ToEnable': [ '@Shifted' ] } ] } } ] },
+                " + eye.Replace("NAME", "Eye1") + ", " + eye.Replace("NAME", "Eye2") + @",
+                { 'name': 'Head', 'position': [0, -5, 0] }, { 'name': 'Show', 'position': [0, 3, 0] }, { 'name': 'Shifted', 'active': false },
+                { 'name': 'Down', 'position': [10, -20, 0] }, { 'name': 'Rope' },
+                { 'name': 'Platform', 'position': [10, 0, 0], 'components': [ { 'type': 'MoveDownOnSwampMonsterPhase', 'fields': { 'TargetPhase': 2,
+                    'TargetAnchor': '@Down', 'RumbleDuration': 0.2, 'MoveDuration': 1.0, 'ToDestroyOnMoveStart': '@Rope' } } ] } ],
+              'prefabs': [ " + Setup + " ] }").Start("Swamp").Frames(30);
+            var boss = SceneRun.Get<BossController>("Boss");
+            var eye1 = SceneRun.Get<BossEyeController>("Eye1");
+            var eye2 = SceneRun.Get<BossEyeController>("Eye2");
+            void Hit(BossEyeController e)
+            {
+                e.transform.SendEvent(new DamageInteractionEvent(e.transform, DamageType.Default, 1, DeathType.Damage, Vector3.forward, 0.5f));
+                run.Frames(20);
+            }
+
+            Hit(eye1);
+            Assert.True(eye1.Damaged && !eye1.Vulnerable);
+            Assert.False(eye2.Damaged);
+            Hit(eye1);
+            Assert.Equal(0, boss.CurrentPhase);
+
+            Hit(eye2);
+            Assert.Equal(1, boss.CurrentPhase);
+            Assert.True(!eye1.Damaged && eye1.Vulnerable && !eye2.Damaged);
+            Assert.True(SceneRun.Find("Shifted").activeSelf);
+            run.Frames(60);
+            Assert.Equal(3f, SceneRun.Find("Head").transform.position.y, 1);
+            Assert.NotNull(SceneRun.Find("Rope"));
+
+            Hit(eye1);
+            Hit(eye2);
+            Assert.Equal(2, boss.CurrentPhase);
+            Assert.Null(SceneRun.Find("Rope"));
+            run.Frames(20);
+            Assert.InRange(SceneRun.Find("Platform").transform.position.y, -19f, -0.5f);
+            run.Frames(40);
+            Assert.Null(SceneRun.Find("Platform"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         const string Player = @"{ 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
 
         // The player as the game builds it (body, capsule, input manager, controller), standing on a floor.

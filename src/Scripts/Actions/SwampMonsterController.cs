@@ -115,6 +115,7 @@ public class SwampMonsterController : Element
     {
         _boss = this.FindComponent<BossController>();
         Events.RegisterEventHandler("eye_damaged", OnEyeDamaged);
+        Events.RegisterEventHandler<BossPhaseChangedEvent>(OnBossPhaseChange);
 
         if (Animator != null)
         {
