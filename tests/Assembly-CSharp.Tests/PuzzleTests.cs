@@ -128,5 +128,40 @@ namespace SuperLucky.Tests
             run.Frames(10);
             Assert.Equal(new Vector2(-10f, -5f), new Vector2(player.position.x, player.position.z));
         }
+
+        // J37: each tail swipe turns the three totem tiers on a position; TotemLogic sends its solved trigger (a door goes)
+        // only once all three stand right. A lit beam reaching a lens lights the lens's own beam, which reaching the goal
+        // sends its trigger; a lens no beam reaches stays dark, and the lit lens goes dark once the first beam moves away.
+        [Fact]
+        public void TotemsTurnRightAndLensBeamsReachTheGoal()
+        {
+            string tier = "{ 'type': 'RegisteringTailSwipes', 'fields': { 'correctTotemPosition': 2 } } ] }";
+            string beam = "{ 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'FocusLensBeam' } ] }";
+            SceneRun run = new SceneRun().Scene("Totem", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Tier1', 'position': [1, 0.5, 0], 'components': [ " + Box + ", " + tier + @",
+                { 'name': 'Tier2', 'position': [-1, 0.5, 0], 'components': [ " + Box + ", " + tier + @",
+                { 'name': 'Tier3', 'position': [0, 0.5, 1], 'components': [ " + Box + ", " + tier + @",
+                { 'name': 'Totem', 'components': [ { 'type': 'TotemLogic', 'fields': { 'TotemSolvedTrigger': 'totem_solved', 'totemTier1': '@Tier1', 'totemTier2': '@Tier2', 'totemTier3': '@Tier3' } } ] },
+                { 'name': 'TotemDoor', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'totem_solved' } } ] },
+                { 'name': 'Sun', 'position': [10, 0.5, 10], 'components': [ " + beam + @",
+                { 'name': 'Lens', 'position': [10.8, 0.5, 10], 'components': [ " + Box.Replace("'size'", "'isTrigger': true, 'size'") + @", { 'type': 'FocusLensTrigger', 'fields': { 'SelfBeam': '@LensBeam' } } ] },
+                { 'name': 'LensBeam', 'position': [11.6, 0.5, 10], 'components': [ " + beam + @",
+                { 'name': 'Goal', 'position': [12.4, 0.5, 10], 'components': [ " + Box.Replace("'size'", "'isTrigger': true, 'size'") + @", { 'type': 'FocusLenseGoal', 'fields': { 'TriggerToSend': 'lens_goal' } } ] },
+                { 'name': 'LensDoor', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'lens_goal' } } ] },
+                { 'name': 'DarkLens', 'position': [10, 0.5, 14], 'components': [ " + Box.Replace("'size'", "'isTrigger': true, 'size'") + @", { 'type': 'FocusLensTrigger', 'fields': { 'SelfBeam': '@DarkBeam' } } ] },
+                { 'name': 'DarkBeam', 'position': [10.8, 0.5, 14], 'components': [ " + beam + @" ],
+              'input': [ { 'frame': 5, 'press': 'Action3' }, { 'frame': 60, 'press': 'Action3' } ] }").Start("Totem").Frames(30);
+
+            Assert.Equal(1, SceneRun.Get<RegisteringTailSwipes>("Tier3").currentTotemPosition);
+            Assert.NotNull(SceneRun.Find("TotemDoor"));
+            Assert.True(SceneRun.Find("LensBeam").activeSelf);
+            Assert.Null(SceneRun.Find("LensDoor"));
+            Assert.False(SceneRun.Find("DarkBeam").activeSelf);
+            SceneRun.Find("Sun").transform.position = new Vector3(10, 0.5f, 5);
+            run.Frames(40);
+            Assert.True(SceneRun.Get<TotemLogic>("Totem").totemStatus2);
+            Assert.Null(SceneRun.Find("TotemDoor"));
+            Assert.False(SceneRun.Find("LensBeam").activeSelf);
+        }
     }
 }
