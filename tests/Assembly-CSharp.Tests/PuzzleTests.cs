@@ -163,5 +163,35 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("TotemDoor"));
             Assert.False(SceneRun.Find("LensBeam").activeSelf);
         }
+
+        // J37: a fuse (quest item) brought to a tesla coil's receptacle energizes it while a trigger links it to a power
+        // source, and it passes the power on to the coil it touches: both their lights come on; a coil with a fuse but no
+        // source is not kept energized. Once the source is moved away both coils go dark.
+        [Fact]
+        public void TeslaCoilsCarryPowerFromTheirSource()
+        {
+            string body = "{ 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, ";
+            string coil = body + "{ 'type': 'Melbetix.SuperLucky.QuestSystem.Receptacle.Receptacle', 'fields': { '_questItem': '@asset:Fuse' } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Interactables.TeslaElectric', 'fields': { '_activateWhileEnergized': '@{0}' } } ] }";
+            string fuse = "'components': [ { 'type': 'Melbetix.SuperLucky.QuestSystem.QuestItemAttachment', 'fields': { '_questItem': '@asset:Fuse' } } ] }";
+            SceneRun run = new SceneRun().Scene("Tesla", @"{ 'objects': [
+                { 'name': 'Battery', 'position': [0, 0.5, 0], 'components': [ " + body + @"{ 'type': 'Melbetix.SuperLucky.Gameplay.Interactables.TeslaElectric', 'fields': { '_powerSource': true } } ] },
+                { 'name': 'Coil', 'position': [0.8, 0.5, 0], 'components': [ " + coil.Replace("{0}", "Spark") + @",
+                { 'name': 'Coil2', 'position': [1.6, 0.5, 0], 'components': [ " + body + @"{ 'type': 'Melbetix.SuperLucky.Gameplay.Interactables.TeslaElectric', 'fields': { '_activateWhileEnergized': '@Spark2' } } ] },
+                { 'name': 'Lone', 'position': [0, 0.5, 6], 'components': [ " + coil.Replace("{0}", "Spark3") + @",
+                { 'name': 'Fuse', 'position': [0.8, 0.5, -5], " + fuse + @", { 'name': 'Fuse3', 'position': [0, 0.5, 6.5], " + fuse + @",
+                { 'name': 'Spark' }, { 'name': 'Spark2' }, { 'name': 'Spark3' } ],
+              'assets': [ { 'name': 'Fuse', 'type': 'Melbetix.SuperLucky.QuestSystem.QuestItem' } ] }").Start("Tesla").Frames(5);
+            Assert.False(SceneRun.Find("Spark").activeSelf);
+            SceneRun.Find("Fuse").transform.position = new Vector3(0.8f, 0.5f, -0.5f);
+            run.Frames(5);
+
+            Assert.True(SceneRun.Find("Spark").activeSelf);
+            Assert.True(SceneRun.Find("Spark2").activeSelf);
+            Assert.False(SceneRun.Find("Spark3").activeSelf);
+            SceneRun.Find("Battery").transform.position = new Vector3(0, 0.5f, -6);
+            run.Frames(5);
+            Assert.False(SceneRun.Find("Spark").activeSelf);
+            Assert.False(SceneRun.Find("Spark2").activeSelf);
+        }
     }
 }
