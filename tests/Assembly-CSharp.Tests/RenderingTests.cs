@@ -1,5 +1,6 @@
 using System.Linq;
 using Melbetix.SuperLucky.Effects;
+using Melbetix.Events;
 using UnityEngine;
 using Xunit;
 
@@ -194,6 +195,59 @@ namespace SuperLucky.Tests
             second.Scene("Options", Options).Start("Options").Frames(3);
             Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.Preset.graphics_high, Melbetix.Unity.Utility.GraphicsSettings.Instance.CurrentPreset);
             Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
+        }
+    
+        // J46: in an underwater level a rock falling into the water makes the level's replacement splash (a blank entry in the
+        // list is skipped) and one falling into lava its own lava splash, at the surface; a storm strikes lightning near the
+        // player with its thunder effect; a crate shrinks and self-destructs with its effect; damage slows time down.
+        [Fact]
+        public void OnDemandEffectsSplashStrikeDestructAndSlowTime()
+        {
+            SceneRun run = new SceneRun().Scene("Sea", @"{
+              'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } },
+                    { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { '_levelType': 'Underwater' } } ] },
+                { 'name': 'Swap', 'components': [ { 'type': 'UnderwaterEffectReplacement', 'fields': { 'UnderwaterReplacementEffects': [
+                    { 'ToReplace': '', 'Replacement': { 'Name': 'Nope' } }, { 'ToReplace': 'Splash/SmallWaterSplash', 'Replacement': { 'Name': 'Bubbles' } } ] } } ] },
+                { 'name': 'Cam', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [100, 1, 100] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Water', 'position': [10, 2, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 1, 4] } },
+                    { 'type': 'SplashArea', 'fields': { 'WaterSurfaceAnchor': '@Water/Surface' } } ], 'children': [ { 'name': 'Surface', 'position': [0, 0.5, 0] } ] },
+                { 'name': 'Lava', 'position': [-10, 2, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 1, 4] } },
+                    { 'type': 'SplashArea', 'fields': { 'AreaType': 'Lava' } } ] },
+                { 'name': 'Rock', 'position': [10, 4, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } },
+                    { 'type': 'Splash' } ] },
+                { 'name': 'Stone', 'position': [-10, 4, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } },
+                    { 'type': 'Splash', 'fields': { 'SplashSize': 'Medium' } } ] },
+                { 'name': 'Storm', 'position': [0, 30, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Effects.SpawnLightning', 'fields': {
+                    '_lightningObject': '@prefab:Bolt', '_playSpawnEffect': 'Thunder', '_spawnTimeMin': 100, '_spawnTimeMax': 100, '_distanceToSpawn': 20 } } ] },
+                { 'name': 'Crate', 'position': [0, 0, 5], 'components': [ { 'type': 'SelfDestruct', 'fields': { 'SelfDestructEffect': 'Poof', 'Delay': 1, 'ScaleOutDuration': 0.5 } } ] },
+                { 'name': 'Hurt', 'components': [ { 'type': 'SlowMotionOnDamage' } ] } ],
+              'prefabs': [ { 'name': 'Bubbles', 'path': 'Effects/Bubbles' }, { 'name': 'Small', 'path': 'Effects/Splash/SmallWaterSplash' },
+                { 'name': 'LavaSplash', 'path': 'Effects/Splash/MediumLavaSplash' }, { 'name': 'Thunder', 'path': 'Effects/Thunder' }, { 'name': 'Poof', 'path': 'Effects/Poof' }, { 'name': 'Bolt' } ] }")
+                .Start("Sea").Frames(45);
+
+            Assert.True(SceneRun.Find("Crate").transform.localScale.x < 0.9f);
+            Assert.Contains(Engine.LiveObjects(), go => go.name == "Bubbles" && go.transform.position.y == 2.5f && go.transform.position.x == 10f);
+            Assert.DoesNotContain(Engine.LiveObjects(), go => go.name == "Small");
+            Assert.Contains(Engine.LiveObjects(), go => go.name == "LavaSplash" && go.transform.position.x == -10f);
+            run.Frames(30);
+            Assert.Null(SceneRun.Find("Crate"));
+            Assert.Contains(Engine.LiveObjects(), go => go.name == "Poof" && go.transform.position == new Vector3(0f, 0f, 5f));
+
+            run.Frames(240);
+            GameObject bolt = Engine.LiveObjects().Single(go => go.name == "Bolt(Clone)");
+            Assert.Equal(20f, new Vector2(bolt.transform.position.x, bolt.transform.position.z).magnitude, 1);
+            Assert.Equal(30f, bolt.transform.position.y);
+            Assert.Contains(Engine.LiveObjects(), go => go.name == "Thunder" && go.transform.position == bolt.transform.position);
+
+            SceneRun.Find("Hurt").transform.SendEvent(new Melbetix.SuperLucky.Interactions.DamageInteractionEvent(SceneRun.Get<Transform>("Player")));
+            run.Frames(1);
+            Assert.Equal(0.25f, Time.timeScale, 2);
+            Assert.False(SceneRun.Logged("Exception"));
         }
     }
 }
