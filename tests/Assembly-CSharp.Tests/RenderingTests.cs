@@ -249,5 +249,57 @@ namespace SuperLucky.Tests
             Assert.Equal(0.25f, Time.timeScale, 2);
             Assert.False(SceneRun.Logged("Exception"));
         }
+
+        // J44: the wind zone feeds the wind shaders (a second one removes itself); fake lights with some intensity are listed
+        // for the base pass (one also switches its real light off); a light controller brings its light to its target; the sky
+        // lighting dims the sun; a scene fade swaps matching materials for their fade ones and fades the fog, then back.
+        [Fact]
+        public void WindFakeLightsSkyDimmingAndSceneFade()
+        {
+            SceneRun run = new SceneRun().Scene("Glade", @"{
+              'objects': [
+                { 'name': 'Sun', 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'type': 'Directional', 'intensity': 2 } } ] },
+                { 'name': 'Wind', 'components': [ { 'type': 'UnityEngine.WindZone', 'fields': { 'windMain': 2, 'windTurbulence': 0.5 } }, { 'type': 'Melbetix.SuperLucky.Effects.WindZoneShader' } ] },
+                { 'name': 'Wind2', 'components': [ { 'type': 'UnityEngine.WindZone' }, { 'type': 'Melbetix.SuperLucky.Effects.WindZoneShader' } ] },
+                { 'name': 'Lister', 'components': [ { 'type': 'Melbetix.SuperLucky.Effects.BaseLightLister', 'fields': { '_enableBaseLights': true } } ] },
+                { 'name': 'Lamp1', 'components': [ { 'type': 'UnityEngine.Light' }, { 'type': 'Melbetix.SuperLucky.Effects.BaseLight' } ] },
+                { 'name': 'Lamp2', 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'intensity': 2 } }, { 'type': 'Melbetix.SuperLucky.Effects.BaseLight', 'fields': { 'disableLight': true } } ] },
+                { 'name': 'Lamp3', 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'intensity': 0 } }, { 'type': 'Melbetix.SuperLucky.Effects.BaseLight' } ] },
+                { 'name': 'Bulb', 'components': [ { 'type': 'LightController', 'fields': { 'TargetColor': [1, 0, 0], 'TargetIntensity': 3 } } ],
+                  'children': [ { 'name': 'Filament', 'components': [ { 'type': 'UnityEngine.Light' } ] } ] },
+                { 'name': 'Rock', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Stone' } } ] },
+                { 'name': 'Tree', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Bark' } } ] },
+                { 'name': 'Fader', 'components': [ { 'type': 'SceneMaterialFadeController', 'fields': { 'Replacements': [ { 'ToReplace': '@asset:Bark' },
+                    { 'ToReplace': '@asset:Stone', 'Replacement': '@asset:StoneFade' } ] } },
+                    { 'type': 'ChangeFogSettingsOnEnable', 'fields': { 'Fog': true, 'FogColor': [0, 0, 1], 'FogStart': 5, 'FogEnd': 50 } } ] } ],
+              'assets': [ { 'name': 'Stone', 'path': 'Materials/Stone', 'type': 'UnityEngine.Material' }, { 'name': 'StoneFade', 'path': 'Materials/StoneFade', 'type': 'UnityEngine.Material' },
+                { 'name': 'Bark', 'path': 'Materials/Bark', 'type': 'UnityEngine.Material' } ] }").Start("Glade").Frames(1);
+            SkyboxLightingController sky = SkyboxLightingController.Instance;
+            run.Frames(30);
+
+            Assert.Equal(2f, Shader.GetGlobalFloat("_WindSpeed"));
+            Assert.Equal(2f * Time.time, Shader.GetGlobalFloat("_WindTime"), 1);
+            Assert.Null(SceneRun.Find("Wind2"));
+            Assert.True(Shader.IsKeywordEnabled("USE_BASE_PASS_LIGHT"));
+            Assert.Equal(2f, Shader.GetGlobalFloat("_BaseLights"));
+            Assert.False(SceneRun.Get<Light>("Lamp2").enabled);
+            Light filament = SceneRun.Get<Light>("Filament");
+            Assert.Equal(Color.red, filament.color);
+            Assert.Equal(3f, filament.intensity);
+            sky.SetIntensity(0.25f);
+            Assert.Equal(0.5f, SceneRun.Get<Light>("Sun").intensity);
+
+            SceneMaterialFadeController fader = SceneRun.Get<SceneMaterialFadeController>("Fader");
+            fader.FadeOut(0.5f);
+            run.Frames(40);
+            Assert.Equal("StoneFade", SceneRun.Get<Renderer>("Rock").sharedMaterial.name);
+            Assert.Equal("Bark", SceneRun.Get<Renderer>("Tree").sharedMaterial.name);
+            Assert.Equal(new Color(1f, 1f, 1f, 0f), RenderSettings.fogColor);
+            Assert.Equal(50f, RenderSettings.fogEndDistance);
+            fader.FadeIn(0f);
+            run.Frames(2);
+            Assert.Equal("Stone", SceneRun.Get<Renderer>("Rock").sharedMaterial.name);
+            Assert.False(SceneRun.Logged("Exception"));
+        }
     }
 }
