@@ -1,0 +1,74 @@
+using UnityEngine;
+using Xunit;
+
+namespace SuperLucky.Tests
+{
+    public class NpcTests
+    {
+        // The player on a floor, the level's settings and the game's Setup prefab, as in NpcBossTests.
+        const string Lucky = @"{ 'name': 'Ground', 'position': [0, -0.5, -10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [80, 1, 80] } } ] },
+            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, -20], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
+        const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] }";
+        const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
+
+        // An NPC as the game wires one: body kept level (the physics stand-in gives bodies no ground contact; a kinematic one
+        // may rise and fall), capsule, NPCElement running 'ctrl' as its
+        // active controller, a ground motor and the player-targeting modifier ('aggro': its extra fields), plus 'more'.
+        static string Npc(string name, string pos, string ctrl, string ctrlFields, string aggro, string more = "", bool kinematic = false)
+        {
+            return @"{ 'name': '" + name + "', 'position': [" + pos + @"], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'constraints': " + (kinematic ? "112, 'isKinematic': true" : "116") + @" } },
+                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                { 'type': 'NPCElement', 'fields': { 'ActiveController': '@" + name + "/" + ctrl + @"' } }, { 'type': 'GroundWaypointMotor' },
+                { 'type': 'NPCTargetPlayerElement', 'fields': { 'SeesBeforeTargeting': false, 'AggroRadius': 8.0" + aggro + @" } },
+                { 'type': '" + ctrl + "', 'fields': { " + ctrlFields + " } } " + more + " ] }";
+        }
+
+        // J25: a wanderer roams about its origin, resting between trips; a snoozer the player comes near wakes (its 'Zzz' hides,
+        // its eyes show, it can no longer be stunned) while a far one sleeps on; a buried ambusher leaps out.
+        [Fact]
+        public void WandererSnoozerAndAmbusherBehave()
+        {
+            string snooze = "'ToShowWhileSnoozing': [ '@NAMEZ' ], 'ToHideWhileSnoozing': [ '@NAMEE' ]";
+            SceneRun run = new SceneRun().Scene("Npcs", @"{
+              'objects': [ " + Lucky + ", " + Level + @",
+                " + Npc("Wanderer", "20, 0, 10", "NPCGroundWanderingController", "'WanderRadius': 3.0, 'WaitDuration': { 'MinValue': 0.3, 'MaxValue': 0.3 }, 'ChanceToTwitch': 0.0", "") + @",
+                " + Npc("Near", "-4, 0, -17", "NPCSnoozingController", snooze.Replace("NAME", "Near"), "") + @",
+                " + Npc("Far", "-30, 0, 10", "NPCSnoozingController", snooze.Replace("NAME", "Far"), "") + @",
+                { 'name': 'NearZ', 'parent': 'Near' }, { 'name': 'NearE', 'parent': 'Near' }, { 'name': 'FarZ', 'parent': 'Far' }, { 'name': 'FarE', 'parent': 'Far' },
+                " + Npc("Ambusher", "0, 0, -13", "NPCAmbushController", "", ", 'ChecksForTargetWhileStunned': true", "", true) + @" ],
+              'prefabs': [ " + Setup + " ] }").Start("Npcs").Frames(2);
+            var far = SceneRun.Get<NPCElement>("Far");
+            Assert.True(far.CanBeStunned && SceneRun.Find("FarZ").activeSelf && !SceneRun.Find("FarE").activeSelf);
+            var ambusher = SceneRun.Get<NPCElement>("Ambusher");
+            Assert.Equal(NPCState.Stunned, ambusher.State);
+
+            run.Frames(72);
+            Assert.True(ambusher.transform.position.y > 1.5f, "ambush height " + ambusher.transform.position.y);
+            Assert.False(ambusher.GetComponent<Rigidbody>().isKinematic);
+            Assert.NotEqual(NPCState.Stunned, ambusher.State);
+
+            var wanderer = SceneRun.Get<NPCGroundWanderingController>("Wanderer");
+            var origin = new Vector3(20f, 0f, 10f);
+            int waits = 0;
+            float furthest = 0f;
+            NPCGroundWanderingController.MovementState last = wanderer.State;
+            for (int i = 0; i < 300; i++)
+            {
+                run.Frames(1);
+                waits += wanderer.State != last && wanderer.State == NPCGroundWanderingController.MovementState.Waiting ? 1 : 0;
+                last = wanderer.State;
+                furthest = Mathf.Max(furthest, Vector3.Distance(wanderer.transform.position, origin));
+            }
+            Assert.InRange(furthest, 0.5f, 3.6f);
+            Assert.True(waits >= 1, "waits " + waits);
+
+
+            var near = SceneRun.Get<NPCElement>("Near");
+            Assert.Same(SceneRun.Find("Player"), near.Target);
+            Assert.True(!near.CanBeStunned && !SceneRun.Find("NearZ").activeSelf && SceneRun.Find("NearE").activeSelf);
+            Assert.True(far.CanBeStunned && SceneRun.Find("FarZ").activeSelf);
+        }
+    }
+}
