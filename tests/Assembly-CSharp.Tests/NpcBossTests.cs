@@ -344,5 +344,45 @@ namespace SuperLucky.Tests
             run.Frames(60);
             Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
         }
+
+        // J29: a boss phase posts its music, plays its effect, shows its text and runs an arena wave: two imps, one
+        // at a time at its anchors (it sends wave_begin); the wave done, the next phase posts that phase's music.
+        [Fact]
+        public void BossPhaseActionsPlayMusicEffectTextAndArenaWave()
+        {
+            SceneRun run = new SceneRun().Scene("Adran", @"{
+              'objects': [ " + Player + ", " + Level + @", { 'name': 'Audio', 'components': [ { 'type': 'Melbetix.Unity.Audio.Wwise.MelbetixAudioEngineWwise' } ] },
+                { 'name': 'A1', 'position': [5, 0, 0] }, { 'name': 'A2', 'position': [-5, 0, 0] },
+                { 'name': 'Boss', 'components': [
+                    { 'type': 'BossController', 'fields': { '_phases': [ { 'Actions': [ { 'ActionName': 'Music', 'DelayAfterCompleted': 0.1 },
+                        { 'ActionName': 'Fx', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'Text', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'Wave', 'DelayAfterCompleted': 0.1 } ] },
+                        { 'Actions': [ { 'ActionName': 'Music', 'DelayAfterCompleted': 0.1 } ] } ] } },
+                    { 'type': 'BossPhaseMusic', 'fields': { '_actionName': 'Music', '_phaseSettings': [ { 'Music': 'Boss_Fight' }, { 'Music': 'Boss_Won' } ] } },
+                    { 'type': 'BossPhaseEffect', 'fields': { '_actionName': 'Fx', '_phaseSettings': [ { 'EffectName': 'Roar' } ] } },
+                    { 'type': 'BossPhaseShowText', 'fields': { '_actionName': 'Text', '_phaseSettings': [ { 'Text': 'FIGHT!', 'TextScale': 2.0 } ] } },
+                    { 'type': 'ArenaBossPhaseController', 'fields': { '_actionName': 'Wave', 'SpawnAnchors': [ '@A1', '@A2' ], 'SpawnWaitDuration': 0.1,
+                        '_phaseSettings': [ { 'Spawns': [ { 'ToSpawn': '@prefab:Imp', 'HowMany': 2 } ], 'MaximumActiveSpawns': 1, 'SpawnDelay': 0.1 } ] } } ] },
+                { 'name': 'Gate', 'components': [ { 'type': 'BossBattleManager', 'fields': { '_validStates': [ 'Shut', 'Wave' ], '_initialState': 'Shut' } },
+                    { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'wave_begin', '_stateToChangeTo': 'Wave' } } ] } ],
+              'prefabs': [ { 'name': 'Imp' }, { 'name': 'Roar', 'path': 'Effects/Roar' }, " + Setup + @",
+                { 'name': 'Flyoff', 'path': 'Prefabs/UI/UIScoreFlyoff', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ] }").Start("Adran").Frames(40);
+            Assert.True(SceneRun.Logged("PostEvent Boss_Fight"));
+            Assert.Equal(SceneRun.Find("Boss").transform, SceneRun.Find("Roar").transform.parent);
+            Assert.Equal("FIGHT!", SceneRun.Get<TMPro.TextMeshPro>("Flyoff(Clone)").text);
+            Assert.Equal(2f, SceneRun.Find("Flyoff(Clone)").transform.localScale.x, 2);
+            Assert.Equal("Wave", SceneRun.Get<BossBattleManager>("Gate").GetCurrentState());
+            Assert.Single(Engine.LiveObjects(), go => go.name == "Imp(Clone)");
+            Assert.Equal(5f, Mathf.Abs(SceneRun.Find("Imp(Clone)").transform.position.x), 2);
+            run.Frames(60);
+            Assert.Single(Engine.LiveObjects(), go => go.name == "Imp(Clone)");
+            Object.Destroy(SceneRun.Find("Imp(Clone)"));
+            run.Frames(60);
+            Assert.Equal(0, SceneRun.Get<BossController>("Boss").CurrentPhase);
+            Object.Destroy(SceneRun.Find("Imp(Clone)"));
+            run.Frames(60);
+            Assert.Equal(1, SceneRun.Get<BossController>("Boss").CurrentPhase);
+            Assert.True(SceneRun.Logged("PostEvent Boss_Won"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }

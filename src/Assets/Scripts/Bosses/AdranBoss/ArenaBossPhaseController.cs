@@ -214,7 +214,7 @@ public class ArenaBossPhaseController : BossPhaseAction<ArenaBossPhaseController
             if (DoWeHaveAvailableSpawns() == false) { yield return new WaitForSeconds(.5f);  continue; }
             if (settings.MaximumActiveSpawns >= 0 && DoWeHaveAnyObjects() == true && _activeObjects.Count >= settings.MaximumActiveSpawns) { yield return new WaitForSeconds(.5f);  continue; }
 
-            var currentSpawn = lottery.Draw();
+            var currentSpawn = lottery.Draw(true);
 
             if (currentSpawn.ToSpawn != null)
             {
