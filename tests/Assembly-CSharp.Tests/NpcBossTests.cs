@@ -384,5 +384,50 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Logged("PostEvent Boss_Won"));
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J28: an NPC totem spawner stacks two copies of its NPC on it, which ride along with the bottom one; the
+        // arena counts the three as they enter and, all three gone, sends its completion trigger after its delay;
+        // a crate, destroyed, leaves a ring of four coins around where it stood.
+        [Fact]
+        public void TotemStacksInArenaThatClearsAndCrateLeavesRingOfCoins()
+        {
+            SceneRun run = new SceneRun().Scene("Pit", @"{
+              'objects': [ " + Player + ", " + Level + @",
+                { 'name': 'Arena', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [20, 20, 20] } },
+                    { 'type': 'Melbetix.SuperLucky.Triggerable.ArenaTrigger', 'fields': { 'CompletionTrigger': 'arena_clear', 'DeathTicker': 3, 'DelayBeforeCompletionTrigger': 0.3 } } ] },
+                { 'name': 'Totem', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'UnityEngine.BoxCollider' },
+                    { 'type': 'NPCElement' }, { 'type': 'NPCTotemSpawner', 'fields': { 'HowTall': 2, 'HeightPerUnit': 1.5 } } ] },
+                { 'name': 'Crate', 'position': [30, 0, 0], 'components': [ { 'type': 'SpawnRingOfThingsOnDestroy', 'fields': { 'ThingToSpawn': '@prefab:Coin', 'HowMany': 4, 'SpawnRadius': 3.0 } } ] },
+                { 'name': 'Gate', 'components': [ { 'type': 'BossBattleManager', 'fields': { '_validStates': [ 'Shut', 'Open' ], '_initialState': 'Shut' } },
+                    { 'type': 'ChangeBossStateOnSharedTrigger', 'fields': { '_triggerToListenerFor': 'arena_clear', '_stateToChangeTo': 'Open' } } ] } ],
+              'prefabs': [ { 'name': 'Coin' }, " + Setup + " ] }").Start("Pit").Frames(5);
+
+            var totem = new System.Collections.Generic.List<GameObject>(Engine.LiveObjects()).FindAll(go => go.name == "Totem(Clone)");
+            totem.Sort((a, b) => a.transform.position.y.CompareTo(b.transform.position.y));
+            Assert.Equal(2, totem.Count);
+            Assert.Equal(SceneRun.Get<NPCElement>("Totem"), totem[0].GetComponent<NPCTotemController>().BottomNPC);
+            Assert.Equal(totem[1].GetComponent<NPCElement>(), totem[0].GetComponent<NPCTotemController>().TopNPC);
+            SceneRun.Find("Totem").transform.position = new Vector3(2f, 0f, 0f);
+            run.Frames(5);
+            Assert.Equal(new Vector3(2f, 3f, 0f), totem[1].transform.position);
+
+            totem[1].SetActive(false);
+            totem[0].SetActive(false);
+            run.Frames(30);
+            Assert.Equal("Shut", SceneRun.Get<BossBattleManager>("Gate").GetCurrentState());
+            SceneRun.Find("Totem").SetActive(false);
+            run.Frames(10);
+            Assert.Equal("Shut", SceneRun.Get<BossBattleManager>("Gate").GetCurrentState());
+            run.Frames(20);
+            Assert.Equal("Open", SceneRun.Get<BossBattleManager>("Gate").GetCurrentState());
+
+            Object.Destroy(SceneRun.Find("Crate"));
+            run.Frames(2);
+            var coins = new System.Collections.Generic.List<GameObject>(Engine.LiveObjects()).FindAll(go => go.name == "Coin(Clone)").ConvertAll(go => go.transform.position);
+            Assert.Equal(4, coins.Count);
+            Assert.All(coins, c => Assert.Equal(3f, Vector3.Distance(c, new Vector3(30f, 0f, 0f)), 2));
+            Assert.Contains(coins, c => Vector3.Distance(c, new Vector3(30f, 0f, 3f)) < 0.01f);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
