@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace SuperLucky.Tests
@@ -212,6 +213,49 @@ namespace SuperLucky.Tests
             run.Frames(150);
             Assert.Null(SceneRun.Find("Cinematic"));
             Assert.NotNull(SceneRun.Find("HubGround"));
+        }
+
+        // J5/J3: the loading scene's LoadingSceneController loads build index 1; there a GotoGameLevel with no name loads the
+        // next scene in build order (GameScenesInterface), the kept UiLoadingScreen shown meanwhile and hidden once it is in;
+        // a GotoGameLevel naming a scene loads it through GameHook.
+        [Fact]
+        public void LoadingScreenShowsWhileGotoGameLevelLoadsTheNextScene()
+        {
+            string setup = @"{ 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] }";
+            SceneRun run = new SceneRun().Scene("Loading", @"{ 'scenes': ['Loading', 'Level', 'Next', 'Last'],
+              'objects': [ { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Loader', 'components': [ { 'type': 'LoadingSceneController' } ] },
+                { 'name': 'LoadScreen', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiLoadingScreen', 'fields': { '_isInstance': true,
+                    '_fadeOverlay': '@LoadScreen/Fade/UnityEngine.UI.Image', '_image': '@LoadScreen/Pic/UnityEngine.UI.Image',
+                    '_spinningImage': '@LoadScreen/Spin/UnityEngine.UI.Image', '_introFadeDuration': 0.5, '_outroFadeDuration': 0.5 } } ],
+                  'children': [ { 'name': 'Fade', 'components': [ { 'type': 'UnityEngine.UI.Image' } ] },
+                    { 'name': 'Pic', 'components': [ { 'type': 'UnityEngine.UI.Image' } ] }, { 'name': 'Spin', 'components': [ { 'type': 'UnityEngine.RectTransform' }, { 'type': 'UnityEngine.UI.Image' } ] } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ],
+                'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ] }")
+                .Scene("Level", "{ 'objects': [ " + setup + @", { 'name': 'LevelGround' },
+                { 'name': 'Goto', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.GotoGameLevel' } ] } ] }")
+                .Scene("Next", "{ 'objects': [ " + setup + @", { 'name': 'NextGround' },
+                { 'name': 'Goto', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.GotoGameLevel', 'fields': { '_nextLevelToLoad': 'Last' } } ] } ] }")
+                .Scene("Last", "{ 'objects': [ " + setup + ", { 'name': 'LastGround' } ] }").Start("Loading").Frames(5);
+
+            GameObject screen = SceneRun.Find("LoadScreen");
+            Assert.NotNull(SceneRun.Find("LevelGround"));
+            Assert.True(screen.activeSelf);
+            Image fade = SceneRun.Get<Image>("Fade");
+            run.Frames(20);
+            Assert.InRange(fade.color.a, 0.1f, 0.5f);
+            Assert.NotEqual(0f, SceneRun.Find("Spin").transform.rotation.eulerAngles.z);
+            Assert.Null(SceneRun.Find("NextGround"));
+            run.Frames(50);
+            Assert.NotNull(SceneRun.Find("NextGround"));
+            Assert.Null(SceneRun.Find("LevelGround"));
+            Assert.False(screen.activeSelf);
+            run.Frames(150);
+            Assert.NotNull(SceneRun.Find("LastGround"));
+            Assert.Same(screen, SceneRun.Find("LoadScreen"));
+            Assert.False(SceneRun.Logged("[Exception]"));
         }
     }
 }
