@@ -156,15 +156,13 @@ namespace SuperLucky.Tests
             SceneRun run = new SceneRun().Scene("Title", @"{
               'objects': [
                 { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
-                { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
-                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] }, { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
                 { 'name': 'Rig', 'components': [
                     { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
                       '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } },
                     { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
                 { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
-                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
-                { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
                 { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
                 { 'name': 'Player', 'tag': 'Player', 'position': [-3, 0.05, 2], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
                     { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
@@ -172,18 +170,17 @@ namespace SuperLucky.Tests
                 { 'name': 'Visual', 'parent': 'Player', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] },
                 { 'name': 'Door', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Shut', 'transitions': [ { 'when': 'Open', 'to': 'Opened' } ] },
                     { 'name': 'Opened', 'transitions': [ { 'when': 'Close', 'to': 'Shut' } ] } ] } } ] },
-                { 'name': 'Start' }, { 'name': 'End', 'position': [4, 0, 0] },
                 { 'name': 'Walk', 'components': [ { 'type': 'TakeOverAndWalkPlayer', 'fields': { 'StartAnchor': '@Start', 'EndAnchor': '@End', 'DoorAnimator': '@Door/UnityEngine.Animator',
                     'OpenTrigger': 'Open', 'CloseTrigger': 'Close', 'StartDelay': 0.2, 'MoveDelayAfterOpen': 0.5, 'CloseDelayAfterEndMove': 0.5, 'TriggerOnStart': true } } ] },
                 { 'name': 'Intro', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiIntroScene', 'fields': { '_logoAnimator': '@Logo/UnityEngine.Animator',
                     '_buttonVisual': '@Button', '_toBloop': '@Bloop', '_waitBeforeTakingInput': 0.5, '_lockInputTimeWhileWaving': 1.0 } } ] },
                 { 'name': 'Logo', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Start', 'to': 'Shown' } ] }, { 'name': 'Shown' } ] } } ] },
-                { 'name': 'Button' }, { 'name': 'Bloop' } ],
+                { 'name': 'Button' }, { 'name': 'Bloop' }, { 'name': 'Start' }, { 'name': 'End', 'position': [4, 0, 0] } ],
               'input': [ { 'frame': 150, 'key': 'Space' } ] }").Start("Title").Frames(60);
 
             Component controller = SceneRun.Find("Player").GetComponent("PlayerController");
+            Transform player = controller.transform;
             System.Func<bool> held = () => (bool)controller.GetType().GetProperty("UnderExternalControl").GetValue(controller);
-            Transform player = SceneRun.Find("Player").transform;
             System.Func<string, string, bool> inState = (name, state) => SceneRun.Get<Animator>(name).GetCurrentAnimatorStateInfo(0).IsName(state);
             Assert.True(held());
             Assert.True(inState("Door", "Opened"));
@@ -191,8 +188,7 @@ namespace SuperLucky.Tests
             Assert.InRange(player.position.x, 0.1f, 3.9f);
             run.Frames(70);
             Assert.Equal(new Vector3(4f, 0f, 0f), player.position);
-            Assert.True(held());
-            Assert.True(inState("Logo", "Idle"));
+            Assert.True(held() && inState("Logo", "Idle"));
             run.Frames(30);
             Assert.True(inState("Door", "Shut"));
             Assert.True(inState("Logo", "Shown"));
