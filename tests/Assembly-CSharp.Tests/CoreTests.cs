@@ -322,5 +322,66 @@ namespace SuperLucky.Tests
             Assert.Equal(RigidbodyConstraints.FreezePositionX, crate.constraints);
             Assert.Equal(1f, crate.velocity.z, 2);
         }
+
+        // J18, J19, J20: DisableOnStart hides its crate at once and the late one after its 0.5 s (one whose component was
+        // switched off meanwhile stays); a FollowAsIfChild rider keeps its place on the turning boat, a gull given its target
+        // only later sits on it; a VelocityTween launch arcs the ball above its line and lands it on its end point; an
+        // AnimatedProperty runs its curve forth and back, calling back at each end, and will not play with no time; a lottery
+        // draws only what its filter and drop left, nothing once emptied; CrCFast gives the CRC-32 check value.
+        [Fact]
+        public void StartersFollowersAndLaunchesDoWhatTheirFieldsSay()
+        {
+            SceneRun run = new SceneRun().Scene("Movers", @"{
+              'objects': [
+                { 'name': 'Crate', 'components': [ { 'type': 'DisableOnStart' } ] },
+                { 'name': 'Late', 'components': [ { 'type': 'DisableOnStart', 'fields': { '_delay': 0.5 } } ] },
+                { 'name': 'Kept', 'components': [ { 'type': 'DisableOnStart', 'fields': { '_delay': 0.5 } } ] },
+                { 'name': 'Boat' },
+                { 'name': 'Rider', 'position': [1, 0, 0], 'components': [ { 'type': 'FollowAsIfChild', 'fields': { 'ToFollow': '@Boat' } } ] },
+                { 'name': 'Gull', 'position': [0, 5, 0], 'components': [ { 'type': 'FollowAsIfChild', 'fields': { 'UseLateUpdate': true } } ] },
+                { 'name': 'Ball', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } } ] } ] }")
+                .Start("Movers").Frames(1);
+
+            Assert.False(SceneRun.Find("Crate").activeSelf);
+            SceneRun.Get<DisableOnStart>("Kept").enabled = false;
+            Transform boat = SceneRun.Find("Boat").transform;
+            boat.SetPositionAndRotation(new Vector3(5, 0, 0), Quaternion.Euler(0, 90, 0));
+            SceneRun.Get<FollowAsIfChild>("Gull").ToFollow = boat;
+            bool landed = false, ended = false, back = false;
+            VelocityTween.CreateLaunchWithFalloff(SceneRun.Get<Rigidbody>("Ball"), new Vector3(6, 0, 0)).OnComplete = () => landed = true;
+            float value = -1f;
+            var property = new AnimatedProperty();
+            property.SetAction(SceneRun.Get<FollowAsIfChild>("Rider"), v => value = v, () => ended = true);
+            property.PlayForwards();
+            run.Frames(15);
+            Assert.InRange(value, 0.4f, 0.6f);
+            Assert.True(SceneRun.Find("Late").activeSelf);
+            Assert.True(SceneRun.Get<Rigidbody>("Ball").position.y > 1f);
+            Assert.True((SceneRun.Find("Rider").transform.position - new Vector3(5, 0, -1)).magnitude < 0.001f);
+            Assert.True((SceneRun.Find("Gull").transform.position - boat.position).magnitude < 0.001f);
+            Assert.Equal(90f, SceneRun.Find("Rider").transform.eulerAngles.y, 1);
+            run.Frames(40);
+            Assert.True(landed && ended);
+            Assert.True((SceneRun.Get<Rigidbody>("Ball").position - new Vector3(6, 0, 0)).magnitude < 0.01f);
+            Assert.Equal(1f, value);
+            Assert.False(SceneRun.Find("Late").activeSelf);
+            Assert.True(SceneRun.Find("Kept").activeSelf);
+            property.SetAction(SceneRun.Get<FollowAsIfChild>("Rider"), v => value = v, () => back = true);
+            property.ResetTo(1f);
+            property.PlayBackwards();
+            run.Frames(40);
+            Assert.True(back && value == 0f && !property.IsPlaying);
+            property.SetAnimationTime(0f);
+            property.PlayForwards();
+            Assert.False(property.IsPlaying);
+            Assert.True(SceneRun.Logged("AnimationTIme <= 0"));
+
+            var lottery = new Lottery<string>("coin", "gem", "bomb");
+            lottery.Filter(item => item != "bomb");
+            lottery.Drop("gem");
+            Assert.Equal("coin", lottery.Draw(true));
+            Assert.False(lottery.TryDraw(out string none));
+            Assert.Equal(0xFC891918u, new Melbetix.Unity.Cryptography.CrCFast().DoCrc(System.Text.Encoding.ASCII.GetBytes("123456789")));
+        }
     }
 }
