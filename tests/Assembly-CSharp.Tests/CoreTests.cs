@@ -323,11 +323,10 @@ namespace SuperLucky.Tests
             Assert.Equal(1f, crate.velocity.z, 2);
         }
 
-        // J18, J19, J20: DisableOnStart hides its crate at once and the late one after its 0.5 s (one whose component was
-        // switched off meanwhile stays); a FollowAsIfChild rider keeps its place on the turning boat, a gull given its target
-        // only later sits on it; a VelocityTween launch arcs the ball above its line and lands it on its end point; an
-        // AnimatedProperty runs its curve forth and back, calling back at each end, and will not play with no time; a lottery
-        // draws only what its filter and drop left, nothing once emptied; CrCFast gives the CRC-32 check value.
+        // J18, J19: DisableOnStart hides its crate at once and the late one after its 0.5 s (not one whose component was
+        // switched off meanwhile); a FollowAsIfChild rider keeps its place on the turning boat, a gull given its target only
+        // later sits on it; a VelocityTween launch arcs the ball up and lands it on its end point; an AnimatedProperty runs
+        // its curve forth and back, calling back at each end, and will not play with no time.
         [Fact]
         public void StartersFollowersAndLaunchesDoWhatTheirFieldsSay()
         {
@@ -355,17 +354,14 @@ namespace SuperLucky.Tests
             property.PlayForwards();
             run.Frames(15);
             Assert.InRange(value, 0.4f, 0.6f);
-            Assert.True(SceneRun.Find("Late").activeSelf);
-            Assert.True(SceneRun.Get<Rigidbody>("Ball").position.y > 1f);
+            Assert.True(SceneRun.Find("Late").activeSelf && SceneRun.Get<Rigidbody>("Ball").position.y > 1f);
             Assert.True((SceneRun.Find("Rider").transform.position - new Vector3(5, 0, -1)).magnitude < 0.001f);
             Assert.True((SceneRun.Find("Gull").transform.position - boat.position).magnitude < 0.001f);
             Assert.Equal(90f, SceneRun.Find("Rider").transform.eulerAngles.y, 1);
             run.Frames(40);
-            Assert.True(landed && ended);
+            Assert.True(landed && ended && value == 1f);
             Assert.True((SceneRun.Get<Rigidbody>("Ball").position - new Vector3(6, 0, 0)).magnitude < 0.01f);
-            Assert.Equal(1f, value);
-            Assert.False(SceneRun.Find("Late").activeSelf);
-            Assert.True(SceneRun.Find("Kept").activeSelf);
+            Assert.True(!SceneRun.Find("Late").activeSelf && SceneRun.Find("Kept").activeSelf);
             property.SetAction(SceneRun.Get<FollowAsIfChild>("Rider"), v => value = v, () => back = true);
             property.ResetTo(1f);
             property.PlayBackwards();
@@ -373,8 +369,35 @@ namespace SuperLucky.Tests
             Assert.True(back && value == 0f && !property.IsPlaying);
             property.SetAnimationTime(0f);
             property.PlayForwards();
-            Assert.False(property.IsPlaying);
-            Assert.True(SceneRun.Logged("AnimationTIme <= 0"));
+            Assert.True(!property.IsPlaying && SceneRun.Logged("AnimationTIme <= 0"));
+        }
+
+        // J21, J20: a WalkerIK walker keeps its feet planted until both lag MinFootLagDistanceToMove behind, then steps the
+        // right (the first of equals) ahead by its stride, the left once it lags MaxFootLagDistance; a lottery draws only what
+        // its filter and drop left, nothing once emptied; CrCFast gives the CRC-32 check value.
+        [Fact]
+        public void WalkerStepsAndLotteryDraws()
+        {
+            SceneRun run = new SceneRun().Scene("Stroll", @"{
+              'objects': [
+                { 'name': 'Walker', 'position': [0, 1, 0], 'components': [ { 'type': 'WalkerIK', 'fields': { 'FeetSpacing': 1, 'Stride': 1,
+                    'LeftJoint': '@LHip/KinematicJoint', 'RightJoint': '@RHip/KinematicJoint' } } ] },
+                { 'name': 'LHip', 'parent': 'Walker', 'position': [-1, 0, 0], 'components': [ { 'type': 'KinematicJoint', 'fields': { 'BoneEnd': '@LFoot' } } ] },
+                { 'name': 'LFoot', 'parent': 'LHip', 'position': [0, -1, 0] },
+                { 'name': 'RHip', 'parent': 'Walker', 'position': [1, 0, 0], 'components': [ { 'type': 'KinematicJoint', 'fields': { 'BoneEnd': '@RFoot' } } ] },
+                { 'name': 'RFoot', 'parent': 'RHip', 'position': [0, -1, 0] } ] }").Start("Stroll").Frames(2);
+
+            Transform walker = SceneRun.Find("Walker").transform;
+            Func<string, float> z = name => SceneRun.Find(name).transform.position.z;
+            walker.position = new Vector3(0, 1, 0.8f);
+            run.Frames(60);
+            Assert.True(z("LFoot") < 0.5f && z("RFoot") < 0.5f, "feet at z " + z("LFoot") + ", " + z("RFoot"));
+            walker.position = new Vector3(0, 1, 1.5f);
+            run.Frames(60);
+            Assert.True(z("LFoot") < 1f && z("RFoot") > 2f, "feet at z " + z("LFoot") + ", " + z("RFoot"));
+            walker.position = new Vector3(0, 1, 3f);
+            run.Frames(60);
+            Assert.True(z("LFoot") > 3.3f && z("RFoot") < 3f, "feet at z " + z("LFoot") + ", " + z("RFoot"));
 
             var lottery = new Lottery<string>("coin", "gem", "bomb");
             lottery.Filter(item => item != "bomb");

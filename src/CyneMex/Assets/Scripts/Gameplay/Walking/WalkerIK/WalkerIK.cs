@@ -37,7 +37,7 @@ public class WalkerIK : MonoBehaviour {
                 }
             } else {
                 //if Foot is not moving, check how far it lags behind the walker
-                var expectedPosition = (TargetPosition - Walker.GroundPosition) + Walker.TargetRotation * FootPositionAxis * Walker.FeetSpacing;
+                var expectedPosition = (TargetPosition - Walker.GroundPosition) - Walker.TargetRotation * FootPositionAxis * Walker.FeetSpacing;
                 if (Vector3.Dot(expectedPosition, Walker.TargetDirection) <0)
                 {
                     CurrentLagDistance = expectedPosition.magnitude;
