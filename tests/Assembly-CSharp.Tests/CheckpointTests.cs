@@ -49,5 +49,50 @@ namespace SuperLucky.Tests
             Assert.True(CheckpointManager.HasCheckpoint);
             Assert.Equal(new Vector3(1, 0, 0), CheckpointManager.CheckpointPosition);
         }
+
+        // J13: the kill plane (SetYToDeathY) goes to the level's death height once the scenes are loaded; the death screen
+        // (UIDeathScreen, hidden on its Awake) shows the lives from the profile stats, then on a life lost shows the old
+        // count and after its delay the new one; hidden again, it fades and goes inactive.
+        [Fact]
+        public void KillPlaneGoesToDeathHeightAndDeathScreenCountsALifeLostThenHides()
+        {
+            const string scene = "{ 'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] } ],"
+                + " 'objects': [ { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { '_deathY': -20 } } ] },"
+                + " { 'name': 'KillPlane', 'position': [4, 0, 2], 'components': [ { 'type': 'Melbetix.SuperLucky.Startup.SetYToDeathY' } ] },"
+                + " { 'name': 'Death', 'components': [ { 'type': 'UIDeathScreen', 'fields': { 'OldLifeText': '@Death/Old/TMPro.TextMeshPro',"
+                + "   'NewLifeText': '@Death/New/TMPro.TextMeshPro', 'DefeatText': '@Death/Defeat', 'LivesAnimatorTriggerDelay': 0.2, 'FadeDuration': 0.1 } } ],"
+                + "   'children': [ { 'name': 'Old', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] }, { 'name': 'New', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },"
+                + "   { 'name': 'Defeat' } ] } ],"
+                + " 'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }";
+            var run = new SceneRun().Scene("Level1", scene).Start("Level1").Frames(2);
+            Assert.Equal(new Vector3(4, -20, 2), SceneRun.Find("KillPlane").transform.position);
+            TypeRegistry.Resolve<IStorageManager>().Initialize();
+            SuperLuckyRecordManager.Instance.Initialize();
+            for (int i = 0; i < 200 && SuperLuckyRecordManager.GetState() == InitializationState.Initializing; i++)
+            {
+                run.Frames(1);
+                Thread.Sleep(5);
+            }
+            var death = SceneRun.Get<UIDeathScreen>("Death");
+            Assert.False(death.gameObject.activeSelf);
+            SuperLuckyRecordManager.Instance.ProfileStats.TotalLives.SetValue(3);
+            death.SetState(DeathScreenState.ShowingLives);
+            run.Frames(2);
+            Assert.True(death.gameObject.activeSelf);
+            Assert.Equal("3", SceneRun.Get<TMPro.TextMeshPro>("Old").text);
+
+            SuperLuckyRecordManager.Instance.ProfileStats.TotalLives.SetValue(2);
+            death.SetState(DeathScreenState.ShowingLivesLost);
+            run.Frames(2);
+            Assert.Equal("3", SceneRun.Get<TMPro.TextMeshPro>("Old").text);
+            Assert.Equal("", SceneRun.Get<TMPro.TextMeshPro>("New").text);
+            run.Frames(20);
+            Assert.Equal("2", SceneRun.Get<TMPro.TextMeshPro>("New").text);
+            Assert.False(SceneRun.Find("Defeat").activeSelf);
+
+            death.SetState(DeathScreenState.Hidden);
+            run.Frames(20);
+            Assert.False(death.gameObject.activeSelf);
+        }
     }
 }
