@@ -5,6 +5,8 @@ using Melbetix.SuperLucky.Storage;
 using Melbetix.SuperLucky.Records;
 using Melbetix.SuperLucky.Storage.Steam;
 using Melbetix.Unity.Config;
+using Melbetix.Unity.Cryptography;
+using Melbetix.Unity.Persist;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -169,6 +171,57 @@ namespace SuperLucky.Tests
             run.Frames(60);
             Assert.Null(SceneRun.Find("Menu"));
             Assert.Equal("Profile_2", PersistentSettings.Instance.CurrentSaveProfile);
+        }
+
+        // J14 (object state): a box's RememberPosition (level records) brings the box back, after a life lost and the
+        // level loaded again, where it was at the checkpoint (not where it was at the death nor in the scene); the scene's persistence (ScenePersistence over a Persistence jar and
+        // its lid) finds its objects and restores the jar's place and active state from its written stream; save data
+        // encrypted by Cryptography decrypts back equal, and a key too short for the cipher gives nothing.
+        [Fact]
+        public void RememberedPositionAndScenePersistenceRestoreObjectsAndSaveDataDecryptsBackEqual()
+        {
+            const string scene = "{ 'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] } ],"
+                + " 'objects': [ { 'name': 'Box', 'position': [2, 0, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Records.RecordRootComponent', 'fields': { '_objectTypeID': 'box' } },"
+                + "   { 'type': 'Melbetix.SuperLucky.Records.Helpers.RememberPosition' } ] },"
+                + " { 'name': 'Persist', 'components': [ { 'type': 'Melbetix.Unity.Persist.ScenePersistence' } ] },"
+                + " { 'name': 'Jar', 'position': [1, 0, 0], 'components': [ { 'type': 'Melbetix.Unity.Persist.Persistence' } ],"
+                + "   'children': [ { 'name': 'Lid', 'position': [0, 0.5, 0], 'components': [ { 'type': 'Melbetix.Unity.Persist.Persistence' } ] } ] } ],"
+                + " 'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }";
+            var run = new SceneRun().Scene("Level1", scene);
+            StartRecords(run);
+            CheckpointManager.LoadSaveData("Level1");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level1");
+            run.Frames(3);
+            SceneRun.Find("Box").transform.position = new Vector3(6, 1, 0);
+            run.Frames(2);
+            SuperLuckyRecordManager.Instance.SaveCheckpoint();
+            run.Frames(2);
+            SceneRun.Find("Box").transform.position = new Vector3(9, 0, 0);
+            run.Frames(2);
+            SuperLuckyRecordManager.Instance.ClearCheckpointPermanence();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level1");
+            run.Frames(3);
+            Assert.Equal(new Vector3(6, 1, 0), SceneRun.Find("Box").transform.position);
+            Assert.False(SceneRun.Logged("[Exception]"));
+
+            var jar = SceneRun.Get<Persistence>("Jar");
+            Assert.Same(jar.gameObject, ScenePersistence.Instance.FindPersistenceObject("Jar 1.00 0.00 0.00"));
+            Assert.Same(SceneRun.Find("Lid").transform, ScenePersistence.Instance.RecursivelyFindObject("Lid 1.00 0.50 0.00"));
+            var written = new Melbetix.Unity.Persist.Stream(true, null);
+            ScenePersistence.Instance.Serialize(null, written);
+            jar.transform.position = new Vector3(7, 0, 0);
+            jar.gameObject.SetActive(false);
+            ScenePersistence.Instance.Deserialize(null, new Melbetix.Unity.Persist.Stream(false, written.ToArray()));
+            Assert.Equal(new Vector3(1, 0, 0), jar.transform.position);
+            Assert.True(jar.gameObject.activeSelf);
+
+            byte[] save = System.Text.Encoding.UTF8.GetBytes("TotalLives=5;Hub=SkyHub");
+            const string config = "7f3c2a10-5b9e-4d2f-a1c8-3e6b9d0f4a21", title = "5A3C1B09";
+            byte[] secret = Cryptography.EncryptData(save, config, title, "lucky_player");
+            Assert.NotNull(secret);
+            Assert.NotEqual(save, secret.Take(save.Length));
+            Assert.Equal(save, Cryptography.DecryptData(secret, config, title, "lucky_player").Take(save.Length));
+            Assert.Null(Cryptography.EncryptData(save, "short", title, "lucky_player"));
         }
     }
 }
