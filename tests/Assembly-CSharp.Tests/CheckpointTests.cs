@@ -94,5 +94,39 @@ namespace SuperLucky.Tests
             run.Frames(20);
             Assert.False(death.gameObject.activeSelf);
         }
+
+        // J13: a player that walks off a ledge, double jumps and falls into the hole, then presses jump again with no
+        // ground below, is taken out of play by TeleportPlayerToSafety (input and movement off) and after a second
+        // warped back to its last ground contact, in play again.
+        [Fact]
+        public void PlayerFallingIntoAHoleAfterADoubleJumpIsTeleportedBackToSafety()
+        {
+            var run = new SceneRun().Scene("Hole", "{ 'objects': ["
+                + " { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },"
+                + " { 'name': 'Ledge', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } } ] },"
+                + " { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },"
+                + "   { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },"
+                + "   { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ],"
+                + "   'children': [ { 'name': 'Visual', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] } ] },"
+                + " { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam',"
+                + "   '_flatScreenListener': '@Listener', '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },"
+                + "   { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },"
+                + " { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },"
+                + " { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },"
+                + " { 'name': 'Safety', 'components': [ { 'type': 'TeleportPlayerToSafety' } ] } ],"
+                + " 'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } },"
+                + "   { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ],"
+                + " 'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 20 }, { 'frame': 10, 'press': 'Action1' },"
+                + "   { 'frame': 25, 'press': 'Action1' }, { 'frame': 130, 'press': 'Action1' } ] }").Start("Hole").Frames(133);
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.True(player.DoubleJumpUsed);
+            Vector3 ground = player.LastGroundContactPosition;
+            Assert.True(player.transform.position.y < ground.y - 1f);
+            Assert.False(player.MovementEnabled || player.Input.InputEnabled);
+            run.Frames(62);
+            Assert.Equal(ground, player.transform.position);
+            Assert.True(player.MovementEnabled && player.Input.InputEnabled);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
