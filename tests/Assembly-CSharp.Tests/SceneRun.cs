@@ -21,10 +21,11 @@ namespace SuperLucky.Tests
             Assembly.Load("Assembly-CSharp-firstpass");
             Engine.Reset();
             PlayerPrefs.Unload();
-            // Each run is a fresh start of the program: the game's static service registries start empty, and the
+            // Each run is a fresh start of the program: the game's static service registries and time modifiers start empty, and the
             // statics that outlive a level load (game, mode, time-trial flags, settings) are not set yet.
             ClearStatic("Melbetix.Unity.Config.TypeRegistry", "Types");
             ClearStatic("Melbetix.SuperLucky.Global.GameConfiguration", "RegisteredServices");
+            ClearStatic("TimeController", "_modifiers");
             foreach (var (type, name) in new[] { ("Game", "_instance"), ("Game", "<ActiveMode>k__BackingField"), ("TimeTrialFlag", "<First>k__BackingField"),
                 ("TimeTrialFlag", "<Last>k__BackingField"), ("TimeTrialFlag", "<Current>k__BackingField"), ("PersistentSettings", "_instance") })
             {
