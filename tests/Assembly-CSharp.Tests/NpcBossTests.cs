@@ -9,6 +9,43 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
+        // J31: the target smash phase turns its targets (found by mapped name, sorted left to right) frame by frame; a bad face
+        // hit hurts the player, a good one blanks every target and ends the action, and the next phase shows the next good faces.
+        [Fact]
+        public void TargetSmashRewardsGoodFacesAndPunishesBadOnes()
+        {
+            string target = @"{ 'name': 'NAME', 'position': [X, 2, 0], 'components': [ { 'type': 'MappedTransform', 'fields': { '_groupName': 'smash_target' } },
+                { 'type': 'TargetSmashTargetController', 'fields': { 'GoodFaces': [ '@NAME/A', '@NAME/B' ], 'TweenDuration': 0.1 } } ],
+                'children': [ { 'name': 'A' }, { 'name': 'B' } ] }";
+            SceneRun run = new SceneRun().Scene("Smash", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Boss', 'components': [ { 'type': 'BossController', 'fields': { '_phases': [ { 'Actions': [ { 'ActionName': 'smash', 'DelayAfterCompleted': 0.2 } ] },
+                    { 'Actions': [ { 'ActionName': 'smash' } ] } ] } },
+                  { 'type': 'TargetSmashMinigameController', 'fields': { '_actionName': 'smash', '_phaseSettings': [ { 'FrameDelay': 0.5, 'Frames': [
+                    { 'States': [ 'Good', 'Bad' ] }, { 'States': [ 'Bad', 'Good' ] } ] } ] } } ] },
+                " + target.Replace("NAME", "Right").Replace("X", "2") + ", " + target.Replace("NAME", "Left").Replace("X", "-2") + @" ] }").Start("Smash").Frames(40);
+            var left = SceneRun.Get<TargetSmashTargetController>("Left");
+            var right = SceneRun.Get<TargetSmashTargetController>("Right");
+            var boss = SceneRun.Get<BossController>("Boss");
+            Assert.Equal(TargetSmashTargetController.FaceState.Good, left.State);
+            Assert.Equal(TargetSmashTargetController.FaceState.Bad, right.State);
+            Assert.True(Quaternion.Angle(left.transform.rotation, Quaternion.identity) < 1f);
+            Assert.True(SceneRun.Find("A").activeSelf && !SceneRun.Find("B").activeSelf);
+            run.Frames(30);
+            Assert.Equal(TargetSmashTargetController.FaceState.Bad, left.State);
+            Assert.Equal(TargetSmashTargetController.FaceState.Good, right.State);
+
+            void Hit(Component c) => c.transform.SendEvent(new DamageInteractionEvent(c.transform, DamageType.Default, 1, DeathType.Damage, Vector3.forward, 0.5f));
+            Hit(left);
+            Assert.True(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player").IsDead);
+            Assert.Equal(0, boss.CurrentPhase);
+            Hit(right);
+            Assert.Equal(TargetSmashTargetController.FaceState.Bad, right.State);
+            run.Frames(20);
+            Assert.Equal(1, boss.CurrentPhase);
+            Assert.True(!SceneRun.Find("A").activeSelf && SceneRun.Find("B").activeSelf);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // J30/J31: the swamp monster's eyes (boss events through their override node, hits on their own) take one hit
         // each; with both hit the boss goes to its next phase: the eyes open again, the head rises to its show point and
         // the phase action shifts the platforms; in phase two the platform rumbles, drops its rope and sinks away.
