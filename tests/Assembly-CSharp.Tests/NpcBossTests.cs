@@ -1,3 +1,4 @@
+using System.Linq;
 using Melbetix.SuperLucky.Gameplay.BossBattle;
 using Melbetix.Events;
 using Melbetix.SuperLucky.Interactions;
@@ -9,6 +10,51 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
+        // J30/J31: the barrage launcher fires its count of falling shots at the platforms its target provider picks (fewest standing
+        // neighbours first, each kept back for a cooldown); a platform hit by a boss shot falls and is never picked again, one hit
+        // by anything else stands; the meta state swaps the shot kind and fizzling clears the shots in the air.
+        [Fact]
+        public void BarrageTargetsAndBreaksTheButtonsBossPlatforms()
+        {
+            string pad = @"{ 'name': 'NAME', 'position': [X, 0, 0], 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'length': 1.0 } ] } },
+                { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform', 'fields': { '_animator': '@NAME/UnityEngine.Animator', 'Neighbors': [ NB ] } } ] }";
+            SceneRun run = new SceneRun().Scene("Barrage", @"{ 'objects': [ " + Player + ", " + pad.Replace("NAME", "P1").Replace("X", "-4").Replace("NB", "'@P2/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform'")
+                + ", " + pad.Replace("NAME", "P2").Replace("X", "0").Replace("NB", "'@P1/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform', '@P3/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform'")
+                + ", " + pad.Replace("NAME", "P3").Replace("X", "4").Replace("NB", "'@P2/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform'") + @",
+                { 'name': 'Provider', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatformTargetProvider', 'fields': { '_sortingMode': 'ByFewestNeighbors',
+                    '_platforms': [ '@P1/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform', '@P2/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform', '@P3/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform' ] } } ] },
+                { 'name': 'Cannon', 'position': [0, 10, 0], 'components': [ { 'type': 'BossBarrageLauncher', 'fields': { '_launchRate': 10.0, '_launchOrigin': '@Cannon', '_barrageOnLaserActivation': true,
+                    '_horizontalOffsetRadius': 0.0, '_projectilePrefabs': [ '@prefab:Shot', '@prefab:BigShot' ], '_targetProvider': '@Provider/Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatformTargetProvider' } } ] } ],
+              'prefabs': [ { 'name': 'Shot', 'components': [ { 'type': 'BossProjectileFalling', 'fields': { 'Speed': 4.0, 'ArcHeight': 0.0 } } ] },
+                { 'name': 'BigShot', 'components': [ { 'type': 'BossProjectileFalling', 'fields': { 'Speed': 4.0, 'ArcHeight': 0.0 } } ] } ] }").Start("Barrage").Frames(2);
+            var cannon = SceneRun.Get<BossBarrageLauncher>("Cannon");
+            BossProjectileFalling[] Shots() => Object.FindObjectsOfType<BossProjectileFalling>().OrderBy(s => s.transform.position.x).ToArray();
+            cannon.SetLaserActive(true);
+            run.Frames(30);
+            var shots = Shots();
+            Assert.Equal(3, shots.Length);
+            Assert.True(shots[0].transform.position.x < -0.5f && System.Math.Abs(shots[1].transform.position.x) < 0.01f && shots[2].transform.position.x > 0.5f);
+
+            void Hit(string pad, Component source) => SceneRun.Find(pad).transform.SendEvent(new DamageInteractionEvent(source.transform, DamageType.Default, 1, DeathType.Damage, Vector3.down, 0.5f));
+            Hit("P1", shots[0]);
+            Hit("P3", SceneRun.Find("Player").transform);
+            var p1 = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform>("P1");
+            Assert.True(p1.Invalid && SceneRun.Get<Animator>("P1").GetBool("ShouldFall"));
+            Assert.False(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Platforms.ButtonsBossPlatform>("P3").Invalid);
+            cannon.FizzleProjectiles();
+            run.Frames(2);
+            Assert.Empty(Shots());
+
+            run.Frames(130);
+            cannon.SetMetaState(true);
+            cannon.LaunchSingle();
+            cannon.LaunchSingle();
+            run.Frames(10);
+            shots = Shots();
+            Assert.True(shots.Length == 2 && shots.All(s => s.name.StartsWith("BigShot") && s.transform.position.x > -0.01f));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // J31: the target smash phase turns its targets (found by mapped name, sorted left to right) frame by frame; a bad face
         // hit hurts the player, a good one blanks every target and ends the action, and the next phase shows the next good faces.
         [Fact]
