@@ -70,5 +70,48 @@ namespace SuperLucky.Tests
             Assert.True(!near.CanBeStunned && !SceneRun.Find("NearZ").activeSelf && SceneRun.Find("NearE").activeSelf);
             Assert.True(far.CanBeStunned && SceneRun.Find("FarZ").activeSelf);
         }
+
+        // J25: a thief near the player runs to the nearest coin and takes it, then runs off from the player; a lemming walks
+        // straight on until a heading trigger turns it to the heading nearest its way; a hunker pulses its spikes, then
+        // hunkers down (harmless, stunnable) for its hunker time and rises again.
+        [Fact]
+        public void ThiefLemmingAndHunkerBehave()
+        {
+            SceneRun run = new SceneRun().Scene("Npcs", @"{
+              'objects': [ " + Lucky + ", " + Level + @",
+                " + Npc("Thief", "3, 0, -17", "NPCThiefController", "'RunSpeed': 4.0, 'DisappearsAfterCollecting': true, 'MaximumFleeDuration': 1.0", ", 'LimitedSightRange': false") + @",
+                { 'name': 'Coin', 'position': [7, 0, -13], 'components': [ { 'type': 'MappedTransform', 'fields': { '_groupName': 'coin' } } ] },
+                " + Npc("Lemming", "20, 0, 0", "Melbetix.SuperLucky.Gameplay.Npc.NPCLemmingController", "", "") + @",
+                { 'name': 'Turn', 'position': [20, 0, 5], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } },
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [2, 2, 2], 'isTrigger': true } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.LemmingHeadingTrigger', 'fields': { '_facingDirections': [ '@Left', '@Right' ] } } ] },
+                { 'name': 'Left', 'position': [20, 0, 5], 'rotation': [0, -90, 0] }, { 'name': 'Right', 'position': [20, 0, 5], 'rotation': [0, 80, 0] },
+                " + Npc("Hunker", "-20, 0, 10", "NPCHunkerController", "'HunkerDuration': 1.0, 'HunkerEndDuration': 0.5, 'PulseDelay': 100.0, 'ToExpand': '@Hunker/PulsingExpanding'", "",
+                    ", { 'type': 'PulsingExpanding', 'fields': { 'DisablesCloseToCamera': false } }") + @" ],
+              'prefabs': [ " + Setup + " ] }").Start("Npcs");
+            var thief = SceneRun.Get<NPCElement>("Thief");
+            var hunker = SceneRun.Get<NPCHunkerController>("Hunker");
+            Transform lemming = SceneRun.Find("Lemming").transform;
+            run.Frames(60);
+            Assert.Same(SceneRun.Find("Player"), thief.Target);
+            Assert.True(thief.IsWaiting && SceneRun.Find("Coin") != null);
+            Assert.True(hunker.ToExpand.DoingSequence && !hunker.Hunkering);
+            Assert.True(lemming.position.x == 20f && lemming.position.z > 2f);
+
+            run.Frames(110);
+            Assert.Null(SceneRun.Find("Coin"));
+            Assert.True(thief.IsAlive && thief.Target != null);
+            Assert.True(hunker.Hunkering && hunker.NPC.MostlyHarmless && hunker.NPC.CanBeStunned);
+
+            run.Frames(70);
+            Assert.True(!hunker.Hunkering && !hunker.NPC.MostlyHarmless && !hunker.NPC.CanBeStunned);
+            Assert.True(Vector3.Distance(thief.transform.position, SceneRun.Find("Player").transform.position) > 9f);
+            Vector3 before = lemming.position;
+            run.Frames(160);
+            Assert.Null(SceneRun.Find("Thief"));
+            Vector3 way = lemming.position - before;
+            Assert.True(way.x > 4f * Mathf.Abs(way.z) && lemming.position.z > 5f, "lemming " + lemming.position);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
