@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Melbetix.Core.Pool;
 using Melbetix.SuperLucky.Global;
@@ -405,6 +406,58 @@ namespace SuperLucky.Tests
             Assert.Equal("coin", lottery.Draw(true));
             Assert.False(lottery.TryDraw(out string none));
             Assert.Equal(0xFC891918u, new Melbetix.Unity.Cryptography.CrCFast().DoCrc(System.Text.Encoding.ASCII.GetBytes("123456789")));
+        }
+
+        // J17: the player landing on a button presses it down and sends 'pressed' (the door goes); a plate sending only when the
+        // player is above ignores a crab landing on it and sends for the player; the camera eye entering a volume turns its
+        // particles up, leaving turns them down; a clockwork platform's first turn plays its one-time effect, its end-of-turn
+        // effect plays just once (TriggersRemaining 1); a beacon is lit only while a 'crystal' mapped transform exists.
+        [Fact]
+        public void CollisionEyePlatformAndMappedTriggersFire()
+        {
+            const string fall = "{ 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } }";
+            const string slab = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [2, 1, 2] } }";
+            SceneRun run = new SceneRun().Scene("Triggers", @"{
+              'objects': [
+                { 'name': 'Cam', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Button', 'position': [0, -0.5, 0], 'components': [ " + slab + @", { 'type': 'ButtonTriggered', 'fields': { 'SharedTriggerName': 'pressed', 'RemainsPressed': true } } ] },
+                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'pressed' } } ] },
+                { 'name': 'Plate', 'position': [10, -0.5, 0], 'components': [ " + slab + @", { 'type': 'SendTriggerOnPlayerCollision', 'fields': { 'TriggerToSend': 'plate', 'OnlySendIfAbove': true } } ] },
+                { 'name': 'Vase', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'plate' } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 1, 0], 'components': [ " + fall + @",
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Crab', 'tag': 'Enemy', 'position': [10, 1, 0], 'components': [ " + fall + @" ] },
+                { 'name': 'Eye', 'tag': 'PlayerEye', 'position': [-20, 0, 0], 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.2, 'isTrigger': true } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } } ] },
+                { 'name': 'Mist', 'position': [-30, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 4, 4], 'isTrigger': true } },
+                    { 'type': 'UnityEngine.ParticleSystem' }, { 'type': 'ToggleParticleEmissionOnCameraEnter', 'fields': { 'particle': '@Mist/UnityEngine.ParticleSystem', 'OutsideValue': 2, 'InsideValue': 50 } } ] },
+                { 'name': 'Clock', 'components': [ { 'type': 'ClockworkTimeController', 'fields': { 'ClockName': 'gears', 'TickInterval': 0.5 } } ] },
+                { 'name': 'Wheel', 'components': [ { 'type': 'ClockworkPlatform', 'fields': { 'ClockName': 'gears', 'RotationPerMajorTick': 90, 'RotationDuration': 0.2, 'RotationAxis': [0, 1, 0] } },
+                    { 'type': 'PlayOneTimeEffectOnPlatformAction', 'fields': { 'ActionType': 'OnBeginMovement', 'EffectToPlay': 'Sparkle' } },
+                    { 'type': 'PlayEffectOnPlatformAction', 'fields': { 'ActionType': 'OnEndMovement', 'TriggersRemaining': 1, 'EffectReference': '@prefab:Puff' } } ] },
+                { 'name': 'Crystal', 'components': [ { 'type': 'MappedTransform', 'fields': { '_groupName': 'crystal' } } ] },
+                { 'name': 'Beacon', 'components': [ { 'type': 'SetActiveBasedOnExistingMappedTransforms', 'fields': { 'MappedTransformName': 'crystal' } } ] },
+                { 'name': 'Dark', 'components': [ { 'type': 'SetActiveBasedOnExistingMappedTransforms', 'fields': { 'MappedTransformName': 'nothing' } } ] } ],
+              'prefabs': [ { 'name': 'Sparkle', 'path': 'Effects/Sparkle' }, { 'name': 'Puff' } ] }").Start("Triggers").Frames(40);
+
+            Assert.Null(SceneRun.Find("Door"));
+            Assert.Equal(-0.75f, SceneRun.Find("Button").transform.position.y, 2);
+            Assert.NotNull(SceneRun.Find("Vase"));
+            SceneRun.Find("Player").transform.position = new Vector3(10, 2, 0);
+            SceneRun.Find("Eye").transform.position = new Vector3(-30, 0, 0);
+            run.Frames(40);
+            Assert.Null(SceneRun.Find("Vase"));
+            Assert.Equal(50f, SceneRun.Get<ParticleSystem>("Mist").emissionRate);
+            SceneRun.Find("Eye").transform.position = new Vector3(-20, 0, 0);
+            Assert.True(SceneRun.Find("Beacon").activeSelf);
+            UnityEngine.Object.Destroy(SceneRun.Find("Crystal"));
+            run.Frames(20);
+            Assert.Equal(2f, SceneRun.Get<ParticleSystem>("Mist").emissionRate);
+            Assert.Equal(1, Engine.LiveObjects().Count(go => go.name == "Sparkle"));
+            Assert.Equal(1, Engine.LiveObjects().Count(go => go.name == "Puff(Clone)"));
+            Assert.False(SceneRun.Find("Beacon").activeSelf);
+            Assert.False(SceneRun.Find("Dark").activeSelf);
+            Assert.False(SceneRun.Logged("Exception"));
         }
     }
 }

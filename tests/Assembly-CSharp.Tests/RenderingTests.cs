@@ -301,5 +301,54 @@ namespace SuperLucky.Tests
             Assert.Equal("Stone", SceneRun.Get<Renderer>("Rock").sharedMaterial.name);
             Assert.False(SceneRun.Logged("Exception"));
         }
+
+        // J47: flickering lights wander within their range and intensity limits (one with a distance fader takes over from the
+        // fader and is scaled by it; one with no light switches itself off); a pulsing colour swings from its start to its end
+        // colour on its own copy of the material; a light over its lifetime is multiplied by its gradient and loops; particles
+        // emit less as the camera comes close.
+        [Fact]
+        public void LightsFlickerPulseAndEmissionFollowsTheCamera()
+        {
+            SceneRun run = new SceneRun().Scene("Glow", @"{
+              'objects': [
+                { 'name': 'Cam', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Flame', 'position': [0, 0, 5], 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'intensity': 3, 'range': 20 } }, { 'type': 'FlickeringPointLight' } ] },
+                { 'name': 'Ember', 'position': [0, 0, 15], 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'intensity': 3 } }, { 'type': 'FlickeringPointLight' },
+                    { 'type': 'Melbetix.SuperLucky.Utilities.FadeLightAtDistance', 'fields': { '_fadeStartDistance': 10, '_fadeZoneSize': 10 } } ] },
+                { 'name': 'Dud', 'components': [ { 'type': 'FlickeringPointLight' } ] },
+                { 'name': 'Gem', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Shine' } },
+                    { 'type': 'PulseColor', 'fields': { '_useExistingColorInsteadOfStartColor': false, '_startColor': [0, 0, 1], '_endColor': [1, 0, 0], '_timeScalar': 2.0944 } } ] },
+                { 'name': 'Lantern', 'components': [ { 'type': 'UnityEngine.Light', 'fields': { 'intensity': 2, 'color': [1, 1, 1] } },
+                    { 'type': 'Melbetix.SuperLucky.Effects.LightMultiplyOverLifetime', 'fields': { '_lifeTime': 1, '_loop': true, '_colorOverLife': {
+                      'colorKeys': [ { 'color': [1, 1, 1], 'time': 0 }, { 'color': [1, 0, 0], 'time': 1 } ], 'alphaKeys': [ { 'alpha': 1, 'time': 0 }, { 'alpha': 0, 'time': 1 } ] } } } ] },
+                { 'name': 'Smoke', 'position': [0, 0, 20], 'components': [ { 'type': 'UnityEngine.ParticleSystem' }, { 'type': 'AdjustEmissionBasedOnDistance' } ] } ],
+              'assets': [ { 'name': 'Shine', 'path': 'Materials/Shine', 'type': 'UnityEngine.Material' } ] }").Start("Glow").Frames(30);
+
+            // 0.5 s at 2/3 pi a second is a quarter of the way (sine eased) to red, 1.5 s all of it.
+            Assert.Equal(0.75f, SceneRun.Get<Renderer>("Gem").sharedMaterial.color.b, 2);
+            Assert.Equal(0f, Resources.Load<Material>("Materials/Shine").color.b);
+            Light lantern = SceneRun.Get<Light>("Lantern");
+            Assert.Equal(0.5f, lantern.color.g, 1);
+            Assert.Equal(1f, lantern.intensity, 1);
+            Assert.Equal(10f * (10f / 15f * 0.85f + 0.15f), SceneRun.Get<ParticleSystem>("Smoke").emissionRate, 2);
+            Assert.False(SceneRun.Get<FlickeringPointLight>("Dud").enabled);
+            var seen = new System.Collections.Generic.HashSet<float>();
+            for (int i = 0; i < 6; i++)
+            {
+                run.Frames(10);
+                Light flame = SceneRun.Get<Light>("Flame"), ember = SceneRun.Get<Light>("Ember");
+                Assert.True(flame.intensity >= 0.1f && flame.intensity <= 0.5f && flame.range <= 8.1f, "flame " + flame.intensity + " range " + flame.range);
+                Assert.True(ember.intensity >= 0.05f && ember.intensity <= 0.25f, "ember " + ember.intensity);
+                seen.Add(flame.intensity);
+            }
+            Assert.True(seen.Count > 2);
+            Assert.False(SceneRun.Get<Melbetix.SuperLucky.Utilities.FadeLightAtDistance>("Ember").enabled);
+            Assert.Equal(1f, SceneRun.Get<Renderer>("Gem").sharedMaterial.color.r, 2);
+            Assert.Equal(0.5f, lantern.color.g, 1);
+            SceneRun.Find("Cam").transform.position = new Vector3(0, 0, 15);
+            run.Frames(1);
+            Assert.Equal(1.5f, SceneRun.Get<ParticleSystem>("Smoke").emissionRate, 2);
+            Assert.False(SceneRun.Logged("Exception"));
+        }
     }
 }
