@@ -163,5 +163,64 @@ namespace SuperLucky.Tests
             Assert.False(framing.IsPitchInverted);
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J11/J12: while the rig's camera follows the player, a lamp faces the player (a shy one turns away), a HUD copies the
+        // camera's turn, and a glass pane inside the camera's clipping detector dithers in (other shaders untouched) and back
+        // out once the camera has passed; an AutoHeadLookMoment locks the player, holds the camera in a cinematic for its
+        // animation and releases both; a CameraPositionOverride applied takes the camera over and glides it to itself.
+        [Fact]
+        public void CameraMomentsOverridesFacersAndClipping()
+        {
+            SceneRun run = new SceneRun().Scene("Moments", @"{
+              'objects': [
+" + RigAndPlayer + @"
+                { 'name': 'Visual', 'parent': 'Player', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] },
+                { 'name': 'Detector', 'parent': 'FlatCam', 'position': [0, 0, 3], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 1, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.CameraClippingMaterialController', 'fields': { '_normalEnvironmentShader': '@asset:Env', '_colliderDetector': '@Detector/UnityEngine.BoxCollider' } } ] },
+                { 'name': 'Pane', 'position': [0, 1, -7], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [5, 3, 0.2] } },
+                    { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterials': ['@asset:Glass', '@asset:Paint'] } } ] },
+                { 'name': 'Lamp', 'position': [0, 6, 4], 'components': [ { 'type': 'FaceTarget', 'fields': { '_target': '@Player' } } ] },
+                { 'name': 'Shy', 'position': [-3, 2, 4], 'components': [ { 'type': 'FaceTarget', 'fields': { '_target': '@Player', '_flip': true } } ] },
+                { 'name': 'Hud', 'components': [ { 'type': 'FollowCameraOrientationOutsideOfVR' } ] },
+                { 'name': 'Moment', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.AutoHeadLookMoment', 'fields': { '_playOnEnable': true, '_delayAfterInputDisableBeforeHeadLookBegins': 0.5 } } ] },
+                { 'name': 'Crane', 'position': [30, 8, -25], 'components': [ { 'type': 'CameraPositionOverride', 'fields': { 'LerpSpeed': 4 } } ] } ],
+              'assets': [ { 'name': 'Env', 'type': 'UnityEngine.Shader', 'fields': { 'name': 'Env' } }, { 'name': 'Toon', 'type': 'UnityEngine.Shader', 'fields': { 'name': 'Toon' } },
+                { 'name': 'Glass', 'type': 'UnityEngine.Material', 'fields': { 'shader': '@asset:Env' } }, { 'name': 'Paint', 'type': 'UnityEngine.Material', 'fields': { 'shader': '@asset:Toon' } },
+" + RigAssets.Substring(RigAssets.IndexOf("{ 'name': 'Wide'")) + "}").Start("Moments").Frames(10);
+
+            Transform player = SceneRun.Find("Player").transform, camera = SceneRun.Find("FlatCam").transform;
+            Material[] pane = SceneRun.Get<Renderer>("Pane").sharedMaterials;
+            Assert.True(pane[0].IsKeywordEnabled("USE_CAMERA_FADE") && pane[0].GetFloat("_Cull") == 0f);
+            Assert.InRange(pane[0].GetFloat("_Fade"), 0.3f, 1f);
+            Assert.False(pane[1].IsKeywordEnabled("USE_CAMERA_FADE"));
+            Transform lamp = SceneRun.Find("Lamp").transform, shy = SceneRun.Find("Shy").transform;
+            Assert.InRange(Vector3.Angle(player.position - lamp.position, lamp.forward), 0f, 0.1f);
+            Assert.InRange(Vector3.Angle(shy.position - player.position, shy.forward), 0f, 0.1f);
+            Assert.InRange(Quaternion.Angle(camera.rotation, SceneRun.Find("Hud").transform.rotation), 0f, 0.1f);
+            run.Frames(50);
+            Assert.True(!pane[0].IsKeywordEnabled("USE_CAMERA_FADE") && pane[0].GetFloat("_Cull") == 2f);
+
+            var moment = SceneRun.Get<Melbetix.SuperLucky.Camera.AutoHeadLookMoment>("Moment");
+            var framing = SceneRun.Get<Melbetix.SuperLucky.Camera.FramingCamera>("Rig");
+            var controller = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            SceneRun.Find("Moment").SetActive(true);
+            run.Frames(5);
+            Assert.True(controller.IsControlledBy(moment) && !framing.IsInCinematic);
+            run.Frames(40);
+            Assert.True(controller.IsControlledBy(moment) && framing.IsInCinematic);
+            run.Frames(130);
+            Assert.False(controller.IsControlledBy(moment) || framing.IsInCinematic);
+
+            var crane = SceneRun.Get<CameraPositionOverride>("Crane");
+            Vector3 cranePosition = crane.transform.position;
+            crane.Apply();
+            run.Frames(5);
+            float gap = Vector3.Distance(cranePosition, framing.transform.position);
+            Assert.True(framing.UnderExternalControl && framing.ActiveZone == crane.Zone);
+            Assert.InRange(gap, 1f, 40f);
+            run.Frames(120);
+            Assert.InRange(Vector3.Distance(cranePosition, framing.transform.position), 0f, 0.05f);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
