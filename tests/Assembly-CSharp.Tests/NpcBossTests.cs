@@ -485,5 +485,65 @@ namespace SuperLucky.Tests
             Assert.Contains(coins, c => Vector3.Distance(c, new Vector3(30f, 0f, 3f)) < 0.01f);
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J26: a hit the crab's damage response takes lowers its health: its shell (at two) drops as a loose part, its
+        // claw (at one, with no part to spawn, which the code checks for) waits for the next hit; the hit breaks its
+        // helmet, enrages it (calm look off, angry on, it targets the player) and, stunned, it is mostly harmless. A
+        // stunned bee swaps for its hive above it (a wasp with nothing to swap to just goes); a stunned bomb fizzles.
+        [Fact]
+        public void DamagedNpcsDropPartsEnrageSwapAndFizzle()
+        {
+            string npc = @"{ 'name': 'NAME', 'position': [X, 0, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'NPCElement' }, { 'type': 'GroundWaypointMotor' }, MORE ] }";
+            SceneRun run = new SceneRun().Scene("Reef", @"{
+              'objects': [ " + Lucky + ", " + Level + ", " + npc.Replace("NAME", "Crab").Replace("X", "0").Replace("MORE", @"
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Character.CharacterHealth', 'fields': { 'CurrentHealth': 3, 'MaxHealth': 3 } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Npc.Modifiers.NpcFlipOnDamaged', 'fields': { 'DamageMask': 1 } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Npc.Modifiers.NpcDropPartResponse', 'fields': { 'NpcParts': [
+                        { 'DisablePart': '@Shell', 'SpawnPart': '@prefab:ShellBit', 'HealthRequiredToDrop': 2 }, { 'DisablePart': '@Claw', 'HealthRequiredToDrop': 1 } ] } },
+                    { 'type': 'NPCDoubleTapModifier', 'fields': { 'Helmet': '@Helmet' } },
+                    { 'type': 'NPCEnrageOnStun', 'fields': { '_alsoEnrageOnDamage': true, 'ToDisableOnEnrage': '@Calm', 'ToEnableOnEnrage': '@Angry' } }") + @",
+                { 'name': 'Shell', 'parent': 'Crab' }, { 'name': 'Claw', 'parent': 'Crab' }, { 'name': 'Helmet', 'parent': 'Crab' },
+                { 'name': 'Calm', 'parent': 'Crab' }, { 'name': 'Angry', 'parent': 'Crab', 'active': false },
+                " + npc.Replace("NAME", "Bee").Replace("X", "5").Replace("MORE", "{ 'type': 'NPCSwapOnHit', 'fields': { 'ToSpawn': '@prefab:Hive', 'LocalOffset': [0, 1, 0] } }") + @",
+                " + npc.Replace("NAME", "Wasp").Replace("X", "10").Replace("MORE", "{ 'type': 'NPCSwapOnHit' }") + @",
+                " + npc.Replace("NAME", "Bomb").Replace("X", "-5").Replace("MORE", "{ 'type': 'NPCExplodeOnContact', 'fields': { 'SplodeEffect': 'Boom', 'DiffusedSplodeEffect': 'Fizz' } }") + @" ],
+              'prefabs': [ { 'name': 'ShellBit' }, { 'name': 'Hive' }, { 'name': 'Boom', 'path': 'Effects/Boom' }, { 'name': 'Fizz', 'path': 'Effects/Fizz' }, " + Setup + " ] }").Start("Reef").Frames(5);
+            var crab = SceneRun.Get<NPCElement>("Crab");
+            var health = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Character.CharacterHealth>("Crab");
+
+            crab.transform.SendEvent(new DamageInteractionEvent(SceneRun.Find("Player").transform, DamageType.Default, 1, DeathType.Damage, Vector3.forward, 0.2f));
+            run.Frames(2);
+            Assert.Equal(2, health.CurrentHealth);
+            Assert.False(SceneRun.Find("Shell").activeSelf);
+            Assert.True(SceneRun.Find("Claw").activeSelf);
+            Assert.Single(Engine.LiveObjects(), go => go.name == "ShellBit(Clone)");
+            Assert.Null(SceneRun.Find("Helmet"));
+            Assert.True(SceneRun.Get<NPCEnrageOnStun>("Crab").Enraged);
+            Assert.False(SceneRun.Find("Calm").activeSelf);
+            Assert.True(SceneRun.Find("Angry").activeSelf);
+            Assert.Equal(SceneRun.Find("Player"), crab.Target);
+
+            run.Frames(30);
+            crab.transform.SendEvent(new DamageInteractionEvent(SceneRun.Find("Player").transform, DamageType.Default, 1, DeathType.Damage, Vector3.forward, 0.2f));
+            run.Frames(2);
+            Assert.Equal(1, health.CurrentHealth);
+            Assert.False(SceneRun.Find("Claw").activeSelf);
+            Assert.Single(Engine.LiveObjects(), go => go.name == "ShellBit(Clone)");
+            crab.StunFor(1f);
+            run.Frames(2);
+            Assert.True(crab.MostlyHarmless);
+
+            SceneRun.Get<NPCElement>("Bee").StunFor(1f);
+            SceneRun.Get<NPCElement>("Wasp").StunFor(1f);
+            SceneRun.Get<NPCElement>("Bomb").StunFor(1f);
+            Assert.NotNull(SceneRun.Find("Fizz"));
+            Assert.Null(SceneRun.Find("Boom"));
+            run.Frames(3);
+            Assert.Null(SceneRun.Find("Bee"));
+            Assert.Null(SceneRun.Find("Wasp"));
+            Assert.Equal(new Vector3(5f, 1f, 0f), SceneRun.Find("Hive(Clone)").transform.position);
+            Assert.Null(SceneRun.Find("Bomb"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }

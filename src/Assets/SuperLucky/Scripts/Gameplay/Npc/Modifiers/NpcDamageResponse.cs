@@ -39,6 +39,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Modifiers
                     return;
                 }
 
+                e.Accept();
                 DamageResponseHandler(e);
             }
             else
