@@ -193,5 +193,53 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Find("Spark").activeSelf);
             Assert.False(SceneRun.Find("Spark2").activeSelf);
         }
+
+        // J37: hidden objects start unseen behind their hidden material; one near the player shows partly, and fully (its own
+        // materials back) once the player walks into it; a lantern's cone fully reveals the one it faces and not one beside it;
+        // one with nothing under it to reset goes. A marble rolling into a one-use socket is drawn into the hole, held, then
+        // launched out of it along the hole's forward: the socket sends its trigger (a door goes) and shows its used look.
+        [Fact]
+        public void HiddenObjectsAreRevealedAndSocketsLaunchMarbles()
+        {
+            string hidden = "{ 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Rock' } }, "
+                + "{ 'type': 'HiddenObject', 'fields': { 'HiddenObjectMaterial': '@asset:Glass', 'ProximityRevealRange': 5, 'CanDoFullReveal': {0} } } ], 'children': [ { 'name': 'Gem' } ] }";
+            SceneRun run = new SceneRun().Scene("Hidden", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Shy', 'position': [3, 0.5, 0], 'components': [ " + hidden.Replace("{0}", "true") + @",
+                { 'name': 'Faced', 'position': [0, 0.5, 30], 'components': [ " + hidden.Replace("{0}", "false") + @",
+                { 'name': 'Beside', 'position': [12, 0.5, 30], 'components': [ " + hidden.Replace("{0}", "false") + @",
+                { 'name': 'Lone', 'position': [0, 0.5, -30], 'components': [ " + hidden.Replace("{0}", "false").Replace(", 'children': [ { 'name': 'Gem' } ]", "") + @",
+                { 'name': 'Lantern', 'position': [0, 0.5, 20], 'components': [ { 'type': 'RevealHiddenObjectsInCone' } ] },
+                { 'name': 'Marble', 'position': [-10, 0.5, 0], 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false, 'velocity': [0, 0, 5] } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleController' } ] },
+                { 'name': 'Socket', 'position': [-10, 0.5, 4], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 2, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleSocket', 'fields': { '_socketPosition': '@Hole', '_onlyOneUse': true, '_activationTrigger': 'marble_in',
+                      '_usedVisual': '@Used', '_unusedVisual': '@Unused' } } ], 'children': [ { 'name': 'Hole', 'rotation': [0, 90, 0] }, { 'name': 'Used' }, { 'name': 'Unused' } ] },
+                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'marble_in' } } ] } ],
+              'assets': [ { 'name': 'Rock', 'type': 'UnityEngine.Material' }, { 'name': 'Glass', 'type': 'UnityEngine.Material' } ],
+              'input': [ { 'frame': 40, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }").Start("Hidden").Frames(30);
+
+            HiddenObject shy = SceneRun.Get<HiddenObject>("Shy");
+            Assert.True(shy.Hidden);
+            Assert.True(SceneRun.Get<MeshRenderer>("Shy").enabled);
+            Assert.NotEqual("Rock", SceneRun.Get<MeshRenderer>("Shy").sharedMaterial.name);
+            Assert.False(SceneRun.Get<HiddenObject>("Faced").Hidden);
+            Assert.Equal("Rock", SceneRun.Get<MeshRenderer>("Faced").sharedMaterial.name);
+            Assert.True(SceneRun.Get<HiddenObject>("Beside").Hidden);
+            Assert.False(SceneRun.Get<MeshRenderer>("Beside").enabled);
+            Assert.Null(SceneRun.Find("Lone"));
+            Transform marble = SceneRun.Find("Marble").transform;
+            run.Frames(30);
+            Assert.Equal(new Vector3(-9.5f, 0.5f, 4f), marble.position);
+            Assert.True(marble.GetComponent<Rigidbody>().isKinematic);
+            Assert.NotNull(SceneRun.Find("Door"));
+            run.Frames(60);
+            Assert.False(shy.Hidden);
+            Assert.Equal("Rock", SceneRun.Get<MeshRenderer>("Shy").sharedMaterial.name);
+            Assert.True(marble.position.x > -8f);
+            Assert.True(marble.GetComponent<Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleController>().WasLaunched);
+            Assert.Null(SceneRun.Find("Door"));
+            Assert.True(SceneRun.Find("Used").activeSelf);
+            Assert.False(SceneRun.Find("Unused").activeSelf);
+        }
     }
 }
