@@ -241,5 +241,60 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Find("Used").activeSelf);
             Assert.False(SceneRun.Find("Unused").activeSelf);
         }
+
+        // J35/J37: a flip platform started backwards plays its flip (its animator told so) and faces front; with the other
+        // platform already front the flip-switch manager shows its reward and sends its trigger, which defeats the first
+        // wave of a group activation: its second wave comes out, and once that is gone the group sends its trigger (a gate
+        // goes); a manager whose solution does not match its platforms says so. The maze cube, turning clockwise, freezes its
+        // block and pole at one turn event and frees them at the next; a burrowable, damaging maze wall shows its burrow beam
+        // and fruit, a plain one its bottom beam and top collision.
+        [Fact]
+        public void FlipSwitchesWavesMazeCubesAndWalls()
+        {
+            string flip = "{ 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'StartBackwards', 'to': 'Flip' } ] }, "
+                + "{ 'name': 'Flip', 'length': 0.3, 'events': [ { 'time': 0.2, 'function': 'ChangeFacing' } ] } ] } }, ";
+            string platforms = "'SwitchPlatforms': [ '@Back/Melbetix.Assets.SuperLucky.Gameplay.Interactables.FlipSwitchPlatform', '@Front/Melbetix.Assets.SuperLucky.Gameplay.Interactables.FlipSwitchPlatform' ]";
+            string wall = "'children': [ { 'name': '{0}Bottom' }, { 'name': '{0}Burrow' }, { 'name': '{0}Fruit' }, { 'name': '{0}Top' } ] }";
+            SceneRun run = new SceneRun().Scene("Flip", @"{ 'objects': [
+                { 'name': 'Back', 'components': [ " + flip + @"{ 'type': 'Melbetix.Assets.SuperLucky.Gameplay.Interactables.FlipSwitchPlatform' } ] },
+                { 'name': 'Front', 'components': [ " + flip + @"{ 'type': 'Melbetix.Assets.SuperLucky.Gameplay.Interactables.FlipSwitchPlatform', 'fields': { 'StartBackwards': false } } ] },
+                { 'name': 'Manager', 'components': [ { 'type': 'Melbetix.Assets.SuperLucky.Gameplay.Interactables.FlipSwitchManager', 'fields': { " + platforms + @", 'Solution': [ true, true ], 'PuzzleReward': '@Reward', '_sendTrigger': 'flipped' } } ] },
+                { 'name': 'Odd', 'components': [ { 'type': 'Melbetix.Assets.SuperLucky.Gameplay.Interactables.FlipSwitchManager', 'fields': { " + platforms + @", 'Solution': [ true ], 'PuzzleReward': '@OddReward' } } ] },
+                { 'name': 'Reward' }, { 'name': 'OddReward' },
+                { 'name': 'Waves', 'components': [ { 'type': 'GroupActivationController', 'fields': { 'Groups': [ '@Wave1', '@Wave2' ], 'TriggerToSendOnComplete': 'waves_done' } } ] },
+                { 'name': 'Wave1', 'children': [ { 'name': 'Bat1', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'flipped' } } ] } ] },
+                { 'name': 'Wave2', 'children': [ { 'name': 'Bat2' } ] },
+                { 'name': 'Gate', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'waves_done' } } ] },
+                { 'name': 'Cube', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Clockwise', 'to': 'Turn' } ] },
+                    { 'name': 'Turn', 'length': 2, 'events': [ { 'time': 0.2, 'function': 'AnimEvent' }, { 'time': 1.2, 'function': 'AnimEvent' } ] } ] } },
+                    { 'type': 'Melbetix.Assets.SuperLucky.Gameplay.Interactables.MazeGiantCubeSwitch' } ], 'children': [ { 'name': 'Block', 'components': [ { 'type': 'UnityEngine.Rigidbody' } ] },
+                    { 'name': 'Pole', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.ClimbingPole' } ] } ] },
+                { 'name': 'Veggie', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Obstacles.VeggieMazeWall', 'fields': { 'Burrowable': true, 'Damaging': true,
+                    'BottomBeam': '@VBottom', 'BurrowBeam': '@VBurrow', 'FruitToppers': '@VFruit', 'TopWallCollision': '@VTop' } } ], " + wall.Replace("{0}", "V") + @",
+                { 'name': 'Plain', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Obstacles.VeggieMazeWall', 'fields': {
+                    'BottomBeam': '@PBottom', 'BurrowBeam': '@PBurrow', 'FruitToppers': '@PFruit', 'TopWallCollision': '@PTop' } } ], " + wall.Replace("{0}", "P") + @" ] }").Start("Flip").Frames(2);
+
+            Assert.False(SceneRun.Find("Reward").activeSelf);
+            Assert.False(SceneRun.Find("Wave2").activeSelf);
+            Assert.Equal(new object[] { false, true, true, false, 15 }, new object[] { SceneRun.Find("VBottom").activeSelf, SceneRun.Find("VBurrow").activeSelf, SceneRun.Find("VFruit").activeSelf, SceneRun.Find("VTop").activeSelf, SceneRun.Find("VTop").layer });
+            Assert.Equal(new object[] { true, false, false, true, 0 }, new object[] { SceneRun.Find("PBottom").activeSelf, SceneRun.Find("PBurrow").activeSelf, SceneRun.Find("PFruit").activeSelf, SceneRun.Find("PTop").activeSelf, SceneRun.Find("PTop").layer });
+            run.Frames(28);
+            Assert.True(SceneRun.Find("Reward").activeSelf);
+            Assert.False(SceneRun.Get<Animator>("Back").enabled);
+            Assert.False(SceneRun.Find("OddReward").activeSelf);
+            Assert.True(SceneRun.Logged("Length mismatch"));
+            Assert.Null(SceneRun.Find("Bat1"));
+            Assert.Equal(RigidbodyConstraints.FreezePosition, SceneRun.Get<Rigidbody>("Block").constraints);
+            Assert.False(SceneRun.Get<Melbetix.SuperLucky.Gameplay.ClimbingPole>("Pole").enabled);
+            run.Frames(100);
+            Assert.True(SceneRun.Find("Wave2").activeSelf);
+            Assert.False(SceneRun.Get<GroupActivationController>("Waves").IsComplete);
+            Assert.Equal(RigidbodyConstraints.None, SceneRun.Get<Rigidbody>("Block").constraints);
+            Assert.True(SceneRun.Get<Melbetix.SuperLucky.Gameplay.ClimbingPole>("Pole").enabled);
+            Object.Destroy(SceneRun.Find("Bat2"));
+            run.Frames(100);
+            Assert.True(SceneRun.Get<GroupActivationController>("Waves").IsComplete);
+            Assert.Null(SceneRun.Find("Gate"));
+        }
     }
 }
