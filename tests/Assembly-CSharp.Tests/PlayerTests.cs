@@ -331,5 +331,30 @@ namespace SuperLucky.Tests
             run.Frames(55);
             Assert.Equal("Gliding", player.ControllerState.ToString());
         }
+            // J8: the player walks into a hazard that hurts it (no health: the damage kills it); on player_died the game
+        // configuration counts a death and the backpack following it detaches and stays; after the respawn delay the
+        // player is warped back to its spawn and its lagging visual (LerpToParent), told by the warp, is snapped there.
+        [Fact]
+        public void PlayerDiesOnDamageAndIsWarpedBackToItsSpawn()
+        {
+            SceneRun run = new SceneRun().Scene("Death", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'Visual', 'parent': 'Player', 'position': [0, 1, 0], 'components': [ { 'type': 'LerpToParent', 'fields': { '_lerpSpeed': 0.5 } } ] },
+                { 'name': 'Backpack', 'position': [0, 1, 0], 'components': [ { 'type': 'FollowPositionAsIfChild', 'fields': { 'ToFollow': '@Player' } }, { 'type': 'DetachOnPlayerDeath' } ] },
+                { 'name': 'Thorns', 'position': [1.5, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [0.5, 1, 4] } },
+                    { 'type': 'KillPlayerOnHit', 'fields': { 'AlwaysLethal': false } } ] } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 30 } ] }").Start("Death").Frames(40);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            var config = SceneRun.Find("Config").GetComponent("GameConfiguration");
+            Assert.True(player.IsDead);
+            Assert.Equal(1, config.GetType().GetField("_deaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(config));
+            float died = player.transform.position.x;
+            Assert.InRange(died, 0.5f, 1.5f);
+            run.Frames(130);
+            Assert.False(player.IsDead);
+            Assert.Equal(0f, player.transform.position.x, 2);
+            Assert.InRange(SceneRun.Find("Backpack").transform.position.x, died - 0.2f, died);
+            Assert.Equal(0f, SceneRun.Find("Visual").transform.position.x, 2);
+        }
     }
 }
