@@ -356,5 +356,34 @@ namespace SuperLucky.Tests
             Assert.InRange(SceneRun.Find("Backpack").transform.position.x, died - 0.2f, died);
             Assert.Equal(0f, SceneRun.Find("Visual").transform.position.x, 2);
         }
+            // J9: the player dropped onto a post's perch point perches on it (its perching motor, mapped to the perching
+        // state, holds it on the point, and the point signals it); its collision tracker has the post top as its
+        // latest ground contact; jump leaves the perch with the recovery jump and the signal drops.
+        [Fact]
+        public void PlayerDroppedOnAPerchPointPerchesUntilItJumps()
+        {
+            SceneRun run = new SceneRun().Scene("Perch", @"{ 'objects': [ " + PlayerObjects.Replace("'position': [0, 0.05, 0]", "'position': [3, 4, 0]")
+                    .Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }", @"{ 'type': 'CollisionTracker' },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerPerchingMotor' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController', 'fields': {
+                        'StateMotors': [ { 'State': 'Perching', 'Motor': '@Player/Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerPerchingMotor' } ] } }") + @",
+                { 'name': 'Post', 'position': [3, 1.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [0.6, 1.5, 0.6], 'center': [0, -0.75, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.PlayerPerchPoint', 'fields': { 'SendSignal': 'perched' } } ] } ],
+              'input': [ { 'frame': 90, 'press': 'Action1' } ] }").Start("Perch");
+            var signals = new System.Collections.Generic.List<float>();
+            Melbetix.Unity.Events.SharedTrigger.ListenForSignal(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Platforms.PlayerPerchPoint>("Post"), signals.Add, "perched");
+            run.Frames(80);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.Equal("Perching", player.ControllerState.ToString());
+            Assert.Equal("PlayerPerchingMotor", player.ActiveMotor.GetType().Name);
+            Assert.True(Vector3.Distance(player.transform.position, new Vector3(3f, 1.5f, 0f)) < 0.05f);
+            Assert.Equal(new[] { 1f }, signals);
+            CollisionTracker.Contact ground = SceneRun.Get<CollisionTracker>("Player").GetMostRecentGroundContact();
+            Assert.Equal(1.5f, ground.Position.y, 1);
+            run.Frames(15);
+            Assert.Equal("Default", player.ControllerState.ToString());
+            Assert.True(player.transform.position.y > 2f);
+            Assert.Equal(new[] { 1f, 0f }, signals);
+        }
     }
 }
