@@ -358,17 +358,27 @@ namespace SuperLucky.Tests
         }
             // J9: the player dropped onto a post's perch point perches on it (its perching motor, mapped to the perching
         // state, holds it on the point, and the point signals it); its collision tracker has the post top as its
-        // latest ground contact; jump leaves the perch with the recovery jump and the signal drops.
+        // latest ground contact; its head looks at the nearest point of interest in front (a shiny, not the nearer
+        // enemy behind), then, the shiny gone, at the enemy further ahead; jump leaves the perch and the signal drops.
         [Fact]
         public void PlayerDroppedOnAPerchPointPerchesUntilItJumps()
         {
             SceneRun run = new SceneRun().Scene("Perch", @"{ 'objects': [ " + PlayerObjects.Replace("'position': [0, 0.05, 0]", "'position': [3, 4, 0]")
-                    .Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }", @"{ 'type': 'CollisionTracker' },
+                    .Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }", @"{ 'type': 'CollisionTracker' }, { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'tag': 'HeadLook' } ] } },
+                    { 'type': 'PlayerVisualController' }, { 'type': 'PlayerHeadLookController', 'fields': { 'HeadTransformForward': '@Player/Head',
+                        'LookingAtShinyAnimBool': 'LookShiny', 'LookingAtEnemyAnimBool': 'LookEnemy', 'TargetCheckInterval': 0.1 } },
                     { 'type': 'Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerPerchingMotor' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController', 'fields': {
                         'StateMotors': [ { 'State': 'Perching', 'Motor': '@Player/Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerPerchingMotor' } ] } }") + @",
                 { 'name': 'Post', 'position': [3, 1.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [0.6, 1.5, 0.6], 'center': [0, -0.75, 0] } },
-                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.PlayerPerchPoint', 'fields': { 'SendSignal': 'perched' } } ] } ],
-              'input': [ { 'frame': 90, 'press': 'Action1' } ] }").Start("Perch");
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.PlayerPerchPoint', 'fields': { 'SendSignal': 'perched' } } ] },
+                { 'name': 'Head', 'parent': 'Player', 'position': [0, 1, 0] }, { 'name': 'Gem', 'position': [4, 2, 4], 'components': [ { 'type': 'PointOfInterest', 'fields': { 'Type': 'Shiny' } } ] },
+                { 'name': 'Bee', 'position': [3, 2, -2], 'components': [ { 'type': 'PointOfInterest', 'fields': { 'Type': 'Enemy' } } ] },
+                { 'name': 'Wasp', 'position': [2, 2, 7], 'components': [ { 'type': 'PointOfInterest', 'fields': { 'Type': 'Enemy' } } ] },
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@Cam', '_flatScreenListener': '@Listener',
+                    '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } }, { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@Cam' } } ] },
+                { 'name': 'Cam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' } ],
+              'input': [ { 'frame': 91, 'press': 'Action1' } ] }").Start("Perch");
             var signals = new System.Collections.Generic.List<float>();
             Melbetix.Unity.Events.SharedTrigger.ListenForSignal(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Platforms.PlayerPerchPoint>("Post"), signals.Add, "perched");
             run.Frames(80);
@@ -380,7 +390,14 @@ namespace SuperLucky.Tests
             Assert.Equal(new[] { 1f }, signals);
             CollisionTracker.Contact ground = SceneRun.Get<CollisionTracker>("Player").GetMostRecentGroundContact();
             Assert.Equal(1.5f, ground.Position.y, 1);
-            run.Frames(15);
+            Animator animator = SceneRun.Get<Animator>("Player");
+            Assert.Equal("Gem", SceneRun.Get<PlayerHeadLookController>("Player").LookTarget.name);
+            Assert.True(animator.GetBool("LookShiny") && !animator.GetBool("LookEnemy"));
+            Object.Destroy(SceneRun.Find("Gem"));
+            run.Frames(9);
+            Assert.Equal("Wasp", SceneRun.Get<PlayerHeadLookController>("Player").LookTarget.name);
+            Assert.True(!animator.GetBool("LookShiny") && animator.GetBool("LookEnemy"));
+            run.Frames(7);
             Assert.Equal("Default", player.ControllerState.ToString());
             Assert.True(player.transform.position.y > 2f);
             Assert.Equal(new[] { 1f, 0f }, signals);
