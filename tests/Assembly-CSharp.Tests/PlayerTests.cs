@@ -331,7 +331,8 @@ namespace SuperLucky.Tests
             run.Frames(55);
             Assert.Equal("Gliding", player.ControllerState.ToString());
         }
-            // J8: the player walks into a hazard that hurts it (no health: the damage kills it); on player_died the game
+
+        // J8: the player walks into a hazard that hurts it (no health: the damage kills it); on player_died the game
         // configuration counts a death and the backpack following it detaches and stays; after the respawn delay the
         // player is warped back to its spawn and its lagging visual (LerpToParent), told by the warp, is snapped there.
         [Fact]
@@ -356,7 +357,8 @@ namespace SuperLucky.Tests
             Assert.InRange(SceneRun.Find("Backpack").transform.position.x, died - 0.2f, died);
             Assert.Equal(0f, SceneRun.Find("Visual").transform.position.x, 2);
         }
-            // J9: the player dropped onto a post's perch point perches on it (its perching motor, mapped to the perching
+
+        // J9: the player dropped onto a post's perch point perches on it (its perching motor, mapped to the perching
         // state, holds it on the point, and the point signals it); its collision tracker has the post top as its
         // latest ground contact; its head looks at the nearest point of interest in front (a shiny, not the nearer
         // enemy behind), then, the shiny gone, at the enemy further ahead; jump leaves the perch and the signal drops.
