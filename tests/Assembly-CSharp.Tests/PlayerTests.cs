@@ -331,5 +331,78 @@ namespace SuperLucky.Tests
             run.Frames(55);
             Assert.Equal("Gliding", player.ControllerState.ToString());
         }
+
+        // J8: the player walks into a hazard that hurts it (no health: the damage kills it); on player_died the game
+        // configuration counts a death and the backpack following it detaches and stays; after the respawn delay the
+        // player is warped back to its spawn and its lagging visual (LerpToParent), told by the warp, is snapped there.
+        [Fact]
+        public void PlayerDiesOnDamageAndIsWarpedBackToItsSpawn()
+        {
+            SceneRun run = new SceneRun().Scene("Death", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'Visual', 'parent': 'Player', 'position': [0, 1, 0], 'components': [ { 'type': 'LerpToParent', 'fields': { '_lerpSpeed': 0.5 } } ] },
+                { 'name': 'Backpack', 'position': [0, 1, 0], 'components': [ { 'type': 'FollowPositionAsIfChild', 'fields': { 'ToFollow': '@Player' } }, { 'type': 'DetachOnPlayerDeath' } ] },
+                { 'name': 'Thorns', 'position': [1.5, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [0.5, 1, 4] } },
+                    { 'type': 'KillPlayerOnHit', 'fields': { 'AlwaysLethal': false } } ] } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 30 } ] }").Start("Death").Frames(40);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            var config = SceneRun.Find("Config").GetComponent("GameConfiguration");
+            Assert.True(player.IsDead);
+            Assert.Equal(1, config.GetType().GetField("_deaths", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(config));
+            float died = player.transform.position.x;
+            Assert.InRange(died, 0.5f, 1.5f);
+            run.Frames(130);
+            Assert.False(player.IsDead);
+            Assert.Equal(0f, player.transform.position.x, 2);
+            Assert.InRange(SceneRun.Find("Backpack").transform.position.x, died - 0.2f, died);
+            Assert.Equal(0f, SceneRun.Find("Visual").transform.position.x, 2);
+        }
+
+        // J9: the player dropped onto a post's perch point perches on it (its perching motor, mapped to the perching
+        // state, holds it on the point, and the point signals it); its collision tracker has the post top as its
+        // latest ground contact; its head looks at the nearest point of interest in front (a shiny, not the nearer
+        // enemy behind), then, the shiny gone, at the enemy further ahead; jump leaves the perch and the signal drops.
+        [Fact]
+        public void PlayerDroppedOnAPerchPointPerchesUntilItJumps()
+        {
+            SceneRun run = new SceneRun().Scene("Perch", @"{ 'objects': [ " + PlayerObjects.Replace("'position': [0, 0.05, 0]", "'position': [3, 4, 0]")
+                    .Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }", @"{ 'type': 'CollisionTracker' }, { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'tag': 'HeadLook' } ] } },
+                    { 'type': 'PlayerVisualController' }, { 'type': 'PlayerHeadLookController', 'fields': { 'HeadTransformForward': '@Player/Head',
+                        'LookingAtShinyAnimBool': 'LookShiny', 'LookingAtEnemyAnimBool': 'LookEnemy', 'TargetCheckInterval': 0.1 } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerPerchingMotor' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController', 'fields': {
+                        'StateMotors': [ { 'State': 'Perching', 'Motor': '@Player/Melbetix.SuperLucky.Gameplay.Motors.Player.PlayerPerchingMotor' } ] } }") + @",
+                { 'name': 'Post', 'position': [3, 1.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [0.6, 1.5, 0.6], 'center': [0, -0.75, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.PlayerPerchPoint', 'fields': { 'SendSignal': 'perched' } } ] },
+                { 'name': 'Head', 'parent': 'Player', 'position': [0, 1, 0] }, { 'name': 'Gem', 'position': [4, 2, 4], 'components': [ { 'type': 'PointOfInterest', 'fields': { 'Type': 'Shiny' } } ] },
+                { 'name': 'Bee', 'position': [3, 2, -2], 'components': [ { 'type': 'PointOfInterest', 'fields': { 'Type': 'Enemy' } } ] },
+                { 'name': 'Wasp', 'position': [2, 2, 7], 'components': [ { 'type': 'PointOfInterest', 'fields': { 'Type': 'Enemy' } } ] },
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@Cam', '_flatScreenListener': '@Listener',
+                    '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } }, { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@Cam' } } ] },
+                { 'name': 'Cam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' } ],
+              'input': [ { 'frame': 91, 'press': 'Action1' } ] }").Start("Perch");
+            var signals = new System.Collections.Generic.List<float>();
+            Melbetix.Unity.Events.SharedTrigger.ListenForSignal(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Platforms.PlayerPerchPoint>("Post"), signals.Add, "perched");
+            run.Frames(80);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Assert.Equal("Perching", player.ControllerState.ToString());
+            Assert.Equal("PlayerPerchingMotor", player.ActiveMotor.GetType().Name);
+            Assert.True(Vector3.Distance(player.transform.position, new Vector3(3f, 1.5f, 0f)) < 0.05f);
+            Assert.Equal(new[] { 1f }, signals);
+            CollisionTracker.Contact ground = SceneRun.Get<CollisionTracker>("Player").GetMostRecentGroundContact();
+            Assert.Equal(1.5f, ground.Position.y, 1);
+            Animator animator = SceneRun.Get<Animator>("Player");
+            Assert.Equal("Gem", SceneRun.Get<PlayerHeadLookController>("Player").LookTarget.name);
+            Assert.True(animator.GetBool("LookShiny") && !animator.GetBool("LookEnemy"));
+            Object.Destroy(SceneRun.Find("Gem"));
+            run.Frames(9);
+            Assert.Equal("Wasp", SceneRun.Get<PlayerHeadLookController>("Player").LookTarget.name);
+            Assert.True(!animator.GetBool("LookShiny") && animator.GetBool("LookEnemy"));
+            run.Frames(7);
+            Assert.Equal("Default", player.ControllerState.ToString());
+            Assert.True(player.transform.position.y > 2f);
+            Assert.Equal(new[] { 1f, 0f }, signals);
+        }
     }
 }
