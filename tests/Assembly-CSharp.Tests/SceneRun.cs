@@ -21,6 +21,8 @@ namespace SuperLucky.Tests
             Assembly.Load("Assembly-CSharp-firstpass");
             Engine.Reset();
             PlayerPrefs.Unload();
+            // The engine seeds its random numbers from the clock; a test run seeds them the same each time.
+            UnityEngine.Random.InitState(1);
             // Each run is a fresh start of the program: the game's static service registries and time modifiers start empty, and the
             // statics that outlive a level load (game, mode, time-trial flags, settings) are not set yet.
             ClearStatic("Melbetix.Unity.Config.TypeRegistry", "Types");
