@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -229,6 +230,65 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Find("Level").activeSelf);
             Assert.Equal("2", SceneRun.Get<TMPro.TextMeshPro>("Collected").text);
             Assert.Equal("3", SceneRun.Get<TMPro.TextMeshPro>("Total").text);
+        }
+
+        // J43: the credits count down (held Space speeds them up) and then load the next scene; the credits roll scrolls up
+        // until its logo reaches the middle and shows its exit prompt (Space before that loads nothing: the code counts the
+        // presses), then Space loads the gallery; the gallery makes a tile per art piece (the locked one shows the lock
+        // picture and opens nothing), a clicked tile shows full screen, cancel goes back to the board and again to the hub,
+        // whose exit button quits the game.
+        [Fact]
+        public void CreditsRollIntoTheGalleryWhichReturnsToTheHubWhoseExitQuits()
+        {
+            SceneRun run = new SceneRun().Scene("Credits", @"{ 'scenes': [ 'Credits', 'Roll', 'Gallery', 'HubLuckysHouse' ], 'objects': [ { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Timer', 'components': [ { 'type': 'UICreditsSceneController', 'fields': { 'Duration': 2.0, 'AllowSpeedup': true, 'TimeRemainingText': '@Remaining/TMPro.TextMeshPro' } } ] },
+                { 'name': 'Remaining', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
+                  'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'input': [ { 'frame': 1, 'key': 'Space', 'frames': 30 }, { 'frame': 100, 'key': 'Space' }, { 'frame': 200, 'key': 'Space' }, { 'frame': 500, 'key': 'Space' } ] }")
+              .Scene("Roll", @"{ 'objects': [ { 'name': 'Roll', 'components': [ { 'type': 'CreditsScroll', 'fields': { '_velocity': 3.0, '_sceneToLoadOnExit': 'Gallery', '_exitScenePrompt': '@Prompt', '_melbetixLogo': '@Logo' } } ] },
+                { 'name': 'Logo', 'parent': 'Roll', 'position': [0, -3, 0] }, { 'name': 'Prompt' } ] }")
+              .Scene("Gallery", @"{ 'objects': [ { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] }, { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
+                { 'name': 'Gallery', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem' }, { 'type': 'Melbetix.SuperLucky.Ui.UiArtGallery', 'fields': { '_lockedTexture': '@asset:Lock',
+                    '_fullScreenImage': '@Full/UnityEngine.UI.RawImage', '_fullScreenImageContainer': '@Full', '_tileBoardContainer': '@Board', '_tilePrefab': '@prefab:Tile',
+                    '_artPieces': [ { 'Texture': '@asset:Sketch' }, { 'Texture': '@asset:Secret', 'Locked': true } ] } } ] },
+                { 'name': 'Full', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Board' } ],
+              'prefabs': [ { 'name': 'Tile', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage' } }, { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ],
+                  'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] } ] },
+                { 'name': 'Death', 'path': 'Prefabs/UI/UIDeathScreen', 'components': [ { 'type': 'UIDeathScreen', 'fields': { 'FadeDuration': 0.1 } } ] } ],
+              'assets': [ { 'name': 'Lock', 'type': 'Texture2D' }, { 'name': 'Sketch', 'type': 'Texture2D' }, { 'name': 'Secret', 'type': 'Texture2D' } ] }")
+              .Scene("HubLuckysHouse", @"{ 'objects': [ { 'name': 'Menu', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@Menu/Quit' ] } } ],
+                'children': [ { 'name': 'Quit', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiExitGameOnClick' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ] }").Start("Credits").Frames(40);
+            Assert.Equal("0.3", SceneRun.Get<TMPro.TextMeshPro>("Remaining").text);
+            run.Frames(40);
+            Assert.NotNull(SceneRun.Find("Roll"));
+            Assert.False(SceneRun.Find("Prompt").activeSelf);
+            run.Frames(60);
+            Assert.Equal(0f, SceneRun.Find("Logo").transform.position.y, 3);
+            Assert.True(SceneRun.Find("Prompt").activeSelf);
+            Assert.NotNull(SceneRun.Find("Roll"));
+            run.Frames(90);
+            var tiles = SceneRun.Find("Board").GetComponentsInChildren<Melbetix.SuperLucky.Ui.UiImageTile>();
+            Assert.Equal(new[] { "Sketch", "Lock" }, tiles.Select(tile => tile.ContentImage.texture.name));
+            var events = SceneRun.Get<UnityEngine.EventSystems.EventSystem>("Gallery");
+            events.SetSelectedGameObject(tiles[1].gameObject);
+            tiles[1].OnClick();
+            Assert.False(SceneRun.Find("Full").activeSelf);
+            events.SetSelectedGameObject(tiles[0].gameObject);
+            tiles[0].OnClick();
+            Assert.True(SceneRun.Find("Full").activeSelf);
+            Assert.False(SceneRun.Find("Board").activeSelf);
+            Assert.Equal("Sketch", SceneRun.Get<UnityEngine.UI.RawImage>("Full").texture.name);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(events.currentSelectedGameObject, new UnityEngine.EventSystems.BaseEventData(events), UnityEngine.EventSystems.ExecuteEvents.cancelHandler);
+            Assert.True(SceneRun.Find("Board").activeSelf);
+            Assert.Same(tiles[0].gameObject, events.currentSelectedGameObject);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(events.currentSelectedGameObject, new UnityEngine.EventSystems.BaseEventData(events), UnityEngine.EventSystems.ExecuteEvents.cancelHandler);
+            run.Frames(150);
+            Assert.NotNull(SceneRun.Find("Menu"));
+            Assert.False(Engine.QuitRequested);
+            run.Frames(130);
+            Assert.True(Engine.QuitRequested);
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
     }
 }
