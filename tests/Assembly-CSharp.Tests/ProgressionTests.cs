@@ -254,5 +254,46 @@ namespace SuperLucky.Tests
             }
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
+
+        // J40: the world select's buttons set the world previewer as they are selected (its animator's swap calls
+        // ChangePreview): Sky World shows its picture unlocked; Down shows Veggie Village's picture with the lock (the
+        // records keep it locked), where Space loads nothing (the code checks the unlock); Up and Space on Sky World load
+        // the intro cinematic instead of its hub, as the intro is not finished yet.
+        [Fact]
+        public void WorldSelectPreviewsTheSelectedWorldAndLoadsOnlyAnUnlockedOne()
+        {
+            const string button = @"{ 'name': 'NAME', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'Melbetix.SuperLucky.Ui.UILoadLevelOnClick', 'fields': { '_levelName': 'LEVEL',
+                '_worldLevelMeta': '@asset:NAMEMeta', '_rightPreviewGameObjectReference': '@Preview/Melbetix.SuperLucky.Ui.UIWorldPreviewer', '_loadType': 'HubTransition' } } ] }";
+            var run = StartRecords(new SceneRun().Scene("WorldSelect", @"{ 'objects': [ { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Menu', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@Menu/Sky', '@Menu/Veggie' ] } } ], 'children': [ "
+                + button.Replace("NAME", "Sky").Replace("LEVEL", "Chapter01_Hub_Skyworld") + ", " + button.Replace("NAME", "Veggie").Replace("LEVEL", "Chapter02_Hub_VeggieVillage") + @" ] },
+                { 'name': 'Preview', 'components': [ { 'type': 'UnityEngine.MeshRenderer' }, { 'type': 'Melbetix.SuperLucky.Ui.UIWorldPreviewer', 'fields': { '_previewMesh': '@Preview/UnityEngine.MeshRenderer',
+                    '_worldLockedObject': '@Locked', '_animator': '@Preview/UnityEngine.Animator', '_animatorAction': 'Swap' } },
+                  { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Swap', 'to': 'Swapping' } ] },
+                    { 'name': 'Swapping', 'length': 0.2, 'events': [ { 'time': 0.1, 'function': 'ChangePreview' } ], 'transitions': [ { 'to': 'Idle' } ] } ] } } ] },
+                { 'name': 'Locked' } ],
+              'assets': [ { 'name': 'SkyPicture', 'type': 'UnityEngine.Material' }, { 'name': 'VeggiePicture', 'type': 'UnityEngine.Material' },
+                { 'name': 'SkyMeta', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'Chapter01_Hub_Skyworld', 'MenuPreviewMaterial': '@asset:SkyPicture' } } },
+                { 'name': 'VeggieMeta', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'Chapter02_Hub_VeggieVillage', 'MenuPreviewMaterial': '@asset:VeggiePicture' } } } ],
+              'input': [ { 'frame': 300, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 340, 'key': 'Space' }, { 'frame': 360, 'key': 'UpArrow', 'frames': 2 }, { 'frame': 400, 'key': 'Space' } ] }")
+                .Scene("Chapter02_Hub_VeggieVillage", "{ 'objects': [ { 'name': 'VeggieHubGround' } ] }").Scene("LW_Intro_Cinematic", "{ 'objects': [ { 'name': 'IntroGround' } ] }"));
+            UnityEngine.SceneManagement.SceneManager.LoadScene("WorldSelect");
+            UntilFrame(run, 290);
+            var preview = SceneRun.Get<MeshRenderer>("Preview");
+            Assert.Equal("SkyPicture", preview.sharedMaterial.name);
+            Assert.False(SceneRun.Find("Locked").activeSelf);
+            UntilFrame(run, 335);
+            Assert.Equal("VeggiePicture", preview.sharedMaterial.name);
+            Assert.True(SceneRun.Find("Locked").activeSelf);
+            UntilFrame(run, 395);
+            Assert.Null(SceneRun.Find("VeggieHubGround"));
+            Assert.NotNull(SceneRun.Find("Menu"));
+            Assert.Equal("SkyPicture", preview.sharedMaterial.name);
+            Assert.False(SceneRun.Find("Locked").activeSelf);
+            UntilFrame(run, 600);
+            Assert.NotNull(SceneRun.Find("IntroGround"));
+            Assert.Null(SceneRun.Find("VeggieHubGround"));
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
     }
 }
