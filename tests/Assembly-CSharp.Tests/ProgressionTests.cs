@@ -255,7 +255,8 @@ namespace SuperLucky.Tests
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 
-        // J40: the world select's buttons set the world previewer as they are selected (its animator's swap calls
+        // J40: on the world map the balloon drifts the way the stick pushes (seen from the camera), facing its way with its
+        // front tilted down; the world select's buttons set the world previewer as they are selected (its animator's swap calls
         // ChangePreview): Sky World shows its picture unlocked; Down shows Veggie Village's picture with the lock (the
         // records keep it locked), where Space loads nothing (the code checks the unlock); Up and Space on Sky World load
         // the intro cinematic instead of its hub, as the intro is not finished yet.
@@ -271,17 +272,22 @@ namespace SuperLucky.Tests
                     '_worldLockedObject': '@Locked', '_animator': '@Preview/UnityEngine.Animator', '_animatorAction': 'Swap' } },
                   { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Swap', 'to': 'Swapping' } ] },
                     { 'name': 'Swapping', 'length': 0.2, 'events': [ { 'time': 0.1, 'function': 'ChangePreview' } ], 'transitions': [ { 'to': 'Idle' } ] } ] } } ] },
-                { 'name': 'Locked' } ],
+                { 'name': 'Locked' }, { 'name': 'Cam', 'tag': 'MainCamera', 'position': [0, 0, -10], 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Balloon', 'components': [ { 'type': 'MetamapBalloonController' } ] } ],
               'assets': [ { 'name': 'SkyPicture', 'type': 'UnityEngine.Material' }, { 'name': 'VeggiePicture', 'type': 'UnityEngine.Material' },
                 { 'name': 'SkyMeta', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'Chapter01_Hub_Skyworld', 'MenuPreviewMaterial': '@asset:SkyPicture' } } },
                 { 'name': 'VeggieMeta', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'Chapter02_Hub_VeggieVillage', 'MenuPreviewMaterial': '@asset:VeggiePicture' } } } ],
-              'input': [ { 'frame': 300, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 340, 'key': 'Space' }, { 'frame': 360, 'key': 'UpArrow', 'frames': 2 }, { 'frame': 400, 'key': 'Space' } ] }")
+              'input': [ { 'frame': 200, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 60 }, { 'frame': 300, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 340, 'key': 'Space' }, { 'frame': 360, 'key': 'UpArrow', 'frames': 2 }, { 'frame': 400, 'key': 'Space' } ] }")
                 .Scene("Chapter02_Hub_VeggieVillage", "{ 'objects': [ { 'name': 'VeggieHubGround' } ] }").Scene("LW_Intro_Cinematic", "{ 'objects': [ { 'name': 'IntroGround' } ] }"));
             UnityEngine.SceneManagement.SceneManager.LoadScene("WorldSelect");
             UntilFrame(run, 290);
             var preview = SceneRun.Get<MeshRenderer>("Preview");
             Assert.Equal("SkyPicture", preview.sharedMaterial.name);
             Assert.False(SceneRun.Find("Locked").activeSelf);
+            Transform balloon = SceneRun.Find("Balloon").transform;
+            Assert.InRange(balloon.position.x, 1.5f, 2f);
+            Assert.InRange(balloon.position.z, -0.2f, 0f);
+            Assert.True(balloon.forward.x > 0.9f && balloon.forward.y < 0f);
             UntilFrame(run, 335);
             Assert.Equal("VeggiePicture", preview.sharedMaterial.name);
             Assert.True(SceneRun.Find("Locked").activeSelf);
