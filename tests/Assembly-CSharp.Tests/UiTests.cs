@@ -232,41 +232,33 @@ namespace SuperLucky.Tests
             Assert.Equal("3", SceneRun.Get<TMPro.TextMeshPro>("Total").text);
         }
 
-        // J43: the credits count down (held Space speeds them up) and then load the next scene; the credits roll scrolls up
-        // until its logo reaches the middle and shows its exit prompt (Space before that loads nothing: the code counts the
-        // presses), then Space loads the gallery; the gallery makes a tile per art piece (the locked one shows the lock
-        // picture and opens nothing), a clicked tile shows full screen, cancel goes back to the board and again to the hub,
-        // whose exit button quits the game.
+        // J43: the credits count down (held Space speeds them up) and then load the next scene; the credits roll scrolls up until
+        // its logo reaches the middle and shows its exit prompt (Space before that loads nothing: the code counts the presses),
+        // then Space loads the gallery; the gallery makes a tile per art piece (the locked one shows the lock picture and opens
+        // nothing), a clicked tile shows full screen, cancel goes back to the board and again to the hub, whose exit button quits.
         [Fact]
         public void CreditsRollIntoTheGalleryWhichReturnsToTheHubWhoseExitQuits()
         {
             SceneRun run = new SceneRun().Scene("Credits", @"{ 'scenes': [ 'Credits', 'Roll', 'Gallery', 'HubLuckysHouse' ], 'objects': [ { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
-                { 'name': 'Timer', 'components': [ { 'type': 'UICreditsSceneController', 'fields': { 'Duration': 2.0, 'AllowSpeedup': true, 'TimeRemainingText': '@Remaining/TMPro.TextMeshPro' } } ] },
-                { 'name': 'Remaining', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+                { 'name': 'Timer', 'components': [ { 'type': 'UICreditsSceneController', 'fields': { 'Duration': 2.0, 'AllowSpeedup': true, 'TimeRemainingText': '@Remaining/TMPro.TextMeshPro' } } ] }, { 'name': 'Remaining', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
               'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ],
                   'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
               'input': [ { 'frame': 1, 'key': 'Space', 'frames': 30 }, { 'frame': 100, 'key': 'Space' }, { 'frame': 200, 'key': 'Space' }, { 'frame': 500, 'key': 'Space' } ] }")
-              .Scene("Roll", @"{ 'objects': [ { 'name': 'Roll', 'components': [ { 'type': 'CreditsScroll', 'fields': { '_velocity': 3.0, '_sceneToLoadOnExit': 'Gallery', '_exitScenePrompt': '@Prompt', '_melbetixLogo': '@Logo' } } ] },
-                { 'name': 'Logo', 'parent': 'Roll', 'position': [0, -3, 0] }, { 'name': 'Prompt' } ] }")
+              .Scene("Roll", @"{ 'objects': [ { 'name': 'Roll', 'components': [ { 'type': 'CreditsScroll', 'fields': { '_velocity': 3.0, '_sceneToLoadOnExit': 'Gallery', '_exitScenePrompt': '@Prompt', '_melbetixLogo': '@Logo' } } ] }, { 'name': 'Logo', 'parent': 'Roll', 'position': [0, -3, 0] }, { 'name': 'Prompt' } ] }")
               .Scene("Gallery", @"{ 'objects': [ { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] }, { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
                 { 'name': 'Gallery', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem' }, { 'type': 'Melbetix.SuperLucky.Ui.UiArtGallery', 'fields': { '_lockedTexture': '@asset:Lock',
                     '_fullScreenImage': '@Full/UnityEngine.UI.RawImage', '_fullScreenImageContainer': '@Full', '_tileBoardContainer': '@Board', '_tilePrefab': '@prefab:Tile',
                     '_artPieces': [ { 'Texture': '@asset:Sketch' }, { 'Texture': '@asset:Secret', 'Locked': true } ] } } ] },
                 { 'name': 'Full', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Board' } ],
-              'prefabs': [ { 'name': 'Tile', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage' } }, { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ],
-                  'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] } ] },
-                { 'name': 'Death', 'path': 'Prefabs/UI/UIDeathScreen', 'components': [ { 'type': 'UIDeathScreen', 'fields': { 'FadeDuration': 0.1 } } ] } ],
-              'assets': [ { 'name': 'Lock', 'type': 'Texture2D' }, { 'name': 'Sketch', 'type': 'Texture2D' }, { 'name': 'Secret', 'type': 'Texture2D' } ] }")
-              .Scene("HubLuckysHouse", @"{ 'objects': [ { 'name': 'Menu', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@Menu/Quit' ] } } ],
-                'children': [ { 'name': 'Quit', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiExitGameOnClick' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ] }").Start("Credits").Frames(40);
+              'prefabs': [ { 'name': 'Tile', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage' } }, { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ], 'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] } ] },
+                { 'name': 'Death', 'path': 'Prefabs/UI/UIDeathScreen', 'components': [ { 'type': 'UIDeathScreen', 'fields': { 'FadeDuration': 0.1 } } ] } ], 'assets': [ { 'name': 'Lock', 'type': 'Texture2D' }, { 'name': 'Sketch', 'type': 'Texture2D' }, { 'name': 'Secret', 'type': 'Texture2D' } ] }")
+              .Scene("HubLuckysHouse", @"{ 'objects': [ { 'name': 'Menu', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@Menu/Quit' ] } } ], 'children': [ { 'name': 'Quit', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiExitGameOnClick' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ] }").Start("Credits").Frames(40);
             Assert.Equal("0.3", SceneRun.Get<TMPro.TextMeshPro>("Remaining").text);
             run.Frames(40);
-            Assert.NotNull(SceneRun.Find("Roll"));
             Assert.False(SceneRun.Find("Prompt").activeSelf);
             run.Frames(60);
             Assert.Equal(0f, SceneRun.Find("Logo").transform.position.y, 3);
             Assert.True(SceneRun.Find("Prompt").activeSelf);
-            Assert.NotNull(SceneRun.Find("Roll"));
             run.Frames(90);
             var tiles = SceneRun.Find("Board").GetComponentsInChildren<Melbetix.SuperLucky.Ui.UiImageTile>();
             Assert.Equal(new[] { "Sketch", "Lock" }, tiles.Select(tile => tile.ContentImage.texture.name));
@@ -288,6 +280,46 @@ namespace SuperLucky.Tests
             Assert.False(Engine.QuitRequested);
             run.Frames(130);
             Assert.True(Engine.QuitRequested);
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
+        // J43: the costume carousel, given two costumes by the costume menu, fills a cell for each in order (plain before
+        // DLC): the plain one shows its price and the locked state (not owned), the DLC one no price and undiscovered (no
+        // DLC is owned); moving the selection scrolls to the DLC costume, which becomes the selected one.
+        [Fact]
+        public void CostumeCarouselShowsEachCostumesStateAndScrollsToTheNext()
+        {
+            SceneRun run = new SceneRun().Scene("Costumes", @"{ 'objects': [ { 'name': 'View', 'components': [ { 'type': 'UnityEngine.UI.Extensions.ScrollPositionController' },
+                { 'type': 'Melbetix.SuperLucky.Ui.Costume.CostumeScrollView', 'fields': { 'cellBase': '@View/Cell', '_scrollPositionController': '@View/UnityEngine.UI.Extensions.ScrollPositionController' } } ],
+                'children': [ { 'name': 'Cell', 'components': [ { 'type': 'UnityEngine.RectTransform' }, { 'type': 'UnityEngine.Animator' }, { 'type': 'Melbetix.SuperLucky.Ui.Costume.CostumeScrollViewCell', 'fields': {
+                    '_scrollAnimator': '@View/Cell/UnityEngine.Animator', '_price': '@View/Cell/Price/TMPro.TextMeshProUGUI', '_previewImage': '@View/Cell/Image/UnityEngine.UI.RawImage',
+                    '_previewImageBg': '@View/Cell/Bg/UnityEngine.UI.RawImage', '_previewImageLocked': '@View/Cell/Locked/UnityEngine.UI.RawImage', '_previewImageLockedBg': '@View/Cell/LockedBg/UnityEngine.UI.RawImage',
+                    '_stateAnimator': '@View/Cell/State/UnityEngine.Animator' } } ],
+                  'children': [ { 'name': 'Price', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' } ] }, { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] },
+                    { 'name': 'Bg', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Locked', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] },
+                    { 'name': 'LockedBg', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] },
+                    { 'name': 'State', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Blank', 'transitions': [ { 'when': 'TriggerUndiscovered', 'to': 'Undiscovered' },
+                      { 'when': 'TriggerLocked', 'to': 'Locked' }, { 'when': 'TriggerOwned', 'to': 'Owned' } ] }, { 'name': 'Undiscovered' }, { 'name': 'Locked' }, { 'name': 'Owned' } ] } } ] } ] } ] } ],
+              'assets': [ { 'name': 'HatPicture', 'type': 'Texture2D' }, { 'name': 'CapePicture', 'type': 'Texture2D' },
+                { 'name': 'Cape', 'path': 'Costumes/Cape', 'type': 'Melbetix.SuperLucky.Player.PlayerCostumeBody', 'fields': { 'PreviewImage': '@asset:CapePicture', 'DlcUnlockedRequirement': 'Dlc1' } },
+                { 'name': 'Hat', 'path': 'Costumes/Hat', 'type': 'Melbetix.SuperLucky.Player.PlayerCostumeHead', 'fields': { 'Price': 5, 'PreviewImage': '@asset:HatPicture' } } ] }").Start("Costumes").Frames(2);
+            var view = SceneRun.Get<Melbetix.SuperLucky.Ui.Costume.CostumeScrollView>("View");
+            var hat = Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("Costumes/Hat");
+            var cape = Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("Costumes/Cape");
+            view.UpdateData(new[] { cape, hat });
+            run.Frames(2);
+            var cells = Engine.LiveObjects().Select(go => go.GetComponent<Melbetix.SuperLucky.Ui.Costume.CostumeScrollViewCell>()).Where(c => c != null && c.DataIndex >= 0).OrderBy(c => c.DataIndex).ToArray();
+            Assert.Equal(2, cells.Length);
+            Assert.Equal("x5", cells[0].transform.Find("Price").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal("HatPicture", cells[0].transform.Find("Image").GetComponent<UnityEngine.UI.RawImage>().texture.name);
+            Assert.True(cells[0].transform.Find("State").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locked"));
+            Assert.Equal("", cells[1].transform.Find("Price").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.True(cells[1].transform.Find("State").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Undiscovered"));
+            view.SelectedCostume = hat;
+            Assert.Same(hat, view.SelectedCostume);
+            view.MoveSelection(1);
+            run.Frames(40);
+            Assert.Same(cape, view.SelectedCostume);
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
     }
