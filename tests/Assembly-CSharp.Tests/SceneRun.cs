@@ -33,6 +33,14 @@ namespace SuperLucky.Tests
             {
                 Engine.FindType(type).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             }
+            // No checkpoint, death or level is known yet (the checkpoint manager's statics all start at their defaults).
+            foreach (FieldInfo field in Engine.FindType("CheckpointManager").GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                if (!field.IsInitOnly && !field.IsLiteral)
+                {
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                }
+            }
             Application.DataFolder = Path.Combine(Folder, "data");
             Application.StreamingAssetsFolder = Path.Combine(Folder, "StreamingAssets");
         }
