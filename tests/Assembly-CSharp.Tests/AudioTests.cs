@@ -72,5 +72,54 @@ namespace SuperLucky.Tests
             Assert.Equal(0f, AkSoundEngine.GetRTPCValue("Water", SceneRun.Find("Falls")));
             Assert.False(SceneRun.Logged("Exception"));
         }
+
+        // J48: balls landing on the ground thud on it (three of the same sound at once on one object at most), a wooden
+        // one knocks and a metal one, whose sound is left empty, thuds; a bottle clinks once only, a kinematic jar not;
+        // a frog's state croaks on it, deep through its replacements, a state with no event is silent; a popper pops
+        // and is gone, as is one with no sound.
+        [Fact]
+        public void ContactsStatesAndPoppersPostTheirSounds()
+        {
+            SceneRun run = new SceneRun().Scene("Sounds", @"{
+              'objects': [
+                { 'name': 'Audio', 'components': [ { 'type': 'Melbetix.Unity.Audio.Wwise.MelbetixAudioEngineWwise' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [12, 1, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Audio.PlaySoundOnCollision', 'fields': { 'ImpactEventName': 'Thud', 'ImpactRTPCName': 'Impact',
+                      'SoundEffectPairs': [ { 'MaterialType': 'Wood', 'Effect': 'Knock' }, { 'MaterialType': 'Metal', 'Effect': '' } ] } } ] },
+                { 'name': 'Ball', 'position': [-4, 1.5, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } } ] },
+                { 'name': 'Ball', 'position': [-3, 1.5, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } } ] },
+                { 'name': 'Ball', 'position': [-2, 1.5, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } } ] },
+                { 'name': 'Ball', 'position': [-1, 1.5, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } } ] },
+                { 'name': 'Log', 'position': [2, 4, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } },
+                    { 'type': 'SurfaceModifier', 'fields': { 'MaterialType': 'Wood' } } ] },
+                { 'name': 'Can', 'position': [4, 4, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } },
+                    { 'type': 'SurfaceModifier', 'fields': { 'MaterialType': 'Metal' } } ] },
+                { 'name': 'Shelf', 'position': [20, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 0.2, 1] } } ] },
+                { 'name': 'Floor', 'position': [20, -2, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 0.2, 1] } } ] },
+                { 'name': 'Bottle', 'position': [19, 1, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } },
+                    { 'type': 'Melbetix.Unity.Audio.PlaySoundOnceOnContact', 'fields': { 'SFX': 'Clink' } } ] },
+                { 'name': 'Jar', 'position': [21, 0.2, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } },
+                    { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.25 } }, { 'type': 'Melbetix.Unity.Audio.PlaySoundOnceOnContact', 'fields': { 'SFX': 'Clank' } } ] },
+                { 'name': 'Frog', 'components': [ { 'type': 'StringReplacements', 'fields': { 'StringReplacementList': [ { 'ToReplace': 'Croak', 'Replacement': 'Croak_Deep' } ] } },
+                    { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Sing', 'to': 'Sing' } ] }, { 'name': 'Sing', 'behaviours': [ 'DeepCroak', 'Hush' ] } ] } } ] },
+                { 'name': 'Popper', 'active': false, 'position': [30, 0, 0], 'components': [ { 'type': 'Melbetix.Unity.Audio.PlaySoundAndDestroySelf', 'fields': { 'Sound': 'Pop' } } ] },
+                { 'name': 'Blank', 'active': false, 'components': [ { 'type': 'Melbetix.Unity.Audio.PlaySoundAndDestroySelf' } ] } ],
+              'assets': [ { 'name': 'DeepCroak', 'type': 'PostAudioEventAttached', 'fields': { '_stateEnterEventName': 'Croak', '_useReplacementEventNames': true } },
+                { 'name': 'Hush', 'type': 'PostAudioEventAttached' } ] }").Start("Sounds").Frames(5);
+
+            SceneRun.Get<Animator>("Frog").SetTrigger("Sing");
+            SceneRun.Find("Popper").SetActive(true);
+            SceneRun.Find("Blank").SetActive(true);
+            run.Frames(40);
+            string[] posts = Engine.Log.Where(line => line.Contains("[Wwise] PostEvent")).ToArray();
+            Assert.Equal(3, posts.Count(line => line.Contains("PostEvent Thud on ")));
+            Assert.InRange(AkSoundEngine.GetRTPCValue("Impact", SceneRun.Find("Ground")), 4f, 8f);
+            Assert.NotNull(SceneRun.Get<Melbetix.Unity.Audio.MelbetixAudioObjectMonitor>("Frog"));
+            Assert.Null(SceneRun.Find("Popper") ?? SceneRun.Find("Blank"));
+            run.Frames(40);
+            posts = Engine.Log.Where(line => line.Contains("[Wwise] PostEvent")).ToArray();
+            Assert.Equal(new[] { "Pop", "Croak_Deep", "Clink", "Thud", "Thud", "Thud", "Knock", "Thud" },
+                posts.Select(line => line.Substring(line.IndexOf("PostEvent ") + 10).Split(' ')[0]));
+        }
     }
 }
