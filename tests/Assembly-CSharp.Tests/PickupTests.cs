@@ -141,5 +141,35 @@ namespace SuperLucky.Tests
             Assert.NotNull(SceneRun.Find("FarCrate"));
             Assert.Single(All("Bomb(Clone)"));
         }
+
+        // J24: a rock carrying an AimableThrowable (aimed along its own forward, on a high arc) and a TriggerOnPlayerUse: picked
+        // up, it is held (IsBeingHeld), gets its Carryable and shows its aim arrow pointing its way (30 degrees up); thrown, it flies along its
+        // own forward (+x, tilted 30 degrees up) at its LaunchSpeed 8 rather than the player's throw, turns the player to face
+        // that way, and hides the arrow again.
+        [Fact]
+        public void AnAimableThrowableFliesWhereItAimsAndShowsItsArrowWhileHeld()
+        {
+            SceneRun run = new SceneRun().Scene("Aim", @"{ 'objects': [ " + PlayerObjects + @",
+                { 'name': 'Rock', 'tag': 'Carryable', 'position': [0, 0.5, 1], 'rotation': [0, 90, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } },
+                    { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [0.5, 0.5, 0.5] } }, { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'TriggerOnPlayerUse' },
+                    { 'type': 'AimableThrowable', 'fields': { 'LookType': 'TransformForward', 'HighArc': true, 'LaunchSpeed': 8.0, 'AimArrow': '@Rock/Arrow' } } ],
+                  'children': [ { 'name': 'Arrow', 'active': false } ] } ],
+              'input': [ { 'frame': 10, 'press': 'Action3' }, { 'frame': 30, 'press': 'Action3' } ] }").Start("Aim").Frames(20);
+
+            GameObject rock = SceneRun.Find("Rock");
+            Assert.True(rock.GetComponent<TriggerOnPlayerUse>().IsBeingHeld);
+            Assert.NotNull(rock.GetComponent<Melbetix.SuperLucky.Gameplay.Interactables.Carryable>());
+            Assert.True(SceneRun.Find("Arrow").activeSelf);
+            Assert.Equal(0.87f, SceneRun.Find("Arrow").transform.forward.x, 2);
+
+            run.Frames(15);
+            Assert.False(rock.GetComponent<TriggerOnPlayerUse>().IsBeingHeld);
+            Vector3 velocity = rock.GetComponent<Rigidbody>().velocity;
+            Assert.Equal(6.93f, velocity.x, 1);
+            Assert.Equal(4f, velocity.y, 1);
+            Assert.Equal(0f, velocity.z, 1);
+            Assert.Equal(1f, SceneRun.Find("Player").transform.forward.x, 1);
+            Assert.False(SceneRun.Find("Arrow").activeSelf);
+        }
     }
 }
