@@ -34,7 +34,7 @@ public class UICoinCount : MonoBehaviour
     {
         if (_text != null)
         {
-            _text.Text = string.Empty;
+            _text.Text = AssignedNumber != 0 ? string.Empty + AssignedNumber : string.Empty;
             if (!string.IsNullOrEmpty(AssignedText))
             {
                 _text.Text = AssignedText;

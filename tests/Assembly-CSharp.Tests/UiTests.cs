@@ -322,5 +322,54 @@ namespace SuperLucky.Tests
             Assert.Same(cape, view.SelectedCostume);
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
+
+        // J42: a purchase fly-off shows its amount and fades out over its fade duration once ended, while one given no text
+        // label (which it checks for) says so and removes itself; a coin fly-off from the pool shows the number it is given
+        // and fades out and hides after its end time; the lucky letter pop-up appears after its show delay and hides after
+        // its show and scale times; the progress bar, asked for 1.5, fills once (reporting a not-yet-done wrap) and then
+        // to one half (reporting done).
+        [Fact]
+        public void FlyoffsLetterPopupAndProgressBarShowAndGo()
+        {
+            SceneRun run = new SceneRun().Scene("Hud", @"{ 'objects': [
+                { 'name': 'Purchase', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.Ui.UICoinFlyoff', 'fields': { '_textLabel': '@Purchase/TMPro.TextMeshPro', '_fadeDuration': 0.5 } } ] },
+                { 'name': 'NoLabel', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UICoinFlyoff' } ] },
+                { 'name': 'Letters', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiLuckyLetterPopupDisplay', 'fields': { '_showDelay': 0.5, '_showDuration': 1.0, '_scaleDuration': 0.25 } } ] },
+                { 'name': 'Bar', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiProgressBar', 'fields': { '_fillBarTransform': '@Bar/Fill/UnityEngine.RectTransform',
+                    '_text': '@Bar/Text/TMPro.TextMeshPro', '_billboardToCamera': false } } ],
+                  'children': [ { 'name': 'Fill', 'components': [ { 'type': 'UnityEngine.RectTransform' } ] }, { 'name': 'Text', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ] } ],
+              'prefabs': [ { 'name': 'CoinFlyoff', 'path': 'Prefabs/UI/UICoinCountFlyoff', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'UIScalingTextDisplay' },
+                { 'type': 'UICoinCount', 'fields': { '_beginFadeAt': 0.5, '_endFadeAt': 1.0 } } ] } ] }").Start("Hud").Frames(2);
+
+            Assert.Null(SceneRun.Find("NoLabel"));
+            Assert.True(SceneRun.Logged("TextLabel must be set"));
+            Assert.False(SceneRun.Find("Letters").activeSelf);
+            var purchase = SceneRun.Get<Melbetix.SuperLucky.Ui.UICoinFlyoff>("Purchase");
+            var done = new System.Collections.Generic.List<bool>();
+            purchase.ShowFlyoff(25);
+            Melbetix.SuperLucky.Ui.UiProgressBar.Instance.AnimateToPercentage(1.5f, 0.5f, done.Add);
+            Melbetix.SuperLucky.Ui.UiLuckyLetterPopupDisplay.Show();
+            Melbetix.SuperLucky.Gameplay.Pickups.WorldPickup.CreateCoinFlyoff(new Vector3(0, 1, 0), 7);
+            run.Frames(10);
+            Assert.Equal("25", SceneRun.Get<TMPro.TextMeshPro>("Purchase").text);
+            Assert.True(purchase.IsShowing);
+            GameObject coin = SceneRun.Find("CoinFlyoff(Clone)");
+            Assert.Equal("7", coin.GetComponent<TMPro.TextMeshPro>().text);
+            Assert.Equal(1f, coin.GetComponent<TMPro.TextMeshPro>().color.a);
+            Assert.False(SceneRun.Find("Letters").activeSelf);
+            purchase.EndFlyoff();
+
+            run.Frames(40);
+            Assert.True(SceneRun.Find("Letters").activeSelf);
+            Assert.False(purchase.IsShowing);
+            Assert.Equal(0f, SceneRun.Get<TMPro.TextMeshPro>("Purchase").color.a);
+            Assert.InRange(coin.GetComponent<TMPro.TextMeshPro>().color.a, 0.01f, 0.99f);
+            Assert.Equal(new[] { false, true }, done);
+            Assert.Equal(0.5f, Melbetix.SuperLucky.Ui.UiProgressBar.Instance.Percentage, 3);
+
+            run.Frames(70);
+            Assert.False(coin.activeSelf);
+            Assert.False(SceneRun.Find("Letters").activeSelf);
+        }
     }
 }
