@@ -10,6 +10,67 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
+        // J30: the boss's damage controller passes a hit to its action controller's "on_damage" response only while it can take
+        // damage; its spawner (driven by the throw clip's events) draws a small projectile at the hand, launches it down its spline
+        // growing as it goes, and a projectile left alone fizzles at the end, while one swiped back rides the return spline home,
+        // bursts on the boss and makes it respond; drawing on a filled hand is refused by the spawner's own check.
+        [Fact]
+        public void BossSplineProjectileIsSwipedBackAtTheBoss()
+        {
+            SceneRun run = new SceneRun().Scene("Orbs", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Boss', 'position': [0, 0, 12], 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                    { 'name': 'Idle', 'transitions': [ { 'when': 'Throw', 'to': 'Throw' }, { 'when': 'Hurt', 'to': 'Hurt' }, { 'when': 'Stagger', 'to': 'Stagger' } ] },
+                    { 'name': 'Throw', 'length': 0.5, 'events': [ { 'time': 0.1, 'function': 'DrawProjectile' }, { 'time': 0.3, 'function': 'LaunchProjectile' } ], 'transitions': [ { 'to': 'Idle' } ] },
+                    { 'name': 'Hurt', 'length': 0.5, 'transitions': [ { 'to': 'Idle' } ] }, { 'name': 'Stagger', 'length': 5.0 } ] } },
+                  { 'type': 'Melbetix.SuperLucky.Sequences.AnimationActionController', 'fields': { '_animator': '@Boss/UnityEngine.Animator', '_actions': [],
+                    '_triggers': [ { '_responseTrigger': 'on_damage', '_animationTrigger': 'Hurt' }, { '_responseTrigger': 'orb_back', '_animationTrigger': 'Stagger' } ] } },
+                  { 'type': 'BossDamageController' },
+                  { 'type': 'BossSplineProjectileSpawner', 'fields': { '_splines': [ '@Out/Melbetix.Spline' ], '_returnSpline': '@Back/Melbetix.Spline',
+                    '_spawnAnchors': [ '@Hand' ], '_projectilePrefabs': [ '@prefab:Orb' ], '_projectileReturnedResponse': 'orb_back' } } ] },
+                { 'name': 'Hand', 'position': [0, 2, 10] }, { 'name': 'Far', 'position': [0, 2, 0] }, { 'name': 'Side', 'position': [6, 2, 5] },
+                { 'name': 'Out', 'components': [ { 'type': 'Melbetix.Spline', 'fields': { 'Nodes': [ '@Hand', '@Far' ] } } ] },
+                { 'name': 'Back', 'components': [ { 'type': 'Melbetix.Spline', 'fields': { 'Nodes': [ '@Hand', '@Side', '@Far' ] } } ] } ],
+              'prefabs': [ { 'name': 'Orb', 'components': [ { 'type': 'BossSplineProjectile', 'fields': { '_speed': 5.0, '_scaleOverSpline': [[0, 0], [1, 1]],
+                    '_initialLerpDuration': 0.1, '_returnOnSwipe': true, '_returnSpeedMultiplier': 2.0 } } ] } ] }").Start("Orbs").Frames(2);
+            var boss = SceneRun.Get<Animator>("Boss");
+            var damage = SceneRun.Get<BossDamageController>("Boss");
+            BossSplineProjectile Orb() => Object.FindObjectOfType<BossSplineProjectile>();
+            damage.SetCanTakeDamage(false);
+            damage.TryDamage();
+            run.Frames(2);
+            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+            damage.OnDamageReady();
+            damage.TryDamage();
+            run.Frames(2);
+            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Hurt"));
+            run.Frames(40);
+
+            boss.SetTrigger("Throw");
+            run.Frames(12);
+            Assert.Equal(SceneRun.Find("Hand").transform, Orb().transform.parent);
+            Assert.Equal(0.25f, Orb().transform.localScale.x, 2);
+            SceneRun.Get<BossSplineProjectileSpawner>("Boss").DrawProjectile();
+            Assert.True(SceneRun.Logged("already has a projectile") && Object.FindObjectsOfType<BossSplineProjectile>().Length == 1);
+            run.Frames(40);
+            Assert.Null(Orb().transform.parent);
+            Assert.InRange(Orb().transform.position.z, 3f, 9f);
+            Assert.InRange(Orb().transform.localScale.x, 0.3f, 0.95f);
+            run.Frames(120);
+            Assert.Null(Orb());
+            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+
+            boss.SetTrigger("Throw");
+            run.Frames(60);
+            Orb().transform.SendEvent(new SwipeInteractionEvent(SceneRun.Find("Player").transform, null, 1, 0, Vector3.forward, 1f, 1f));
+            run.Frames(4);
+            Assert.True(Orb().transform.position.x > 0.5f && Orb().transform.position.z > 7f);
+            Assert.False(boss.GetCurrentAnimatorStateInfo(0).IsName("Stagger"));
+            run.Frames(20);
+            Assert.Null(Orb());
+            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Stagger"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // J30/J31: the barrage launcher fires its count of falling shots at the platforms its target provider picks (fewest standing
         // neighbours first, each kept back for a cooldown); a platform hit by a boss shot falls and is never picked again, one hit
         // by anything else stands; the meta state swaps the shot kind and fizzling clears the shots in the air.
