@@ -10,6 +10,48 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
+        // J30: a sweeping tentacle asked for by the boss's phase rises to a side, swings across once the animator is ready and
+        // hides again (telling the boss the action is done); a boss hazard attacks at once, stands still while its attack clip
+        // plays, then closes in along its approach lane towards the player until its attack delay has passed.
+        [Fact]
+        public void SweepingTentacleAndBossHazardAttackInTurn()
+        {
+            SceneRun run = new SceneRun().Scene("Sweep", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Boss', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'BossController', 'fields': { '_phases': [
+                    { 'Actions': [ { 'ActionName': 'sweep', 'DelayAfterCompleted': 0.2 } ] }, { 'Actions': [ { 'ActionName': 'none' } ] } ] } } ] },
+                { 'name': 'Left', 'position': [-6, 0, 0] }, { 'name': 'Right', 'position': [6, 0, 0] }, { 'name': 'Hide', 'position': [0, -5, 0] },
+                { 'name': 'Tentacle', 'parent': 'Boss', 'position': [0, -5, 0], 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                    { 'name': 'Down', 'transitions': [ { 'when': 'SwipingLeft', 'to': 'Ready' }, { 'when': 'SwipingRight', 'to': 'Ready' } ] },
+                    { 'name': 'Ready', 'tag': 'Ready', 'transitions': [ { 'when': '!Active', 'to': 'Down' } ] } ] } },
+                  { 'type': 'BossSweepingTentacleController', 'fields': { '_actionName': 'sweep', 'EventOverride': '@Boss/Melbetix.Unity.Events.LocalEvents',
+                    '_phaseSettings': [ { 'SwipeSpeed': 8 } ], 'LeftSweepPosition': '@Left', 'RightSweepPosition': '@Right', '_hidePosition': '@Hide',
+                    'Animator': '@Tentacle/UnityEngine.Animator' } } ] },
+                { 'name': 'Lane', 'position': [0, 0, 5] },
+                { 'name': 'Hazard', 'position': [-8, 0, 5], 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                    { 'name': 'Idle', 'transitions': [ { 'when': 'Attack', 'to': 'Attack' } ] }, { 'name': 'Attack', 'length': 0.5, 'transitions': [ { 'to': 'Idle' } ],
+                      'events': [ { 'time': 0.05, 'function': 'OnAttackBegin' }, { 'time': 0.45, 'function': 'OnAttackEnd' } ] } ] } },
+                  { 'type': 'BossHazard', 'fields': { '_animator': '@Hazard/UnityEngine.Animator', '_approachAnchor': '@Lane', '_attackDelay': 1.0 } } ] } ] }").Start("Sweep");
+            var tentacle = SceneRun.Get<BossSweepingTentacleController>("Tentacle");
+            var hazard = SceneRun.Get<Animator>("Hazard");
+            var seen = new System.Collections.Generic.List<(BossSweepingTentacleController.TentacleState, Vector3)>();
+            float[] hazardX = new float[200];
+            for (int i = 0; i < 200; i++)
+            {
+                run.Frames(1);
+                if (seen.Count == 0 || seen[^1].Item1 != tentacle.State)
+                {
+                    seen.Add((tentacle.State, tentacle.transform.position));
+                }
+                hazardX[i] = hazard.transform.position.x;
+            }
+            Assert.Equal("Waiting Backswing Swinging Hiding Hidden", string.Join(" ", seen.Select(s => s.Item1)));
+            Assert.True(System.Math.Abs(seen[1].Item2.x) > 5.5f && seen[1].Item2.y > -0.5f && seen[3].Item2.x * seen[1].Item2.x < -30f);
+            Assert.Equal(-5f, seen[4].Item2.y, 0);
+            Assert.Equal(1, SceneRun.Get<BossController>("Boss").CurrentPhase);
+            Assert.True(hazardX[1] == hazardX[20] && hazardX[20] > -8f && hazardX[60] > -3f && hazardX[95] == hazardX[105] && hazardX[199] > -0.01f);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // J30: the boss's damage controller passes a hit to its action controller's "on_damage" response only while it can take
         // damage; its spawner (driven by the throw clip's events) draws a small projectile at the hand, launches it down its spline
         // growing as it goes, and a projectile left alone fizzles at the end, while one swiped back rides the return spline home,
@@ -27,47 +69,37 @@ namespace SuperLucky.Tests
                   { 'type': 'BossDamageController' },
                   { 'type': 'BossSplineProjectileSpawner', 'fields': { '_splines': [ '@Out/Melbetix.Spline' ], '_returnSpline': '@Back/Melbetix.Spline',
                     '_spawnAnchors': [ '@Hand' ], '_projectilePrefabs': [ '@prefab:Orb' ], '_projectileReturnedResponse': 'orb_back' } } ] },
-                { 'name': 'Hand', 'position': [0, 2, 10] }, { 'name': 'Far', 'position': [0, 2, 0] }, { 'name': 'Side', 'position': [6, 2, 5] },
-                { 'name': 'Out', 'components': [ { 'type': 'Melbetix.Spline', 'fields': { 'Nodes': [ '@Hand', '@Far' ] } } ] },
+                { 'name': 'Hand', 'position': [0, 2, 10] }, { 'name': 'Far', 'position': [0, 2, 0] }, { 'name': 'Side', 'position': [6, 2, 5] }, { 'name': 'Out', 'components': [ { 'type': 'Melbetix.Spline', 'fields': { 'Nodes': [ '@Hand', '@Far' ] } } ] },
                 { 'name': 'Back', 'components': [ { 'type': 'Melbetix.Spline', 'fields': { 'Nodes': [ '@Hand', '@Side', '@Far' ] } } ] } ],
               'prefabs': [ { 'name': 'Orb', 'components': [ { 'type': 'BossSplineProjectile', 'fields': { '_speed': 5.0, '_scaleOverSpline': [[0, 0], [1, 1]],
                     '_initialLerpDuration': 0.1, '_returnOnSwipe': true, '_returnSpeedMultiplier': 2.0 } } ] } ] }").Start("Orbs").Frames(2);
             var boss = SceneRun.Get<Animator>("Boss");
             var damage = SceneRun.Get<BossDamageController>("Boss");
             BossSplineProjectile Orb() => Object.FindObjectOfType<BossSplineProjectile>();
+            bool Is(string state) => boss.GetCurrentAnimatorStateInfo(0).IsName(state);
             damage.SetCanTakeDamage(false);
             damage.TryDamage();
-            run.Frames(2);
-            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+            Assert.True(run.Frames(2) != null && Is("Idle"));
             damage.OnDamageReady();
             damage.TryDamage();
-            run.Frames(2);
-            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Hurt"));
+            Assert.True(run.Frames(2) != null && Is("Hurt"));
             run.Frames(40);
-
             boss.SetTrigger("Throw");
             run.Frames(12);
-            Assert.Equal(SceneRun.Find("Hand").transform, Orb().transform.parent);
-            Assert.Equal(0.25f, Orb().transform.localScale.x, 2);
+            Assert.True(Orb().transform.parent == SceneRun.Find("Hand").transform && System.Math.Abs(Orb().transform.localScale.x - 0.25f) < 0.01f);
             SceneRun.Get<BossSplineProjectileSpawner>("Boss").DrawProjectile();
             Assert.True(SceneRun.Logged("already has a projectile") && Object.FindObjectsOfType<BossSplineProjectile>().Length == 1);
             run.Frames(40);
-            Assert.Null(Orb().transform.parent);
-            Assert.InRange(Orb().transform.position.z, 3f, 9f);
-            Assert.InRange(Orb().transform.localScale.x, 0.3f, 0.95f);
+            Assert.True(Orb().transform.parent == null && Orb().transform.position.z is > 3f and < 9f && Orb().transform.localScale.x is > 0.3f and < 0.95f);
             run.Frames(120);
-            Assert.Null(Orb());
-            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
-
+            Assert.True(Orb() == null && Is("Idle"));
             boss.SetTrigger("Throw");
             run.Frames(60);
             Orb().transform.SendEvent(new SwipeInteractionEvent(SceneRun.Find("Player").transform, null, 1, 0, Vector3.forward, 1f, 1f));
             run.Frames(4);
-            Assert.True(Orb().transform.position.x > 0.5f && Orb().transform.position.z > 7f);
-            Assert.False(boss.GetCurrentAnimatorStateInfo(0).IsName("Stagger"));
+            Assert.True(Orb().transform.position.x > 0.5f && Orb().transform.position.z > 7f && !Is("Stagger"));
             run.Frames(20);
-            Assert.Null(Orb());
-            Assert.True(boss.GetCurrentAnimatorStateInfo(0).IsName("Stagger"));
+            Assert.True(Orb() == null && Is("Stagger"));
             Assert.False(SceneRun.Logged("[Exception]"));
         }
 
