@@ -257,5 +257,56 @@ namespace SuperLucky.Tests
             Assert.Same(screen, SceneRun.Find("LoadScreen"));
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J5: a designer's pair of fox holes: the player jumps at the entry hole (OnlyTriggersOnJump), is pulled into it, and
+        // after the fade comes out of its partner hole; the partner, an exit only hole with no destination, is hidden
+        // (logged) until then and closes once the player has left it. UILoadLevelOnButtonPress then loads its level on Action.
+        [Fact]
+        public void FoxHoleWarpsThePlayerToItsPartnerThenActionButtonLoadsALevel()
+        {
+            SceneRun run = new SceneRun().Scene("Meadow", @"{ 'scenes': ['Meadow', 'Cave'], 'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [30, 1, 30] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [1.5, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ],
+                  'children': [ { 'name': 'Visual', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] } ] },
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam',
+                    '_flatScreenListener': '@Listener', '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
+                { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'HoleA', 'components': [ { 'type': 'BoxCollider', 'fields': { 'isTrigger': true, 'size': [4, 2, 4] } }, { 'type': 'FoxHole', 'fields': { 'OnlyTriggersOnJump': true, 'TargetTransform': '@HoleB' } } ] },
+                { 'name': 'HoleB', 'position': [10, 0, 0], 'components': [ { 'type': 'FoxHole' } ] },
+                { 'name': 'Press', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UILoadLevelOnButtonPress', 'fields': { 'LevelToLoad': 'Cave', '_LoadType': 'Start' } } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration' } ],
+                'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ],
+              'input': [ { 'frame': 10, 'press': 'Action1' }, { 'frame': 160, 'key': 'LeftShift' } ] }")
+                .Scene("Cave", @"{ 'objects': [ { 'name': 'CaveGround' } ] }").Start("Meadow").Frames(5);
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            FoxHole holeA = SceneRun.Get<FoxHole>("HoleA"), holeB = SceneRun.Get<FoxHole>("HoleB");
+            Assert.True(SceneRun.Logged("Foxhole [HoleB] does not have an destination set"));
+            Assert.False(holeB.gameObject.activeSelf);
+            run.Frames(25);
+            Assert.Equal(FoxHole.FoxHoleAction.Enter, holeA.CurrentAction);
+            Assert.False(player.MovementEnabled || player.Input.InputEnabled);
+            Assert.InRange(player.transform.position.x, 0.01f, 1.45f);
+            Assert.True(player.transform.position.y > 1f);
+            run.Frames(60);
+            Assert.True(holeB.gameObject.activeSelf);
+            Assert.Equal(FoxHole.FoxHoleAction.Exit, holeB.CurrentAction);
+            Assert.Equal(10f, player.transform.position.x, 2);
+            run.Frames(60);
+            Assert.NotEqual(FoxHole.FoxHoleAction.Exit, holeB.CurrentAction);
+            Assert.True(player.MovementEnabled && player.Input.InputEnabled);
+            Assert.False(holeB.CanBeEntered);
+            Assert.Null(SceneRun.Find("CaveGround"));
+            run.Frames(100);
+            Assert.NotNull(SceneRun.Find("CaveGround"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
