@@ -197,5 +197,53 @@ namespace SuperLucky.Tests
             Assert.False(held());
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J7: the ending: once the camera is ready UiOuttroScene holds the player, bloops in the button, fades the background's
+        // materials to black while the main camera's PostProcess god-ray glow fades out, bloops in the logo then the text, and
+        // on a button press shows its object, starts the logo animation and lets the player go.
+        [Fact]
+        public void OuttroFadesToBlackBloopsLogoThenTextAndAButtonEndsIt()
+        {
+            SceneRun run = new SceneRun().Scene("End", @"{ 'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                { 'name': 'Rig', 'components': [
+                    { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
+                      '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
+                { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' },
+                    { 'type': 'Melbetix.SuperLucky.PostProcess.PostProcess', 'fields': { 'GodRayGlow': 2.0 } } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Visual', 'parent': 'Player', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] },
+                { 'name': 'Outtro', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiOuttroScene', 'fields': { '_logoAnimator': '@Logo/UnityEngine.Animator',
+                    '_buttonVisual': '@Button', '_background': '@Backdrop/UnityEngine.MeshRenderer', '_toBloopLogo': '@LogoArt', '_toBloopText': '@Text',
+                    '_objectToActivateOnButtonPress': '@Thanks', '_bloopSpeed': 0.5, '_waitBetweenBloopSpeed': 0.5 } } ] },
+                { 'name': 'Backdrop', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterials': ['@asset:Sky', '@asset:Hills'] } } ] },
+                { 'name': 'Logo', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Start', 'to': 'Shown' } ] }, { 'name': 'Shown' } ] } } ] },
+                { 'name': 'Button', 'active': false }, { 'name': 'LogoArt', 'active': false }, { 'name': 'Text', 'active': false }, { 'name': 'Thanks', 'active': false } ],
+              'assets': [ { 'name': 'Sky', 'type': 'UnityEngine.Material', 'fields': { 'color': [1, 1, 1, 1] } }, { 'name': 'Hills', 'type': 'UnityEngine.Material', 'fields': { 'color': [1, 1, 1, 1] } } ],
+              'input': [ { 'frame': 160, 'key': 'Space' } ] }").Start("End").Frames(30);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            Material[] backdrop = SceneRun.Get<Renderer>("Backdrop").sharedMaterials;
+            var post = SceneRun.Get<Melbetix.SuperLucky.PostProcess.PostProcess>("FlatCam");
+            Assert.True(player.UnderExternalControl && SceneRun.Find("Button").activeSelf);
+            Assert.InRange(backdrop[1].GetColor("_Color").a, 0.2f, 0.8f);
+            Assert.Equal(backdrop[0].GetColor("_Color"), backdrop[1].GetColor("_Color"));
+            Assert.True(post.GodRayGlow > 0.4f && post.GodRayGlow < 1.6f && !SceneRun.Find("LogoArt").activeSelf);
+            run.Frames(60);
+            Assert.Equal(new Color(0f, 0f, 0f, 1f), backdrop[0].GetColor("_Color"));
+            Assert.True(post.GodRayGlow == 0f && SceneRun.Find("LogoArt").activeSelf && !SceneRun.Find("Text").activeSelf);
+            run.Frames(60);
+            Assert.True(SceneRun.Find("Text").activeSelf && player.UnderExternalControl && !SceneRun.Find("Thanks").activeSelf);
+            run.Frames(20);
+            Assert.True(SceneRun.Find("Thanks").activeSelf && SceneRun.Get<Animator>("Logo").GetCurrentAnimatorStateInfo(0).IsName("Shown"));
+            Assert.False(player.UnderExternalControl);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
