@@ -139,5 +139,52 @@ namespace SuperLucky.Tests
             Assert.True(generator.PlacedPlatformCount >= 3);
             Assert.All(generator.PlacedPlatforms, platform => Assert.Equal("Short", platform.name));
         }
+
+        // J52: the generator's ThreatClusterGenerator op spreads its threat socket's spinners over the pads; each FloatyObjectPlacer
+        // floats one 1 up over its pad's start-end line facing along it (so it turns off the Wonkifier's post-placement yaw), the
+        // Wonkifier scales it before placement and enables one of its two parts after, its RotatingPlatformWonkifier draws the
+        // only ticketed speed with a random sign; a MoveToGroundOnSpawn drops a marker to the pad below, one over nothing goes.
+        [Fact]
+        public void ThreatClustersFloatWonkifiedSpinnersOverThePads()
+        {
+            const string Lg = "Melbetix.SuperLucky.LevelGeneration.";
+            new SceneRun().Scene("Threats", @"{
+              'objects': [
+                { 'name': 'Pieces', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Pad', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Placer', 'components': [ { 'type': 'LG.PlatformSnapPlacer' } ] },
+                { 'name': 'Clusters', 'components': [ { 'type': 'LG.ThreatClusterGenerator', 'fields': { '_threatsPerLevel': 6,
+                  '_threatSockets': [ { '_tickets': 1, '_categoryConstraint': 'Threats', '_slot': 'Threat' } ] } } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'LG.RegionBasedLevelGenerator', 'fields': { '_seed': 3, '_socketResourceFolders': [ 'Sockets' ],
+                  '_placer': '@Placer/LG.PlatformSnapPlacer', '_generationOps': [ '@Clusters/LG.ThreatClusterGenerator' ], '_minRegionCount': 3, '_maxRegionCount': 3,
+                  '_minRegionPlatformCount': 4, '_maxRegionPlatformCount': 5, '_platformSetSockets': [ { '_tickets': 1, '_categoryConstraint': 'Platforms', '_slot': 'Main' } ] } } ] },
+                { 'name': 'Ground', 'position': [0, -100, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } } ] },
+                { 'name': 'Marker', 'layer': 5, 'position': [0, -98.8, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Spawners.MoveToGroundOnSpawn', 'fields': { '_maxDistance': 2 } } ] },
+                { 'name': 'Lost', 'layer': 5, 'position': [50, -98.8, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Spawners.MoveToGroundOnSpawn' } ] } ],
+              'prefabs': [
+                { 'name': 'Meadow', 'path': 'Sockets/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Pieces' } } ] },
+                { 'name': 'Spikes', 'path': 'Sockets/Spikes', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Spikes', '_categoryID': 'Threats', '_placementItems': '@prefab:Spinner' } } ] },
+                { 'name': 'Pad', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Pad/In', 'EndConnector': '@Pad/Out' } },
+                    { 'type': 'LG.PlatformCellContainer', 'fields': { '_cellSize': 3, '_rows': [ { '_columns': [ { '_cellType': 'Ground' } ] } ] } } ],
+                  'children': [ { 'name': 'In', 'position': [0, 0, -3] }, { 'name': 'Out', 'position': [0, 0, 3] } ] },
+                { 'name': 'Spinner', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'PlatformRotating', 'fields': { '_localAxis': [0, 0, 1] } },
+                    { 'type': 'LG.FloatyObjectPlacer' }, { 'type': 'LG.Wonkifier', 'fields': { '_scaleWonkPhase': 'PrePlacement', '_minScaleMultiplier': [2, 2, 2],
+                      '_maxScaleMultiplier': [2, 2, 2], '_rotationWonkPhase': 'PostPlacement', '_enablerWonkPhase': 'PostPlacement', '_objectsToEnable': [ '@Spinner/A', '@Spinner/B' ] } },
+                    { 'type': 'LG.RotatingPlatformWonkifier', 'fields': { '_platform': '@prefab:Spinner', '_rotationSettings': [ { 'Speed': 90, 'Tickets': 1 }, { 'Speed': 7, 'Tickets': 0 } ] } } ],
+                  'children': [ { 'name': 'A' }, { 'name': 'B' } ] } ] }".Replace("LG.", Lg)).Start("Threats").Frames(3);
+
+            Transform placer = SceneRun.Find("Placer").transform;
+            var pads = Enumerable.Range(0, placer.childCount).Select(i => placer.GetChild(i)).ToList();
+            var spinners = Engine.LiveObjects().Select(go => go.GetComponent<PlatformRotating>()).Where(s => s != null).ToList();
+            Assert.True(pads.Count >= 12, pads.Count.ToString());
+            Assert.True(spinners.Count >= 3, string.Join(" ", spinners.Select(s => s.name + s.transform.position + s.gameObject.scene.name)));
+            Assert.All(spinners, s => Assert.Equal(90f, Mathf.Abs(s.GetSpeed())));
+            Assert.Contains(spinners, s => s.GetSpeed() < 0);
+            Assert.All(spinners, s => Assert.Equal(Vector3.one * 2, s.transform.localScale));
+            Assert.All(spinners, s => Assert.Single(new[] { "A", "B" }, n => s.transform.Find(n).gameObject.activeSelf));
+            Assert.All(spinners, s => Assert.True(Mathf.Abs(s.transform.position.x) < 0.01f && Mathf.Abs(s.transform.position.y - 1f) < 0.01f
+                && Vector3.Angle(s.transform.forward, Vector3.forward) < 0.1f, s.transform.position + " " + s.transform.forward));
+            Assert.Equal(-99.425f, SceneRun.Find("Marker").transform.position.y, 3);
+            Assert.Null(SceneRun.Find("Lost"));
+        }
     }
 }

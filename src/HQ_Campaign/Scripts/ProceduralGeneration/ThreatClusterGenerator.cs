@@ -76,7 +76,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
 
             int cluster;
 
-            while(clusters.TryDraw(out cluster))
+            while(clusters.TryDraw(out cluster, true))
             {
                 float ratio = Mathf.Clamp01((1f - ((clusters.TotalTickets + 1) / (float)clusterTotal)) + UnityEngine.Random.Range(-_randomSpacing, _randomSpacing) * unit);
 
