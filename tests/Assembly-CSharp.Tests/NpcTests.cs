@@ -113,5 +113,60 @@ namespace SuperLucky.Tests
             Assert.True(way.x > 4f * Mathf.Abs(way.z) && lemming.position.z > 5f, "lemming " + lemming.position);
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J25: a bomber (air motor) keeps its place ahead of the player, taunts, then throws a bomb at the player from its attack
+        // clip's event; a tilt smasher turns to the player and smashes (harmful), then rises harmless; a hopper hops first after
+        // its interval, about JumpHeight high, again each time it lands (no solver: it sinks a little into the floor, so the hops
+        // start just below it).
+        [Fact]
+        public void BomberSmasherAndHopperBehave()
+        {
+            string sight = ", 'LimitedSightRange': false", anim = ", { 'type': 'NPCVisualElement' }, { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ ";
+            SceneRun run = new SceneRun().Scene("Npcs", @"{
+              'objects': [ " + Lucky + ", " + Level + @",
+                " + Npc("Bomber", "0, 0, -14", "NPCBomberController", "'LaunchAnchor': '@Bomber', 'LaunchPrefab': '@prefab:Bomb', 'TargetOffset': [0, 0, 5], " +
+                    "'LaunchInterval': 1.0, 'TauntDuration': 0.5, 'AheadTimeNear': 1.0, 'RandomLaunchOffset': 1.0, 'ProjectionTime': 0.0", sight, anim +
+                    @"{ 'name': 'Idle', 'transitions': [ { 'when': 'Taunt', 'to': 'Taunting' } ] }, { 'name': 'Taunting', 'transitions': [ { 'when': 'Attack', 'to': 'Attacking' } ] },
+                    { 'name': 'Attacking', 'length': 0.4, 'events': [ { 'time': 0.2, 'function': 'AttackEvent' } ], 'transitions': [ { 'to': 'Idle' } ] } ] } }").Replace("GroundWaypointMotor", "AirWaypointMotor") + @",
+                " + Npc("Smasher", "5, 0, -17", "NPCTiltSmasherController", "'AttackDelay': 1.0, 'InitialAttackDelay': 1.0, 'SmashRestDuration': 0.5", sight, anim +
+                    @"{ 'name': 'Idle', 'transitions': [ { 'when': 'Smash', 'to': 'Smash' } ] }, { 'name': 'Smash', 'tag': 'Smashing', 'transitions': [ { 'when': 'SmashRise', 'to': 'Rise' } ] },
+                    { 'name': 'Rise', 'tag': 'SmashingHarmless', 'length': 0.3, 'transitions': [ { 'to': 'Idle' } ] } ] } }") + @",
+                " + Npc("Hopper", "-10, -0.05, 0", "NPCJumpAtIntervalController", "'JumpInterval': 0.5, 'JumpHeight': 2.0", "").Replace("116", "112") + @" ],
+              'prefabs': [ " + Setup + @", { 'name': 'Bomb', 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } } ] } ] }").Start("Npcs");
+            var hopper = SceneRun.Get<NPCElement>("Hopper");
+            var smasher = SceneRun.Get<NPCElement>("Smasher");
+            Animator bomberAnim = SceneRun.Get<Animator>("Bomber"), smashAnim = SceneRun.Get<Animator>("Smasher");
+            Transform player = SceneRun.Find("Player").transform;
+            bool smashed = false, rose = false;
+            int jumps = 0, lastJump = 0, frames = 0;
+            float top = -10f, firstJump = 0f;
+            System.Action step = () =>
+            {
+                run.Frames(1);
+                frames++;
+                firstJump = firstJump == 0f && hopper.LastJumpFrame != 0 ? Time.time : firstJump;
+                jumps += hopper.LastJumpFrame != lastJump ? 1 : 0;
+                lastJump = hopper.LastJumpFrame;
+                top = Mathf.Max(top, hopper.transform.position.y);
+                smashed |= smashAnim.GetCurrentAnimatorStateInfo(0).IsName("Smash") && !smasher.MostlyHarmless;
+                rose |= smashed && smashAnim.GetCurrentAnimatorStateInfo(0).IsName("Idle") && smasher.MostlyHarmless;
+            };
+            while (SceneRun.Find("Bomb(Clone)") == null && frames < 250)
+                step();
+            GameObject bomb = SceneRun.Find("Bomb(Clone)");
+            Assert.NotNull(bomb);
+            Assert.True(bomberAnim.GetCurrentAnimatorStateInfo(0).IsName("Attacking"));
+            Assert.InRange(Vector3.Distance(SceneRun.Find("Bomber").transform.position, player.position + new Vector3(0, 0, 5)), 0f, 1f);
+            Vector3 landing = bomb.transform.position + bomb.GetComponent<Rigidbody>().velocity * 1f;
+            Assert.InRange(Vector2.Distance(new Vector2(landing.x, landing.z), new Vector2(player.position.x, player.position.z)), 0f, 1.6f);
+            for (int i = 0; i < 180; i++)
+                step();
+            Assert.True(firstJump >= 0.45f, "first hop at " + firstJump);
+            Assert.True(smashed && rose);
+            Assert.True(Vector3.Angle(smasher.transform.forward, player.position - smasher.transform.position) < 10f);
+            Assert.True(jumps >= 2, "hops " + jumps);
+            Assert.InRange(top, 1.2f, 2.2f);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
