@@ -68,5 +68,58 @@ namespace SuperLucky.Tests
             run.Frames(25);
             Assert.Equal(string.Empty, text.text);
         }
+
+        // J60: after the records load, the fox's sequencer plays its dialogue stack's first line whose requirement is met
+        // (the greeting, not the 'met_fox' line; again with the flag set: that line); the mole's bubble presents the top
+        // quest of its stack whose prerequisites are met (not the boss quest) and its quest dialogue's intro, in-progress
+        // and completed lines as the quest goes on; an interact bubble stays until advanced.
+        [Fact]
+        public void DialogueAndQuestStacksFollowTheGamesProgress()
+        {
+            SceneRun run = new SceneRun().Scene("Boot", @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ] } ],
+                'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }")
+                .Scene("Village", @"{ 'objects': [
+                { 'name': 'Fox', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubble', 'fields': { 'Text': '@Fox/TMPro.TextMeshPro', 'RolloutSpeed': 100 } },
+                  { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubbleSequencer', 'fields': { 'DialogueSequencerType': 'RegularDialogueStack', 'DialogueStack': '@asset:FoxTalk' } } ] },
+                { 'name': 'Mole', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.DialogueSystem.TextBubble', 'fields': { 'Text': '@Mole/TMPro.TextMeshPro', 'QuestStack': '@asset:MoleQuests' } } ] } ],
+              'assets': [ { 'name': 'Hello', 'type': 'Melbetix.SuperLucky.DialogueSystem.NormalDialogue', 'fields': { 'DefaultDialogueLine': 'Hello stranger' } },
+                { 'name': 'Again', 'type': 'Melbetix.SuperLucky.DialogueSystem.NormalDialogue', 'fields': { 'DefaultDialogueLine': 'Welcome back', 'DialogueRequirements': [ { 'RequiredBlackboardString': 'met_fox' } ] } },
+                { 'name': 'FoxTalk', 'type': 'Melbetix.SuperLucky.DialogueSystem.DialogueStack', 'fields': { 'Dialogues': [ '@asset:Again', '@asset:Hello' ] } },
+                { 'name': 'BossLines', 'type': 'Melbetix.SuperLucky.DialogueSystem.QuestDialogue', 'fields': { 'QuestLineIntro': 'Beat the boss' } },
+                { 'name': 'ShovelLines', 'type': 'Melbetix.SuperLucky.DialogueSystem.QuestDialogue', 'fields': { 'QuestLineIntro': 'Find my shovel', 'QuestLineInProgress': 'Still looking?', 'QuestLineCompleted': 'My shovel!' } },
+                { 'name': 'BossQuest', 'type': 'Quest', 'fields': { 'Dialogue': '@asset:BossLines', 'QuestPrerequisites': [ { 'RequiredBlackboardString': 'beat_boss' } ] } },
+                { 'name': 'ShovelQuest', 'type': 'Quest', 'fields': { 'Dialogue': '@asset:ShovelLines' } },
+                { 'name': 'MoleQuests', 'type': 'Melbetix.SuperLucky.DialogueSystem.QuestStack', 'fields': { 'Quests': [ '@asset:BossQuest', '@asset:ShovelQuest' ] } } ] }").Start("Boot").Frames(1);
+            Melbetix.Unity.Config.TypeRegistry.Resolve<Melbetix.SuperLucky.Storage.IStorageManager>().Initialize();
+            var records = Melbetix.SuperLucky.Records.SuperLuckyRecordManager.Instance;
+            records.Initialize();
+            for (int i = 0; i < 200 && Melbetix.SuperLucky.Records.SuperLuckyRecordManager.GetState() == Melbetix.SuperLucky.Storage.InitializationState.Initializing; i++)
+            {
+                run.Frames(1);
+                System.Threading.Thread.Sleep(5);
+            }
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Village");
+            run.Frames(3);
+            Assert.Equal("Hello stranger", SceneRun.Get<TextMeshPro>("Fox").text);
+            var mole = SceneRun.Get<Melbetix.SuperLucky.DialogueSystem.TextBubble>("Mole");
+            string[] lines = { "Find my shovel", "Still looking?", "My shovel!" };
+            var progress = new[] { Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.InProgress, Melbetix.SuperLucky.QuestSystem.QuestInfo.QuestProgressInfo.Satisfied };
+            for (int i = 0; i < 3; i++)
+            {
+                Melbetix.Events.LocalEventsComponentExtensions.SendEvent(mole, new Melbetix.SuperLucky.Events.TextBubbleEvent(null, false));
+                run.Frames(120);
+                Assert.Equal(lines[i], SceneRun.Get<TextMeshPro>("Mole").text);
+
+                mole.Advance();
+                Assert.False(mole.IsOpen);
+                if (i < 2)
+                    Melbetix.SuperLucky.QuestSystem.QuestManager.Instance.SendEvent(new Melbetix.SuperLucky.Events.QuestEvent("ShovelQuest", progress[i]));
+            }
+            records.GlobalBlackboard.SetBool("met_fox", true, null);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Village");
+            run.Frames(3);
+            Assert.Equal("Welcome back", SceneRun.Get<TextMeshPro>("Fox").text);
+            Assert.Equal("", string.Join("\n", System.Linq.Enumerable.Where(Engine.Log, line => line.Contains("[Exception]"))));
+        }
     }
 }
