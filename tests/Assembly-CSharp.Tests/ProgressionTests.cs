@@ -301,5 +301,57 @@ namespace SuperLucky.Tests
             Assert.Null(SceneRun.Find("VeggieHubGround"));
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
+
+        // J41: with two shamrocks in the save, the hub's stand needing 2 is ready (its ready object on, its count shown) and
+        // unlocks on its trigger; the one needing 5 shows its count and stays locked on its trigger (the code checks readiness).
+        // Once the tracker has unlocked the mole costume, its display shows ready to open (the crown's stays locked), opens on OpenUnlock, and its inspect event plays its sequence.
+        [Fact]
+        public void UnlockableStandsAndDisplaysFollowTheUnlocks()
+        {
+            const string stand = @"{ 'name': 'StandN', 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.UnlockTracking.UnlockableStand', 'fields': { '_shamrockCountRequirement': COUNT,
+                '_shamrockCountText': [ '@Stands/StandN/TMPro.TextMeshPro' ], '_unlockTrigger': 'BuyStandN', '_objectToActivateWhileLocked': '@Stands/StandN/Locked',
+                '_objectToActiveWhileUnlocked': '@Stands/StandN/Unlocked', '_objectToActivateWhileUnlockable': '@Stands/StandN/Ready' } } ], 'children': [ { 'name': 'Locked' }, { 'name': 'Unlocked' }, { 'name': 'Ready' } ] }";
+            const string display = @"{ 'name': 'NAMEDisplay', 'active': false, 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'InspectUnlockStart', 'to': 'Inspecting' } ] }, { 'name': 'Inspecting' } ] } },
+                { 'type': 'Melbetix.SuperLucky.UnlockTracking.UnlockableAttachment', 'fields': { 'Unlockable': '@asset:NAME', 'UnlockedVisuals': '@NAMEDisplay/Open', 'LockedVisuals': '@NAMEDisplay/Shut',
+                'ReadyToUnlockVisuals': '@NAMEDisplay/New', 'CinematicSequenceAnimator': '@NAMEDisplay/UnityEngine.Animator' } } ], 'children': [ { 'name': 'Open' }, { 'name': 'Shut' }, { 'name': 'New' } ] }";
+            Melbetix.SuperLucky.UnlockTracking.UnlockTracker.Instance = null;
+            var run = StartRecords(new SceneRun().Scene("Hub", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer + @", { 'name': 'Doors', 'components': [ { 'type': 'HubDoorsManager' } ] },
+                { 'name': 'Unlocks', 'components': [ { 'type': 'UnlockTracker' } ] }, " + display.Replace("NAME", "Mole") + ", " + display.Replace("NAME", "Crown") + @",
+                { 'name': 'Stands', 'components': [ { 'type': 'RecordRootComponent', 'fields': { '_objectTypeID': 'stands' } } ], 'children': [ "
+                + stand.Replace("N'", "1'").Replace("N/", "1/").Replace("COUNT", "2") + ", " + stand.Replace("N'", "2'").Replace("N/", "2/").Replace("COUNT", "5") + @" ] } ],
+              'prefabs': [ { 'name': 'Flyoff', 'path': 'Prefabs/UI/UIScoreFlyoffLong', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+              'assets': [ { 'name': 'Mole', 'path': 'UnlockableData/Mole', 'type': 'Unlockable', 'fields': { 'UnlockRequirements': [ { 'RequiredBlackboardString': 'met_mole' } ] } },
+                { 'name': 'Crown', 'path': 'UnlockableData/Crown', 'type': 'Unlockable', 'fields': { 'UnlockRequirements': [ { 'RequiredBlackboardString': 'beat_boss' } ] } } ] }"));
+            var records = SuperLuckyRecordManager.Instance;
+            records.GetLevelStats("A1").CollectItem("shamrock1");
+            records.GetLevelStats("A1").CollectItem("shamrock2");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Hub");
+            run.Frames(3);
+            Assert.True(SceneRun.Find("Stand1").transform.Find("Ready").gameObject.activeSelf);
+            Assert.False(SceneRun.Find("Stand2").transform.Find("Ready").gameObject.activeSelf);
+            Assert.Equal("5", SceneRun.Get<TMPro.TextMeshPro>("Stand2").text);
+            Melbetix.Unity.Events.SharedTrigger.Send("BuyStand1", (GameObject)null);
+            Melbetix.Unity.Events.SharedTrigger.Send("BuyStand2", (GameObject)null);
+            run.Frames(2);
+            Assert.True(SceneRun.Find("Stand1").transform.Find("Unlocked").gameObject.activeSelf);
+            Assert.False(SceneRun.Find("Stand1").transform.Find("Locked").gameObject.activeSelf);
+            Assert.True(SceneRun.Find("Stand2").transform.Find("Locked").gameObject.activeSelf);
+
+            records.GlobalBlackboard.SetBool("met_mole", true, null);
+            Melbetix.Unity.Events.GlobalEvents.Node.SendEvent(new Melbetix.SuperLucky.Gameplay.GameProgress.GameProgressRequirement.GameProgressChangedEvent());
+            SceneRun.Find("MoleDisplay").SetActive(true);
+            SceneRun.Find("CrownDisplay").SetActive(true);
+            run.Frames(2);
+            Assert.True(SceneRun.Find("MoleDisplay").transform.Find("New").gameObject.activeSelf);
+            Assert.False(SceneRun.Find("MoleDisplay").transform.Find("Shut").gameObject.activeSelf);
+            Assert.True(SceneRun.Find("CrownDisplay").transform.Find("Shut").gameObject.activeSelf);
+            var mole = SceneRun.Get<Melbetix.SuperLucky.UnlockTracking.UnlockableAttachment>("MoleDisplay");
+            mole.OpenUnlock();
+            Melbetix.Events.LocalEventsComponentExtensions.SendEvent(mole, new Melbetix.SuperLucky.Events.InspectUnlockEvent(true));
+            run.Frames(2);
+            Assert.True(mole.UnlockedVisuals.activeSelf && !mole.ReadyToUnlockVisuals.activeSelf);
+            Assert.True(SceneRun.Get<Animator>("MoleDisplay").GetCurrentAnimatorStateInfo(0).IsName("Inspecting"));
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
     }
 }
