@@ -314,7 +314,6 @@ namespace SuperLucky.Tests
             const string display = @"{ 'name': 'NAMEDisplay', 'active': false, 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'InspectUnlockStart', 'to': 'Inspecting' } ] }, { 'name': 'Inspecting' } ] } },
                 { 'type': 'Melbetix.SuperLucky.UnlockTracking.UnlockableAttachment', 'fields': { 'Unlockable': '@asset:NAME', 'UnlockedVisuals': '@NAMEDisplay/Open', 'LockedVisuals': '@NAMEDisplay/Shut',
                 'ReadyToUnlockVisuals': '@NAMEDisplay/New', 'CinematicSequenceAnimator': '@NAMEDisplay/UnityEngine.Animator' } } ], 'children': [ { 'name': 'Open' }, { 'name': 'Shut' }, { 'name': 'New' } ] }";
-            Melbetix.SuperLucky.UnlockTracking.UnlockTracker.Instance = null;
             var run = StartRecords(new SceneRun().Scene("Hub", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer + @", { 'name': 'Doors', 'components': [ { 'type': 'HubDoorsManager' } ] },
                 { 'name': 'Unlocks', 'components': [ { 'type': 'UnlockTracker' } ] }, " + display.Replace("NAME", "Mole") + ", " + display.Replace("NAME", "Crown") + @",
                 { 'name': 'Stands', 'components': [ { 'type': 'RecordRootComponent', 'fields': { '_objectTypeID': 'stands' } } ], 'children': [ "
