@@ -404,5 +404,45 @@ namespace SuperLucky.Tests
             Assert.True(player.transform.position.y > 2f);
             Assert.Equal(new[] { 1f, 0f }, signals);
         }
+
+        // J63: spawn on click drops its prefab where the mouse ray (facing the wall's normal) and, on its key, the screen-centre ray
+        // hit; the fade test script fades its material a tenth on the click's release; the VFX controller plays emitters 0 and 1 on
+        // Q and W and stops all on S, and one with a single emitter plays it on Q and ignores W (an index it checks). DebugMelbetix's log lines are
+        // compiled out of this build but its errors are not, e.g. a TimedSection made without its constructor.
+        [Fact]
+        public void DebugToolsSpawnOnClickFadeAndPlayTheirEffectsOnTheirKeys()
+        {
+            SceneRun run = new SceneRun().Scene("DebugTools", @"{ 'objects': [
+                { 'name': 'Cam', 'tag': 'MainCamera', 'position': [0, 0, -10], 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Wall', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [20, 20, 1] } } ] },
+                { 'name': 'Tools', 'components': [ { 'type': 'SpawnOnClick', 'fields': { '_objectToSpawn': '@prefab:Marker', '_raycastLayerMask': 1, '_useNormalAsRotation': true } },
+                    { 'type': 'SpawnOnClick', 'fields': { '_objectToSpawn': '@prefab:Flag', '_raycastLayerMask': 1, '_useKeyAndCenterScreen': true, '_keyCode': 'E' } },
+                    { 'type': 'DebugVfxController', 'fields': { 'emitters': [ '@Fx0', '@Fx1' ] } } ] },
+                { 'name': 'OneFx', 'components': [ { 'type': 'DebugVfxController', 'fields': { 'emitters': [ '@Fx2' ] } } ] },
+                { 'name': 'Fx0', 'components': [ { 'type': 'UnityEngine.ParticleSystem', 'fields': { 'playOnAwake': false } } ] },
+                { 'name': 'Fx1', 'components': [ { 'type': 'UnityEngine.ParticleSystem', 'fields': { 'playOnAwake': false } } ] },
+                { 'name': 'Fx2', 'components': [ { 'type': 'UnityEngine.ParticleSystem', 'fields': { 'playOnAwake': false } } ] },
+                { 'name': 'Ghost', 'position': [0, 0, -20], 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Glass' } }, { 'type': 'ObjectFadeOnTrigger' } ] } ],
+              'prefabs': [ { 'name': 'Marker' }, { 'name': 'Flag' } ],
+              'assets': [ { 'name': 'Glass', 'type': 'UnityEngine.Material', 'fields': { 'color': [1, 1, 1, 1] } } ],
+              'input': [ { 'frame': 5, 'mouse': [960, 300] }, { 'frame': 10, 'key': 'E' }, { 'frame': 15, 'key': 'Q' }, { 'frame': 17, 'key': 'W' }, { 'frame': 22, 'key': 'S' } ] }").Start("DebugTools").Frames(20);
+
+            Transform marker = SceneRun.Find("Marker(Clone)").transform, flag = SceneRun.Find("Flag(Clone)").transform;
+            Assert.Equal(-0.5f, marker.position.z, 2);
+            Assert.InRange(marker.position.y, -3f, -2f);
+            Assert.True((marker.forward - Vector3.back).magnitude < 0.01f);
+            Assert.Equal(new Vector3(0f, 0f, -0.5f), flag.position);
+            Assert.Equal(2, Engine.LiveObjects().Count(go => go.name.EndsWith("(Clone)")));
+            Assert.Equal(0.9f, SceneRun.Find("Ghost").GetComponent<Renderer>().material.color.a, 3);
+            Assert.True(SceneRun.Get<ParticleSystem>("Fx0").isPlaying && SceneRun.Get<ParticleSystem>("Fx1").isPlaying && SceneRun.Get<ParticleSystem>("Fx2").isPlaying);
+            run.Frames(5);
+            Assert.False(SceneRun.Get<ParticleSystem>("Fx0").isPlaying || SceneRun.Get<ParticleSystem>("Fx1").isPlaying || SceneRun.Get<ParticleSystem>("Fx2").isPlaying);
+
+            Melbetix.Unity.Debug.DebugMelbetix.Log("dev-only line");
+            default(Melbetix.Unity.Debug.TimedSection).Dispose();
+            Assert.False(SceneRun.Logged("dev-only line"));
+            Assert.True(SceneRun.Logged("Created TimedSection with default constructor, don't do that!"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
