@@ -68,9 +68,9 @@ namespace SuperLucky.Tests
             { 'name': 'BruteDown', 'type': 'EnemyDefeatedStatEventAsset', 'fields': { 'StatEvent': { 'EnemyName': 'Brute', 'Count': 1 } } },
             { 'name': 'LuckyL', 'type': 'SequencedCollectibleStatEventAsset', 'fields': { 'SequencedStatEvent': { 'Type': 'Lucky', 'SequenceIdx': 0, 'Count': 1 } } } ] }";
 
-        private static SuperLuckyRecordManager StartRecords(SceneRun run)
+        private static SuperLuckyRecordManager StartRecords(SceneRun run, string scene = StatScene)
         {
-            run.Scene("Stats", StatScene).Start("Stats").Frames(1);
+            run.Scene("Stats", scene).Start("Stats").Frames(1);
             TypeRegistry.Resolve<IStorageManager>().Initialize();
             SuperLuckyRecordManager.Instance.Initialize();
             for (int i = 0; i < 200 && SuperLuckyRecordManager.GetState() == InitializationState.Initializing; i++)
@@ -194,6 +194,52 @@ namespace SuperLucky.Tests
             Assert.False(dlc.IsUserEntitledToDlc(DownloadableContentStateManager.DlcPackageId.Dlc1));
             Assert.True(dlc.IsUserEntitledToDlc(DownloadableContentStateManager.DlcPackageId.Dlc2));
             Assert.Equal(2, changes);
+        }
+
+        // J57: picking up the carryable gem and bonking the crate (a bonk it has already sent is not sent again) fire
+        // ObjectInteraction events naming their objects (the gem now held by the hands); the level's end fires a LevelEnd event with its exit status,
+        // whether the game was paused in the level, and the lucky letters collected in it.
+        [Fact]
+        public void InteractionsAndTheLevelEndFireTheirTelemetryEvents()
+        {
+            SceneRun run = new SceneRun();
+            SuperLuckyRecordManager records = StartRecords(run, StatScene.Replace("'objects': [ ", @"'objects': [
+                { 'name': 'Hands', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Pickups.PickupController' } ] },
+                { 'name': 'Gem', 'components': [ { 'type': 'LuckySharedTriggerable', 'fields': { '_role': 'Sender', '_stimulus': 'ProjectSpecific', 'LuckyStimulus': 'OnPickupCarryable' } } ] },
+                { 'name': 'Crate', 'components': [ { 'type': 'LuckySharedTriggerable', 'fields': { '_role': 'Sender', '_stimulus': 'ProjectSpecific', 'LuckyStimulus': 'OnBonkInteraction' } } ] }, "));
+            System.Collections.Generic.IList<object> fired = TelemetryClientManager.GetClientManager().FiredEvents;
+            int before = fired.Count;
+            SceneRun.Get<Melbetix.SuperLucky.Gameplay.Pickups.PickupController>("Hands").Pickup(SceneRun.Find("Gem").transform);
+            var bonk = new Melbetix.SuperLucky.Interactions.BonkInteractionEvent(SceneRun.Find("Hands").transform);
+            SceneRun.Find("Crate").transform.SendEvent(bonk);
+            SceneRun.Find("Crate").transform.SendEvent(bonk);
+            Time.timeScale = 0f;
+            run.Frames(1);
+            Time.timeScale = 1f;
+            records.LevelStats.CollectItem("lucky_letter_u");
+            GameConfiguration.Instance.SendLevelEnd("FoxHole Exit");
+
+            object[] events = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Skip(fired, before));
+            Assert.Equal(3, events.Length);
+            Assert.Equal("Carryable Picked Up Interaction: ", Field(events[0], "_interactionType"));
+            Assert.Equal("GO: Gem Parent GO: Hands", Field(events[0], "_objectID"));
+            Assert.Equal("Bonk Interaction: ", Field(events[1], "_interactionType"));
+            Assert.StartsWith("GO: Crate", (string)Field(events[1], "_objectID"));
+            Assert.IsType<Melbetix.SuperLucky.Telemetry.TelemetryClientWrapper.LevelEndEvent>(events[2]);
+            Assert.Equal("FoxHole Exit", Field(events[2], "_exitStatus"));
+            Assert.Equal(true, Field(events[2], "_pauseHappened"));
+            Assert.Equal(" _ U _  _  _ ", Field(events[2], "_luckyLetters"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
+        private static object Field(object o, string name)
+        {
+            for (System.Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                if (f != null) return f.GetValue(o);
+            }
+            return null;
         }
     }
 }
