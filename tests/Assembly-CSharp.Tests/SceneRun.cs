@@ -28,6 +28,9 @@ namespace SuperLucky.Tests
             ClearStatic("Melbetix.Unity.Config.TypeRegistry", "Types");
             ClearStatic("Melbetix.SuperLucky.Global.GameConfiguration", "RegisteredServices");
             ClearStatic("TimeController", "_modifiers");
+            // Steam lists no DLC until the run says one is there (the Steam stand-in keeps its list in statics).
+            ClearStatic("Steamworks.SteamApps", "_dlcs");
+            ClearStatic("Steamworks.SteamApps", "_installed");
             foreach (var (type, name) in new[] { ("Game", "_instance"), ("Game", "<ActiveMode>k__BackingField"), ("TimeTrialFlag", "<First>k__BackingField"),
                 ("TimeTrialFlag", "<Last>k__BackingField"), ("TimeTrialFlag", "<Current>k__BackingField"), ("PersistentSettings", "_instance") })
             {

@@ -14,6 +14,7 @@ using Microsoft.Xbox.Telemetry.UnityClient;
 using Steamworks;
 using Melbetix.SuperLucky.UserManagement;
 using Melbetix.SuperLucky.UserManagement.Simulated;
+using Melbetix.SuperLucky.UnlockTracking;
 using UnityEngine;
 using Xunit;
 
@@ -166,7 +167,7 @@ namespace SuperLucky.Tests
         public void DlcPackagesAreFoundUnlicensedUntilInstalledAndRestrictedObjectsGo()
         {
             SceneRun scene = new SceneRun().Scene("Dlc", @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration', 'fields': { 'IsRestrictedSKU': true } },
-                { 'type': 'DownloadableContentStateManager' } ] },
+                { 'type': 'DownloadableContentStateManager' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
               { 'name': 'StoreSign', 'components': [ { 'type': 'DestroyIfRestrictedSku' } ] }, { 'name': 'DlcDoor', 'components': [ { 'type': 'DestroyIfRestrictedSku' } ] },
               { 'name': 'Ground', 'components': [ ] } ],
               'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }").Start("Dlc").Frames(2);
@@ -229,6 +230,42 @@ namespace SuperLucky.Tests
             Assert.Equal("FoxHole Exit", Field(events[2], "_exitStatus"));
             Assert.Equal(true, Field(events[2], "_pauseHappened"));
             Assert.Equal(" _ U _  _  _ ", Field(events[2], "_luckyLetters"));
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
+        // J59: on the full SKU the objects marked DestroyIfRestrictedSku stay; the store list marks the DLC tile it selects as
+        // highlighted (UIStoreHighlightChanged) and not the other; asking for the store page to unlock the pirate costume
+        // (Dlc2, which Steam lists but the user does not own) opens Steam's store overlay on Dlc2's app, while a costume with no DLC requirement (which it
+        // checks for) opens nothing.
+        [Fact]
+        public void StorePageOpensOnTheOverlayForTheCostumesDlcAndRestrictedObjectsStayOnTheFullSku()
+        {
+            new SceneRun().Scene("Store", @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'DownloadableContentStateManager' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+              { 'name': 'StoreSign', 'components': [ { 'type': 'DestroyIfRestrictedSku' } ] },
+              { 'name': 'StoreList', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@StoreList/Dlc1Tile', '@StoreList/Dlc2Tile' ] } } ],
+                'children': [ { 'name': 'Dlc1Tile', 'components': [ { 'type': 'UIStoreHighlightChanged' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] },
+                  { 'name': 'Dlc2Tile', 'components': [ { 'type': 'UIStoreHighlightChanged' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } },
+                { 'name': 'Pirate', 'path': 'Costumes/Pirate', 'type': 'Melbetix.SuperLucky.Player.PlayerCostume', 'fields': { 'DlcUnlockedRequirement': 'Dlc2' } },
+                { 'name': 'Plain', 'path': 'Costumes/Plain', 'type': 'Melbetix.SuperLucky.Player.PlayerCostume' } ] }").Start("Store").Frames(2);
+            Assert.NotNull(SceneRun.Find("StoreSign"));
+
+            SceneRun.Get<UIList>("StoreList").SetSelection(1);
+            Engine.Step();
+
+            Assert.True(UIStoreHighlightChanged.IsObjectHighlighted(SceneRun.Find("Dlc2Tile")));
+            Assert.False(UIStoreHighlightChanged.IsObjectHighlighted(SceneRun.Find("Dlc1Tile")));
+
+            DownloadableContentStateManager dlc = DownloadableContentStateManager.Instance;
+            dlc.Initialize();
+            SteamApps.SetDlcInstalled(new AppId_t(849931), false);
+            dlc.RefreshEntitlements();
+            int requests = SteamFriends.StoreOverlayRequests.Count;
+            UnlockableContentManager.Instance.ShowStorePageToUnlock(Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("Costumes/Plain"));
+            UnlockableContentManager.Instance.ShowStorePageToUnlock(Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("Costumes/Pirate"));
+            Assert.Equal(new AppId_t(849931), Assert.Single(System.Linq.Enumerable.Skip(SteamFriends.StoreOverlayRequests, requests)));
+            Assert.True(SceneRun.Logged("Unable to resolve costume or invalid DLC requirement, returning"));
+            Assert.False(dlc.IsUserEntitledToDlc(DownloadableContentStateManager.DlcPackageId.Dlc2));
             Assert.False(SceneRun.Logged("[Exception]"));
         }
 
