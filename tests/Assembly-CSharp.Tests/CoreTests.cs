@@ -459,5 +459,56 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Find("Dark").activeSelf);
             Assert.False(SceneRun.Logged("Exception"));
         }
+
+        // J17, J18, J21: the bell enabled sends 'ring' and rings its own animator only after its 0.5 s; the scout sends 'near' once
+        // the player comes within 3 (once, DoesNotRepeat); the gate's animator gets 'Open' as the player's body (a child of the
+        // player) enters it; the hat moves with its boat as if its child; the lamp's collider is switched
+        // off after 0.5 s; the knocked-over buoy rights itself (a kinematic one stays as it is).
+        [Fact]
+        public void SendersFollowersAndStartersDoWhatTheirFieldsSay()
+        {
+            const string anim = "{ 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle' } ] } }";
+            SceneRun run = new SceneRun().Scene("Senders", @"{
+              'objects': [
+                { 'name': 'Bell', 'components': [ " + anim + @", { 'type': 'Melbetix.SuperLucky.Triggerable.SendTriggerOnEnable',
+                    'fields': { 'Delay': 0.5, 'SharedTriggerName': 'ring', 'AnimTrigger': 'Ding' } } ] },
+                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'ring' } } ] },
+                { 'name': 'Scout', 'position': [20, 0, 0], 'components': [ { 'type': 'SendTriggerOnPlayerProximity', 'fields': { 'Proximity': 3, 'TriggerName': 'near', 'DoesNotRepeat': true } } ] },
+                { 'name': 'Vase', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'near' } } ] },
+                { 'name': 'Gate', 'position': [10, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [2, 2, 2], 'isTrigger': true } }, " + anim + @",
+                    { 'type': 'SendAnimValueOnPlayerTrigger', 'fields': { 'Animator': '@Gate/UnityEngine.Animator', 'AnimatorString': 'Open' } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } },
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'PlayerBody', 'parent': 'Player', 'components': [ { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4 } } ] },
+                { 'name': 'Boat', 'position': [0, 0, -10] },
+                { 'name': 'Hat', 'position': [1, 0, -10], 'components': [ { 'type': 'MoveAsIfChildOfTarget', 'fields': { 'Target': '@Boat' } } ] },
+                { 'name': 'Lamp', 'components': [ { 'type': 'UnityEngine.BoxCollider' }, { 'type': 'EnableBehaviorOnStart',
+                    'fields': { 'Component': '@Lamp/UnityEngine.BoxCollider', 'Delay': 0.5, 'SetEnabled': false } } ] },
+                { 'name': 'Buoy', 'position': [0, 0, 30], 'rotation': [0, 0, 60], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'FaceUpright' } ] },
+                { 'name': 'Wreck', 'position': [0, 0, 40], 'rotation': [0, 0, 60], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'FaceUpright' } ] } ] }")
+                .Start("Senders").Frames(10);
+
+            Assert.NotNull(SceneRun.Find("Door"));
+            Assert.False(SceneRun.Get<Animator>("Bell").GetBool("Ding"));
+            Assert.True(SceneRun.Get<BoxCollider>("Lamp").enabled);
+            Transform boat = SceneRun.Find("Boat").transform;
+            boat.SetPositionAndRotation(new Vector3(5, 0, -10), Quaternion.Euler(0, 90, 0));
+            SceneRun.Find("Player").transform.position = new Vector3(10, 0, 0);
+            run.Frames(30);
+            Assert.Null(SceneRun.Find("Door"));
+            Assert.True(SceneRun.Get<Animator>("Bell").GetBool("Ding"));
+            Assert.False(SceneRun.Get<BoxCollider>("Lamp").enabled);
+            Assert.True(SceneRun.Get<Animator>("Gate").GetBool("Open"));
+            Assert.NotNull(SceneRun.Find("Vase"));
+            Assert.True((SceneRun.Find("Hat").transform.position - new Vector3(5, 0, -11)).magnitude < 0.001f);
+            Assert.Equal(90f, SceneRun.Find("Hat").transform.eulerAngles.y, 1);
+            SceneRun.Find("Player").transform.position = new Vector3(18, 0, 0);
+            run.Frames(30);
+            Assert.Null(SceneRun.Find("Vase"));
+            run.Frames(120);
+            Assert.True(Quaternion.Angle(SceneRun.Find("Buoy").transform.rotation, Quaternion.identity) < 1f, "buoy " + SceneRun.Find("Buoy").transform.eulerAngles);
+            Assert.Equal(60f, SceneRun.Find("Wreck").transform.eulerAngles.z, 1);
+            Assert.False(SceneRun.Logged("Exception"));
+        }
     }
 }
