@@ -350,5 +350,68 @@ namespace SuperLucky.Tests
             Assert.Equal(1.5f, SceneRun.Get<ParticleSystem>("Smoke").emissionRate, 2);
             Assert.False(SceneRun.Logged("Exception"));
         }
+
+        // J44/J46/J47: foliage pushes reach the shaders nearest the player first and a timed wave fades and goes; the blob shadow
+        // reaches down to the ground and is sized by its height on its own material; a deep bloop reaches the children only;
+        // particles scale with their object; a finished particle object (or one without particles) removes itself.
+        [Fact]
+        public void FoliagePushesShadowBloopAndParticleHelpers()
+        {
+            SceneRun run = new SceneRun().Scene("Meadow", @"{
+              'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Cam', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [100, 1, 100] } } ] },
+                { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
+                    { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
+                    { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] },
+                { 'name': 'Foliage', 'components': [ { 'type': 'Melbetix.SuperLucky.Effects.FoliageInteractionManager' } ] },
+                { 'name': 'Far', 'position': [20, 0, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Effects.FoliageInteraction', 'fields': { 'Size': 4 } } ] },
+                { 'name': 'Bush', 'position': [3, 0, 0], 'components': [ { 'type': 'Melbetix.SuperLucky.Effects.FoliageInteraction', 'fields': { 'Intensity': 2 } } ] },
+                { 'name': 'Blast', 'position': [0, 0, 5], 'components': [ { 'type': 'Melbetix.SuperLucky.Effects.FoliageInteraction', 'fields': {
+                    'IsWave': true, '_lifeTime': 0.5, '_intensityAnim': [[0, 1], [1, 0]] } } ] },
+                { 'name': 'Blob', 'position': [10, 3, 0], 'components': [ { 'type': 'UnityEngine.Projector', 'fields': { 'material': '@asset:Shadow' } },
+                    { 'type': 'ProjectedShadowController' } ] },
+                { 'name': 'Pop', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'AnimationBloop', 'fields': { 'BloopAnimator': '@Pop/UnityEngine.Animator' } } ],
+                  'children': [ { 'name': 'Petal', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'AnimationBloop', 'fields': { 'BloopAnimator': '@Pop/Petal/UnityEngine.Animator' } } ] } ] },
+                { 'name': 'Dust', 'scale': [2, 2, 1], 'components': [ { 'type': 'UnityEngine.ParticleSystem', 'fields': { 'startSize': 0.5 } }, { 'type': 'ScaleParticleSizeWithObject' } ] },
+                { 'name': 'Sparks', 'components': [ { 'type': 'UnityEngine.ParticleSystem', 'fields': { 'loop': false, 'duration': 0.1, 'startLifetime': 0.3 } },
+                    { 'type': 'AutoDestroyParticleSystemOnceItCompletes' } ] },
+                { 'name': 'Husk', 'components': [ { 'type': 'AutoDestroyParticleSystemOnceItCompletes' } ] } ],
+              'assets': [ { 'name': 'Shadow', 'path': 'Materials/Shadow', 'type': 'UnityEngine.Material' } ] }").Start("Meadow");
+            SceneRun.Get<ParticleSystem>("Sparks").Emit(3);
+            run.Frames(2);
+
+            Assert.Equal(2f, Shader.GetGlobalFloat("_TotalFPC"));
+            Assert.Equal(new Vector4(3f, 0f, 0f, 2f), Shader.GetGlobalVectorArray("_FPCpositions")[0]);
+            Assert.Equal(new Vector4(20f, 0f, 0f, 4f), Shader.GetGlobalVectorArray("_FPCpositions")[1]);
+            Assert.Equal(1f, Shader.GetGlobalFloat("_TotalFPW"));
+            Vector4 wave = Shader.GetGlobalVectorArray("_FPWproperties")[0];
+            Assert.True(wave.x < 1f && wave.x > 0.8f && wave.y == 5f && wave.z == 3f, wave.ToString());
+            Projector blob = SceneRun.Get<Projector>("Blob");
+            Assert.Equal(4f, blob.farClipPlane, 2);
+            Assert.Equal(0.775f, blob.material.GetFloat("_UVScale"), 2);
+            Assert.Equal(0f, Resources.Load<Material>("Materials/Shadow").GetFloat("_UVScale"));
+            Assert.Equal(0.5f * Mathf.Sqrt(9f), SceneRun.Get<ParticleSystem>("Dust").startSize, 3);
+            Assert.Null(SceneRun.Find("Husk"));
+            Assert.NotNull(SceneRun.Find("Sparks"));
+
+            AnimationBloop.DoDeepBloop(SceneRun.Find("Pop"), AnimationBloop.BloopMode.SpawnSpringy, true);
+            Assert.Equal(0, SceneRun.Get<Animator>("Pop").GetInteger("ScaleMode"));
+            Assert.Equal(2, SceneRun.Get<Animator>("Petal").GetInteger("ScaleMode"));
+            AnimationBloop.DoBloop(SceneRun.Get<Transform>("Pop"), AnimationBloop.BloopMode.Despawn);
+            Assert.Equal(1, SceneRun.Get<Animator>("Pop").GetInteger("ScaleMode"));
+
+            GameObject dust = SceneRun.Find("Dust");
+            dust.SetActive(false);
+            dust.transform.localScale = new Vector3(0f, 1f, 0f);
+            dust.SetActive(true);
+            Assert.Equal(0.5f, dust.GetComponent<ParticleSystem>().startSize, 3);
+            run.Frames(40);
+            Assert.Equal(0f, Shader.GetGlobalFloat("_TotalFPW"));
+            Assert.Null(SceneRun.Find("Blast"));
+            Assert.Null(SceneRun.Find("Sparks"));
+            Assert.False(SceneRun.Logged("Exception"));
+        }
     }
 }

@@ -246,6 +246,7 @@ namespace UnityEngine
         public static Color GetGlobalColor(string name) { return GetGlobal<Color>(name); }
         public static Vector4 GetGlobalVector(string name) { return GetGlobal<Vector4>(name); }
         public static Texture GetGlobalTexture(string name) { return GetGlobal<Texture>(name); }
+        public static Vector4[] GetGlobalVectorArray(string name) { return GetGlobal<Vector4[]>(name); }
 
         static T GetGlobal<T>(string name)
         {
