@@ -186,5 +186,48 @@ namespace SuperLucky.Tests
             Assert.Equal(-99.425f, SceneRun.Find("Marker").transform.position.y, 3);
             Assert.Null(SceneRun.Find("Lost"));
         }
+
+        // J52: threat sockets' sub-object placers work on a pad's cell edges (PlatformCellContainer.Edges): a SubGatePlacer finds
+        // both faces of the pad's collider along one edge, stands its posts on them, centres itself between and stretches its
+        // beam across; an EdgeSubObjectPlacer stands its object 0.5 out from the forward face facing the pad and claims the cell,
+        // so a second one on the same pad finds no free edge (no fallback) and is dropped.
+        [Fact]
+        public void SubPlacersSpanGatesAndHangEdgeObjectsOnPadEdges()
+        {
+            const string Lg = "Melbetix.SuperLucky.LevelGeneration.";
+            new SceneRun().Scene("Edges", @"{
+              'objects': [
+                { 'name': 'Pieces', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Pad', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Threats', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Gate', 'Tickets': 1 }, { 'Prefab': '@prefab:Ledge', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Placer', 'components': [ { 'type': 'LG.PlatformSnapPlacer' } ] },
+                { 'name': 'Clusters', 'components': [ { 'type': 'LG.ThreatClusterGenerator', 'fields': { '_threatsPerLevel': 12,
+                  '_threatSockets': [ { '_tickets': 1, '_categoryConstraint': 'Threats', '_slot': 'Threat' } ] } } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'LG.RegionBasedLevelGenerator', 'fields': { '_seed': 4, '_socketResourceFolders': [ 'Sockets' ],
+                  '_placer': '@Placer/LG.PlatformSnapPlacer', '_generationOps': [ '@Clusters/LG.ThreatClusterGenerator' ], '_minRegionCount': 2, '_maxRegionCount': 2,
+                  '_minRegionPlatformCount': 2, '_maxRegionPlatformCount': 3, '_platformSetSockets': [ { '_tickets': 1, '_categoryConstraint': 'Platforms', '_slot': 'Main' } ] } } ] } ],
+              'prefabs': [
+                { 'name': 'Meadow', 'path': 'Sockets/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Pieces' } } ] },
+                { 'name': 'Spikes', 'path': 'Sockets/Spikes', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Spikes', '_categoryID': 'Threats', '_placementItems': '@Threats' } } ] },
+                { 'name': 'Pad', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Pad/In', 'EndConnector': '@Pad/Out' } },
+                    { 'type': 'LG.PlatformCellContainer', 'fields': { '_cellSize': 3, '_rows': [ { '_columns': [ { '_cellType': 'Ground' } ] } ] } } ],
+                  'children': [ { 'name': 'In', 'position': [0, 0, -3] }, { 'name': 'Out', 'position': [0, 0, 3] },
+                    { 'name': 'Body', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [3, 1, 3], 'center': [0, -0.5, 0] } } ] } ] },
+                { 'name': 'Gate', 'components': [ { 'type': 'LG.SubGatePlacer', 'fields': { '_firstPost': '@Gate/P1', '_secondPost': '@Gate/P2', '_scaledThreat': '@Gate/Beam' } } ],
+                  'children': [ { 'name': 'P1' }, { 'name': 'P2' }, { 'name': 'Beam' } ] },
+                { 'name': 'Ledge', 'components': [ { 'type': 'LG.EdgeSubObjectPlacer', 'fields': { '_minEdgeOffset': 0.5, '_maxEdgeOffset': 0.5 } } ] } ] }".Replace("LG.", Lg)).Start("Edges").Frames(3);
+
+            Transform placer = SceneRun.Find("Placer").transform;
+            var pads = Enumerable.Range(0, placer.childCount).Select(i => placer.GetChild(i).position).ToList();
+            var gates = Engine.LiveObjects().Where(go => go.GetComponent<Melbetix.SuperLucky.LevelGeneration.SubGatePlacer>() != null).Select(go => go.transform).ToList();
+            var ledges = Engine.LiveObjects().Where(go => go.GetComponent<Melbetix.SuperLucky.LevelGeneration.EdgeSubObjectPlacer>() != null).Select(go => go.transform).ToList();
+            Assert.True(gates.Count >= 2 && ledges.Count >= 2, gates.Count + " " + ledges.Count + " " + pads.Count);
+            Assert.All(gates, g => Assert.True(pads.Any(p => Vector3.Distance(p + Vector3.down * 0.25f, g.position) < 0.01f)
+                && Mathf.Abs(Vector3.Distance(g.Find("P1").position, g.Find("P2").position) - 3f) < 0.01f
+                && Vector3.Distance((g.Find("P1").position + g.Find("P2").position) * 0.5f, g.position) < 0.01f
+                && Mathf.Abs(g.Find("Beam").localScale.z - 3f) < 0.01f, g.position + " " + g.Find("P1").position + " " + g.Find("P2").position));
+            Assert.All(ledges, l => Assert.True(pads.Any(p => Vector3.Distance(p + new Vector3(0, -0.25f, 2f), l.position) < 0.01f)
+                && Vector3.Angle(l.forward, Vector3.back) < 0.1f, l.position + " " + l.forward));
+            Assert.Equal(ledges.Count, ledges.Select(l => Mathf.Round(l.position.z)).Distinct().Count());
+        }
     }
 }
