@@ -229,5 +229,36 @@ namespace SuperLucky.Tests
                 && Vector3.Angle(l.forward, Vector3.back) < 0.1f, l.position + " " + l.forward));
             Assert.Equal(ledges.Count, ledges.Select(l => Mathf.Round(l.position.z)).Distinct().Count());
         }
+
+        // J52: a PlatformBlobbyPlacer piece grows its own pads from its entrance: each pad's entry edge goes onto the last
+        // one's edge facing the turned direction (clamped to 90: +x), a step down off the entrance and up after; each pad
+        // counts as a placement of the region; the piece's exit moves to the last pad's far face, facing on.
+        [Fact]
+        public void BlobbyPlacerStepsPadsFromItsEntranceAndMovesItsExit()
+        {
+            const string Lg = "Melbetix.SuperLucky.LevelGeneration.";
+            new SceneRun().Scene("Blob", @"{
+              'objects': [
+                { 'name': 'Pieces', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Blob', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Pads', 'components': [ { 'type': 'LG.ObjectSet', 'fields': { 'Items': [ { 'Prefab': '@prefab:Pad', 'Tickets': 1 } ] } } ] },
+                { 'name': 'Placer', 'components': [ { 'type': 'LG.PlatformSnapPlacer' } ] },
+                { 'name': 'Generator', 'components': [ { 'type': 'LG.RegionBasedLevelGenerator', 'fields': { '_seed': 2, '_socketResourceFolders': [ 'Sockets' ],
+                  '_placer': '@Placer/LG.PlatformSnapPlacer', '_minRegionCount': 1, '_maxRegionCount': 1, '_minRegionPlatformCount': 3, '_maxRegionPlatformCount': 3,
+                  '_platformSetSockets': [ { '_tickets': 1, '_categoryConstraint': 'Platforms', '_slot': 'Main' } ] } } ] } ],
+              'prefabs': [
+                { 'name': 'Meadow', 'path': 'Sockets/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@Pieces' } } ] },
+                { 'name': 'Blob', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Blob/In', 'EndConnector': '@Blob/Out' } },
+                    { 'type': 'LG.PlatformBlobbyPlacer', 'fields': { '_platforms': '@Pads/LG.ObjectSet', '_placeCount': 3, '_minPlacementOffset': 2, '_maxPlacementOffset': 2 } } ],
+                  'children': [ { 'name': 'In', 'components': [ { 'type': 'LG.SnapEdge' } ] }, { 'name': 'Out', 'position': [0, 0, 1], 'components': [ { 'type': 'LG.SnapEdge' } ] } ] },
+                { 'name': 'Pad', 'components': [ { 'type': 'LG.PlatformCellContainer', 'fields': { '_cellSize': 3, '_rows': [ { '_columns': [ { '_cellType': 'Ground' } ] } ] } } ],
+                  'children': [ { 'name': 'Body', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [3, 1, 3], 'center': [0, -0.5, 0] } } ] } ] } ] }".Replace("LG.", Lg)).Start("Blob").Frames(3);
+
+            var spawned = SceneRun.Get<Melbetix.SuperLucky.LevelGeneration.PlatformSnapPlacer>("Placer").PlacementRegions[0].SpawnedPlatforms;
+            Assert.Equal(new[] { "Pad(Clone)", "Pad(Clone)", "Pad(Clone)", "Blob" }, spawned.Select(go => go.name));
+            Assert.Equal(new[] { -2f, 0f, 2f }, spawned.Take(3).Select(go => go.transform.position.y));
+            Transform exit = spawned[3].transform.Find("Out");
+            Assert.True(Vector3.Distance(exit.position, spawned[2].transform.position + new Vector3(1.5f, -0.25f, 0)) < 0.01f
+                && Vector3.Angle(exit.forward, Vector3.right) < 0.1f, exit.position + " " + exit.forward);
+        }
     }
 }
