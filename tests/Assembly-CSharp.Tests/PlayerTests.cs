@@ -444,5 +444,45 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Logged("Created TimedSection with default constructor, don't do that!"));
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J9: standing on the floor, the player's ground tracker has the floor as its level ground contact (normal up);
+        // a fairy adds a companion that uses the reticle, which lets the player aim: the reticle shares its state with
+        // the player, shows its arrow and its target indicator where the camera's ray hits the wall, and the action
+        // button fires the companion at that point. Before the companion joins no indicator shows. (Input is read against
+        // the camera only through a CameraMotor, so the camera is made main after the walk's input directions are set.)
+        [Fact]
+        public void ReticleCompanionLetsThePlayerAimAtWhatTheCameraSees()
+        {
+            SceneRun run = new SceneRun().Scene("Aim", @"{ 'objects': [ " + PlayerObjects.Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }",
+                    @"{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }, { 'type': 'GroundCollisionTracker' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerAimReticleElement',
+                        'fields': { 'AimArrow': '@Player/Arrow', 'TargetIndicator': '@Player/Target' } }") + @",
+                { 'name': 'Arrow', 'parent': 'Player' }, { 'name': 'Target', 'parent': 'Player' },
+                { 'name': 'Companions', 'parent': 'Player', 'components': [ { 'type': 'PlayerCompanionManager', 'fields': { 'MaxCompanions': 1, 'CompanionAnchorList': [ '@Player/Arrow' ] } } ] },
+                { 'name': 'Cam', 'position': [0, 3, -5], 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Wall', 'position': [0, 3, 10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [20, 20, 1] } } ] },
+                { 'name': 'Fairy', 'position': [3, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'FairyCollectable', 'fields': { 'PickupEffect': 'AddCompanion', '_spawnOnPickup': '@prefab:Pixie' } } ] } ],
+              'prefabs': [ { 'name': 'Pixie', 'components': [ { 'type': 'CompanionElement', 'fields': { 'UsesReticle': true } } ] } ],
+              'input': [ { 'frame': 20, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 30 }, { 'frame': 70, 'press': 'Action3' } ] }").Start("Aim").Frames(15);
+
+            var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
+            var ground = SceneRun.Get<GroundCollisionTracker>("Player");
+            Assert.True(ground.OnLevelGround);
+            Assert.Equal("Ground", ground.ContactCollider.name);
+            Assert.Equal(Vector3.up, ground.GroundNormal);
+            Assert.False(SceneRun.Find("Arrow").activeSelf || SceneRun.Find("Target").activeSelf);
+            SceneRun.Find("Cam").tag = "MainCamera";
+            var fired = new System.Collections.Generic.List<Vector3>();
+            player.Events.RegisterEventHandler<PlayerCompanionFireEvent>(e => fired.Add(e.PlayerAimTarget));
+            run.Frames(50);
+
+            Assert.Null(SceneRun.Find("Fairy"));
+            Assert.True(player.PerformAlternateAction);
+            Assert.True(player.ReticleState.IsReticleActive);
+            Assert.True(SceneRun.Find("Arrow").activeSelf && SceneRun.Find("Target").activeSelf);
+            Assert.Equal(new Vector3(0f, 3f, 9.5f), SceneRun.Find("Target").transform.position);
+            run.Frames(5);
+            Assert.Equal(new[] { new Vector3(0f, 3f, 9.5f) }, fired);
+        }
     }
 }
