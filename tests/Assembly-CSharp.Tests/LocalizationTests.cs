@@ -120,5 +120,34 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Logged("PostEvent VO_Hello_EN"));
             Assert.False(SceneRun.Logged("Exception"));
         }
+
+        // J61: a voice profile gives each emotion its voice event and falls back, with an error, to its default event for an
+        // emotion it lacks (and reports a profile without a default); the character's animation effects play the event,
+        // swapped by its string replacements (matched ignoring case), and one without a replacement unchanged.
+        [Fact]
+        public void VoiceProfileEventsPlayThroughTheCharactersStringReplacements()
+        {
+            new SceneRun().Scene("Voices", @"{ 'objects': [ { 'name': 'Audio', 'components': [ { 'type': 'Melbetix.Unity.Audio.Wwise.MelbetixAudioEngineWwise' } ] },
+                { 'name': 'Frog', 'components': [ { 'type': 'AnimationEffects' }, { 'type': 'StringReplacements', 'fields': { 'StringReplacementList': [
+                    { 'ToReplace': 'vo_frog_happy', 'Replacement': 'VO_Frog_Happy_Old' }, { 'ToReplace': '', 'Replacement': 'VO_Nothing' } ] } } ] } ],
+              'assets': [ { 'name': 'FrogVoice', 'path': 'FrogVoice', 'type': 'Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile', 'fields': { '_emotionSoundMappings': [
+                    { '_emotion': 'Default', '_soundEvent': 'VO_Frog' }, { '_emotion': 'Happy', '_soundEvent': 'VO_Frog_Happy' }, { '_emotion': 'Sad', '_soundEvent': 'VO_Frog_Sad' } ] } },
+                { 'name': 'Mute', 'path': 'Mute', 'type': 'Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile', 'fields': { '_emotionSoundMappings': [ { '_emotion': 'Greet', '_soundEvent': 'VO_Hi' } ] } } ] }")
+                .Start("Voices").Frames(2);
+
+            var frog = Resources.Load<Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile>("FrogVoice");
+            var effects = SceneRun.Get<AnimationEffects>("Frog");
+            Assert.Equal("VO_Frog_Sad", frog.GetEventNameForEmotion(Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile.Emotion.Sad));
+            Assert.False(SceneRun.Logged("Profile is missing"));
+            Assert.Equal("VO_Frog", frog.GetEventNameForEmotion(Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile.Emotion.Mad));
+            Assert.True(SceneRun.Logged("Profile is missing a matching event for emotion Mad"));
+            Assert.Equal("VO_Hi", Resources.Load<Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile>("Mute").GetEventNameForEmotion(Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile.Emotion.Greet));
+            Assert.True(SceneRun.Logged("Profile is missing a default event"));
+
+            effects.PlaySound(frog.GetEventNameForEmotion(Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile.Emotion.Happy));
+            effects.PlaySound(frog.GetEventNameForEmotion(Melbetix.SuperLucky.Gameplay.Npc.VoiceProfile.Emotion.Sad));
+            Assert.True(SceneRun.Logged("PostEvent VO_Frog_Happy_Old") && SceneRun.Logged("PostEvent VO_Frog_Sad"));
+            Assert.False(SceneRun.Logged("PostEvent VO_Frog_Happy ") || SceneRun.Logged("[Exception]"));
+        }
     }
 }
