@@ -10,6 +10,53 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
+        // J30: the boss's phase asks its platform-moving tentacle event controller, then its smashing tentacle: the first tells
+        // the pushing tentacle (over the global events) to reach its push point, shove its platform one move along and hide;
+        // the second rises from hiding over the platform nearest the player, smashes down on it (its breakable part shakes loose
+        // and falls), tells the boss it is done, rises again after its delay and hides.
+        [Fact]
+        public void SmashingAndPlatformMovingTentaclesAttackInTurn()
+        {
+            SceneRun run = new SceneRun().Scene("Smash", @"{ 'objects': [ " + Player + @",
+                { 'name': 'Boss', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'BossController', 'fields': { '_phases': [ { 'Actions': [
+                    { 'ActionName': 'shift', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'smash', 'DelayAfterCompleted': 3.0 } ] }, { 'Actions': [ { 'ActionName': 'nothing' } ] } ] } } ] },
+                { 'name': 'Shifter', 'parent': 'Boss', 'components': [ { 'type': 'BossPlatformMovingTentacleEventController', 'fields': { '_actionName': 'shift',
+                    'EventOverride': '@Boss/Melbetix.Unity.Events.LocalEvents', '_phaseSettings': [ { 'MoveChance': 1.0 } ], '_moveAmount': 2.0, '_completionDelay': 0.2 } } ] },
+                { 'name': 'Raft', 'position': [6, 0, 0] }, { 'name': 'PHide', 'position': [10, -3, 0] }, { 'name': 'PPush', 'position': [8, 0, 0] },
+                { 'name': 'Pusher', 'position': [10, -3, 0], 'components': [ { 'type': 'BossPlatformMovingTentacleController', 'fields': { '_hidePosition': '@PHide',
+                    '_pushPosition': '@PPush', '_platformToMove': '@Raft', '_moveSpeed': 4.0, '_randomDelay': 0.0 } } ] },
+                { 'name': 'Plat' }, { 'name': 'Pad', 'parent': 'Plat', 'components': [ { 'type': 'MappedTransform', 'fields': { '_groupName': 'boulder_spawn' } } ] },
+                { 'name': 'Breakable', 'parent': 'Plat', 'components': [ { 'type': 'UnityEngine.BoxCollider' } ] },
+                { 'name': 'High', 'position': [0, 5, 0] }, { 'name': 'Land', 'position': [0, 0, 0] }, { 'name': 'THide', 'position': [0, -5, 10] },
+                { 'name': 'Tentacle', 'parent': 'Boss', 'position': [0, -5, 10], 'components': [ { 'type': 'BossSmashingTentacleController', 'fields': { '_actionName': 'smash',
+                    'EventOverride': '@Boss/Melbetix.Unity.Events.LocalEvents', '_phaseSettings': [ { 'MinDelayBetweenHits': 0.5, 'MaxDelayBetweenHits': 0.5 } ],
+                    '_hidePosition': '@THide', '_smashHeight': '@High', '_smashLandHeight': '@Land', '_end': '@Tip', '_riseDelay': 0.5 } } ] },
+                { 'name': 'Tip', 'parent': 'Tentacle', 'position': [0, -1, 0] },
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { '_deathY': -20 } } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'GameConfiguration' } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }").Start("Smash");
+            var tentacle = SceneRun.Get<BossSmashingTentacleController>("Tentacle");
+            var seen = new System.Collections.Generic.List<(BossSmashingTentacleController.TentacleState, Vector3)>();
+            float[] pusherX = new float[600];
+            for (int i = 0; i < 600; i++)
+            {
+                run.Frames(1);
+                if (seen.Count == 0 || seen[^1].Item1 != tentacle.State)
+                {
+                    seen.Add((tentacle.State, SceneRun.Find("Tip").transform.position));
+                }
+                pusherX[i] = SceneRun.Find("Pusher").transform.position.x;
+            }
+            Assert.Equal("Hidden Waiting Backswing Falling Rising Hiding Hidden", string.Join(" ", seen.Select(s => s.Item1)));
+            Assert.True(seen[2].Item2.y > 4f && System.Math.Abs(seen[2].Item2.z) < 1f && seen[4].Item2.y == 0f && seen[5].Item2.y > 4.5f);
+            GameObject broken = SceneRun.Find("Breakable");
+            Assert.True((SceneRun.Find("Tip").transform.position - SceneRun.Find("THide").transform.position).magnitude < 0.01f && (broken == null || broken.transform.position.y < -5f));
+            Vector3 raft = SceneRun.Find("Raft").transform.position, pusher = SceneRun.Find("Pusher").transform.position;
+            Assert.True(raft.x == 6f && System.Math.Abs(raft.z) is > 1.6f and < 2.1f && pusherX.Min() < 8.4f && (pusher - new Vector3(10, -3, 0)).magnitude < 0.4f);
+            Assert.Equal(1, SceneRun.Get<BossController>("Boss").CurrentPhase);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // J30: a sweeping tentacle asked for by the boss's phase rises to a side, swings across once the animator is ready and
         // hides again (telling the boss the action is done); a boss hazard attacks at once, stands still while its attack clip
         // plays, then closes in along its approach lane towards the player until its attack delay has passed.
