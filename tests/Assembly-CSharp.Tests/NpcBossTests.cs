@@ -10,15 +10,16 @@ namespace SuperLucky.Tests
 {
     public class NpcBossTests
     {
-        // J30: the boss's phase asks its platform-moving tentacle event controller, then its smashing tentacle: the first tells
-        // the pushing tentacle (over the global events) to reach its push point, shove its platform one move along and hide;
-        // the second rises from hiding over the platform nearest the player, smashes down on it (its breakable part shakes loose
-        // and falls), tells the boss it is done, rises again after its delay and hides.
+        // J30: a lobbable bomb held by the player shows its arc to where the camera aims; thrown, it flies primed, explodes on the
+        // floor and blasts a crate towards the camera. Then the boss's phase asks its platform-moving tentacle event controller and
+        // its smashing tentacle: the first tells the pushing tentacle (over the global events) to reach its push point, shove its
+        // platform one move along and hide; the second rises from hiding over the platform nearest the player, smashes down on it
+        // (its breakable part shakes loose and falls), tells the boss it is done, rises again after its delay and hides.
         [Fact]
-        public void SmashingAndPlatformMovingTentaclesAttackInTurn()
+        public void LobbedBombBlastsAndTentaclesSmashAndMovePlatforms()
         {
             SceneRun run = new SceneRun().Scene("Smash", @"{ 'objects': [ " + Player + @",
-                { 'name': 'Boss', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'BossController', 'fields': { '_phases': [ { 'Actions': [
+                { 'name': 'Boss', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'BossController', 'fields': { '_phases': [ { 'PhaseStartDelay': 1.5, 'Actions': [
                     { 'ActionName': 'shift', 'DelayAfterCompleted': 0.1 }, { 'ActionName': 'smash', 'DelayAfterCompleted': 3.0 } ] }, { 'Actions': [ { 'ActionName': 'nothing' } ] } ] } } ] },
                 { 'name': 'Shifter', 'parent': 'Boss', 'components': [ { 'type': 'BossPlatformMovingTentacleEventController', 'fields': { '_actionName': 'shift',
                     'EventOverride': '@Boss/Melbetix.Unity.Events.LocalEvents', '_phaseSettings': [ { 'MoveChance': 1.0 } ], '_moveAmount': 2.0, '_completionDelay': 0.2 } } ] },
@@ -32,10 +33,27 @@ namespace SuperLucky.Tests
                     'EventOverride': '@Boss/Melbetix.Unity.Events.LocalEvents', '_phaseSettings': [ { 'MinDelayBetweenHits': 0.5, 'MaxDelayBetweenHits': 0.5 } ],
                     '_hidePosition': '@THide', '_smashHeight': '@High', '_smashLandHeight': '@Land', '_end': '@Tip', '_riseDelay': 0.5 } } ] },
                 { 'name': 'Tip', 'parent': 'Tentacle', 'position': [0, -1, 0] },
-                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { '_deathY': -20 } } ] } ],
-              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'GameConfiguration' } ] } ],
+                { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { '_deathY': -20 } } ] },
+                { 'name': 'Cam', 'tag': 'MainCamera', 'position': [0, 4, -24], 'rotation': [10, 0, 0], 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'Floor', 'position': [0, -1, -13], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [10, 1, 10] } } ] },
+                { 'name': 'Crate', 'position': [0, 0.5, -11], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'UnityEngine.BoxCollider' } ] },
+                { 'name': 'Bomb', 'parent': 'Player', 'position': [0, 1, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } },
+                  { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } }, { 'type': 'LobbableBombController', 'fields': { '_lobSpeed': 8.0, '_maximumLobSpeed': 10.0,
+                    '_numSegments': 4, '_arcIndicatorPrefab': '@prefab:Dot' } } ] } ],
+              'prefabs': [ { 'name': 'Dot' }, { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'GameConfiguration' } ] } ],
               'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }").Start("Smash");
             var tentacle = SceneRun.Get<BossSmashingTentacleController>("Tentacle");
+            var bomb = SceneRun.Get<LobbableBombController>("Bomb");
+            run.Frames(2);
+            var dots = bomb.GetComponentsInChildren<Transform>().Where(t => t.name == "Dot(Clone)").ToArray();
+            Assert.True(bomb.IsHeld && bomb.TargetInRange && dots.Length == 4 && dots.All(d => d.gameObject.activeSelf) && dots[3].position.z > -15f && dots[3].position.y < 0.5f);
+            bomb.GetComponent<Rigidbody>().isKinematic = false;
+            bomb.transform.SendEvent(new Melbetix.SuperLucky.Gameplay.Pickups.PickupController.ThrownEvent(SceneRun.Find("Player").transform, Vector3.zero));
+            run.Frames(20);
+            Assert.True(bomb.IsPrimed && !dots[0].gameObject.activeSelf && bomb.transform.position.z > -18.5f);
+            run.Frames(60);
+            Vector3 pushed = SceneRun.Get<Rigidbody>("Crate").velocity;
+            Assert.True(bomb == null && pushed.z < -5f && pushed.y > 3f);
             var seen = new System.Collections.Generic.List<(BossSmashingTentacleController.TentacleState, Vector3)>();
             float[] pusherX = new float[600];
             for (int i = 0; i < 600; i++)
