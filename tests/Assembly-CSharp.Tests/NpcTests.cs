@@ -168,5 +168,49 @@ namespace SuperLucky.Tests
             Assert.InRange(top, 1.2f, 2.2f);
             Assert.False(SceneRun.Logged("[Exception]"));
         }
+
+        // J25: a burrow lobber (on an NPC layer, a mesh floor) that sees the player turns to it for its launch delay, lobs a rock
+        // from its attack clip's event, burrows (body hidden, collider off, mound gone), then comes up again elsewhere within
+        // reach of the player with a new mound.
+        [Fact]
+        public void BurrowLobberAndJugglerBehave()
+        {
+            string anim = ", { 'type': 'NPCVisualElement' }, { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ ";
+            SceneRun run = new SceneRun().Scene("Npcs", @"{
+              'objects': [ " + Lucky.Replace("BoxCollider', 'fields': { 'size': [80, 1, 80] }", "MeshCollider', 'fields': { 'sharedMesh': '@asset:Floor' }") + ", " + Level + @",
+                " + Npc("Lobber", "4, 0, -16", "NPCBurrowLobberController", "'Projectile': '@prefab:Rock', 'MoundPrefab': '@prefab:Mound', 'BodyCollider': '@Lobber/UnityEngine.CapsuleCollider', " +
+                    "'ProjectileLaunchDelay': 2.0, 'BurrowFinishDelay': 0.5, 'BurrowDuration': 0.5, 'UnburrowDuration': 0.3", ", 'LimitedSightRange': false", anim +
+                    @"{ 'name': 'Idle', 'transitions': [ { 'when': 'Attack', 'to': 'Attacking' }, { 'when': 'BurrowNoDive', 'to': 'Burrow' } ] },
+                    { 'name': 'Attacking', 'length': 0.4, 'events': [ { 'time': 0.2, 'function': 'OnAttack' } ], 'transitions': [ { 'to': 'Idle' } ] },
+                    { 'name': 'Burrow', 'transitions': [ { 'when': 'UnburrowNoTarget', 'to': 'Idle' } ] } ] } }").Replace("'name': 'Lobber', ", "'name': 'Lobber', 'layer': 9, ") + @",
+                { 'name': 'LobberBody', 'parent': 'Lobber', 'components': [ { 'type': 'UnityEngine.MeshRenderer' } ] } ],
+              'assets': [ { 'name': 'Floor', 'path': 'Floor', 'type': 'UnityEngine.Mesh', 'fields': { 'bounds': { 'm_Center': [0, 0, 0], 'm_Extents': [40, 0.5, 40] } } } ],
+              'prefabs': [ " + Setup + @", { 'name': 'Mound', 'components': [ ] },
+                { 'name': 'Rock', 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } } ] } ] }").Start("Npcs");
+            var lobber = SceneRun.Get<NPCBurrowLobberController>("Lobber");
+            Transform player = SceneRun.Find("Player").transform;
+            run.Frames(3);
+            Assert.NotNull(SceneRun.Find("Mound(Clone)"));
+            int frames = 0;
+            while (SceneRun.Find("Rock(Clone)") == null && frames++ < 250)
+                run.Frames(1);
+            GameObject rock = SceneRun.Find("Rock(Clone)");
+            Assert.NotNull(rock);
+            Assert.True(Vector3.Angle(lobber.transform.forward, player.position - lobber.transform.position) < 10f);
+            Assert.True(rock.GetComponent<Rigidbody>().velocity.magnitude >= 20f, "rock " + rock.GetComponent<Rigidbody>().velocity);
+            while (lobber.CurrentState != NPCBurrowLobberController.State.Burrowed && frames++ < 400)
+                run.Frames(1);
+            Assert.Equal(NPCBurrowLobberController.State.Burrowed, lobber.CurrentState);
+            Assert.True(!SceneRun.Get<MeshRenderer>("LobberBody").enabled && !lobber.BodyCollider.enabled);
+            while (lobber.CurrentState != NPCBurrowLobberController.State.Unburrowing && frames++ < 600)
+                run.Frames(1);
+            Assert.Equal(NPCBurrowLobberController.State.Unburrowing, lobber.CurrentState);
+            float reach = Vector3.Distance(lobber.transform.position, player.position);
+            Assert.InRange(reach, 7.5f, 16.5f);
+            Assert.True(SceneRun.Get<MeshRenderer>("LobberBody").enabled && lobber.BodyCollider.enabled);
+            Assert.True(Vector3.Distance(SceneRun.Find("Mound(Clone)").transform.position, lobber.transform.position) < 0.1f);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
     }
 }

@@ -202,6 +202,7 @@ public class NPCBurrowLobberController : NPCControllerElement
         CreateMound();
 
         Events.RegisterEventHandler<NPCStateChangedEvent>(OnNPCStateChanged);
+        Events.RegisterEventHandler<NPCTargetChangedEvent>(OnTargetChanged);
     }
 
     private void OnStateChanged()
