@@ -212,5 +212,38 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Logged("[Exception]"));
         }
 
+        // J25: a juggler holds its balls (kinematic, colliders off, the 'Normal' look shown) while no player is near; one the
+        // player comes near turns them 'Active' and, after its launch cooldown, throws one at the player (the ball drops
+        // out of kinematic, takes its projectile part up to its root and shows neither look) while the rest wait.
+        [Fact]
+        public void JugglerThrowsABallAtANearPlayer()
+        {
+            string juggler = "'_ballPrefab': '@prefab:Ball', '_launchCooldown': 1.0", more = ", { 'type': 'Melbetix.SuperLucky.Gameplay.Character.CharacterHealth' }";
+            SceneRun run = new SceneRun().Scene("Npcs", @"{
+              'objects': [ " + Lucky + ", " + Level + @",
+                " + Npc("Near", "0, 0, -15", "Melbetix.SuperLucky.Gameplay.Npc.NpcJugglerDefaultController", juggler, ", 'LimitedSightRange': false", more) + @",
+                " + Npc("Far", "30, 0, 10", "Melbetix.SuperLucky.Gameplay.Npc.NpcJugglerDefaultController", juggler, "", more) + @" ],
+              'prefabs': [ " + Setup + @", { 'name': 'Ball', 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } },
+                    { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.4 } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Npc.Behaviors.JugglerBall', 'fields': { '_stateToComponentEnablers': [
+                        { 'State': 'Normal', 'EnableGameObjects': [ '@Ball/Calm' ] }, { 'State': 'Active', 'EnableGameObjects': [ '@Ball/Alert' ] } ] } } ],
+                  'children': [ { 'name': 'Core', 'components': [ { 'type': 'Melbetix.Unity.ProjectileSystem.Projectile', 'fields': { 'DefaultLaunchTimeToTarget': 1.0 } } ] },
+                    { 'name': 'Calm' }, { 'name': 'Alert' } ] } ] }").Start("Npcs").Frames(50);
+            var far = SceneRun.Find("Far").GetComponentsInChildren<Melbetix.SuperLucky.Gameplay.Npc.Behaviors.JugglerBall>();
+            var near = SceneRun.Find("Near").GetComponentsInChildren<Melbetix.SuperLucky.Gameplay.Npc.Behaviors.JugglerBall>();
+            Assert.True(far.Length == 3 && near.Length == 3);
+            foreach (var ball in far)
+                Assert.True(ball.GetComponent<Rigidbody>().isKinematic && !ball.GetComponent<Collider>().enabled && ball.transform.Find("Calm").gameObject.activeSelf && !ball.transform.Find("Alert").gameObject.activeSelf);
+            Assert.True(near[0].GetComponent<Rigidbody>().isKinematic && near[0].transform.Find("Alert").gameObject.activeSelf);
+
+            run.Frames(90);
+            Rigidbody thrown = near[0].GetComponent<Rigidbody>();
+            Assert.False(thrown.isKinematic);
+            Assert.NotNull(thrown.GetComponent<Melbetix.Unity.ProjectileSystem.Projectile>());
+            Assert.True(!near[0].transform.Find("Calm").gameObject.activeSelf && !near[0].transform.Find("Alert").gameObject.activeSelf);
+            Assert.True(near[1].GetComponent<Rigidbody>().isKinematic && near[2].GetComponent<Rigidbody>().isKinematic);
+            Vector3 toPlayer = SceneRun.Find("Player").transform.position - thrown.position;
+            Assert.True(Vector3.Angle(new Vector3(thrown.velocity.x, 0, thrown.velocity.z), new Vector3(toPlayer.x, 0, toPlayer.z)) < 10f, "ball " + thrown.velocity);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
     }
 }
