@@ -173,7 +173,7 @@ namespace SuperLucky.Tests
         // from its attack clip's event, burrows (body hidden, collider off, mound gone), then comes up again elsewhere within
         // reach of the player with a new mound.
         [Fact]
-        public void BurrowLobberAndJugglerBehave()
+        public void BurrowLobberLobsBurrowsAndComesUpWithinReach()
         {
             string anim = ", { 'type': 'NPCVisualElement' }, { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ ";
             SceneRun run = new SceneRun().Scene("Npcs", @"{
