@@ -223,7 +223,7 @@ namespace UnityEngine
             SceneLoader.Reset();
             Time.Reset();
             QuitRequested = false;
-            Screen.SetResolution(1920, 1080, true);
+            Screen.Reset();
         }
 
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
@@ -615,7 +615,6 @@ namespace UnityEngine
             }
         }
 
-        // One frame in Unity's order: scene loads, Start, FixedUpdate and physics, Update, coroutines, LateUpdate, end of frame.
         static GameObject mouseOver;
 
         // Unity's mouse events: the collider under the mouse, seen through the cameras that take events (the deepest
@@ -641,6 +640,7 @@ namespace UnityEngine
             if (hit != null) hit.SendEngineMessage("OnMouseOver", null);
         }
 
+        // One frame in Unity's order: scene loads, Start, FixedUpdate and physics, Update, coroutines, LateUpdate, end of frame.
         internal static void Step()
         {
             Time.BeginFrame();

@@ -333,9 +333,20 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
+        public static int width { get; private set; }
+        public static int height { get; private set; }
+        public static bool fullScreen { get; set; }
+
+        static Screen()
+        {
+            Reset();
+        }
+
+        // A fresh start: the player's default full-screen 1920x1080.
+        internal static void Reset()
+        {
+            SetResolution(1920, 1080, true);
+        }
 
         public static Resolution currentResolution
         {
