@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -8,6 +7,10 @@ namespace SuperLucky.Tests
 {
     public class BootTests
     {
+        // The intro's two subtitle lines, in English.
+        private const string IntroSubtitles = @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ],
+              'mTerms': [ { 'Term': 'intro_1', 'Languages': [ 'Long ago...' ] }, { 'Term': 'intro_2', 'Languages': [ 'a clover fell.' ] } ] }";
+
         // J2/J3: UIBootScene shows its items in turn, the progress key skips the last, then the next scene in build
         // order loads; Game.EnsureSetup (called by the camera and by LevelSettings in both scenes) makes Setup once.
         [Fact]
@@ -149,9 +152,7 @@ namespace SuperLucky.Tests
                   { 'name': 'Audio', 'components': [ { 'type': 'MelbetixAudioEngineWwise' } ] } ] } ],
               'input': [" + input + "] }").Scene("Hub", "{ 'objects': [ { 'name': 'HubGround' } ] }");
             SceneRun run = intro("");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ],
-              'mTerms': [ { 'Term': 'intro_1', 'Languages': [ 'Long ago...' ] }, { 'Term': 'intro_2', 'Languages': [ 'a clover fell.' ] } ] }".Replace('\'', '"'));
+            run.StreamingAsset("I2Languages.json", IntroSubtitles);
             run.Start("Intro").Frames(150);
             Assert.True(SceneRun.Logged("Failed to prepare video"));
             Assert.True(SceneRun.Logged("PostEvent Intro_Story"));
@@ -195,11 +196,8 @@ namespace SuperLucky.Tests
                   { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
                   { 'name': 'Audio', 'components': [ { 'type': 'MelbetixAudioEngineWwise' } ] } ] } ] }")
                 .Scene("Hub", "{ 'objects': [ { 'name': 'HubGround' } ] }");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Logo.bk2"), "{ \"frames\": 30, \"fps\": 30 }");
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Story.bk2"), "{ \"frames\": 90, \"fps\": 30 }");
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ],
-              'mTerms': [ { 'Term': 'intro_1', 'Languages': [ 'Long ago...' ] }, { 'Term': 'intro_2', 'Languages': [ 'a clover fell.' ] } ] }".Replace('\'', '"'));
+            run.StreamingAsset("Logo.bk2", "{ 'frames': 30, 'fps': 30 }").StreamingAsset("Story.bk2", "{ 'frames': 90, 'fps': 30 }")
+                .StreamingAsset("I2Languages.json", IntroSubtitles);
             run.Start("Intro").Frames(40);
             Assert.True(SceneRun.Logged("Gone.bk2 does not exist"));
             Assert.IsType<RenderTexture>(Resources.Load<Material>("Materials/Screen").mainTexture);

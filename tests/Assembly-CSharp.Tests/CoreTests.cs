@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Melbetix.Core.Pool;
@@ -255,10 +254,7 @@ namespace SuperLucky.Tests
         [Fact]
         public void ConfigFileValuesAreRead()
         {
-            new SceneRun();
-            string folder = Path.Combine(Application.streamingAssetsPath, "Config");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "core-test.cfg.json"), "{ \"lives\": \"3\", \"gravity\": \"9.5\", \"cheats\": \"false\", \"hub\": \"Meadow\" }");
+            new SceneRun().StreamingAsset("Config/core-test.cfg.json", "{ 'lives': '3', 'gravity': '9.5', 'cheats': 'false', 'hub': 'Meadow' }");
 
             var config = new BasicConfigData("core-test.cfg.json");
             Assert.True(config.Init());

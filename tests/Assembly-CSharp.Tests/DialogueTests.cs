@@ -1,4 +1,3 @@
-using System.IO;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -49,8 +48,7 @@ namespace SuperLucky.Tests
               'assets': [ { 'name': 'Wave', 'type': 'Melbetix.SuperLucky.DialogueSystem.TextAnimation', 'fields': { 'Intensity': 100 } },
                 { 'name': 'Rules', 'type': 'Melbetix.SuperLucky.DialogueSystem.TextFormatRules', 'fields': { 'Rules': [ { 'Keyword': 'Gem', 'BeginTag': '<b>', 'EndTag': '</b>', 'TextAnimation': '@asset:Wave' } ] } },
                 { 'name': 'Formatting', 'type': 'Melbetix.SuperLucky.DialogueSystem.TextFormatting', 'fields': { 'TextFormatRules': [ '@asset:Rules' ] } } ] }");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), "{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ], 'mTerms': [ { 'Term': 'Gem', 'Languages': [ 'gem' ] } ] }".Replace('\'', '"'));
+            run.StreamingAsset("I2Languages.json", "{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' } ], 'mTerms': [ { 'Term': 'Gem', 'Languages': [ 'gem' ] } ] }");
             run.Start("Talk").Frames(5);
 
             TMPro.TextMeshPro text = SceneRun.Get<TMPro.TextMeshPro>("Bubble");

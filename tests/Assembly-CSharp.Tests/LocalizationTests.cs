@@ -1,4 +1,3 @@
-using System.IO;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
@@ -19,31 +18,21 @@ namespace SuperLucky.Tests
                 { 'name': 'FarSign', 'position': [30, 0, 0], 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'Melbetix.SuperLucky.Ui.AutoSignReceiver' } ] },
                 { 'name': 'Sign', 'position': [3, 0, 0], 'components': [ { 'type': 'TMPro.TextMeshPro' }, { 'type': 'I2.Loc.Localize' },
                   { 'type': 'Melbetix.SuperLucky.Ui.AutoSignReceiver' } ] } ] }");
-            string shared = Application.StreamingAssetsFolder;
-            Application.StreamingAssetsFolder = Path.Combine(run.Folder, "StreamingAssets");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{
+            run.StreamingAsset("I2Languages.json", @"{
               'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' }, { 'Name': 'German', 'Code': 'de' } ],
-              'mTerms': [ { 'Term': 'Door/Meadow', 'Languages': [ 'Meadow', 'Wiese' ] } ] }".Replace('\'', '"'));
-            try
-            {
-                run.Start("Signs").Frames(2);
+              'mTerms': [ { 'Term': 'Door/Meadow', 'Languages': [ 'Meadow', 'Wiese' ] } ] }");
+            run.Start("Signs").Frames(2);
 
-                var door = SceneRun.Get<Melbetix.SuperLucky.Ui.AutoSignSender>("Door");
-                door.TrySendAutoText("Door/Meadow");
-                Assert.Equal("Meadow", SceneRun.Get<TextMeshPro>("Sign").text);
-                Assert.NotEqual("Door/Meadow", SceneRun.Get<TextMeshPro>("FarSign").text);
+            var door = SceneRun.Get<Melbetix.SuperLucky.Ui.AutoSignSender>("Door");
+            door.TrySendAutoText("Door/Meadow");
+            Assert.Equal("Meadow", SceneRun.Get<TextMeshPro>("Sign").text);
+            Assert.NotEqual("Door/Meadow", SceneRun.Get<TextMeshPro>("FarSign").text);
 
-                LocalizationManager.CurrentLanguage = "German";
-                Assert.Equal("Wiese", SceneRun.Get<TextMeshPro>("Sign").text);
+            LocalizationManager.CurrentLanguage = "German";
+            Assert.Equal("Wiese", SceneRun.Get<TextMeshPro>("Sign").text);
 
-                door.TrySendAutoText("Door/Meadow");
-                Assert.True(SceneRun.Logged("Unable to set text for AutoSignSender: Door"));
-            }
-            finally
-            {
-                Application.StreamingAssetsFolder = shared;
-            }
+            door.TrySendAutoText("Door/Meadow");
+            Assert.True(SceneRun.Logged("Unable to set text for AutoSignSender: Door"));
         }
     
 
@@ -80,13 +69,12 @@ namespace SuperLucky.Tests
                 { 'name': 'Line2', 'type': 'Melbetix.SuperLucky.DialogueSystem.NormalDialogue', 'fields': { 'DefaultDialogueLine': 'Intro/2' } },
                 { 'name': 'Intro', 'type': 'Melbetix.SuperLucky.DialogueSystem.DialogueStack', 'fields': { 'Dialogues': [ '@asset:Line1', '@asset:Line2' ] } } ],
               'input': [ { 'frame': 10, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 30, 'key': 'Space' } ] }");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{
+            run.StreamingAsset("I2Languages.json", @"{
               'mLanguages': [ { 'Name': 'English', 'Code': 'en-US' }, { 'Name': 'German', 'Code': 'de' }, { 'Name': 'French', 'Code': 'fr-FR' } ],
               'mTerms': [ { 'Term': 'en-US', 'Languages': [ 'English', 'Englisch', 'Anglais' ] }, { 'Term': 'de', 'Languages': [ 'German', 'Deutsch', 'Allemand' ] },
                 { 'Term': 'fr-FR', 'Languages': [ 'French', 'Franzoesisch', 'Francais' ] }, { 'Term': 'Font', 'Languages': [ '', '', '' ] },
                 { 'Term': 'Intro/1', 'Languages': [ 'Once upon a time', 'Es war einmal', 'Il etait une fois' ] },
-                { 'Term': 'Intro/2', 'Languages': [ 'The end', 'Ende', 'Fin' ] } ] }".Replace('\'', '"'));
+                { 'Term': 'Intro/2', 'Languages': [ 'The end', 'Ende', 'Fin' ] } ] }");
             run.Start("Options").Frames(2);
             var subtitles = SceneRun.Get<Melbetix.SuperLucky.Ui.SubtitleSequenceManager>("Subtitles");
             subtitles.UpdateSubtitle("Intro");

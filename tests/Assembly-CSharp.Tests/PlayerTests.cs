@@ -63,9 +63,7 @@ namespace SuperLucky.Tests
         [Fact]
         public void DevOnlyObjectsStayHiddenInThisBuildEvenWithTheirConfigFlag()
         {
-            SceneRun run = new SceneRun();
-            Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Config"));
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Config", "user.cfg.json"), "{ \"enableDevControls\": \"true\" }");
+            SceneRun run = new SceneRun().StreamingAsset("Config/user.cfg.json", "{ 'enableDevControls': 'true' }");
             run.Scene("Dev", @"{ 'objects': [ { 'name': 'DevPanel' }, { 'name': 'ReleasePanel', 'active': false },
                 { 'name': 'Switches', 'components': [ { 'type': 'ConfigSetActive', 'fields': { 'ConfigName': 'enableDevControls', 'Action': 'Enable', 'Target': '@DevPanel' } },
                     { 'type': 'ConfigSetActive', 'fields': { 'ConfigName': 'enableDevControls', 'Action': 'Disable', 'Target': '@ReleasePanel' } },

@@ -61,6 +61,15 @@ namespace SuperLucky.Tests
             return this;
         }
 
+        // Writes a data file that the plug-in stand-ins read from the run's StreamingAssets (single quotes stand for double).
+        internal SceneRun StreamingAsset(string name, string content)
+        {
+            string path = Path.Combine(Application.streamingAssetsPath, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, content.Replace('\'', '"'));
+            return this;
+        }
+
         internal SceneRun Start(string name)
         {
             SceneLoader.Start(Path.Combine(Folder, name + ".json"));

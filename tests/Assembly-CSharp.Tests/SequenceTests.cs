@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using Melbetix.Unity.Events;
 using TMPro;
 using UnityEngine;
@@ -36,9 +35,8 @@ namespace SuperLucky.Tests
                 { 'name': 'Credits', 'components': [ { 'type': 'RollingCredits', 'fields': { 'MoveTarget': '@Top', 'MoveDuration': 1.0, 'ResetDuration': 0.5,
                   'MoveTrigger': 'roll', 'ResetTrigger': 'rewind', 'CompleteTrigger': 'credits_done' } } ] },
                 { 'name': 'Usher', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'credits_done' } } ] } ] }");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "I2Languages.json"), @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en' } ],
-              'mTerms': [ { 'Term': 'Sub/Once', 'Languages': [ 'Once upon a time' ] }, { 'Term': 'Sub/Then', 'Languages': [ 'Then a cat' ] } ] }".Replace('\'', '"'));
+            run.StreamingAsset("I2Languages.json", @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en' } ],
+              'mTerms': [ { 'Term': 'Sub/Once', 'Languages': [ 'Once upon a time' ] }, { 'Term': 'Sub/Then', 'Languages': [ 'Then a cat' ] } ] }");
             run.Start("Seq").Frames(10);
 
             Animator animator = SceneRun.Get<Animator>("Cat");
