@@ -1,7 +1,10 @@
-// Stand-in for the InControl plug-in's devices (InputManager, InputDevice, its controls): one device whose controls read the presses and axes the scene file schedules.
+// Stand-in for the InControl plug-in's devices (InputManager, InputDevice, its controls): one device whose controls read the presses and axes the scene file schedules, and the UI input module that works the event system with it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace InControl
 {
@@ -211,7 +214,70 @@ namespace InControl
         public Vector2 Value { get { return new Vector2(X, Y); } }
     }
 
-    public class InControlInputModule : MonoBehaviour
+    // InControl's UI input module, with the active device: the direction pad or left stick moves the event system's selection to the
+    // nearest selectable that way (again while held, after a pause), the submit and cancel buttons send submit and cancel to the
+    // selected object; a mouse click selects the selectable under the mouse (none: nothing) and submits to it.
+    public class InControlInputModule : BaseInputModule
     {
+        public InputControlType submitButton = InputControlType.Action1;
+        public InputControlType cancelButton = InputControlType.Action2;
+        public float analogMoveThreshold = 0.5f;
+        public float moveRepeatFirstDuration = 0.8f;
+        public float moveRepeatDelayDuration = 0.1f;
+        public bool allowMouseInput = true;
+        Vector2 _lastMove;
+        float _nextMoveTime;
+
+        public override void Process()
+        {
+            InputDevice device = InputManager.ActiveDevice;
+            Vector2 move = device.LeftStick.Value + new Vector2(device.DPadRight.Value - device.DPadLeft.Value, device.DPadUp.Value - device.DPadDown.Value);
+            move = move.magnitude > analogMoveThreshold ? move : Vector2.zero;
+            if (move != Vector2.zero && (_lastMove == Vector2.zero || Time.realtimeSinceStartup >= _nextMoveTime))
+            {
+                _nextMoveTime = Time.realtimeSinceStartup + (_lastMove == Vector2.zero ? moveRepeatFirstDuration : moveRepeatDelayDuration);
+                Selectable from = eventSystem.currentSelectedGameObject != null ? eventSystem.currentSelectedGameObject.GetComponent<Selectable>() : null;
+                Vector3 direction = Math.Abs(move.x) > Math.Abs(move.y) ? new Vector3(Math.Sign(move.x), 0f, 0f) : new Vector3(0f, Math.Sign(move.y), 0f);
+                Selectable to = from != null ? from.FindSelectable(from.transform.rotation * direction) : null;
+                if (eventSystem.currentSelectedGameObject == null || to != null)
+                {
+                    eventSystem.SetSelectedGameObject(to != null ? to.gameObject : eventSystem.firstSelectedGameObject);
+                }
+            }
+            _lastMove = move;
+            BaseEventData data = new BaseEventData(eventSystem);
+            if (device.GetControl(submitButton).WasPressed)
+            {
+                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.submitHandler);
+            }
+            if (device.GetControl(cancelButton).WasPressed)
+            {
+                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.cancelHandler);
+            }
+            if (allowMouseInput && Input.GetMouseButtonDown(0))
+            {
+                Selectable clicked = FindObjectsOfType<Selectable>().FirstOrDefault(UnderMouse);
+                eventSystem.SetSelectedGameObject(clicked != null ? clicked.gameObject : null);
+                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.submitHandler);
+            }
+        }
+
+        // Whether the mouse is on the selectable's rect (its size about its position): through its canvas's camera, or with none
+        // (an overlay canvas) in screen pixels.
+        static bool UnderMouse(Selectable selectable)
+        {
+            RectTransform rect = selectable.transform as RectTransform;
+            Canvas canvas = selectable.GetComponentInParent<Canvas>();
+            Vector3 point = new Vector3(Input.mousePosition.x, Input.mousePosition.y, selectable.transform.position.z);
+            if (rect != null && canvas != null && canvas.worldCamera != null)
+            {
+                Ray ray = canvas.worldCamera.ScreenPointToRay(Input.mousePosition);
+                float distance;
+                new Plane(rect.forward, rect.position).Raycast(ray, out distance);
+                point = ray.GetPoint(distance);
+            }
+            Vector3 local = selectable.transform.InverseTransformPoint(point);
+            return rect != null && Math.Abs(local.x) <= rect.sizeDelta.x / 2f && Math.Abs(local.y) <= rect.sizeDelta.y / 2f;
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems (Unity UI): selection with OnSelect/OnDeselect sent to the handlers; no pointer input.
+// Stand-in for UnityEngine.EventSystems (Unity UI): selection with OnSelect/OnDeselect, submit and cancel sent to the handlers; the input module runs each frame.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -26,6 +26,11 @@ namespace UnityEngine.EventSystems
         void OnCancel(BaseEventData eventData);
     }
 
+    public interface ISubmitHandler : IEventSystemHandler
+    {
+        void OnSubmit(BaseEventData eventData);
+    }
+
     public class BaseEventData
     {
         public readonly EventSystem eventSystem;
@@ -43,6 +48,7 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
         public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
         public static readonly EventFunction<ICancelHandler> cancelHandler = (h, d) => h.OnCancel(d);
+        public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
 
         // Calls the handler on every component of the target that implements it and is active and enabled.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.UI (Unity UI): graphics, selectables and layout kept as plain state; nothing is drawn.
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -71,10 +72,47 @@ namespace UnityEngine.UI
     {
         public Graphic targetGraphic;
         public ColorBlock colors = ColorBlock.defaultColorBlock;
+
+        // As Unity's automatic navigation: of the other active selectables ahead in the direction, the one with the most
+        // distance along it for its squared distance, so the nearest and most straight ahead.
+        public Selectable FindSelectable(Vector3 dir)
+        {
+            Selectable best = null;
+            float bestScore = float.NegativeInfinity;
+            foreach (Selectable selectable in FindObjectsOfType<Selectable>())
+            {
+                Vector3 toSelectable = selectable.transform.position - transform.position;
+                float dot = Vector3.Dot(dir.normalized, toSelectable);
+                if (selectable != this && selectable.isActiveAndEnabled && dot > 0f && dot / toSelectable.sqrMagnitude > bestScore)
+                {
+                    best = selectable;
+                    bestScore = dot / toSelectable.sqrMagnitude;
+                }
+            }
+            return best;
+        }
     }
 
-    public class Button : Selectable
+    // Submitted to (the UI submit action while it is selected, or a mouse click over it), it invokes onClick.
+    public class Button : Selectable, ISubmitHandler
     {
+        [System.Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick
+        {
+            get { return m_OnClick; }
+            set { m_OnClick = value; }
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            m_OnClick.Invoke();
+        }
     }
 
     public class CanvasScaler : UIBehaviour
