@@ -80,8 +80,9 @@ namespace SuperLucky.Tests
             Assert.Equal(gems.Count, gems.Select(gem => pads.FindIndex(pad => Mathf.Abs(pad.z - gem.z) < 1.5f)).Where(pad => pad >= 0).Distinct().Count());
         }
 
-        // J53: the crafting menu lists a tile per card socket (one without platforms is reported and left out); picking the
-        // Meadow tile and pressing Craft stores a seed and reloads into DeckLevelGenerationTest, whose generator builds from them.
+        // J53: the crafting menu lists a tile per card socket (one without platforms is reported and left out); worked with the pad
+        // (the menu lies flat: rows one behind the other), down from the World tile to the Meadow tile, submit, down past the extras
+        // to Craft and submit stores a seed and reloads into DeckLevelGenerationTest, whose generator builds from them.
         [Fact]
         public void CraftingMenuStoresSeedAndTheGeneratorSceneBuildsFromIt()
         {
@@ -98,21 +99,26 @@ namespace SuperLucky.Tests
                 { 'name': 'UiCam', 'active': false, 'components': [ { 'type': 'UnityEngine.Camera' } ] },
                 { 'name': 'Crafting', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem' }, { 'type': 'InControl.InControlInputModule' },
                     { 'type': 'Melbetix.SuperLucky.Ui.UiLevelCrafting', 'fields': { '_uiCamera': '@UiCam/UnityEngine.Camera', '_rowSelectWorld': '@Crafting/World',
-                      '_rowSelectPlatforms': '@Crafting/Platforms', '_rowSelectHazards': '@Crafting/Hazards', '_rowSelectExtras': '@Crafting/Extras',
+                      '_rowSelectPlatforms': '@Crafting/Platforms', '_rowSelectHazards': '@Crafting/Hazards', '_rowSelectExtras': '@Crafting/Extras', '_craftButton': '@Crafting/Craft',
                       '_tilePrefab': '@prefab:Tile', '_cardFolder': 'Cards', '_platformCategories': [ 'Platforms' ] } } ],
-                  'children': [ { 'name': 'World' }, { 'name': 'Platforms' }, { 'name': 'Hazards' }, { 'name': 'Extras' } ] } ],
+                  'children': [ { 'name': 'World', 'position': [0, 0, 3] }, { 'name': 'Platforms', 'position': [0, 0, 2] }, { 'name': 'Hazards', 'position': [0, 0, 1] }, { 'name': 'Extras' },
+                    { 'name': 'Craft', 'position': [0, 0, -1], 'rotation': [90, 0, 0], 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'onClick': { 'persistentCalls': [
+                      { 'target': '@Crafting/Melbetix.SuperLucky.Ui.UiLevelCrafting', 'methodName': 'OnCraftButtonClicked' } ] } } } ] } ] } ],
               'prefabs': [
                 { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ],
                   'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
                     { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] },
-                { 'name': 'Tile', 'components': [ { 'type': 'UnityEngine.UI.Button' }, { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ],
+                { 'name': 'Tile', 'rotation': [90, 0, 0], 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage',
+                    'onClick': { 'persistentCalls': [ { 'target': '@prefab:Tile', 'methodName': 'SendMessage', 'argument': 'OnClick' } ] } } },
+                    { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ],
                   'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Label', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' } ] } ] },
                 { 'name': 'Short', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Short/In', 'EndConnector': '@Short/Out' } } ],
                   'children': [ { 'name': 'In', 'position': [0, 0, -1] }, { 'name': 'Out', 'position': [0, 0, 1] } ] },
                 { 'name': 'Rock' },
                 { 'name': 'Meadow', 'path': 'Cards/Meadow', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Meadow', '_categoryID': 'Platforms', '_platforms': '@prefab:Short' } } ] },
                 { 'name': 'Cave', 'path': 'Cards/Cave', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Cave', '_categoryID': 'Platforms', '_platforms': '@prefab:Rock' } } ] },
-                { 'name': 'Broken', 'path': 'Cards/Broken', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Broken', '_categoryID': 'Platforms' } } ] } ] }".Replace("LG.", Lg))
+                { 'name': 'Broken', 'path': 'Cards/Broken', 'components': [ { 'type': 'LG.GenerationSocket', 'fields': { '_typeID': 'Broken', '_categoryID': 'Platforms' } } ] } ],
+              'input': [ { 'frame': 20, 'press': 'DPadDown' }, { 'frame': 30, 'press': 'Action1' }, { 'frame': 40, 'press': 'DPadDown' }, { 'frame': 50, 'press': 'DPadDown' }, { 'frame': 60, 'press': 'Action1' } ] }".Replace("LG.", Lg))
                 .Scene("DeckLevelGenerationTest", @"{ 'objects': [
                 { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
                 { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } },
@@ -125,10 +131,8 @@ namespace SuperLucky.Tests
             Transform platforms = SceneRun.Find("Platforms").transform;
             Assert.Equal(2, platforms.childCount);
             Assert.True(SceneRun.Logged("No target object for socket: Broken"));
-            var meadow = Enumerable.Range(0, 2).Select(i => platforms.GetChild(i).GetComponent<Melbetix.SuperLucky.Ui.UiImageTile>())
-                .Single(tile => tile.GetComponentInChildren<TMPro.TMP_Text>().text == "Meadow");
-            meadow.OnClick();
-            Melbetix.SuperLucky.Ui.UiLevelCrafting.Instance.OnCraftButtonClicked();
+            Assert.Equal("World", SceneRun.Get<UnityEngine.EventSystems.EventSystem>("Crafting").currentSelectedGameObject.transform.parent.name);
+            run.Frames(51);
             var crafted = StaticData.Get<Melbetix.SuperLucky.LevelGeneration.DeckBasedLevelGenerator.PersistedGenerationData>();
             Assert.Equal(new[] { "Meadow" }, crafted.SocketFilterList);
             run.Frames(200);

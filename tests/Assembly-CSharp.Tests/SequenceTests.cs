@@ -9,7 +9,8 @@ namespace SuperLucky.Tests
 {
     public class SequenceTests
     {
-        // J7: an AnimationActionSequenceController steps through its actions, waiting after each as set; an unknown action id is passed over.
+        // J7: an AnimationActionSequenceController steps through its actions, waiting after each as set; an unknown action id is passed over;
+        // an action's event runs the call wired to it (the spin rings a bell whose trigger sees the guest out).
         // Subtitles started by their trigger change on their times, and rolling credits scroll to their target, say so, and on
         // the reset trigger go back and roll again.
         [Fact]
@@ -24,7 +25,8 @@ namespace SuperLucky.Tests
                     { 'name': 'Spin' } ] } },
                   { 'type': 'Melbetix.SuperLucky.Sequences.AnimationActionController', 'fields': { '_animator': '@Cat/UnityEngine.Animator', '_triggers': [],
                     '_actions': [ { '_id': 'hop', '_activationAction': { '_animationTrigger': 'Hop', '_waitAfter': 0.5 }, '_responseActions': [] },
-                                  { '_id': 'spin', '_activationAction': { '_animationTrigger': 'Spin' }, '_responseActions': [] } ] } },
+                                  { '_id': 'spin', '_activationAction': { '_animationTrigger': 'Spin', '_action': { 'persistentCalls': [
+                                    { 'target': '@Bell/Melbetix.SuperLucky.Triggerable.SendTrigger', 'methodName': 'SendTheTrigger' } ] } }, '_responseActions': [] } ] } },
                   { 'type': 'Melbetix.SuperLucky.Sequences.AnimationActionSequenceController', 'fields': { '_sequences': [
                     { '_sequenceItems': [ { '_actionId': 'hop' }, { '_actionId': 'nap' }, { '_actionId': 'spin' } ] } ] } } ] },
                 { 'name': 'Subtitles', 'components': [ { 'type': 'UnityEngine.Canvas' }, { 'type': 'TMPro.TextMeshProUGUI' }, { 'type': 'I2.Loc.Localize' },
@@ -34,13 +36,16 @@ namespace SuperLucky.Tests
                 { 'name': 'Top', 'position': [0, 10, 0] },
                 { 'name': 'Credits', 'components': [ { 'type': 'RollingCredits', 'fields': { 'MoveTarget': '@Top', 'MoveDuration': 1.0, 'ResetDuration': 0.5,
                   'MoveTrigger': 'roll', 'ResetTrigger': 'rewind', 'CompleteTrigger': 'credits_done' } } ] },
-                { 'name': 'Usher', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'credits_done' } } ] } ] }");
+                { 'name': 'Usher', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'credits_done' } } ] },
+                { 'name': 'Bell', 'components': [ { 'type': 'Melbetix.SuperLucky.Triggerable.SendTrigger', 'fields': { 'TriggerToSend': 'rang' } } ] },
+                { 'name': 'Guest', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'rang' } } ] } ] }");
             run.StreamingAsset("I2Languages.json", @"{ 'mLanguages': [ { 'Name': 'English', 'Code': 'en' } ],
               'mTerms': [ { 'Term': 'Sub/Once', 'Languages': [ 'Once upon a time' ] }, { 'Term': 'Sub/Then', 'Languages': [ 'Then a cat' ] } ] }");
             run.Start("Seq").Frames(10);
 
             Animator animator = SceneRun.Get<Animator>("Cat");
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Hop"));
+            Assert.NotNull(SceneRun.Find("Guest"));
             Canvas canvas = SceneRun.Get<Canvas>("Subtitles");
             TextMeshProUGUI subtitle = SceneRun.Get<TextMeshProUGUI>("Subtitles");
             Assert.False(canvas.enabled);
@@ -53,6 +58,7 @@ namespace SuperLucky.Tests
             Assert.InRange(credits.position.y, 3f, 7f);
             run.Frames(40);
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Spin"));
+            Assert.Null(SceneRun.Find("Guest"));
             Assert.Equal("Then a cat", subtitle.text);
             Assert.Equal(10f, credits.position.y, 2);
             Assert.Null(SceneRun.Find("Usher"));

@@ -235,7 +235,8 @@ namespace SuperLucky.Tests
         // J43: the credits count down (held Space speeds them up) and then load the next scene; the credits roll scrolls up until
         // its logo reaches the middle and shows its exit prompt (Space before that loads nothing: the code counts the presses),
         // then Space loads the gallery; the gallery makes a tile per art piece (the locked one shows the lock picture and opens
-        // nothing), a clicked tile shows full screen, cancel goes back to the board and again to the hub, whose exit button quits.
+        // nothing), the first tile selected and submitted shows full screen, cancel goes back to the board and, from the locked
+        // tile, again to the hub, whose exit button quits.
         [Fact]
         public void CreditsRollIntoTheGalleryWhichReturnsToTheHubWhoseExitQuits()
         {
@@ -246,12 +247,15 @@ namespace SuperLucky.Tests
               'input': [ { 'frame': 1, 'key': 'Space', 'frames': 30 }, { 'frame': 100, 'key': 'Space' }, { 'frame': 200, 'key': 'Space' }, { 'frame': 500, 'key': 'Space' } ] }")
               .Scene("Roll", @"{ 'objects': [ { 'name': 'Roll', 'components': [ { 'type': 'CreditsScroll', 'fields': { '_velocity': 3.0, '_sceneToLoadOnExit': 'Gallery', '_exitScenePrompt': '@Prompt', '_melbetixLogo': '@Logo' } } ] }, { 'name': 'Logo', 'parent': 'Roll', 'position': [0, -3, 0] }, { 'name': 'Prompt' } ] }")
               .Scene("Gallery", @"{ 'objects': [ { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] }, { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
-                { 'name': 'Gallery', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem' }, { 'type': 'Melbetix.SuperLucky.Ui.UiArtGallery', 'fields': { '_lockedTexture': '@asset:Lock',
+                { 'name': 'Gallery', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem' }, { 'type': 'InControl.InControlInputModule' }, { 'type': 'Melbetix.SuperLucky.Ui.UiArtGallery', 'fields': { '_lockedTexture': '@asset:Lock',
                     '_fullScreenImage': '@Full/UnityEngine.UI.RawImage', '_fullScreenImageContainer': '@Full', '_tileBoardContainer': '@Board', '_tilePrefab': '@prefab:Tile',
                     '_artPieces': [ { 'Texture': '@asset:Sketch' }, { 'Texture': '@asset:Secret', 'Locked': true } ] } } ] },
                 { 'name': 'Full', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Board' } ],
-              'prefabs': [ { 'name': 'Tile', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage' } }, { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ], 'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] } ] },
-                { 'name': 'Death', 'path': 'Prefabs/UI/UIDeathScreen', 'components': [ { 'type': 'UIDeathScreen', 'fields': { 'FadeDuration': 0.1 } } ] } ], 'assets': [ { 'name': 'Lock', 'type': 'Texture2D' }, { 'name': 'Sketch', 'type': 'Texture2D' }, { 'name': 'Secret', 'type': 'Texture2D' } ] }")
+              'prefabs': [ { 'name': 'Tile', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage',
+                    'onClick': { 'persistentCalls': [ { 'target': '@prefab:Tile', 'methodName': 'SendMessage', 'argument': 'OnClick' } ] } } },
+                  { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ], 'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] } ] },
+                { 'name': 'Death', 'path': 'Prefabs/UI/UIDeathScreen', 'components': [ { 'type': 'UIDeathScreen', 'fields': { 'FadeDuration': 0.1 } } ] } ], 'assets': [ { 'name': 'Lock', 'type': 'Texture2D' }, { 'name': 'Sketch', 'type': 'Texture2D' }, { 'name': 'Secret', 'type': 'Texture2D' } ],
+              'input': [ { 'frame': 235, 'press': 'Action1' }, { 'frame': 245, 'press': 'Action2' }, { 'frame': 255, 'press': 'Action1' }, { 'frame': 265, 'press': 'Action2' } ] }")
               .Scene("HubLuckysHouse", @"{ 'objects': [ { 'name': 'Menu', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@Menu/Quit' ] } } ], 'children': [ { 'name': 'Quit', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiExitGameOnClick' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ] }").Start("Credits").Frames(40);
             Assert.Equal("0.3", SceneRun.Get<TMPro.TextMeshPro>("Remaining").text);
             run.Frames(40);
@@ -263,18 +267,17 @@ namespace SuperLucky.Tests
             var tiles = SceneRun.Find("Board").GetComponentsInChildren<Melbetix.SuperLucky.Ui.UiImageTile>();
             Assert.Equal(new[] { "Sketch", "Lock" }, tiles.Select(tile => tile.ContentImage.texture.name));
             var events = SceneRun.Get<UnityEngine.EventSystems.EventSystem>("Gallery");
-            events.SetSelectedGameObject(tiles[1].gameObject);
-            tiles[1].OnClick();
-            Assert.False(SceneRun.Find("Full").activeSelf);
-            events.SetSelectedGameObject(tiles[0].gameObject);
-            tiles[0].OnClick();
+            Assert.Same(tiles[0].gameObject, events.currentSelectedGameObject);
+            run.Frames(10);
             Assert.True(SceneRun.Find("Full").activeSelf);
             Assert.False(SceneRun.Find("Board").activeSelf);
             Assert.Equal("Sketch", SceneRun.Get<UnityEngine.UI.RawImage>("Full").texture.name);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(events.currentSelectedGameObject, new UnityEngine.EventSystems.BaseEventData(events), UnityEngine.EventSystems.ExecuteEvents.cancelHandler);
+            run.Frames(10);
             Assert.True(SceneRun.Find("Board").activeSelf);
             Assert.Same(tiles[0].gameObject, events.currentSelectedGameObject);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(events.currentSelectedGameObject, new UnityEngine.EventSystems.BaseEventData(events), UnityEngine.EventSystems.ExecuteEvents.cancelHandler);
+            events.SetSelectedGameObject(tiles[1].gameObject); // the tiles overlap (nothing lays them out), so no direction reaches the other
+            run.Frames(10);
+            Assert.False(SceneRun.Find("Full").activeSelf);
             run.Frames(150);
             Assert.NotNull(SceneRun.Find("Menu"));
             Assert.False(Engine.QuitRequested);
