@@ -223,8 +223,9 @@ namespace SuperLucky.Tests
         }
 
         // J10: the records (title screen) start first, then the level with Lucky: the swapper dresses him in the costumes
-        // owned and active by default; a costume not owned is refused; one granted and activated swaps the head mesh
-        // and puts its hat on the head bone. A second run reads the records back: the new head is still on.
+        // owned and active by default; the costume screen's Next button scrolls its carousel to a granted costume, which is
+        // put on (the head mesh swapped, its hat on the head bone), then to one not owned, which is refused. A second run
+        // reads the records back: the new head is still on.
         [Fact]
         public void CostumeChoiceSwapsThePartsAndSurvivesASaveAndReload()
         {
@@ -244,7 +245,18 @@ namespace SuperLucky.Tests
                 '_bodyLuckyMeshPrefabComponent': '@Lucky/Body', '_feetLuckyMeshPrefabComponent': '@Lucky/Feet', '_capeLuckyMeshPrefabComponent': '@Lucky/Cape' } } ],
               'children': [ { 'name': 'Head', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ], 'children': [ { 'name': 'HeadBone' } ] },
                 { 'name': 'Body', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] }, { 'name': 'Feet', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] },
-                { 'name': 'Cape', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] } ] } ] }";
+                { 'name': 'Cape', 'components': [ { 'type': 'UnityEngine.SkinnedMeshRenderer' } ] } ] },
+                { 'name': 'Screen', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UIScreenCostume', 'fields': { '_costumeScrollView': '@View/Melbetix.SuperLucky.Ui.Costume.CostumeScrollView' } } ] },
+                { 'name': 'View', 'components': [ { 'type': 'UnityEngine.UI.Extensions.ScrollPositionController' }, { 'type': 'Melbetix.SuperLucky.Ui.Costume.CostumeScrollView', 'fields': {
+                  'cellBase': '@View/Cell', '_scrollPositionController': '@View/UnityEngine.UI.Extensions.ScrollPositionController' } } ], 'children': [ { 'name': 'Cell', 'components': [ { 'type': 'UnityEngine.RectTransform' },
+                  { 'type': 'UnityEngine.Animator' }, { 'type': 'Melbetix.SuperLucky.Ui.Costume.CostumeScrollViewCell', 'fields': { '_scrollAnimator': '@View/Cell/UnityEngine.Animator', '_price': '@View/Cell/UI/TMPro.TextMeshProUGUI',
+                  '_previewImage': '@View/Cell/UI/UnityEngine.UI.RawImage', '_previewImageBg': '@View/Cell/UI/UnityEngine.UI.RawImage', '_previewImageLocked': '@View/Cell/UI/UnityEngine.UI.RawImage',
+                  '_previewImageLockedBg': '@View/Cell/UI/UnityEngine.UI.RawImage', '_stateAnimator': '@View/Cell/UnityEngine.Animator' } } ],
+                  'children': [ { 'name': 'UI', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' }, { 'type': 'UnityEngine.UI.RawImage' } ] } ] } ] },
+                { 'name': 'Events', 'components': [ { 'type': 'UnityEngine.EventSystems.EventSystem', 'fields': { 'firstSelectedGameObject': '@Next' } }, { 'type': 'InControl.InControlInputModule' } ] },
+                { 'name': 'Next', 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'onClick': { 'persistentCalls': [
+                  { 'target': '@View/Melbetix.SuperLucky.Ui.Costume.CostumeScrollView', 'methodName': 'MoveSelection', 'argument': 1 } ] } } } ] } ],
+              'input': [ { 'frame': 300, 'press': 'Action1' }, { 'frame': 360, 'press': 'Action1' } ] }";
             records = records.Replace("C/", costumes);
             System.Func<SceneRun, SceneRun> startLevel = run =>
             {
@@ -270,12 +282,12 @@ namespace SuperLucky.Tests
             Assert.Equal("HeadMeshA", mesh("Head"));
             Assert.Equal("BodyMeshA", mesh("Body"));
             Assert.False(SceneRun.Find("Cape").activeSelf);
-            Assert.False(manager.TryActivateCostume(costume("NinjaHead")));
-            Assert.Equal("HeadMeshA", mesh("Head"));
             manager.GrantOwnershipForCostume(costume("PirateHead"));
-            Assert.True(manager.TryActivateCostume(costume("PirateHead")));
+            first.Frames(330 - Time.frameCount);
             Assert.Equal("HeadMeshB", mesh("Head"));
             Assert.Equal(1, SceneRun.Find("HeadBone").transform.childCount);
+            first.Frames(60);
+            Assert.Equal("PirateHead", manager.ActiveCostumeHead.name);
             System.DateTime before = File.GetLastWriteTimeUtc(file);
             for (int i = 0; i < 400 && File.GetLastWriteTimeUtc(file) == before; i++)
             {
