@@ -29,7 +29,8 @@ namespace SuperLucky.Tests
               'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ] } ]";
 
         // J11: the rig's framing camera follows the walking player at the default distance, closes in inside a camera zone
-        // entered through the player's zone trigger and backs off once it is left; a MoveMainCameraToMe pins the camera
+        // entered through the player's zone trigger and backs off once it is left, and waits on the face of a camera repeller
+        // in its way until the player has passed it; a MoveMainCameraToMe pins the camera
         // and fades the screen in over its time, as a CameraFadeController fades its own overlay out over its time.
         [Fact]
         public void GameplayCameraFollowsFramesPinsAndFades()
@@ -41,6 +42,8 @@ namespace SuperLucky.Tests
                     { 'type': 'Melbetix.SuperLucky.Camera.CameraZone', 'fields': { 'FlatScreenZoneSettings': '@asset:Close' } } ] },
                 { 'name': 'Fader', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraFadeController' } ] },
                 { 'name': 'FaderOverlay', 'parent': 'Fader', 'components': [ { 'type': 'MelbetixScreenOverlay', 'fields': { 'TypeOfOverlay': 'FadeOverlay' } } ] },
+                { 'name': 'Rock', 'position': [15.5, 1, -10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [3, 4, 2] } },
+                    { 'type': 'Melbetix.SuperLucky.Camera.CameraRepeller' } ] },
                 { 'name': 'Pin', 'active': false, 'position': [3, 7, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.MoveMainCameraToMe' } ] } ],
 " + RigAssets + @"}").Start("Rig").Frames(30);
 
@@ -55,7 +58,12 @@ namespace SuperLucky.Tests
             run.Frames(40);
             Assert.InRange(player.position.x, 8f, 12f);
             framedAt(4f);
-            run.Frames(90);
+            run.Frames(40);
+            // Back from the zone, the camera would be in the rock (x 14..17, z -11..-9): it waits on the rock's near face.
+            Assert.InRange(player.position.x, 15.5f, 16.5f);
+            Assert.Equal(-9f, camera.position.z);
+            Assert.InRange(player.position.x - camera.position.x, 1f, 2f);
+            run.Frames(50);
             framedAt(10f);
 
             MelbetixScreenOverlay screen = SceneRun.Get<MelbetixScreenOverlay>("Fade"), fader = SceneRun.Get<MelbetixScreenOverlay>("FaderOverlay");

@@ -802,7 +802,9 @@ namespace Melbetix.SuperLucky.Camera
                     }
 
                     //Now push the target position along that vector so that it's outside of the view of the collider.
-                    if (difference.x != 0)
+                    if (difference == Vector3.zero) //The camera already sits on the collider's face, so it stays there.
+                        targetPosition = this.transform.position;
+                    else if (difference.x != 0)
                     {
                         targetPosition.x = this.transform.position.x + difference.x;
                     }

@@ -123,7 +123,7 @@ namespace Melbetix.SuperLucky.Camera
 
             Vector3 focus = target.transform.position + Vector3.up * FocusHeight;
             Quaternion rotation = Quaternion.Euler(_pitch, yaw, 0f);
-            Vector3 goal = focus - rotation * Vector3.forward * settings.OffsetFromCharacter;
+            Vector3 goal = GetPointOutsideRepeller(focus - rotation * Vector3.forward * settings.OffsetFromCharacter);
             _targetPosition = goal;
 
             Vector3 position;
