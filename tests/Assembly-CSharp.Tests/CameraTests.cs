@@ -6,12 +6,13 @@ namespace SuperLucky.Tests
     public class CameraTests
     {
         // The gameplay camera rig as the game builds it (CameraManager with its flat-screen FramingCamera, cameras and
-        // listener), the Setup prefab it starts, and a player walking along x on a floor.
+        // listener, the animation its head looks play), the Setup prefab it starts, and a player walking along x on a floor.
         private const string RigAndPlayer = @"
                 { 'name': 'Rig', 'components': [
                     { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
                       '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },
-                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
+                    { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } },
+                    { 'type': 'UnityEngine.Animation', 'fields': { 'animations': ['@asset:LookUp'] } } ] },
                 { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
                 { 'name': 'Fade', 'parent': 'FlatCam', 'components': [ { 'type': 'MelbetixScreenOverlay', 'fields': { 'TypeOfOverlay': 'FadeOverlay' } } ] },
                 { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
@@ -25,7 +26,8 @@ namespace SuperLucky.Tests
         private const string RigAssets = @"
               'assets': [
                 { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } },
-                { 'name': 'Close', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 4, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } } ],
+                { 'name': 'Close', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 4, 'DesiredCameraAngle': 0, 'IsFixedToPlayer': true } },
+                { 'name': 'LookUp', 'type': 'UnityEngine.AnimationClip', 'fields': { 'length': 2 } } ],
               'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ] } ]";
 
         // J11: the rig's framing camera follows the walking player at the default distance, closes in inside a camera zone
@@ -174,8 +176,9 @@ namespace SuperLucky.Tests
 
         // J11/J12: while the rig's camera follows the player, a lamp faces the player (a shy one turns away), a HUD copies the
         // camera's turn, and a glass pane inside the camera's clipping detector dithers in (other shaders untouched) and back
-        // out once the camera has passed; an AutoHeadLookMoment locks the player, holds the camera in a cinematic for its
-        // animation and releases both; a CameraPositionOverride applied takes the camera over and glides it to itself.
+        // out once the camera has passed; an AutoHeadLookMoment locks the player, holds the camera in a cinematic while its
+        // clip plays on the rig (all of it, or from its start to its end fraction) and releases both; a CameraPositionOverride
+        // applied takes the camera over and glides it to itself.
         [Fact]
         public void CameraMomentsOverridesFacersAndClipping()
         {
@@ -190,7 +193,10 @@ namespace SuperLucky.Tests
                 { 'name': 'Lamp', 'position': [0, 6, 4], 'components': [ { 'type': 'FaceTarget', 'fields': { '_target': '@Player' } } ] },
                 { 'name': 'Shy', 'position': [-3, 2, 4], 'components': [ { 'type': 'FaceTarget', 'fields': { '_target': '@Player', '_flip': true } } ] },
                 { 'name': 'Hud', 'components': [ { 'type': 'FollowCameraOrientationOutsideOfVR' } ] },
-                { 'name': 'Moment', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.AutoHeadLookMoment', 'fields': { '_playOnEnable': true, '_delayAfterInputDisableBeforeHeadLookBegins': 0.5 } } ] },
+                { 'name': 'Moment', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.AutoHeadLookMoment', 'fields': { '_playOnEnable': true, '_delayAfterInputDisableBeforeHeadLookBegins': 0.5,
+                    'VerticalHeadLookAnimName': 'LookUp' } } ] },
+                { 'name': 'Glance', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.AutoHeadLookMoment', 'fields': { '_playOnEnable': true, '_delayAfterInputDisableBeforeHeadLookBegins': 0.5,
+                    'VerticalHeadLookAnimName': 'LookUp', 'AnimStartTime': 0.5, 'AnimEndTime': 0.75 } } ] },
                 { 'name': 'Crane', 'position': [30, 8, -25], 'components': [ { 'type': 'CameraPositionOverride', 'fields': { 'LerpSpeed': 4 } } ] } ],
               'assets': [ { 'name': 'Env', 'type': 'UnityEngine.Shader', 'fields': { 'name': 'Env' } }, { 'name': 'Toon', 'type': 'UnityEngine.Shader', 'fields': { 'name': 'Toon' } },
                 { 'name': 'Glass', 'type': 'UnityEngine.Material', 'fields': { 'shader': '@asset:Env' } }, { 'name': 'Paint', 'type': 'UnityEngine.Material', 'fields': { 'shader': '@asset:Toon' } },
@@ -208,16 +214,24 @@ namespace SuperLucky.Tests
             run.Frames(50);
             Assert.True(!pane[0].IsKeywordEnabled("USE_CAMERA_FADE") && pane[0].GetFloat("_Cull") == 2f);
 
-            var moment = SceneRun.Get<Melbetix.SuperLucky.Camera.AutoHeadLookMoment>("Moment");
             var framing = SceneRun.Get<Melbetix.SuperLucky.Camera.FramingCamera>("Rig");
             var controller = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
-            SceneRun.Find("Moment").SetActive(true);
-            run.Frames(5);
-            Assert.True(controller.IsControlledBy(moment) && !framing.IsInCinematic);
-            run.Frames(40);
-            Assert.True(controller.IsControlledBy(moment) && framing.IsInCinematic);
-            run.Frames(130);
-            Assert.False(controller.IsControlledBy(moment) || framing.IsInCinematic);
+            // After the 0.5 s delay, the whole 2 s clip still holds the camera 65 frames in; a quarter of it (0.5 s) has let go.
+            System.Action<string, bool> headLook = (name, heldLong) =>
+            {
+                var moment = SceneRun.Get<Melbetix.SuperLucky.Camera.AutoHeadLookMoment>(name);
+                SceneRun.Find(name).SetActive(true);
+                run.Frames(5);
+                Assert.True(controller.IsControlledBy(moment) && !framing.IsInCinematic);
+                run.Frames(40);
+                Assert.True(controller.IsControlledBy(moment) && framing.IsInCinematic);
+                run.Frames(20);
+                Assert.Equal(heldLong, framing.IsInCinematic);
+                run.Frames(110);
+                Assert.False(controller.IsControlledBy(moment) || framing.IsInCinematic);
+            };
+            headLook("Moment", true);
+            headLook("Glance", false);
 
             var crane = SceneRun.Get<CameraPositionOverride>("Crane");
             Vector3 cranePosition = crane.transform.position;

@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.Animation and AnimationClip (Unity engine): a legacy animation plays its clip for the clip's length.
+// Stand-in for UnityEngine.Animation, AnimationState and AnimationClip (Unity engine): a legacy animation plays its clips by name, each for the clip's length.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class AnimationClip : Object
@@ -6,27 +8,89 @@ namespace UnityEngine
         public float length;
     }
 
+    public class AnimationState
+    {
+        public AnimationClip clip;
+        public bool enabled;
+        public float time;
+
+        public float normalizedTime
+        {
+            get { return time / clip.length; }
+            set { time = value * clip.length; }
+        }
+    }
+
     public class Animation : Behaviour
     {
         public AnimationClip clip;
-        float playedTime = -1f;
+        [SerializeField] AnimationClip[] m_Animations = new AnimationClip[0];
+        List<AnimationState> states;
+
+        List<AnimationState> States
+        {
+            get
+            {
+                if (states == null)
+                {
+                    states = new List<AnimationState>();
+                    foreach (AnimationClip c in m_Animations)
+                    {
+                        states.Add(new AnimationState { clip = c });
+                    }
+                    if (clip != null && !states.Exists(s => s.clip == clip))
+                    {
+                        states.Add(new AnimationState { clip = clip });
+                    }
+                }
+                return states;
+            }
+        }
+
+        public AnimationState this[string name]
+        {
+            get { return States.Find(s => s.clip.name == name); }
+        }
 
         public bool isPlaying
         {
-            get { return playedTime >= 0f; }
+            get { return States.Exists(s => s.enabled); }
         }
 
         public bool Play()
         {
-            playedTime = clip != null ? 0f : -1f;
+            Stop();
+            if (clip != null)
+            {
+                this[clip.name].enabled = true;
+            }
             return isPlaying;
+        }
+
+        // Plays the named clip along with the others.
+        public void Blend(string animation)
+        {
+            this[animation].enabled = true;
+        }
+
+        public void Stop()
+        {
+            foreach (AnimationState s in States)
+            {
+                s.enabled = false;
+                s.time = 0f;
+            }
         }
 
         internal override void EngineUpdate()
         {
-            if (isPlaying && (playedTime += Time.deltaTime) >= clip.length)
+            foreach (AnimationState s in States)
             {
-                playedTime = -1f;
+                if (s.enabled && (s.time += Time.deltaTime) >= s.clip.length)
+                {
+                    s.enabled = false;
+                    s.time = 0f;
+                }
             }
         }
     }

@@ -225,13 +225,44 @@ namespace Melbetix.SuperLucky.Camera
         {
             IsInCinematic = true;
             AutoPitch(true, true, -1f, 0f);
-            yield return new WaitForSeconds(2f);
+            if (moment.HardCutToHeadLook)
+            {
+                Warp(true, true, false);
+            }
+            // The moment's clips play on the rig's animation from its start to its end fraction.
+            Animation rig = GetComponent<Animation>();
+            AnimationState vertical = PlayHeadLookClip(rig, moment.VerticalHeadLookAnimName, moment.AnimStartTime);
+            AnimationState orbit = PlayHeadLookClip(rig, moment.OrbitHeadLookAnimName, moment.AnimStartTime);
+            while (IsHeadLookClipPlaying(vertical, moment.AnimEndTime) || IsHeadLookClipPlaying(orbit, moment.AnimEndTime))
+            {
+                yield return null;
+            }
+            if (rig != null)
+            {
+                rig.Stop();
+            }
             AutoPitch(false, true, -1f, 0f);
             IsInCinematic = false;
             if (moment != null && moment.EndHeadLookAfterAnim)
             {
                 moment.ReleasePlayer();
             }
+        }
+
+        private static AnimationState PlayHeadLookClip(Animation rig, string clipName, float startTime)
+        {
+            AnimationState state = rig != null && !string.IsNullOrEmpty(clipName) ? rig[clipName] : null;
+            if (state != null)
+            {
+                rig.Blend(clipName);
+                state.normalizedTime = startTime;
+            }
+            return state;
+        }
+
+        private static bool IsHeadLookClipPlaying(AnimationState state, float endTime)
+        {
+            return state != null && state.enabled && state.normalizedTime < endTime;
         }
 
         public void SimulationBegan(FramingCamera source)
