@@ -242,6 +242,24 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Find("Unused").activeSelf);
         }
 
+        // J37: a ghost lantern the player carries (its child) lights the ghost platform it is walked up to: the platform fades
+        // in and turns solid. (It stands on layer 31, where the lantern's mask of layers no scene names comes out.)
+        [Fact]
+        public void CarriedGhostLanternLightsAGhostPlatform()
+        {
+            SceneRun run = new SceneRun().Scene("Ghost", @"{ 'objects': [ " + Player.Replace("PlayerController' } ]", @"PlayerController' } ],
+                'children': [ { 'name': 'Lantern', 'position': [0, 1, 0], 'components': [ { 'type': 'SuperLucky.Gameplay.Platforms.GhostLightSource', 'fields': { '_passiveLightRadius': 1.5 } } ] } ]") + @",
+                { 'name': 'Platform', 'tag': 'GhostLightReceiver', 'layer': 31, 'position': [5, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Ghost' } }, { 'type': 'SuperLucky.Gameplay.Platforms.GhostLightReceiver', 'fields': { '_shouldToggleCollision': true } } ] } ],
+              'assets': [ { 'name': 'Ghost', 'type': 'UnityEngine.Material' } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 45 } ] }").Start("Ghost").Frames(30);
+            var platform = SceneRun.Get<SuperLucky.Gameplay.Platforms.GhostLightReceiver>("Platform");
+            Assert.Equal(SuperLucky.Gameplay.Platforms.GhostLightReceiver.Visibility.Invisible, platform.CurrentVisibility);
+            run.Frames(120);
+            Assert.Equal(SuperLucky.Gameplay.Platforms.GhostLightReceiver.Visibility.Visible, platform.CurrentVisibility);
+            Assert.False(SceneRun.Get<BoxCollider>("Platform").isTrigger);
+        }
+
         // J35/J37: a flip platform started backwards plays its flip (its animator told so) and faces front; with the other
         // platform already front the flip-switch manager shows its reward and sends its trigger, which defeats the first
         // wave of a group activation: its second wave comes out, and once that is gone the group sends its trigger (a gate

@@ -23,19 +23,19 @@ namespace UnityEngine
         public Vector3 localPosition
         {
             get { return localPositionField; }
-            set { localPositionField = value; hasChanged = true; }
+            set { localPositionField = value; Changed(); }
         }
 
         public Quaternion localRotation
         {
             get { return localRotationField; }
-            set { localRotationField = value; hasChanged = true; }
+            set { localRotationField = value; Changed(); }
         }
 
         public Vector3 localScale
         {
             get { return localScaleField; }
-            set { localScaleField = value; hasChanged = true; }
+            set { localScaleField = value; Changed(); }
         }
 
         public Vector3 position
@@ -174,7 +174,17 @@ namespace UnityEngine
             {
                 p.children.Add(this);
             }
+            Changed();
+        }
+
+        // As in Unity, moving, turning, scaling or reparenting a transform sets hasChanged on it and on all its children.
+        void Changed()
+        {
             hasChanged = true;
+            foreach (Transform child in children)
+            {
+                child.Changed();
+            }
         }
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
