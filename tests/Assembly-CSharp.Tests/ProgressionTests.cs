@@ -302,6 +302,58 @@ namespace SuperLucky.Tests
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 
+        // J40: from level A1 (its metadata names no art) the level book opens in a scene that sets no skybox, on A1's page
+        // with a mode button per mode (normal, red coin), each built from a prefab with its own LocalEvents; Down selects
+        // red coin and Space starts it: A1 loads again in red coin mode, its intro showing.
+        [Fact]
+        public void LevelBookStartsTheSelectedModeOfItsLevel()
+        {
+            var run = new SceneRun().Scene("A1", @"{ 'scenes': [ 'A1', 'Book' ], 'objects': [
+                { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'GameHook' } ], 'children': [
+                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                  { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
+                  { 'name': 'RedCoin', 'components': [ { 'type': 'RedCoinModeController', 'fields': { '_id': 'redcoin', 'IntroUI': '@prefab:RedCoinIntro' } } ] } ] },
+                { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
+                { 'name': 'ToBook', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.GotoGameLevel' } ] },
+                { 'name': 'Starter', 'components': [ { 'type': 'EnableOnStart', 'fields': { '_targetObject': '@ToBook' } } ] } ],
+              'prefabs': [ { 'name': 'RedCoinIntro' } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a' ] } },
+                { 'name': 'A1Meta', 'path': 'Prefabs/LevelMeta/chapter_a/A1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'A1', 'IsMain': true }, 'Modes': [ 'redcoin' ] } } ] }")
+                .Scene("Book", @"{ 'objects': [
+                { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@Cam', '_flatScreenListener': '@Listener',
+                    '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera', 'DefaultFlatScreenCameraSettings': '@asset:Wide' } },
+                  { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@Cam' } } ] },
+                { 'name': 'Cam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
+                { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
+                { 'name': 'ScoreScreen', 'components': [ { 'type': 'UIScoreScreen', 'fields': { 'BookUI': '@Book', 'ClosedBook': '@Closed', 'OpenBook': '@Open',
+                    'ShimmerTally': '@Shimmers/UICountingText', 'ScoreTally': '@Score/UICountingText', 'BigFairies': [ '@Key/UISpecialCollectable', '@Keys/UISpecialCollectable' ] } } ], 'children': [
+                  { 'name': 'Closed' }, { 'name': 'Open', 'active': false }, { 'name': 'Shimmers', 'components': [ { 'type': 'UICountingText' } ] },
+                  { 'name': 'Score', 'components': [ { 'type': 'UICountingText' } ] }, { 'name': 'Key', 'components': [ { 'type': 'UISpecialCollectable' } ] },
+                  { 'name': 'Keys', 'components': [ { 'type': 'UISpecialCollectable' } ] },
+                  { 'name': 'Book', 'components': [ { 'type': 'UIBook', 'fields': { 'Animator': '@BookAnim/UnityEngine.Animator', 'PageAnimator': '@Pages/UnityEngine.Animator',
+                      'LeftPage': '@asset:Page', 'RightPage': '@asset:Page', 'TopPage': '@asset:Page', 'BottomPage': '@asset:Page', 'RightArrow': '@RightArrow', 'LeftArrow': '@LeftArrow',
+                      'RightArrowPulse': '@RightArrow/PulseColor', 'NewText': '@NewText/ScaleTo', 'LeftContent': '@LeftContent', 'LockedLeftContent': '@LockedLeftContent',
+                      'PlayButton': '@PlayButton', 'ModeButton': '@ModeButton', 'UIModeList': '@Modes/UIList', 'ButtonPrefab': '@prefab:ModeButton' } } ], 'children': [
+                    { 'name': 'BookAnim', 'components': [ { 'type': 'UnityEngine.Animator' } ] }, { 'name': 'Pages', 'components': [ { 'type': 'UnityEngine.Animator' } ] },
+                    { 'name': 'RightArrow', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Arrow' } }, { 'type': 'ScaleTo' }, { 'type': 'PulseColor' } ] },
+                    { 'name': 'LeftArrow', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Arrow' } }, { 'type': 'ScaleTo' } ] },
+                    { 'name': 'NewText', 'components': [ { 'type': 'ScaleTo' } ] }, { 'name': 'LeftContent' }, { 'name': 'LockedLeftContent' }, { 'name': 'PlayButton' }, { 'name': 'ModeButton' },
+                    { 'name': 'Modes', 'components': [ { 'type': 'UIList' } ] } ] } ] } ],
+              'prefabs': [ { 'name': 'ModeButton', 'components': [ { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'UIGameModeButton' } ] } ],
+              'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } },
+                { 'name': 'Page', 'type': 'UnityEngine.Material' }, { 'name': 'Arrow', 'type': 'UnityEngine.Material' } ],
+              'input': [ { 'frame': 200, 'key': 'DownArrow', 'frames': 2 }, { 'frame': 230, 'key': 'Space' } ] }")
+                .StreamingAsset("shimmertally.json", "{ 'ShimmerCountByLevel': { 'A1': 12 } }").Start("A1");
+            UntilFrame(run, 225);
+            Assert.Equal(UIBook.ContentState.Level, SceneRun.Get<UIBook>("Book").DisplayState);
+            Assert.Equal(2, SceneRun.Find("Modes").transform.childCount);
+            Assert.Null(SceneRun.Find("RedCoinIntro(Clone)"));
+            UntilFrame(run, 420);
+            Assert.True(SceneRun.Get<RedCoinModeController>("RedCoin").IsActiveMode);
+            Assert.NotNull(SceneRun.Find("RedCoinIntro(Clone)"));
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
         // J41: with two shamrocks in the save, the hub's stand needing 2 is ready (its ready object on, its count shown) and
         // unlocks on its trigger; the one needing 5 shows its count and stays locked on its trigger (the code checks readiness).
         // Once the tracker has unlocked the mole costume, its display shows ready to open (the crown's stays locked), opens on OpenUnlock, and its inspect event plays its sequence.

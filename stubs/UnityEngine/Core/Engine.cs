@@ -224,6 +224,7 @@ namespace UnityEngine
             Time.Reset();
             QuitRequested = false;
             Screen.Reset();
+            RenderSettings.Reset();
         }
 
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();

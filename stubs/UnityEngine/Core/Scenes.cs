@@ -510,6 +510,7 @@ namespace UnityEngine
             if (token is JObject obj && !type.IsPrimitive && !typeof(Object).IsAssignableFrom(type))
             {
                 object instance = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); // Unity builds serialized classes without a default constructor uninitialized
+                Object.InitSerializedDefaults(instance, 1);
                 foreach (JProperty property in obj.Properties())
                 {
                     SetMember(instance, property.Name, property.Value, builder);

@@ -13,6 +13,17 @@ namespace UnityEngine
         public static AmbientMode ambientMode = AmbientMode.Skybox;
         public static Color ambientSkyColor = Color.gray, ambientEquatorColor = Color.gray, ambientGroundColor = Color.gray;
         public static Material skybox;
+
+        static RenderSettings()
+        {
+            Reset();
+        }
+
+        // A fresh start: every scene has a skybox, Unity's own default one unless it sets another.
+        internal static void Reset()
+        {
+            skybox = new Material(Shader.Find("Skybox/Procedural")) { name = "Default-Skybox" };
+        }
     }
 
     public static class QualitySettings
