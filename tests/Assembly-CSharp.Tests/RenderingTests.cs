@@ -251,8 +251,9 @@ namespace SuperLucky.Tests
         }
 
         // J44: the wind zone feeds the wind shaders (a second one removes itself); fake lights with some intensity are listed
-        // for the base pass (one also switches its real light off); a light controller brings its light to its target; the sky
-        // lighting dims the sun; a scene fade swaps matching materials for their fade ones and fades the fog, then back.
+        // for the base pass (one also switches its real light off); a light controller brings its light to its target; an
+        // animation event sets the sky lighting to 0.5, halving the sun; animation events fade the scene out over 0.5 s (matching
+        // materials swapped for their fade ones, the fog faded) and back in over 0.5 s.
         [Fact]
         public void WindFakeLightsSkyDimmingAndSceneFade()
         {
@@ -269,13 +270,15 @@ namespace SuperLucky.Tests
                   'children': [ { 'name': 'Filament', 'components': [ { 'type': 'UnityEngine.Light' } ] } ] },
                 { 'name': 'Rock', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Stone' } } ] },
                 { 'name': 'Tree', 'components': [ { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Bark' } } ] },
-                { 'name': 'Fader', 'components': [ { 'type': 'SceneMaterialFadeController', 'fields': { 'Replacements': [ { 'ToReplace': '@asset:Bark' },
+                { 'name': 'Sky', 'components': [ { 'type': 'SkyboxLightingController' }, { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Dim',
+                    'events': [ { 'time': 0.2, 'function': 'SetIntensity', 'floatParameter': 0.5 } ] } ] } } ] },
+                { 'name': 'Fader', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Dusk', 'length': 2,
+                    'events': [ { 'time': 0.51, 'function': 'FadeOut', 'floatParameter': 0.5 }, { 'time': 1.51, 'function': 'FadeIn', 'floatParameter': 0.5 } ] } ] } },
+                    { 'type': 'SceneMaterialFadeController', 'fields': { 'Replacements': [ { 'ToReplace': '@asset:Bark' },
                     { 'ToReplace': '@asset:Stone', 'Replacement': '@asset:StoneFade' } ] } },
                     { 'type': 'ChangeFogSettingsOnEnable', 'fields': { 'Fog': true, 'FogColor': [0, 0, 1], 'FogStart': 5, 'FogEnd': 50 } } ] } ],
               'assets': [ { 'name': 'Stone', 'path': 'Materials/Stone', 'type': 'UnityEngine.Material' }, { 'name': 'StoneFade', 'path': 'Materials/StoneFade', 'type': 'UnityEngine.Material' },
-                { 'name': 'Bark', 'path': 'Materials/Bark', 'type': 'UnityEngine.Material' } ] }").Start("Glade").Frames(1);
-            SkyboxLightingController sky = SkyboxLightingController.Instance;
-            run.Frames(30);
+                { 'name': 'Bark', 'path': 'Materials/Bark', 'type': 'UnityEngine.Material' } ] }").Start("Glade").Frames(31);
 
             Assert.Equal(2f, Shader.GetGlobalFloat("_WindSpeed"));
             Assert.Equal(2f * Time.time, Shader.GetGlobalFloat("_WindTime"), 1);
@@ -286,18 +289,19 @@ namespace SuperLucky.Tests
             Light filament = SceneRun.Get<Light>("Filament");
             Assert.Equal(Color.red, filament.color);
             Assert.Equal(3f, filament.intensity);
-            sky.SetIntensity(0.25f);
-            Assert.Equal(0.5f, SceneRun.Get<Light>("Sun").intensity);
+            Assert.Equal(1f, SceneRun.Get<Light>("Sun").intensity);
 
             SceneMaterialFadeController fader = SceneRun.Get<SceneMaterialFadeController>("Fader");
-            fader.FadeOut(0.5f);
-            run.Frames(40);
+            run.Frames(16);
+            Assert.Equal(0.5f, fader.CurrentFade, 2);
+            run.Frames(20);
             Assert.Equal("StoneFade", SceneRun.Get<Renderer>("Rock").sharedMaterial.name);
             Assert.Equal("Bark", SceneRun.Get<Renderer>("Tree").sharedMaterial.name);
             Assert.Equal(new Color(1f, 1f, 1f, 0f), RenderSettings.fogColor);
             Assert.Equal(50f, RenderSettings.fogEndDistance);
-            fader.FadeIn(0f);
-            run.Frames(2);
+            run.Frames(40);
+            Assert.Equal(0.5f, fader.CurrentFade, 2);
+            run.Frames(20);
             Assert.Equal("Stone", SceneRun.Get<Renderer>("Rock").sharedMaterial.name);
             Assert.False(SceneRun.Logged("Exception"));
         }

@@ -82,13 +82,34 @@ namespace UnityEngine
             [NonSerialized] internal AnimationClip clip;
         }
 
-        // An animation event of the state's clip: `function` is sent to the animator's object when the state's time passes `time`.
+        // An animation event of the state's clip: `function` is sent to the animator's object when the state's time passes `time`,
+        // with the parameter that its function's parameter type takes, as Unity's AnimationEvent does.
         [Serializable]
         public class ClipEvent
         {
             public float time;
             public string function;
             public string stringParameter;
+            public float floatParameter;
+            public int intParameter;
+            public Object objectReferenceParameter;
+
+            internal object Parameter(Type type)
+            {
+                if (type == typeof(float))
+                {
+                    return floatParameter;
+                }
+                if (type == typeof(int))
+                {
+                    return intParameter;
+                }
+                if (type != null && typeof(Object).IsAssignableFrom(type))
+                {
+                    return objectReferenceParameter;
+                }
+                return string.IsNullOrEmpty(stringParameter) ? null : stringParameter;
+            }
         }
 
         // Goes to state `to` when the trigger or bool `when` is set (`!Name`: when it is not), or, with no `when`, when the state has played through.
@@ -269,7 +290,7 @@ namespace UnityEngine
                 bool passed = s.loop ? Mathf.Floor((to - e.time) / length) > Mathf.Floor((from - e.time) / length) : from <= e.time && e.time < to;
                 if (passed)
                 {
-                    gameObject.SendMessage(e.function, string.IsNullOrEmpty(e.stringParameter) ? null : e.stringParameter, SendMessageOptions.DontRequireReceiver);
+                    Messages.Send(gameObject, e.function, null, true, e.Parameter);
                 }
             }
         }

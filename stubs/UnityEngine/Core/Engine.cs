@@ -172,9 +172,22 @@ namespace UnityEngine
                 Debug.LogException(e.InnerException);
                 return null;
             }
+            catch (ArgumentException) when (arg != null && ps.Length == 1)
+            {
+                // As Unity does for a message whose argument doesn't fit: an error for this call, and the run goes on.
+                Debug.LogError("Failed to call function " + name + " of class " + target.GetType().Name + ": its parameter " + ps[0].ParameterType.Name + " can't take " + arg.GetType().Name);
+                return null;
+            }
         }
 
-        internal static bool Send(GameObject go, string name, object arg, bool includeDisabled)
+        // The type that a message's receiver takes as its parameter (null for none).
+        internal static Type ParameterType(object target, string name)
+        {
+            MethodInfo method = Find(target.GetType(), name).FirstOrDefault();
+            return method == null || method.GetParameters().Length == 0 ? null : method.GetParameters()[0].ParameterType;
+        }
+
+        internal static bool Send(GameObject go, string name, object arg, bool includeDisabled, Func<Type, object> argFor = null)
         {
             bool received = false;
             foreach (Component c in go.components.ToArray())
@@ -182,7 +195,7 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb && !mb.destroyed && (includeDisabled || mb.enabledField) && Has(mb, name))
                 {
                     received = true;
-                    object result = Call(mb, name, arg);
+                    object result = Call(mb, name, argFor == null ? arg : argFor(ParameterType(mb, name)));
                     if (result is IEnumerator routine && go.activeInHierarchy)
                     {
                         Engine.StartCoroutine(mb, routine, name);
