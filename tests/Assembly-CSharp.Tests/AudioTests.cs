@@ -7,11 +7,12 @@ namespace SuperLucky.Tests
     public class AudioTests
     {
         // J48/J49: the level's music starts through the Wwise engine; each beat sends the beat trigger, on which a
-        // sound component posts its event on its object; a sound trigger with no sound named posts nothing.
+        // sound component posts its event on its object; a sound trigger with no sound named posts nothing. The engine
+        // and its sound objects stand in the scene's Audio layer.
         [Fact]
         public void MusicBeatsDriveTriggeredSounds()
         {
-            SceneRun run = new SceneRun().Scene("Music", @"{
+            SceneRun run = new SceneRun().Scene("Music", @"{ 'layers': { '20': 'Audio' },
               'objects': [
                 { 'name': 'Audio', 'components': [ { 'type': 'Melbetix.Unity.Audio.Wwise.MelbetixAudioEngineWwise' } ] },
                 { 'name': 'Music', 'components': [ { 'type': 'Melbetix.Unity.Audio.MusicPlayInitialization', 'fields': { 'MusicPlayEvent': 'Music_Meadow' } } ] },
@@ -24,6 +25,8 @@ namespace SuperLucky.Tests
             string[] posts = Engine.Log.Where(line => line.Contains("[Wwise] PostEvent")).ToArray();
             Assert.InRange(posts.Count(line => line.Contains("PostEvent Drum_Hit on ")), 4, 5);
             Assert.Equal(posts.Length - 1, posts.Count(line => line.Contains("PostEvent Drum_Hit on ")));
+            Assert.Equal(20, SceneRun.Find("Audio").layer);
+            Assert.False(SceneRun.Logged("only be in one layer"));
         }
     
 

@@ -47,8 +47,8 @@ namespace SuperLucky.Tests
         }
 
         // J62: Space is the player's jump and the UI's forward; jump is rebound (W, already MoveForward, is refused)
-        // to J and saved; a second run loads it at start (J jumps, Space does not), and a mouse click on the reset button
-        // (through its MouseCollider) brings Space back.
+        // to J and saved; a second run loads it at start (J jumps, Space does not; a click away from the reset button
+        // changes nothing), and a mouse click on the reset button (through its MouseCollider) brings Space back.
         [Fact]
         public void JumpReboundToJIsSavedAndLoadedInASecondRunAndReset()
         {
@@ -70,7 +70,7 @@ namespace SuperLucky.Tests
             SceneRun second = new SceneRun();
             Application.DataFolder = data;
             second.Scene("Input", InputScene.Replace("OBJECTS", ResetButton).Replace("KEYS",
-                "{ 'frame': 15, 'key': 'J', 'frames': 3 }, { 'frame': 21, 'mouse': [960, 540] }, { 'frame': 25, 'key': 'Space', 'frames': 3 }"));
+                "{ 'frame': 16, 'mouse': [100, 100] }, { 'frame': 17, 'key': 'J', 'frames': 3 }, { 'frame': 21, 'mouse': [960, 540] }, { 'frame': 25, 'key': 'Space', 'frames': 3 }"));
             Assert.False(Jumped(second.Start("Input"), 10));
             Assert.True(Jumped(second, 10));
             Assert.True(Jumped(second, 10));

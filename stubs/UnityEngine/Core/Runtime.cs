@@ -401,10 +401,16 @@ namespace UnityEngine
             public int Frame;
             public int Frames;
             public float Value;
+            public Vector3? Mouse;
         }
 
         internal static readonly List<Entry> Schedule = new List<Entry>();
-        internal static Vector3 MousePosition;
+
+        // Where the latest mouse entry up to this frame moved the mouse.
+        internal static Vector3 MousePosition
+        {
+            get { return Schedule.Where(e => e.Mouse.HasValue && e.Frame <= Time.frameCount).OrderBy(e => e.Frame).Select(e => e.Mouse.Value).LastOrDefault(); }
+        }
 
         static IEnumerable<Entry> Active(string name, int frame)
         {

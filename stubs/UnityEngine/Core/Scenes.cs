@@ -109,6 +109,7 @@ namespace UnityEngine
             pending.Clear();
             BuildOrder = new List<string>();
             InputState.Schedule.Clear();
+            LayerMask.ResetNames();
             Engine.ActiveSceneData = null;
         }
 
@@ -218,6 +219,10 @@ namespace UnityEngine
                 Time.levelLoadTime = Time.time;
             }
             JObject json = JObject.Parse(File.ReadAllText(Path.Combine(Folder, name + ".json")));
+            foreach (JProperty layer in json["layers"] is JObject layers ? layers.Properties() : Enumerable.Empty<JProperty>())
+            {
+                LayerMask.SetLayerName(int.Parse(layer.Name), (string)layer.Value);
+            }
             var roots = new List<GameObject>();
             var builder = new Builder(data);
             foreach (JObject entry in Children(json, "prefabs"))
@@ -246,7 +251,7 @@ namespace UnityEngine
                 e.Name = (string)entry["press"] ?? (string)entry["key"] ?? (string)entry["axis"];
                 if (entry["mouse"] is JArray m)
                 {
-                    InputState.MousePosition = new Vector3((float)m[0], (float)m[1], 0f);
+                    e.Mouse = new Vector3((float)m[0], (float)m[1], 0f);
                     e.Name = e.Name ?? "Mouse0";
                 }
                 InputState.Schedule.Add(e);

@@ -32,6 +32,12 @@ namespace UnityEngine
             return m;
         }
 
+        // A fresh start: only Unity's built-in layers are named.
+        internal static void ResetNames()
+        {
+            BuildNames().CopyTo(names, 0);
+        }
+
         // Names a layer (scene loader); null or empty clears it.
         internal static void SetLayerName(int layer, string name)
         {
