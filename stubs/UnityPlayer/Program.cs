@@ -49,7 +49,6 @@ namespace UnityPlayer
             {
                 Engine.Step();
             }
-            Engine.Quit();
             Console.WriteLine("-- after " + Time.frameCount + " frames (" + Time.time.ToString("0.###") + " s)");
             foreach (string watch in watches)
             {
@@ -59,6 +58,7 @@ namespace UnityPlayer
             {
                 Print(root.transform, 0);
             }
+            Engine.Quit();
             return 0;
         }
 

@@ -74,8 +74,9 @@ namespace SuperLucky.Tests
             Assert.True(stage != null && stage.Is("swamp"));
         }
 
-        // J17: a trigger runs down a chain: the crate destroyed by 'smash' sends 'crate_gone' as it goes, a relay turns
-        // that into 'relay_out', and the gate opens the door only once it has both 'relay_out' and 'bell'.
+        // J17: a trigger runs down a chain: the crate destroyed by 'smash' sends 'crate_gone' as it goes, which destroys the
+        // plank, whose 'plank_gone' destroys the beam in the same pass; a relay turns 'crate_gone' into 'relay_out', and the
+        // gate opens the door only once it has both 'relay_out' and 'bell'.
         [Fact]
         public void TriggerChainCarriesToItsEnd()
         {
@@ -83,6 +84,9 @@ namespace SuperLucky.Tests
               'objects': [
                 { 'name': 'Crate', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'smash' } },
                                                    { 'type': 'SendSharedTriggerOnDestroy', 'fields': { '_trigger': 'crate_gone' } } ] },
+                { 'name': 'Plank', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'crate_gone' } },
+                                                   { 'type': 'SendSharedTriggerOnDestroy', 'fields': { '_trigger': 'plank_gone' } } ] },
+                { 'name': 'Beam', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'plank_gone' } } ] },
                 { 'name': 'Relay', 'components': [ { 'type': 'ReceiveTriggerSendTrigger', 'fields': { '_receiveTriggers': ['crate_gone'], '_sendTrigger': 'relay_out' } } ] },
                 { 'name': 'Gate', 'components': [ { 'type': 'SendTriggerOnAllTriggersReceived',
                                                     'fields': { '_triggerToSend': 'open', '_allSharedTriggersReceived': ['relay_out', 'bell'] } } ] },
@@ -92,6 +96,8 @@ namespace SuperLucky.Tests
             SharedTrigger.Send("smash", null);
             run.Frames(2);
             Assert.Null(SceneRun.Find("Crate"));
+            Assert.Null(SceneRun.Find("Plank"));
+            Assert.Null(SceneRun.Find("Beam"));
             Assert.NotNull(SceneRun.Find("Door"));
 
             SharedTrigger.Send("bell", null);

@@ -36,8 +36,8 @@ namespace SuperLucky.Tests
             Assert.Equal(new Vector3(1f, 2f, 3f), SceneRun.Find("Circler").transform.position);
         }
 
-        // J63: Shift+F2 starts PerfLogger's frame-time log and Shift+F2 again writes it out; F4 asks for a layer the
-        // game does not have (DetailSmall), which it reports instead of toggling.
+        // J63: Shift+F2 starts PerfLogger's frame-time log, which it writes out as the run ends while it is logging (quitting
+        // destroys it); F4 asks for a layer the game does not have (DetailSmall), which it reports instead of toggling.
         [Fact]
         public void PerfLoggerWritesItsFrameTimesOnItsKeys()
         {
@@ -45,14 +45,13 @@ namespace SuperLucky.Tests
               'objects': [
                 { 'name': 'Cam', 'tag': 'MainCamera', 'position': [1, 2, 3], 'components': [ { 'type': 'UnityEngine.Camera' } ] },
                 { 'name': 'Perf', 'components': [ { 'type': 'PerfLogger' } ] } ],
-              'input': [ { 'frame': 5, 'key': 'LeftShift', 'frames': 2 }, { 'frame': 5, 'key': 'F2' },
-                         { 'frame': 25, 'key': 'LeftShift', 'frames': 2 }, { 'frame': 25, 'key': 'F2' }, { 'frame': 30, 'key': 'F4' } ] }")
-                .Start("Perf").Frames(35);
+              'input': [ { 'frame': 5, 'key': 'LeftShift', 'frames': 2 }, { 'frame': 5, 'key': 'F2' }, { 'frame': 30, 'key': 'F4' } ] }")
+                .Start("Perf").Frames(35).Quit();
 
             string[] logs = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "PerfLogs"));
             string[] lines = File.ReadAllLines(Assert.Single(logs));
             Assert.Equal("Frame,FrameTime,90hz,60hz,30hz,CamPos", lines[0]);
-            Assert.InRange(lines.Length, 19, 22);
+            Assert.InRange(lines.Length, 31, 33);
             Assert.EndsWith(",1_2_3", lines[1]);
             Assert.True(SceneRun.Logged("ToggleLayer failed to find layer index for layer: DetailSmall"));
         }

@@ -85,6 +85,13 @@ namespace SuperLucky.Tests
             return this;
         }
 
+        // The end of a run, as the player ends it: OnApplicationQuit, then every object is destroyed.
+        internal SceneRun Quit()
+        {
+            Engine.Quit();
+            return this;
+        }
+
         internal static GameObject Find(string name)
         {
             return Engine.LiveObjects().FirstOrDefault(go => go.name == name);

@@ -694,11 +694,13 @@ namespace UnityEngine
                     QueueDestroy(timed.obj);
                 }
             }
-            foreach (Object obj in destroyQueue.ToArray())
+            // Destroys asked for by an OnDestroy run in the same pass, until none is left.
+            while (destroyQueue.Count > 0)
             {
+                Object obj = destroyQueue[0];
+                destroyQueue.RemoveAt(0);
                 DestroyNow(obj);
             }
-            destroyQueue.Clear();
         }
 
         // The player window gains or loses focus (as when the game is sent to the background): OnApplicationFocus to all.
@@ -715,6 +717,11 @@ namespace UnityEngine
             foreach (GameObject go in LiveObjects())
             {
                 Messages.Send(go, "OnApplicationQuit", null, true);
+            }
+            // As Unity does at quit: every object is destroyed (OnDisable, OnDestroy).
+            foreach (GameObject go in LiveRoots())
+            {
+                DestroyNow(go);
             }
             PlayerPrefs.Save();
         }
