@@ -110,9 +110,9 @@ namespace SuperLucky.Tests
             Assert.Equal(75f, disk.GetStat("Score.NoLevel.CurrentScore"));
         }
 
-        // J57: picking up the lucky letter posts its stat, which at the checkpoint fires an ItemCollected telemetry event;
-        // the Steam achievement handler made by GameConfiguration reports progress below 100 without unlocking, and
-        // unlocks at 100 and on a direct unlock.
+        // J57: picking up the lucky letter posts its stat, which at the checkpoint fires an ItemCollected telemetry event
+        // (logged with its values); the Steam achievement handler made by GameConfiguration reports progress below 100
+        // without unlocking, and unlocks at 100 and on a direct unlock (the unlock logged).
         [Fact]
         public void CollectedLetterFiresTelemetryAndAchievementsUnlockThroughTheHandler()
         {
@@ -124,6 +124,7 @@ namespace SuperLucky.Tests
             Assert.Equal(1f, records.ProfileStatManager.DiskStats.GetStat("SequencedCollectible.NoLevel.Lucky.0"));
             var item = Assert.IsType<Melbetix.SuperLucky.Telemetry.TelemetryClientWrapper.ItemCollectedEvent>(Assert.Single(System.Linq.Enumerable.Skip(TelemetryClientManager.GetClientManager().FiredEvents, fired)));
             Assert.True(SceneRun.Logged("[Telemetry] ItemCollectedEvent"));
+            Assert.True(SceneRun.Logged("\"_levelId\":\"Stats\",") && SceneRun.Logged("\"_itemType\":\"Lucky.0\""));
 
             IAchievementHandler achievements = TypeRegistry.Resolve<IAchievementHandler>();
             achievements.UpdateAchievementProgress("ACH_PRICERIGHT", 50);
@@ -147,6 +148,7 @@ namespace SuperLucky.Tests
                 Assert.True(SteamUserStats.GetAchievement(clovers, out achieved));
                 Assert.Equal(shamrock == "Shamrock2", achieved);
             }
+            Assert.True(SceneRun.Logged("[Steam] SetAchievement " + clovers));
 
             // The level's end posts its stat; the save at the end of the level (as the ending coin makes) writes its time
             // into the level's stat, the level complete into its record and the profile's count of completed levels.

@@ -281,6 +281,7 @@ namespace Steamworks
 
         public static bool SetAchievement(string pchName)
         {
+            Debug.Log("[Steam] SetAchievement " + pchName);
             _achieved[pchName] = true;
             return true;
         }

@@ -1,5 +1,7 @@
 // Stand-in for the Xbox telemetry Unity client (Microsoft.Xbox.Telemetry.UnityClient): keeps and logs the events fired, sends nothing.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -23,7 +25,26 @@ namespace Microsoft.Xbox.Telemetry.UnityClient
         public void FireEvent(object payload)
         {
             _events.Add(payload);
-            Debug.Log("[Telemetry] " + payload.GetType().Name + " " + JsonConvert.SerializeObject(payload));
+            Debug.Log("[Telemetry] " + payload.GetType().Name + " " + JsonConvert.SerializeObject(Values(payload)));
+        }
+
+        // The values the event carries: every field of its class and its base classes, base first.
+        private static Dictionary<string, object> Values(object payload)
+        {
+            var values = new Dictionary<string, object>();
+            var types = new List<Type>();
+            for (Type t = payload.GetType(); t != null && t != typeof(object); t = t.BaseType)
+            {
+                types.Insert(0, t);
+            }
+            foreach (Type t in types)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    values[field.Name] = field.GetValue(payload);
+                }
+            }
+            return values;
         }
     }
 
