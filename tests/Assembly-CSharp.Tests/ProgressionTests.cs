@@ -211,14 +211,34 @@ namespace SuperLucky.Tests
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 
-        // J38: the level's end coin, reached on a first completion, shows gold: Lucky is held facing the camera, the coin's
-        // XP goes to the profile (the leveling chart is empty, which the sequence checks for), the level is saved as
-        // complete and the score screen load names Level2 as the level after it, then loads the loaded level again (the
-        // book, in the game); reached there again, the coin is silver and gives its smaller XP.
+        // The title: its setup (storage, stats and world map services, records, UI input, normal mode), the game hook, the
+        // user state manager and the title screen, whose new-profile menu has a Play button loading Level1 as a Start load.
+        private const string Title = @"{ 'objects': [ { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'UserState', 'components': [ { 'type': 'Melbetix.SuperLucky.UserManagement.UserStateManager' } ] },
+                { 'name': 'Dlc', 'components': [ { 'type': 'Melbetix.SuperLucky.DownloadableContent.DownloadableContentStateManager' } ] },
+                { 'name': 'Title', 'components': [ { 'type': 'Melbetix.SuperLucky.UserManagement.TitleScreen', 'fields': { '_menuLists': [ '@NoProfile', '@NewProfile', '@ExistingProfile', '@NeedController' ] } } ] },
+                { 'name': 'NoProfile' }, { 'name': 'ExistingProfile' }, { 'name': 'NeedController' },
+                { 'name': 'NewProfile', 'components': [ { 'type': 'UIList', 'fields': { 'ListObjects': [ '@NewProfile/Play' ] } } ], 'children': [ { 'name': 'Play', 'components': [
+                  { 'type': 'Melbetix.Unity.Events.LocalEvents' }, { 'type': 'Melbetix.SuperLucky.Ui.UILoadLevelOnClick', 'fields': { '_levelName': 'Level1', '_loadType': 'Start' } } ] } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager',
+                  'Melbetix.SuperLucky.Storage.Steam.SteamStorageManager', 'Melbetix.SuperLucky.StatTracking.StatTracker', 'Melbetix.SuperLucky.WorldMap.WorldMapManager' ] } },
+                  { 'type': 'SuperLuckyRecordManager' } ], 'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                  { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] } ] },
+                { 'name': 'GsfuData', 'path': 'Prefabs/GsfuData', 'components': [ { 'type': 'GsfuDataSerializer' } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ],
+              'input': [ { 'frame': 120, 'key': 'Space' }, { 'frame': 330, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 90 } ] }";
+
+        // J38: Play on the title loads Level1 as a Start load, whose objects start with the level's own records: on a fresh
+        // profile the end coin shows gold; the player runs through two remembered trinkets into it and is held facing the
+        // camera under the coin, its XP goes to the profile (the leveling chart is empty, which the sequence checks for), the
+        // level is saved once as complete, and the score screen load names Level2 and loads the level again. A second program
+        // run on the same save starts with the trinkets hidden and the coin silver; its end adds the smaller XP and one more
+        // completion.
         [Fact]
         public void LevelEndCoinCompletesTheLevelUpdatesTheRecordsAndLoadsOn()
         {
-            var run = StartRecords(new SceneRun().Scene("Level1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer.Replace("PlayerController' } ]",
+            string level = @"{ 'objects': [ " + LevelPlayer.Replace("PlayerController' } ]",
                 "PlayerController' }, { 'type': 'UnityEngine.Animator' }, { 'type': 'PlayerVisualController' }, { 'type': 'PlayerHeadLookController' } ]") + @",
                 { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
                 { 'name': 'Rig', 'components': [ { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@Cam', '_flatScreenListener': '@Listener',
@@ -226,33 +246,44 @@ namespace SuperLucky.Tests
                   { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@Cam' } } ] },
                 { 'name': 'Cam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' } ] },
                 { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
-                { 'name': 'EndCoin', 'position': [6, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 4, 2] } },
+                { 'name': 'Trinket1', 'position': [2, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                  { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.RememberTrinketCollection', 'fields': { '_itemId': 'trinket_a' } } ] },
+                { 'name': 'Trinket2', 'position': [4, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                  { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.RememberTrinketCollection', 'fields': { '_itemId': 'trinket_b' } } ] },
+                { 'name': 'EndCoin', 'position': [7, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 4, 2] } },
                   { 'type': 'Melbetix.SuperLucky.Gameplay.Triggerable.LevelEndingCoin', 'fields': { '_levelToTransitionTo': 'Level2', '_coinHeightAboveLucky': 2.0,
                     '_coins': [ { 'Coin': '@GoldCoin', 'XpReward': 50 }, { 'Coin': '@SilverCoin', 'XpReward': 10 } ] } } ] },
                 { 'name': 'GoldCoin', 'parent': 'EndCoin' }, { 'name': 'SilverCoin', 'parent': 'EndCoin' } ],
-              'prefabs': [ { 'name': 'GsfuData', 'path': 'Prefabs/GsfuData', 'components': [ { 'type': 'GsfuDataSerializer' } ] } ],
-              'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } } ] }"));
-            var records = SuperLuckyRecordManager.Instance;
-            UnityEngine.SceneManagement.SceneManager.LoadScene("Level1");
-            run.Frames(3);
+              'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } } ] }";
+            string data = null;
             for (int pass = 0; pass < 2; pass++)
             {
+                var run = new SceneRun();
+                data = data ?? Application.DataFolder;
+                Application.DataFolder = data;
+                run.Scene("TitleScreen", Title).Scene("Level1", level).Start("TitleScreen").Frames(320);
                 Assert.Equal(pass == 0, SceneRun.Find("GoldCoin").activeSelf);
                 Assert.Equal(pass == 1, SceneRun.Find("SilverCoin").activeSelf);
+                Assert.Equal(pass == 0, SceneRun.Find("Trinket1").activeSelf);
+                Assert.Equal(pass == 0, SceneRun.Find("Trinket2").activeSelf);
+                UntilFrame(run, 400);
                 var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
-                player.transform.position = new Vector3(6, 0.05f, 0);
-                run.Frames(5);
                 Assert.False(player.MovementEnabled);
-                Assert.True(Vector3.Distance(new Vector3(6, 2.05f, 0), SceneRun.Find(pass == 0 ? "GoldCoin" : "SilverCoin").transform.position) < 0.1f);
-                run.Frames(100);
+                Assert.True(Vector3.Distance(player.transform.position + Vector3.up * 2, SceneRun.Find(pass == 0 ? "GoldCoin" : "SilverCoin").transform.position) < 0.1f);
+                UntilFrame(run, 520);
+                var records = SuperLuckyRecordManager.Instance;
                 Assert.Equal(pass == 0 ? 50 : 60, records.ProfileStatManager.SetupStat("LuckyXp", records.ProfileStatManager.DiskStats).GetIntValue());
-                Assert.True(records.GetLevelStats("Level1").WasLevelComplete());
-                Assert.Equal(1, records.ProfileStats.TotalLevelsCompleted.GetIntValue());
+                Assert.Equal(pass + 1, records.GetLevelStats("Level1").LevelCompletion.GetIntValue());
                 Assert.Equal("Level2", StaticData.Get<ScoreScreenData>().LevelAfterScoreScreen);
-                run.Frames(80);
-                Assert.NotEqual(new Vector3(6, 0.05f, 0), SceneRun.Find("Player").transform.position);
+                UntilFrame(run, 620);
+                Assert.NotEqual(player.transform.position, SceneRun.Find("Player").transform.position);
+                for (int i = 0; i < 20; i++)
+                {
+                    run.Frames(1);
+                    Thread.Sleep(5);
+                }
+                Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
             }
-            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 
         // J40: on the world map the balloon drifts the way the stick pushes (seen from the camera), facing its way with its

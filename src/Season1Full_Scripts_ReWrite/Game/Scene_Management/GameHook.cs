@@ -426,6 +426,7 @@ public class GameHook : MonoBehaviour {
 
 			// Clear everything out so the first checkpoint is valid.
 			CheckpointManager.Clear( newSceneName );
+			CheckpointManager.LoadSaveData( newSceneName );
 		}
 		else if( loadType == LoadType.HubTransition )
 		{

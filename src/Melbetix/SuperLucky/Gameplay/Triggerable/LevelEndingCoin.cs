@@ -9,8 +9,8 @@ namespace Melbetix.SuperLucky.Gameplay.Triggerable
 {
     // The end-of-level sequence of the mega coin (the other half of LevelEndingCoin): the coin of this run (gold on a
     // first completion, silver after) rises over Lucky and plays, its XP is added to the profile's "LuckyXp" with a
-    // celebration for every Lucky level it reaches in the leveling chart, the level is saved and the score screen is
-    // loaded, going on to _levelToTransitionTo.
+    // celebration for every Lucky level it reaches in the leveling chart, and the score screen is loaded (GameHook saves
+    // the level there), going on to _levelToTransitionTo.
     public partial class LevelEndingCoin
     {
         public const string XpStatKey = "LuckyXp";
@@ -45,7 +45,6 @@ namespace Melbetix.SuperLucky.Gameplay.Triggerable
                         yield return new WaitForSeconds(CelebrationTime);
                     }
                 }
-                records.SaveEndOfLevel();
             }
 
             if (GameHook.Instance != null)
