@@ -24,6 +24,8 @@ public class SaveFile : JSONPersistenceRecord
         {
             return null;
         }
+        // The save's keys come back lower-cased (the JSON reader lower-cases every key), so levels are kept by lower-case name.
+        levelName = levelName.ToLowerInvariant();
         LevelProgressionRecord record;
         if (!_levels.TryGetValue(levelName, out record) || record == null)
         {

@@ -77,6 +77,37 @@ namespace SuperLucky.Tests
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 
+        // J39/J38: in time trial the player leaves the start line and runs into a CompleteLevelOnPlayerEnter volume, which
+        // completes the level through the game hook: the mode writes its time into the level's saved record and the level
+        // loads again; a slower second run is kept as the last time while the first stays the best.
+        [Fact]
+        public void TimeTrialCompletedByAFinishVolumeKeepsItsBestTime()
+        {
+            var run = new SceneRun().Scene("Title", @"{ 'objects': [ { 'name': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.WorldMap.WorldMapManager' ] } } ],
+                'children': [ { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                  { 'name': 'TimeTrial', 'components': [ { 'type': 'TimeTrialModeController', 'fields': { '_id': 'timetrial', 'SceneStartPrefab': '@prefab:StartLine' } } ] } ] } ],
+              'prefabs': [ { 'name': 'StartLine', 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'isTrigger': true } }, { 'type': 'TimeTrialStart', 'fields': { 'Radius': 2.0 } } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ],
+              'input': [ { 'frame': 40, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 80 }, { 'frame': 260, 'axis': 'LeftStickX', 'value': -1.0, 'frames': 30 }, { 'frame': 290, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 150 } ] }")
+                .Scene("Level", @"{ 'objects': [ " + LevelPlayer + @", { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
+                { 'name': 'Finish', 'position': [8, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 2, 4] } }, { 'type': 'CompleteLevelOnPlayerEnter' } ] } ] }")
+                .Start("Title").Frames(2);
+            Game.Instance.SetActiveMode("timetrial");
+            Game.LoadLevel("Level");
+            UntilFrame(run, 250);
+            LevelProgressionRecord first = GameDB.LoadJSONRecord<SaveFile>("Profile_1").GetOrCreateLevelInfo("Level");
+            float best = first.GetValue(TimeTrialModeController.BestTimeKey, 0f);
+            Assert.InRange(best, 0.5f, 1.5f);
+            Assert.Equal(best, first.GetValue(TimeTrialModeController.LastTimeKey, 0f));
+            Assert.InRange(SceneRun.Find("Player").transform.position.x, -0.1f, 0.1f);
+            UntilFrame(run, 480);
+            LevelProgressionRecord second = GameDB.LoadJSONRecord<SaveFile>("Profile_1").GetOrCreateLevelInfo("Level");
+            Assert.Equal(best, second.GetValue(TimeTrialModeController.BestTimeKey, 0f));
+            Assert.True(second.GetValue(TimeTrialModeController.LastTimeKey, 0f) > best + 0.3f);
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
         // The boot: the game's setup (configuration, records, UI input) and the world map's data: two regions, the first
         // with two main levels (the second a boss) and its hub (a boss door), the second with one main level.
         private const string Boot = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ],
@@ -232,9 +263,9 @@ namespace SuperLucky.Tests
         // J38: Play on the title loads Level1 as a Start load, whose objects start with the level's own records: on a fresh
         // profile the end coin shows gold; the player runs through two remembered trinkets into it and is held facing the
         // camera under the coin, its XP goes to the profile (the leveling chart is empty, which the sequence checks for), the
-        // level is saved once as complete, and the score screen load names Level2 and loads the level again. A second program
-        // run on the same save starts with the trinkets hidden and the coin silver; its end adds the smaller XP and one more
-        // completion.
+        // level is saved once as complete with the normal mode's high score (the run's score), and the score screen load names
+        // Level2 and loads the level again. A second program run on the same save starts with the trinkets hidden and the
+        // coin silver; its end adds the smaller XP, one more completion, and keeps the higher score as the high score.
         [Fact]
         public void LevelEndCoinCompletesTheLevelUpdatesTheRecordsAndLoadsOn()
         {
@@ -266,6 +297,8 @@ namespace SuperLucky.Tests
                 Assert.Equal(pass == 1, SceneRun.Find("SilverCoin").activeSelf);
                 Assert.Equal(pass == 0, SceneRun.Find("Trinket1").activeSelf);
                 Assert.Equal(pass == 0, SceneRun.Find("Trinket2").activeSelf);
+                // The run's score, as a pickup or a defeat grants it.
+                Score.IncrementScore(pass == 0 ? 300 : 100);
                 UntilFrame(run, 400);
                 var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
                 Assert.False(player.MovementEnabled);
@@ -275,6 +308,9 @@ namespace SuperLucky.Tests
                 Assert.Equal(pass == 0 ? 50 : 60, records.ProfileStatManager.SetupStat("LuckyXp", records.ProfileStatManager.DiskStats).GetIntValue());
                 Assert.Equal(pass + 1, records.GetLevelStats("Level1").LevelCompletion.GetIntValue());
                 Assert.Equal("Level2", StaticData.Get<ScoreScreenData>().LevelAfterScoreScreen);
+                LevelProgressionRecord saved = GameDB.LoadJSONRecord<SaveFile>("Profile_1").GetOrCreateLevelInfo("Level1");
+                Assert.Equal(300, saved.HighScore);
+                Assert.Equal(pass == 0 ? 300 : 100, saved.GetValue<int>(NormalModeController.LastScoreKey));
                 UntilFrame(run, 620);
                 Assert.NotEqual(player.transform.position, SceneRun.Find("Player").transform.position);
                 for (int i = 0; i < 20; i++)

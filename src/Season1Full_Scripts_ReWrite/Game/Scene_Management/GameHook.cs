@@ -223,6 +223,7 @@ public class GameHook : MonoBehaviour {
 		Game.AfterLoadLevel();
 
 		ApplicationEvents.Node.RegisterEventHandler<UserControllerDisconnected>( OnControllerDisconnected );
+		Melbetix.Unity.Events.GlobalEvents.Node.RegisterEventHandler<CompleteLevelEvent>( e => LoadScoreScreen() );
 
 		if( ConfigUtility.IsBoolSet( "timedDemo" ) )
 		{
@@ -524,6 +525,11 @@ public class GameHook : MonoBehaviour {
 
 		if( Game.ActiveMode != null )
 		{
+			SaveFile saveFile = GameDB.LoadJSONRecord<SaveFile>( PersistentSettings.Instance.CurrentSaveProfile );
+			LevelProgressionRecord record = saveFile.GetOrCreateLevelInfo( scoreScreenData.LevelName );
+			record.LastScore = scoreScreenData.TotalPoints;
+			Game.ActiveMode.OnLevelComplete( record );
+			saveFile.SaveToFile();
 			loadNextScene = !Game.ActiveMode.LoadScoreScreen( targetLevel );
 			if( !loadNextScene )
 			{
