@@ -322,6 +322,35 @@ namespace SuperLucky.Tests
             }
         }
 
+        // J38/J23: in level A1 the player steps on a plate whose trigger starts the level-complete shamrock's transition
+        // sequence: the shamrock (shamrock1) is recorded in the level and announced as new to the shamrock collection manager,
+        // and the select scene loads, where A1's level-select button, laid out as its region's layout lays it out, shows
+        // shamrock 1 as new (that layout, UiOrganizeLevelButtons.BloopRegion, is started by nothing in the game, so the test lays it out).
+        [Fact]
+        public void ShamrockFromATransitionShowsAsNewOnItsLevelSelectButton()
+        {
+            var run = StartRecords(new SceneRun().Scene("A1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer + @",
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] }, { 'name': 'Shamrocks', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.ShamrockCollectionManager' } ] },
+                { 'name': 'Plate', 'position': [3, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'SendTriggerOnPlayerTrigger', 'fields': { 'TriggerToSend': 'found_it' } } ] },
+                { 'name': 'Sequence', 'components': [ { 'type': 'Melbetix.SuperLucky.Sequences.ShamrockTransitionSequence', 'fields': { '_doSequenceListener': 'found_it',
+                  '_completionRewardStat': '@asset:Complete', '_transitionType': 'CompleteLevel', '_sceneToLoad': 'Select', '_sequenceDelay': 0.5 } } ] } ],
+              'assets': [ { 'name': 'Complete', 'type': 'LevelCompleteStatEventAsset' } ],
+              'input': [ { 'frame': 20, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }")
+                .Scene("Select", @"{ 'objects': [ { 'name': 'A1Button', 'components': [ { 'type': 'UnityEngine.MeshRenderer' }, { 'type': 'Melbetix.SuperLucky.Ui.LevelSelectButton', 'fields': {
+                  'ShamrockDisplay': '@A1Button/Display', '_cloverMeshes': [ '@asset:Clover1', '@asset:Clover2', '@asset:Clover3' ], '_borders': [ '@A1Button/Border' ], '_lockAndKey': '@A1Button/Lock/UnityEngine.Animator' } } ],
+                  'children': [ { 'name': 'CloverUIBorder04', 'components': [ { 'type': 'UnityEngine.MeshFilter' } ] }, { 'name': 'Border' }, { 'name': 'Lock', 'components': [ { 'type': 'UnityEngine.Animator' } ] },
+                    { 'name': 'Display', 'children': [ { 'name': 'S0' }, { 'name': 'S1' }, { 'name': 'S2' }, { 'name': 'S3' } ] } ] } ],
+              'assets': [ { 'name': 'Clover1', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover2', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover3', 'type': 'UnityEngine.Mesh' } ] }"));
+            UnityEngine.SceneManagement.SceneManager.LoadScene("A1");
+            UntilFrame(run, 300);
+            Assert.NotNull(SceneRun.Find("A1Button"));
+            Assert.True(SuperLuckyRecordManager.Instance.GetLevelStats("A1").HasCollectedItem("shamrock1"));
+            SceneRun.Get<Melbetix.SuperLucky.Ui.LevelSelectButton>("A1Button").UpdateLayout(TypeRegistry.Resolve<IWorldMapManager>().GetLevelInfo("A1"), 0);
+            Assert.Equal(new[] { false, true, false, false }, new[] { "S0", "S1", "S2", "S3" }.Select(s => SceneRun.Find(s).activeSelf));
+            Assert.True(SceneRun.Logged("PLAYED EFFECT NEW HSAMROCK WOOO"));
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
         // J40: on the world map the balloon drifts the way the stick pushes (seen from the camera), facing its way with its
         // front tilted down; the world select's buttons set the world previewer as they are selected (its animator's swap calls
         // ChangePreview): Sky World shows its picture unlocked; Down shows Veggie Village's picture with the lock (the
