@@ -192,8 +192,8 @@ namespace SuperLucky.Tests
         }
 
         // J55: the player's tail swipes knock the puck's hit lights out one by one and it goes once the last is out;
-        // a puck without hit lights (its own check) says so and stays. Fluffy, set playing through its linker, hops
-        // from node to node of its sequence and sends its trigger at the last; a linker without a Fluffy says so.
+        // a puck without hit lights (its own check) says so and stays. Fluffy, set playing through its linker by an action's
+        // wired event, hops from node to node of its sequence and sends its trigger at the last; a linker without a Fluffy says so.
         [Fact]
         public void PuckIsKnockedOutAndFluffyHopsToTheEnd()
         {
@@ -210,7 +210,12 @@ namespace SuperLucky.Tests
                     { 'type': 'Melbetix.SuperLucky.Sequences.NodeSequenceSelector', 'fields': { '_sequences': ['@Path/Melbetix.SuperLucky.Sequences.NodeSequence'] } } ] },
                 { 'name': 'N1', 'position': [10, 0, 5] }, { 'name': 'N2', 'position': [10, 0, 10] },
                 { 'name': 'Linker', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker', 'fields': { '_fluffyController': '@Fluffy' } } ] },
-                { 'name': 'BareLinker', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker' } ] } ],
+                { 'name': 'BareLinker', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker' } ] },
+                { 'name': 'Director', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'Melbetix.SuperLucky.Sequences.AnimationActionController', 'fields': { '_triggers': [],
+                    '_actions': [ { '_id': 'go', '_activationAction': { '_waitBefore': 1.65, '_action': { 'persistentCalls': [
+                      { 'target': '@Linker/Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker', 'methodName': 'SetIsPlaying', 'argument': true },
+                      { 'target': '@BareLinker/Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker', 'methodName': 'SetIsPlaying', 'argument': true } ] } }, '_responseActions': [] } ] } },
+                  { 'type': 'Melbetix.SuperLucky.Sequences.AnimationActionSequenceController', 'fields': { '_sequences': [ { '_sequenceItems': [ { '_actionId': 'go' } ] } ] } } ] } ],
               'input': [ { 'frame': 10, 'press': 'Action3', 'frames': 2 }, { 'frame': 50, 'press': 'Action3', 'frames': 2 } ] }").Start("Hop").Frames(30);
 
             Assert.False(SceneRun.Find("Light2").activeSelf);
@@ -222,10 +227,8 @@ namespace SuperLucky.Tests
             Assert.NotNull(SceneRun.Find("BarePuck"));
             Assert.True(SceneRun.Logged("[PuckController] Missing REQUIRED 'Hit Indicators' for 'BarePuck'"));
 
-            SceneRun.Get<Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker>("Linker").SetIsPlaying(true);
-            SceneRun.Get<Melbetix.SuperLucky.Gameplay.BossBattle.FluffyControllerLinker>("BareLinker").SetIsPlaying(true);
-            Assert.True(SceneRun.Logged("can't SetIsPlaying because it's linked controller doesn't exist!"));
             run.Frames(40);
+            Assert.True(SceneRun.Logged("can't SetIsPlaying because it's linked controller doesn't exist!"));
             Transform fluffy = SceneRun.Find("Fluffy").transform;
             Assert.True(Vector3.Distance(new Vector3(10f, 0f, 5f), fluffy.position) < 0.01f);
             Assert.False(SceneRun.Logged("PostEvent Fluffy_Done"));

@@ -24,7 +24,7 @@ namespace SuperLucky.Tests
             // The engine seeds its random numbers from the clock; a test run seeds them the same each time.
             UnityEngine.Random.InitState(1);
             // Each run is a fresh start of the program: the game's static service registries and time modifiers start empty, and the
-            // statics that outlive a level load (game, mode, time-trial flags, settings, unlock tracker) are not set yet.
+            // statics that outlive a level load (game, mode, time-trial flags, settings, unlock tracker, costumes) are not set yet.
             ClearStatic("Melbetix.Unity.Config.TypeRegistry", "Types");
             ClearStatic("Melbetix.SuperLucky.Global.GameConfiguration", "RegisteredServices");
             ClearStatic("TimeController", "_modifiers");
@@ -33,7 +33,7 @@ namespace SuperLucky.Tests
             ClearStatic("Steamworks.SteamApps", "_installed");
             foreach (var (type, name) in new[] { ("Game", "_instance"), ("Game", "<ActiveMode>k__BackingField"), ("TimeTrialFlag", "<First>k__BackingField"),
                 ("TimeTrialFlag", "<Last>k__BackingField"), ("TimeTrialFlag", "<Current>k__BackingField"), ("PersistentSettings", "_instance"),
-                ("Melbetix.SuperLucky.UnlockTracking.UnlockTracker", "Instance") })
+                ("Melbetix.SuperLucky.UnlockTracking.UnlockTracker", "Instance"), ("Melbetix.SuperLucky.Player.PlayerCostumeManager", "_instance") })
             {
                 Engine.FindType(type).GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, null);
             }

@@ -286,13 +286,14 @@ namespace SuperLucky.Tests
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 
-        // J43: the costume carousel, given two costumes by the costume menu, fills a cell for each in order (plain before
+        // J43: the costume carousel, given the two costumes by the costume screen, fills a cell for each in order (plain before
         // DLC): the plain one shows its price and the locked state (not owned), the DLC one no price and undiscovered (no
         // DLC is owned); moving the selection scrolls to the DLC costume, which becomes the selected one.
         [Fact]
         public void CostumeCarouselShowsEachCostumesStateAndScrollsToTheNext()
         {
-            SceneRun run = new SceneRun().Scene("Costumes", @"{ 'objects': [ { 'name': 'View', 'components': [ { 'type': 'UnityEngine.UI.Extensions.ScrollPositionController' },
+            SceneRun run = new SceneRun().Scene("Costumes", @"{ 'objects': [ { 'name': 'Menu', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UIScreenCostume', 'fields': { '_costumeScrollView': '@View/Melbetix.SuperLucky.Ui.Costume.CostumeScrollView' } } ] },
+                { 'name': 'View', 'components': [ { 'type': 'UnityEngine.UI.Extensions.ScrollPositionController' },
                 { 'type': 'Melbetix.SuperLucky.Ui.Costume.CostumeScrollView', 'fields': { 'cellBase': '@View/Cell', '_scrollPositionController': '@View/UnityEngine.UI.Extensions.ScrollPositionController' } } ],
                 'children': [ { 'name': 'Cell', 'components': [ { 'type': 'UnityEngine.RectTransform' }, { 'type': 'UnityEngine.Animator' }, { 'type': 'Melbetix.SuperLucky.Ui.Costume.CostumeScrollViewCell', 'fields': {
                     '_scrollAnimator': '@View/Cell/UnityEngine.Animator', '_price': '@View/Cell/Price/TMPro.TextMeshProUGUI', '_previewImage': '@View/Cell/Image/UnityEngine.UI.RawImage',
@@ -304,13 +305,11 @@ namespace SuperLucky.Tests
                     { 'name': 'State', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Blank', 'transitions': [ { 'when': 'TriggerUndiscovered', 'to': 'Undiscovered' },
                       { 'when': 'TriggerLocked', 'to': 'Locked' }, { 'when': 'TriggerOwned', 'to': 'Owned' } ] }, { 'name': 'Undiscovered' }, { 'name': 'Locked' }, { 'name': 'Owned' } ] } } ] } ] } ] } ],
               'assets': [ { 'name': 'HatPicture', 'type': 'Texture2D' }, { 'name': 'CapePicture', 'type': 'Texture2D' },
-                { 'name': 'Cape', 'path': 'Costumes/Cape', 'type': 'Melbetix.SuperLucky.Player.PlayerCostumeBody', 'fields': { 'PreviewImage': '@asset:CapePicture', 'DlcUnlockedRequirement': 'Dlc1' } },
-                { 'name': 'Hat', 'path': 'Costumes/Hat', 'type': 'Melbetix.SuperLucky.Player.PlayerCostumeHead', 'fields': { 'Price': 5, 'PreviewImage': '@asset:HatPicture' } } ] }").Start("Costumes").Frames(2);
+                { 'name': 'Cape', 'path': 'ScriptableObjectInstances/PlayerCostumes/Cape', 'type': 'Melbetix.SuperLucky.Player.PlayerCostumeBody', 'fields': { 'PreviewImage': '@asset:CapePicture', 'DlcUnlockedRequirement': 'Dlc1' } },
+                { 'name': 'Hat', 'path': 'ScriptableObjectInstances/PlayerCostumes/Hat', 'type': 'Melbetix.SuperLucky.Player.PlayerCostumeHead', 'fields': { 'Price': 5, 'PreviewImage': '@asset:HatPicture' } } ] }").Start("Costumes").Frames(2);
             var view = SceneRun.Get<Melbetix.SuperLucky.Ui.Costume.CostumeScrollView>("View");
-            var hat = Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("Costumes/Hat");
-            var cape = Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("Costumes/Cape");
-            view.UpdateData(new[] { cape, hat });
-            run.Frames(2);
+            var hat = Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("ScriptableObjectInstances/PlayerCostumes/Hat");
+            var cape = Resources.Load<Melbetix.SuperLucky.Player.PlayerCostume>("ScriptableObjectInstances/PlayerCostumes/Cape");
             var cells = Engine.LiveObjects().Select(go => go.GetComponent<Melbetix.SuperLucky.Ui.Costume.CostumeScrollViewCell>()).Where(c => c != null && c.DataIndex >= 0).OrderBy(c => c.DataIndex).ToArray();
             Assert.Equal(2, cells.Length);
             Assert.Equal("x5", cells[0].transform.Find("Price").GetComponent<TMPro.TextMeshProUGUI>().text);
