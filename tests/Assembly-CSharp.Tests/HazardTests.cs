@@ -69,16 +69,30 @@ namespace SuperLucky.Tests
             Assert.Equal(3, health.CurrentHealth);
         }
 
+        // J33: a kill volume the player stands in hurts it by one, and a lethal one coming at the player kills it.
+        [Fact]
+        public void KillVolumesHurtAndKill()
+        {
+            SceneRun run = new SceneRun().Scene("Pit", @"{ 'objects': [ " + Player(5) + @",
+                { 'name': 'Mud', 'position': [0, 1, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 1, 1] } }, { 'type': 'KillPlayerOnTrigger' } ] },
+                " + Mover("Lava", 6, 1, "[-1, 0, 0]", 6, 6, "{ 'type': 'KillPlayerOnTrigger', 'fields': { 'AlwaysLethal': true } }") + " ] }").Start("Pit").Frames(20);
+
+            Assert.Equal(4, SceneRun.Get<CharacterHealth>("Player").CurrentHealth);
+            Assert.False(SceneRun.Get<PlayerController>("Player").IsDead);
+            run.Frames(40);
+            Assert.True(SceneRun.Get<PlayerController>("Player").IsDead);
+        }
+
         // J33: a clock-timed fire jet goes warning, on and off on its clock's ticks; its flame hurts the player standing
-        // in it only while on; a jet naming no damage trigger still keeps its time.
+        // in it by its damage only while on; a jet naming no damage trigger still keeps its time.
         [Fact]
         public void ClockTimedFireHurtsOnlyWhileOn()
         {
-            SceneRun run = new SceneRun().Scene("Fire", @"{ 'objects': [ " + Player(9) + @",
+            SceneRun run = new SceneRun().Scene("Fire", @"{ 'objects': [ " + Player(10) + @",
                 { 'name': 'Clock', 'components': [ { 'type': 'ClockworkTimeController', 'fields': { 'ClockName': 'fire', 'TickInterval': 0.25 } } ] },
                 { 'name': 'Jet', 'components': [ { 'type': 'FireHazardController', 'fields': { 'ClockName': 'fire', 'WarningTicks': 1, 'OnTicks': 2, 'OffTicks': 3, 'DamageTrigger': '@Jet/Flame' } } ],
                   'children': [ { 'name': 'Flame', 'position': [0, 1, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 2, 2] } },
-                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } }, { 'type': 'KillPlayerOnHit', 'fields': { 'AlwaysLethal': false } } ] } ] },
+                    { 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true, 'useGravity': false } }, { 'type': 'KillPlayerOnHit', 'fields': { 'AlwaysLethal': false, 'Damage': 3 } } ] } ] },
                 { 'name': 'Dry', 'components': [ { 'type': 'FireHazardController', 'fields': { 'ClockName': 'fire', 'WarningTicks': 1, 'OnTicks': 2, 'OffTicks': 3 } } ] } ] }").Start("Fire");
 
             CharacterHealth health = SceneRun.Get<CharacterHealth>("Player");
@@ -93,7 +107,7 @@ namespace SuperLucky.Tests
                 if (!states.EndsWith(state)) states += " " + state;
             }
             Assert.StartsWith(" Off On Off On Off", states);
-            Assert.Equal(6, health.CurrentHealth);
+            Assert.Equal(1, health.CurrentHealth);
             Assert.False(SceneRun.Logged("Exception"));
         }
 

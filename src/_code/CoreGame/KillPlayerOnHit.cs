@@ -44,7 +44,7 @@ public class KillPlayerOnHit : TriggerOnPlayerTrigger
                 if (AlwaysLethal)
                     npc.Die(DeathType.Kicked, DamageType.Default);
                 else npc.Events.SendEvent(new DamageInteractionEvent (this, DamageType,
-                    1, DeathType.Damage));
+                    Damage, DeathType.Damage));
             }
 
         }
@@ -57,7 +57,7 @@ public class KillPlayerOnHit : TriggerOnPlayerTrigger
         {
             if (AlwaysLethal) player.Kill(DamageType, DeathType);
             else player.Events.SendEvent(new DamageInteractionEvent(this, DamageType,
-                1, DeathType.Damage));
+                Damage, DeathType.Damage));
         }
     }
 }

@@ -16,7 +16,8 @@ public class KillPlayerOnTrigger : MonoBehaviour
 
     private void OnPlayerTrigger(PlayerTriggerEvent e)
     {
-       
+        if (AlwaysLethal) e.Controller.Kill(DamageType, DeathType.Damage);
+        else e.Controller.Events.SendEvent(new DamageInteractionEvent(this, DamageType, 1, DeathType.Damage));
     }
 
     private void Awake()
