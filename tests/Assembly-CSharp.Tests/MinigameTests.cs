@@ -113,7 +113,8 @@ namespace SuperLucky.Tests
                 { 'name': 'C', 'position': [0, 0, 10], 'components': [ { 'type': 'TeslaGridNode', 'fields': { 'MyGrid': '@Grid', 'WestNeighbor': '@B', 'IsGoalNode': true } } ] },
                 { 'name': 'D', 'position': [5, 0, 5], 'components': [ { 'type': 'TeslaGridNode', 'fields': { 'MyGrid': '@Grid', 'NorthNeighbor': '@B' } } ] },
                 { 'name': 'Rock', 'components': [ { 'type': 'TeslaObstruction', 'fields': { '_obstructedNode': '@C' } } ] } ],
-              'prefabs': [ { 'name': 'Red' }, { 'name': 'Blue' }, { 'name': 'Arc', 'components': [ { 'type': 'UnityEngine.MeshFilter' }, { 'type': 'Melbetix.Spline' }, { 'type': 'Melbetix.SplineMesh' } ] } ] }")
+              'prefabs': [ { 'name': 'Red' }, { 'name': 'Blue' }, { 'name': 'Arc', 'components': [ { 'type': 'UnityEngine.MeshFilter' }, { 'type': 'Melbetix.Spline' }, { 'type': 'Melbetix.SplineMesh' } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }")
                 .Start("Puzzles").Frames(60);
 
             PuzzlePiece[] balls = Object.FindObjectsOfType<PuzzlePiece>();

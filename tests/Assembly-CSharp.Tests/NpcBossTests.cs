@@ -314,8 +314,9 @@ namespace SuperLucky.Tests
                 { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
                 { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
 
-        // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup) and the level's settings, which NPCs read.
-        const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] }";
+        // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup, with no services) and the level's settings, which
+        // NPCs read (scoring off: a kill's score goes to the stat services these scenes leave out).
+        const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { 'DisableScoring': true } } ] }";
         const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
 
         const string Arena = @"{

@@ -42,7 +42,7 @@ namespace SuperLucky.Tests
               'prefabs': [ { 'name': 'Coin', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddScore' } } ] },
                            { 'name': 'Gem', 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddScore' } } ] },
                            { 'name': 'Bean', 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider' } ] } ],
-              'assets': [ { 'name': 'Ring', 'path': 'Pickups/Ring', 'type': 'PickupSpawnData', 'fields': { '_spawnType': 'Prefab', '_spawnCount': 4, '_prefab': '@prefab:Coin',
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } }, { 'name': 'Ring', 'path': 'Pickups/Ring', 'type': 'PickupSpawnData', 'fields': { '_spawnType': 'Prefab', '_spawnCount': 4, '_prefab': '@prefab:Coin',
                     '_pattern': 'Ring', '_delivery': 'BloopIn', '_deliveryRadius': 2.0, '_deliveryDuration': 0 } } ],
               'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 50 }, { 'frame': 80, 'press': 'Action3' }, { 'frame': 120, 'press': 'Action3' } ] }")
                 .Start("Pickups").Frames(10);

@@ -44,9 +44,11 @@ namespace SuperLucky.Tests
         {
             SceneRun run = new SceneRun().Scene("Title", @"{ 'scenes': ['Title', 'Level'], 'objects': [ { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] } ],
               'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [
-                    'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager', 'Melbetix.SuperLucky.Storage.Steam.SteamStorageManager' ] } } ],
+                    'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager', 'Melbetix.SuperLucky.Storage.Steam.SteamStorageManager',
+                    'Melbetix.SuperLucky.StatTracking.StatTracker', 'Melbetix.SuperLucky.WorldMap.WorldMapManager' ] } } ],
                 'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
-                  { 'name': 'Records', 'components': [ { 'type': 'Melbetix.SuperLucky.Records.SuperLuckyRecordManager' } ] } ] } ] }").Scene("Level", @"{
+                  { 'name': 'Records', 'components': [ { 'type': 'Melbetix.SuperLucky.Records.SuperLuckyRecordManager' } ] } ] } ],
+              'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ ] } } ] }").Scene("Level", @"{
               'objects': [
                 { 'name': 'Settings', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
                 { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [60, 1, 60] } } ] },

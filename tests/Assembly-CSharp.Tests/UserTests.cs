@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Melbetix.Events;
 using Melbetix.PlatformLifecycle;
@@ -83,22 +84,35 @@ namespace SuperLucky.Tests
             return SuperLuckyRecordManager.Instance;
         }
 
-        // J56: two scores and two defeats of the brute (its shared trigger) wait as merged stat events until the checkpoint,
-        // then go into the level, region and global stats; a score posted before a lost life is dropped with it.
+        // J56: an imp killed by spikes (switched on after a moment) and a puzzle piece destroyed with its object score 100 and
+        // 25, each shown in a fly-off where it was; the two scores and two defeats of the brute (its shared trigger) wait as
+        // merged stat events until the checkpoint, then go into the level, region and global stats; a score posted before a
+        // lost life is dropped with it.
         [Fact]
         public void StatEventsReachLevelRegionAndGlobalStatsAtTheCheckpoint()
         {
-            SuperLuckyRecordManager records = StartRecords(new SceneRun());
+            SceneRun scene = new SceneRun();
+            SuperLuckyRecordManager records = StartRecords(scene, StatScene.Replace("{ 'name': 'Brute'", @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
+                { 'name': 'Imp', 'position': [4, 0, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'UnityEngine.CapsuleCollider' }, { 'type': 'NPCElement' } ] },
+                { 'name': 'Spikes', 'position': [4, 0, 0], 'active': false, 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 2, 2] } },
+                    { 'type': 'KillPlayerOnHit', 'fields': { 'DamageNPC': true } } ] },
+                { 'name': 'Switch', 'components': [ { 'type': 'Melbetix.SuperLucky.Startup.ActivateObjectAfterDelay', 'fields': { 'ToSetActive': '@Spikes', 'DelayTime': 2 } } ] },
+                { 'name': 'Puzzle', 'components': [ { 'type': 'PuzzleElement', 'fields': { '_id': 'gate', '_requiredPieces': [ 'a' ] } } ] },
+                { 'name': 'Piece', 'position': [-4, 0, 0], 'components': [ { 'type': 'PuzzlePiece', 'fields': { 'PuzzleID': 'gate', 'ID': 'a', 'CollectScore': 25 } },
+                    { 'type': 'DestroyAfterSeconds', 'fields': { 'Lifetime': 2 } } ] }, { 'name': 'Brute'").Replace("'assets': [ ", @"'prefabs': [ { 'name': 'Flyoff', 'path': 'Prefabs/UI/UIScoreFlyoff', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] } ],
+              'assets': [ "));
             RecordStatManager.StatStorage run = records.CurrentLevelStatManager.RunStats, disk = records.ProfileStatManager.DiskStats;
-            Score.IncrementScore(50);
-            Score.IncrementScore(25);
+            scene.Frames(150);
+            Assert.Null(SceneRun.Find("Imp"));
+            Assert.Equal(new[] { "100 (4.0, 0.0, 0.0)", "25 (-4.0, 0.0, 0.0)" }, Engine.LiveObjects().Where(go => go.name == "Flyoff(Clone)")
+                .Select(go => go.GetComponent<TMPro.TextMeshPro>().text + " " + go.transform.position).OrderBy(text => text));
             SharedTrigger.Send("brute_down", null);
             SharedTrigger.Send("brute_down", null);
             Assert.Equal(0f, run.GetStat("EnemyDefeated"));
             records.SaveCheckpoint();
-            Assert.Equal(75, Score.CurrentScore);
-            Assert.Equal(75f, disk.GetStat("Score.NoLevel.CurrentScore"));
-            Assert.Equal(75f, disk.GetStat("Score.NoLevel.HighScore"));
+            Assert.Equal(125, Score.CurrentScore);
+            Assert.Equal(125f, disk.GetStat("Score.NoLevel.CurrentScore"));
+            Assert.Equal(125f, disk.GetStat("Score.NoLevel.HighScore"));
             Assert.Equal(2f, run.GetStat("EnemyDefeated.NoLevel.Brute"));
             Assert.Equal(2f, run.GetStat("EnemyDefeated.NoRegion.Brute"));
             Assert.Equal(2f, run.GetStat("EnemyDefeated.Brute"));
@@ -107,7 +121,7 @@ namespace SuperLucky.Tests
             Score.IncrementScore(10);
             TypeRegistry.Resolve<IStatTracker>().OnLifeLost();
             records.SaveCheckpoint();
-            Assert.Equal(75f, disk.GetStat("Score.NoLevel.CurrentScore"));
+            Assert.Equal(125f, disk.GetStat("Score.NoLevel.CurrentScore"));
         }
 
         // J57: picking up the lucky letter posts its stat, which at the checkpoint fires an ItemCollected telemetry event;

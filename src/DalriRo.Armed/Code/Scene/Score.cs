@@ -51,7 +51,8 @@ public class Score : MonoBehaviour
 
   public static GameObject Grant(int howMuch, Vector3 position)
   {
-    return null;
+    IncrementScore(howMuch);
+    return Show(howMuch.ToString(), position);
   }
 
   public static GameObject Show(string text, Vector3 position)
