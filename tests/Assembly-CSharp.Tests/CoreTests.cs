@@ -75,7 +75,8 @@ namespace SuperLucky.Tests
         }
 
         // J17: a trigger runs down a chain: the crate destroyed by 'smash' sends 'crate_gone' as it goes, a relay turns
-        // that into 'relay_out', and the gate opens the door only once it has both 'relay_out' and 'bell'.
+        // that into 'relay_out', and the gate opens the door only once it has both 'relay_out' and 'bell'; a receiver of 'open'
+        // logs its string.
         [Fact]
         public void TriggerChainCarriesToItsEnd()
         {
@@ -86,7 +87,9 @@ namespace SuperLucky.Tests
                 { 'name': 'Relay', 'components': [ { 'type': 'ReceiveTriggerSendTrigger', 'fields': { '_receiveTriggers': ['crate_gone'], '_sendTrigger': 'relay_out' } } ] },
                 { 'name': 'Gate', 'components': [ { 'type': 'SendTriggerOnAllTriggersReceived',
                                                     'fields': { '_triggerToSend': 'open', '_allSharedTriggersReceived': ['relay_out', 'bell'] } } ] },
-                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'open' } } ] } ] }")
+                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'open' } } ] },
+                { 'name': 'Log', 'components': [ { 'type': 'Melbetix.Unity.Events.SharedTriggerable',
+                                                   'fields': { '_role': 'Receiver', '_receiveTrigger': 'open', '_reaction': 'LogString', '_debugStringToLog': 'gate is open' } } ] } ] }")
                 .Start("Chain").Frames(2);
 
             SharedTrigger.Send("smash", null);
@@ -97,6 +100,7 @@ namespace SuperLucky.Tests
             SharedTrigger.Send("bell", null);
             run.Frames(1);
             Assert.Null(SceneRun.Find("Door"));
+            Assert.True(SceneRun.Logged("gate is open"));
         }
 
         // J17: the player stepping into trigger volumes sets them off: the lamp is lit while the player is inside, the

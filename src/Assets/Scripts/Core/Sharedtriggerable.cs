@@ -609,6 +609,10 @@ namespace Melbetix.Unity.Events
             {
                 SetAnimInt();
             }
+            else if (_reaction == ReactionType.LogString)
+            {
+                UnityEngine.Debug.Log(_debugStringToLog);
+            }
         }
         /// <summary>
         /// The base class version is not yet project specific
