@@ -214,8 +214,8 @@ namespace SuperLucky.Tests
         }
 
         // J5/J3: the loading scene's LoadingSceneController loads build index 1; there a GotoGameLevel with no name loads the
-        // next scene in build order (GameScenesInterface), the kept UiLoadingScreen shown meanwhile and hidden once it is in;
-        // a GotoGameLevel naming a scene loads it through GameHook.
+        // next scene in build order (GameScenesInterface), the kept UiLoadingScreen shown meanwhile (its lucky picture, at
+        // chance 1) and hidden once it is in; a GotoGameLevel naming a scene loads it through GameHook.
         [Fact]
         public void LoadingScreenShowsWhileGotoGameLevelLoadsTheNextScene()
         {
@@ -226,12 +226,14 @@ namespace SuperLucky.Tests
                 { 'name': 'Loader', 'components': [ { 'type': 'LoadingSceneController' } ] },
                 { 'name': 'LoadScreen', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UiLoadingScreen', 'fields': { '_isInstance': true,
                     '_fadeOverlay': '@LoadScreen/Fade/UnityEngine.UI.Image', '_image': '@LoadScreen/Pic/UnityEngine.UI.Image',
-                    '_spinningImage': '@LoadScreen/Spin/UnityEngine.UI.Image', '_introFadeDuration': 0.5, '_outroFadeDuration': 0.5 } } ],
+                    '_spinningImage': '@LoadScreen/Spin/UnityEngine.UI.Image', '_introFadeDuration': 0.5, '_outroFadeDuration': 0.5,
+                    '_spritesPalette': [ '@asset:Plain' ], '_randomlyLuckySprite': '@asset:Lucky', '_randomlyLuckyChance': 1 } } ],
                   'children': [ { 'name': 'Fade', 'components': [ { 'type': 'UnityEngine.UI.Image' } ] },
                     { 'name': 'Pic', 'components': [ { 'type': 'UnityEngine.UI.Image' } ] }, { 'name': 'Spin', 'components': [ { 'type': 'UnityEngine.RectTransform' }, { 'type': 'UnityEngine.UI.Image' } ] } ] } ],
               'prefabs': [ { 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } } ],
                 'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
-                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ] }")
+                  { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] } ],
+              'assets': [ { 'name': 'Plain', 'type': 'UnityEngine.Sprite' }, { 'name': 'Lucky', 'type': 'UnityEngine.Sprite' } ] }")
                 .Scene("Level", "{ 'objects': [ " + setup + @", { 'name': 'LevelGround' },
                 { 'name': 'Goto', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.GotoGameLevel' } ] } ] }")
                 .Scene("Next", "{ 'objects': [ " + setup + @", { 'name': 'NextGround' },
@@ -245,6 +247,7 @@ namespace SuperLucky.Tests
             run.Frames(20);
             Assert.InRange(fade.color.a, 0.1f, 0.5f);
             Assert.NotEqual(0f, SceneRun.Find("Spin").transform.rotation.eulerAngles.z);
+            Assert.Equal("Lucky", SceneRun.Get<Image>("Pic").sprite.name);
             Assert.Null(SceneRun.Find("NextGround"));
             run.Frames(50);
             Assert.NotNull(SceneRun.Find("NextGround"));

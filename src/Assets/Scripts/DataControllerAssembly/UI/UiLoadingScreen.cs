@@ -197,7 +197,10 @@ namespace Melbetix.SuperLucky.Ui
         {
             ResetImageRotation();
 
-            SelectRandomSprite();
+            if (!SelectRandomlyLuckySprite())
+            {
+                SelectRandomSprite();
+            }
 
             if (_fadeOverlay != null)
             {
