@@ -7,23 +7,35 @@ namespace SuperLucky.Tests
     public class AudioTests
     {
         // J48/J49: the level's music starts through the Wwise engine; each beat sends the beat trigger, on which a
-        // sound component posts its event on its object; a sound trigger with no sound named posts nothing.
+        // sound component posts its event on its object; a sound trigger with no sound named posts nothing. The drum's
+        // event, named in the underwater replacement list, is posted as it is, and as its replacement in an underwater level.
         [Fact]
         public void MusicBeatsDriveTriggeredSounds()
         {
-            SceneRun run = new SceneRun().Scene("Music", @"{
+            string scene = @"{
               'objects': [
+                { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } },
+                    { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { '_levelType': 'Normal' } } ] },
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' }, { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
+                { 'name': 'Swap', 'components': [ { 'type': 'UnderwaterAudioReplacement', 'fields': { 'UnderwaterReplacementAudio': [ { 'ToReplace': 'Drum_Hit', 'Replacement': 'Drum_Bubble' } ] } } ] },
                 { 'name': 'Audio', 'components': [ { 'type': 'Melbetix.Unity.Audio.Wwise.MelbetixAudioEngineWwise' } ] },
                 { 'name': 'Music', 'components': [ { 'type': 'Melbetix.Unity.Audio.MusicPlayInitialization', 'fields': { 'MusicPlayEvent': 'Music_Meadow' } } ] },
                 { 'name': 'Beat', 'components': [ { 'type': 'Melbetix.SuperLucky.Audio.SendTriggerOnMusicBeat', 'fields': { '_beatTriggerName': 'Stomp', '_beatsToWaitToRetrigger': 1 } } ] },
                 { 'name': 'Drum', 'components': [ { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'Stomp', 'PlaySound': 'Drum_Hit' } } ] },
-                { 'name': 'Mute', 'components': [ { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'Stomp' } } ] } ] }").Start("Music").Frames(10);
+                { 'name': 'Mute', 'components': [ { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'Stomp' } } ] } ],
+              'prefabs': [ { 'name': 'Setup', 'path': 'Setup' } ] }";
+            SceneRun run = new SceneRun().Scene("Music", scene).Start("Music").Frames(10);
 
             Assert.True(SceneRun.Logged("[Wwise] PostEvent Music_Meadow"));
             run.Frames(125);
             string[] posts = Engine.Log.Where(line => line.Contains("[Wwise] PostEvent")).ToArray();
             Assert.InRange(posts.Count(line => line.Contains("PostEvent Drum_Hit on ")), 4, 5);
             Assert.Equal(posts.Length - 1, posts.Count(line => line.Contains("PostEvent Drum_Hit on ")));
+
+            new SceneRun().Scene("Sea", scene.Replace("'Normal'", "'Underwater'")).Start("Sea").Frames(60);
+            Assert.True(SceneRun.Logged("[Wwise] PostEvent Music_Meadow"));
+            Assert.True(SceneRun.Logged("PostEvent Drum_Bubble on "));
+            Assert.False(SceneRun.Logged("PostEvent Drum_Hit on "));
         }
     
 

@@ -21,7 +21,7 @@ namespace Melbetix.Unity.Audio.Wwise
         [SerializeField, Tooltip("Event to play on initialization.")]
         string _initializationEvent;
 
-        static AudioReplacementEvent _audioReplacementEvent;
+        static AudioReplacementEvent _audioReplacementEvent = new AudioReplacementEvent(null);
 
         int _audioLayer;
         float _lastScale;
@@ -447,6 +447,15 @@ namespace Melbetix.Unity.Audio.Wwise
         {
             if (_isShuttingDown)
                 return 0;
+            if (!_blockRecursiveReplacement)
+            {
+                _blockRecursiveReplacement = true;
+                _audioReplacementEvent.Initialize(eventName);
+                GlobalEvents.Node.SendEvent(_audioReplacementEvent);
+                _blockRecursiveReplacement = false;
+                eventName = _audioReplacementEvent.Replacement;
+                id = GetIDFromString(eventName);
+            }
             if (TryPlayOverride(eventName))
                 return 0;
 
