@@ -198,19 +198,20 @@ namespace SuperLucky.Tests
 
         // J7: the ending: once the camera is ready UiOuttroScene holds the player, bloops in the button, fades the background's
         // materials to black while the main camera's PostProcess god-ray glow fades out, bloops in the logo then the text, and
-        // on a button press shows its object, starts the logo animation and lets the player go.
+        // on a button press shows its object, starts the logo animation and lets the player go; without a PostProcess on the
+        // camera it does the same.
         [Fact]
         public void OuttroFadesToBlackBloopsLogoThenTextAndAButtonEndsIt()
         {
-            SceneRun run = new SceneRun().Scene("End", @"{ 'objects': [
+            const string glow = ", { 'type': 'Melbetix.SuperLucky.PostProcess.PostProcess', 'fields': { 'GodRayGlow': 2.0 } }";
+            string scene = @"{ 'objects': [
                 { 'name': 'Config', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [] } }, { 'type': 'Melbetix.SuperLucky.Config.LevelSettings' } ] },
                 { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] },
                 { 'name': 'Rig', 'components': [
                     { 'type': 'Melbetix.SuperLucky.Camera.CameraManager', 'fields': { '_vrCamera': '@VrCam', '_flatScreenCamera': '@FlatCam', '_flatScreenListener': '@Listener',
                       '_flatScreenCameraMotor': '@Rig/Melbetix.SuperLucky.Camera.FramingCamera' } },
                     { 'type': 'Melbetix.SuperLucky.Camera.FramingCamera', 'fields': { 'CameraTransform': '@FlatCam' } } ] },
-                { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' },
-                    { 'type': 'Melbetix.SuperLucky.PostProcess.PostProcess', 'fields': { 'GodRayGlow': 2.0 } } ] },
+                { 'name': 'FlatCam', 'parent': 'Rig', 'tag': 'MainCamera', 'components': [ { 'type': 'UnityEngine.Camera' }" + glow + @" ] },
                 { 'name': 'VrCam', 'parent': 'Rig', 'components': [ { 'type': 'UnityEngine.Camera' } ] }, { 'name': 'Listener', 'parent': 'Rig' },
                 { 'name': 'Ground', 'position': [0, -0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [40, 1, 40] } } ] },
                 { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, 0], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
@@ -224,7 +225,8 @@ namespace SuperLucky.Tests
                 { 'name': 'Logo', 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [ { 'name': 'Idle', 'transitions': [ { 'when': 'Start', 'to': 'Shown' } ] }, { 'name': 'Shown' } ] } } ] },
                 { 'name': 'Button', 'active': false }, { 'name': 'LogoArt', 'active': false }, { 'name': 'Text', 'active': false }, { 'name': 'Thanks', 'active': false } ],
               'assets': [ { 'name': 'Sky', 'type': 'UnityEngine.Material', 'fields': { 'color': [1, 1, 1, 1] } }, { 'name': 'Hills', 'type': 'UnityEngine.Material', 'fields': { 'color': [1, 1, 1, 1] } } ],
-              'input': [ { 'frame': 160, 'key': 'Space' } ] }").Start("End").Frames(30);
+              'input': [ { 'frame': 160, 'key': 'Space' } ] }";
+            SceneRun run = new SceneRun().Scene("End", scene).Start("End").Frames(30);
 
             var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
             Material[] backdrop = SceneRun.Get<Renderer>("Backdrop").sharedMaterials;
@@ -242,6 +244,9 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Find("Thanks").activeSelf && SceneRun.Get<Animator>("Logo").GetCurrentAnimatorStateInfo(0).IsName("Shown"));
             Assert.False(player.UnderExternalControl);
             Assert.False(SceneRun.Logged("[Exception]"));
+
+            new SceneRun().Scene("Plain", scene.Replace(glow, "")).Start("Plain").Frames(170);
+            Assert.True(SceneRun.Find("LogoArt").activeSelf && SceneRun.Find("Text").activeSelf && SceneRun.Find("Thanks").activeSelf);
         }
     }
 }

@@ -82,7 +82,7 @@ namespace Melbetix.SuperLucky.Ui
     IEnumerator FadeInBlack()
     {
       var postProcess = UnityEngine.Camera.main.GetComponent<PostProcess.PostProcess>();
-      var godRayGlow = postProcess.GodRayGlow;
+      var godRayGlow = postProcess != null ? postProcess.GodRayGlow : 0f;
       var duration = _fadeSpeed;
 
       var fadeIntensity = 0f;
