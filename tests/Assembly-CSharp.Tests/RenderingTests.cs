@@ -169,12 +169,15 @@ namespace SuperLucky.Tests
                     { 'name': 'VSync', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.UIButtonToggle' }, { 'type': 'Melbetix.Unity.Events.LocalEvents' } ] } ] } ] }";
 
         // J44/J45: lights fade with the camera's distance (the far one goes out); the game starts on the graphics preset
-        // this machine is classed at, and a preset picked in the advanced options is applied when they close and kept
-        // for the next start.
+        // this machine is classed at (a corrupt settings file is replaced), and a preset picked in the advanced options is
+        // applied when they close and kept for the next start.
         [Fact]
         public void LightsFadeAndTheChosenGraphicsPresetIsAppliedAndKept()
         {
-            SceneRun run = new SceneRun().Scene("Options", Options).Start("Options").Frames(30);
+            SceneRun run = new SceneRun();
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "renderer.json"), "{ \"Gamma\": ");
+            run.Scene("Options", Options).Start("Options").Frames(30);
             Assert.Equal(1f, SceneRun.Get<Light>("Lamp").intensity, 2);
             Assert.False(SceneRun.Get<Light>("Torch").enabled);
             Assert.Equal(Melbetix.Unity.Utility.GraphicsSettings.Preset.graphics_low, Melbetix.Unity.Utility.GraphicsSettings.Instance.CurrentPreset);

@@ -842,8 +842,8 @@ namespace Melbetix.Unity.Utility
 				{
 					System.IO.StreamReader reader = new System.IO.StreamReader(path.LocalPath);
 					var content = reader.ReadToEnd();
-					settings = (GraphicsSettings)JsonUtility.FromJson(content, typeof(GraphicsSettings));
 					reader.Close();
+					settings = (GraphicsSettings)JsonUtility.FromJson(content, typeof(GraphicsSettings));
 
 					waitForPacket = true;
 					settings.CurrentPreset = settings.MatchToPreset();
