@@ -200,8 +200,8 @@ namespace SuperLucky.Tests
 
         // J22: a crumbling rock the player lands on rumbles in place for its duration, then falls its distance and
         // stays there; one nobody touches stays put; a folding platform gives its animator its speed and starts folding
-        // only after its initial delay, then folds and comes back on its clip events; a turnover platform flips and
-        // comes back on its clip events.
+        // only after its initial delay, then folds and comes back on its clip events; a T platform folds after its delay
+        // and keeps folding, resting its up and down times between; a turnover platform flips and comes back on its clip events.
         [Fact]
         public void RockCrumblesWhenHitAndFoldingPlatformWaitsItsDelay()
         {
@@ -220,6 +220,12 @@ namespace SuperLucky.Tests
                     { 'name': 'Unfolding', 'length': 1, 'events': [ { 'time': 1, 'function': 'StartAnimationEvent' } ], 'transitions': [ { 'to': 'Flat' } ] } ] } },
                     { 'type': 'Melbetix.SuperLucky.Gameplay.Platforms.FoldingPlatformI', 'fields': { 'Speed': 2, 'InitialDelay': 1,
                       'DisableCollisionWhileRaising': true, 'CollidersToDisable': [ '@Fold/UnityEngine.BoxCollider' ] } } ] },
+                { 'name': 'Tee', 'position': [-24, 0, 0], 'components': [ { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
+                    { 'name': 'Down', 'transitions': [ { 'when': 'Fold', 'to': 'Raising' } ] },
+                    { 'name': 'Raising', 'length': 0.5, 'events': [ { 'time': 0.5, 'function': 'AnimTriggerFoldComplete' } ], 'transitions': [ { 'to': 'Up' } ] },
+                    { 'name': 'Up', 'transitions': [ { 'when': 'Fold', 'to': 'Lowering' } ] },
+                    { 'name': 'Lowering', 'length': 0.5, 'events': [ { 'time': 0.5, 'function': 'AnimTriggerFoldComplete' } ], 'transitions': [ { 'to': 'Down' } ] } ] } },
+                    { 'type': 'Melbetix.Assets.SuperLucky.Gameplay.Platforms.FoldingPlatformTShouldRotate', 'fields': { 'DelayBeforeStart': 1, 'UpTime': 1, 'DownTime': 0.5 } } ] },
                 { 'name': 'Turn', 'position': [-16, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [4, 1, 4] } },
                     { 'type': 'UnityEngine.BoxCollider', 'fields': { 'center': [0, -1, 0], 'size': [4, 1, 4] } },
                     { 'type': 'UnityEngine.Animator', 'fields': { 'states': [
@@ -236,7 +242,10 @@ namespace SuperLucky.Tests
             Animator fold = SceneRun.Get<Animator>("Fold");
             Assert.Equal(2f, fold.GetFloat("Speed"));
             Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Flat"));
+            Animator tee = SceneRun.Get<Animator>("Tee");
+            Assert.True(tee.GetCurrentAnimatorStateInfo(0).IsName("Down"));
             run.Frames(90);
+            Assert.True(tee.GetCurrentAnimatorStateInfo(0).IsName("Up"));
             Assert.Equal(-6.5f, SceneRun.Find("Rock").transform.position.y, 2);
             Assert.Equal(-0.5f, SceneRun.Find("Still").transform.position.y, 3);
             Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Folding"));
@@ -251,6 +260,7 @@ namespace SuperLucky.Tests
             Assert.True(turnAnimator.GetCurrentAnimatorStateInfo(0).IsName("Reverse"));
             run.Frames(50);
             Assert.False(foldBox.enabled);
+            Assert.True(tee.GetCurrentAnimatorStateInfo(0).IsName("Lowering"));
             for (int f = 0; f < 15 && turn.localPosition.z > 1f; f++)
             {
                 run.Frames(1);
@@ -263,6 +273,7 @@ namespace SuperLucky.Tests
             Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Folded"));
             Assert.True(foldBox.enabled);
             run.Frames(60);
+            Assert.True(tee.GetCurrentAnimatorStateInfo(0).IsName("Up"));
             Assert.True(fold.GetCurrentAnimatorStateInfo(0).IsName("Unfolding"));
             Assert.True(turnAnimator.GetCurrentAnimatorStateInfo(0).IsName("Flip"));
             Assert.Equal(0f, turn.localPosition.z, 3);

@@ -25,6 +25,8 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Platforms
 			{
 				_myAnimator.SetFloat("Speed", Speed);
 			}
+
+			StartCoroutine(WaitForStart());
 		}
 
 		IEnumerator WaitForStart()
