@@ -77,6 +77,29 @@ namespace SuperLucky.Tests
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 
+        // J39: a demo timer, at its time, spawns its object at the player and takes the player's input, then after its fade
+        // and exit delays quits the game.
+        [Fact]
+        public void DemoTimerSpawnsItsObjectAndQuits()
+        {
+            SceneRun run = new SceneRun().Scene("Demo", @"{ 'objects': [ { 'name': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration',
+                  'fields': { 'Services': [ 'Melbetix.SuperLucky.UserManagement.Steam.SteamUserManager' ] } } ] }, " + LevelPlayer + @",
+                { 'name': 'Visual', 'parent': 'Player', 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerVisualController' } ] },
+                { 'name': 'Demo', 'components': [ { 'type': 'DemoTimer', 'fields': { 'SpawnOnTimeUp': '@prefab:ThanksForPlaying', 'DemoTimeInSeconds': 1,
+                  'FadeDelayInSeconds': 0.5, 'ExitDelayInSeconds': 0.5, 'OnlyFadeOut': false } } ] } ],
+              'prefabs': [ { 'name': 'ThanksForPlaying' } ] }").Start("Demo").Frames(55);
+
+            Assert.Null(SceneRun.Find("ThanksForPlaying(Clone)"));
+            run.Frames(10);
+            Assert.Equal(SceneRun.Find("Player").transform.position, SceneRun.Find("ThanksForPlaying(Clone)").transform.position);
+            Assert.False(SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player").Input.InputEnabled);
+            run.Frames(50);
+            Assert.False(Engine.QuitRequested);
+            run.Frames(10);
+            Assert.True(Engine.QuitRequested);
+            Assert.False(SceneRun.Logged("[Exception]"));
+        }
+
         // The boot: the game's setup (configuration, records, UI input) and the world map's data: two regions, the first
         // with two main levels (the second a boss) and its hub (a boss door), the second with one main level.
         private const string Boot = @"{ 'objects': [ { 'name': '_Setup', 'components': [ { 'type': 'GameConfiguration' }, { 'type': 'SuperLuckyRecordManager' } ],

@@ -11,6 +11,11 @@ public class DemoTimer : MonoBehaviour
     public float FadeDelayInSeconds = 10;
     public bool OnlyFadeOut = true;
     
+    void Start()
+    {
+        StartCoroutine(DemoTimerCallback());
+    }
+
     IEnumerator DemoTimerCallback()
     {
         yield return new WaitForSeconds(DemoTimeInSeconds);
