@@ -213,6 +213,11 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         private void Start()
         {
             SetControllerState(PlayerControllerState.Default);
+            if (GameHook.Instance != null && GameHook.Instance.LastLoadType == GameHook.LoadType.LifeLost
+                && CheckpointManager.HasCheckpoint && CheckpointManager.CheckpointScene == SceneUtility.GetSceneName())
+            {
+                Warp(CheckpointManager.CheckpointPosition, true);
+            }
         }
 
         private void OnDestroy()
@@ -1371,6 +1376,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             {
                 VisualController.SetAnimTrigger("Death");
             }
+            CheckpointManager.SetDeathInformation(damageType, deathType);
             Events.SendEvent("player_died");
             StartCoroutine(RespawnAfter(DeathRespawnDelay));
         }
@@ -1378,6 +1384,11 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         private IEnumerator RespawnAfter(float delay)
         {
             yield return new WaitForSeconds(delay);
+            if (GameHook.Instance != null)
+            {
+                GameHook.Instance.LoadScene(CheckpointManager.GetCheckpointScene(), GameHook.LoadType.LifeLost);
+                yield break;
+            }
             if (Health != null)
             {
                 Health.CurrentHealth = Health.MaxHealth;
@@ -1385,7 +1396,9 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             IsDead = false;
             MoveState = PlayerMoveState.InAir;
             LastSpawn = Time.time;
-            Warp(LastSpawnPosition, true);
+            Vector3 position;
+            CheckpointManager.GetOrCreateCheckpointPosition(out position);
+            Warp(position, true);
             if (!string.IsNullOrEmpty(OverrideRespawnEvent) && VisualController != null)
             {
                 VisualController.SetAnimTrigger(OverrideRespawnEvent);
