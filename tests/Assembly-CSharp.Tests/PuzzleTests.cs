@@ -47,6 +47,23 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Get<PrimeOnBallHitEvent>("Socket").Primed);
         }
 
+        // J36: the player jumps into the button above it, which its head bonks (the jump stops there) and turns on; the
+        // button further on stays off until the player walks under it and jumps into it too.
+        [Fact]
+        public void JumpingIntoBonkableButtonsTurnsThemOn()
+        {
+            SceneRun run = new SceneRun().Scene("Bonk", @"{ 'objects': [ " + Player + @",
+                { 'name': 'ButtonA', 'position': [0, 2.2, 0], 'components': [ " + Box + @", { 'type': 'BonkableButton' } ] },
+                { 'name': 'ButtonB', 'position': [2.5, 2.2, 0], 'components': [ " + Box + @", { 'type': 'BonkableButton' } ] } ],
+              'input': [ { 'frame': 5, 'press': 'Action1' }, { 'frame': 60, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 22 }, { 'frame': 100, 'press': 'Action1' } ] }").Start("Bonk").Frames(30);
+
+            Assert.True(SceneRun.Get<BonkableButton>("ButtonA").On);
+            Assert.False(SceneRun.Get<BonkableButton>("ButtonB").On);
+            Assert.True(SceneRun.Find("Player").transform.position.y < 1f);
+            run.Frames(100);
+            Assert.True(SceneRun.Get<BonkableButton>("ButtonB").On);
+        }
+
         // A foxberry at x, z (a FairyCollectable the player picks up by walking through it), under parent, with more components.
         static string Berry(string name, int x, int z, string parent = "", string more = "")
         {

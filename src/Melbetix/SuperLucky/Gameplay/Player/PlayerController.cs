@@ -577,6 +577,11 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                     _velocity -= into * (1f - Mathf.Clamp01((hit.distance - Radius) / (xz.magnitude * dt)));
                 }
             }
+            if (_velocity.y > 0f && BodyCollider != null && CastSolid(BodyCollider.bounds.center, Vector3.up, BodyCollider.bounds.extents.y + _velocity.y * dt, out hit))
+            {
+                _velocity.y = 0f;
+                SendTo(hit.collider, new PlayerBonkEvent(this));
+            }
             if (_body != null && !_body.isKinematic)
             {
                 _body.useGravity = false;
