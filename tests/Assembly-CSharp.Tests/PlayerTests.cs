@@ -403,6 +403,23 @@ namespace SuperLucky.Tests
             Assert.Equal(new[] { 1f, 0f }, signals);
         }
 
+        // J9: the falling player stomps (burrow pressed in the air) and lands: the crate next to the landing is knocked
+        // away from it (out and up), the one out of reach is left where it stood.
+        [Fact]
+        public void StompLandingKnocksBackTheCrateInReach()
+        {
+            const string crate = "{ 'name': 'NAME', 'position': [X, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider' },"
+                + " { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false } }, { 'type': 'KnockBackOnStomp' } ] }";
+            new SceneRun().Scene("Stomp", @"{ 'objects': [ " + PlayerObjects.Replace("'position': [0, 0.05, 0]", "'position': [0, 3, 0]") + ", "
+                + crate.Replace("NAME", "Near").Replace("X", "1.5") + ", " + crate.Replace("NAME", "Far").Replace("X", "6") + @" ],
+              'input': [ { 'frame': 5, 'press': 'LeftTrigger' } ] }").Start("Stomp").Frames(20);
+
+            Vector3 near = SceneRun.Get<Rigidbody>("Near").velocity;
+            Assert.True(near.x > 1f && near.y > 1f);
+            Assert.Equal(Vector3.zero, SceneRun.Get<Rigidbody>("Far").velocity);
+            Assert.Equal(new Vector3(6, 0.5f, 0), SceneRun.Find("Far").transform.position);
+        }
+
         // J63: spawn on click drops its prefab where the mouse ray (facing the wall's normal) and, on its key, the screen-centre ray
         // hit; the fade test script fades its material a tenth on the click's release; the VFX controller plays emitters 0 and 1 on
         // Q and W and stops all on S, and one with a single emitter plays it on Q and ignores W (an index it checks). DebugMelbetix's log lines are

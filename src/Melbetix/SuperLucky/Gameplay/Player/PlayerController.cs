@@ -60,6 +60,8 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         public float NearbyRadius = 2f;
         public float BurrowBumpDuration = 0.4f;
         public float DeathRespawnDelay = 2f;
+        public float StompKnockBackForce = 15f;
+        public float StompKnockBackRadius = 5f;
         public Transform HeadTransform;
         public Collider BodyCollider;
         public List<StateMotor> StateMotors = new List<StateMotor>();
@@ -900,6 +902,15 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             {
                 SendTo(_ground, new StompInteractionEvent(this));
                 SendTo(_ground, new PlayerStompEvent(this, false));
+                var near = UnityEngine.Physics.OverlapSphere(transform.position, StompKnockBackRadius);
+                for (int i = 0; i < near.Length; i++)
+                {
+                    var knockBack = near[i].GetComponentInParent<KnockBackOnStomp>();
+                    if (knockBack != null)
+                    {
+                        knockBack.DoKnockBack(transform.position, StompKnockBackForce, StompKnockBackRadius);
+                    }
+                }
             }
         }
 
