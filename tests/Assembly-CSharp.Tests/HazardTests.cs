@@ -50,6 +50,20 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Get<PlayerController>("Player").IsDead);
         }
 
+        // J32: a player seen through a character controller of radius 0.35 walks into a wall carrying a damage source: it
+        // comes to rest touching the wall (its own radius, not a default 0.5), and the wall's contact hurts it.
+        [Fact]
+        public void PlayerWithACharacterControllerWalksUpToAHarmfulWallAndIsHurt()
+        {
+            new SceneRun().Scene("Wall", @"{ 'objects': [ " + Player(3, "{ 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, ")
+                    .Replace("'UnityEngine.CapsuleCollider', 'fields': { 'radius': 0.4", "'UnityEngine.CharacterController', 'fields': { 'radius': 0.35") + @",
+                { 'name': 'Wall', 'position': [3, 1, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [1, 2, 6] } },
+                    { 'type': 'Melbetix.SuperLucky.Interactions.DamageInteractionSource' } ] } ],
+              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }").Start("Wall").Frames(45);
+
+            Assert.Equal(2, SceneRun.Get<CharacterHealth>("Player").CurrentHealth);
+        }
+
         // J33: the damage ring hurts the player standing on its edge once each invulnerability window, and the crusher
         // (a lethal kill volume) coming down kills the player whatever the health left.
         [Fact]

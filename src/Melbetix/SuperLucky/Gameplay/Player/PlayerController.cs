@@ -612,7 +612,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 
         private float Radius
         {
-            get { return Collider != null ? Collider.radius * transform.lossyScale.x : 0.5f; }
+            get { return Collider != null ? Collider.radius * transform.lossyScale.x : BodyCollider is CharacterController character ? character.radius * transform.lossyScale.x : 0.5f; }
         }
 
         private float JumpSpeed(float height)
