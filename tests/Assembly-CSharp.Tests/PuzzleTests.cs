@@ -211,6 +211,25 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Find("Spark2").activeSelf);
         }
 
+        // J37: the player picks up a power cell (a tesla power source) and uses it on frame 30, a frame with no physics
+        // step: the use still arrives, and the coil the cell touches and the coil touching that one light up.
+        [Fact]
+        public void AHeldPowerCellUsedOnAnyFrameEnergizesTheCoilChain()
+        {
+            string body = "{ 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, ";
+            string coil = body + "{ 'type': 'Melbetix.SuperLucky.Gameplay.Interactables.TeslaElectric', 'fields': { '_activateWhileEnergized': '@{0}' } } ] }";
+            new SceneRun().Scene("Cell", @"{ 'objects': [ " + Player.Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }",
+                    "{ 'type': 'PickupController' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }") + @",
+                { 'name': 'Cell', 'tag': 'Carryable', 'position': [0, 0.5, 0.8], 'components': [ " + body + @"{ 'type': 'Melbetix.SuperLucky.Gameplay.Interactables.TeslaElectric', 'fields': { '_powerSource': true } } ] },
+                { 'name': 'Coil', 'position': [0.8, 0.5, 1.2], 'components': [ " + coil.Replace("{0}", "Spark") + @",
+                { 'name': 'Coil2', 'position': [1.6, 0.5, 1.2], 'components': [ " + coil.Replace("{0}", "Spark2") + @",
+                { 'name': 'Spark' }, { 'name': 'Spark2' } ],
+              'input': [ { 'frame': 5, 'press': 'Action3' }, { 'frame': 30, 'press': 'Action2' } ] }").Start("Cell").Frames(40);
+
+            Assert.True(SceneRun.Find("Spark").activeSelf);
+            Assert.True(SceneRun.Find("Spark2").activeSelf);
+        }
+
         // J37: hidden objects start unseen behind their hidden material; one near the player shows partly, and fully (its own
         // materials back) once the player walks into it; a lantern's cone fully reveals the one it faces and not one beside it;
         // one with nothing under it to reset goes. A marble rolling into a one-use socket is drawn into the hole, held, then

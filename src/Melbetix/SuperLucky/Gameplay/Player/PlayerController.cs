@@ -222,6 +222,15 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             }
         }
 
+        private void Update()
+        {
+            if (Input != null && !UnderExternalControl && MovementEnabled && Input.CancelDown && PickedUpObject != null)
+            {
+                Input.ConsumeCancelButton();
+                PickupController.Use();
+            }
+        }
+
         private void OnDestroy()
         {
             if (Instance == this)
@@ -440,12 +449,6 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                 {
                     TailSwipe(transform.forward);
                 }
-            }
-
-            if (Input.CancelDown && PickedUpObject != null)
-            {
-                Input.ConsumeCancelButton();
-                PickupController.Use();
             }
 
             if (Input.BurrowDown)
