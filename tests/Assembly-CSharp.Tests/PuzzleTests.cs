@@ -47,6 +47,23 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Get<PrimeOnBallHitEvent>("Socket").Primed);
         }
 
+        // J36: the player jumps into the button above it, which its head bonks (the jump stops there) and turns on; the
+        // button further on stays off until the player walks under it and jumps into it too.
+        [Fact]
+        public void JumpingIntoBonkableButtonsTurnsThemOn()
+        {
+            SceneRun run = new SceneRun().Scene("Bonk", @"{ 'objects': [ " + Player + @",
+                { 'name': 'ButtonA', 'position': [0, 2.2, 0], 'components': [ " + Box + @", { 'type': 'BonkableButton' } ] },
+                { 'name': 'ButtonB', 'position': [2.5, 2.2, 0], 'components': [ " + Box + @", { 'type': 'BonkableButton' } ] } ],
+              'input': [ { 'frame': 5, 'press': 'Action1' }, { 'frame': 60, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 22 }, { 'frame': 100, 'press': 'Action1' } ] }").Start("Bonk").Frames(30);
+
+            Assert.True(SceneRun.Get<BonkableButton>("ButtonA").On);
+            Assert.False(SceneRun.Get<BonkableButton>("ButtonB").On);
+            Assert.True(SceneRun.Find("Player").transform.position.y < 1f);
+            run.Frames(100);
+            Assert.True(SceneRun.Get<BonkableButton>("ButtonB").On);
+        }
+
         // A foxberry at x, z (a FairyCollectable the player picks up by walking through it), under parent, with more components.
         static string Berry(string name, int x, int z, string parent = "", string more = "")
         {
@@ -192,6 +209,25 @@ namespace SuperLucky.Tests
             run.Frames(5);
             Assert.False(SceneRun.Find("Spark").activeSelf);
             Assert.False(SceneRun.Find("Spark2").activeSelf);
+        }
+
+        // J37: the player picks up a power cell (a tesla power source) and uses it on frame 30, a frame with no physics
+        // step: the use still arrives, and the coil the cell touches and the coil touching that one light up.
+        [Fact]
+        public void AHeldPowerCellUsedOnAnyFrameEnergizesTheCoilChain()
+        {
+            string body = "{ 'type': 'UnityEngine.Rigidbody', 'fields': { 'isKinematic': true } }, { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, ";
+            string coil = body + "{ 'type': 'Melbetix.SuperLucky.Gameplay.Interactables.TeslaElectric', 'fields': { '_activateWhileEnergized': '@{0}' } } ] }";
+            new SceneRun().Scene("Cell", @"{ 'objects': [ " + Player.Replace("{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }",
+                    "{ 'type': 'PickupController' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }") + @",
+                { 'name': 'Cell', 'tag': 'Carryable', 'position': [0, 0.5, 0.8], 'components': [ " + body + @"{ 'type': 'Melbetix.SuperLucky.Gameplay.Interactables.TeslaElectric', 'fields': { '_powerSource': true } } ] },
+                { 'name': 'Coil', 'position': [0.8, 0.5, 1.2], 'components': [ " + coil.Replace("{0}", "Spark") + @",
+                { 'name': 'Coil2', 'position': [1.6, 0.5, 1.2], 'components': [ " + coil.Replace("{0}", "Spark2") + @",
+                { 'name': 'Spark' }, { 'name': 'Spark2' } ],
+              'input': [ { 'frame': 5, 'press': 'Action3' }, { 'frame': 30, 'press': 'Action2' } ] }").Start("Cell").Frames(40);
+
+            Assert.True(SceneRun.Find("Spark").activeSelf);
+            Assert.True(SceneRun.Find("Spark2").activeSelf);
         }
 
         // J37: hidden objects start unseen behind their hidden material; one near the player shows partly, and fully (its own

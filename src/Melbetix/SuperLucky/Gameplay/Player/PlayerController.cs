@@ -60,6 +60,8 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         public float NearbyRadius = 2f;
         public float BurrowBumpDuration = 0.4f;
         public float DeathRespawnDelay = 2f;
+        public float StompKnockBackForce = 15f;
+        public float StompKnockBackRadius = 5f;
         public Transform HeadTransform;
         public Collider BodyCollider;
         public List<StateMotor> StateMotors = new List<StateMotor>();
@@ -213,6 +215,20 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         private void Start()
         {
             SetControllerState(PlayerControllerState.Default);
+            if (GameHook.Instance != null && GameHook.Instance.LastLoadType == GameHook.LoadType.LifeLost
+                && CheckpointManager.HasCheckpoint && CheckpointManager.CheckpointScene == SceneUtility.GetSceneName())
+            {
+                Warp(CheckpointManager.CheckpointPosition, true);
+            }
+        }
+
+        private void Update()
+        {
+            if (Input != null && !UnderExternalControl && MovementEnabled && Input.CancelDown && PickedUpObject != null)
+            {
+                Input.ConsumeCancelButton();
+                PickupController.Use();
+            }
         }
 
         private void OnDestroy()
@@ -435,12 +451,6 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                 }
             }
 
-            if (Input.CancelDown && PickedUpObject != null)
-            {
-                Input.ConsumeCancelButton();
-                PickupController.Use();
-            }
-
             if (Input.BurrowDown)
             {
                 Input.ConsumeBurrowButton();
@@ -572,6 +582,11 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                     _velocity -= into * (1f - Mathf.Clamp01((hit.distance - Radius) / (xz.magnitude * dt)));
                 }
             }
+            if (_velocity.y > 0f && BodyCollider != null && CastSolid(BodyCollider.bounds.center, Vector3.up, BodyCollider.bounds.extents.y + _velocity.y * dt, out hit))
+            {
+                _velocity.y = 0f;
+                SendTo(hit.collider, new PlayerBonkEvent(this));
+            }
             if (_body != null && !_body.isKinematic)
             {
                 _body.useGravity = false;
@@ -600,7 +615,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 
         private float Radius
         {
-            get { return Collider != null ? Collider.radius * transform.lossyScale.x : 0.5f; }
+            get { return Collider != null ? Collider.radius * transform.lossyScale.x : BodyCollider is CharacterController character ? character.radius * transform.lossyScale.x : 0.5f; }
         }
 
         private float JumpSpeed(float height)
@@ -890,6 +905,15 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             {
                 SendTo(_ground, new StompInteractionEvent(this));
                 SendTo(_ground, new PlayerStompEvent(this, false));
+                var near = UnityEngine.Physics.OverlapSphere(transform.position, StompKnockBackRadius);
+                for (int i = 0; i < near.Length; i++)
+                {
+                    var knockBack = near[i].GetComponentInParent<KnockBackOnStomp>();
+                    if (knockBack != null)
+                    {
+                        knockBack.DoKnockBack(transform.position, StompKnockBackForce, StompKnockBackRadius);
+                    }
+                }
             }
         }
 
@@ -1371,6 +1395,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             {
                 VisualController.SetAnimTrigger("Death");
             }
+            CheckpointManager.SetDeathInformation(damageType, deathType);
             Events.SendEvent("player_died");
             StartCoroutine(RespawnAfter(DeathRespawnDelay));
         }
@@ -1378,6 +1403,11 @@ namespace Melbetix.SuperLucky.Gameplay.Player
         private IEnumerator RespawnAfter(float delay)
         {
             yield return new WaitForSeconds(delay);
+            if (GameHook.Instance != null)
+            {
+                GameHook.Instance.LoadScene(CheckpointManager.GetCheckpointScene(), GameHook.LoadType.LifeLost);
+                yield break;
+            }
             if (Health != null)
             {
                 Health.CurrentHealth = Health.MaxHealth;
@@ -1385,7 +1415,9 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             IsDead = false;
             MoveState = PlayerMoveState.InAir;
             LastSpawn = Time.time;
-            Warp(LastSpawnPosition, true);
+            Vector3 position;
+            CheckpointManager.GetOrCreateCheckpointPosition(out position);
+            Warp(position, true);
             if (!string.IsNullOrEmpty(OverrideRespawnEvent) && VisualController != null)
             {
                 VisualController.SetAnimTrigger(OverrideRespawnEvent);
