@@ -209,6 +209,7 @@ namespace UnityEngine
                     s.isLoaded = false;
                 }
                 Loaded.Clear();
+                RenderSettings.Reset();
             }
             var data = new SceneData(name, "Assets/Scenes/" + name + ".unity", BuildOrder.IndexOf(name));
             data.isLoaded = true;

@@ -19,7 +19,7 @@ namespace UnityEngine
             Reset();
         }
 
-        // A fresh start: every scene has a skybox, Unity's own default one unless it sets another.
+        // A fresh start, and each scene loaded alone: every scene has a skybox, Unity's own default one unless it sets another.
         internal static void Reset()
         {
             skybox = new Material(Shader.Find("Skybox/Procedural")) { name = "Default-Skybox" };
