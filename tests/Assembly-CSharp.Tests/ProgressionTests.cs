@@ -138,19 +138,34 @@ namespace SuperLucky.Tests
             run.Frames(frame - Time.frameCount);
         }
 
+        // The world-select book, opened on its region (Sky World) as the scene starts: its two region buttons, and its level
+        // layout (with the shamrock manager and the region's counter) holding A1's level-select button.
+        private const string Book = @"{ 'objects': [
+                { 'name': 'Book', 'components': [ { 'type': 'WorldSwapping', 'fields': { '_regionButtons': [ '@SkyButton', '@VeggieButton' ], '_regionButtonGroup': '@Buttons',
+                    '_regionText': '@RegionText/TMPro.TextMeshPro', '_startSequenceListener': 'OpenBook', '_levelLayout': '@Levels/Melbetix.SuperLucky.Ui.UiOrganizeLevelButtons' } } ] },
+                { 'name': 'RegionText', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
+                { 'name': 'Buttons', 'children': [
+                  { 'name': 'SkyButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Sky World', '_regionHubScene': 'SkyHub' } } ] },
+                  { 'name': 'VeggieButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Veggie Village', '_regionHubScene': 'VeggieHub' } } ] } ] },
+                { 'name': 'Levels', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'Melbetix.SuperLucky.Ui.ShamrockCollectionManager' },
+                    { 'type': 'Melbetix.SuperLucky.Ui.UiRegionShamrockCounter', 'fields': { '_regionShamrockCount': '@Levels/Count/TMPro.TextMeshProUGUI' } },
+                    { 'type': 'Melbetix.SuperLucky.Ui.UiOrganizeLevelButtons', 'fields': { 'HideShowAnimator': '@Levels/UnityEngine.Animator', '_pivot': '@Levels/Pivot', '_levelButtons': [ '@Levels/Pivot/A1Button' ],
+                      '_levelNameText': '@Levels/Text/TMPro.TextMeshPro', '_levelDescriptionText': '@Levels/Text/TMPro.TextMeshPro', '_playButton': '@Levels/Play', '_detailButton': '@Levels/Play' } } ],
+                  'children': [ { 'name': 'Text', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] }, { 'name': 'Count', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' } ] }, { 'name': 'Play' },
+                    { 'name': 'Pivot', 'children': [ { 'name': 'A1Button', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'Melbetix.SuperLucky.Ui.LevelSelectButton', 'fields': {
+                      'ShamrockDisplay': '@A1Button/Display', '_cloverMeshes': [ '@asset:Clover1', '@asset:Clover2', '@asset:Clover3' ], '_borders': [ '@A1Button/Border' ], '_lockAndKey': '@A1Button/Lock/UnityEngine.Animator' } } ],
+                      'children': [ { 'name': 'CloverUIBorder04', 'components': [ { 'type': 'UnityEngine.MeshFilter' } ] }, { 'name': 'Border' }, { 'name': 'Lock', 'components': [ { 'type': 'UnityEngine.Animator' } ] },
+                        { 'name': 'Display', 'children': [ { 'name': 'S0' }, { 'name': 'S1' }, { 'name': 'S2' }, { 'name': 'S3' } ] } ] } ] } ] },
+                { 'name': 'Opener', 'components': [ { 'type': 'Melbetix.Unity.Events.SharedTriggerable', 'fields': { '_role': 'Sender', '_stimulus': 'OnEnable', '_sendTrigger': 'OpenBook' } } ] } ],
+              'assets': [ { 'name': 'Clover1', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover2', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover3', 'type': 'UnityEngine.Mesh' } ]";
+
         // J40: the world map manager lists the regions and their levels (main levels' shamrocks, its hub);
-        // the book lays out a button per region; opened, Right turns to Veggie Village, where Space loads nothing (it is
+        // the book lays out a button per region; opened as the scene starts, Right turns to Veggie Village, where Space loads nothing (it is
         // still locked in the records: the code checks); Left turns back to Sky World (open from the start): Space loads its hub.
         [Fact]
         public void WorldMapListsRegionsAndLoadsTheChosenUnlockedRegion()
         {
-            var run = StartRecords(new SceneRun().Scene("WorldMap", @"{ 'objects': [
-                { 'name': 'Book', 'components': [ { 'type': 'WorldSwapping', 'fields': { '_regionButtons': [ '@SkyButton', '@VeggieButton' ],
-                    '_regionButtonGroup': '@Buttons', '_regionText': '@RegionText/TMPro.TextMeshPro', '_startSequenceListener': 'OpenBook' } } ] },
-                { 'name': 'RegionText', 'components': [ { 'type': 'TMPro.TextMeshPro' } ] },
-                { 'name': 'Buttons', 'children': [
-                  { 'name': 'SkyButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Sky World', '_regionHubScene': 'SkyHub' } } ] },
-                  { 'name': 'VeggieButton', 'components': [ { 'type': 'UnityEngine.Animator' }, { 'type': 'RegionSelectButton', 'fields': { '_regionName': 'Veggie Village', '_regionHubScene': 'VeggieHub' } } ] } ] } ],
+            var run = StartRecords(new SceneRun().Scene("WorldMap", Book + @",
               'input': [ { 'frame': 300, 'key': 'RightArrow' }, { 'frame': 320, 'key': 'Space' }, { 'frame': 340, 'key': 'LeftArrow' }, { 'frame': 360, 'key': 'Space' } ] }")
                 .Scene("SkyHub", "{ 'objects': [ { 'name': 'SkyHubGround' } ] }").Scene("VeggieHub", "{ 'objects': [ { 'name': 'VeggieHubGround' } ] }"));
             var worldMap = TypeRegistry.Resolve<IWorldMapManager>();
@@ -163,8 +178,6 @@ namespace SuperLucky.Tests
             UnityEngine.SceneManagement.SceneManager.LoadScene("WorldMap");
             run.Frames(2);
             Assert.Equal("chapter_b", SceneRun.Get<Melbetix.SuperLucky.Ui.RegionSelectButton>("VeggieButton").RegionId);
-            Melbetix.Unity.Events.SharedTrigger.Send("OpenBook", (GameObject)null);
-            run.Frames(1);
             Assert.Equal("Sky World", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
             UntilFrame(run, 335);
             Assert.Equal("Veggie Village", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
@@ -324,8 +337,7 @@ namespace SuperLucky.Tests
 
         // J38/J23: in level A1 the player steps on a plate whose trigger starts the level-complete shamrock's transition
         // sequence: the shamrock (shamrock1) is recorded in the level and announced as new to the shamrock collection manager,
-        // and the select scene loads, where A1's level-select button, laid out as its region's layout lays it out, shows
-        // shamrock 1 as new (that layout, UiOrganizeLevelButtons.BloopRegion, is started by nothing in the game, so the test lays it out).
+        // and the select scene loads, where the book opens on Sky World and bloops its level buttons: A1's shows shamrock 1 as new.
         [Fact]
         public void ShamrockFromATransitionShowsAsNewOnItsLevelSelectButton()
         {
@@ -336,16 +348,11 @@ namespace SuperLucky.Tests
                   '_completionRewardStat': '@asset:Complete', '_transitionType': 'CompleteLevel', '_sceneToLoad': 'Select', '_sequenceDelay': 0.5 } } ] } ],
               'assets': [ { 'name': 'Complete', 'type': 'LevelCompleteStatEventAsset' } ],
               'input': [ { 'frame': 20, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }")
-                .Scene("Select", @"{ 'objects': [ { 'name': 'A1Button', 'components': [ { 'type': 'UnityEngine.MeshRenderer' }, { 'type': 'Melbetix.SuperLucky.Ui.LevelSelectButton', 'fields': {
-                  'ShamrockDisplay': '@A1Button/Display', '_cloverMeshes': [ '@asset:Clover1', '@asset:Clover2', '@asset:Clover3' ], '_borders': [ '@A1Button/Border' ], '_lockAndKey': '@A1Button/Lock/UnityEngine.Animator' } } ],
-                  'children': [ { 'name': 'CloverUIBorder04', 'components': [ { 'type': 'UnityEngine.MeshFilter' } ] }, { 'name': 'Border' }, { 'name': 'Lock', 'components': [ { 'type': 'UnityEngine.Animator' } ] },
-                    { 'name': 'Display', 'children': [ { 'name': 'S0' }, { 'name': 'S1' }, { 'name': 'S2' }, { 'name': 'S3' } ] } ] } ],
-              'assets': [ { 'name': 'Clover1', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover2', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover3', 'type': 'UnityEngine.Mesh' } ] }"));
+                .Scene("Select", Book + " }"));
             UnityEngine.SceneManagement.SceneManager.LoadScene("A1");
             UntilFrame(run, 300);
             Assert.NotNull(SceneRun.Find("A1Button"));
             Assert.True(SuperLuckyRecordManager.Instance.GetLevelStats("A1").HasCollectedItem("shamrock1"));
-            SceneRun.Get<Melbetix.SuperLucky.Ui.LevelSelectButton>("A1Button").UpdateLayout(TypeRegistry.Resolve<IWorldMapManager>().GetLevelInfo("A1"), 0);
             Assert.Equal(new[] { false, true, false, false }, new[] { "S0", "S1", "S2", "S3" }.Select(s => SceneRun.Find(s).activeSelf));
             Assert.True(SceneRun.Logged("PLAYED EFFECT NEW HSAMROCK WOOO"));
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));

@@ -69,7 +69,7 @@ namespace Melbetix.SuperLucky.Ui
         private int _currentRegionIndex;
         private IWorldMapManager _worldMapManager;
         private Dictionary<string, RegionInfo> _regionDictionary;
-        private UiOrganizeLevelButtons _levelLayout;
+        [SerializeField] private UiOrganizeLevelButtons _levelLayout;
 
         private Vector3 GetPosition(float degrees, float dist)
         {
@@ -169,6 +169,8 @@ namespace Melbetix.SuperLucky.Ui
             _regionButtonGroup.SetActive(true);
             _regionText.text = currentButton.RegionName;
             _regionText.gameObject.SetActive(true);
+            _regionDictionary.TryGetValue(_regionList.Regions[_currentRegionIndex], out _currentRegion);
+            StartCoroutine(_levelLayout.BloopRegion(_currentRegion, _currentRegionIndex, !_open));
             _open = true;
         }
 
