@@ -360,7 +360,8 @@ namespace SuperLucky.Tests
 
         // J38/J23: in level A1 the player steps on a plate whose trigger starts the level-complete shamrock's transition
         // sequence: the shamrock (shamrock1) is recorded in the level and announced as new to the shamrock collection manager,
-        // and the select scene loads, where the book opens on Sky World and bloops its level buttons: A1's shows shamrock 1 as new.
+        // and the select scene loads, where the book opens on Sky World and bloops its level buttons: A1's shows shamrock 1 as
+        // new, on its first marker (the one its record lights).
         [Fact]
         public void ShamrockFromATransitionShowsAsNewOnItsLevelSelectButton()
         {
@@ -376,7 +377,7 @@ namespace SuperLucky.Tests
             UntilFrame(run, 300);
             Assert.NotNull(SceneRun.Find("A1Button"));
             Assert.True(SuperLuckyRecordManager.Instance.GetLevelStats("A1").HasCollectedItem("shamrock1"));
-            Assert.Equal(new[] { false, true, false, false }, new[] { "S0", "S1", "S2", "S3" }.Select(s => SceneRun.Find(s).activeSelf));
+            Assert.Equal(new[] { true, false, false, false }, new[] { "S0", "S1", "S2", "S3" }.Select(s => SceneRun.Find(s).activeSelf));
             Assert.True(SceneRun.Logged("PLAYED EFFECT NEW HSAMROCK WOOO"));
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
