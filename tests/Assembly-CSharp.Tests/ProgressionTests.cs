@@ -297,11 +297,12 @@ namespace SuperLucky.Tests
               'input': [ { 'frame': 120, 'key': 'Space' }, { 'frame': 330, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 90 } ] }";
 
         // J38: Play on the title loads Level1 as a Start load, whose objects start with the level's own records: on a fresh
-        // profile the end coin shows gold; the player runs through two remembered trinkets into it and is held facing the
-        // camera under the coin, its XP goes to the profile (the leveling chart is empty, which the sequence checks for), the
-        // level is saved once as complete with the normal mode's high score (the run's score), and the score screen load names
-        // Level2 and loads the level again. A second program run on the same save starts with the trinkets hidden and the
-        // coin silver; its end adds the smaller XP, one more completion, and keeps the higher score as the high score.
+        // profile the end coin shows gold; the player runs through two remembered trinkets and a score gem (300) into it and
+        // is held facing the camera under the coin, its XP goes to the profile (the leveling chart is empty, which the
+        // sequence checks for), the level is saved once as complete with the normal mode's high score (the run's score), and
+        // the score screen load names Level2 and loads the level again. A second program run on the same save starts with the
+        // trinkets hidden and the coin silver; its end (a 100 gem) adds the smaller XP, one more completion, and keeps the
+        // higher score as the high score.
         [Fact]
         public void LevelEndCoinCompletesTheLevelUpdatesTheRecordsAndLoadsOn()
         {
@@ -320,6 +321,8 @@ namespace SuperLucky.Tests
                 { 'name': 'EndCoin', 'position': [7, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 4, 2] } },
                   { 'type': 'Melbetix.SuperLucky.Gameplay.Triggerable.LevelEndingCoin', 'fields': { '_levelToTransitionTo': 'Level2', '_coinHeightAboveLucky': 2.0,
                     '_coins': [ { 'Coin': '@GoldCoin', 'XpReward': 50 }, { 'Coin': '@SilverCoin', 'XpReward': 10 } ] } } ] },
+                { 'name': 'Gem', 'position': [5, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                  { 'type': 'WorldPickup', 'fields': { '_pickupEffect': 'AddScore', '_effectValue': SCORE } } ] },
                 { 'name': 'GoldCoin', 'parent': 'EndCoin' }, { 'name': 'SilverCoin', 'parent': 'EndCoin' } ],
               'assets': [ { 'name': 'Wide', 'type': 'Melbetix.SuperLucky.Camera.FlatScreenCameraSettings', 'fields': { 'OffsetFromCharacter': 10 } } ] }";
             string data = null;
@@ -328,13 +331,11 @@ namespace SuperLucky.Tests
                 var run = new SceneRun();
                 data = data ?? Application.DataFolder;
                 Application.DataFolder = data;
-                run.Scene("TitleScreen", Title).Scene("Level1", level).Start("TitleScreen").Frames(320);
+                run.Scene("TitleScreen", Title).Scene("Level1", level.Replace("SCORE", pass == 0 ? "300" : "100")).Start("TitleScreen").Frames(320);
                 Assert.Equal(pass == 0, SceneRun.Find("GoldCoin").activeSelf);
                 Assert.Equal(pass == 1, SceneRun.Find("SilverCoin").activeSelf);
                 Assert.Equal(pass == 0, SceneRun.Find("Trinket1").activeSelf);
                 Assert.Equal(pass == 0, SceneRun.Find("Trinket2").activeSelf);
-                // The run's score, as a pickup or a defeat grants it.
-                Score.IncrementScore(pass == 0 ? 300 : 100);
                 UntilFrame(run, 400);
                 var player = SceneRun.Get<Melbetix.SuperLucky.Gameplay.Player.PlayerController>("Player");
                 Assert.False(player.MovementEnabled);
