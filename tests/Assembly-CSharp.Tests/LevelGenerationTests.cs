@@ -109,7 +109,7 @@ namespace SuperLucky.Tests
                   'children': [ { 'name': 'Normal', 'components': [ { 'type': 'NormalModeController', 'fields': { '_id': 'normal' } } ] },
                     { 'name': 'UIInput', 'components': [ { 'type': 'Melbetix.SuperLucky.Input.UIInputManager' } ] } ] },
                 { 'name': 'Tile', 'rotation': [90, 0, 0], 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage',
-                    'onClick': { 'persistentCalls': [ { 'target': '@prefab:Tile', 'methodName': 'SendMessage', 'argument': 'OnClick' } ] } } },
+                    'onClick': { 'persistentCalls': [ { 'target': '@Tile/Melbetix.SuperLucky.Ui.UiImageTile', 'methodName': 'OnClick' } ] } } },
                     { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ],
                   'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Label', 'components': [ { 'type': 'TMPro.TextMeshProUGUI' } ] } ] },
                 { 'name': 'Short', 'components': [ { 'type': 'LG.SpawnedObjectMeta', 'fields': { 'StartConnector': '@Short/In', 'EndConnector': '@Short/Out' } } ],

@@ -254,7 +254,7 @@ namespace SuperLucky.Tests
                     '_artPieces': [ { 'Texture': '@asset:Sketch' }, { 'Texture': '@asset:Secret', 'Locked': true } ] } } ] },
                 { 'name': 'Full', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] }, { 'name': 'Board' } ],
               'prefabs': [ { 'name': 'Tile', 'active': false, 'components': [ { 'type': 'UnityEngine.UI.Button', 'fields': { 'targetGraphic': '@Tile/Image/UnityEngine.UI.RawImage',
-                    'onClick': { 'persistentCalls': [ { 'target': '@prefab:Tile', 'methodName': 'SendMessage', 'argument': 'OnClick' } ] } } },
+                    'onClick': { 'persistentCalls': [ { 'target': '@Tile/Melbetix.SuperLucky.Ui.UiImageTile', 'methodName': 'OnClick' } ] } } },
                   { 'type': 'Melbetix.SuperLucky.Ui.UiImageTile', 'fields': { 'ContentImage': '@Tile/Image/UnityEngine.UI.RawImage' } } ], 'children': [ { 'name': 'Image', 'components': [ { 'type': 'UnityEngine.UI.RawImage' } ] } ] },
                 { 'name': 'Death', 'path': 'Prefabs/UI/UIDeathScreen', 'components': [ { 'type': 'UIDeathScreen', 'fields': { 'FadeDuration': 0.1 } } ] } ], 'assets': [ { 'name': 'Lock', 'type': 'Texture2D' }, { 'name': 'Sketch', 'type': 'Texture2D' }, { 'name': 'Secret', 'type': 'Texture2D' } ],
               'input': [ { 'frame': 235, 'press': 'Action1' }, { 'frame': 245, 'press': 'Action2' }, { 'frame': 255, 'press': 'Action1' }, { 'frame': 265, 'press': 'Action2' } ] }")

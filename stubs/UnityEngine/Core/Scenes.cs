@@ -398,7 +398,8 @@ namespace UnityEngine
                     int slash = reference.LastIndexOf('/');
                     if (found == null && slash > 0)
                     {
-                        GameObject owner = FindObject(reference.Substring(0, slash));
+                        GameObject prefab;
+                        GameObject owner = FindObject(reference.Substring(0, slash)) ?? (Prefabs.TryGetValue(reference.Substring(0, slash), out prefab) ? prefab : null);
                         Type componentType = Engine.FindType(reference.Substring(slash + 1));
                         found = owner == null || componentType == null ? null : owner.GetComponent(componentType);
                     }
