@@ -309,15 +309,15 @@ namespace SuperLucky.Tests
         const string Player = @"{ 'name': 'Player', 'tag': 'Player', 'position': [0, 0, -20], 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
 
         // The player as the game builds it (body, capsule, input manager, controller), standing on a floor.
-        const string Lucky = @"{ 'name': 'Ground', 'position': [0, -0.5, -10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [80, 1, 80] } } ] },
+        internal const string Lucky = @"{ 'name': 'Ground', 'position': [0, -0.5, -10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [80, 1, 80] } } ] },
             { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, -20], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
                 { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
                 { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
 
         // The game's Setup prefab (GameConfiguration, loaded by Game.EnsureSetup, with no services) and the level's settings, which
         // NPCs read (scoring off: a kill's score goes to the stat services these scenes leave out).
-        const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { 'DisableScoring': true } } ] }";
-        const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
+        internal const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { 'DisableScoring': true } } ] }";
+        internal const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
 
         const string Arena = @"{
           'objects': [

@@ -5,13 +5,8 @@ namespace SuperLucky.Tests
 {
     public class NpcTests
     {
-        // The player on a floor, the level's settings (scoring off) and the game's Setup prefab, as in NpcBossTests.
-        const string Lucky = @"{ 'name': 'Ground', 'position': [0, -0.5, -10], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'size': [80, 1, 80] } } ] },
-            { 'name': 'Player', 'tag': 'Player', 'position': [0, 0.05, -20], 'components': [ { 'type': 'UnityEngine.Rigidbody' },
-                { 'type': 'UnityEngine.CapsuleCollider', 'fields': { 'height': 1.0, 'radius': 0.4, 'center': [0, 0.5, 0] } },
-                { 'type': 'Melbetix.SuperLucky.Input.PlayerInputManager' }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' } ] }";
-        const string Level = @"{ 'name': 'Level', 'components': [ { 'type': 'Melbetix.SuperLucky.Config.LevelSettings', 'fields': { 'DisableScoring': true } } ] }";
-        const string Setup = @"{ 'name': 'Setup', 'path': 'Setup', 'components': [ { 'type': 'Melbetix.SuperLucky.Global.GameConfiguration', 'fields': { 'Services': [ ] } } ] }";
+        // The player on a floor, the level's settings (scoring off) and the game's Setup prefab, those of NpcBossTests.
+        const string Lucky = NpcBossTests.Lucky, Level = NpcBossTests.Level, Setup = NpcBossTests.Setup;
 
         // An NPC as the game wires one: body kept level (the physics stand-in gives bodies no ground contact; a kinematic one
         // may rise and fall), capsule, NPCElement running 'ctrl' as its
