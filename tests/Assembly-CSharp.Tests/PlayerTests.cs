@@ -138,22 +138,29 @@ namespace SuperLucky.Tests
             Assert.True(SceneRun.Find("Player").transform.position.y > y);
         }
 
-        // J9: walking into a climbing pole puts the player on it (climbing, on the pole's line); the stick up climbs it.
+        // J9: walking into a climbing pole puts the player on it (climbing, on the pole's line); the stick up climbs it; a
+        // use press leaves it, on whichever of six frames in a row it comes (one run each: one of them has no physics step).
         [Fact]
-        public void PlayerClimbsAPoleItWalksInto()
+        public void PlayerClimbsAPoleItWalksIntoAndLeavesItOnAUsePress()
         {
-            SceneRun run = new SceneRun().Scene("Pole", @"{ 'objects': [ " + PlayerObjects + @",
-                { 'name': 'PoleStart', 'position': [2, 0.5, 0] }, { 'name': 'PoleEnd', 'position': [2, 6, 0] },
-                { 'name': 'Pole', 'position': [2, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [0.6, 6, 0.6], 'center': [0, 3, 0] } },
-                    { 'type': 'Melbetix.SuperLucky.Gameplay.ClimbingPole', 'fields': { 'StartAnchor': '@PoleStart', 'EndAnchor': '@PoleEnd' } } ] } ],
-              'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 25 }, { 'frame': 40, 'axis': 'LeftStickY', 'value': 1.0, 'frames': 40 } ] }").Start("Pole").Frames(35);
+            for (int press = 90; press < 96; press++)
+            {
+                SceneRun run = new SceneRun().Scene("Pole", @"{ 'objects': [ " + PlayerObjects + @",
+                    { 'name': 'PoleStart', 'position': [2, 0.5, 0] }, { 'name': 'PoleEnd', 'position': [2, 6, 0] },
+                    { 'name': 'Pole', 'position': [2, 0, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [0.6, 6, 0.6], 'center': [0, 3, 0] } },
+                        { 'type': 'Melbetix.SuperLucky.Gameplay.ClimbingPole', 'fields': { 'StartAnchor': '@PoleStart', 'EndAnchor': '@PoleEnd' } } ] } ],
+                  'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 25 }, { 'frame': 40, 'axis': 'LeftStickY', 'value': 1.0, 'frames': 40 },
+                    { 'frame': " + press + ", 'press': 'Action2' } ] }").Start("Pole").Frames(35);
 
-            Transform player = SceneRun.Find("Player").transform;
-            Assert.Equal("Climbing", Member("Player", "PlayerController", "ControllerState").ToString());
-            Assert.Equal(2f, player.position.x, 2);
-            float y = player.position.y;
-            run.Frames(45);
-            Assert.True(player.position.y > y + 1f);
+                Transform player = SceneRun.Find("Player").transform;
+                Assert.Equal("Climbing", Member("Player", "PlayerController", "ControllerState").ToString());
+                Assert.Equal(2f, player.position.x, 2);
+                float y = player.position.y;
+                run.Frames(45);
+                Assert.True(player.position.y > y + 1f);
+                run.Frames(press + 2 - Time.frameCount);
+                Assert.Equal("Default", Member("Player", "PlayerController", "ControllerState").ToString());
+            }
         }
 
         // J9: walking through a speed boost pickup raises the player's walk speed for the boost's duration (the pickup

@@ -359,27 +359,51 @@ namespace SuperLucky.Tests
             }
         }
 
-        // J38/J23: in level A1 the player steps on a plate whose trigger starts the level-complete shamrock's transition
-        // sequence: the shamrock (shamrock1) is recorded in the level and announced as new to the shamrock collection manager,
-        // and the select scene loads, where the book opens on Sky World and bloops its level buttons: A1's shows shamrock 1 as
-        // new, on its first marker (the one its record lights).
+        // A level's checkpoints, game hook and player with its health (which a progress load out of the level stores); a plate
+        // whose trigger starts a shamrock transition sequence (SEQUENCE: its reward, transition and scene to load).
+        private static readonly string HookedLevel = @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer.Replace(
+                "{ 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }", "{ 'type': 'CharacterHealth', 'fields': { 'CurrentHealth': 3, 'MaxHealth': 3 } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Player.PlayerController' }") + @",
+                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] }, ";
+        private static readonly string ShamrockLevel = HookedLevel + @"
+                { 'name': 'Plate', 'position': [3, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'SendTriggerOnPlayerTrigger', 'fields': { 'TriggerToSend': 'found_it' } } ] },
+                { 'name': 'Sequence', 'components': [ { 'type': 'Melbetix.SuperLucky.Sequences.ShamrockTransitionSequence', 'fields': { '_doSequenceListener': 'found_it', SEQUENCE, '_sequenceDelay': 0.5 } } ] } ],
+              'assets': [ { 'name': 'Reward', 'type': 'LevelCompleteStatEventAsset' } ],
+              'input': [ { 'frame': 300, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }";
+
+        // J38/J23: the book opens on Sky World, Space takes the player to its hub, whose door leads into A1; there (a level
+        // holds no shamrock collection manager: the book's level layout does) the player steps on the plate of the level-complete
+        // shamrock's transition sequence: the shamrock (shamrock1) is recorded in the level and announced as new, and the select
+        // scene loads again, where the book bloops its level buttons: A1's shows shamrock 1 as new, on its first marker (the
+        // one its record lights).
         [Fact]
         public void ShamrockFromATransitionShowsAsNewOnItsLevelSelectButton()
         {
-            var run = StartRecords(new SceneRun().Scene("A1", @"{ 'objects': [ { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] }, " + LevelPlayer + @",
-                { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] }, { 'name': 'Shamrocks', 'components': [ { 'type': 'Melbetix.SuperLucky.Ui.ShamrockCollectionManager' } ] },
-                { 'name': 'Plate', 'position': [3, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } }, { 'type': 'SendTriggerOnPlayerTrigger', 'fields': { 'TriggerToSend': 'found_it' } } ] },
-                { 'name': 'Sequence', 'components': [ { 'type': 'Melbetix.SuperLucky.Sequences.ShamrockTransitionSequence', 'fields': { '_doSequenceListener': 'found_it',
-                  '_completionRewardStat': '@asset:Complete', '_transitionType': 'CompleteLevel', '_sceneToLoad': 'Select', '_sequenceDelay': 0.5 } } ] } ],
-              'assets': [ { 'name': 'Complete', 'type': 'LevelCompleteStatEventAsset' } ],
-              'input': [ { 'frame': 20, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }")
-                .Scene("Select", Book + " }"));
-            UnityEngine.SceneManagement.SceneManager.LoadScene("A1");
-            UntilFrame(run, 300);
+            var run = StartRecords(new SceneRun().Scene("A1", ShamrockLevel.Replace("SEQUENCE", "'_completionRewardStat': '@asset:Reward', '_transitionType': 'CompleteLevel', '_sceneToLoad': 'Select'"))
+                .Scene("SkyHub", HookedLevel + @"{ 'name': 'Door', 'position': [3, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'TriggerLoadLevel', 'fields': { 'LoadLevelNamed': 'A1' } } ] } ], 'input': [ { 'frame': 150, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }")
+                .Scene("Select", Book + ", 'input': [ { 'frame': 100, 'key': 'Space' } ] }"));
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Select");
+            UntilFrame(run, 290);
+            Assert.NotNull(SceneRun.Find("Plate"));
+            UntilFrame(run, 600);
             Assert.NotNull(SceneRun.Find("A1Button"));
             Assert.True(SuperLuckyRecordManager.Instance.GetLevelStats("A1").HasCollectedItem("shamrock1"));
             Assert.Equal(new[] { true, false, false, false }, new[] { "S0", "S1", "S2", "S3" }.Select(s => SceneRun.Find(s).activeSelf));
             Assert.True(SceneRun.Logged("PLAYED EFFECT NEW HSAMROCK WOOO"));
+            Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
+        }
+
+        // J38: in a level reached with no book opened in the run (no shamrock collection manager was ever loaded) the player
+        // steps on the plate of a hidden shamrock's transition sequence: shamrock2 is recorded in the level and its den loads.
+        [Fact]
+        public void HiddenShamrockTransitionLoadsItsSceneWithNoBookLoaded()
+        {
+            var run = StartRecords(new SceneRun().Scene("A1", ShamrockLevel.Replace("SEQUENCE", "'_hiddenRewardStat': '@asset:Reward', '_transitionType': 'LoadNewScene', '_sceneToLoad': 'Den'"))
+                .Scene("Den", "{ 'objects': [ { 'name': 'DenGround' } ] }"));
+            UnityEngine.SceneManagement.SceneManager.LoadScene("A1");
+            UntilFrame(run, 450);
+            Assert.NotNull(SceneRun.Find("DenGround"));
+            Assert.True(SuperLuckyRecordManager.Instance.GetLevelStats("A1").HasCollectedItem("shamrock2"));
             Assert.Equal("", string.Join("\n", Engine.Log.Where(line => line.Contains("[Exception]"))));
         }
 

@@ -224,6 +224,11 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 
         private void Update()
         {
+            if (Input != null && !UnderExternalControl && MovementEnabled && Input.CancelDown && ControllerState == PlayerControllerState.Climbing)
+            {
+                Input.ConsumeCancelButton();
+                LeavePole(Vector3.zero);
+            }
             if (Input != null && !UnderExternalControl && MovementEnabled && Input.CancelDown && PickedUpObject != null)
             {
                 Input.ConsumeCancelButton();
@@ -497,7 +502,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
                     LeavePole(Vector3.up * JumpSpeed(JumpHeight) + poleVelocity + Input.WorldSpaceInput * WalkSpeed);
                     return;
                 }
-                if (Input.BurrowDown || Input.CancelDown)
+                if (Input.BurrowDown)
                 {
                     Input.ConsumeBurrowButton();
                     LeavePole(Vector3.zero);

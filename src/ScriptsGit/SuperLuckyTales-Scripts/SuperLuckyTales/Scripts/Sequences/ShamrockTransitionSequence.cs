@@ -41,7 +41,7 @@ namespace Melbetix.SuperLucky.Sequences
         {
             // give shamrock reward
             SuperLuckyRecordManager.Instance.LevelStats.CollectItem(itemId);
-            Ui.ShamrockCollectionManager.Instance.AddNewCollection(int.Parse(itemId.Substring("shamrock".Length)) - 1);
+            Ui.ShamrockCollectionManager.Instance?.AddNewCollection(int.Parse(itemId.Substring("shamrock".Length)) - 1);
             var tracker = TypeRegistry.Resolve<IStatTracker>();
             tracker.ForcePostStatEvent(stat.GetCopyOfStatEvent(), string.Empty);
         }
