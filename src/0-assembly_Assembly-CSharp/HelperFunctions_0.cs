@@ -266,7 +266,7 @@ public static class HelperFunctions
 	private static List<T> FindComponentsInChildrenInternal<T>(Transform parent, Transform ignore = null) where T : Component
 	{
 		List<T> list = new List<T>();
-		list.AddRange(parent.GetComponentsInChildren<T>());
+		list.AddRange(parent.GetComponentsInChildren<T>().Where((T c) => ignore == null || ignore == parent || !c.transform.EqualsOrIsDeepChildOf(ignore)));
 		return list;
 	}
 
@@ -646,7 +646,7 @@ public static class HelperFunctions
 		for (int j = 0; j < componentsInChildren.Length; j++)
 		{
 			T t2 = componentsInChildren[j] as T;
-			bool flag2 = t2 != null;
+			bool flag2 = t2 != null && !list.Contains(t2);
 			if (flag2)
 			{
 				list.Add(t2);
