@@ -27,7 +27,7 @@ public class FocusLenseGoal : MonoBehaviour
         {
             SharedTrigger.Send(this, TriggerToSend, gameObject, ClockworkTriggerType.Manual);
         }
-        else if (c.gameObject.GetComponent<FocusLensBeam>())
+        else if (UseSpecificBeam == false && c.gameObject.GetComponent<FocusLensBeam>())
         {
             SharedTrigger.Send(this, TriggerToSend, gameObject, ClockworkTriggerType.Manual);
         }
