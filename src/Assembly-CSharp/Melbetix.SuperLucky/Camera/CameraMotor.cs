@@ -691,11 +691,8 @@ namespace Melbetix.SuperLucky.Camera
                 {
                     //End the process. We are now complete.
                     EndFade();
-                    yield break;
-                }
-                else
-                {
                     _currentFadeCoroutine = null;
+                    yield break;
                 }
                 yield return null;
             }
