@@ -139,16 +139,19 @@ namespace Melbetix.SuperLucky.LevelGeneration
 			int tolerance = _minDifficultyTolerance;
 			while (lottery.Count == 0)
 			{
+				bool allInRange = true;
 				for (int i = 0; i < filteredList.Count; ++i)
 				{
 					var item = filteredList[i];
 
-					if (Mathf.Abs(item.DifficultyScore - desiredDifficulty) <= tolerance && item.Tickets > 0)
+					if (Mathf.Abs(item.DifficultyScore - desiredDifficulty) > tolerance)
+						allInRange = false;
+					else if (item.Tickets > 0)
 					{
 						lottery.Add(item, item.Tickets);
 					}
 				}
-				if (_toleranceGrowthPerIteration > 0)
+				if (_toleranceGrowthPerIteration > 0 && !allInRange)
 					tolerance += _toleranceGrowthPerIteration;
 				else
 					break;
