@@ -104,14 +104,14 @@ namespace Melbetix.SuperLucky.LevelGeneration
 				if (MapRaycast(newCouple.EndPosition - traceForward * _shellTraceDistance, traceForward, _shellTraceDistance, out hitPos))
 					continue;
 
-				if (MapRaycast(newCouple.StartPosition, newCouple.EndPosition - newCouple.StartPosition, distance, out hitPos))
+				if (MapRaycast(newCouple.StartPosition, (newCouple.EndPosition - newCouple.StartPosition).normalized, distance, out hitPos))
 					continue;
 				
 				return true;
 
 			}
 
-			return true;
+			return false;
 		}
 
 		void GenerateShellRing()
@@ -202,7 +202,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
 				else
 				{
 					DebugMelbetix.LogErrorFormat("Failed to place shell piece {0}", nextPrefab.name);
-					GameObject.Destroy(nextCouple.gameObject);
+					GameObject.Destroy(nextInstance);
 				}
 				if (detectAngle)
 					break;
