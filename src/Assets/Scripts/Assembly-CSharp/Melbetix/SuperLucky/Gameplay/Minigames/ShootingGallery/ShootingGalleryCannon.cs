@@ -22,7 +22,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
         private void Start()
         {
             _currentTier = 0;
-            transform.localRotation = UnityEngine.Quaternion.Euler(_anglePerTier[_currentTier], transform.localRotation.y, transform.localRotation.z);
+            transform.localRotation = UnityEngine.Quaternion.Euler(_anglePerTier[_currentTier], transform.localEulerAngles.y, transform.localEulerAngles.z);
             _ammoManager = GetComponent<ShootingGalleryAmmoManager>();
 
             if (Melbetix.Unity.Events.GlobalEvents.HasInstance)
@@ -81,7 +81,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
 
             _lastAngleAdjustTime = UnityEngine.Time.time;
             _currentTier += direction;
-            transform.localRotation = UnityEngine.Quaternion.Euler(_anglePerTier[_currentTier], transform.localRotation.y, transform.localRotation.z);
+            transform.localRotation = UnityEngine.Quaternion.Euler(_anglePerTier[_currentTier], transform.localEulerAngles.y, transform.localEulerAngles.z);
         }
 
         private void Update()
