@@ -128,7 +128,7 @@ public class BouncingLogController : MonoBehaviour
 		if (ApproachedOrPassedTarget(endPosition))
 		{
 			if (_lastDistanceSquared > ClosingDistanceSquared)
-				transform.position = endPosition;
+				BottomPosition = endPosition;
 
 			EffectUtil.PlayEffectAt(this, LandEffect, BottomPosition, false, false);
 
