@@ -204,7 +204,7 @@ namespace Melbetix.Unity.ProjectileSystem
                 UpdateSpawnerCooldownForSequencePlay(spawnerCooldown);
             }
 
-            _nextSpawn += Cooldown;
+            _nextSpawn = Time.time - _nextSpawn < Cooldown ? _nextSpawn + Cooldown : Time.time + Cooldown;
             
             AnimateSpawnerIfInactive();
 
@@ -441,7 +441,7 @@ namespace Melbetix.Unity.ProjectileSystem
             _enabled = StartEnabled;
             _nextSpawn = Time.time;
             
-            GameObject projectileEffect = ProjectilePrefab.GetComponent<ProjectileMover>().GetActiveEffect(MoverType);
+            GameObject projectileEffect = ProjectilePrefab != null ? ProjectilePrefab.GetComponent<ProjectileMover>().GetActiveEffect(MoverType) : null;
 
             if (projectileEffect != null)
             {
