@@ -11,7 +11,7 @@ public class ConveyorBelt : MonoBehaviour
 
 	private void OnCollisionStay(Collision collision)
 	{
-		var isPlayer = collision.rigidbody.CompareTag("Player");
+		var isPlayer = collision.rigidbody != null && collision.rigidbody.CompareTag("Player");
 		var player = Melbetix.SuperLucky.Gameplay.Player.PlayerController.Instance;
 		var isRolling = player.ControllerState == PlayerControllerState.Rolling;
 		var isKinematic = collision.rigidbody != null && collision.rigidbody.isKinematic;
