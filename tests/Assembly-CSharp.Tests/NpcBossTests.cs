@@ -624,7 +624,8 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Logged("[Exception]"));
         }
 
-        // J28: the periodic spawner puts its prefab at its anchors every quarter second, up to its limit of three.
+        // J28: the periodic spawner puts its prefab at its anchors every quarter second, up to its limit of three; one set
+        // off waits for its on trigger.
         [Fact]
         public void PeriodicSpawnerSpawnsOnItsPeriodUpToItsLimit()
         {
@@ -632,8 +633,10 @@ namespace SuperLucky.Tests
               'objects': [ " + Player + ", " + Level + @",
                 { 'name': 'A', 'position': [4, 0, 0] },
                 { 'name': 'Spawner', 'components': [ { 'type': 'PeriodicPrefabSpawner', 'fields': { 'ToSpawn': '@prefab:Imp', 'SpawnAnchors': [ '@A' ],
-                    'MaximumSpawns': 3, 'MaxActive': 5, 'SpawnDelay': { 'MinValue': 0.25, 'MaxValue': 0.25 }, 'LaunchToSpawnPoint': false } } ] } ],
-              'prefabs': [ { 'name': 'Imp', 'components': [ ] }, " + Setup + " ] }").Start("Spawner").Frames(10);
+                    'MaximumSpawns': 3, 'MaxActive': 5, 'SpawnDelay': { 'MinValue': 0.25, 'MaxValue': 0.25 }, 'LaunchToSpawnPoint': false } } ] },
+                { 'name': 'Waiting', 'components': [ { 'type': 'PeriodicPrefabSpawner', 'fields': { 'ToSpawn': '@prefab:Bat', 'SpawnAnchors': [ '@A' ], 'On': false, 'OnTrigger': 'bats',
+                    'MaximumSpawns': 1, 'SpawnDelay': { 'MinValue': 0.25, 'MaxValue': 0.25 }, 'LaunchToSpawnPoint': false } } ] } ],
+              'prefabs': [ { 'name': 'Imp', 'components': [ ] }, { 'name': 'Bat', 'components': [ ] }, " + Setup + " ] }").Start("Spawner").Frames(10);
             Assert.Single(Engine.LiveObjects(), go => go.name == "Imp(Clone)");
             Assert.Equal(4f, SceneRun.Find("Imp(Clone)").transform.position.x, 2);
 
@@ -641,6 +644,10 @@ namespace SuperLucky.Tests
             Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
             run.Frames(60);
             Assert.Equal(3, System.Linq.Enumerable.Count(Engine.LiveObjects(), go => go.name == "Imp(Clone)"));
+            Assert.Null(SceneRun.Find("Bat(Clone)"));
+            SharedTrigger.Send("bats", null);
+            run.Frames(30);
+            Assert.NotNull(SceneRun.Find("Bat(Clone)"));
         }
 
         // J29: a boss phase posts its music, plays its effect, shows its text and runs an arena wave: two imps, one

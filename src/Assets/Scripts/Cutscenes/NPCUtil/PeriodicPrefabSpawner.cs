@@ -79,6 +79,8 @@ public class PeriodicPrefabSpawner : Element
 
     private Vector3 _lastSpawnPosition = Vector3.zero;
 
+    private bool? _onBeforeDisable;
+
     void BringOutTheDead()
     {
         _spawned.RemoveAll(t => t == null);
@@ -217,12 +219,16 @@ public class PeriodicPrefabSpawner : Element
 
     void OnDisable()
     {
+        _onBeforeDisable = On;
         On = false;
     }
 
     void OnEnable()
     {
-        On = true;
+        if (_onBeforeDisable.HasValue)
+        {
+            On = _onBeforeDisable.Value;
+        }
     }
 
     void Start()
