@@ -53,6 +53,10 @@ namespace Melbetix.SuperLucky.Ui
         {
             if (CheckpointManager.HasCheckpoint)
             {
+                Destroy(_toBloop);
+
+                _dontLetPlayerWave = false;
+
                 yield break;
             }
 
