@@ -115,7 +115,8 @@ public class TimeTrialModeController : GameModeController
       return false;
     }
 
-    return record.GetValue(BestTimeKey, 0.0f) <= info.BronzeTime;
+    float bestTime = record.GetValue(BestTimeKey, 0.0f);
+    return bestTime > 0.0f && bestTime <= info.BronzeTime;
   }
 
   // Will return to the controller so that we can detect if the mode is complete.
