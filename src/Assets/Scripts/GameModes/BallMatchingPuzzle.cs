@@ -178,7 +178,10 @@ public class BallMatchingPuzzle : PuzzleController
 
     private void Awake()
     {
-        ObjectToActivateOnEnd.SetActive(false);
+        if (ObjectToActivateOnEnd != null)
+        {
+            ObjectToActivateOnEnd.SetActive(false);
+        }
         gameObject.SetActive(false);
     }
 
