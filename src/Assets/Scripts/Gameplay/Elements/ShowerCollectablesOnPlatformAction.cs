@@ -13,12 +13,12 @@ public class ShowerCollectablesOnPlatformAction : TriggerOnPlatformAction, IGran
 {
     public int ShimmerSpawnCount
     {
-        get { return HelperFunctions.CountShimmersInPrefab(TargetPrefab); }
+        get { return HelperFunctions.CountShimmersInPrefab(TargetPrefab) * Count; }
     }
 
     public int SpecialSpawnCount
     {
-        get { return HelperFunctions.CountSpecialsInPrefab(TargetPrefab); }
+        get { return HelperFunctions.CountSpecialsInPrefab(TargetPrefab) * Count; }
     }
 
     public const int Count = 20;
