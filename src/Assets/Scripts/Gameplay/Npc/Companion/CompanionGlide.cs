@@ -10,6 +10,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Companion
         private bool _isTryingToLatch;
         private bool _isInLatchPosition;
         private bool _isInFlight;
+        private bool _isDetached;
         private CompanionElement _companion;
         private float _sqrMagCloseEnough = 0.05f;
         
@@ -24,7 +25,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Companion
         {
             _isInFlight = PlayerController.Instance.ControllerState == PlayerControllerState.Gliding;
             
-            if (!_isTryingToLatch && !_isInLatchPosition)
+            if (!_isTryingToLatch && !_isInLatchPosition && !_isDetached)
             {
                 PerchOnPlayerHead();
 
@@ -62,6 +63,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Companion
             NPC.Target = GetComponent<CompanionElement>().CompanionAnchor;
             _isInLatchPosition = false;
             _isTryingToLatch = false;
+            _isDetached = true;
             PlayerController.Instance.CanGlide = false;
             transform.parent = null;
         }
