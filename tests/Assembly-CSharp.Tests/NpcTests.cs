@@ -20,7 +20,7 @@ namespace SuperLucky.Tests
                 { 'type': '" + ctrl + "', 'fields': { " + ctrlFields + " } } " + more + " ] }";
         }
 
-        // J25: a wanderer roams about its origin, resting between trips; a snoozer the player comes near wakes (its 'Zzz' hides,
+        // J25: a wanderer roams to targets about its origin, resting between trips once it reaches each; a snoozer the player comes near wakes (its 'Zzz' hides,
         // its eyes show, it can no longer be stunned) while a far one sleeps on; a buried ambusher leaps out.
         [Fact]
         public void WandererSnoozerAndAmbusherBehave()
@@ -46,18 +46,21 @@ namespace SuperLucky.Tests
 
             var wanderer = SceneRun.Get<NPCGroundWanderingController>("Wanderer");
             var origin = new Vector3(20f, 0f, 10f);
-            int waits = 0;
-            float furthest = 0f;
+            int waits = 0, rest = 0, longestRest = 0;
+            float furthest = 0f, furthestTarget = 0f;
             NPCGroundWanderingController.MovementState last = wanderer.State;
             for (int i = 0; i < 300; i++)
             {
                 run.Frames(1);
                 waits += wanderer.State != last && wanderer.State == NPCGroundWanderingController.MovementState.Waiting ? 1 : 0;
+                rest = wanderer.State == NPCGroundWanderingController.MovementState.Waiting ? rest + 1 : 0;
+                longestRest = Mathf.Max(longestRest, rest);
                 last = wanderer.State;
                 furthest = Mathf.Max(furthest, Vector3.Distance(wanderer.transform.position, origin));
+                furthestTarget = Mathf.Max(furthestTarget, Vector3.Distance(wanderer.NPC.Waypoint, origin));
             }
-            Assert.InRange(furthest, 0.5f, 3.6f);
-            Assert.True(waits >= 1, "waits " + waits);
+            Assert.True(furthest > 0.5f && furthestTarget <= 3.0f, furthest + " " + furthestTarget);
+            Assert.True(waits >= 2 && longestRest >= 15, "waits " + waits + ", longest rest " + longestRest);
 
 
             var near = SceneRun.Get<NPCElement>("Near");

@@ -112,14 +112,14 @@ public class NPCGroundWanderingController : NPCControllerElement
 
 		clampedTwitchTarget = Vector3.ClampMagnitude(clampedTwitchTarget - _wanderOrigin, WanderRadius);
 			
-		NPC.Waypoint = _wanderOrigin + clampedTwitchTarget;
+		NPC.Waypoint = CurrentWaypoint = _wanderOrigin + clampedTwitchTarget;
 	}
 	
 	void CalculateWanderTarget()
 	{
 		Quaternion rotation = Quaternion.AngleAxis((Random.value * 360.0f), Vector3.up);
 		Vector3 offset = (rotation * Vector3.forward) * (Random.value * WanderRadius);
-		NPC.Waypoint = _wanderOrigin + offset;
+		NPC.Waypoint = CurrentWaypoint = _wanderOrigin + offset;
 	}
 	
 	void OnTargetChanged(NPCTargetChangedEvent e)
@@ -141,7 +141,7 @@ public class NPCGroundWanderingController : NPCControllerElement
 		if (!_hasSetInitialTarget)
 		{
 			_hasSetInitialTarget = true;
-			NPC.Waypoint = transform.position;
+			NPC.Waypoint = CurrentWaypoint = transform.position;
 		}
 		
 		// Decide how long we should be in this state
@@ -158,7 +158,7 @@ public class NPCGroundWanderingController : NPCControllerElement
 		toWaypoint.y = 0.0f;
 		
 		// Close to waypoint
-		if (toWaypoint.sqrMagnitude < ClosingDistance * ClosingDistance)
+		if (State != MovementState.Waiting && toWaypoint.sqrMagnitude < ClosingDistance * ClosingDistance)
 		{
 			EvaluateState();
 		}
