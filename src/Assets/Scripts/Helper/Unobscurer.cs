@@ -79,10 +79,11 @@ public class Unobscurer : MonoBehaviour
         }
         if (UseAlphaFade)
         {
-            for (int i = 0; i < _renderer.sharedMaterials.Length; i++)
+            Material[] materials = _renderer.materials;
+            for (int i = 0; i < materials.Length; i++)
             {
                 //Lerp Alpha
-                Color targetColor = _renderer.sharedMaterials[i].GetColor("_Color");
+                Color targetColor = materials[i].GetColor("_Color");
                 float currentAlpha = targetColor.a;
                 if (_showing)
                 {
@@ -93,7 +94,7 @@ public class Unobscurer : MonoBehaviour
                     currentAlpha = Mathf.Clamp(currentAlpha - Time.deltaTime / AlphaFadeDuration, AlphaWhenObscuring, 1f);
                 }
                 targetColor.a = currentAlpha;
-                _renderer.sharedMaterials[i].SetColor("_Color", targetColor);
+                materials[i].SetColor("_Color", targetColor);
             }
         }
         else
