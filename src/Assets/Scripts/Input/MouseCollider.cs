@@ -46,7 +46,7 @@ namespace Melbetix.SuperLucky.Input
 			boxCollider.size = meshFilter.mesh.bounds.size;
 			boxCollider.center = meshFilter.mesh.bounds.center;
 
-			float boxSqrMag = meshFilter.transform.TransformPoint(boxCollider.size).sqrMagnitude;
+			float boxSqrMag = meshFilter.transform.TransformVector(boxCollider.size).sqrMagnitude;
 			if (boxSqrMag > largestCollider)
 			{
 				Collider = boxCollider;
