@@ -199,7 +199,7 @@ namespace Melbetix.SuperLucky.Records
                     break;
                     
                     case UpdateType.Min:
-                    _stats[key] = Mathf.Min(currentValue, statValue);
+                    _stats[key] = _stats.ContainsKey(key) ? Mathf.Min(currentValue, statValue) : statValue;
                     break;
 
                     case UpdateType.Max:
