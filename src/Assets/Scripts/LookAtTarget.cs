@@ -139,7 +139,7 @@ public class LookAtTarget : MonoBehaviour {
         }
 
         if (this.UseLocalRotation && this.TargetParent != null) {
-          this._realRotation *= this.TargetParent.rotation;
+          this._realRotation = this.TargetParent.rotation * this._realRotation;
         }
         if (this.MaximumRotation > 0 && this.TargetParent != null) {
           rotation = Quaternion.RotateTowards(TargetParent.rotation * this._baseRotation, rotation, this.MaximumRotation);
@@ -174,7 +174,7 @@ public class LookAtTarget : MonoBehaviour {
         }
 
         if (this.UseLocalRotation && this.TargetParent != null) {
-          _realRotation *= Quaternion.Inverse(TargetParent.rotation);
+          _realRotation = Quaternion.Inverse(TargetParent.rotation) * _realRotation;
         }
       }
     }
