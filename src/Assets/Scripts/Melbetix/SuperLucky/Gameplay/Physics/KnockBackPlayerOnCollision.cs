@@ -72,7 +72,7 @@ namespace Melbetix.SuperLucky.Gameplay.Physics
 
             if (_requireAxis)
             {
-                float dot = Vector3.Dot(transform.InverseTransformDirection(normal), distance);
+                float dot = Vector3.Dot(normal, distance);
                 if (dot < 0.5f)
                 {
                     return;
