@@ -322,7 +322,7 @@ public class PlayerHeadLookController : LookAtTarget
             _animator.SetFloat("LookHorz", toTarget.x, HeadLookAttractDamping, Time.deltaTime);
             _animator.SetFloat("LookVert", toTarget.y, HeadLookAttractDamping, Time.deltaTime);
         }
-        else
+        else if (_animator != null)
         {
             _headLookRelease = Mathf.MoveTowards(_headLookRelease, 0, Time.deltaTime);
             if (_headLookRelease == 0)
