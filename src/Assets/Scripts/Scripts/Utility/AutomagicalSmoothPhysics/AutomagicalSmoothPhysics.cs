@@ -87,6 +87,10 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 			if (renderer.gameObject.isStatic) {
 				DebugMelbetix.LogError("WTF: " + renderer.name, renderer);
 			}
+			if (renderer.GetComponent<MeshFilter>() == null) {
+				renderers[i] = null;
+				continue;
+			}
 			CopyTo(renderer, CreateEmptyGameObject(renderer, visualAnchor));
 		}
  
@@ -102,7 +106,11 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 		go.transform.rotation = root.transform.rotation;
  
 		if (root.transform != transform) {
-			go.transform.localScale = root.transform.localScale;
+			var scale = Vector3.one;
+			for (var t = root.transform; t != null && t != transform; t = t.parent) {
+				scale = Vector3.Scale(scale, t.localScale);
+			}
+			go.transform.localScale = scale;
 		}
 		else {
 			go.transform.localScale = Vector3.one;
@@ -190,7 +198,12 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 			var old = VisualAnchor;
 			SplitUpVisualsAndCollision(gameObject, out VisualAnchor);
 			if (old != null) {
-				old.parent = VisualAnchor;
+				if (VisualAnchor == null) {
+					VisualAnchor = old;
+				}
+				else {
+					old.parent = VisualAnchor;
+				}
 			}
 			// we're not needed.
 			if (VisualAnchor == null) {
