@@ -21,9 +21,10 @@ public class CameraPath : MonoBehaviour {
  
 		for (var i = 0; i < _allPaths.Count; ++i) {
 			if (_allPaths[i].NumNodes > 1) {
-				var cand = _allPaths[i].GetNearestPointOnPath(target + nearBias, valid);
+				bool found;
+				var cand = _allPaths[i].GetNearestPointOnPath(target + nearBias, valid, out found);
 				var dist = (cand - target - nearBias).sqrMagnitude;
-				if (nearestDist < 0 || dist < nearestDist) {
+				if (found && (nearestDist < 0 || dist < nearestDist)) {
 					nearestDist = dist;
 					nearestPos = cand;
 				}
@@ -34,6 +35,12 @@ public class CameraPath : MonoBehaviour {
 	}
  
 	public Vector3 GetNearestPointOnPath(Vector3 target, CameraPath.Vector3TestFunction valid = null) {
+		bool found;
+		return GetNearestPointOnPath(target, valid, out found);
+	}
+
+	private Vector3 GetNearestPointOnPath(Vector3 target, CameraPath.Vector3TestFunction valid, out bool found) {
+		found = false;
 		var nearestDist = -1f;
 		var nearestPos = target;
  
@@ -48,6 +55,7 @@ public class CameraPath : MonoBehaviour {
 					if (isValid) {
 						nearestDist = candDist;
 						nearestPos = candPos;
+						found = true;
 					}
 				}
 			}
