@@ -157,7 +157,8 @@ namespace SuperLucky.Tests
 
         // J43: in the options menu Space turns full screen off, Down and Space turn subtitles off and Right raises the
         // camera speed a step; closing it keeps the settings, and in the resolution list Up at the top does nothing
-        // (the list's own bound), Down and Space pick and apply the next resolution. A second start reads them all back.
+        // (the list's own bound), Down and Space pick and apply the next resolution. A second start reads them all back, and
+        // its options menu opens on the kept camera speed.
         [Fact]
         public void OptionsChangeTheirSettingsAndKeepThem()
         {
@@ -186,6 +187,11 @@ namespace SuperLucky.Tests
             Assert.False(Screen.fullScreen);
             Assert.Equal(1600, Screen.width);
             Assert.False(PersistentSettings.Instance.SubtitlesEnabled);
+            Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
+            // Opening the options again shows the kept camera speed on its slider and leaves it as it was.
+            SceneRun.Find("Options").SetActive(true);
+            second.Frames(5);
+            Assert.Equal(0.75f, SceneRun.Get<UISlider>("Speed").Value);
             Assert.Equal(0.75f, PersistentSettings.Instance.CameraGainProportion);
         }
         // J42: in level A1 the player runs through two shamrock trinkets and a trinket with no item id (which the

@@ -51,6 +51,7 @@ namespace Melbetix.SuperLucky.Ui
 
             if (GameConfiguration.InVrCameraMode() == false)
             {
+                Slider.SetValue(PersistentSettings.Instance.CameraGainProportion);
                 return;
             }
             _settings = PersistentSettings.Instance;
