@@ -30,6 +30,8 @@ namespace Melbetix.SuperLucky.Triggerable
 
         private int _statesTrue;
 
+        private readonly HashSet<int> _satisfiedStates = new HashSet<int>();
+
         private void Start()
         {
             for (var i = 0; i < _states.Count; i++)
@@ -45,9 +47,19 @@ namespace Melbetix.SuperLucky.Triggerable
             for (var i = 0; i < _states.Count; i++)
             {
                 var states = _states[i];
-                if (states.Name == signal && states.State == state)
+                if (states.Name == signal)
                 {
-                    IncrementCounter();
+                    if (states.State == state)
+                    {
+                        if (_satisfiedStates.Add(i))
+                        {
+                            IncrementCounter();
+                        }
+                    }
+                    else if (_satisfiedStates.Remove(i))
+                    {
+                        _statesTrue--;
+                    }
                 }
             }
         }
