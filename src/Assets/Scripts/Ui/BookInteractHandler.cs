@@ -104,6 +104,7 @@ namespace Melbetix.SuperLucky.Ui
                 FlatscreenHUDCamera.Instance.EnableHUDCamera();
             }
 
+            bookOpen = false;
             _bookAnimatorScript.Hide();
             _bookAnimatorScript.enabled = false;
         }
