@@ -238,6 +238,14 @@ namespace Melbetix.SuperLucky.Ui
                 IsPlaying = false;
                 _cancelVideo = false;
 
+                if (_disablePlayer && !_loadNextLevelAfterSequence)
+                {
+                    PlayerController.Instance.RemovePositionLock(this);
+                    PlayerController.Instance.RemoveInputLock(this);
+                    PlayerController.Instance.VisualController.Show();
+                    FlatscreenHUDCamera.Instance.EnableHUDCamera();
+                }
+
                 if (_loadNextLevelAfterSequence)
                 {
                     if (SuperLuckyRecordManager.Instance != null && SuperLuckyRecordManager.Instance.GlobalBlackboard != null)
