@@ -250,7 +250,10 @@ namespace Melbetix.SuperLucky.Ui
 				return;
 			}
 
-			Doors[0].GetComponent<DoorInfo>().TryUnlockLevel(_regionInfo, _regionInfo.GetLevelInfoAt(0), true, false);
+			if (_regionInfo != null)
+			{
+				Doors[0].GetComponent<DoorInfo>().TryUnlockLevel(_regionInfo, _regionInfo.GetLevelInfoAt(0), true, false);
+			}
 			Initialize();
 		}
 
