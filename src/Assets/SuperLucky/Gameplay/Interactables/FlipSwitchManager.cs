@@ -13,6 +13,7 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Interactables
 		[Tooltip("The sharedTrigger string to be sent")]
 		[SharedTrigger(VisualLinkType.Trigger, true)]
 		private string _sendTrigger;
+		private bool _completed;
 
 
 		// Use this for initialization
@@ -27,6 +28,8 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Interactables
 		// Update is called once per frame
 		void Update ()
 		{
+			if (_completed)
+				return;
 			//makes sure we have the same number of platforms and the solution
 			if (SwitchPlatforms.Length == Solution.Length)
 			{
@@ -49,6 +52,7 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Interactables
 			}
 
 			//if we reach this point then we can complete puzzle
+			_completed = true;
 			DoSomething();
 		}
 
