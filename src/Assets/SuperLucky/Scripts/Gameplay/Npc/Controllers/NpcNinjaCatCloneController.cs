@@ -110,9 +110,9 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Controllers
                     if (_splineToFollow != null)
                     {
                         transform.position = _splineToFollow.GetPositionOnSpline(_splineSampleTime);
-                        _splineSampleTime += Time.deltaTime * _rotationSpeed;
-                        _unclampedSplineSampleTime += Time.deltaTime * _rotationSpeed;
-                        _splineSampleTime = _splineSampleTime > 1f ? 0f : _splineSampleTime;
+                        _splineSampleTime += Time.deltaTime * _rotationSpeed / 360f;
+                        _unclampedSplineSampleTime += Time.deltaTime * _rotationSpeed / 360f;
+                        _splineSampleTime = _splineSampleTime > 1f ? _splineSampleTime - 1f : _splineSampleTime;
                         transform.rotation = Quaternion.LookRotation(_originTransform.position - Position);
                     }
                     else
