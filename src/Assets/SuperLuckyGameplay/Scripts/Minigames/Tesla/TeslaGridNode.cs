@@ -200,6 +200,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Tesla
         public void RemoveMeFromGrid()
         {
             MyGrid.AllNodes.Remove(this);
+            MyGrid.Goals.Remove(this);
             RemoveLinks();
             DestroyImmediate(gameObject);
         }
