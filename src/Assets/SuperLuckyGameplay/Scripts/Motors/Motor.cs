@@ -9,7 +9,7 @@ namespace Melbetix.SuperLucky.Gameplay.Motors
 		protected delegate void DamageTaken(HealthStateChangeEvent e);
 		protected DamageTaken DamageFeedback;
 
-		[SerializeField]
+		[field: SerializeField]
 		protected float Speed { get; set; }
 
 		public abstract void EvaluateInput();
