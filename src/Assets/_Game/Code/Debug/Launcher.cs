@@ -219,7 +219,7 @@ public class Launcher : MonoBehaviour
         }
         else
         {
-            r.AddForce((_launchPoint.forward * ffLaunchSpeed) / r.mass, ForceMode.Impulse);
+            r.AddForce(_launchPoint.forward * ffLaunchSpeed, ForceMode.VelocityChange);
         }
 
         if (_useTorque)
