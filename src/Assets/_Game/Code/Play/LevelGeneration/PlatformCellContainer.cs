@@ -602,9 +602,9 @@ namespace Melbetix.SuperLucky.LevelGeneration
         {
             Vector3 localPosition = transform.InverseTransformPoint(worldPosition);
             localPosition -= _localOrigin;
-            localPosition = _localRotation * localPosition;
-            x = Mathf.RoundToInt(localPosition.x / CellSize);
-            y = Mathf.RoundToInt(localPosition.z / CellSize);
+            localPosition = Quaternion.Inverse(_localRotation) * localPosition;
+            x = Mathf.FloorToInt(localPosition.x / CellSize);
+            y = Mathf.FloorToInt(localPosition.z / CellSize);
         }
 
         /// <summary>
