@@ -19,7 +19,7 @@ public class DeltaToAnimParam : MonoBehaviour
         animator.SetFloat(paramName, delta * scaleValue);
         print(delta);
 
-        axis = transform.localRotation.x;
+        axis = transform.rotation.x;
         deltaLast=delta;
     }
 }
