@@ -141,7 +141,7 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
         public bool ShouldDamagePlayer()
         {
             return ((_canDamagePlayerWhileNpcNotBurrowing && !_npc.IsBurrowing) || (_canDamagePlayerWhileNpcBurrowing && _npc.IsBurrowing)) &&
-                   (_canDamagePlayerWhilePlayerBurrowing && PlayerController.Instance.IsBurrowing) || (_canDamagePlayerWhilePlayerNotBurrowing && !PlayerController.Instance.IsBurrowing);
+                   ((_canDamagePlayerWhilePlayerBurrowing && PlayerController.Instance.IsBurrowing) || (_canDamagePlayerWhilePlayerNotBurrowing && !PlayerController.Instance.IsBurrowing));
         }
         public void NpcBurrowStateChanged()
         {
