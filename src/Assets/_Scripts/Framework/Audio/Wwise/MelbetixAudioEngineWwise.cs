@@ -129,6 +129,8 @@ namespace Melbetix.Unity.Audio.Wwise
                 return 0;
 
             MelbetixAudioObject audioObject = GetObject(eventName);
+            if (audioObject == null)
+                return 0;
             audioObject.Initialize();
             uint returnNum = PostEventCommon(eventName, soundId, audioObject.gameObject, audioObject.OnFinish, true);
 
