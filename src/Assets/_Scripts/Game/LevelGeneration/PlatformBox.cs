@@ -25,7 +25,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
                     return canIgnore(otherRoot);
                 }
 
-                return true;
+                return false;
             };
 
             PlatformBox[] boxes = go.GetComponentsInChildren<PlatformBox>();
@@ -78,7 +78,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
 
         public bool IsSafe(Transform root, float sizeInset = 0f, Func<Transform, bool> canIgnore = null)
         {
-            return IsSafe(root, transform.position, Vector3.Scale(Size, transform.lossyScale) * 0.5f - Vector3.one * sizeInset, transform.rotation, canIgnore);
+            return IsSafe(root, transform.position, Vector3.Scale(Size, transform.lossyScale) - Vector3.one * sizeInset, transform.rotation, canIgnore);
         }
         
         public bool IsSafe(float sizeInset = DefaultSizeInset, Func<Transform,bool> canIgnore = null)
