@@ -30,6 +30,7 @@ public class TrackedPrefabPool
             if (go != null)
             {
                 _topIndex++;
+                go.SetActive(true);
                 return go;
             }
             _activeObjects.RemoveAt(_topIndex);
