@@ -105,10 +105,10 @@ namespace Melbetix.SuperLucky.Gameplay.Obstacles.Lasers
                     }
                 }
 
-                LaserEmitterProxy proxy = location.GetComponent<LaserEmitterProxy>();
+                LaserEmitterProxy proxy = _emitterLocations[i].GetComponent<LaserEmitterProxy>();
                 if (proxy != null)
                 {
-                    proxy.SetEmitter(emitter);
+                    proxy.SetEmitter(_emitters[_emitters.Count - 1]);
                 }
             }
         }
