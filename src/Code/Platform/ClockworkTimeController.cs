@@ -146,6 +146,8 @@ public class ClockworkTimeController : MonoBehaviour
 			updateTime = Time.deltaTime;
 
 		_lastRealTime = Time.realtimeSinceStartup;
+		foreach (BeatTicker ticker in _tickers)
+			ticker.Update(updateTime);
 		CurrentTimeCounter += updateTime;
 		if( CurrentTimeCounter > TickInterval )
 		{
