@@ -53,7 +53,7 @@ namespace Melbetix.SuperLucky.Effects
 			{
 				var currentSpeed = _myAnimator.speed;
 				var currentTime = 0.0f;
-				if (smoothTime != 0.0f)
+				if (smoothTime > 0.0f)
 				{
 					while (true)
 					{
