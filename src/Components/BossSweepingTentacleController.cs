@@ -150,12 +150,14 @@ public class BossSweepingTentacleController : BossPhaseAction<BossSweepingTentac
             if(_targetAnchor == LeftSweepPosition)
             {
                 _targetAnchor = RightSweepPosition;
-                Animator.SetBool("SwipingRight", true);
+                if (Animator != null)
+                    Animator.SetBool("SwipingRight", true);
             }
             else
             {
                 _targetAnchor = LeftSweepPosition;
-                Animator.SetBool("SwipingLeft", true);
+                if (Animator != null)
+                    Animator.SetBool("SwipingLeft", true);
             }
 
             State = TentacleState.Backswing;
