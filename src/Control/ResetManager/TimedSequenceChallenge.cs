@@ -57,6 +57,7 @@ public class TimedSequenceChallenge : MonoBehaviour
 	
 	void Fail()
 	{
+		StopAllCoroutines();
 		MelbetixAudio.PostEvent(SFXFail);
 		//reset;
 		for(int x=0; x<SequenceItems.Count; x++)
