@@ -5,6 +5,7 @@ public class ToggleOnPlayerPresence : TriggerOnPlayerTrigger
 	public GameObject ToActivate;
 	public float Delay = 0f;
 	public bool ActiveWhilePlayerIsHere = true;
+	private bool playerPresent;
 
 	void Start()
 	{
@@ -19,13 +20,14 @@ public class ToggleOnPlayerPresence : TriggerOnPlayerTrigger
 
 	void TriggerOn()
     {
-		if (ToActivate != null) {
+		if (ToActivate != null && playerPresent) {
 			ToActivate.SetActive (ActiveWhilePlayerIsHere);
 		}
 	}
 
 	protected override void OnPlayerEnter(Melbetix.SuperLucky.Gameplay.Player.PlayerController player)
 	{
+        playerPresent = true;
         if(Delay > 0f)
         {
             HelperFunctions.DelayAction(this, TriggerOn, Delay);
@@ -38,6 +40,7 @@ public class ToggleOnPlayerPresence : TriggerOnPlayerTrigger
 
 	protected override void OnPlayerExit(Melbetix.SuperLucky.Gameplay.Player.PlayerController player)
     {
+        playerPresent = false;
         if(ToActivate != null) {
             ToActivate.SetActive (!ActiveWhilePlayerIsHere);
         }
