@@ -28,6 +28,7 @@ public class LaunchAtPlayerIfNothingIsBelowMe : MonoBehaviour {
     }
 
     void OnEnable() {
+        Start();
         StartCoroutine(CheckRoutine());
     }
 
