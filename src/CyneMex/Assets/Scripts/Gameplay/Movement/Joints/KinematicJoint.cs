@@ -257,7 +257,7 @@ public class KinematicJoint : MonoBehaviour {
         for (int i = joints.Count - 1; i >= 1; i--) {
             var joint = joints[i];
             if (joint.PlanarConstraint != null) {
-                float chainLengthInRadius = _localBoneOffset.magnitude;
+                float chainLengthInRadius = joint._localBoneOffset.magnitude;
                 Vector3 pointStart = joint.CalculateBoneStartPosition(joints);
                 Vector3 pointTarget = joint.PlanarConstraint.position;
                 Vector3 pointResult = pointStart + Vector3.ClampMagnitude(pointTarget - pointStart, chainLengthInRadius);
