@@ -520,6 +520,8 @@ namespace Melbetix.Unity.Bink
             }
 
             _audioHandle = 0;
+            _currentVideoSubtitleIndex = 0;
+            _subtitleOn = false;
 
             // We might not have a filename to open if the Video is not being played on restricted SKUs
             // Continue to cleanup
@@ -578,6 +580,11 @@ namespace Melbetix.Unity.Bink
             }
 
             BinkUnity.PrepareForNewBink();
+
+            if (_binkHandle == System.IntPtr.Zero)
+            {
+                PlayNextFile();
+            }
         }
 
         // Clean up
