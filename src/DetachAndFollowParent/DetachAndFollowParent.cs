@@ -66,6 +66,7 @@ public class DetachAndFollowParent : MonoBehaviour
         }
 
         _lastPosition = transform.position;
+        _targetPosition = _lastPosition;
 
         if (ResetScale)
             transform.localScale = Vector3.one;
