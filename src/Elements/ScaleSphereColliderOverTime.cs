@@ -51,7 +51,7 @@ public class ScaleSphereColliderOverTime : MonoBehaviour
 	{
 		float clampedTime = Mathf.Clamp01( t / ScaleTime );
 		float curvedTime = ScaleCurve.Evaluate( clampedTime);
-		_collider.radius = curvedTime * _initialRadius;
+		_collider.radius = Mathf.LerpUnclamped( StartScale, EndScale, curvedTime ) * _initialRadius;
 	}
 
 }
