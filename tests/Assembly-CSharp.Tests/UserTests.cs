@@ -63,12 +63,14 @@ namespace SuperLucky.Tests
             { 'name': 'LevelEnd', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'SharedTrigger', '_triggerListener': 'level_done', '_statEventScriptableObject': '@asset:LevelDone' } } ] },
             { 'name': 'Shamrock1', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'RememberTrinketCollection', 'fields': { '_itemId': 'shamrock1' } } ] },
             { 'name': 'Shamrock2', 'active': false, 'components': [ { 'type': 'Melbetix.SuperLucky.Gameplay.Trinkets.Trinket' }, { 'type': 'RememberTrinketCollection', 'fields': { '_itemId': 'shamrock2' } } ] },
-            { 'name': 'LetterL', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'CollectableCollected', '_statEventScriptableObject': '@asset:LuckyL' } } ] } ],
+            { 'name': 'LetterL', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'CollectableCollected', '_statEventScriptableObject': '@asset:LuckyL' } } ] },
+            { 'name': 'LetterU', 'components': [ { 'type': 'TriggerStatEvent', 'fields': { '_triggerType': 'CollectableCollected', '_statEventScriptableObject': '@asset:LuckyU' } } ] } ],
           'assets': [ { 'name': 'Worlds', 'path': 'Prefabs/LevelMeta/Worlds', 'type': 'RegionList', 'fields': { '_regions': [ 'chapter_a' ] } },
             { 'name': 'Clover1Meta', 'path': 'Prefabs/LevelMeta/chapter_a/Clover1', 'type': 'LevelMeta', 'fields': { 'LevelInfo': { 'Scene': 'Clover1', 'NumberOfShamrocksInLevel': 2, 'IsMain': true } } },
             { 'name': 'LevelDone', 'type': 'LevelCompleteStatEventAsset' },
             { 'name': 'BruteDown', 'type': 'EnemyDefeatedStatEventAsset', 'fields': { 'StatEvent': { 'EnemyName': 'Brute', 'Count': 1 } } },
-            { 'name': 'LuckyL', 'type': 'SequencedCollectibleStatEventAsset', 'fields': { 'SequencedStatEvent': { 'Type': 'Lucky', 'SequenceIdx': 0, 'Count': 1 } } } ] }";
+            { 'name': 'LuckyL', 'type': 'SequencedCollectibleStatEventAsset', 'fields': { 'SequencedStatEvent': { 'Type': 'Lucky', 'SequenceIdx': 0, 'Count': 1 } } },
+            { 'name': 'LuckyU', 'type': 'SequencedCollectibleStatEventAsset', 'fields': { 'SequencedStatEvent': { 'Type': 'Lucky', 'SequenceIdx': 1, 'Count': 1 } } } ] }";
 
         private static SuperLuckyRecordManager StartRecords(SceneRun run, string scene = StatScene)
         {
@@ -124,8 +126,8 @@ namespace SuperLucky.Tests
             Assert.Equal(125f, disk.GetStat("Score.NoLevel.CurrentScore"));
         }
 
-        // J57: picking up the lucky letter posts its stat, which at the checkpoint fires an ItemCollected telemetry event
-        // (logged with its values); the Steam achievement handler made by GameConfiguration reports progress below 100
+        // J57: picking up a lucky letter posts its stat, which at the checkpoint fires an ItemCollected telemetry event
+        // (logged with its values; two letters count one each); the Steam achievement handler made by GameConfiguration reports progress below 100
         // without unlocking, and unlocks at 100 and on a direct unlock (the unlock logged).
         [Fact]
         public void CollectedLetterFiresTelemetryAndAchievementsUnlockThroughTheHandler()
@@ -133,10 +135,15 @@ namespace SuperLucky.Tests
             SceneRun run = new SceneRun();
             SuperLuckyRecordManager records = StartRecords(run);
             int fired = TelemetryClientManager.GetClientManager().FiredEvents.Count;
-            SceneRun.Find("LetterL").transform.SendEvent(new Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable.FairyPickupCollectedEvent(default(Melbetix.SuperLucky.Gameplay.Pickups.PickupEffect)));
+            foreach (string letter in new[] { "LetterL", "LetterU" })
+            {
+                SceneRun.Find(letter).transform.SendEvent(new Melbetix.SuperLucky.Gameplay.Pickups.FairyCollectable.FairyPickupCollectedEvent(default(Melbetix.SuperLucky.Gameplay.Pickups.PickupEffect)));
+            }
             records.SaveCheckpoint();
             Assert.Equal(1f, records.ProfileStatManager.DiskStats.GetStat("SequencedCollectible.NoLevel.Lucky.0"));
-            var item = Assert.IsType<Melbetix.SuperLucky.Telemetry.TelemetryClientWrapper.ItemCollectedEvent>(Assert.Single(System.Linq.Enumerable.Skip(TelemetryClientManager.GetClientManager().FiredEvents, fired)));
+            Assert.Equal(1f, records.ProfileStatManager.DiskStats.GetStat("SequencedCollectible.NoLevel.Lucky.1"));
+            Assert.Equal(2, System.Linq.Enumerable.Count(System.Linq.Enumerable.Skip(TelemetryClientManager.GetClientManager().FiredEvents, fired)));
+            var item = Assert.IsType<Melbetix.SuperLucky.Telemetry.TelemetryClientWrapper.ItemCollectedEvent>(System.Linq.Enumerable.ElementAt(TelemetryClientManager.GetClientManager().FiredEvents, fired));
             Assert.True(SceneRun.Logged("[Telemetry] ItemCollectedEvent"));
             Assert.True(SceneRun.Logged("\"_levelId\":\"Stats\",") && SceneRun.Logged("\"_itemType\":\"Lucky.0\""));
 

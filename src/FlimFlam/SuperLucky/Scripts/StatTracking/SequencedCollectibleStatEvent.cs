@@ -30,7 +30,7 @@ namespace Melbetix.SuperLucky.StatTracking
             SequencedCollectibleStatEvent statToMergeWith = statEventToMergeWith as SequencedCollectibleStatEvent;
             if (statToMergeWith == null) return false;
             
-            return Type == statToMergeWith.Type && base.CanMergeWith(statEventToMergeWith);
+            return Type == statToMergeWith.Type && SequenceIdx == statToMergeWith.SequenceIdx && base.CanMergeWith(statEventToMergeWith);
         }
 
         public override void MergeWith(IStatEvent statEventToMergeWith)
