@@ -164,7 +164,7 @@ namespace Melbetix.SuperLucky.Gsfu
                 lastLifeLevelInfo = lifelevelInfo;
             }
 
-            if (LevelingInfoList.Count > 0 && xpTotal > lastLifeLevelInfo.XpNeeded)
+            if (LevelingInfoList.Count > 0 && xpTotal >= lastLifeLevelInfo.XpNeeded)
             {
                 return lastLifeLevelInfo.Level;
             }
