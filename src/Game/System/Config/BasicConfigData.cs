@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 namespace Melbetix.Unity.Config
 {
     public class BasicConfigData
@@ -95,7 +96,7 @@ namespace Melbetix.Unity.Config
             {
                 _intConfigs[key] = intx;
             }
-            else if (float.TryParse(value, out floatx))
+            else if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatx))
             {
                 _floatConfigs[key] = floatx;
             }
@@ -130,6 +131,11 @@ namespace Melbetix.Unity.Config
                 if (_floatConfigs.ContainsKey(configName))
                 {
                     value = (T)Convert.ChangeType(_floatConfigs[configName], kind);
+                    return true;
+                }
+                else if (_intConfigs.ContainsKey(configName))
+                {
+                    value = (T)Convert.ChangeType(_intConfigs[configName], kind);
                     return true;
                 }
             }
