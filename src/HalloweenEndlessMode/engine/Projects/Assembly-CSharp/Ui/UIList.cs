@@ -435,7 +435,7 @@ public class UIList : Element
                 _hadHorizontalInput = true;
                 if (CountPerColumn > 0)
 	            {
-		            if (Time.time > _lastMove + _minDelayBetweenMove)
+		            if (Time.unscaledTime > _lastMove + _minDelayBetweenMove)
 		            {
 						int oldIdx = SelectionIndex;
 		                int newIdx = SelectionIndex - System.Math.Sign(xInput) * CountPerColumn;
