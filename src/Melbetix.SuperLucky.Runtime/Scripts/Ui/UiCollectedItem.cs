@@ -65,7 +65,7 @@ namespace Melbetix.SuperLucky.Ui
         {
             if (uiCollectedItems.ContainsKey(_itemID))
             {		
-                if (_overrideExistingInstances)
+                if (_overrideExistingInstances || uiCollectedItems[_itemID] == null)
                 {
                     uiCollectedItems[_itemID] = this;
                 }
