@@ -42,6 +42,8 @@ public class PeriodicAnimationTrigger : MonoBehaviour
 
     IEnumerator PeriodicAnimator()
     {
+        // Wait one frame so Start has had the chance to find the animator
+        yield return null;
         bool lastWasDoubleTrigger = false;
         float nextDelay = _maxDelay;
         while (_animator != null)
