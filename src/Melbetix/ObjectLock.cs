@@ -116,6 +116,7 @@ public class ObjectLock : IObjectLock
 		if (objectLock == null) return false;
 		if (objectLock == this) return false;
 		if (HasLockRecursive(objectLock)) return false;
+		if (objectLock is ObjectLock && ((ObjectLock)objectLock).HasLockRecursive(this)) return false;
 		_locks.Add(objectLock);
 		return true;
 	}
