@@ -20,7 +20,11 @@ namespace Melbetix.SuperLucky.DialogueSystem
 
 			foreach (var dialogue in Dialogues)
 			{
-				var normalDialogue = (NormalDialogue)dialogue;
+				var normalDialogue = dialogue as NormalDialogue;
+				if (normalDialogue == null)
+				{
+					continue;
+				}
 				result = normalDialogue.GetCurrentDialogue();
 
 				if (!string.IsNullOrEmpty(result))
