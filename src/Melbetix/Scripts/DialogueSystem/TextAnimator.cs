@@ -10,6 +10,7 @@ namespace Melbetix.SuperLucky.DialogueSystem
 		private string _textMeshProTextOnStart;
 		public TextMeshPro TextMeshPro;
 		private List<TextEffect> _textEffects = new List<TextEffect>();
+		private bool _meshUpdatedThisFrame;
 
 		private void Start()
 		{
@@ -40,6 +41,8 @@ namespace Melbetix.SuperLucky.DialogueSystem
 
 		private void UpdateAnimations()
 		{
+			_meshUpdatedThisFrame = false;
+
 			for (int i = 0; i < _textEffects.Count; i++)
 			{
 				var textEffect = _textEffects[i];
@@ -72,7 +75,11 @@ namespace Melbetix.SuperLucky.DialogueSystem
 		{
 			if (TextMeshPro != null)
 			{
-				TextMeshPro.ForceMeshUpdate();
+				if (!_meshUpdatedThisFrame)
+				{
+					TextMeshPro.ForceMeshUpdate();
+					_meshUpdatedThisFrame = true;
+				}
 
 				Vector3[] vertices = TextMeshPro.mesh.vertices;
 
