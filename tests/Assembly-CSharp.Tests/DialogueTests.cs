@@ -29,7 +29,7 @@ namespace SuperLucky.Tests
         }
     
 
-        // J60: a text bubble sequence shows each line in turn, moving the bubble to its speaker, keeps its place for a
+        // J60: a text bubble sequence writes out each line in turn, moving the bubble to its speaker, keeps its place for a
         // line without one, and closes after the last; its formatting rules put the [keyword]'s term in bold and the
         // text animator waves the keyword's letters only.
         [Fact]
@@ -54,6 +54,7 @@ namespace SuperLucky.Tests
             TMPro.TextMeshPro text = SceneRun.Get<TMPro.TextMeshPro>("Bubble");
             Transform bubble = SceneRun.Find("Bubble").transform;
             Assert.Equal("<b>gem</b> hi", text.text);
+            Assert.InRange(text.maxVisibleCharacters, 1, text.text.Length - 1);
             Vector3[] letters = text.mesh.vertices;
             Assert.True(Mathf.Abs(letters[0].y) + Mathf.Abs(letters[4].y) + Mathf.Abs(letters[8].y) > 0.1f);
             Assert.Equal(0f, letters[12].y);
@@ -62,6 +63,7 @@ namespace SuperLucky.Tests
             Assert.Equal(new Vector3(5, 2, 0), bubble.position);
             run.Frames(25);
             Assert.Equal("Bye", text.text);
+            Assert.Equal(3, text.maxVisibleCharacters);
             Assert.Equal(new Vector3(5, 2, 0), bubble.position);
             run.Frames(25);
             Assert.Equal(string.Empty, text.text);

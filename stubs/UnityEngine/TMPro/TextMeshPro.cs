@@ -54,6 +54,7 @@ namespace TMPro
         [SerializeField] string m_text = string.Empty;
         public TMP_FontAsset font;
         public float fontSize = 36f;
+        public int maxVisibleCharacters = 99999;
         public bool enableVertexGradient;
         public VertexGradient colorGradient = new VertexGradient(Color.white);
         public readonly TextContainer textContainer = new TextContainer();

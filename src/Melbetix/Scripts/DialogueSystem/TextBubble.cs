@@ -101,7 +101,10 @@ namespace Melbetix.SuperLucky.DialogueSystem
 			_shownLetters = 0f;
 			_heldFor = 0f;
 			if (Text != null)
+			{
 				Text.text = _fullText;
+				Text.maxVisibleCharacters = 0;
+			}
 			if (TextAnimator != null)
 				TextAnimator.StartAnimations(effects);
 			if (Animator != null)
@@ -135,6 +138,8 @@ namespace Melbetix.SuperLucky.DialogueSystem
 		{
 			if (!IsOpen)
 				return;
+			if (Text != null)
+				Text.maxVisibleCharacters = (int)_shownLetters;
 			if (!IsLineWritten)
 			{
 				_shownLetters = Mathf.Min(_fullText.Length, _shownLetters + RolloutSpeed * Time.deltaTime);
