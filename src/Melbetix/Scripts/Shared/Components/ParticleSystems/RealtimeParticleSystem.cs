@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 
 // simulates this particle system in real time
 public class RealtimeParticleSystem : MonoBehaviour
@@ -8,7 +9,7 @@ public class RealtimeParticleSystem : MonoBehaviour
 
     private void Start()
     {
-        _particleSystems.AddRange( GetComponentsInChildren<ParticleSystem>() );
+        _particleSystems.AddRange( GetComponentsInChildren<ParticleSystem>().Where( p => p.gameObject != gameObject ) );
         _particleSystems.AddRange( GetComponents<ParticleSystem>() );
     }
 
@@ -24,7 +25,7 @@ public class RealtimeParticleSystem : MonoBehaviour
                 continue;
             }
 
-            ps.Simulate( deltaTime );
+            ps.Simulate( deltaTime, false, false );
         }
     }
 }
