@@ -29,8 +29,13 @@ public class DictionarySerializer : ObjectSerializer<IDictionary> {
 
     protected override JSONNode SerializeType(IDictionary dic) {
         Type[] genericTypes = dic.GetType().GetGenericArguments();
-        Type keyType = genericTypes[0];
-        Type valueType = genericTypes[1];
+        Type keyType = typeof(string);
+        Type valueType = typeof(string);
+
+        if (genericTypes.Length == 2) {
+            keyType = genericTypes[0];
+            valueType = genericTypes[1];
+        }
 
         JSONClass node = new JSONClass();
 
