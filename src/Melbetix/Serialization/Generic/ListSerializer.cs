@@ -25,7 +25,11 @@ public class ListSerializer : ObjectSerializer<IList> {
 	protected override JSONNode SerializeType(IList obj) {
 		JSONArray node = new JSONArray();
 		
-		Type objectType = obj.GetType().GetGenericArguments()[0];
+		Type objectType = typeof(string);
+		
+		if(obj.GetType().IsGenericType) { 
+			objectType = obj.GetType().GetGenericArguments()[0];
+		}
 		
 		foreach(object child in obj) {
 			node.Add(Serialization.SerializeObject(child, objectType));
