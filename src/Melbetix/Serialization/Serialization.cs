@@ -214,8 +214,8 @@ public static class Serialization {
         if(source == null || dest == null || !dest.GetType().IsAssignableFrom(source.GetType()))
             return false;
 
-        FieldInfo[] fields = source.GetType().GetFields( BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance );
-        PropertyInfo[] properties = source.GetType().GetProperties( BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance );
+        FieldInfo[] fields = dest.GetType().GetFields( BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance );
+        PropertyInfo[] properties = dest.GetType().GetProperties( BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance );
 
         foreach(FieldInfo fieldInfo in fields) {
             if(toIgnore != null && toIgnore(fieldInfo.Name))
@@ -304,7 +304,7 @@ public static class Serialization {
             }, true);
 
             if (type != baseType) {
-                node["__type"] = type.Name;
+                node["__type"] = type.FullName;
             }
 
             return node;
