@@ -128,7 +128,9 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             {
                 if (_attackController == null)
                 {
-                    _attackController = GetComponent<PlayerAttackController>() ?? gameObject.AddComponent<PlayerAttackController>();
+                    _attackController = GetComponent<PlayerAttackController>();
+                    if (_attackController == null)
+                        _attackController = gameObject.AddComponent<PlayerAttackController>();
                 }
                 return _attackController;
             }
@@ -738,6 +740,10 @@ namespace Melbetix.SuperLucky.Gameplay.Player
             {
                 ControllerState = state;
                 _burrowDestination = null;
+                if (VisualController != null)
+                {
+                    VisualController.SetAnimBool("Burrowing", false);
+                }
                 Events.SendEvent(new BurrowStateEvent(this, BurrowStateEvent.BurrowStateEventType.BurrowSuccessfullyEnded));
             }
             if (ControllerState == PlayerControllerState.Climbing && state != PlayerControllerState.Climbing && ActivePole != null)
