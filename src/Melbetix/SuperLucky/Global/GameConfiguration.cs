@@ -312,6 +312,14 @@ namespace Melbetix.SuperLucky.Global
         // Scenes that finished loading this frame: their objects have had Awake and Start, so listeners are in place.
         private void LateUpdate()
         {
+            for (int i = 0; i < SceneManager.sceneCount; i++)
+            {
+                if (!SceneManager.GetSceneAt(i).isLoaded)
+                {
+                    HasJustLoadedScene = false;
+                    return;
+                }
+            }
             bool changed = SceneManager.sceneCount != _loadedScenes.Count;
             for (int i = 0; !changed && i < SceneManager.sceneCount; i++)
             {
