@@ -110,7 +110,9 @@ namespace Melbetix.SuperLucky.LevelGeneration
             }
 
             DoGenerationOp((op) => op.OnGenerationBegin(this));
-            var lookup = GetComponent<SocketLookup>() ?? gameObject.AddComponent<SocketLookup>();
+            var lookup = GetComponent<SocketLookup>();
+            if (lookup == null)
+                lookup = gameObject.AddComponent<SocketLookup>();
             lookup.LoadSockets(_cardFolder);
             var platforms = BuildDeck(lookup, _platformCategories, (socket) => socket.Platforms, persisted.SocketFilterList);
             var encounters = BuildDeck(lookup, _encounterCategories, (socket) => socket.PlacementItems, persisted.SocketFilterList);
