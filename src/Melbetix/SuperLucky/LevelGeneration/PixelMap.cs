@@ -91,9 +91,11 @@ namespace Melbetix.SuperLucky.LevelGeneration
             var deltay = endy - starty;
             var length = Mathf.Sqrt(deltax * deltax + deltay * deltay);
 
-            for (var i = 0; i < length; i++)
+            var steps = Mathf.CeilToInt(length) + 1;
+
+            for (var i = 0; i < steps; i++)
             {
-                var lerp = i / (length - 1f);
+                var lerp = steps > 1 ? i / (steps - 1f) : 0f;
                 var x = deltax * lerp + startx;
                 var y = deltay * lerp + starty;
 
