@@ -264,7 +264,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
 
             HelperFunctions.EnsureComponent<BlobbyMeta>(currentPlatform).Edges.Add(startingEdge);
 
-            _currentAngle = Quaternion.LookRotation(startingEdge.WorldDirection).eulerAngles.y;
+            _currentAngle = Mathf.DeltaAngle(0f, Quaternion.LookRotation(startingEdge.WorldDirection).eulerAngles.y);
 
             for (var i = 0; i < _placeCount; i++)
             {
