@@ -153,10 +153,13 @@ namespace Melbetix.SuperLucky.Player
             }
 
             var previouslyActive = (costume is PlayerCostumeHead) ? ActiveCostumeHead : ActiveCostumeBody;
-            var previouslyActiveStatus = _costumeStatusMap[previouslyActive];
-            previouslyActiveStatus.Active = false;
+            if (previouslyActive != null)
+            {
+                var previouslyActiveStatus = _costumeStatusMap[previouslyActive];
+                previouslyActiveStatus.Active = false;
 
-            _costumeStatusMap[previouslyActive] = previouslyActiveStatus;
+                _costumeStatusMap[previouslyActive] = previouslyActiveStatus;
+            }
 
             costumeStatus.Active = true;
             _costumeStatusMap[costume] = costumeStatus;
@@ -236,6 +239,19 @@ namespace Melbetix.SuperLucky.Player
                         Active = active,
                     };
                     _costumeStatusMap[costume] = status;
+                }
+
+                foreach (var costume in _costumeLookupTable.Values)
+                {
+                    if (!_costumeStatusMap.ContainsKey(costume))
+                    {
+                        var isHead = costume is PlayerCostumeHead;
+                        _costumeStatusMap[costume] = new CostumeStatus
+                        {
+                            Owned = costume.OwnedByDefault,
+                            Active = costume.OwnedByDefault && !_costumeStatusMap.Any(kvp => kvp.Value.Active && (kvp.Key is PlayerCostumeHead) == isHead),
+                        };
+                    }
                 }
             }
         }
