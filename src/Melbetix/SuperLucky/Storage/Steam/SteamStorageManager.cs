@@ -72,6 +72,9 @@ namespace Melbetix.SuperLucky.Storage.Steam
 				if (_fileReadAsyncHandle == SteamAPICall_t.Invalid)
 				{
 					DebugMelbetix.LogError("Failed to read file, returned SteamAPICall_t.Invalid");
+					_data = null;
+					callback(null);
+					return;
 				}
 				OnRemoteStorageFileReadAsyncCompleteCallResult.Set(_fileReadAsyncHandle);
 
@@ -96,6 +99,7 @@ namespace Melbetix.SuperLucky.Storage.Steam
 				return;
 			}
 
+			_data = new byte[0];      // mark a save as in progress before handing off to the pool thread
 			ThreadPool.QueueUserWorkItem(delegate (object someTask)
 			{
 				
