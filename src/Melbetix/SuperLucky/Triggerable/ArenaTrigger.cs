@@ -88,7 +88,7 @@ namespace Melbetix.SuperLucky.Triggerable
 
 			_enemiesActive.Add(component);
 			_spawnCount++;
-			if (!_hasArenaRoundBegun)
+			if (!_hasArenaRoundBegun && (_isRepeating || _deathCount < DeathTicker))
 			{
 				_hasArenaRoundBegun = true;
 			}
