@@ -148,10 +148,10 @@ namespace Melbetix.Unity.Animation
                     
                 case WrapMode.Default:
                 case WrapMode.Loop:
-                    return Mathf.Repeat(v, Mathf.Abs(EndParam - StartParam) + StartParam);
+                    return StartParam + Mathf.Sign(EndParam - StartParam) * Mathf.Repeat((v - StartParam) * Mathf.Sign(EndParam - StartParam), Mathf.Abs(EndParam - StartParam));
                     
                 case WrapMode.PingPong:
-                    return Mathf.PingPong(v, Mathf.Abs(EndParam - StartParam) + StartParam);
+                    return StartParam + Mathf.Sign(EndParam - StartParam) * Mathf.PingPong((v - StartParam) * Mathf.Sign(EndParam - StartParam), Mathf.Abs(EndParam - StartParam));
                     
                 default:
                     return v;     
