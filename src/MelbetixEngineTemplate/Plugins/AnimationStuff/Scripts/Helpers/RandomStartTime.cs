@@ -7,7 +7,7 @@ public class RandomStartTime : MonoBehaviour {
 		
 		if (anim != null)
 		{
-			AnimatorStateInfo info = anim.GetCurrentAnimatorStateInfo(-1);
+			AnimatorStateInfo info = anim.GetCurrentAnimatorStateInfo(0);
 
 			anim.Play(info.fullPathHash, -1, Random.value);
 		}
