@@ -62,7 +62,7 @@ public class NormalModeController : GameModeController
         if (buttonController == null)
             return;
 
-        if (buttonController.ContentPrefab == null)
+        if (buttonController.ContentObject == null)
             return;
 
         var normalModeController = buttonController.ContentObject.GetComponent<UINormalModeContent>();
