@@ -47,7 +47,7 @@ public class TimeTrialBird : Element
     {
         Vector3 targetPosition = CalculateTargetPosition();
 
-        if (PlayerController.Instance.UnderExternalControl)
+        if (PlayerController.Instance != null && PlayerController.Instance.UnderExternalControl)
         {
             targetPosition = PlayerController.Instance.transform.position + LuckyFlightOffset;
         }
