@@ -46,7 +46,7 @@ namespace Melbetix.SuperLucky.Records.Serialization.Json
 			
 			for (int idx = 0; idx < array.Length; ++idx)
 			{
-				builder.Append (array[idx].ToString());
+				builder.Append (Convert.ToString (array[idx], System.Globalization.CultureInfo.InvariantCulture));
 				
 				if (idx < (array.Length - 1))
 				{
@@ -83,7 +83,7 @@ namespace Melbetix.SuperLucky.Records.Serialization.Json
 			
 			for (int idx = 0; idx < 16; ++idx)
 			{
-				builder.Append (m[idx]);
+				builder.Append (m[idx].ToString (System.Globalization.CultureInfo.InvariantCulture));
 				
 				if (idx < 15)
 				{
@@ -135,7 +135,7 @@ namespace Melbetix.SuperLucky.Records.Serialization.Json
 				case DataType.Double:
 				case DataType.String:
 				{
-					return (header + value.ToString());
+					return (header + Convert.ToString (value, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				
 				case DataType.Vector2:
