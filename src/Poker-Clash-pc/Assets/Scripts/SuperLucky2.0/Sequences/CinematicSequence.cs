@@ -145,13 +145,13 @@ namespace Melbetix.SuperLucky.Sequences
                 FadeIn(_sequenceExitFadeInTime);
             }
 
-            EndSequence();
-            yield return new WaitForSeconds(_sequenceExitFadeInTime);
-
             if (_destroySelfAfterCinematic)
             {
-                Destroy(this.gameObject);
+                Destroy(this.gameObject, _sequenceExitFadeInTime);
             }
+
+            EndSequence();
+            yield return new WaitForSeconds(_sequenceExitFadeInTime);
         }
 
         public IEnumerator DoSequence()
