@@ -33,6 +33,7 @@ public class AutoAttachPrefabToPlayer : MonoBehaviour {
 		var instance = Instantiate(Prefab);
 		if (instance != null) {
 			instance.transform.SetParent(bone, false);
+			instance.transform.localPosition += OffsetPosition;
 		}
 	}
 }
