@@ -2,7 +2,7 @@ using UnityEngine;
  
 public class AutoDestroyParticleSystemOnceItCompletes : MonoBehaviour {
 	private void Update() {
-		if (GetComponent<ParticleSystem>() == null || GetComponent<ParticleSystem>().particleCount == 0) {
+		if (GetComponent<ParticleSystem>() == null || !GetComponent<ParticleSystem>().IsAlive()) {
 			Destroy(gameObject);
 		}
 	}
