@@ -20,7 +20,7 @@ namespace Melbetix.SuperLucky.Records
         {
             ParentBucket = parent;
             _stream = new AccessStream(this, out _streamResetCallback);
-            _objects = new List<object>();
+            _objects = toCopy != null ? new List<object>(toCopy._objects) : new List<object>();
         }
 
         public TableBucket ParentBucket { get; private set; }
