@@ -94,7 +94,7 @@ namespace Melbetix.SuperLucky.Records
             var source = GetBucket(fromID);
             if (source != null)
             {
-                var target = GetBucket(toID);
+                var target = GetOrCreateBucket(toID);
 
                 target.CopyFrom(source);
             }
