@@ -78,8 +78,8 @@ public class BreakableEgg : MonoBehaviour
 
                 if (_brokenEggPrefab != null && _brokenEggObject != null)
                 {
-                    _brokenEggObject.transform.position = _solidEggToDestroy.transform.position;
-                    _brokenEggObject.transform.rotation = _solidEggToDestroy.transform.rotation;
+                    _brokenEggObject.transform.position = _solidEggToDestroy != null ? _solidEggToDestroy.transform.position : transform.position;
+                    _brokenEggObject.transform.rotation = _solidEggToDestroy != null ? _solidEggToDestroy.transform.rotation : transform.rotation;
                     _brokenEggObject.transform.localScale = transform.localScale;
 
                     _brokenEggObject.SetActive(true);
