@@ -76,6 +76,10 @@ public class LightSequenceController : MonoBehaviour
         while (this != null)
         {
             var lightCount = Lights.Count;
+            if (lightCount == 0)
+            {
+                yield return null;
+            }
             for (var i = 0; i < lightCount; ++i)
             {
                 SetLight(Lights[i], OnColor, OnIntensity, delayBetweenEach * 0.25f);
