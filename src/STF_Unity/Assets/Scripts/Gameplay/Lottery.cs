@@ -26,7 +26,15 @@ public class Lottery<T>
     
     public Lottery(Lottery<T> other)
     {
-        _items = new LinkedList<Item>(other._items);
+        _items = new LinkedList<Item>();
+        foreach (Item item in other._items)
+        {
+            _items.AddLast(new Item()
+                           {
+                                   Value = item.Value,
+                                   Tickets = item.Tickets
+                           });
+        }
         _totalTickets = other._totalTickets;
     }
     
