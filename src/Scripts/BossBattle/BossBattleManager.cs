@@ -149,7 +149,7 @@ namespace Melbetix.SuperLucky.Gameplay.BossBattle
                 }
             }
 
-            return true;
+            return false;
         }
     }
 }
