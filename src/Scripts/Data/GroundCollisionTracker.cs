@@ -150,7 +150,8 @@ public class GroundCollisionTracker : MonoBehaviour {
 
 			GlobalNormal = normal;
 			GlobalPosition = point;
-			OffsetPosition = owner.GetComponent<Rigidbody>().position - point;
+			var ownerBody = owner.GetComponent<Rigidbody>();
+			OffsetPosition = (ownerBody != null ? ownerBody.position : owner.transform.position) - point;
 			if (TrackingCollider == thisCollider) {
 				GlobalNormal = -GlobalNormal;
 			}
