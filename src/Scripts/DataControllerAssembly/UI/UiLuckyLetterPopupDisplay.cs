@@ -117,7 +117,7 @@ namespace Melbetix.SuperLucky.Ui
         {
             if (_activeRoutine != null)
             {
-                StopCoroutine(_activeRoutine);
+                StaticCoroutine.Cancel(_activeRoutine);
             }
 
             gameObject.SetActive(false);
@@ -129,7 +129,7 @@ namespace Melbetix.SuperLucky.Ui
         {
             if (_activeRoutine != null)
             {
-                StopCoroutine(_activeRoutine);
+                StaticCoroutine.Cancel(_activeRoutine);
             }
 
             gameObject.SetActive(false);
@@ -141,7 +141,7 @@ namespace Melbetix.SuperLucky.Ui
         {
             if (_activeRoutine != null)
             {
-                StopCoroutine(_activeRoutine);
+                StaticCoroutine.Cancel(_activeRoutine);
                 _activeRoutine = null;
             }
 
