@@ -31,6 +31,7 @@ public class WorldSelectBalloonController : MonoBehaviour
 	private float _balloonSpeedFree = 10f;
 	private float _inputTargetDotThreshold = 0.4f;
 	private bool _hasSelectedWorld;
+	private bool _enteringWorld;
 	private SelectableDiorama _selectedWorld;
 	private float _baseY;
 	private Vector3 _targetCameraScale;
@@ -202,7 +203,11 @@ public class WorldSelectBalloonController : MonoBehaviour
 		else
 		{
 			// After a world is selected, wait until the balloon moves to the world, then initiate world load
-			StartCoroutine(EnterWorldOnArrival());
+			if (!_enteringWorld)
+			{
+				_enteringWorld = true;
+				StartCoroutine(EnterWorldOnArrival());
+			}
 		}
 	}
 
