@@ -543,12 +543,19 @@ public class Game
             _userChangedDuringLoading = false;
 
             Debug.LogError("Loading TitleScreen For User Changed");
-            StaticCoroutine.Do(LoadSceneAsync("TitleScreen"));
+            StaticCoroutine.Do(LoadTitleScreenAsync());
             return true; //This means the level that's being loaded (or current level) needs NOT do anything
         }
         return false;
     }
     
+    private static IEnumerator LoadTitleScreenAsync()
+    {
+        yield return StaticCoroutine.Do(LoadSceneAsync("TitleScreen"));
+        yield return null;
+        AfterLoadLevel();
+    }
+
     public static bool Teleporting = false;
 
 }
