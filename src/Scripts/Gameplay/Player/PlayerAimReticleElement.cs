@@ -114,6 +114,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 			}
 			target = Camera.main.transform.position + forward * this.MaxTraceDistance;
 			this._reticleState.ReticleWorldPosition = target;
+			this.LastLookTargetTransform = null;
 			return false;
 		}
 
