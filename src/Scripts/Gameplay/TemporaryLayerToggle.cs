@@ -9,6 +9,12 @@ namespace Melbetix.SuperLucky.Gameplay {
 
         void Setup(int newLayer, float duration) {
             ReturnLayer = gameObject.layer;
+            foreach (TemporaryLayerToggle other in GetComponents<TemporaryLayerToggle>()) {
+                if (other != this) {
+                    ReturnLayer = other.ReturnLayer;
+                    Destroy(other);
+                }
+            }
             gameObject.layer = newLayer;
             Duration = duration;
         }
