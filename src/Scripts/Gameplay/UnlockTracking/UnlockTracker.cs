@@ -31,7 +31,7 @@ namespace Melbetix.SuperLucky.UnlockTracking
 			public UnlockableObject(Unlockable unlockable)
 			{
 				Unlockable = unlockable;
-				IsUnlocked = false;
+				IsUnlocked = unlockable.AreUnlockRequirementsComplete();
 			}
 
 			public void MarkUnlocked()
