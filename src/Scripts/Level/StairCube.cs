@@ -36,7 +36,7 @@ namespace Melbetix.SuperLucky.Gameplay.Platforms
 		{
 	        if (!Forward)
 		    {
-		        StartCoroutine(DelayBeforeMoving(UpTime / AnimationSpeed));
+		        StartCoroutine(DelayBeforeMoving(DownTime / AnimationSpeed));
 	            Forward = !Forward;
 		    }
 		}
