@@ -141,7 +141,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
             {
                 var startPos = _wonkReference.position;
                 // 1: rotation lr to object lr
-                var relRotation = Quaternion.Inverse(transform.rotation) * _wonkReference.rotation;
+                var relRotation = Quaternion.Inverse(_wonkReference.rotation) * transform.rotation;
 
                 transform.rotation = _wonkReference.rotation * wonkRotation * relRotation;
 
