@@ -59,8 +59,8 @@ public class BossLevelDoorHack : MonoBehaviour
 
         KillTweens();
 
-        _doorLeftTween = Go.to(_doorLeft, _closeDuration, new GoTweenConfig().localPosition(_initialLeft));
-        _doorRightTween = Go.to(_doorRight, _closeDuration, new GoTweenConfig().localPosition(_initialRight));
+        _doorLeftTween = Go.to(_doorLeft, _closeDuration, new GoTweenConfig().position(_initialLeft));
+        _doorRightTween = Go.to(_doorRight, _closeDuration, new GoTweenConfig().position(_initialRight));
     }
 
     void Start()
