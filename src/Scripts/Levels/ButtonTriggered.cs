@@ -34,13 +34,13 @@ public class ButtonTriggered : TriggerOnPlayerCollision
     {
         _retriggerTime = 0;
 
-        _downPos = new Vector3(transform.position.x, transform.position.y - PressAmount, transform.position.z);
-        _upPos = transform.position;
-
         if (ToMove == null)
         {
             ToMove = transform;
         }
+
+        _downPos = new Vector3(ToMove.position.x, ToMove.position.y - PressAmount, ToMove.position.z);
+        _upPos = ToMove.position;
     }
 
     private void OnTweenComplete(AbstractGoTween tween)
