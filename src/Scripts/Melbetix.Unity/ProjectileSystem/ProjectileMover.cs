@@ -101,6 +101,7 @@ namespace Melbetix.Unity.ProjectileSystem
                 this.Events.RegisterEventHandler<Projectile.CollisionStayAliveEvent>(OnCollisionStayAlive);
             }
             _registeredEvent = true; //only register the event once
+            _absoluteYSet = false;
             _existVfx = GetActiveEffect(MoverType); //make the loop
 
             if (FollowPlayerLerpSpeed > 0)
@@ -215,7 +216,8 @@ namespace Melbetix.Unity.ProjectileSystem
 
         public void ReturnVfxToPool()
         {
-            PrefabPooler.Instance.ReturnPooledPrefab(_existVfx, _existVfxInstance);
+            if (_existVfxInstance != null && _existVfxInstance.transform.parent == transform)
+                PrefabPooler.Instance.ReturnPooledPrefab(_existVfx, _existVfxInstance);
         }
 
         private void ReturnSpawnVfx(GameObject go)
@@ -232,7 +234,7 @@ namespace Melbetix.Unity.ProjectileSystem
 
             if (das != null)
             {
-                das.SetDestroyCallback(ReturnSpawnVfx);
+                das.SetDestroyCallback(g => PrefabPooler.Instance.ReturnPooledPrefab(prefab, g));
             }
             return go;
         }
