@@ -49,7 +49,12 @@ public class MetamapBalloonController : MonoBehaviour {
 		var tilt = _velocity.magnitude * TiltPerUnitOfSpeed;
 
 		// Calculate the target rotation, using the movement direction as the forward vector.
-		var targetRot = Quaternion.LookRotation(_velocity);
+		var lookDir = _velocity;
+		if (lookDir.sqrMagnitude < 0.0001f) {
+			lookDir = transform.forward;
+			lookDir.y = 0f;
+		}
+		var targetRot = Quaternion.LookRotation(lookDir);
 
 		// Make the resultant vector lean backward a bit.
 		targetRot *= Quaternion.AngleAxis(tilt, Vector3.right);
