@@ -115,11 +115,15 @@ public class PlatformNodeFollowing : ClockworkReceiver
                 offset = offset / Speed;
             }
 
-            float adjustedTime = time + offset - _spawnTime;
+            float adjustedTime = time + offset - (ClockTriggered ? 0.0f : _spawnTime);
             float lerp = adjustedTime / _duration;
 
             // Take the lerp mod 1 so it repeats continuously.
             float actualLerp = lerp - (float)System.Math.Truncate(lerp);
+            if (actualLerp < 0.0f)
+            {
+                actualLerp += 1.0f;
+            }
 
 
 
