@@ -70,7 +70,7 @@ public class PlatformSinking : LT.Platform
             _triggered = true;
 
             var chain = new GoTweenChain();
-            var sinkConfig = new GoTweenConfig().position(transform.position + _movement);
+            var sinkConfig = new GoTweenConfig().position(_initialPos + _movement);
             chain.appendDelay(_sinkDelay);
             chain.append(new GoTween(transform, _sinkDuration, sinkConfig));
 
