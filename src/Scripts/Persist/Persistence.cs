@@ -127,7 +127,7 @@ public class Persistence : MonoBehaviour
 
 	protected virtual void UnregisterWithParent()
 	{
-		Persistence parent = GetParentPersistence();
+		Persistence parent = _initialParent;
 		if (parent != null)
 		{
 			parent.UntrackPersistenceObject(this);
@@ -247,6 +247,7 @@ public class Persistence : MonoBehaviour
 		if (hierarchyChanged)
 		{
 			// re-get ALL components
+			_childSerializableComponents.Clear();
 			GatherSerializationData(string.Empty, transform, _childSerializableComponents);
 		}
 
