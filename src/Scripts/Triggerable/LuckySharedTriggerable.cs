@@ -167,7 +167,7 @@ namespace Melbetix.SuperLucky.Triggerable
                 var raycastLength = 10f;
                 var onHit = _lastSwipeInteractionEvent.Target.Raycast(new Ray(
                                playerController.transform.position,
-                               _lastSwipeInteractionEvent.Target.transform.position + ((SphereCollider)_lastSwipeInteractionEvent.Target).center -
+                               _lastSwipeInteractionEvent.Target.transform.position + (_lastSwipeInteractionEvent.Target is SphereCollider ? ((SphereCollider)_lastSwipeInteractionEvent.Target).center : Vector3.zero) -
                                playerController.transform.position), out raycastHit, raycastLength);
                 if (onHit)
                 {
