@@ -21,12 +21,23 @@ namespace MelbeTix.SuperLucky.Triggerable
         [SerializeField]
         private Animator _animator;
 
+        private int _lastSignalValue;
+
+        private void Update()
+        {
+            CheckIfAnimatorIntMatchesGoal();
+        }
+
         private void CheckIfAnimatorIntMatchesGoal()
         {
             if (_animator != null && !string.IsNullOrEmpty(_animStateIntName))
             {
                 int setSignalValue = System.Convert.ToInt32(_animator.GetInteger(_animStateIntName) == _goalAnimState);
-                SharedTrigger.SendSignal(this, _signalName, setSignalValue, gameObject);
+                if (setSignalValue != _lastSignalValue)
+                {
+                    _lastSignalValue = setSignalValue;
+                    SharedTrigger.SendSignal(this, _signalName, setSignalValue, gameObject);
+                }
                 
             }
         }
