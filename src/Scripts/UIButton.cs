@@ -90,7 +90,7 @@ public class UIButton : Element, IMouseClickable
         if (_buttonLabel != null)
         {
             string text = "*" + _buttonLabel.text;
-            if (TitleScreen.Instance != null)
+            if (TitleScreen.Instance != null && _upwardsList != null)
             {
                 GameObject gameObject = _buttonLabel.gameObject;
                 GameObject gameObject2 = Instantiate(_buttonLabel.gameObject, _buttonLabel.gameObject.transform.parent);
