@@ -221,6 +221,7 @@ public class VisibleZoneBoundingBox : MonoBehaviour
         if (!StaticData.HasInstance)
             return; // We are in the middle of destroying.
         RemoveTags();
+        _containsCamera = false;
         StaticData.Get<AllZones>().Remove(this);
     }
 
