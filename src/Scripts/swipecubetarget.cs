@@ -100,7 +100,8 @@ public class swipecubetarget : MonoBehaviour
 			case 2:
 				Debug.Log("Moving to position 3");
 				currentPosition = 2;
-				coroutine = MoveOverSeconds(this, location2vec3, MoveTime);
+				nextPosition = 3;
+				coroutine = MoveOverSeconds(this, location3vec3, MoveTime);
 				StartCoroutine(coroutine);
 				break;
 		}
