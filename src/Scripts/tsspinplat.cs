@@ -19,8 +19,17 @@ public class tsspinplat : Element
 	{
 	}
 
+	private void OnDisable()
+	{
+		this.isRotating = false;
+	}
+
 	private void OnSwipeInteraction(SwipeInteractionEvent e)
 	{
+		if (this.isRotating)
+		{
+			return;
+		}
 		Debug.Log("Rotated");
 		this.isRotating = true;
 		base.StartCoroutine(this.RotateMe(Vector3.up * this.DegreesToRotate, this.moveTime));
@@ -38,5 +47,6 @@ public class tsspinplat : Element
 			this.objectToRotate.transform.rotation = Quaternion.Lerp(fromAngle, toAngle, t);
 			yield return null;
 		}
+		this.isRotating = false;
 	}
 }
