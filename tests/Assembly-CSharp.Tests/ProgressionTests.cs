@@ -78,8 +78,8 @@ namespace SuperLucky.Tests
         }
 
         // J39/J38: in time trial the player leaves the start line and runs into a CompleteLevelOnPlayerEnter volume, which
-        // completes the level through the game hook: the mode writes its time into the level's saved record and the level
-        // loads again; a slower second run is kept as the last time while the first stays the best.
+        // completes the level through the game hook: the mode writes its time into the level's saved record and the score
+        // screen scene loads; from it the level is loaded again, and a slower second run is kept as the last time while the first stays the best.
         [Fact]
         public void TimeTrialCompletedByAFinishVolumeKeepsItsBestTime()
         {
@@ -92,7 +92,7 @@ namespace SuperLucky.Tests
                 .Scene("Level", @"{ 'objects': [ " + LevelPlayer + @", { 'name': 'Checkpoints', 'components': [ { 'type': 'CheckpointManager' } ] },
                 { 'name': 'Hook', 'components': [ { 'type': 'GameHook' } ] },
                 { 'name': 'Finish', 'position': [8, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [1, 2, 4] } }, { 'type': 'CompleteLevelOnPlayerEnter' } ] } ] }")
-                .Start("Title").Frames(2);
+                .Scene(GameHook.ScoreScreenLevel, "{ 'objects': [ ] }").Start("Title").Frames(2);
             Game.Instance.SetActiveMode("timetrial");
             Game.LoadLevel("Level");
             UntilFrame(run, 250);
@@ -100,7 +100,8 @@ namespace SuperLucky.Tests
             float best = first.GetValue(TimeTrialModeController.BestTimeKey, 0f);
             Assert.InRange(best, 0.5f, 1.5f);
             Assert.Equal(best, first.GetValue(TimeTrialModeController.LastTimeKey, 0f));
-            Assert.InRange(SceneRun.Find("Player").transform.position.x, -0.1f, 0.1f);
+            Assert.Equal(GameHook.ScoreScreenLevel, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Game.LoadLevel("Level");
             UntilFrame(run, 480);
             LevelProgressionRecord second = GameDB.LoadJSONRecord<SaveFile>("Profile_1").GetOrCreateLevelInfo("Level");
             Assert.Equal(best, second.GetValue(TimeTrialModeController.BestTimeKey, 0f));
@@ -300,7 +301,7 @@ namespace SuperLucky.Tests
         // profile the end coin shows gold; the player runs through two remembered trinkets and a score gem (300) into it and
         // is held facing the camera under the coin, its XP goes to the profile (the leveling chart is empty, which the
         // sequence checks for), the level is saved once as complete with the normal mode's high score (the run's score), and
-        // the score screen load names Level2 and loads the level again. A second program run on the same save starts with the
+        // the score screen load names Level2 and loads the score screen scene. A second program run on the same save starts with the
         // trinkets hidden and the coin silver; its end (a 100 gem) adds the smaller XP, one more completion, and keeps the
         // higher score as the high score.
         [Fact]
@@ -331,7 +332,7 @@ namespace SuperLucky.Tests
                 var run = new SceneRun();
                 data = data ?? Application.DataFolder;
                 Application.DataFolder = data;
-                run.Scene("TitleScreen", Title).Scene("Level1", level.Replace("SCORE", pass == 0 ? "300" : "100")).Start("TitleScreen").Frames(320);
+                run.Scene("TitleScreen", Title).Scene("Level1", level.Replace("SCORE", pass == 0 ? "300" : "100")).Scene(GameHook.ScoreScreenLevel, "{ 'objects': [ ] }").Start("TitleScreen").Frames(320);
                 Assert.Equal(pass == 0, SceneRun.Find("GoldCoin").activeSelf);
                 Assert.Equal(pass == 1, SceneRun.Find("SilverCoin").activeSelf);
                 Assert.Equal(pass == 0, SceneRun.Find("Trinket1").activeSelf);
@@ -349,7 +350,7 @@ namespace SuperLucky.Tests
                 Assert.Equal(300, saved.HighScore);
                 Assert.Equal(pass == 0 ? 300 : 100, saved.GetValue<int>(NormalModeController.LastScoreKey));
                 UntilFrame(run, 620);
-                Assert.NotEqual(player.transform.position, SceneRun.Find("Player").transform.position);
+                Assert.Equal(GameHook.ScoreScreenLevel, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                 for (int i = 0; i < 20; i++)
                 {
                     run.Frames(1);

@@ -231,8 +231,7 @@ public class GameHook : MonoBehaviour {
 			float fade_duration = 0.75f;
 			ConfigUtility.GetValue<float>( "timedDemoFadeDuration", ref fade_duration );
 			ConfigUtility.GetValue<float>( "demoTime", ref wait_time );
-			yield return new WaitForSecondsRealtime( wait_time - fade_duration );
-            ExitGame();
+			StartCoroutine( ExitAfterDemoTime( wait_time - fade_duration ) );
 		}
 
         if ( ConfigUtility.IsBoolSet( "perfLogger" ) )
@@ -257,6 +256,12 @@ public class GameHook : MonoBehaviour {
 		}
 
 		CameraManager.Instance.GetVrCamera().VrCameraActiveSettings.GainCameraProportion = PersistentSettings.Instance.CameraGainProportion;
+	}
+
+	private IEnumerator ExitAfterDemoTime( float delay )
+	{
+		yield return new WaitForSecondsRealtime( delay );
+		ExitGame();
 	}
 
     public void LoadScene(string newSceneName, LoadType loadType = LoadType.Progress )
@@ -500,7 +505,7 @@ public class GameHook : MonoBehaviour {
 
 	IEnumerator DoScoreScreenLoad( string nextLevel )
 	{
-		string targetLevel = GameScenesInterface.loadedLevelName;
+		string targetLevel = ScoreScreenLevel;
 		string bootScene = null;
 		if( ConfigUtility.GetValue<string>( "bootScene", ref bootScene ) && !String.IsNullOrEmpty( bootScene ) )
 		{
