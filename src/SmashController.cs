@@ -111,6 +111,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
 			Events.RegisterEventHandler<CollisionInteractionEvent>(OnPlayerCollision);
 			Events.RegisterEventHandler<SwipeInteractionEvent>(OnSwipeInteraction);
 			Events.RegisterEventHandler<BonkInteractionEvent>(OnBonkInteraction);
+			Events.RegisterEventHandler<BurrowInteractionEvent>(OnBurrowAttack);
 		}
 
 		private void OnNPCStateChanged(NPCStateChangedEvent e)
@@ -164,7 +165,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
 
 		private bool MaybeDamagePlayer()
 		{
-			if (PlayerController.Instance.MoveState != PlayerMoveState.Grounded)
+			if (!PlayerController.Instance.IsBurrowing)
 			{
 				_damagePlayer = true;
 				return true;
