@@ -16,19 +16,33 @@ public class ChoreographyController : Element
     {
         _playingEvent = true;
 
-        var yieldInstance = choreographedEvent.Play();
-        if (yieldInstance == null)
+        try
         {
+            var yieldInstance = choreographedEvent.Play();
+            if (yieldInstance == null)
+            {
+                choreographedEvent.Finish();
+                _playingEvent = false;
+                yield break;
+            }
+
+            while (yieldInstance.MoveNext())
+                yield return yieldInstance.Current;
+
             choreographedEvent.Finish();
+
             _playingEvent = false;
-            yield break;
         }
+        finally
+        {
+            _playingEvent = false;
+        }
+    }
 
-        yield return StartCoroutine(yieldInstance);
-
-        choreographedEvent.Finish();
-
-        _playingEvent = false;
+    private void OnDisable()
+    {
+        if (!gameObject.activeInHierarchy)
+            _playingEvent = false;
     }
 
     private void Update()
