@@ -35,7 +35,7 @@ namespace Melbetix.SuperLucky.Animators
         // Update is called once per frame
         void Update()
         {
-            if (_animator != null)
+            if (_animator != null && _syncWithMusicTempo)
             {
                 AnimatorClipInfo[] clipInfo = _animator.GetCurrentAnimatorClipInfo(_animationLayer);
                 if (clipInfo.Length > 0)
