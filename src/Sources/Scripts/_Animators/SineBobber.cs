@@ -16,12 +16,15 @@ namespace Melbetix.SuperLucky.Animators
         public float EffectMaximumDistanceToPlay = 30f;
 
         private bool _movingUp = true;
+        private Vector3 _basePosition;
 
         public bool isAdditive = true;
         
         protected override void Start()
         {
             base.Start();
+
+            _basePosition = this.transform.position;
 
             if (AddRandomOffset)
                 _timeOffset = Random.value * Interval;
@@ -47,7 +50,7 @@ namespace Melbetix.SuperLucky.Animators
             else
             {
             
-            GetComponent<Rigidbody>().MovePosition(newPos);
+            GetComponent<Rigidbody>().MovePosition(_basePosition + Vector3.up * Mathf.Sin(time) * BobHeight);
             }
             bool movingUp = Mathf.Cos(time) >= 0f;
             if (movingUp != _movingUp)
