@@ -253,6 +253,12 @@ namespace Melbetix.Unity.Bink
         private void OnDisable()
         {
             SetPlayState(PlayState.None);
+
+            if (_renderTexture != null)
+            {
+                RenderTexture.ReleaseTemporary(_renderTexture);
+                _renderTexture = null;
+            }
         }
 
         private void OnDestroy()
@@ -410,6 +416,8 @@ namespace Melbetix.Unity.Bink
 
             if (video != null)
                 video.RestartAndPause(true);
+
+            _interruptionVideo = null;
 
             SetPlayState(PlayState.PlayingMainVideo);
         }
