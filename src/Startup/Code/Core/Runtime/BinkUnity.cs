@@ -298,6 +298,7 @@ namespace Melbetix.Unity.Bink
             if (videoClipDef.VideoToShow.Length == 0)
             {
                 PrepareForNewBink();
+                PlayNextFile();
                 return;
             }
 
@@ -325,6 +326,7 @@ namespace Melbetix.Unity.Bink
                 string error = BinkPlugin.Bink.GetError();
                 UnityEngine.Debug.LogErrorFormat("Bink Movie Open Error: {0}", error);
                 PrepareForNewBink();
+                PlayNextFile();
                 return;
             }
 
