@@ -84,9 +84,12 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
                 return false;
             }
 
-            _npcsInSafeZone.Add( npc );
+            Transform anchor = Array.Find( _safeZoneAnchorPoints, a => !_npcAnchors.Contains( a ) );
 
-            DoEnterSafeZone( npc, _safeZoneAnchorPoints[_npcsInSafeZone.Count - 1] );
+            _npcsInSafeZone.Add( npc );
+            _npcAnchors.Add( anchor );
+
+            DoEnterSafeZone( npc, anchor );
 
             return true;
         }
@@ -98,9 +101,13 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
                 return;
             }
 
-            _npcsInSafeZone.Remove( npc );
+            int index = _npcsInSafeZone.IndexOf( npc );
+            Transform anchor = _npcAnchors[index];
 
-            DoLeaveSafeZone( npc, _safeZoneAnchorPoints[_npcsInSafeZone.Count] );
+            _npcsInSafeZone.RemoveAt( index );
+            _npcAnchors.RemoveAt( index );
+
+            DoLeaveSafeZone( npc, anchor );
         }
 
         // enables/disables whether or not any KickFromSafeZone stimulus can remove Npc from this safe zone
@@ -187,15 +194,17 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
         {
             for ( int i = 0; i < _npcsInSafeZone.Count; ++i )
             {
-                DoLeaveSafeZone(_npcsInSafeZone[i], _safeZoneAnchorPoints[i]);
+                DoLeaveSafeZone(_npcsInSafeZone[i], _npcAnchors[i]);
             }
 
             _npcsInSafeZone.Clear();
+            _npcAnchors.Clear();
 
             _nextReEnterTime = Time.time + _reEnterCooldown;
         }
 
         List<NPCElement> _npcsInSafeZone = new List<NPCElement>();
+        List<Transform> _npcAnchors = new List<Transform>();
 
         float                               _nextReEnterTime = 0.0f;
         BonkInteractionSettings             _bonkSettings;
