@@ -148,7 +148,7 @@ public class FlashlightOnPlayerProvidedTarget : NPCModifier
 
 	private void Update()
 	{
-		if (!_isGlowLanternMode && !(_companion.ReticleState == null))
+		if (!_isGlowLanternMode && !(_companion == null) && !(_companion.ReticleState == null))
 		{
 			if (_isAiming)
 			{
