@@ -116,7 +116,7 @@ namespace Melbetix.SuperLucky.Gameplay.Platforms
 
             this.transform.localRotation = this._initialLocalRotation * Quaternion.AngleAxis(_currentRotation, Vector3.forward);
 
-            Quaternion rotationReference = PlatformRotationReference != null ? PlatformRotationReference.rotation : transform.rotation;
+            Quaternion rotationReference = PlatformRotationReference != null ? PlatformRotationReference.rotation : Quaternion.LookRotation(transform.forward);
             
             for (int i = 0; i < this.Platforms.Count; i++)
             {
