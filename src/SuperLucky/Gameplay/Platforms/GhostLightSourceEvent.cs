@@ -12,7 +12,7 @@ namespace SuperLucky.Gameplay.Platforms
 			this.IsGlobal = isGlobal;
 			this.BlastRadius = this.IsGlobal ? GhostLightSourceEvent.GlobalBlastRadius : blastRadius;
 			this.VisibilityDecayDelay = visibilityDecayDelay;
-			this.VisibilityDecayRate = this.IsGlobal ? GhostLightSourceEvent.GlobalBlastRadius : visibilityDecayRate;
+			this.VisibilityDecayRate = visibilityDecayRate;
 			this.IsBlast = isBlast;
 			
 			if (this.IsBlast)
