@@ -31,6 +31,7 @@ namespace Melbetix.SuperLucky.Gameplay.Obstacles
             else
             {
                 _crushing = true;
+                _crushEndDuration = Time.time + _crushHoldDuration;
 
                 PlayerController player = PlayerController.Instance;
 
