@@ -45,7 +45,7 @@ namespace Melbetix.SuperLucky.Gameplay.Obstacles
 
             float playerHeight = playerController.Collider.height;
 
-            if (playerLocalPosition.y < -playerHeight || playerLocalPosition.y > _ringHeight)
+            if (playerLocalPosition.y < _ringOffset - playerHeight || playerLocalPosition.y > _ringOffset + _ringHeight)
             {
                 return;
             }
