@@ -162,6 +162,11 @@ namespace Melbetix.SuperLucky.Gameplay.Obstacles.Lasers
                 }
 
                 HideHitParticle();
+
+                if (_warningVisual != null)
+                {
+                    _warningVisual.SetActive(false);
+                }
             }
 
             if (_rayVisual != null)
