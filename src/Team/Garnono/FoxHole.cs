@@ -343,7 +343,7 @@ public class FoxHole : PlayerControlOverride
         Events.RegisterEventHandler<PlayerControllerAttemptingJumpEvent>(OnPlayerJump);
         Events.RegisterEventHandler<PlayerControllerAttemptingBurrowEvent>(OnBurrow);
 
-        while (PlayerController.Instance == null && string.IsNullOrEmpty(CheckpointManager.ActiveLevelName))
+        while (PlayerController.Instance == null)
         {
             yield return null;
         }
