@@ -312,6 +312,11 @@ namespace Melbetix.SuperLucky.UserManagement {
 					}
 				}
 			}
+			else {
+				if( _loadingText != null ) {
+					_loadingText.text = "Failed to load save file!";
+				}
+			}
 		}
 
 		IEnumerator FetchStat( IUserStatsManager manager, string statName, RecordStatManager.Stat stat ) {
