@@ -407,7 +407,7 @@ public class UIScoreScreen : MonoBehaviour
             ProgressText.gameObject.SetActive(showCoinProgress);
             if (showCoinProgress)
             {
-	            var maximumToShow = levelAlreadyComplete ? _scoreScreenData.LevelToShow.MaximumCollectedSpecial : _scoreScreenData.LevelToShow.MaximumCollectedPrimary;
+	            var maximumToShow = GameModeInfo.Instance.CurrentMode == GameMode.Advanced ? _scoreScreenData.LevelToShow.MaximumCollectedSpecial : _scoreScreenData.LevelToShow.MaximumCollectedPrimary;
                 ProgressText.text = string.Format("{0} of {1}", maximumToShow,
                     _scoreScreenData.MaximumToCollect);
             }
@@ -581,6 +581,7 @@ public class UIScoreScreen : MonoBehaviour
             var staticLoadData = StaticData.Get<UIScoreScreen.StaticLoadData>();
             if (!staticLoadData.AlreadyLoaded)
             {
+                staticLoadData.AlreadyLoaded = true;
                 var demoSaveFile = JSONPersistenceRecord.Create<SaveFile>(PersistentSettings.Instance.CurrentSaveProfile);
                 demoSaveFile.SaveToFile();
             }
