@@ -138,6 +138,7 @@ public static class VisualLinkManager
                 if (trigger == null) continue;
 
                 string value = field.GetValue(comp) as string;
+                if (value == null) continue;
                 EnsureInstance(value, comp, trigger.LinkType, trigger.IsOutput);
             }
         }
@@ -350,7 +351,7 @@ public static class VisualLinkManager
         var existing = list.Find(o => o.IsLocal == link.IsLocal && o.Object == link.Object && o.TargetObject == link.TargetObject);
         if (existing == null)
         {
-            collection.Inputs.Add(link);
+            list.Add(link);
         }
     }
 }
