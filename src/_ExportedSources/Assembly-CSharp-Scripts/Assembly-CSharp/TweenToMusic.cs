@@ -135,7 +135,7 @@ public class TweenToMusic : TriggerOnPlayerTrigger
 
         Vector3 scale = setting.Scale;
 
-        scale = Vector3.one + (Vector3.one - scale)*TotalTweenScale;
+        scale = Vector3.one + (scale - Vector3.one)*TotalTweenScale;
 
         _danceTween = Go.to(TargetTransform, TweenDuration, new GoTweenConfig()
             .localPosition(_basePosition + setting.Position * TotalTweenScale)
