@@ -114,6 +114,7 @@ namespace Melbetix.SuperLucky.Input
             if (_instance != null) 
             {
                 DebugMelbetix.LogError("UIInputManager already exists, returning");
+                Destroy(this);
                 return;
             }
 
@@ -122,13 +123,14 @@ namespace Melbetix.SuperLucky.Input
 
         private void Start()
         {
+            if (_instance != this) { return; }
             InitializeBindings();
             _lastMousePos = Vector3.zero;
         }
 
         private void OnDestroy()
         {
-            if (_actions == null) { return; }
+            if (_instance != this || _actions == null) { return; }
             _actions.Destroy();
             _actions = null;
         }
