@@ -22,7 +22,7 @@ namespace Melbetix.SuperLucky.Effects
 			Vector3 moveVec = _lastPos - curPos;
 			Vector3 worldRot = Vector3.Cross(moveVec.normalized, Vector3.up);
 			worldRot.Normalize();
-			transform.Rotate(worldRot, moveVec.magnitude * _rollAmount * 57.325f);
+			transform.Rotate(worldRot, moveVec.magnitude * _rollAmount * 57.325f, Space.World);
 
 			_lastPos = curPos;
 
