@@ -132,7 +132,7 @@ public class GenericAnimEffectInteractable : TriggerOnPlayerTrigger
         {
             var telemetry = new TelemetryClientWrapper.ObjectInteractionEvent();
             telemetry.SetValues ("Ball Hit Interaction: ", "GO: " + gameObject.name +
-                                " Parent GO: " + transform.parent.name);
+                                " Parent GO: " + (transform.parent != null ? transform.parent.name : "No parent"));
             TelemetryClientWrapper.FireEvent (telemetry);
         }
     }
@@ -150,7 +150,7 @@ public class GenericAnimEffectInteractable : TriggerOnPlayerTrigger
         {
             var telemetry = new TelemetryClientWrapper.ObjectInteractionEvent();
             telemetry.SetValues ("Tailswipe Interaction: ", "GO: " + gameObject.name +
-                                " Parent GO: " + transform.parent.name);
+                                " Parent GO: " + (transform.parent != null ? transform.parent.name : "No parent"));
             TelemetryClientWrapper.FireEvent (telemetry);
 
             e.SwipeResultReaction = SwipeResultReaction.PushBackLight;
@@ -265,7 +265,7 @@ public class GenericAnimEffectInteractable : TriggerOnPlayerTrigger
             var telemetry = new TelemetryClientWrapper.ObjectInteractionEvent();
 
             telemetry.SetValues ("Collision Interaction: ", "GO: " + gameObject.name +
-                " Parent GO: " + transform.parent.name);
+                " Parent GO: " + (transform.parent != null ? transform.parent.name : "No parent"));
 
             TelemetryClientWrapper.FireEvent (telemetry);
         }
@@ -284,7 +284,7 @@ public class GenericAnimEffectInteractable : TriggerOnPlayerTrigger
         {
             var telemetry = new TelemetryClientWrapper.ObjectInteractionEvent();
             telemetry.SetValues("Burrow Interaction: ", "GO: " + gameObject.name +
-                " Parent GO: " + transform.parent.name);
+                " Parent GO: " + (transform.parent != null ? transform.parent.name : "No parent"));
             TelemetryClientWrapper.FireEvent(telemetry);
         }
     }
