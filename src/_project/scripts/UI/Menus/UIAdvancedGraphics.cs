@@ -30,7 +30,6 @@ namespace Melbetix.SuperLucky.Ui
         private void Start()
         {
             _qualitySlider = _qualitySetting.GetComponentInChildren<UIQualityLevelSlider>();
-            UIQualityLevelSlider.OnQualitySliderChanged += OnQualitySliderChanged;
             _textureSlider.SetValue((int)(GraphicsSettings.TextureQuality.Low - GraphicsSettings.Instance.TextureQualitySetting));
             _effectSlider.SetValue((int)GraphicsSettings.Instance.EffectQualitySetting);
             _shadowSlider.SetValue((int)GraphicsSettings.Instance.Shadows);
@@ -43,6 +42,11 @@ namespace Melbetix.SuperLucky.Ui
             _textureSlider.SetValue((int)(GraphicsSettings.TextureQuality.Low - qualitySettings.TextureQualitySetting));
             _effectSlider.SetValue((int)qualitySettings.EffectQualitySetting);
             _shadowSlider.SetValue((int)qualitySettings.Shadows);
+        }
+
+        private void OnEnable()
+        {
+            UIQualityLevelSlider.OnQualitySliderChanged += OnQualitySliderChanged;
         }
 
         private void OnDisable()
