@@ -154,7 +154,7 @@ public class BossController : Element
    {
     this.NextPhase();
    }
-   else
+   else if (bossPhase.Actions.Count > 0)
    {
     this._pendingActionIndex = -1;
     this.NextAction();
