@@ -47,7 +47,7 @@ public class EmitSoundsOnPath : MonoBehaviour
    LoopingEffect orCreateLoopingEffect = this.GetOrCreateLoopingEffect();
    orCreateLoopingEffect.Play();
    GameObject go = orCreateLoopingEffect.gameObject;
-   Vector3 localPosition = base.transform.localPosition + base.transform.right * this.Length;
+   Vector3 localPosition = base.transform.position + base.transform.right * this.Length;
    GoTweenConfig goTweenConfig = new GoTweenConfig();
    goTweenConfig.position(localPosition, false);
    goTweenConfig.onComplete(delegate(AbstractGoTween t)
@@ -66,7 +66,7 @@ public class EmitSoundsOnPath : MonoBehaviour
  }
  protected virtual void OnDrawGizmos()
  {
-  Vector3 localPosition = base.transform.localPosition;
+  Vector3 localPosition = base.transform.position;
   Vector3 to = localPosition + base.transform.right * this.Length;
   Gizmos.color = Color.red;
   Gizmos.DrawLine(localPosition, to);
