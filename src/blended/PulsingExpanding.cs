@@ -158,7 +158,7 @@ public class PulsingExpanding : Element
    if (flag5)
    {
     GoTweenChain goTweenChain2 = new GoTweenChain();
-    goTweenChain2.append(goTween);
+    goTweenChain2.append(this.CreateScaleTween(this.ShrinkDuration, 1f, this.WarningIndicator));
     this._indicatorTween = goTweenChain2;
     goTweenChain2.play();
    }
