@@ -15,7 +15,7 @@ public class FollowCameraOrientation : MonoBehaviour
             if (FollowPosition)
             {
                 Vector3 offset = (HoldAnchor != null) ? HoldAnchor.transform.position - transform.position : Vector3.zero;
-                transform.position = CameraMotor.Instance.CameraTransform.position + offset;
+                transform.position = CameraMotor.Instance.CameraTransform.position - offset;
             }
             
             transform.rotation = Camera.main.transform.rotation;
