@@ -171,8 +171,8 @@ namespace Melbetix.SuperLucky.Ui
 
       while (currentSpriteIndex < _spritesToShow.Count)
       {
-        _image.sprite = _spritesToShow[currentSpriteIndex];
-        yield return new WaitForEndOfFrame();
+        yield return StartCoroutine(ShowNextSprite(_image, _spritesToShow[currentSpriteIndex]));
+        yield return new WaitForSecondsRealtime(_showDuration);
 
         currentSpriteIndex++;
 
