@@ -213,11 +213,11 @@ public class NPCShooterController : NPCControllerElement
                 StartCoroutine(FireSingleSequence());
             } else {
                 //Don't trigger target visual state or file attack triggers
-                NPC.Visual.TriggerReset();
+                if(NPC.Visual != null) NPC.Visual.TriggerReset();
             }
         } else {
             //Reset all state triggers
-            NPC.Visual.TriggerReset();
+            if(NPC.Visual != null) NPC.Visual.TriggerReset();
             UpdatePassive(deltaTime);
         }
     }
