@@ -59,7 +59,7 @@ public class NPCTiltSmasherController : NPCControllerElement
         //Attach to head, make sure scale goes to zero
         if(HeadTransform != null) {
             if(!centered) {
-                Attachment attachment = prefab.GetComponentInChildren<Attachment>();
+                Attachment attachment = headInstance.GetComponentInChildren<Attachment>();
                 if(attachment != null) {
                     attachment.PositionAsIfAttached(HeadTransform);
                 }
