@@ -556,7 +556,7 @@ namespace Melbetix.Unity.Utility
 			int cascades = 0;
 			if(skShadowCascadesMap.TryGetValue(ShadowCascades, out cascades))
 			{
-				QualitySettings.shadowCascades = ShadowResolution >= ShadowResolution.High ? 4 : 2;
+				QualitySettings.shadowCascades = cascades;
 			}
 
 			QualitySettings.shadows = Shadows;
