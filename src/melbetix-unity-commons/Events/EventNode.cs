@@ -100,6 +100,7 @@ namespace Melbetix.Unity.Events
 
             if (_typedReceivers.TryGetValue(hashCode, out handlers))
             {
+                handlers = new List<DelegateCallbackHandler>(handlers);
                 for (int i = 0; i < handlers.Count; ++i)
                 {
                     DelegateCallbackHandler handler = handlers[i];
