@@ -110,6 +110,10 @@ namespace Melbetix.Unity.ProjectileSystem
 
                 _attachedToSpawner.ReturnProjectile(this);
             }
+            else
+            {
+                Destroy(gameObject);
+            }
 
             _isDestroyed = true;
         }
@@ -128,6 +132,25 @@ namespace Melbetix.Unity.ProjectileSystem
             TimeAlive = 0;
             _isDestroyed = false;
             Velocity = Vector3.zero;
+            if (_isStuckInWorld)
+            {
+                _isStuckInWorld = false;
+                ProjectileMover mover = GetComponent<ProjectileMover>();
+                if (mover != null)
+                    mover.enabled = true;
+                AutoRotate spin = GetComponentInChildren<AutoRotate>();
+                if (spin != null)
+                    spin.enabled = true;
+                OrientToVelocity oTV = GetComponentInChildren<OrientToVelocity>();
+                if (oTV != null)
+                    oTV.enabled = true;
+                LocalToWorldRotation lTWR = GetComponentInChildren<LocalToWorldRotation>();
+                if (lTWR != null)
+                    lTWR.enabled = true;
+                Collider col = GetComponent<Collider>();
+                if (col != null)
+                    col.enabled = true;
+            }
         }
 
         protected virtual void SpecializedUpdate() { }
@@ -163,7 +186,7 @@ namespace Melbetix.Unity.ProjectileSystem
 
                     // some projectiles spawn slightly behind the terrain they are on
                     // this blocks their ability to "hit" that same object they were spawned on
-                    if (go == _attachedToSpawner.gameObject && TimeAlive < _attachedToSpawner.IgnoreCollisionProjectileDuration)
+                    if (_attachedToSpawner != null && go == _attachedToSpawner.gameObject && TimeAlive < _attachedToSpawner.IgnoreCollisionProjectileDuration)
                     {
                         return;
                     }
