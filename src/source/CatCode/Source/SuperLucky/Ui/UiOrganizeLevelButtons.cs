@@ -214,7 +214,7 @@ namespace Melbetix.SuperLucky.Ui
       }
       else
       {
-        if (max + 1 < _levelButtons.Length)
+        if (max + 1 < size && max + 1 < _levelButtons.Length)
         {
           _levelButtons[max + 1].SetActive(true);
         }
