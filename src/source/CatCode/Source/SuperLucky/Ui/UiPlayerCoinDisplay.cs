@@ -153,6 +153,7 @@ namespace Melbetix.SuperLucky.Ui
 
       if (deltaCount == 1 || deltaCount == 0)
       {
+        _endCountValue = count;
         DoTick(count);
       }
       else
