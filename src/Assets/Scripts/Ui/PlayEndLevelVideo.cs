@@ -152,6 +152,13 @@ namespace Melbetix.SuperLucky.Ui
 				}
 			}
 
+			if (_disablePlayer && string.IsNullOrEmpty(_levelToLoad)) {
+				PlayerController.Instance.RemovePositionLock(this);
+				PlayerController.Instance.RemoveInputLock(this);
+				PlayerController.Instance.VisualController.Show();
+				FlatscreenHUDCamera.Instance.EnableHUDCamera();
+			}
+
 			yield break;
 		}
 
