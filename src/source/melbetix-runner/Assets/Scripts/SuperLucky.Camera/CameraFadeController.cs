@@ -144,10 +144,9 @@ namespace Melbetix.SuperLucky.Camera
                 if ((_fadeDirection == CameraMotor.eFadeDirection.In && _currentFadeIntensity <= 0) || (_fadeDirection == CameraMotor.eFadeDirection.Out && _currentFadeIntensity >= 1))
                 {
                     EndFade();
+                    _currentFadeCoroutine = null;
                     yield break;
                 }
-
-                _currentFadeCoroutine = null;
 
                 yield return null;
             }
