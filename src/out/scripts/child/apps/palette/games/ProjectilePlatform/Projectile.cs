@@ -135,22 +135,28 @@ namespace Melbetix.Unity.ProjectileSystem
             if (_isStuckInWorld)
             {
                 _isStuckInWorld = false;
-                ProjectileMover mover = GetComponent<ProjectileMover>();
-                if (mover != null)
-                    mover.enabled = true;
-                AutoRotate spin = GetComponentInChildren<AutoRotate>();
-                if (spin != null)
-                    spin.enabled = true;
-                OrientToVelocity oTV = GetComponentInChildren<OrientToVelocity>();
-                if (oTV != null)
-                    oTV.enabled = true;
-                LocalToWorldRotation lTWR = GetComponentInChildren<LocalToWorldRotation>();
-                if (lTWR != null)
-                    lTWR.enabled = true;
+                SetStuckPartsEnabled(true);
                 Collider col = GetComponent<Collider>();
                 if (col != null)
                     col.enabled = true;
             }
+        }
+
+        // What a projectile stuck in the world switches off (its collider aside), and a reused one switches on again.
+        void SetStuckPartsEnabled(bool enabled)
+        {
+            ProjectileMover mover = GetComponent<ProjectileMover>();
+            if (mover != null)
+                mover.enabled = enabled;
+            AutoRotate spin = GetComponentInChildren<AutoRotate>();
+            if (spin != null)
+                spin.enabled = enabled;
+            OrientToVelocity oTV = GetComponentInChildren<OrientToVelocity>();
+            if (oTV != null)
+                oTV.enabled = enabled;
+            LocalToWorldRotation lTWR = GetComponentInChildren<LocalToWorldRotation>();
+            if (lTWR != null)
+                lTWR.enabled = enabled;
         }
 
         protected virtual void SpecializedUpdate() { }
@@ -348,18 +354,7 @@ namespace Melbetix.Unity.ProjectileSystem
                 }, StuckInWorldLifetime);
             }
 
-            ProjectileMover mover = GetComponent<ProjectileMover>();
-            if (mover != null)
-                mover.enabled = false;
-            AutoRotate spin = GetComponentInChildren<AutoRotate>();
-            if (spin != null)
-                spin.enabled = false;
-            OrientToVelocity oTV = GetComponentInChildren<OrientToVelocity>();
-            if (oTV != null)
-                oTV.enabled = false;
-            LocalToWorldRotation lTWR = GetComponentInChildren<LocalToWorldRotation>();
-            if (lTWR != null)
-                lTWR.enabled = false;
+            SetStuckPartsEnabled(false);
             GetComponent<Collider>().enabled = false;
             _stuckInWorldRotation = transform.rotation;
 
