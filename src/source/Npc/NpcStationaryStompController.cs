@@ -65,7 +65,10 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
 				// If above the health threshold, stomp at the target
 				if (Time.time >= _lastTimeStomped + StompCooldown + _currentStompRandom && shouldFlee)
 				{
-					_animator.SetTrigger("Stomp");
+					if (_animator != null)
+					{
+						_animator.SetTrigger("Stomp");
+					}
 					_lastTimeStomped = Time.time;
 				}
 
