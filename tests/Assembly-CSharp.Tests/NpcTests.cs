@@ -115,7 +115,7 @@ namespace SuperLucky.Tests
         // J25: a bomber (air motor) keeps its place ahead of the player, taunts, then throws a bomb at the player from its attack
         // clip's event; a tilt smasher turns to the player and smashes (harmful), then rises harmless; a hopper hops first after
         // its interval, about JumpHeight high, again each time it lands (no solver: it sinks a little into the floor, so the hops
-        // start just below it).
+        // start just below it); a stomper with no animator targets the player with no exception as its stomp comes due.
         [Fact]
         public void BomberSmasherAndHopperBehave()
         {
@@ -129,7 +129,8 @@ namespace SuperLucky.Tests
                 " + Npc("Smasher", "5, 0, -17", "NPCTiltSmasherController", "'AttackDelay': 1.0, 'InitialAttackDelay': 1.0, 'SmashRestDuration': 0.5", sight, anim +
                     @"{ 'name': 'Idle', 'transitions': [ { 'when': 'Smash', 'to': 'Smash' } ] }, { 'name': 'Smash', 'tag': 'Smashing', 'transitions': [ { 'when': 'SmashRise', 'to': 'Rise' } ] },
                     { 'name': 'Rise', 'tag': 'SmashingHarmless', 'length': 0.3, 'transitions': [ { 'to': 'Idle' } ] } ] } }") + @",
-                " + Npc("Hopper", "-10, -0.05, 0", "NPCJumpAtIntervalController", "'JumpInterval': 0.5, 'JumpHeight': 2.0", "").Replace("116", "112") + @" ],
+                " + Npc("Hopper", "-10, -0.05, 0", "NPCJumpAtIntervalController", "'JumpInterval': 0.5, 'JumpHeight': 2.0", "").Replace("116", "112") + @",
+                " + Npc("Stomper", "-5, 0, -17", "Melbetix.SuperLucky.Gameplay.Npc.NpcStationaryStompController", "", sight) + @" ],
               'prefabs': [ " + Setup + @", { 'name': 'Bomb', 'components': [ { 'type': 'UnityEngine.Rigidbody' }, { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.3 } } ] } ] }").Start("Npcs");
             var hopper = SceneRun.Get<NPCElement>("Hopper");
             var smasher = SceneRun.Get<NPCElement>("Smasher");
@@ -164,6 +165,7 @@ namespace SuperLucky.Tests
             Assert.True(Vector3.Angle(smasher.transform.forward, player.position - smasher.transform.position) < 10f);
             Assert.True(jumps >= 2, "hops " + jumps);
             Assert.InRange(top, 1.2f, 2.2f);
+            Assert.NotNull(SceneRun.Get<NPCElement>("Stomper").Target);
             Assert.False(SceneRun.Logged("[Exception]"));
         }
 
