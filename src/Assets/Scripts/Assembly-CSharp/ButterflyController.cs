@@ -56,10 +56,10 @@ public class ButterflyController : MonoBehaviour, IGrantShimmers
 		if (!_triggered)
 		{
 			_triggered = true;
-			GameObject gameObject = PrefabManager.Instance.CreateObject(PrefabManager.PrefabType.CollectableStar, base.transform.position);
-			if (gameObject != null)
+			GameObject star = PrefabManager.Instance.CreateObject(PrefabManager.PrefabType.CollectableStar, base.transform.position);
+			if (star != null)
 			{
-				e.Controller.TriggerOther(gameObject.transform, null, default(Vector3), isFromSweet: true, default(Vector3));
+				e.Controller.TriggerOther(star.transform, null, default(Vector3), isFromSweet: true, default(Vector3));
 			}
 			Object.Destroy(base.gameObject);
 		}
@@ -80,9 +80,9 @@ public class ButterflyController : MonoBehaviour, IGrantShimmers
 	private void Update()
 	{
 		Velocity = _body.velocity;
-		Vector3 vector = TargetPosition - base.transform.position;
-		Vector3 target = Vector3.ClampMagnitude(vector, 1f) * _targetSpeed;
-		if (vector.sqrMagnitude < _closingDistance * _closingDistance)
+		Vector3 toTarget = TargetPosition - base.transform.position;
+		Vector3 target = Vector3.ClampMagnitude(toTarget, 1f) * _targetSpeed;
+		if (toTarget.sqrMagnitude < _closingDistance * _closingDistance)
 		{
 			if (WaitTimeRemaining <= 0f)
 			{
