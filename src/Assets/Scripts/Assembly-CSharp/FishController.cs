@@ -45,40 +45,40 @@ public class FishController : MonoBehaviour
 	{
 		if (!(trans == null))
 		{
-			Quaternion quaternion = ((!(trans.GetComponent<Rigidbody>() != null)) ? trans.rotation : trans.GetComponent<Rigidbody>().rotation);
-			quaternion = Quaternion.Lerp(quaternion, targetRotation, lerpSpeed * Time.deltaTime);
+			Quaternion rotation = ((!(trans.GetComponent<Rigidbody>() != null)) ? trans.rotation : trans.GetComponent<Rigidbody>().rotation);
+			rotation = Quaternion.Lerp(rotation, targetRotation, lerpSpeed * Time.deltaTime);
 			if (trans.GetComponent<Rigidbody>() != null)
 			{
-				trans.GetComponent<Rigidbody>().MoveRotation(quaternion);
+				trans.GetComponent<Rigidbody>().MoveRotation(rotation);
 			}
 			else
 			{
-				trans.rotation = quaternion;
+				trans.rotation = rotation;
 			}
 		}
 	}
 
 	private void Update()
 	{
-		Vector3 vector;
+		Vector3 position;
 		if (Time.time > _swimBegin + _swimDuration)
 		{
-			vector = _swimTarget;
+			position = _swimTarget;
 			BeginSwim();
 		}
 		else
 		{
-			float num = (Time.time - _swimBegin) / _swimDuration;
-			vector = Vector3.Lerp(_initialSwimPosition, _swimTarget, HelperFunctions.CalculateSineLerpProgress(num));
+			float progress = (Time.time - _swimBegin) / _swimDuration;
+			position = Vector3.Lerp(_initialSwimPosition, _swimTarget, HelperFunctions.CalculateSineLerpProgress(progress));
 		}
-		GetComponent<Rigidbody>().MovePosition(vector);
-		if (vector != _lastPosition)
+		GetComponent<Rigidbody>().MovePosition(position);
+		if (position != _lastPosition)
 		{
-			Quaternion targetRotation = Quaternion.LookRotation(vector - _lastPosition);
+			Quaternion targetRotation = Quaternion.LookRotation(position - _lastPosition);
 			RotateTransform(HeadLookTransform, targetRotation, HeadLerpSpeed);
 			RotateTransform(TailLookTransform, targetRotation, TailLerpSpeed);
 		}
-		_lastPosition = vector;
+		_lastPosition = position;
 	}
 
 	private void OnDrawGizmos()
