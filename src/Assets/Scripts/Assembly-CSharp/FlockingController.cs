@@ -85,8 +85,8 @@ public class FlockingController : MonoBehaviour
 			float sqrMagnitude = (flockingController.transform.position - base.transform.position).sqrMagnitude;
 			if (!(sqrMagnitude > MaximumInfluenceRange * MaximumInfluenceRange))
 			{
-				float value = 1f / Mathf.Max(Mathf.Sqrt(sqrMagnitude), 1f);
-				_near.Add(new KeyValuePair<FlockingController, float>(flockingController, value));
+				float weight = 1f / Mathf.Max(Mathf.Sqrt(sqrMagnitude), 1f);
+				_near.Add(new KeyValuePair<FlockingController, float>(flockingController, weight));
 			}
 		}
 	}
@@ -106,11 +106,11 @@ public class FlockingController : MonoBehaviour
 
 	private void DoDelayedUpdate()
 	{
-		float num = Time.time - _lastUpdate;
-		if (num > 0f)
+		float elapsed = Time.time - _lastUpdate;
+		if (elapsed > 0f)
 		{
 			_lastUpdate = Time.time;
-			DoUpdate(num);
+			DoUpdate(elapsed);
 		}
 	}
 
@@ -123,23 +123,23 @@ public class FlockingController : MonoBehaviour
 		Velocity = GetComponent<Rigidbody>().velocity;
 		if (_near.Count > 0)
 		{
-			float num = 0f;
+			float totalWeight = 0f;
 			for (int i = 0; i < _near.Count; i++)
 			{
-				num += _near[i].Value;
+				totalWeight += _near[i].Value;
 			}
 			for (int j = 0; j < _near.Count; j++)
 			{
 				KeyValuePair<FlockingController, float> keyValuePair = _near[j];
-				FlockingController key = keyValuePair.Key;
-				float num2 = keyValuePair.Value * key.AttractionStrength;
-				num2 /= num;
-				num2 /= Mathf.Max(AttractionStrength, 1f);
-				Vector3 vector = key.transform.position - base.transform.position;
-				Vector3 normalized = vector.normalized;
-				Vector3 vector2 = key.transform.position - normalized * TargetDistance;
-				Velocity += (vector2 - base.transform.position) * num2 * PositionInfluence * deltaTime;
-				TargetDirection = Vector3.Lerp(TargetDirection, key.TargetDirection, num2 * VelocityInfluence * deltaTime);
+				FlockingController other = keyValuePair.Key;
+				float weight = keyValuePair.Value * other.AttractionStrength;
+				weight /= totalWeight;
+				weight /= Mathf.Max(AttractionStrength, 1f);
+				Vector3 toOther = other.transform.position - base.transform.position;
+				Vector3 normalized = toOther.normalized;
+				Vector3 desiredPosition = other.transform.position - normalized * TargetDistance;
+				Velocity += (desiredPosition - base.transform.position) * weight * PositionInfluence * deltaTime;
+				TargetDirection = Vector3.Lerp(TargetDirection, other.TargetDirection, weight * VelocityInfluence * deltaTime);
 			}
 			Velocity += (_initialPosition - base.transform.position) * InitialPositionInfluence * deltaTime;
 		}
