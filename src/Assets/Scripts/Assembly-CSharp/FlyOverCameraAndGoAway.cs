@@ -53,9 +53,9 @@ public class FlyOverCameraAndGoAway : MonoBehaviour
 	{
 		if (!HasReachedHoverLocation)
 		{
-			Transform transform = Camera.main.transform;
-			Vector3 vector = _hoverOffsetFromCamera.x * transform.right + _hoverOffsetFromCamera.y * transform.up + _hoverOffsetFromCamera.z * transform.forward;
-			TargetPosition = transform.position + vector;
+			Transform cameraTransform = Camera.main.transform;
+			Vector3 hoverOffset = _hoverOffsetFromCamera.x * cameraTransform.right + _hoverOffsetFromCamera.y * cameraTransform.up + _hoverOffsetFromCamera.z * cameraTransform.forward;
+			TargetPosition = cameraTransform.position + hoverOffset;
 		}
 		else if (PlayerController.Instance != null)
 		{
@@ -84,8 +84,8 @@ public class FlyOverCameraAndGoAway : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = Time.time > MoveTime;
-		if (flag && (ChasePlayer || !HasFinishedHovering))
+		bool canMove = Time.time > MoveTime;
+		if (canMove && (ChasePlayer || !HasFinishedHovering))
 		{
 			CalculateTargetPosition();
 			if (HasReachedHoverLocation)
@@ -93,7 +93,7 @@ public class FlyOverCameraAndGoAway : MonoBehaviour
 				HasFinishedHovering = true;
 			}
 		}
-		if (flag && HasReachedHoverLocation && (TargetPosition - base.transform.position).sqrMagnitude < _distanceToDestroy * _distanceToDestroy)
+		if (canMove && HasReachedHoverLocation && (TargetPosition - base.transform.position).sqrMagnitude < _distanceToDestroy * _distanceToDestroy)
 		{
 			Vector3 position = base.transform.position;
 			Object.Destroy(base.gameObject);
@@ -102,21 +102,21 @@ public class FlyOverCameraAndGoAway : MonoBehaviour
 		}
 		else
 		{
-			Vector3 vector = TargetPosition - base.transform.position;
-			if (vector != Vector3.zero)
+			Vector3 toTarget = TargetPosition - base.transform.position;
+			if (toTarget != Vector3.zero)
 			{
 				if (TargetPosition != base.transform.position)
 				{
-					Vector3 vector2 = TargetPosition;
+					Vector3 lookTarget = TargetPosition;
 					if (HasReachedHoverLocation && !HasFinishedHovering)
 					{
-						vector2 = ((!(Camera.main != null)) ? vector2 : Camera.main.transform.position);
+						lookTarget = ((!(Camera.main != null)) ? lookTarget : Camera.main.transform.position);
 					}
-					base.transform.rotation = Quaternion.RotateTowards(base.transform.rotation, Quaternion.LookRotation(vector2 - base.transform.position), _rotationSpeed * Time.deltaTime);
+					base.transform.rotation = Quaternion.RotateTowards(base.transform.rotation, Quaternion.LookRotation(lookTarget - base.transform.position), _rotationSpeed * Time.deltaTime);
 				}
-				float num = Mathf.Max(1f, (float)_instanceCount * 0.5f);
-				Velocity = Vector3.Lerp(Velocity, vector.normalized * _speed * num, _accelerationLerp * Time.deltaTime * num);
-				if (!HasReachedHoverLocation && vector.sqrMagnitude < _distanceToHover * _distanceToHover)
+				float speedMultiplier = Mathf.Max(1f, (float)_instanceCount * 0.5f);
+				Velocity = Vector3.Lerp(Velocity, toTarget.normalized * _speed * speedMultiplier, _accelerationLerp * Time.deltaTime * speedMultiplier);
+				if (!HasReachedHoverLocation && toTarget.sqrMagnitude < _distanceToHover * _distanceToHover)
 				{
 					HasReachedHoverLocation = true;
 					MoveTime = Time.time + _timeAfterHoverBeforeMoving;
