@@ -41,9 +41,8 @@ public class FlyingBugBodyPartLookController : MonoBehaviour
 		if (InVisualSimulationRange && Controller != null)
 		{
 			_lastRotation = Quaternion.Lerp(_lastRotation, Controller.LastTargetRotation * _initialLocalRotation, LerpSpeed * Time.deltaTime);
-			Quaternion quaternion = base.transform.parent.rotation * _baseRotation;
-			Quaternion quaternion2 = Quaternion.RotateTowards(quaternion, _lastRotation, MaximumRotation);
-			base.transform.rotation = quaternion2;
+			Quaternion baseRotation = base.transform.parent.rotation * _baseRotation;
+			base.transform.rotation = Quaternion.RotateTowards(baseRotation, _lastRotation, MaximumRotation);
 		}
 	}
 }
