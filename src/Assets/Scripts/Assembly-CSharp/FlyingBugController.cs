@@ -130,12 +130,12 @@ public class FlyingBugController : Element
 
 	private float CalculateRelevantSpeed(float currentSpeed, float offset)
 	{
-		float num = Mathf.Sign(CurrentTargetSpeed);
-		if (num != Mathf.Sign(offset))
+		float targetSign = Mathf.Sign(CurrentTargetSpeed);
+		if (targetSign != Mathf.Sign(offset))
 		{
 			return CurrentTargetSpeed;
 		}
-		return Mathf.Max(Mathf.Abs(currentSpeed), Mathf.Max(CurrentTargetSpeed)) * num;
+		return Mathf.Max(Mathf.Abs(currentSpeed), Mathf.Max(CurrentTargetSpeed)) * targetSign;
 	}
 
 	private void AccelerateToTarget(Vector3 position)
@@ -143,10 +143,10 @@ public class FlyingBugController : Element
 		Vector3 velocity = GetComponent<Rigidbody>().velocity;
 		float horizontalAcceleration = HorizontalAcceleration;
 		float absoluteVerticalAcceleration = AbsoluteVerticalAcceleration;
-		Vector3 vector = position - base.transform.position;
-		Vector3 target = Vector3.ClampMagnitude(vector, 1f) * CurrentTargetSpeed;
-		Vector3 b = HelperFunctions.MoveTowards(velocity, target, new Vector3(horizontalAcceleration, absoluteVerticalAcceleration, horizontalAcceleration) * Time.deltaTime);
-		GetComponent<Rigidbody>().AddForce((b - velocity) * GetComponent<Rigidbody>().mass, ForceMode.Impulse);
+		Vector3 toTarget = position - base.transform.position;
+		Vector3 target = Vector3.ClampMagnitude(toTarget, 1f) * CurrentTargetSpeed;
+		Vector3 newVelocity = HelperFunctions.MoveTowards(velocity, target, new Vector3(horizontalAcceleration, absoluteVerticalAcceleration, horizontalAcceleration) * Time.deltaTime);
+		GetComponent<Rigidbody>().AddForce((newVelocity - velocity) * GetComponent<Rigidbody>().mass, ForceMode.Impulse);
 	}
 
 	private void HoverUpdate()
@@ -183,21 +183,21 @@ public class FlyingBugController : Element
 
 	private Quaternion CalculateDirectLookAt()
 	{
-		Vector3 vector = CurrentWaypoint - base.transform.position;
-		if (vector.sqrMagnitude > 0f)
+		Vector3 toWaypoint = CurrentWaypoint - base.transform.position;
+		if (toWaypoint.sqrMagnitude > 0f)
 		{
-			return Quaternion.LookRotation(vector);
+			return Quaternion.LookRotation(toWaypoint);
 		}
 		return GetComponent<Rigidbody>().rotation;
 	}
 
 	private Quaternion CalculateHorizontalLookAt()
 	{
-		Vector3 vector = CurrentWaypoint - base.transform.position;
-		vector.y = 0f;
-		if (vector.sqrMagnitude > 0f)
+		Vector3 toWaypoint = CurrentWaypoint - base.transform.position;
+		toWaypoint.y = 0f;
+		if (toWaypoint.sqrMagnitude > 0f)
 		{
-			return Quaternion.LookRotation(vector);
+			return Quaternion.LookRotation(toWaypoint);
 		}
 		return GetComponent<Rigidbody>().rotation;
 	}
@@ -277,15 +277,15 @@ public class FlyingBugController : Element
 
 	private void LookAtCameraCheck()
 	{
-		bool flag = Camera.main != null && (Camera.main.transform.position - base.transform.position).sqrMagnitude < LookAtCameraDistance * LookAtCameraDistance;
+		bool cameraInRange = Camera.main != null && (Camera.main.transform.position - base.transform.position).sqrMagnitude < LookAtCameraDistance * LookAtCameraDistance;
 		if (_lookingAtCamera)
 		{
-			if (!flag)
+			if (!cameraInRange)
 			{
 				_lookingAtCamera = false;
 			}
 		}
-		else if (flag && Time.time > _lastLookAtCameraRoll + MinDurationBetweenCameraLookAttempts)
+		else if (cameraInRange && Time.time > _lastLookAtCameraRoll + MinDurationBetweenCameraLookAttempts)
 		{
 			_lastLookAtCameraRoll = Time.time;
 			_lookingAtCamera = Random.value < LookAtCameraChance;
@@ -303,10 +303,10 @@ public class FlyingBugController : Element
 
 	private void UpdateRotation(LookType lookType)
 	{
-		Quaternion quaternion = ((!_lookingAtCamera) ? CalculateTargetRotation(lookType) : (((!(Camera.main != null)) ? GetComponent<Rigidbody>().rotation : Quaternion.LookRotation(Camera.main.transform.position - base.transform.position))));
-		LastTargetRotation = quaternion;
-		Quaternion quaternion2 = Quaternion.RotateTowards(GetComponent<Rigidbody>().rotation, quaternion, RotationSpeed * Time.deltaTime);
-		GetComponent<Rigidbody>().MoveRotation(quaternion2);
+		Quaternion targetRotation = ((!_lookingAtCamera) ? CalculateTargetRotation(lookType) : (((!(Camera.main != null)) ? GetComponent<Rigidbody>().rotation : Quaternion.LookRotation(Camera.main.transform.position - base.transform.position))));
+		LastTargetRotation = targetRotation;
+		Quaternion newRotation = Quaternion.RotateTowards(GetComponent<Rigidbody>().rotation, targetRotation, RotationSpeed * Time.deltaTime);
+		GetComponent<Rigidbody>().MoveRotation(newRotation);
 	}
 
 	private void FixedUpdate()
