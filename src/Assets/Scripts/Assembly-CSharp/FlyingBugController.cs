@@ -173,7 +173,7 @@ public class FlyingBugController : Element
 		}
 	}
 
-	private void StunUpdated()
+	private void StunUpdate()
 	{
 		if (Time.time > LastStateChange + StunDuration)
 		{
@@ -322,7 +322,7 @@ public class FlyingBugController : Element
 			UpdateRotation(MovingToTargetLookType);
 			break;
 		case MoveState.Stunned:
-			StunUpdated();
+			StunUpdate();
 			break;
 		}
 	}
