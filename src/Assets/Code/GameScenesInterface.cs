@@ -39,8 +39,7 @@ namespace Melbetix.SuperLucky.Global
 		//------------------------------------------------------------------------------------------------------------------------------------------------------------
 		public static string GetGameSceneFilesPath()
 		{
-			string streamingDataSubPath = Application.streamingAssetsPath;
-			return streamingDataSubPath;
+			return Application.streamingAssetsPath;
 		}
 
 
@@ -59,8 +58,7 @@ namespace Melbetix.SuperLucky.Global
 			}
 			suffix += ".json";
 
-			string levelsFilePath = Path.Combine(GetGameSceneFilesPath(), suffix).Replace('\\', '/');
-			return levelsFilePath;
+			return Path.Combine(GetGameSceneFilesPath(), suffix).Replace('\\', '/');
 		}
 
 
@@ -69,8 +67,7 @@ namespace Melbetix.SuperLucky.Global
 			string suffix = jsonKeyForReleaseTags;
 			suffix += ".json";
 
-			string releaseTagsFilePath = Path.Combine(Application.streamingAssetsPath, suffix).Replace('\\', '/');
-			return releaseTagsFilePath;
+			return Path.Combine(Application.streamingAssetsPath, suffix).Replace('\\', '/');
 		}
 
 
@@ -368,9 +365,7 @@ namespace Melbetix.SuperLucky.Global
 				if (!loadedScene.IsValid())
 					return -1;
 				
-				int levelIndex = GetBuildIndexByScenePath(loadedScene.path);
-				
-				return levelIndex;
+				return GetBuildIndexByScenePath(loadedScene.path);
 			}
 		}
 
