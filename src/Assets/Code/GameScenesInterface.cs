@@ -246,7 +246,7 @@ namespace Melbetix.SuperLucky.Global
 			ValidateInterfaceIsInitialized();
 
 			// The name parameter can be either a full path, or just the scene name. First try the full path
-			int slashIndex = searchScenePath.IndexOf('/');
+			int slashIndex = searchScenePath.IndexOf(kPathNameSeparator);
 			if (slashIndex >= 0)
 			{
 				// Accept format "Assets/Scenes/Dev/UIScene/Scene.unity" as a valid full path
@@ -299,7 +299,7 @@ namespace Melbetix.SuperLucky.Global
 
 		private static string DeleteFirstPathNameComponent(string pathName)
 		{
-			int firstSlash = pathName.IndexOf('/');
+			int firstSlash = pathName.IndexOf(kPathNameSeparator);
 			if (firstSlash < 0)
 				return string.Empty;
 
@@ -308,7 +308,7 @@ namespace Melbetix.SuperLucky.Global
 
 		private static string DeletePathNameExtension(string pathName)
 		{
-			int lastSlash = pathName.LastIndexOf('/');
+			int lastSlash = pathName.LastIndexOf(kPathNameSeparator);
 			int dot = pathName.LastIndexOf('.');
 			if (dot >= 0)
 			{
