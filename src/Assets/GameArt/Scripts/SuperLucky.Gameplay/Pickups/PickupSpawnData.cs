@@ -110,9 +110,7 @@ namespace Melbetix.SuperLucky.Gameplay.Pickups
 
 		private GameObject CreateObject(Vector3 position, Quaternion rotation)
 		{
-			var go = Instantiate(_prefab, position, rotation);
-
-			return go;
+			return Instantiate(_prefab, position, rotation);
 		}
 
 		private IEnumerator DoBloopIn(Vector3[] points, Quaternion rotation)
