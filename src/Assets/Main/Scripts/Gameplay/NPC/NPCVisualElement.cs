@@ -588,7 +588,7 @@ public class NPCVisualElement : Element
     {
         if (NPC.InVisualSimulationRange)
         {
-            PointOfInterest poi = PointOfInterest.CalculateNearest(transform.position + transform.forward, transform.forward, HeadLerpSpeed, false, PointOfInterestFilter, null);
+            PointOfInterest poi = PointOfInterest.CalculateNearest(transform.position + transform.forward, transform.forward, PointOfInterest.DefaultMaximumDistance, false, PointOfInterestFilter, null);
             if (poi != null)
             {
                 TransformOfInterest = poi.transform;
