@@ -810,13 +810,13 @@ public class NPCVisualElement : Element
 
             if (NPC.SpinsWhenStunned)
             {
-                bool isHolding = NPC.State == NPCState.Stunned && NPC.KnockedBack && !PlayerController.IsHolding(transform);
-                if (isHolding && !_isSpinning)
+                bool shouldSpin = NPC.State == NPCState.Stunned && NPC.KnockedBack && !PlayerController.IsHolding(transform);
+                if (shouldSpin && !_isSpinning)
                 {
                     _spinBeginTime = Time.time;
                 }
 
-                if (isHolding)
+                if (shouldSpin)
                 {
                     _isSpinning = true;
 
