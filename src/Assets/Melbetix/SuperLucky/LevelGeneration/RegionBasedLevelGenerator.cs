@@ -289,14 +289,14 @@ namespace Melbetix.SuperLucky.LevelGeneration
 			DoGenerationOp((op) => op.OnSocketsSelected(this));
 			for (int i = 0; i < _pickedRegions.Count; ++i)
 			{
-				var platDecoration = _pickedRegions[i];
+				var pickedRegion = _pickedRegions[i];
 				PlatformSnapPlacer.PlacementRegion region = new PlatformSnapPlacer.PlacementRegion();
 
 				GenerationSocket pickedsocket;
-				if (platDecoration.PickedThreat != null && platDecoration.PickedThreat.Platforms != null)
-					pickedsocket = platDecoration.PickedThreat;
+				if (pickedRegion.PickedThreat != null && pickedRegion.PickedThreat.Platforms != null)
+					pickedsocket = pickedRegion.PickedThreat;
 				else
-					pickedsocket = platDecoration.PickedPlatform;
+					pickedsocket = pickedRegion.PickedPlatform;
 
 				if (pickedsocket == null)
 				{
@@ -328,12 +328,12 @@ namespace Melbetix.SuperLucky.LevelGeneration
 					});
 				}
 
-				if (platDecoration.PickedThreat != null)
+				if (pickedRegion.PickedThreat != null)
 				{
 					region.Clutter.Add(new PlatformSnapPlacer.ClutterSet
 					{
-						PrefabSet = GetOrCreateSet(platDecoration.PickedThreat.PlacementItems),
-						Count = platDecoration.PickedThreat.SpawnCount > 0 ? platDecoration.PickedThreat.SpawnCount : region.PlatformCount
+						PrefabSet = GetOrCreateSet(pickedRegion.PickedThreat.PlacementItems),
+						Count = pickedRegion.PickedThreat.SpawnCount > 0 ? pickedRegion.PickedThreat.SpawnCount : region.PlatformCount
 					});
 					//Picked a threat socket as a override.
 				}
