@@ -316,7 +316,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
 						if (e > 0 && pixelColor.b != (255 - e))
 							continue;
 
-						Color32 nextColor = new Color32(0, 0, (byte) (255 - e - 1), (byte) pixelColor.a);
+						Color32 nextColor = new Color32(0, 0, (byte) (255 - e - 1), pixelColor.a);
 						TryExpand(x + 1, z, nextColor);
 						TryExpand(x - 1, z, nextColor);
 						TryExpand(x, z + 1, nextColor);
