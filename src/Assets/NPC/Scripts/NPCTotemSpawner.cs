@@ -25,7 +25,7 @@ public class NPCTotemSpawner : MonoBehaviour
 
             for (int i = 0; i < HowTall; i++)
             {
-                GameObject go = Instantiate(gameObject, npc.transform.position + (Vector3.up * HeightPerUnit), base.transform.rotation) as GameObject;
+                GameObject go = Instantiate(gameObject, npc.transform.position + (Vector3.up * HeightPerUnit), base.transform.rotation);
                 go.transform.parent = transform.parent;
                 if (GetComponent<Collider>().enabled == false)
                 {
