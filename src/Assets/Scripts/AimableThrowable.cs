@@ -200,10 +200,10 @@ public class AimableThrowable : Element
 	/// </summary>
 	public void ApplyThrowableDefaults ()
 	{
-		this.LaunchSpeed = 45f;
-		this.MaximumLaunchSpeed = 45f;
-		this.MaxTraceDistance = 10f;
-		this.MinNoTargetLaunchSpeed = 10f;
+		this.LaunchSpeed = AimableThrowable.DefaultMinThrowSpeed;
+		this.MaximumLaunchSpeed = AimableThrowable.DefaultMaxThrowSpeed;
+		this.MaxTraceDistance = AimableThrowable.DefaultMaxThrowTraceDistance;
+		this.MinNoTargetLaunchSpeed = AimableThrowable.DefaultMinNoTargetLaunchSpeed;
 		this.MaxNoTargetLaunchSpeed = AimableThrowable.DefaultMaxNoTargetLaunchSpeed;
 		this.HighArc = AimableThrowable.DefaultHighArc;
 	}
