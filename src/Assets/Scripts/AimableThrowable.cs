@@ -266,7 +266,7 @@ public class AimableThrowable : Element
 
 		while (float.IsNaN(angle = Melbetix.Unity.Physics.Ballistics.CalculateLaunchAngle (horizontalDistance, verticalDistance, speed, -Physics.gravity.y, this.HighArc)) && speed < maxSpeed)
 		{
-			speed = Mathf.Min (speed + 5.0f, maxSpeed);
+			speed = Mathf.Min (speed + AimableThrowable.SpeedStep, maxSpeed);
 		}
 
 		return !float.IsNaN (angle);
@@ -288,7 +288,7 @@ public class AimableThrowable : Element
 
 		while (float.IsNaN (angle = Melbetix.Unity.Physics.Ballistics.CalculateLaunchAngle (horizontalDistance, verticalDistance, maxSpeed, -Physics.gravity.y, this.HighArc)) && distance > 1.0f)
 		{
-			distance = Mathf.Max (distance - 1.0f, 1.0f);
+			distance = Mathf.Max (distance - AimableThrowable.DistanceStep, 1.0f);
 			horizontalDisplacement = normalizedToPosition * distance;
 			verticalDistance = horizontalDisplacement.y;
 			horizontalDisplacement.y = 0.0f;
