@@ -187,12 +187,12 @@ public class AmbientBird : TriggerOnPlayerTrigger
 
 			Vector3 deltaPosition = targetPosition - this._position;
 
-			float distance = deltaPosition.sqrMagnitude;
+			float sqrDistance = deltaPosition.sqrMagnitude;
 
 			Quaternion targetRotation;
 			Vector3 velocity;
 
-			if (distance <= this.StateChangeDistance * this.StateChangeDistance)
+			if (sqrDistance <= this.StateChangeDistance * this.StateChangeDistance)
 			{
 				switch (this.State)
 				{
@@ -209,7 +209,7 @@ public class AmbientBird : TriggerOnPlayerTrigger
 				velocity = Vector3.zero;
 				targetRotation = this._initialRotation;
 			}
-			else if (distance <= this.ClosingDistance * this.ClosingDistance)
+			else if (sqrDistance <= this.ClosingDistance * this.ClosingDistance)
 			{
 				this._hasClosingPosition = true;
 				this._closingPosition = targetPosition;
