@@ -28,8 +28,8 @@ public class BecomeLiveObjectOnHit : MonoBehaviour
 
 			if (Camera.main != null)
 			{
-				float distance = ( Camera.main.transform.position - transform.position ).sqrMagnitude;
-				if ( distance > _maxDistanceFromCameraToWork * _maxDistanceFromCameraToWork )
+				float sqrDistance = ( Camera.main.transform.position - transform.position ).sqrMagnitude;
+				if ( sqrDistance > _maxDistanceFromCameraToWork * _maxDistanceFromCameraToWork )
 				{
 					canBeLive = false;
 				}
