@@ -42,7 +42,7 @@ public class BouncingLogSpawner : MonoBehaviour
 			return;
 		}
 
-		var instance = Instantiate(LogPrefab, LaunchAnchor.transform.position, LaunchAnchor.transform.rotation) as GameObject;
+		var instance = Instantiate(LogPrefab, LaunchAnchor.transform.position, LaunchAnchor.transform.rotation);
 		var log = HelperFunctions.EnsureComponent<BouncingLogController>(instance);
 		log.LaunchAnchor = LaunchAnchor;
 		log.LandAnchor = LandAnchor;
