@@ -58,14 +58,14 @@ public class BouncingLogController : MonoBehaviour
 		set { transform.position = value + Vector3.up * Radius; }
 	}
 
-	private float CalculateDistance(Vector3 target)
+	private float CalculateDistanceSquared(Vector3 target)
 	{
 		return (target - BottomPosition).sqrMagnitude;
 	}
 
 	private void CalculateInitialDistance(Vector3 target)
 	{
-		_lastDistanceSquared = CalculateDistance(target);
+		_lastDistanceSquared = CalculateDistanceSquared(target);
 		_halfDistanceSquared = _lastDistanceSquared * 0.5f;
 	}
 
@@ -103,19 +103,19 @@ public class BouncingLogController : MonoBehaviour
 
 	private bool ApproachedOrPassedTarget(Vector3 target)
 	{
-		var distance = CalculateDistance(target);
+		var distanceSquared = CalculateDistanceSquared(target);
 
-		var lastDistance = _lastDistanceSquared;
-		_lastDistanceSquared = distance;
+		var lastDistanceSquared = _lastDistanceSquared;
+		_lastDistanceSquared = distanceSquared;
 
-		if (distance < ClosingDistanceSquared)
+		if (distanceSquared < ClosingDistanceSquared)
 			return true;
 
-		if (lastDistance > _halfDistanceSquared && _state != LogState.Falling) {
+		if (lastDistanceSquared > _halfDistanceSquared && _state != LogState.Falling) {
 			return false;
 		}
 
-		if (distance > lastDistance) return true;
+		if (distanceSquared > lastDistanceSquared) return true;
 
 		return false;
 	}
