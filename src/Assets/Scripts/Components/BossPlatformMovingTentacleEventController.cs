@@ -8,7 +8,7 @@ public class BossPlatformMovingTentacleEventController : BossPhaseAction<BossPla
 	protected override void DoBossAction()
 	{
 		float moveChance = 0;
-		BossPlatformMovingTentacleControllerSettings settings = CurrentSettings as BossPlatformMovingTentacleControllerSettings;
+		BossPlatformMovingTentacleControllerSettings settings = CurrentSettings;
 		if(settings != null)
 		{
 			moveChance = settings.MoveChance;
