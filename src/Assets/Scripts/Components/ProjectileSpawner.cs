@@ -261,16 +261,16 @@ namespace Melbetix.Unity.ProjectileSystem
             }
 
             
-            GameObject pooledGET = PrefabPooler.Instance.GetPooledPrefab(GetProperPrefab(), LaunchPoint ? LaunchPoint.position : transform.position, desiredRotation);
-            if (pooledGET == null)
+            GameObject pooledObject = PrefabPooler.Instance.GetPooledPrefab(GetProperPrefab(), LaunchPoint ? LaunchPoint.position : transform.position, desiredRotation);
+            if (pooledObject == null)
                 return null;
             
             if (_useParent && _parentTransform != null)
             {
-                pooledGET.transform.parent = _parentTransform;
+                pooledObject.transform.parent = _parentTransform;
             }
 
-            Projectile spawnedProjectile = pooledGET.GetComponent<Projectile>();
+            Projectile spawnedProjectile = pooledObject.GetComponent<Projectile>();
             if (spawnedProjectile != null)
             {
                 SetupProjectile(spawnedProjectile);
