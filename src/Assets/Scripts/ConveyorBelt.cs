@@ -23,8 +23,8 @@ public class ConveyorBelt : MonoBehaviour
 		if (isKinematic)
 		{
 			var rigidBodyVelocity = collision.rigidbody.GetPointVelocity(point.point);
-			var forever = (WorldDelta - rigidBodyVelocity) * collision.rigidbody.mass * 0.1f;
-			collision.rigidbody.AddForceAtPosition(forever, point.point, ForceMode.Impulse);
+			var impulse = (WorldDelta - rigidBodyVelocity) * collision.rigidbody.mass * 0.1f;
+			collision.rigidbody.AddForceAtPosition(impulse, point.point, ForceMode.Impulse);
 			collision.rigidbody.MovePosition(collision.rigidbody.position + (WorldDelta * Time.fixedDeltaTime));
 		}
 		else if (isPlayer && isRolling)
