@@ -348,8 +348,8 @@ namespace Melbetix.Unity.Events
                     var count = _sharedTriggersRequired.Count;
                     for (var i = 0; i < count; i++)
                     {
-                        var flag = i;
-                        SharedTrigger.Listen(this, () => CumulativeTriggerReceived(_sharedTriggersRequired[flag]), _sharedTriggersRequired[flag], _cooldown);
+                        var index = i;
+                        SharedTrigger.Listen(this, () => CumulativeTriggerReceived(_sharedTriggersRequired[index]), _sharedTriggersRequired[index], _cooldown);
                     }
                 }
                 else if (_stimulus == StimulusType.OnProximity)
@@ -361,8 +361,8 @@ namespace Melbetix.Unity.Events
                     var count = _signalsRequired.Count;
                     for (var i = 0; i < count; i++)
                     { 
-                        var flag = i;
-                        SharedTrigger.ListenForSignal(this, (x) => CumulativeSignalReceived(_signalsRequired[flag].Name, x > 0), _signalsRequired[flag].Name);
+                        var index = i;
+                        SharedTrigger.ListenForSignal(this, (x) => CumulativeSignalReceived(_signalsRequired[index].Name, x > 0), _signalsRequired[index].Name);
                     }
                 }
                 else if (_stimulus == StimulusType.OnGameProgress)
@@ -804,8 +804,8 @@ namespace Melbetix.Unity.Events
                 return;
             }
 
-            var distance = (transform.position - target.transform.position).sqrMagnitude;
-            if (distance < _proximity * _proximity)
+            var sqrDistance = (transform.position - target.transform.position).sqrMagnitude;
+            if (sqrDistance < _proximity * _proximity)
             {
                 _nextTrigger = Time.time + _repeatInterval;
                 _hasTriggeredProximity = true;
