@@ -688,8 +688,7 @@ namespace Melbetix.Unity.Events
         {
             if (GameConfiguration.HasJustLoadedScene)
             {
-                var shouldReturn = _gameProgressCondition == GameProgressCondition.NeverOnReload;
-                if (shouldReturn)
+                if (_gameProgressCondition == GameProgressCondition.NeverOnReload)
                 {
                     return;
                 }
