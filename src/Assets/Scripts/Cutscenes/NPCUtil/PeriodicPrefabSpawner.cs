@@ -167,7 +167,7 @@ public class PeriodicPrefabSpawner : Element
                 launchPosition.y += offset.y;
             }
 
-            GameObject spawned = (GameObject) Object.Instantiate(ToSpawn, launchPosition, useAnchor.rotation);
+            GameObject spawned = Object.Instantiate(ToSpawn, launchPosition, useAnchor.rotation);
             _spawned.Add(spawned.transform);
             _totalSpawned++;
 

@@ -14,7 +14,7 @@ public class SpawnLineOfThings : MonoBehaviour {
 	
 	private void SpawnThing(float offset){
 		Vector3 pos = GetPosition(offset);
-		GameObject go = GameObject.Instantiate(Prefab, pos, Quaternion.identity) as GameObject;
+		GameObject go = GameObject.Instantiate(Prefab, pos, Quaternion.identity);
 		go.transform.parent = this.transform;
 	}
 	

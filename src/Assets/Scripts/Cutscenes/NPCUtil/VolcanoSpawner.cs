@@ -47,7 +47,7 @@ public class VolcanoSpawner : MonoBehaviour {
 		
 		Vector3 spawnPosition = this.transform.position + Quaternion.AngleAxis(Random.value*360f, Vector3.up) * Vector3.forward * (Random.value * SpawnRadius);
 			
-		GameObject rock = (GameObject)Instantiate(RockPrefab, spawnPosition, Quaternion.identity);
+		GameObject rock = Instantiate(RockPrefab, spawnPosition, Quaternion.identity);
 		Rigidbody rockBody = rock.GetComponent<Rigidbody>();
 		if(rockBody == null)
 		{
