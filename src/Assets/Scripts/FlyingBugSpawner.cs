@@ -41,7 +41,7 @@ public class FlyingBugSpawner : MonoBehaviour {
     this._readyToSpawn = true;
 
     if (this.Prefab != null) {
-      GameObject spawnedObject = (GameObject) GameObject.Instantiate(this.Prefab, this.transform.position, this.transform.rotation);
+      GameObject spawnedObject = GameObject.Instantiate(this.Prefab, this.transform.position, this.transform.rotation);
       this._spawnedObjects.Add(spawnedObject);
 
       spawnedObject.transform.parent = this.transform;

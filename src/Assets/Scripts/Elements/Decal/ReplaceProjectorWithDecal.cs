@@ -97,7 +97,7 @@ public class ReplaceProjectorWithDecal : MonoBehaviour
 			return;
 		}
 
-		_shadow = (GameObject)Instantiate(shadowPlane);
+		_shadow = Instantiate(shadowPlane);
 
 		_shadow.name = "Shadow";
 		_shadow.transform.position = transform.position;

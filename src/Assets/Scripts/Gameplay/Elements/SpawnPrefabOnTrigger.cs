@@ -70,7 +70,7 @@ public class SpawnPrefabOnTrigger : Element
 		
 		if (PrefabReference != null && ValidateInMode.CheckObjectIsValid(PrefabReference))
 		{
-			GameObject spawned = (GameObject)Instantiate(PrefabReference, transform.position, PrefabReference.transform.rotation);
+			GameObject spawned = Instantiate(PrefabReference, transform.position, PrefabReference.transform.rotation);
 			//Track this so that we know how many we've made.
 			_spawnedObjects.Add(spawned);
 		}

@@ -37,7 +37,7 @@ public class SpawnRingOfThingsOnDestroy : MonoBehaviour
 			Vector3 toSpawn = transform.position + rot * Vector3.forward * SpawnRadius;
 			rot = Quaternion.AngleAxis(angle + 180f, Vector3.up);
 
-			var spawned = (GameObject)Instantiate(ThingToSpawn, toSpawn, rot);
+			var spawned = Instantiate(ThingToSpawn, toSpawn, rot);
 			PlayEffectBeforeEnable playEffect = spawned.GetComponent<PlayEffectBeforeEnable>();
 			if (playEffect != null)
 			{
