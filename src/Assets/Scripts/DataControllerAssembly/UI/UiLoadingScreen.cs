@@ -101,9 +101,7 @@ namespace Melbetix.SuperLucky.Ui
 
             _updateImageRotationEular += delta;
 
-            Quaternion rot = Quaternion.Euler(_updateImageRotationEular);
-
-            _spinningImage.rectTransform.rotation = rot;
+            _spinningImage.rectTransform.rotation = Quaternion.Euler(_updateImageRotationEular);
         }
 
         void ResetImageRotation()
