@@ -37,8 +37,8 @@ public class DisableEmissionIfTooClose : MonoBehaviour
             }
         }
 
-        float dist = (_camera.transform.position - transform.position).sqrMagnitude;
-        bool emission = dist > _distanceSquared;
+        float distanceSquared = (_camera.transform.position - transform.position).sqrMagnitude;
+        bool emission = distanceSquared > _distanceSquared;
 
         if (_particleSystem.enableEmission != emission)
         {
