@@ -340,10 +340,10 @@ public class TimeTrialFlag : TriggerOnPlayerTrigger
       }
       
       Vector3 diff = flag.transform.position - point;
-      float distane = diff.sqrMagnitude;
-      if(best == null || distane < bestDistance)
+      float sqrDistance = diff.sqrMagnitude;
+      if(best == null || sqrDistance < bestDistance)
       {
-        bestDistance = distane;
+        bestDistance = sqrDistance;
         best = flag;
       }
     }
@@ -449,12 +449,12 @@ public class TimeTrialFlag : TriggerOnPlayerTrigger
       traversed += 1;
     }
     
-    TimeTrialFlag temp2;
+    TimeTrialFlag next;
     while(temp != flag)
     {
-      temp2 = temp.Next;
+      next = temp.Next;
       temp.TriggerCollect(true);
-      temp = temp2;
+      temp = next;
     }
     
     return traversed * controller.MissedFlagPenalty;
