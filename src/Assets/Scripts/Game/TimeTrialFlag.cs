@@ -433,11 +433,10 @@ public class TimeTrialFlag : TriggerOnPlayerTrigger
 
   private float CalculatePenaltyAndDestroyPrevious(TimeTrialFlag flag)
   {
-    float result = 0.0f;
     TimeTrialModeController controller = Game.ActiveMode as TimeTrialModeController;
     if(controller == null)
     {
-      return result;
+      return 0.0f;
     }
     
     // How many were skipped?
