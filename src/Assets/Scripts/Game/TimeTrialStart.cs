@@ -40,10 +40,10 @@ public class TimeTrialStart : MonoBehaviour
       return;
     }
     
-    Vector3 pos = this.transform.position - _player.transform.position;
-    pos.y = 0.0f;
-    float dist = pos.sqrMagnitude;
-    if(dist >= this.Radius * this.Radius)
+    Vector3 offset = this.transform.position - _player.transform.position;
+    offset.y = 0.0f;
+    float sqrDistance = offset.sqrMagnitude;
+    if(sqrDistance >= this.Radius * this.Radius)
     {
       string text = UIScoreScreen.FormatTime(TimeTrialModeController.CurrentTime, true);
       TimeTrialFlag.ShowText(text);
