@@ -70,8 +70,8 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Behaviors
             // Change state to launched.
             ChangeStateTo(State.Launched);
      
-            Projectile projectileEnabled = HelperFunctions.FindComponent<Projectile>(transform);
-            HelperFunctions.LaunchAndHitExactTime(transform, targetPosition, projectileEnabled.DefaultLaunchTimeToTarget);   
+            Projectile projectile = HelperFunctions.FindComponent<Projectile>(transform);
+            HelperFunctions.LaunchAndHitExactTime(transform, targetPosition, projectile.DefaultLaunchTimeToTarget);   
             
             HelperFunctions.DelayAction(this, () =>
             {
