@@ -302,12 +302,12 @@ namespace Melbetix.SuperLucky.Gameplay.Pickups
         {
             if(!_triggered && MovesVertically)
             {
-                float value = Mathf.Sin((Time.time + _timeOffet) * _timeMultiplier) * Bob;
+                float bobOffset = Mathf.Sin((Time.time + _timeOffet) * _timeMultiplier) * Bob;
 
                 if(transform.parent != null)
-                    GetComponent<Rigidbody>().MovePosition(transform.parent.TransformPoint(_initialPosition + (Vector3.up * value)));
+                    GetComponent<Rigidbody>().MovePosition(transform.parent.TransformPoint(_initialPosition + (Vector3.up * bobOffset)));
                 else
-                    GetComponent<Rigidbody>().MovePosition(_initialPosition + (Vector3.up * value));
+                    GetComponent<Rigidbody>().MovePosition(_initialPosition + (Vector3.up * bobOffset));
             }
 
             Quaternion newRotation = Quaternion.AngleAxis((Time.time) * BodyRotationSpeed, RotationAxis);
