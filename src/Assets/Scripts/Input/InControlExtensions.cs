@@ -65,13 +65,13 @@ namespace Melbetix.SuperLucky.Input
             IEnumerable<BindingSource> activeBindings = bindingSources.Where(x => x.IsKeyboardMouseSource() == !gamePad);
             foreach (BindingSource bindingSource in activeBindings)
             {
-                string str = bindingSource.GetUniqueId();
-                string keyTerm = HideTermSet.Contains(str)
+                string uniqueId = bindingSource.GetUniqueId();
+                string keyTerm = HideTermSet.Contains(uniqueId)
                     ? string.Empty
                     : LocalizationManager.GetTermForMouseKeyboardBinding(bindingSource);
-                Vector2 desiredIconSize = WideIconSet.Contains(str) ? WideIconSize : DefaultIconSize;
+                Vector2 desiredIconSize = WideIconSet.Contains(uniqueId) ? WideIconSize : DefaultIconSize;
 
-                metaData.Add(new InControlBindingMetaData(UIInputManager.Instance.GetIconForBinding(str), desiredIconSize,
+                metaData.Add(new InControlBindingMetaData(UIInputManager.Instance.GetIconForBinding(uniqueId), desiredIconSize,
                     keyTerm));
             }
 
