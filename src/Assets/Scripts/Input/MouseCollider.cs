@@ -20,26 +20,26 @@ namespace Melbetix.SuperLucky.Input
 			UISlider slider = gameObject.GetComponent<UISlider>();
 			if (slider != null)
 			{
-				float largestCollider = 0.0f;
+				float largestColliderSqrMag = 0.0f;
 				MeshFilter meshFilter = slider.MouseClickable.GetComponent<MeshFilter>();
 
-				AddMouseCollision(meshFilter, ref largestCollider);
+				AddMouseCollision(meshFilter, ref largestColliderSqrMag);
 			}
 			else
 			{
 				MeshFilter[] childMeshes = gameObject.GetComponentsInChildren<MeshFilter>();
 
-				float largestCollider = 0.0f;
+				float largestColliderSqrMag = 0.0f;
 
 				for (int i = 0; i < childMeshes.Length; ++i)
 				{
 					MeshFilter meshFilter = childMeshes[i];
-					AddMouseCollision(meshFilter, ref largestCollider);
+					AddMouseCollision(meshFilter, ref largestColliderSqrMag);
 				}
 			}
 		}
 
-		private void AddMouseCollision(MeshFilter meshFilter, ref float largestCollider)
+		private void AddMouseCollision(MeshFilter meshFilter, ref float largestColliderSqrMag)
 		{
 			BoxCollider boxCollider = meshFilter.gameObject.AddComponent<BoxCollider>();
 			meshFilter.gameObject.AddComponent<Melbetix.SuperLucky.Ui.MouseCollisionHandler>().ParentCollider = this;
@@ -47,10 +47,10 @@ namespace Melbetix.SuperLucky.Input
 			boxCollider.center = meshFilter.mesh.bounds.center;
 
 			float boxSqrMag = meshFilter.transform.TransformVector(boxCollider.size).sqrMagnitude;
-			if (boxSqrMag > largestCollider)
+			if (boxSqrMag > largestColliderSqrMag)
 			{
 				Collider = boxCollider;
-				largestCollider = boxSqrMag;
+				largestColliderSqrMag = boxSqrMag;
 			}
 		}
 
