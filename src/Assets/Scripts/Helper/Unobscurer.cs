@@ -71,8 +71,8 @@ public class Unobscurer : MonoBehaviour
         }
         if (CheckCameraDistance)
         {
-            float camDist = (transform.position - CachedCamera.transform.position).sqrMagnitude;
-            if (camDist < DistanceThreshold * DistanceThreshold)
+            float camSqrDist = (transform.position - CachedCamera.transform.position).sqrMagnitude;
+            if (camSqrDist < DistanceThreshold * DistanceThreshold)
             {
                 _showing = false;
             }
