@@ -130,8 +130,8 @@ namespace Melbetix.SuperLucky.Records
             var root = component.GetComponentInParent<RecordRootComponent>();
             if (root == null)
             {
-                var andy = component.FindLocalEvents(true);
-                root = AddIfMissing(andy.gameObject);
+                var localEvents = component.FindLocalEvents(true);
+                root = AddIfMissing(localEvents.gameObject);
             }
             return root.RegisterElement(id, serializer, minPermanence, maxPermanence);
         }
