@@ -215,8 +215,8 @@ public class LookAtTarget : MonoBehaviour {
         if (lookForward == null) {
           lookForward = this.transform;
         }
-        LookTransform transform = new LookTransform(original, lookForward, this.LerpSpeed);
-        _lookTransforms.Add(transform);
+        LookTransform lookTransform = new LookTransform(original, lookForward, this.LerpSpeed);
+        _lookTransforms.Add(lookTransform);
       }
     }
 
