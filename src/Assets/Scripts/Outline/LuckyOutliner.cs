@@ -11,7 +11,7 @@ namespace Melbetix.SuperLucky.Outline
         Material _mat;
         Renderer _renderer;
 
-        OutlineRenderer ORI;
+        OutlineRenderer _outlineRenderer;
         OutlineRenderer.OutlineObject _outlineObject;
 
         // Use this for initialization
@@ -29,7 +29,7 @@ namespace Melbetix.SuperLucky.Outline
 
         void FindInstance()
         {
-            ORI = OutlineRenderer.Instance;
+            _outlineRenderer = OutlineRenderer.Instance;
         }
 
         // Update is called once per frame
@@ -37,15 +37,15 @@ namespace Melbetix.SuperLucky.Outline
         {
             _mat.SetColor("_Color", _color);
 
-            if (ORI == null)
+            if (_outlineRenderer == null)
             {
                 FindInstance();
-                if (ORI == null) return;
+                if (_outlineRenderer == null) return;
             }
 
-            if (ORI.enabled)
+            if (_outlineRenderer.enabled)
             {
-                ORI.DrawOutline(_outlineObject);
+                _outlineRenderer.DrawOutline(_outlineObject);
             }
         }
     }

@@ -10,7 +10,7 @@ namespace Melbetix.SuperLucky.Outline
         Material _mat;
         Renderer _renderer;
 
-        OutlineRenderer ORI;
+        OutlineRenderer _outlineRenderer;
         OutlineRenderer.OutlineObject _outlineObject;
 
         // Use this for initialization
@@ -28,7 +28,7 @@ namespace Melbetix.SuperLucky.Outline
 
         void FindInstance()
         {
-            ORI = OutlineRenderer.Instance;
+            _outlineRenderer = OutlineRenderer.Instance;
         }
 
         // Update is called once per frame
@@ -36,15 +36,15 @@ namespace Melbetix.SuperLucky.Outline
         {
             _mat.SetColor("_Color", _color);
 
-            if (ORI == null)
+            if (_outlineRenderer == null)
             {
                 FindInstance();
             }
 
-            if (ORI == null)
+            if (_outlineRenderer == null)
                 return;
 
-            ORI.DrawOutline(_outlineObject);
+            _outlineRenderer.DrawOutline(_outlineObject);
         }
     }
 }
