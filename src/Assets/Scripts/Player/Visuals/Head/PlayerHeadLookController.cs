@@ -194,7 +194,7 @@ public class PlayerHeadLookController : LookAtTarget
                     if (Time.time > _nextCheck)
                     {
                         _nextCheck = Time.time + TargetCheckInterval;
-                        PointOfInterest poi = PointOfInterest.CalculateNearest(HeadTransformForward.position + transform.forward, transform.forward, 10f, false, null, null);
+                        PointOfInterest poi = PointOfInterest.CalculateNearest(HeadTransformForward.position + transform.forward, transform.forward, PointOfInterest.DefaultMaximumDistance, false, null, null);
 
                         if (poi != null)
                         {
