@@ -116,25 +116,25 @@ public class ResponseDiesBySquishingElement : ResponseKillsPlayerOnHitElement
             return true;
         }
 
-        bool result = CanSquish(out attempt);
+        bool squishAccepted = CanSquish(out attempt);
 
         DamageType type = (isBurrowing ? DamageType.Burrow : DamageType.NPCSquish);
-        BounceInteractionEvent jumpType;
+        BounceInteractionEvent bounceEvent;
 
         if (attempt != null && attempt.ShouldOverrideJumpVelocity)
         {
-            jumpType = new BounceInteractionEvent(this, attempt.JumpVelocityOverride, true, PlayerJumpType.PlatformBounce);
+            bounceEvent = new BounceInteractionEvent(this, attempt.JumpVelocityOverride, true, PlayerJumpType.PlatformBounce);
         }
         else
         {
-            jumpType = new BounceInteractionEvent(this, transform.up, 2, 4, false, PlayerJumpType.PlatformBounce, 0);
+            bounceEvent = new BounceInteractionEvent(this, transform.up, 2, 4, false, PlayerJumpType.PlatformBounce, 0);
         }
         if (controller.ActionState != PlayerActionState.Stomping)
         {
-            controller.Events.SendEvent(jumpType);
+            controller.Events.SendEvent(bounceEvent);
         }
 
-        if (!result)
+        if (!squishAccepted)
         {
             return true;
         }
