@@ -311,7 +311,7 @@ namespace Melbetix.SuperLucky.Records.Serialization.Binary
 
         public void WriteTable(ObjectTable table)
         {
-            _writer.Write((int) table.ObjectCount);
+            _writer.Write(table.ObjectCount);
             var stream = table.OpenForReading();
             while (stream.HasRoom)
             {
@@ -332,10 +332,10 @@ namespace Melbetix.SuperLucky.Records.Serialization.Binary
 
         public void WriteBucket(TableBucket bucket)
         {
-            _writer.Write((int) bucket.TableCount);
+            _writer.Write(bucket.TableCount);
             foreach (var table in bucket.EachTable)
             {
-                _writer.Write((string) table.Key);
+                _writer.Write(table.Key);
                 WriteTable(table.Value);
             }
         }
@@ -364,11 +364,11 @@ namespace Melbetix.SuperLucky.Records.Serialization.Binary
                 }
             }
 
-            _writer.Write((int) records.Count);
+            _writer.Write(records.Count);
             for (var i = 0; i < records.Count; i++)
             {
                 var record = records[i];
-                _writer.Write((string) record.ID);
+                _writer.Write(record.ID);
                 WriteBucket(record.GetBucket(sourceBucket));
             }
         }
@@ -405,10 +405,10 @@ namespace Melbetix.SuperLucky.Records.Serialization.Binary
         protected void WriteRecordManager(RecordManager toWrite, string sourceBucket)
         {
             _writer.Write(FormatVersion);
-            _writer.Write((int) toWrite.ContainerCount);
+            _writer.Write(toWrite.ContainerCount);
             foreach (var container in toWrite.EachContainer)
             {
-                _writer.Write((string) container.Key);
+                _writer.Write(container.Key);
                 WriteRecordContainer(container.Value, sourceBucket);
             }
         }
