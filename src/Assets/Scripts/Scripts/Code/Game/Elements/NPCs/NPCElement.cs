@@ -982,11 +982,11 @@ public class NPCElement : Element, ITargetable, IGrantShimmers
     public void Flip(float duration = -1)
     {
         _isFlipped = true;
-        var frwrd = transform.forward;
-        frwrd.y = 0;
+        var forward = transform.forward;
+        forward.y = 0;
         if (_flippedRotation.w == 0f)
         {
-            _flippedRotation = Quaternion.LookRotation(frwrd) * Quaternion.AngleAxis(-180f, Vector3.right);
+            _flippedRotation = Quaternion.LookRotation(forward) * Quaternion.AngleAxis(-180f, Vector3.right);
         }
         LerpMotorModifier.ApplyTo(this.gameObject, _flippedRotation, ShortInteractionCooldown);
         if (duration > 0f)
