@@ -23,7 +23,7 @@ public class SetLookTargetToNearestPointOfInterest : MonoBehaviour {
     if (this._lookAtTarget == null) {
       return;
     }
-    PointOfInterest nearestPoi = PointOfInterest.CalculateNearest(this.transform.position, this.transform.forward, UseDefaultDistance ? 10.0f : MaximumDistance, OnlyTargetPlayer, TransformFilter);
+    PointOfInterest nearestPoi = PointOfInterest.CalculateNearest(this.transform.position, this.transform.forward, UseDefaultDistance ? PointOfInterest.DefaultMaximumDistance : MaximumDistance, OnlyTargetPlayer, TransformFilter);
 
     if (nearestPoi != null) {
       this._lookAtTarget.LookTarget = nearestPoi.transform;
