@@ -77,7 +77,7 @@ public class CameraPath : MonoBehaviour {
 	}
  
 	public void RemoveNode(CameraPathNode existing) {
-		if (existing != null && _nodes.Remove((CameraPathNode)existing)) {
+		if (existing != null && _nodes.Remove(existing)) {
 			existing.Orphan();
 		}
 	}
