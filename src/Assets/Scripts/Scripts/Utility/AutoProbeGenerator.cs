@@ -71,9 +71,9 @@ public class AutoProbeGenerator : MonoBehaviour {
 		autoGroup.transform.position = Vector3.zero;
 		autoGroup.name = GetGroupName();
  
-		var g = autoGroup.AddComponent<LightProbeGroup>();
+		var probeGroup = autoGroup.AddComponent<LightProbeGroup>();
  
-		g.probePositions = _probePoints.GetAllPoints().ToArray();
+		probeGroup.probePositions = _probePoints.GetAllPoints().ToArray();
 		UpdateProgress(null);
 	}
  
