@@ -132,15 +132,15 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 		var filter = currentRenderer.GetComponent<MeshFilter>();
 		if (filter == null) return;
  
-		var rendy = target.AddComponent<MeshRenderer>();
+		var newRenderer = target.AddComponent<MeshRenderer>();
 		var newFilter = target.AddComponent<MeshFilter>();
  
 		newFilter.sharedMesh = filter.sharedMesh;
-		rendy.enabled = currentRenderer.enabled;
-		rendy.sharedMaterials = currentRenderer.sharedMaterials;
-		rendy.useLightProbes = currentRenderer.useLightProbes;
-		rendy.shadowCastingMode = currentRenderer.shadowCastingMode;
-		rendy.receiveShadows = currentRenderer.receiveShadows;
+		newRenderer.enabled = currentRenderer.enabled;
+		newRenderer.sharedMaterials = currentRenderer.sharedMaterials;
+		newRenderer.useLightProbes = currentRenderer.useLightProbes;
+		newRenderer.shadowCastingMode = currentRenderer.shadowCastingMode;
+		newRenderer.receiveShadows = currentRenderer.receiveShadows;
 	}
  
 	private static void CopyTo(MeshCollider currentCollider, GameObject target) {
