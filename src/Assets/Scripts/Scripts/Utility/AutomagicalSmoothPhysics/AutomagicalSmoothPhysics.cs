@@ -74,8 +74,7 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 			}
 		}
  
-		var go2 = new GameObject("VisualAnchor");
-		visualAnchor = go2.transform;
+		visualAnchor = new GameObject("VisualAnchor").transform;
  
 		visualAnchor.transform.parent = go.transform;
 		visualAnchor.transform.position = go.transform.position;  // should be identity anyway.
