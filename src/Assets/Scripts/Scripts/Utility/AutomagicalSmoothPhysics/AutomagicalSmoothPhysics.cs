@@ -34,7 +34,7 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 	private Quaternion _baseRotation;
  
 	private bool _hasHadFirstFrame = false;
-	private bool _doingTheThing = false;
+	private bool _isSmoothing = false;
 	private Rigidbody _body;
  
 	// for morphing
@@ -241,7 +241,7 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 		if (VisualAnchor == null) {
 			return;
 		}
-		if (!_doingTheThing) {
+		if (!_isSmoothing) {
 			return;
 		}
  
@@ -277,7 +277,7 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 		if (VisualAnchor == null) {
 			return;
 		}
-		if (!_hasHadFirstFrame && _doingTheThing) {
+		if (!_hasHadFirstFrame && _isSmoothing) {
 			// this should only happen now if for some reason we're meant to start doing this thing, but we haven't run an FU yet because we're not in the flow.
 			return;
 		}
@@ -291,11 +291,11 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 			_rotation = transform.rotation;
 			// this will basically cancel out the smooth movement until things start awake again, which'll make them properly interpolate as well
 			// based on our new start point.
-			_doingTheThing = false;
+			_isSmoothing = false;
 			VisualAnchor.position = _position;
 			VisualAnchor.rotation = _rotation * _baseRotation;
 		}
-		else if (_doingTheThing) {
+		else if (_isSmoothing) {
 			// do our thing
 			var progress = Time.frameCount == _lastFrame ? 0f : .5f;
 			_position = Vector3.Lerp(_lastPosition, _newPosition, progress);
@@ -303,12 +303,12 @@ public class AutomagicalSmoothPhysics : MonoBehaviour {
 		}
 		else {
 			// our start condition.
-			_doingTheThing = true;
+			_isSmoothing = true;
 			ResetPositioning();
 		}
-		if (_doingTheThing) {
+		if (_isSmoothing) {
 			if (shouldInstantMove) {
-				_doingTheThing = false;
+				_isSmoothing = false;
 			}
  
 			VisualAnchor.position = _position + PositionOffset;
