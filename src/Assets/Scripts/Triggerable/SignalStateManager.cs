@@ -46,10 +46,10 @@ namespace Melbetix.SuperLucky.Triggerable
         {
             for (var i = 0; i < _states.Count; i++)
             {
-                var states = _states[i];
-                if (states.Name == signal)
+                var signalState = _states[i];
+                if (signalState.Name == signal)
                 {
-                    if (states.State == state)
+                    if (signalState.State == state)
                     {
                         if (_satisfiedStates.Add(i))
                         {
