@@ -107,11 +107,11 @@ namespace Melbetix.SuperLucky.Ui
 
 			if (ShamrockCollectionManager.Instance.HasNewCollection())
 			{
-				List<int> result = ShamrockCollectionManager.Instance.GetNewShamrockCollections();
+				List<int> newShamrockIndices = ShamrockCollectionManager.Instance.GetNewShamrockCollections();
 
-				foreach (int temp in result)
+				foreach (int shamrockIndex in newShamrockIndices)
 				{
-					shamrocksCollected[temp].SetActive(true);
+					shamrocksCollected[shamrockIndex].SetActive(true);
 					Debug.Log("PLAYED EFFECT NEW HSAMROCK WOOO");
 				}
 			}
