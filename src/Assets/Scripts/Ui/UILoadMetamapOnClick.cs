@@ -10,7 +10,7 @@ using Melbetix.SuperLucky.Records;
 
 public class UILoadMetamapOnClick : UIButton 
 {
-	private bool _didTheThing;
+	private bool _hasClicked;
 	[SerializeField]
 	private string _returnToBookTerm;
 	[SerializeField]
@@ -36,9 +36,9 @@ public class UILoadMetamapOnClick : UIButton
 			return;
 		}
 
-		if(_didTheThing == false)
+		if(_hasClicked == false)
 		{
-			_didTheThing = true;
+			_hasClicked = true;
 			base.OnClick();
 
 
