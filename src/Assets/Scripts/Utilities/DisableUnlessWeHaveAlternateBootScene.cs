@@ -6,8 +6,8 @@ public class DisableUnlessWeHaveAlternateBootScene : MonoBehaviour
     // Use this for initialization
     private void Start()
     {
-        string what = null;
-        if (!ConfigUtility.GetValue("bootScene", ref what) || string.IsNullOrEmpty(what))
+        string bootScene = null;
+        if (!ConfigUtility.GetValue("bootScene", ref bootScene) || string.IsNullOrEmpty(bootScene))
         {
             gameObject.SetActive(false);
         }
