@@ -20,7 +20,7 @@ namespace Melbetix.SuperLucky._Old.Triggerable
         
         public Vector3 worldOffset = Vector3.zero;
 
-        private void DoTheThing()
+        private void Activate()
         {
             if (ObjectToActivate == null)
             {
@@ -58,7 +58,7 @@ namespace Melbetix.SuperLucky._Old.Triggerable
             {
                 return;
             }
-            DoTheThing();
+            Activate();
         }
 
         private void OnPlayerHit(PlayerCollisionEvent e)
@@ -67,7 +67,7 @@ namespace Melbetix.SuperLucky._Old.Triggerable
             {
                 return;
             }
-            DoTheThing();
+            Activate();
         }
 
         private void Start()
