@@ -36,10 +36,10 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Interactables
 				//if any of the arrays have the incorrect value we can abort
 				for (int i = 0; i < SwitchPlatforms.Length; i++)
 				{
-					FlipSwitchPlatform temp = SwitchPlatforms[i];
-					if (temp != null)
+					FlipSwitchPlatform platform = SwitchPlatforms[i];
+					if (platform != null)
 					{
-						if (temp.GetFacing() != Solution[i])
+						if (platform.GetFacing() != Solution[i])
 						{
 							return;
 						}
@@ -53,11 +53,11 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Interactables
 
 			//if we reach this point then we can complete puzzle
 			_completed = true;
-			DoSomething();
+			CompletePuzzle();
 		}
 
 		//this function is where we can add any kind of thing to happen
-		void DoSomething()
+		void CompletePuzzle()
 		{
 			if (PuzzleReward != null)
 				PuzzleReward.SetActive (true);
