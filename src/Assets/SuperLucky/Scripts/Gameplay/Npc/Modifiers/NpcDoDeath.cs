@@ -5,14 +5,14 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Modifiers
 
     public class NpcDoDeath : MonoBehaviour
     {
-        private NPCElement _eNpc;
+        private NPCElement _npc;
 
         private void Start()
         {
-            _eNpc = GetComponent<NPCElement>();
-            if (_eNpc != null)
+            _npc = GetComponent<NPCElement>();
+            if (_npc != null)
             {
-                _eNpc.Die(DeathType.Kicked, DamageType.Default);
+                _npc.Die(DeathType.Kicked, DamageType.Default);
             }
         }
     }
