@@ -112,8 +112,8 @@ namespace Melbetix.SuperLucky.Gameplay.Motors
             }
 
             // Apply gravity
-            float yPos = velocity.y;
-            yPos += _gravity * Time.deltaTime;
+            float verticalVelocity = velocity.y;
+            verticalVelocity += _gravity * Time.deltaTime;
 
             // Apply upwards acceleration on boost
             bool fireTrailOn = false;
@@ -122,7 +122,7 @@ namespace Melbetix.SuperLucky.Gameplay.Motors
                 if (_boostPressed)
                 {
                     fireTrailOn = true;
-                    yPos += _upwardsAccelerationOnButtonPress * Time.deltaTime;
+                    verticalVelocity += _upwardsAccelerationOnButtonPress * Time.deltaTime;
                 }
             }
             if (_fireTrail != null)
@@ -131,14 +131,14 @@ namespace Melbetix.SuperLucky.Gameplay.Motors
                 fireEmission.enabled = fireTrailOn;
             }
 
-            if (Mathf.Abs(yPos) > _resistanceVerticalSpeed)
+            if (Mathf.Abs(verticalVelocity) > _resistanceVerticalSpeed)
             {
-                float dampingY = Mathf.Sign(yPos) * _resistanceVerticalSpeed;
-                yPos = Mathf.MoveTowards(yPos, dampingY, _translationalAirResistanceAcceleration * Time.deltaTime);
+                float dampingY = Mathf.Sign(verticalVelocity) * _resistanceVerticalSpeed;
+                verticalVelocity = Mathf.MoveTowards(verticalVelocity, dampingY, _translationalAirResistanceAcceleration * Time.deltaTime);
             }
 
             velocity = horizontalVelocity;
-            velocity.y = yPos;
+            velocity.y = verticalVelocity;
 
             velocity = GetClampedVelocity(velocity);
             _body.velocity = _previousVelocity = velocity;
