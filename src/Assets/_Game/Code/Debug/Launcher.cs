@@ -201,7 +201,7 @@ public class Launcher : MonoBehaviour
             visualElement.TriggerAttack();
         }
 
-        float ffLaunchSpeed = _defaultSpeed;
+        float launchSpeed = _defaultSpeed;
 
         GameObject newBlob = GameObject.Instantiate(_prefab);
         newBlob.transform.position = _launchPoint.position;
@@ -219,7 +219,7 @@ public class Launcher : MonoBehaviour
         }
         else
         {
-            r.AddForce(_launchPoint.forward * ffLaunchSpeed, ForceMode.VelocityChange);
+            r.AddForce(_launchPoint.forward * launchSpeed, ForceMode.VelocityChange);
         }
 
         if (_useTorque)
