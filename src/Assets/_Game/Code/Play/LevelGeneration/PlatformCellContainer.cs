@@ -629,17 +629,17 @@ namespace Melbetix.SuperLucky.LevelGeneration
             int counterLength = -1;
             for (var i = 0; i < firstLineLength; i++)
             {
-                var oprevCounterLength = 1 + GetLineLength(
+                var lineCounterLength = 1 + GetLineLength(
                     x + xfirst * i + xsecond,
                     y + yfirst * i + ysecond,
                     xsecond,
                     ysecond,
                     filter
                 );
-                if (counterLength < 0 || oprevCounterLength < counterLength)
+                if (counterLength < 0 || lineCounterLength < counterLength)
                 {
-                    counterLength = oprevCounterLength;
-                    float counterLengthUnits = oprevCounterLength * CellSize;
+                    counterLength = lineCounterLength;
+                    float counterLengthUnits = lineCounterLength * CellSize;
                     if (!IsSizeMet(lineLengthUnits, counterLengthUnits, minA, minB))
                     {
                         return null;
@@ -647,7 +647,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
                 }
             }
             Quaternion rotation = WorldRotation;
-            Vector3 localOrigin = WorldOrigin;
+            Vector3 worldOrigin = WorldOrigin;
             int startX = x + firstLineLength * xfirst;
             int startY = y + firstLineLength * yfirst;
             int endX = x + counterLength * xsecond;
@@ -671,8 +671,8 @@ namespace Melbetix.SuperLucky.LevelGeneration
             localBoundSize.x = Mathf.Abs(localBoundSize.x);
             localBoundSize.y = CellSize;
             localBoundSize.z = Mathf.Abs(localBoundSize.z);
-            var worldMin = localOrigin + rotation * localMin;
-            var worldMax = localOrigin + rotation * localMax;
+            var worldMin = worldOrigin + rotation * localMin;
+            var worldMax = worldOrigin + rotation * localMax;
             var worldPosition = worldMin + (worldMax - worldMin) * 0.5f;
             return new SpawnRegion(this, rotation, new Bounds(worldPosition, localBoundSize), startX, startY, endX, endY);
         }
@@ -743,20 +743,20 @@ namespace Melbetix.SuperLucky.LevelGeneration
 
         public void ClampBoundsToMesh()
         {
-            Bounds localBounds = CalculateWorldBounds();
+            Bounds worldBounds = CalculateWorldBounds();
             _limitCellBounds = true;
-            var first = false;
-            foreach (var corner in EachCorner(localBounds))
+            var hasFirstCorner = false;
+            foreach (var corner in EachCorner(worldBounds))
             {
                 var cornerVertex = transform.InverseTransformPoint(corner);
-                if (first)
+                if (hasFirstCorner)
                 {
                     _minCellBounds = Vector3.Min(_minCellBounds, cornerVertex);
                     _maxCellBounds = Vector3.Max(_maxCellBounds, cornerVertex);
                 }
                 else
                 {
-                    first = true;
+                    hasFirstCorner = true;
                     _minCellBounds = _maxCellBounds = cornerVertex;
                 }
             }
