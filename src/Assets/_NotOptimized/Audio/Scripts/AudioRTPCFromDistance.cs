@@ -34,7 +34,7 @@ public class AudioRTPCFromDistance : MonoBehaviour
     [FormerlySerializedAs("drawDistanceSphere")]
     private bool _drawDistanceSphere;
 
-    private float _dRange;
+    private float _distanceRange;
     private float _RTPCRange;
 
     [SerializeField]
@@ -46,7 +46,7 @@ public class AudioRTPCFromDistance : MonoBehaviour
         if (_targetGameObject == null)
             _targetGameObject = PlayerController.Instance.gameObject;
 
-        _dRange = Mathf.Max(_maxDistance, 0.01f);
+        _distanceRange = Mathf.Max(_maxDistance, 0.01f);
         _RTPCRange = _RTPCMax - _RTPCMin;
     }
 
@@ -61,11 +61,11 @@ public class AudioRTPCFromDistance : MonoBehaviour
         if (_targetGameObject == null)
             return;
 
-        float dDistance = Vector3.Distance(_targetGameObject.transform.position, transform.position);
-        if (!(dDistance <= _maxDistance))
+        float distance = Vector3.Distance(_targetGameObject.transform.position, transform.position);
+        if (!(distance <= _maxDistance))
             return;
 
-        MelbetixAudio.SetRTPC(_RTPCName, ScaleDistanceValueToRTPC(dDistance), _useGlobalRTPC ? null : this.gameObject);
+        MelbetixAudio.SetRTPC(_RTPCName, ScaleDistanceValueToRTPC(distance), _useGlobalRTPC ? null : this.gameObject);
     }
 
     private void OnDrawGizmos()
@@ -79,6 +79,6 @@ public class AudioRTPCFromDistance : MonoBehaviour
 
     private float ScaleDistanceValueToRTPC(float valueToScale)
     {
-        return (valueToScale * _RTPCRange / _dRange) + _RTPCMin;
+        return (valueToScale * _RTPCRange / _distanceRange) + _RTPCMin;
     }
 }
