@@ -132,7 +132,7 @@ namespace Melbetix.Unity.Audio.Wwise
             if (audioObject == null)
                 return 0;
             audioObject.Initialize();
-            uint returnNum = PostEventCommon(eventName, soundId, audioObject.gameObject, audioObject.OnFinish, true);
+            uint playingId = PostEventCommon(eventName, soundId, audioObject.gameObject, audioObject.OnFinish, true);
 
             if (fadeInDuration > 0f && fadeInDuration > 0f && soundId != 0)
             {
@@ -140,7 +140,7 @@ namespace Melbetix.Unity.Audio.Wwise
                 AkSoundEngine.ExecuteActionOnEvent(soundId, AkActionOnEventType.AkActionOnEventType_Resume, audioObject.gameObject, (int)(1000f * fadeInDuration), AkCurveInterpolation.AkCurveInterpolation_Exp1);
             }
 
-            return returnNum;
+            return playingId;
         }
 
         public override uint PlayEventAt(string eventName, Vector3 worldPos, out MelbetixAudioObject audioObject, Action onFinish)
@@ -301,7 +301,7 @@ namespace Melbetix.Unity.Audio.Wwise
             var go = new GameObject(soundName);
             go.layer = _audioLayer;
 
-            MelbetixAudioObject cad = go.AddComponent<MelbetixAudioObject>();
+            MelbetixAudioObject audioObject = go.AddComponent<MelbetixAudioObject>();
             AkGameObj akGameObj = go.AddComponent<AkGameObj>();
             akGameObj.Pooled = pooled;
             akGameObj.isEnvironmentAware = _audioDefaultsToEnvironmentAware;
@@ -315,7 +315,7 @@ namespace Melbetix.Unity.Audio.Wwise
                 sc.isTrigger = true;
             }
 
-            return cad;
+            return audioObject;
         }
 
         public override void Initialize(MelbetixAudioObject pao)
