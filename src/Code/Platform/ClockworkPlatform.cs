@@ -105,9 +105,9 @@ public class ClockworkPlatform : ClockworkReceiver
 		// Bump towards the direction of movement.
 		if( DoWarning )
 		{
-            Quaternion rotation2 = _targetRotation * Quaternion.AngleAxis(-WarningRotation, RotationAxis);
-            GoTween twe = new GoTween(transform, WarningDuration, new GoTweenConfig().rotation(rotation2, false).setEaseType(GoEaseType.SineOut));
-			chain.append(twe);
+            Quaternion warningTarget = _targetRotation * Quaternion.AngleAxis(-WarningRotation, RotationAxis);
+            GoTween warningTween = new GoTween(transform, WarningDuration, new GoTweenConfig().rotation(warningTarget, false).setEaseType(GoEaseType.SineOut));
+			chain.append(warningTween);
 		}
 
 		// Large rotations are split into two tweens.
