@@ -40,13 +40,13 @@ namespace Melbetix.SuperLucky.Effects
 				var controller = PlayerController.Instance;
 				if (controller != null && controller.VisualController != null && controller.VisualController.Animator != null)
 				{
-					var cur = controller.VisualController.Animator.GetCurrentAnimatorClipInfo(0);
-					for (var i = 0; i < cur.Length; i++)
+					var clipInfos = controller.VisualController.Animator.GetCurrentAnimatorClipInfo(0);
+					for (var i = 0; i < clipInfos.Length; i++)
 					{
-						if (cur[i].weight > highestIndividualWeight)
+						if (clipInfos[i].weight > highestIndividualWeight)
 						{
-							highestIndividualWeight = cur[i].weight;
-							isPlayerRunning = cur[i].clip.name.Contains("FoxRun");
+							highestIndividualWeight = clipInfos[i].weight;
+							isPlayerRunning = clipInfos[i].clip.name.Contains("FoxRun");
 						}
 					}
 						
