@@ -40,7 +40,7 @@ namespace Melbetix.SuperLucky.PostProcess
         private Color _origFogColor;
         private Color _origSkyColor;
         private Color _origHorizonColor;
-        private float _origGorRayAmount;
+        private float _origGodRayAmount;
         #endregion
 
 
@@ -76,7 +76,7 @@ namespace Melbetix.SuperLucky.PostProcess
                 _origFogColor = _gfc.FogColor;
                 _origSkyColor = _gfc.SkyColor;
                 _origHorizonColor = _gfc.HorizonColor;
-                _origGorRayAmount = _gfc.GodRayAmount;
+                _origGodRayAmount = _gfc.GodRayAmount;
             }
         }
 
@@ -93,7 +93,7 @@ namespace Melbetix.SuperLucky.PostProcess
                 _gfc.FogColor = _origFogColor;
                 _gfc.SkyColor = _origSkyColor;
                 _gfc.HorizonColor = _origHorizonColor;
-                _gfc.GodRayAmount = _origGorRayAmount;
+                _gfc.GodRayAmount = _origGodRayAmount;
             }
         }
 

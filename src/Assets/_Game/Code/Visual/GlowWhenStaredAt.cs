@@ -29,7 +29,7 @@ public class GlowWhenStaredAt : MonoBehaviour
 
     private Material _material;
 
-    private float _currentItensity;
+    private float _currentIntensity;
 
     private float _beginVisibleTime;
     private float _lookRemaining;

@@ -78,7 +78,7 @@ namespace Melbetix.SuperLucky.Effects
             // Change only the particles that are alive
             int i = 0;
             float deltaForce = _force * Time.deltaTime;
-            float deltaGarvity = _gravity * Time.deltaTime;
+            float deltaGravity = _gravity * Time.deltaTime;
             Vector3 axis = _axis;
             Vector3 target = transform.position;
 
@@ -94,7 +94,7 @@ namespace Melbetix.SuperLucky.Effects
                 _particleDir = Vector3.Normalize(target - _particlePosition);
                 _crossDir = Vector3.Cross(axis, _particleDir).normalized;
                 _particles[i].velocity += _crossDir * deltaForce;
-                _particles[i].velocity += _particleDir * deltaGarvity;
+                _particles[i].velocity += _particleDir * deltaGravity;
             }
 
             // Apply the particle changes to the particle system
