@@ -206,8 +206,8 @@ public class BossSmashingTentacleController : BossPhaseAction<BossTentacleContro
             if (Animator != null)
             {
                 Animator.SetBool("Active", true);
-                MappedTransform transform = MappedTransformDictionary.FindNearest("boulder_spawn", PlayerController.Instance.transform.position);
-                Vector3 newTargetPosition = transform != null ? transform.transform.position : PlayerController.Instance.transform.position;
+                MappedTransform platform = MappedTransformDictionary.FindNearest("boulder_spawn", PlayerController.Instance.transform.position);
+                Vector3 newTargetPosition = platform != null ? platform.transform.position : PlayerController.Instance.transform.position;
                 newTargetPosition.y = _initialY;
 
                 _lastTargetPosition = newTargetPosition;
