@@ -225,8 +225,8 @@ public class BossSweepingTentacleController : BossPhaseAction<BossSweepingTentac
 	            break;
 	        }
 
-	        Vector3 targetPosition = GetMoveOffset(_lastTargetPosition);
-	        transform.position += targetPosition;
+	        Vector3 moveOffset = GetMoveOffset(_lastTargetPosition);
+	        transform.position += moveOffset;
 		}
     }
 }
