@@ -49,12 +49,12 @@ public class TurnOffLuckyLightRig : MonoBehaviour
 
 	private void SetIntensity(float factor)
 	{
-		float num = Time.deltaTime * 8f;
-		num = Mathf.Clamp01(num);
+		float lerpAmount = Time.deltaTime * 8f;
+		lerpAmount = Mathf.Clamp01(lerpAmount);
 		for (int i = 0; i < _lights.Length; i++)
 		{
 			Light light = _lights[i];
-			light.intensity = Mathf.Lerp(light.intensity, _lightIntensity[i] * factor, Mathf.Clamp01(num));
+			light.intensity = Mathf.Lerp(light.intensity, _lightIntensity[i] * factor, Mathf.Clamp01(lerpAmount));
 		}
 	}
 }
