@@ -76,10 +76,10 @@ public class GenericTween : MonoBehaviour
 			i++;
 			try
 			{
-				float num = (tweenInstance.UseSystemTime ? Game.SystemDeltaTime : Time.deltaTime);
-				tweenInstance.Progress = Mathf.Min(1f, tweenInstance.Progress + num * tweenInstance.TimeScale);
-				float obj = ((tweenInstance.ProgressConverter != null) ? tweenInstance.ProgressConverter(tweenInstance.Progress) : tweenInstance.Progress);
-				tweenInstance.Callback(obj);
+				float deltaTime = (tweenInstance.UseSystemTime ? Game.SystemDeltaTime : Time.deltaTime);
+				tweenInstance.Progress = Mathf.Min(1f, tweenInstance.Progress + deltaTime * tweenInstance.TimeScale);
+				float convertedProgress = ((tweenInstance.ProgressConverter != null) ? tweenInstance.ProgressConverter(tweenInstance.Progress) : tweenInstance.Progress);
+				tweenInstance.Callback(convertedProgress);
 				if (tweenInstance.IsComplete && tweenInstance.OnComplete != null)
 				{
 					tweenInstance.OnComplete();
@@ -140,14 +140,14 @@ public class GenericTween : MonoBehaviour
 	{
 		TweenInstance tween = Create(target, delegate(float ratio)
 		{
-			Vector3 obj = Vector3.Lerp(initialScale, targetScale, ratio);
+			Vector3 scale = Vector3.Lerp(initialScale, targetScale, ratio);
 			if (scaleReceiver != null)
 			{
-				scaleReceiver(obj);
+				scaleReceiver(scale);
 			}
 			else
 			{
-				target.localScale = obj;
+				target.localScale = scale;
 			}
 		}, duration, useSystemTime);
 		tween.ProgressConverter = HelperFunctions.CalculateSineLerpProgress;
