@@ -89,20 +89,20 @@ namespace Melbetix.Unity.Config
                 { return; }
             }
 
-            int intx;
-            float floatx;
-            bool boolx;
-            if (int.TryParse(value, out intx))
+            int intValue;
+            float floatValue;
+            bool boolValue;
+            if (int.TryParse(value, out intValue))
             {
-                _intConfigs[key] = intx;
+                _intConfigs[key] = intValue;
             }
-            else if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatx))
+            else if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
             {
-                _floatConfigs[key] = floatx;
+                _floatConfigs[key] = floatValue;
             }
-            else if (bool.TryParse(value, out boolx))
+            else if (bool.TryParse(value, out boolValue))
             {
-                _boolConfigs[key] = boolx;
+                _boolConfigs[key] = boolValue;
             }
             else
             {
