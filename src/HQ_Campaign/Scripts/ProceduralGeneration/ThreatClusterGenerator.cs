@@ -237,7 +237,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
             if(_threatLottery == null)
                 return;
 
-            var cspawns = GenerateSpawns(generator.Seed);
+            var spawnRatios = GenerateSpawns(generator.Seed);
 
             int spawnIndex = 0;
 
@@ -255,17 +255,17 @@ namespace Melbetix.SuperLucky.LevelGeneration
                 float r = index / (float)(total - 1);
                 index++;
 
-                while(r > cspawns[spawnIndex])
+                while(r > spawnRatios[spawnIndex])
                 {
                     TryThreatPlacement(platform, 0);
 
                     spawnIndex++;
 
-                    if(spawnIndex >= cspawns.Count)
+                    if(spawnIndex >= spawnRatios.Count)
                         break;
                 }
 
-                if(spawnIndex >= cspawns.Count)
+                if(spawnIndex >= spawnRatios.Count)
                     break;
             }
         }
