@@ -75,17 +75,17 @@ public class UIHeartDisplay : MonoBehaviour {
 					for (int i = 0; i < Player.Health.MaxHealth; i++)
 					{
 						GameObject heart = GameObject.Instantiate(_heartPrefab);
-						UIObjectContainer obj = HelperFunctions.FindComponent<UIObjectContainer>(heart);
-						if (obj != null)
+						UIObjectContainer objectContainer = HelperFunctions.FindComponent<UIObjectContainer>(heart);
+						if (objectContainer != null)
 						{
 							var scale = heart.transform.localScale;
 							heart.transform.parent = transform;
 							if (_inheritScaleFromParent)
 								heart.transform.localScale = scale;
 							heart.transform.localPosition = Vector3.zero;
-							obj.On = true;
+							objectContainer.On = true;
 
-							var heartContainer = obj.GetComponentInChildren<UIHeartContainer>();
+							var heartContainer = objectContainer.GetComponentInChildren<UIHeartContainer>();
 							if (heartContainer != null)
 								heartContainer.InheritScaleFromParent = _inheritScaleFromParent;
 
@@ -101,7 +101,7 @@ public class UIHeartDisplay : MonoBehaviour {
 								heart.transform.localRotation = Quaternion.identity;
 							}
 
-							_hearts.Add(obj);
+							_hearts.Add(objectContainer);
 						}
 						else
 						{
@@ -185,8 +185,8 @@ public class UIHeartDisplay : MonoBehaviour {
 		}
 		for (int i = 0; i < _hearts.Count; i++)
 		{
-			UIObjectContainer obj = _hearts[i];
-			Animator anim = obj.Animator;
+			UIObjectContainer objectContainer = _hearts[i];
+			Animator anim = objectContainer.Animator;
 			if (anim)
 			{
 				if (Player.Health.CurrentHealth >= i + 1)
@@ -204,12 +204,12 @@ public class UIHeartDisplay : MonoBehaviour {
 				Vector3 wantedPosition = ((Vector3.right) * (_heartSpacing * i));
 				if (instant)
 				{
-					obj.transform.localPosition = wantedPosition;
+					objectContainer.transform.localPosition = wantedPosition;
 				}
-				else if (obj.transform.localPosition != wantedPosition)
+				else if (objectContainer.transform.localPosition != wantedPosition)
 				{
-					obj.transform.localPosition = Vector3.MoveTowards(
-						obj.transform.localPosition,
+					objectContainer.transform.localPosition = Vector3.MoveTowards(
+						objectContainer.transform.localPosition,
 						wantedPosition,
 						_heartMoveSpeed * Time.deltaTime);
 				}
