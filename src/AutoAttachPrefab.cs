@@ -50,7 +50,7 @@ public class AutoAttachPrefab : MonoBehaviour, IGrantShimmers {
 				return;
 			}
 			if (ValidateInMode.CheckObjectIsValid(_prefab)) {
-				var spawned = (GameObject)Instantiate(_prefab, startPos, startRot);
+				var spawned = Instantiate(_prefab, startPos, startRot);
 				// make sure to use the detach and follow parent script if it's present; this kinda fixes the position snapping when spawning a prefab (that has them) in the editor
 				var detachScript = spawned.GetComponent<DetachAndFollowParent>();
 				if (detachScript != null) {

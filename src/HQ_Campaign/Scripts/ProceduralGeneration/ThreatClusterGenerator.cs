@@ -123,7 +123,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
 
             if(subObj != null) // sub objects
             {
-                var next = (UnityEngine.Object.Instantiate(prefabGameobject) as GameObject).GetComponent<SubObjectPlacer>();
+                var next = UnityEngine.Object.Instantiate(prefabGameobject).GetComponent<SubObjectPlacer>();
                 next.EnsureComponent<SpawnedObjectMeta>().Slot = objectSetInfo.Socket.Slot;
 
                 CellClaimer.ClaimObject(next.gameObject, platform.GetComponent<PlatformCellContainer>());

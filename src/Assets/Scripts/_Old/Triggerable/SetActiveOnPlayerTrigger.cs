@@ -30,7 +30,7 @@ namespace Melbetix.SuperLucky._Old.Triggerable
             // Spawn it
             if (ObjectToSpawn != null)
             {
-                GameObject spawned = (GameObject)Instantiate(ObjectToSpawn, transform.position + worldOffset, Quaternion.identity);
+                GameObject spawned = Instantiate(ObjectToSpawn, transform.position + worldOffset, Quaternion.identity);
                 if (InheritRotation)
                 {
                     spawned.transform.rotation = transform.rotation;

@@ -44,7 +44,7 @@ public class TrackedPrefabPool
         }
         _topIndex++;
 
-        var newGO = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity) as GameObject;
+        var newGO = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity);
         _activeObjects.Add(newGO);
 
         return newGO;
