@@ -7,7 +7,7 @@ public abstract class TriggerOnCameraEyeTrigger : Element
 
 	private void HandleEyeEnter(Collider eye)
 	{
-		if (!(eye == null) && !Eyes.Contains(eye))
+		if (eye != null && !Eyes.Contains(eye))
 		{
 			Eyes.Add(eye);
 			try
@@ -27,7 +27,7 @@ public abstract class TriggerOnCameraEyeTrigger : Element
 
 	private void HandleEyeExit(Collider eye)
 	{
-		if (!(eye == null) && Eyes.Remove(eye))
+		if (eye != null && Eyes.Remove(eye))
 		{
 			try
 			{

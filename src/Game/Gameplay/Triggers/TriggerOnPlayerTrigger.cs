@@ -68,7 +68,7 @@ public class TriggerOnPlayerTrigger : Element
 
 	protected virtual void OnPlayerTrigger(PlayerTriggerEvent e)
 	{
-		if (!(this == null) && base.enabled && !DoesNotRespondToTriggerVolumes && CheckTrigger() && (e.Other == null || e.Other.transform == base.transform || e.Other.transform.IsDeepChildOf(base.transform)))
+		if (this != null && base.enabled && !DoesNotRespondToTriggerVolumes && CheckTrigger() && (e.Other == null || e.Other.transform == base.transform || e.Other.transform.IsDeepChildOf(base.transform)))
 		{
 			CurrentTriggerIsTailSwipe = e.IsTailSwipe;
 			OnPlayerEnter(e.Controller);
