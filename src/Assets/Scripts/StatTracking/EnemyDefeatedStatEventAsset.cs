@@ -9,8 +9,7 @@ namespace Melbetix.SuperLucky.StatTracking
         public override IStatEvent GetCopyOfStatEvent()
         {
             var currentWorldMapManager = Melbetix.Unity.Config.TypeRegistry.Resolve<WorldMap.IWorldMapManager>();
-            EnemyDefeatedStatEvent copy = new EnemyDefeatedStatEvent(StatEvent.EnemyName, currentWorldMapManager.GetCurrentLevelId(), currentWorldMapManager.GetCurrentRegionId(), StatEvent.Count);
-            return copy;
+            return new EnemyDefeatedStatEvent(StatEvent.EnemyName, currentWorldMapManager.GetCurrentLevelId(), currentWorldMapManager.GetCurrentRegionId(), StatEvent.Count);
         }
     }
 }

@@ -42,8 +42,7 @@ public class TurnOffLuckyLightRig : MonoBehaviour
 			TryAndFindLights();
 			return;
 		}
-		float value = 1f - _myLight.intensity / _maxIntensity;
-		float factor = Mathf.Clamp01(value);
+		float factor = Mathf.Clamp01(1f - _myLight.intensity / _maxIntensity);
 		SetIntensity(factor);
 	}
 
