@@ -100,8 +100,7 @@ namespace Melbetix.Unity.Config
         {
             if (_initialized && checkIfAlreadySet)
             {
-                var alreadySet = IsSet(key);
-                if (alreadySet)
+                if (IsSet(key))
                 { return; }
             }
 
