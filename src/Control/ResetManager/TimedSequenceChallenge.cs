@@ -264,15 +264,15 @@ public class TimedSequenceChallenge : MonoBehaviour
 			GameObject currentItem = SequenceItems[i];
 			if(currentItem != null)
 			{
-				PlayEffectBeforeEnable peff = currentItem.GetComponent<PlayEffectBeforeEnable>();
-				TimedSequenceItem tsi = currentItem.GetComponent<TimedSequenceItem>();
-				if(tsi != null)
+				PlayEffectBeforeEnable playEffectBeforeEnable = currentItem.GetComponent<PlayEffectBeforeEnable>();
+				TimedSequenceItem timedSequenceItem = currentItem.GetComponent<TimedSequenceItem>();
+				if(timedSequenceItem != null)
 				{
-					tsi.ApplyMaterials(i);
+					timedSequenceItem.ApplyMaterials(i);
 				}
-				if(peff != null)
+				if(playEffectBeforeEnable != null)
 				{
-					peff.DoTheThing();
+					playEffectBeforeEnable.DoTheThing();
 				}
 				else
 				{
