@@ -16,8 +16,7 @@ public static class HelperFunctions
 {
 	public static CurveTrackingCamera CopyComponent(CurveTrackingCamera source, GameObject dest)
 	{
-		bool flag = source != null && dest != null;
-		if (flag)
+		if (source != null && dest != null)
 		{
 			Type type = typeof(CurveTrackingCamera);
 			CurveTrackingCamera curveTrackingCamera = dest.AddComponent<CurveTrackingCamera>();
@@ -25,11 +24,9 @@ public static class HelperFunctions
 			{
 				try
 				{
-					bool flag2 = fieldInfo.IsPrivate && !fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Any<object>();
-					if (!flag2)
+					if (!(fieldInfo.IsPrivate && !fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Any<object>()))
 					{
-						FieldInfo fieldInfo2 = fieldInfo;
-						fieldInfo2.SetValue(curveTrackingCamera, fieldInfo.GetValue(source));
+						fieldInfo.SetValue(curveTrackingCamera, fieldInfo.GetValue(source));
 					}
 				}
 				catch (Exception)
@@ -43,13 +40,11 @@ public static class HelperFunctions
 
 	public static FramingCamera CopyComponent(FramingCamera source, GameObject dest)
 	{
-		bool flag = source != null && dest != null;
-		if (flag)
+		if (source != null && dest != null)
 		{
 			Type type = typeof(FramingCamera);
 			FramingCamera framingCamera = dest.GetComponent<FramingCamera>();
-			bool flag2 = framingCamera == null;
-			if (flag2)
+			if (framingCamera == null)
 			{
 				framingCamera = dest.AddComponent<FramingCamera>();
 			}
@@ -57,11 +52,9 @@ public static class HelperFunctions
 			{
 				try
 				{
-					bool flag3 = fieldInfo.IsPrivate && !fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Any<object>();
-					if (!flag3)
+					if (!(fieldInfo.IsPrivate && !fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Any<object>()))
 					{
-						FieldInfo fieldInfo2 = fieldInfo;
-						fieldInfo2.SetValue(framingCamera, fieldInfo.GetValue(source));
+						fieldInfo.SetValue(framingCamera, fieldInfo.GetValue(source));
 					}
 				}
 				catch (Exception)
@@ -75,8 +68,7 @@ public static class HelperFunctions
 
 	public static TrackingCamera CopyComponent(TrackingCamera source, GameObject dest)
 	{
-		bool flag = source != null && dest != null;
-		if (flag)
+		if (source != null && dest != null)
 		{
 			Type type = typeof(TrackingCamera);
 			TrackingCamera trackingCamera = dest.AddComponent<TrackingCamera>();
@@ -84,11 +76,9 @@ public static class HelperFunctions
 			{
 				try
 				{
-					bool flag2 = fieldInfo.IsPrivate && !fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Any<object>();
-					if (!flag2)
+					if (!(fieldInfo.IsPrivate && !fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Any<object>()))
 					{
-						FieldInfo fieldInfo2 = fieldInfo;
-						fieldInfo2.SetValue(trackingCamera, fieldInfo.GetValue(source));
+						fieldInfo.SetValue(trackingCamera, fieldInfo.GetValue(source));
 					}
 				}
 				catch (Exception)
@@ -102,8 +92,7 @@ public static class HelperFunctions
 
 	private static bool CheckSquareSimulationRange(Vector3 position, float squareRange)
 	{
-		bool flag = HelperFunctions._mainCamera == null;
-		if (flag)
+		if (HelperFunctions._mainCamera == null)
 		{
 			HelperFunctions._mainCamera = Camera.main;
 		}
@@ -153,8 +142,7 @@ public static class HelperFunctions
 
 	public static Component CopyComponent(Component source, GameObject dest)
 	{
-		bool flag = source != null && dest != null;
-		if (flag)
+		if (source != null && dest != null)
 		{
 			Type type = source.GetType();
 			Component component = dest.AddComponent(type);
@@ -162,11 +150,9 @@ public static class HelperFunctions
 			{
 				try
 				{
-					bool flag2 = fieldInfo.IsPrivate && fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Length == 0;
-					if (!flag2)
+					if (!(fieldInfo.IsPrivate && fieldInfo.GetCustomAttributes(typeof(SerializeField), true).Length == 0))
 					{
-						FieldInfo fieldInfo2 = fieldInfo;
-						fieldInfo2.SetValue(component, fieldInfo.GetValue(source));
+						fieldInfo.SetValue(component, fieldInfo.GetValue(source));
 					}
 				}
 				catch (Exception)
@@ -177,8 +163,7 @@ public static class HelperFunctions
 			{
 				try
 				{
-					bool flag3 = !propertyInfo.CanWrite;
-					if (!flag3)
+					if (propertyInfo.CanWrite)
 					{
 						propertyInfo.SetValue(component, propertyInfo.GetValue(source, null), null);
 					}
@@ -196,17 +181,15 @@ public static class HelperFunctions
 	{
 		Transform transform = comp.transform;
 		T component = transform.GetComponent<T>();
-		bool flag = component != null;
 		T result;
-		if (flag)
+		if (component != null)
 		{
 			result = component;
 		}
 		else
 		{
 			component = transform.GetComponentInChildren<T>();
-			bool flag2 = component != null;
-			if (flag2)
+			if (component != null)
 			{
 				result = component;
 			}
@@ -231,9 +214,8 @@ public static class HelperFunctions
 	private static T FindComponentInChildrenInternal<T>(Transform parent, Transform ignore = null) where T : Component
 	{
 		T component = parent.GetComponent<T>();
-		bool flag = component != null;
 		T result;
-		if (flag)
+		if (component != null)
 		{
 			result = component;
 		}
@@ -242,12 +224,10 @@ public static class HelperFunctions
 			for (int i = 0; i < parent.childCount; i++)
 			{
 				Transform child = parent.GetChild(i);
-				bool flag2 = child != ignore;
-				if (flag2)
+				if (child != ignore)
 				{
 					component = HelperFunctions.FindComponentInChildrenInternal<T>(child, null);
-					bool flag3 = component != null;
-					if (flag3)
+					if (component != null)
 					{
 						return component;
 					}
@@ -272,9 +252,8 @@ public static class HelperFunctions
 
 	public static T FindComponentUpwards<T>(this Component comp, bool stopAtBody = false) where T : Component
 	{
-		bool flag = comp == null;
 		T result;
-		if (flag)
+		if (comp == null)
 		{
 			result = default(T);
 		}
@@ -284,13 +263,11 @@ public static class HelperFunctions
 			while (transform != null)
 			{
 				T component = transform.GetComponent<T>();
-				bool flag2 = component != null;
-				if (flag2)
+				if (component != null)
 				{
 					return component;
 				}
-				bool flag3 = stopAtBody && transform.GetComponent<Rigidbody>() != null;
-				if (flag3)
+				if (stopAtBody && transform.GetComponent<Rigidbody>() != null)
 				{
 					break;
 				}
@@ -303,9 +280,8 @@ public static class HelperFunctions
 
 	public static List<T> FindComponentsUpwards<T>(this Component comp) where T : Component
 	{
-		bool flag = comp == null;
 		List<T> result;
-		if (flag)
+		if (comp == null)
 		{
 			result = null;
 		}
@@ -316,8 +292,7 @@ public static class HelperFunctions
 			while (transform != null)
 			{
 				T component = transform.GetComponent<T>();
-				bool flag2 = component != null;
-				if (flag2)
+				if (component != null)
 				{
 					list.Add(component);
 				}
@@ -349,14 +324,12 @@ public static class HelperFunctions
 
 	public static bool InRangeOfCamera(this Transform trans, float range = 30f)
 	{
-		bool flag = HelperFunctions._mainCamera == null;
-		if (flag)
+		if (HelperFunctions._mainCamera == null)
 		{
 			HelperFunctions._mainCamera = Camera.main;
 		}
-		bool flag2 = HelperFunctions._mainCamera != null;
 		bool result;
-		if (flag2)
+		if (HelperFunctions._mainCamera != null)
 		{
 			result = ((HelperFunctions._mainCamera.transform.position - trans.position).sqrMagnitude < range * range);
 		}
@@ -378,13 +351,11 @@ public static class HelperFunctions
 		Transform transform2 = transform;
 		while (transform != null)
 		{
-			bool flag = checkSiblings || transform2 == transform;
 			T component;
-			if (flag)
+			if (checkSiblings || transform2 == transform)
 			{
 				component = HelperFunctions.FindComponentInChildrenInternal<T>(transform, transform2);
-				bool flag2 = component != null;
-				if (flag2)
+				if (component != null)
 				{
 					return component;
 				}
@@ -392,8 +363,7 @@ public static class HelperFunctions
 			else
 			{
 				component = transform.GetComponent<T>();
-				bool flag3 = component != null;
-				if (flag3)
+				if (component != null)
 				{
 					return component;
 				}
@@ -411,9 +381,8 @@ public static class HelperFunctions
 
 	public static bool IsDeepChildOf(this Transform trans, Transform other)
 	{
-		bool flag = other == null;
 		bool result;
-		if (flag)
+		if (other == null)
 		{
 			result = false;
 		}
@@ -422,8 +391,7 @@ public static class HelperFunctions
 			Transform transform = trans;
 			while (transform != null)
 			{
-				bool flag2 = transform.parent == other;
-				if (flag2)
+				if (transform.parent == other)
 				{
 					return true;
 				}
@@ -441,8 +409,7 @@ public static class HelperFunctions
 		Transform transform2 = transform;
 		while (transform != null)
 		{
-			bool flag = checkSiblings || transform2 == transform;
-			if (flag)
+			if (checkSiblings || transform2 == transform)
 			{
 				list.AddRange(HelperFunctions.FindComponentsInChildrenInternal<T>(transform, transform2));
 			}
@@ -469,8 +436,7 @@ public static class HelperFunctions
 	public static T EnsureComponent<T>(this Component comp) where T : Component
 	{
 		T t = comp.GetComponent<T>();
-		bool flag = t == null;
-		if (flag)
+		if (t == null)
 		{
 			t = comp.gameObject.AddComponent<T>();
 		}
@@ -485,9 +451,8 @@ public static class HelperFunctions
 	public static bool TryEnsureComponent<T>(this Component comp, out T component) where T : Component
 	{
 		component = comp.GetComponent<T>();
-		bool flag = component == null;
 		bool result;
-		if (flag)
+		if (component == null)
 		{
 			component = comp.gameObject.AddComponent<T>();
 			result = true;
@@ -506,8 +471,7 @@ public static class HelperFunctions
 
 	public static void TagUntaggedTransforms(Transform trans, string newTag)
 	{
-		bool flag = trans.tag == "Untagged";
-		if (flag)
+		if (trans.tag == "Untagged")
 		{
 			trans.tag = newTag;
 		}
@@ -520,8 +484,7 @@ public static class HelperFunctions
 
 	private static System.Collections.IEnumerator DelayAction(Action action, float delay, bool useUnscaledTime = false)
 	{
-		bool flag = delay > 0f;
-		if (flag)
+		if (delay > 0f)
 		{
 			if (useUnscaledTime)
 			{
@@ -552,9 +515,8 @@ public static class HelperFunctions
 
 	public static Transform FindChildObject(this Transform parent, string name)
 	{
-		bool flag = parent == null;
 		Transform result;
-		if (flag)
+		if (parent == null)
 		{
 			result = null;
 		}
@@ -563,8 +525,7 @@ public static class HelperFunctions
 			Transform[] componentsInChildren = parent.GetComponentsInChildren<Transform>();
 			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
-				bool flag2 = string.Compare(componentsInChildren[i].name, name, StringComparison.OrdinalIgnoreCase) == 0;
-				if (flag2)
+				if (string.Compare(componentsInChildren[i].name, name, StringComparison.OrdinalIgnoreCase) == 0)
 				{
 					return componentsInChildren[i];
 				}
@@ -578,8 +539,7 @@ public static class HelperFunctions
 	{
 		foreach (Transform transform in parent.GetComponentsInChildren<Transform>())
 		{
-			bool flag = string.Compare(transform.name, name, StringComparison.OrdinalIgnoreCase) == 0;
-			if (flag)
+			if (string.Compare(transform.name, name, StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				return transform;
 			}
@@ -590,8 +550,7 @@ public static class HelperFunctions
 	public static int CountShimmersInPrefab(GameObject prefab)
 	{
 		int num = 0;
-		bool flag = prefab != null;
-		if (flag)
+		if (prefab != null)
 		{
 			List<IGrantShimmers> interfacesInChildren = prefab.GetInterfacesInChildren<IGrantShimmers>();
 			for (int i = 0; i < interfacesInChildren.Count; i++)
@@ -605,8 +564,7 @@ public static class HelperFunctions
 	public static int CountSpecialsInPrefab(GameObject prefab)
 	{
 		int num = 0;
-		bool flag = prefab != null;
-		if (flag)
+		if (prefab != null)
 		{
 			List<IGrantShimmers> interfacesInChildren = prefab.GetInterfacesInChildren<IGrantShimmers>();
 			for (int i = 0; i < interfacesInChildren.Count; i++)
@@ -619,14 +577,12 @@ public static class HelperFunctions
 
 	public static int CountShimmersInPrefab(string prefabPath)
 	{
-		bool flag = string.IsNullOrEmpty(prefabPath);
-		return (!flag) ? HelperFunctions.CountShimmersInPrefab(ResourceLoader.Load("Prefabs/" + prefabPath) as GameObject) : 0;
+		return (!string.IsNullOrEmpty(prefabPath)) ? HelperFunctions.CountShimmersInPrefab(ResourceLoader.Load("Prefabs/" + prefabPath) as GameObject) : 0;
 	}
 
 	public static int CountSpecialsInPrefab(string prefabPath)
 	{
-		bool flag = string.IsNullOrEmpty(prefabPath);
-		return (!flag) ? HelperFunctions.CountSpecialsInPrefab(ResourceLoader.Load("Prefabs/" + prefabPath) as GameObject) : 0;
+		return (!string.IsNullOrEmpty(prefabPath)) ? HelperFunctions.CountSpecialsInPrefab(ResourceLoader.Load("Prefabs/" + prefabPath) as GameObject) : 0;
 	}
 
 	public static List<T> GetInterfacesInChildren<T>(this Component comp) where T : class
@@ -636,8 +592,7 @@ public static class HelperFunctions
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
 			T t = componentsInChildren[i] as T;
-			bool flag = t != null;
-			if (flag)
+			if (t != null)
 			{
 				list.Add(t);
 			}
@@ -646,8 +601,7 @@ public static class HelperFunctions
 		for (int j = 0; j < componentsInChildren.Length; j++)
 		{
 			T t2 = componentsInChildren[j] as T;
-			bool flag2 = t2 != null && !list.Contains(t2);
-			if (flag2)
+			if (t2 != null && !list.Contains(t2))
 			{
 				list.Add(t2);
 			}
@@ -667,8 +621,7 @@ public static class HelperFunctions
 		for (int i = 0; i < array.Length; i++)
 		{
 			T t = array[i] as T;
-			bool flag = t != null;
-			if (flag)
+			if (t != null)
 			{
 				list.Add(t);
 			}
@@ -687,17 +640,14 @@ public static class HelperFunctions
 
 	public static void ToggleAllColliders(this Transform self, bool state, bool requireGameObjectActive = true, bool skipTriggers = false)
 	{
-		bool flag = self != null;
-		if (flag)
+		if (self != null)
 		{
 			List<Collider> list = self.FindComponentsInChildren<Collider>();
 			for (int i = 0; i < list.Count; i++)
 			{
-				bool flag2 = !requireGameObjectActive || list[i].gameObject.activeInHierarchy;
-				if (flag2)
+				if (!requireGameObjectActive || list[i].gameObject.activeInHierarchy)
 				{
-					bool flag3 = !skipTriggers || !list[i].isTrigger;
-					if (flag3)
+					if (!skipTriggers || !list[i].isTrigger)
 					{
 						list[i].enabled = state;
 					}
@@ -708,26 +658,21 @@ public static class HelperFunctions
 
 	public static void ToggleIgnoreCollision(this Transform self, Transform other, bool state, bool ignoreTriggers = false)
 	{
-		bool flag = self != other;
-		if (flag)
+		if (self != other)
 		{
 			List<Collider> list = self.FindComponentsInChildren<Collider>();
 			List<Collider> list2 = other.FindComponentsInChildren<Collider>();
 			for (int i = 0; i < list.Count; i++)
 			{
-				bool flag2 = list[i].enabled && list[i].gameObject.activeInHierarchy;
-				if (flag2)
+				if (list[i].enabled && list[i].gameObject.activeInHierarchy)
 				{
-					bool flag3 = !ignoreTriggers || !list[i].isTrigger;
-					if (flag3)
+					if (!ignoreTriggers || !list[i].isTrigger)
 					{
 						for (int j = 0; j < list2.Count; j++)
 						{
-							bool flag4 = list2[j].enabled && list2[j].gameObject.activeInHierarchy;
-							if (flag4)
+							if (list2[j].enabled && list2[j].gameObject.activeInHierarchy)
 							{
-								bool flag5 = !ignoreTriggers || !list2[j].isTrigger;
-								if (flag5)
+								if (!ignoreTriggers || !list2[j].isTrigger)
 								{
 									UnityEngine.Physics.IgnoreCollision(list[i], list2[j], state);
 								}
@@ -768,9 +713,8 @@ public static class HelperFunctions
 	public static SurfaceSettings GetSurfaceSettings(this GameObject obj)
 	{
 		SurfaceModifier component = obj.GetComponent<SurfaceModifier>();
-		bool flag = component != null;
 		SurfaceSettings result;
-		if (flag)
+		if (component != null)
 		{
 			result = component.CombinedSettings;
 		}
@@ -789,8 +733,7 @@ public static class HelperFunctions
 	public static void LaunchAt(this Component comp, Vector3 position, bool highArc = true, float minimumSpeed = 5f)
 	{
 		Rigidbody component = comp.GetComponent<Rigidbody>();
-		bool flag = component != null && !component.isKinematic;
-		if (flag)
+		if (component != null && !component.isKinematic)
 		{
 			component.velocity = HelperFunctions.CalculateLaunchVelocity(comp, position, highArc, minimumSpeed, 1000f);
 		}
@@ -799,8 +742,7 @@ public static class HelperFunctions
 	public static void LaunchAndHitExactTime(this Component comp, Vector3 target, float time)
 	{
 		Rigidbody component = comp.GetComponent<Rigidbody>();
-		bool flag = component != null && !component.isKinematic;
-		if (flag)
+		if (component != null && !component.isKinematic)
 		{
 			component.velocity = Ballistics.CalculateLaunchVelocity(comp.transform.position, target, -UnityEngine.Physics.gravity.y, time);
 		}
@@ -809,9 +751,8 @@ public static class HelperFunctions
 	public static Vector3 GetCenter(this Component comp)
 	{
 		MeshFilter componentInChildren = comp.GetComponentInChildren<MeshFilter>();
-		bool flag = componentInChildren != null && componentInChildren.sharedMesh != null;
 		Vector3 result;
-		if (flag)
+		if (componentInChildren != null && componentInChildren.sharedMesh != null)
 		{
 			result = comp.transform.TransformPoint(componentInChildren.sharedMesh.bounds.center);
 		}
@@ -824,8 +765,7 @@ public static class HelperFunctions
 
 	public static void MoveToGameObject(this GameObject source, GameObject target, float duration)
 	{
-		bool flag = source == null || target == null || duration == 0f;
-		if (!flag)
+		if (!(source == null || target == null || duration == 0f))
 		{
 			MoveToTransform moveToTransform = source.AddComponent<MoveToTransform>();
 			moveToTransform.Setup(target.transform, duration);
@@ -835,11 +775,9 @@ public static class HelperFunctions
 	public static void FadeCamera(CameraMotor.eFadeDirection fadeDirection, float duration)
 	{
 		CameraMotor cameraMotor = UnityEngine.Object.FindObjectOfType<CameraMotor>();
-		bool flag = cameraMotor != null;
-		if (flag)
+		if (cameraMotor != null)
 		{
-			bool flag2 = fadeDirection == CameraMotor.eFadeDirection.In;
-			if (flag2)
+			if (fadeDirection == CameraMotor.eFadeDirection.In)
 			{
 				cameraMotor.FadeIn(duration, 0f, true);
 			}
@@ -852,9 +790,8 @@ public static class HelperFunctions
 
 	public static T RandomSample<T>(this List<T> list)
 	{
-		bool flag = list.Count > 0;
 		T result;
-		if (flag)
+		if (list.Count > 0)
 		{
 			result = list[UnityEngine.Random.Range(0, list.Count)];
 		}
@@ -924,11 +861,9 @@ public static class HelperFunctions
 		foreach (Collider comp in array)
 		{
 			Rigidbody rigidbody = HelperFunctions.FindComponentUpwards<Rigidbody>(comp, false);
-			bool flag = rigidbody == null || rigidbody.isKinematic;
-			if (!flag)
+			if (!(rigidbody == null || rigidbody.isKinematic))
 			{
-				bool flag2 = !list.Contains(rigidbody);
-				if (flag2)
+				if (!list.Contains(rigidbody))
 				{
 					list.Add(rigidbody);
 				}
@@ -938,8 +873,7 @@ public static class HelperFunctions
 		{
 			Rigidbody rigidbody2 = list[j];
 			float num = force;
-			bool flag3 = rigidbody2.mass < 1f;
-			if (flag3)
+			if (rigidbody2.mass < 1f)
 			{
 				num *= rigidbody2.mass;
 			}
@@ -952,37 +886,29 @@ public static class HelperFunctions
 		Collider[] array = UnityEngine.Physics.OverlapSphere(position, radius);
 		foreach (Collider collider in array)
 		{
-			bool isTrigger = collider.isTrigger;
-			if (!isTrigger)
+			if (!collider.isTrigger)
 			{
-				bool flag = source != null;
-				if (flag)
+				if (source != null)
 				{
-					bool flag2 = collider.transform == source.transform;
-					if (flag2)
+					if (collider.transform == source.transform)
 					{
 						continue;
 					}
-					bool flag3 = collider.transform.IsDeepChildOf(source.transform);
-					if (flag3)
+					if (collider.transform.IsDeepChildOf(source.transform))
 					{
 						continue;
 					}
-					bool flag4 = collider.gameObject == source || collider.transform.IsDeepChildOf(source.transform);
-					if (flag4)
+					if (collider.gameObject == source || collider.transform.IsDeepChildOf(source.transform))
 					{
 						continue;
 					}
 				}
 				Rigidbody rigidbody = HelperFunctions.FindComponentUpwards<Rigidbody>(collider, false);
-				bool flag5 = rigidbody == null;
-				if (!flag5)
+				if (rigidbody != null)
 				{
-					bool isKinematic = rigidbody.isKinematic;
-					if (!isKinematic)
+					if (!rigidbody.isKinematic)
 					{
-						bool flag6 = HelperFunctions.FindComponentUpwards<PlayerController>(collider, false) != null;
-						if (!flag6)
+						if (HelperFunctions.FindComponentUpwards<PlayerController>(collider, false) == null)
 						{
 							rigidbody.AddExplosionForce(force, position, radius, upwardsModifier, ForceMode.Impulse);
 						}
@@ -1004,26 +930,20 @@ public static class HelperFunctions
 		for (int i = 0; i < array.Length; i++)
 		{
 			Collider collider = array[i];
-			bool isTrigger = collider.isTrigger;
-			if (!isTrigger)
+			if (!collider.isTrigger)
 			{
-				bool flag = collider.transform == go.transform;
-				if (!flag)
+				if (collider.transform != go.transform)
 				{
-					bool flag2 = collider.transform.IsDeepChildOf(go.transform);
-					if (!flag2)
+					if (!collider.transform.IsDeepChildOf(go.transform))
 					{
-						bool flag3 = source != null;
-						if (flag3)
+						if (source != null)
 						{
-							bool flag4 = collider.gameObject == source || collider.transform.IsDeepChildOf(source.transform);
-							if (flag4)
+							if (collider.gameObject == source || collider.transform.IsDeepChildOf(source.transform))
 							{
 								continue;
 							}
 						}
-						bool flag5 = !damagesPlayer && HelperFunctions.FindComponentUpwards<PlayerController>(collider, false) != null;
-						if (!flag5)
+						if (!(!damagesPlayer && HelperFunctions.FindComponentUpwards<PlayerController>(collider, false) != null))
 						{
 							collider.SendEvent(arg);
 						}
@@ -1040,14 +960,12 @@ public static class HelperFunctions
 
 	public static bool IsVisible(this Collider collider)
 	{
-		bool flag = HelperFunctions._mainCamera == null;
-		if (flag)
+		if (HelperFunctions._mainCamera == null)
 		{
 			HelperFunctions._mainCamera = Camera.main;
 		}
-		bool flag2 = HelperFunctions._mainCamera == null;
 		bool result;
-		if (flag2)
+		if (HelperFunctions._mainCamera == null)
 		{
 			result = false;
 		}
