@@ -114,20 +114,20 @@ public static class HelperFunctions
 
 	public static void SetBlinkParam(this GameObject go, BlinkRate rate)
 	{
-		float num = 0f;
+		float speed = 0f;
 		switch (rate)
 		{
 		case BlinkRate.Slow:
-			num = 1f;
+			speed = 1f;
 			break;
 		case BlinkRate.Medium:
-			num = 2f;
+			speed = 2f;
 			break;
 		case BlinkRate.Fast:
-			num = 3f;
+			speed = 3f;
 			break;
 		}
-		go.SetBlinkParam(num);
+		go.SetBlinkParam(speed);
 	}
 
 	public static bool ShouldVisuallySimulate(this Component comp)
@@ -348,13 +348,13 @@ public static class HelperFunctions
 	private static T FindComponentRecursive<T>(Transform parent, bool checkSiblings) where T : Component
 	{
 		Transform transform = parent;
-		Transform transform2 = transform;
+		Transform previous = transform;
 		while (transform != null)
 		{
 			T component;
-			if (checkSiblings || transform2 == transform)
+			if (checkSiblings || previous == transform)
 			{
-				component = HelperFunctions.FindComponentInChildrenInternal<T>(transform, transform2);
+				component = HelperFunctions.FindComponentInChildrenInternal<T>(transform, previous);
 				if (component != null)
 				{
 					return component;
@@ -368,7 +368,7 @@ public static class HelperFunctions
 					return component;
 				}
 			}
-			transform2 = transform;
+			previous = transform;
 			transform = transform.parent;
 		}
 		return default(T);
@@ -406,18 +406,18 @@ public static class HelperFunctions
 	{
 		List<T> list = new List<T>();
 		Transform transform = parent;
-		Transform transform2 = transform;
+		Transform previous = transform;
 		while (transform != null)
 		{
-			if (checkSiblings || transform2 == transform)
+			if (checkSiblings || previous == transform)
 			{
-				list.AddRange(HelperFunctions.FindComponentsInChildrenInternal<T>(transform, transform2));
+				list.AddRange(HelperFunctions.FindComponentsInChildrenInternal<T>(transform, previous));
 			}
 			else
 			{
 				list.AddRange(transform.GetComponents<T>());
 			}
-			transform2 = transform;
+			previous = transform;
 			transform = transform.parent;
 		}
 		return list;
@@ -549,30 +549,30 @@ public static class HelperFunctions
 
 	public static int CountShimmersInPrefab(GameObject prefab)
 	{
-		int num = 0;
+		int shimmerCount = 0;
 		if (prefab != null)
 		{
 			List<IGrantShimmers> interfacesInChildren = prefab.GetInterfacesInChildren<IGrantShimmers>();
 			for (int i = 0; i < interfacesInChildren.Count; i++)
 			{
-				num += interfacesInChildren[i].ShimmerSpawnCount;
+				shimmerCount += interfacesInChildren[i].ShimmerSpawnCount;
 			}
 		}
-		return num;
+		return shimmerCount;
 	}
 
 	public static int CountSpecialsInPrefab(GameObject prefab)
 	{
-		int num = 0;
+		int specialCount = 0;
 		if (prefab != null)
 		{
 			List<IGrantShimmers> interfacesInChildren = prefab.GetInterfacesInChildren<IGrantShimmers>();
 			for (int i = 0; i < interfacesInChildren.Count; i++)
 			{
-				num += interfacesInChildren[i].SpecialSpawnCount;
+				specialCount += interfacesInChildren[i].SpecialSpawnCount;
 			}
 		}
-		return num;
+		return specialCount;
 	}
 
 	public static int CountShimmersInPrefab(string prefabPath)
@@ -661,20 +661,20 @@ public static class HelperFunctions
 		if (self != other)
 		{
 			List<Collider> list = self.FindComponentsInChildren<Collider>();
-			List<Collider> list2 = other.FindComponentsInChildren<Collider>();
+			List<Collider> otherColliders = other.FindComponentsInChildren<Collider>();
 			for (int i = 0; i < list.Count; i++)
 			{
 				if (list[i].enabled && list[i].gameObject.activeInHierarchy)
 				{
 					if (!ignoreTriggers || !list[i].isTrigger)
 					{
-						for (int j = 0; j < list2.Count; j++)
+						for (int j = 0; j < otherColliders.Count; j++)
 						{
-							if (list2[j].enabled && list2[j].gameObject.activeInHierarchy)
+							if (otherColliders[j].enabled && otherColliders[j].gameObject.activeInHierarchy)
 							{
-								if (!ignoreTriggers || !list2[j].isTrigger)
+								if (!ignoreTriggers || !otherColliders[j].isTrigger)
 								{
-									UnityEngine.Physics.IgnoreCollision(list[i], list2[j], state);
+									UnityEngine.Physics.IgnoreCollision(list[i], otherColliders[j], state);
 								}
 							}
 						}
@@ -834,24 +834,24 @@ public static class HelperFunctions
 
 	public static Transform TopLevelParent(this Transform transform)
 	{
-		Transform transform2 = transform;
-		while (transform2.parent != null)
+		Transform current = transform;
+		while (current.parent != null)
 		{
-			transform2 = transform2.parent;
+			current = current.parent;
 		}
-		return transform2;
+		return current;
 	}
 
 	public static int TopLevelParentDepth(this Transform transform)
 	{
-		int num = 0;
-		Transform transform2 = transform;
-		while (transform2.parent != null)
+		int depth = 0;
+		Transform current = transform;
+		while (current.parent != null)
 		{
-			transform2 = transform2.parent;
-			num++;
+			current = current.parent;
+			depth++;
 		}
-		return num;
+		return depth;
 	}
 
 	public static void AddExplosionForce(Vector3 position, float radius, float force)
@@ -871,13 +871,13 @@ public static class HelperFunctions
 		}
 		for (int j = 0; j < list.Count; j++)
 		{
-			Rigidbody rigidbody2 = list[j];
-			float num = force;
-			if (rigidbody2.mass < 1f)
+			Rigidbody body = list[j];
+			float appliedForce = force;
+			if (body.mass < 1f)
 			{
-				num *= rigidbody2.mass;
+				appliedForce *= body.mass;
 			}
-			rigidbody2.AddExplosionForce(num, position, radius, 1f, ForceMode.Impulse);
+			body.AddExplosionForce(appliedForce, position, radius, 1f, ForceMode.Impulse);
 		}
 	}
 
