@@ -132,7 +132,7 @@ public static class HelperFunctions
 
 	public static bool ShouldVisuallySimulate(this Component comp)
 	{
-		return HelperFunctions.CheckSquareSimulationRange(comp.transform.position, 3600f);
+		return HelperFunctions.CheckSquareSimulationRange(comp.transform.position, HelperFunctions.VisualSimSquareDistance);
 	}
 
 	public static bool ShouldVisuallySimulate(this Component comp, float rangeOverride)
@@ -725,17 +725,17 @@ public static class HelperFunctions
 		return result;
 	}
 
-	public static Vector3 CalculateLaunchVelocity(this Component comp, Vector3 position, bool highArc = true, float minimumSpeed = 5f, float maximumSpeed = 1000f)
+	public static Vector3 CalculateLaunchVelocity(this Component comp, Vector3 position, bool highArc = true, float minimumSpeed = HelperFunctions.MinLaunchSpeed, float maximumSpeed = HelperFunctions.MaxLaunchSpeed)
 	{
 		return Ballistics.CalculateLaunchVelocity(comp.transform.position, position, -UnityEngine.Physics.gravity.y, minimumSpeed, maximumSpeed, highArc);
 	}
 
-	public static void LaunchAt(this Component comp, Vector3 position, bool highArc = true, float minimumSpeed = 5f)
+	public static void LaunchAt(this Component comp, Vector3 position, bool highArc = true, float minimumSpeed = HelperFunctions.MinLaunchSpeed)
 	{
 		Rigidbody component = comp.GetComponent<Rigidbody>();
 		if (component != null && !component.isKinematic)
 		{
-			component.velocity = HelperFunctions.CalculateLaunchVelocity(comp, position, highArc, minimumSpeed, 1000f);
+			component.velocity = HelperFunctions.CalculateLaunchVelocity(comp, position, highArc, minimumSpeed, HelperFunctions.MaxLaunchSpeed);
 		}
 	}
 
@@ -804,7 +804,7 @@ public static class HelperFunctions
 
 	public static float CalculateSineLerpProgress(float ratio)
 	{
-		return (Mathf.Sin((Mathf.Clamp01(ratio) - 0.5f) * 3.14159274f) + 1f) * 0.5f;
+		return (Mathf.Sin((Mathf.Clamp01(ratio) - 0.5f) * Mathf.PI) + 1f) * 0.5f;
 	}
 
 	public static float AngleSigned(Vector3 v1, Vector3 v2, Vector3 n)
