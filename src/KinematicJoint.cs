@@ -195,8 +195,7 @@ public class KinematicJoint : MonoBehaviour {
             adjustment -= speed * lastGradient / (gradientValue - lastGradient);
             speed = 0;
         } else {
-            var v_t = gradientValue;
-            speed += v_t;
+            speed += gradientValue;
         }
         adjustment -= speed;
         _oldGradientVector = SetFloat(_oldGradientVector, axis, gradientValue);

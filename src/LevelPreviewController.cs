@@ -26,8 +26,7 @@ public class LevelPreviewController : MonoBehaviour {
 
     IEnumerator ControlPreview() {
         while (_previewZone != null) {
-            bool shouldBreak = false;
-            shouldBreak = GlobalInputManager.Action1.IsPressed;
+            bool shouldBreak = GlobalInputManager.Action1.IsPressed;
             if (shouldBreak || Input.GetKeyDown(KeyCode.Space))
                 break;
             yield return null;

@@ -73,8 +73,7 @@ public class ObjectLock : IObjectLock
 			{
 				try
 				{
-					var lck = _locks[i];
-					if (lck.IsLocked) return true;
+					if (_locks[i].IsLocked) return true;
 				}
 				catch (Exception e)
 				{

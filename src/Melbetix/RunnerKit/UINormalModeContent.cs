@@ -24,9 +24,7 @@ public class UINormalModeContent : Element
 
     private string FormatScore(int score)
     {
-        string formattedScore = score.ToString();
-
-        return (formattedScore);
+        return score.ToString();
     }
 
     public IEnumerator HighScoreRoutine()
