@@ -98,9 +98,7 @@ namespace Melbetix.SuperLucky.LevelGeneration
             for (var i = 0; i < meta.Count; i++)
             {
                 var currentMeta = meta[i];
-                GenerationSocket instanceSocket = null;
-
-                instanceSocket = GetSocketForMeta(currentMeta);
+                GenerationSocket instanceSocket = GetSocketForMeta(currentMeta);
 
                 if (instanceSocket == null || currentMeta.Tickets <= 0)
                 {

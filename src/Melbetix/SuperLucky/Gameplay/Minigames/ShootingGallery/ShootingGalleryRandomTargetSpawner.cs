@@ -109,8 +109,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
                 return null;
             }
 
-            var target = Instantiate(prefab);
-            return target;
+            return Instantiate(prefab);
         }
 
         private void OnHitEvent(ShootingGalleryTarget.LocalHitEvent e)
