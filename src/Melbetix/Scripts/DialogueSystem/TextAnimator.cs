@@ -29,8 +29,7 @@ namespace Melbetix.SuperLucky.DialogueSystem
 
 			for (int i = 0; i < textEffects.Count; i++)
 			{
-				var newEffect = textEffects[i];
-				_textEffects.Add(newEffect);
+				_textEffects.Add(textEffects[i]);
 			}
 		}
 
