@@ -82,10 +82,10 @@ namespace Melbetix.SuperLucky.DialogueSystem
 
 				Vector3[] vertices = TextMeshPro.mesh.vertices;
 
-				int wordcount = startIndex + keyword.Length;
-				if (wordcount >= TextMeshPro.textInfo.characterInfo.Length) return;
+				int endIndex = startIndex + keyword.Length;
+				if (endIndex >= TextMeshPro.textInfo.characterInfo.Length) return;
 				
-				for (int j = startIndex; j < wordcount; j++)
+				for (int j = startIndex; j < endIndex; j++)
 				{
 					var charInfo = TextMeshPro.textInfo.characterInfo[j];
 
