@@ -106,8 +106,8 @@ namespace Melbetix.SuperLucky.DialogueSystem
 		private void ApplyWaveTransformation(Vector3[] vertices, int vertexIndex, int characterIndex, TextAnimation textAnimation)
 		{
 			int reversed = (textAnimation.ReverseWaveDirection) ? 1 : -1;
-			float arcOffsetAmount = textAnimation.Intensity * 0.01f * Mathf.Cos((Time.realtimeSinceStartup + reversed * characterIndex * 0.1f * textAnimation.Period) * textAnimation.Speed + 0.017453292f * textAnimation.PeriodOffset);
-			float arcSecondaryOffsetAmount = textAnimation.SecondaryIntensity * 0.01f * Mathf.Cos((Time.realtimeSinceStartup + reversed * characterIndex * 0.1f * textAnimation.SecondaryPeriod) * textAnimation.SecondarySpeed + 0.017453292f * textAnimation.SecondaryPeriodOffset);
+			float arcOffsetAmount = textAnimation.Intensity * 0.01f * Mathf.Cos((Time.realtimeSinceStartup + reversed * characterIndex * 0.1f * textAnimation.Period) * textAnimation.Speed + Mathf.Deg2Rad * textAnimation.PeriodOffset);
+			float arcSecondaryOffsetAmount = textAnimation.SecondaryIntensity * 0.01f * Mathf.Cos((Time.realtimeSinceStartup + reversed * characterIndex * 0.1f * textAnimation.SecondaryPeriod) * textAnimation.SecondarySpeed + Mathf.Deg2Rad * textAnimation.SecondaryPeriodOffset);
 			ApplyOffsetToVertices(vertices, vertexIndex, textAnimation.PrimaryAxis, arcOffsetAmount);
 			ApplyOffsetToVertices(vertices, vertexIndex, textAnimation.SecondaryAxis, arcSecondaryOffsetAmount);
 		}
