@@ -92,7 +92,7 @@ namespace Melbetix.SuperLucky.Ui
             for (int i = 0; i < _artPieces.Count; i++)
             {
                 var artPiece = _artPieces[i];
-                var tile = Instantiate(_tilePrefab) as GameObject;
+                var tile = Instantiate(_tilePrefab);
                 tile.transform.parent = _tileBoardContainer.transform;
                 tile.transform.localScale = Vector3.one;
                 tile.transform.localPosition = new Vector3(tile.transform.localPosition.x, tile.transform.localPosition.y, 0.1f);
