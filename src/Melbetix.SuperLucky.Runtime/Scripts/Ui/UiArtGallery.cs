@@ -97,17 +97,17 @@ namespace Melbetix.SuperLucky.Ui
                 tile.transform.localScale = Vector3.one;
                 tile.transform.localPosition = new Vector3(tile.transform.localPosition.x, tile.transform.localPosition.y, 0.1f);
 
-                var ms = tile.GetComponent<UiImageTile>();
+                var imageTile = tile.GetComponent<UiImageTile>();
                 if (artPiece.Locked)
                 {
-                    ms.ContentImage.texture = _lockedTexture;
+                    imageTile.ContentImage.texture = _lockedTexture;
                 }
                 else
                 {
-                    ms.ContentImage.texture = artPiece.Texture;
+                    imageTile.ContentImage.texture = artPiece.Texture;
                 }
 
-                ms.OnClickCallback = OnTileClicked;
+                imageTile.OnClickCallback = OnTileClicked;
                 tile.SetActive(true);
 
                 if (i == 0)
