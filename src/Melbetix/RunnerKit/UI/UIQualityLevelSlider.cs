@@ -37,7 +37,7 @@ public class UIQualityLevelSlider : MonoBehaviour {
 
     private int GetMaxQualityIndex()
     {
-        return 3;
+        return (int)GraphicsSettings.Preset.graphics_ultra;
     }
 
     void Update()
