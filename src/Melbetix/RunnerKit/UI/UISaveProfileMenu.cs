@@ -13,7 +13,7 @@ public class UISaveProfileMenu : MonoBehaviour {
 
     public Transform ScaleTarget;
 
-    bool _didTheThing;
+    bool _profileSelected;
     UIList _list;
 
     private void Start() {
@@ -37,11 +37,11 @@ public class UISaveProfileMenu : MonoBehaviour {
             }
             _list.ListObjects.Add(button);
                 
-            var bComp = button.GetComponent<UISelectProfileOnClick>();
-            if (bComp != null) {
-                bComp.ProfileFile = string.Format(ProfileFormat, i + 1);
-                if (bComp.ProfileText != null) {
-                    bComp.ProfileText.text = ProfileNames[i];
+            var profileButton = button.GetComponent<UISelectProfileOnClick>();
+            if (profileButton != null) {
+                profileButton.ProfileFile = string.Format(ProfileFormat, i + 1);
+                if (profileButton.ProfileText != null) {
+                    profileButton.ProfileText.text = ProfileNames[i];
                 }
             }
         }
@@ -52,12 +52,12 @@ public class UISaveProfileMenu : MonoBehaviour {
     }
 
     void OnSaveProfileSelected() {
-        if (_didTheThing) {
+        if (_profileSelected) {
             return;
         }
 
         GlobalInputManager.RemoveListener(_list);
-        _didTheThing = true;
+        _profileSelected = true;
         StartCoroutine(DestroyMe());
     }
 
