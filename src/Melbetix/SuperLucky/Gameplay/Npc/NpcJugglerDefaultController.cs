@@ -147,17 +147,17 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
         {
             GameObject ball = Instantiate(_ballPrefab, transform, false);
             ball.transform.localPosition = new Vector3(0, 1, 1.5F);
-            JugglerBall rc = ball.GetComponent<JugglerBall>();
-            HelperFunctions.ToggleAllColliders(rc.transform, false);
+            JugglerBall jugglerBall = ball.GetComponent<JugglerBall>();
+            HelperFunctions.ToggleAllColliders(jugglerBall.transform, false);
 
-            ProjectileMoverCircular pmc = HelperFunctions.FindComponent<ProjectileMoverCircular>(ball);
-            if (pmc != null)
+            ProjectileMoverCircular circularMover = HelperFunctions.FindComponent<ProjectileMoverCircular>(ball);
+            if (circularMover != null)
             {
-                pmc.PositionOnCircle = index * 360f / _activeBalls.Length;
-                pmc.Initialize(Time.time - _startTime);
+                circularMover.PositionOnCircle = index * 360f / _activeBalls.Length;
+                circularMover.Initialize(Time.time - _startTime);
             }
 
-            return rc;
+            return jugglerBall;
         }
 
         private void ChangeStateTo(State state)
