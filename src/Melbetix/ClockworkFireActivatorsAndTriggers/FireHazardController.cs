@@ -232,8 +232,8 @@ public class FireHazardController : ClockworkReceiver
             Quaternion rot = trans.rotation * obj.transform.rotation;
             GameObject effect = GameObject.Instantiate(obj, pos, rot);
             effect.transform.parent = trans;
-            ParticleSystem[] labList = effect.GetComponentsInChildren<ParticleSystem>();
-            ParticleSystems.AddRange(labList);
+            ParticleSystem[] childParticleSystems = effect.GetComponentsInChildren<ParticleSystem>();
+            ParticleSystems.AddRange(childParticleSystems);
         }
 
         if (this.OffTicks <= 0)

@@ -10,10 +10,10 @@ public class ArraySerializer : ObjectSerializer<Array> {
 		
 		Array a = Array.CreateInstance(elementType, node.Count);
 		
-		int x = 0;
+		int index = 0;
 		
 		foreach(JSONNode child in node as JSONArray) {
-			a.SetValue(Serialization.CreateObject(child, elementType), x++);
+			a.SetValue(Serialization.CreateObject(child, elementType), index++);
 		}
 		
 		return a;

@@ -35,7 +35,7 @@ namespace Melbetix.SuperLucky.Effects
 
 		void Update()
 		{
-			float _int = Intensity;
+			float intensity = Intensity;
 
 			Vector3 _velocity = transform.position - _lastPos;
 			_lastPos = transform.position;
@@ -48,15 +48,15 @@ namespace Melbetix.SuperLucky.Effects
 					Destroy(gameObject);
 				}
 				float _lifeVal = Mathf.Clamp01(_currentLife / _lifeTime);
-				_int *= _intensityAnim.Evaluate(_lifeVal);
+				intensity *= _intensityAnim.Evaluate(_lifeVal);
 			}
 
 			if (FoliageInteractionManager.Instance != null)
 			{
 				if (IsWave)
-					FoliageInteractionManager.Instance.AddPushWave(transform.position, Size, _int, WaveSpeed, WaveFrequency, _startTime);
+					FoliageInteractionManager.Instance.AddPushWave(transform.position, Size, intensity, WaveSpeed, WaveFrequency, _startTime);
 				else
-					FoliageInteractionManager.Instance.AddPushConstant(transform.position, Size, _int, _velocity);
+					FoliageInteractionManager.Instance.AddPushConstant(transform.position, Size, intensity, _velocity);
 			}
 		}
 	}

@@ -28,16 +28,16 @@ namespace Melbetix.SuperLucky.LevelGeneration
                 return TryFallbackPlacer(platform);
             }
 
-            var find = HelperFunctions.RandomSample(gatherList);
+            var region = HelperFunctions.RandomSample(gatherList);
 
-            if (find == null)
+            if (region == null)
             {
                 return TryFallbackPlacer(platform);
             }
 
-            if (constraints.PlaceInRegion(find))
+            if (constraints.PlaceInRegion(region))
             {
-                find.Claim();
+                region.Claim();
                 CellClaimer.ClaimObject(constraints.gameObject, cellContainer);
 
                 return true;

@@ -445,11 +445,11 @@ public class UIList : Element
 		                }
 		                else
 		                {
-		                    GameObject item2 = GetItem(newIdx);
-			                if (item2 != null)
+		                    GameObject newItem = GetItem(newIdx);
+			                if (newItem != null)
 			                {
-							    var attemptSelect = new UISelectAttemptEvent(item2);
-				                item2.transform.SendEvent(attemptSelect);
+							    var attemptSelect = new UISelectAttemptEvent(newItem);
+				                newItem.transform.SendEvent(attemptSelect);
 				                if (!attemptSelect.Canceled)
 				                {
 								    SetSelection(newIdx);
