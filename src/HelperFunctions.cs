@@ -617,10 +617,10 @@ public static class HelperFunctions
 	public static List<T> FindAllObjectsWithInterface<T>() where T : class
 	{
 		List<T> list = new List<T>();
-		MonoBehaviour[] array = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>();
-		for (int i = 0; i < array.Length; i++)
+		MonoBehaviour[] behaviours = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>();
+		for (int i = 0; i < behaviours.Length; i++)
 		{
-			T t = array[i] as T;
+			T t = behaviours[i] as T;
 			if (t != null)
 			{
 				list.Add(t);
@@ -642,14 +642,14 @@ public static class HelperFunctions
 	{
 		if (self != null)
 		{
-			List<Collider> list = self.FindComponentsInChildren<Collider>();
-			for (int i = 0; i < list.Count; i++)
+			List<Collider> colliders = self.FindComponentsInChildren<Collider>();
+			for (int i = 0; i < colliders.Count; i++)
 			{
-				if (!requireGameObjectActive || list[i].gameObject.activeInHierarchy)
+				if (!requireGameObjectActive || colliders[i].gameObject.activeInHierarchy)
 				{
-					if (!skipTriggers || !list[i].isTrigger)
+					if (!skipTriggers || !colliders[i].isTrigger)
 					{
-						list[i].enabled = state;
+						colliders[i].enabled = state;
 					}
 				}
 			}
@@ -660,13 +660,13 @@ public static class HelperFunctions
 	{
 		if (self != other)
 		{
-			List<Collider> list = self.FindComponentsInChildren<Collider>();
+			List<Collider> colliders = self.FindComponentsInChildren<Collider>();
 			List<Collider> otherColliders = other.FindComponentsInChildren<Collider>();
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < colliders.Count; i++)
 			{
-				if (list[i].enabled && list[i].gameObject.activeInHierarchy)
+				if (colliders[i].enabled && colliders[i].gameObject.activeInHierarchy)
 				{
-					if (!ignoreTriggers || !list[i].isTrigger)
+					if (!ignoreTriggers || !colliders[i].isTrigger)
 					{
 						for (int j = 0; j < otherColliders.Count; j++)
 						{
@@ -674,7 +674,7 @@ public static class HelperFunctions
 							{
 								if (!ignoreTriggers || !otherColliders[j].isTrigger)
 								{
-									UnityEngine.Physics.IgnoreCollision(list[i], otherColliders[j], state);
+									UnityEngine.Physics.IgnoreCollision(colliders[i], otherColliders[j], state);
 								}
 							}
 						}
@@ -856,22 +856,22 @@ public static class HelperFunctions
 
 	public static void AddExplosionForce(Vector3 position, float radius, float force)
 	{
-		Collider[] array = UnityEngine.Physics.OverlapSphere(position, radius);
-		List<Rigidbody> list = new List<Rigidbody>();
-		foreach (Collider comp in array)
+		Collider[] colliders = UnityEngine.Physics.OverlapSphere(position, radius);
+		List<Rigidbody> bodies = new List<Rigidbody>();
+		foreach (Collider comp in colliders)
 		{
 			Rigidbody rigidbody = HelperFunctions.FindComponentUpwards<Rigidbody>(comp, false);
 			if (!(rigidbody == null || rigidbody.isKinematic))
 			{
-				if (!list.Contains(rigidbody))
+				if (!bodies.Contains(rigidbody))
 				{
-					list.Add(rigidbody);
+					bodies.Add(rigidbody);
 				}
 			}
 		}
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < bodies.Count; j++)
 		{
-			Rigidbody body = list[j];
+			Rigidbody body = bodies[j];
 			float appliedForce = force;
 			if (body.mass < 1f)
 			{
@@ -883,8 +883,8 @@ public static class HelperFunctions
 
 	public static void ForceInRadius(Vector3 position, float radius, float force, GameObject source = null, float upwardsModifier = 0.25f)
 	{
-		Collider[] array = UnityEngine.Physics.OverlapSphere(position, radius);
-		foreach (Collider collider in array)
+		Collider[] colliders = UnityEngine.Physics.OverlapSphere(position, radius);
+		foreach (Collider collider in colliders)
 		{
 			if (!collider.isTrigger)
 			{
@@ -925,11 +925,11 @@ public static class HelperFunctions
 
 	public static void DamageInRadius(this GameObject go, Vector3 position, float radius, bool damagesPlayer = true, DamageType damageType = DamageType.Default, GameObject source = null)
 	{
-		Collider[] array = UnityEngine.Physics.OverlapSphere(position, radius);
-		DamageInteractionEvent arg = new DamageInteractionEvent(go.transform, damageType, 1, DeathType.Damage, default(Vector3), 0f, false, NPCElement.EnemyType.Unknown);
-		for (int i = 0; i < array.Length; i++)
+		Collider[] colliders = UnityEngine.Physics.OverlapSphere(position, radius);
+		DamageInteractionEvent damageEvent = new DamageInteractionEvent(go.transform, damageType, 1, DeathType.Damage, default(Vector3), 0f, false, NPCElement.EnemyType.Unknown);
+		for (int i = 0; i < colliders.Length; i++)
 		{
-			Collider collider = array[i];
+			Collider collider = colliders[i];
 			if (!collider.isTrigger)
 			{
 				if (collider.transform != go.transform)
@@ -945,7 +945,7 @@ public static class HelperFunctions
 						}
 						if (!(!damagesPlayer && HelperFunctions.FindComponentUpwards<PlayerController>(collider, false) != null))
 						{
-							collider.SendEvent(arg);
+							collider.SendEvent(damageEvent);
 						}
 					}
 				}
