@@ -767,8 +767,7 @@ public static class HelperFunctions
 	{
 		if (!(source == null || target == null || duration == 0f))
 		{
-			MoveToTransform moveToTransform = source.AddComponent<MoveToTransform>();
-			moveToTransform.Setup(target.transform, duration);
+			source.AddComponent<MoveToTransform>().Setup(target.transform, duration);
 		}
 	}
 
