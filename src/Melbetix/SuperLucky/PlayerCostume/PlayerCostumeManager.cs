@@ -296,8 +296,8 @@ namespace Melbetix.SuperLucky.Player
                 var reporter = TypeRegistry.Resolve<IAchievementHandler>();
                 if (reporter != null)
                 {
-                    var totalCostumes = AchievementTable.ProgressFromRatio(progressAmount, 8);
-                    reporter.UpdateAchievementProgress(AchievementTable.AchievementIdToString(AchievementTable.Achievements.ACH_PRICERIGHT), totalCostumes);
+                    var progressPercent = AchievementTable.ProgressFromRatio(progressAmount, 8);
+                    reporter.UpdateAchievementProgress(AchievementTable.AchievementIdToString(AchievementTable.Achievements.ACH_PRICERIGHT), progressPercent);
                 }
             }
 
