@@ -111,12 +111,12 @@ namespace Melbetix.SuperLucky.Sequences
         private void EndSequence()
         {
             gameObject.SetActive(false);
-            FramingCamera _camera = CameraManager.Instance.GetFlatScreenCamera();
-            if (_camera != null)
+            FramingCamera flatScreenCamera = CameraManager.Instance.GetFlatScreenCamera();
+            if (flatScreenCamera != null)
             {
                 global::UnityEngine.Camera.main.fov = _originalFov;
-                _camera.WarpTransition();
-                _camera.IsInCinematic = false;
+                flatScreenCamera.WarpTransition();
+                flatScreenCamera.IsInCinematic = false;
             }
             _inProgress = false;
             ReleasePlayerControl();
@@ -156,10 +156,10 @@ namespace Melbetix.SuperLucky.Sequences
 
         public IEnumerator DoSequence()
         {
-            FramingCamera _camera = CameraManager.Instance.GetFlatScreenCamera();
-            if (_camera != null)
+            FramingCamera flatScreenCamera = CameraManager.Instance.GetFlatScreenCamera();
+            if (flatScreenCamera != null)
             {
-                _camera.CanBlend = false;
+                flatScreenCamera.CanBlend = false;
             }
 
             if (_sequenceEnterFadeOutTime > 0)
@@ -177,11 +177,11 @@ namespace Melbetix.SuperLucky.Sequences
             }
             _playerPositionLocked = true;
 
-            if (_camera != null)
+            if (flatScreenCamera != null)
             {
                 _originalFov = global::UnityEngine.Camera.main.fov;
                 global::UnityEngine.Camera.main.fov = _cinematicFOV;
-                _camera.WarpTransition();
+                flatScreenCamera.WarpTransition();
             }
 
             if (_sequenceEnterFadeOutTime > 0)
