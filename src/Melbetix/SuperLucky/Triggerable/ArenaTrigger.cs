@@ -79,14 +79,14 @@ namespace Melbetix.SuperLucky.Triggerable
 
 		private void TryAddSpawn(GameObject spawned)
 		{
-			NPCElement component = spawned.GetComponent<NPCElement>();
+			NPCElement npc = spawned.GetComponent<NPCElement>();
 
-			if (component == null || component.gameObject == null || _enemiesActive.Contains(component))
+			if (npc == null || npc.gameObject == null || _enemiesActive.Contains(npc))
 			{
 				return;
 			}
 
-			_enemiesActive.Add(component);
+			_enemiesActive.Add(npc);
 			_spawnCount++;
 			if (!_hasArenaRoundBegun && (_isRepeating || _deathCount < DeathTicker))
 			{
