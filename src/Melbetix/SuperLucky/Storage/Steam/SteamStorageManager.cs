@@ -35,9 +35,9 @@ namespace Melbetix.SuperLucky.Storage.Steam
 			return key + ".dat";
 		}
 
-		public void Read(string k, Action<System.IO.Stream> callback)
+		public void Read(string key, Action<System.IO.Stream> callback)
 		{
-			string filePath = GetFilePath(k);
+			string filePath = GetFilePath(key);
 			if (callback == null)
 			{
 				DebugMelbetix.LogError("null callback not supported, ignoring");
@@ -87,9 +87,9 @@ namespace Melbetix.SuperLucky.Storage.Steam
 			}
 		}
 
-		public void Write(string k, Stream stream)
+		public void Write(string key, Stream stream)
 		{
-			string filePath = GetFilePath (k);
+			string filePath = GetFilePath (key);
 			if (!SteamManager.Initialized)
 			{
 				return;
