@@ -39,12 +39,12 @@ namespace Melbetix.SuperLucky.Gameplay.BossBattle
             {
                 if (NoRepeats == true)
                 {
-                    int _index = UnityEngine.Random.Range(0, _easyIndexes.Count);
+                    int index = UnityEngine.Random.Range(0, _easyIndexes.Count);
                     //choose a random position from the available indexes. u nless, you know, there's only one left
-                    int chosenAttack = _easyIndexes[_index];
+                    int chosenAttack = _easyIndexes[index];
 
                     //now remove the attack we're using, ensuring we don't use it again for a while
-                    _easyIndexes.RemoveAt(_index);
+                    _easyIndexes.RemoveAt(index);
 
                     //if we're out indexes, reset it.
                     if (_easyIndexes.Count == 0)
@@ -69,9 +69,9 @@ namespace Melbetix.SuperLucky.Gameplay.BossBattle
                 //same as the easy attacks above.
                 if (NoRepeats == true)
                 {
-                    int _index = UnityEngine.Random.Range(0, _medIndexes.Count);
-                    int chosenAttack = _medIndexes[_index];
-                    _medIndexes.RemoveAt(_index);
+                    int index = UnityEngine.Random.Range(0, _medIndexes.Count);
+                    int chosenAttack = _medIndexes[index];
+                    _medIndexes.RemoveAt(index);
                     if (_medIndexes.Count == 0)
                     {
                         PrepareIndexes(MedPatterns, _medIndexes);
@@ -93,9 +93,9 @@ namespace Melbetix.SuperLucky.Gameplay.BossBattle
             {
                 if (NoRepeats == true)
                 {
-                    int _index = UnityEngine.Random.Range(0, _hardIndexes.Count);
-                    int chosenAttack = _hardIndexes[_index];
-                    _hardIndexes.RemoveAt(_index);
+                    int index = UnityEngine.Random.Range(0, _hardIndexes.Count);
+                    int chosenAttack = _hardIndexes[index];
+                    _hardIndexes.RemoveAt(index);
                     if (_hardIndexes.Count == 0)
                     {
                         PrepareIndexes(HardPatterns, _hardIndexes);
@@ -112,9 +112,9 @@ namespace Melbetix.SuperLucky.Gameplay.BossBattle
 
         void PrepareIndexes(int numPatterns, List<int> attackList)
         {
-            for (int _index = 0; _index < numPatterns; _index++)
+            for (int index = 0; index < numPatterns; index++)
             {
-                attackList.Add(_index);
+                attackList.Add(index);
             }
         }
     }
