@@ -154,7 +154,7 @@ public class PrefabManager : MonoBehaviour
 
         if (prefab != null)
         {
-            return Instantiate(prefab, position, rotation) as GameObject;
+            return Instantiate(prefab, position, rotation);
         }
 
         return null;

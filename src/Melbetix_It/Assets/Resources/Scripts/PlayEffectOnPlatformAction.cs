@@ -24,7 +24,7 @@ public class PlayEffectOnPlatformAction : TriggerOnPlatformAction {
 			MelbetixAudio.PostEventAt(SoundToPlay, transform.position);
 		}
 		if (EffectReference != null) {
-			var result = (GameObject) Instantiate(EffectReference, transform.position, EffectReference.transform.rotation);
+			var result = Instantiate(EffectReference, transform.position, EffectReference.transform.rotation);
 			var settings = result.GetComponent<EffectSettingsComponent>();
 			if (settings != null) {
 				if (settings.Settings.Attached) {

@@ -116,7 +116,7 @@ public class LimitedPrefabPool
         {
             for (int i = _pool.Count; i < MaximumPoolSize; ++i)
             {
-                GameObject go = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject go = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity);
                 if (go != null)
                 {
                     go.gameObject.SetActive(false);
@@ -156,7 +156,7 @@ public class LimitedPrefabPool
             {
                 if (Prefab != null)
                 {
-                    result = GameObject.Instantiate(Prefab, position, rotation) as GameObject;
+                    result = GameObject.Instantiate(Prefab, position, rotation);
                     if (result != null)
                     {
                         _pool.AddLast(result);
