@@ -24,11 +24,11 @@ public class PlayEffectOnPlatformAction : TriggerOnPlatformAction {
 			MelbetixAudio.PostEventAt(SoundToPlay, transform.position);
 		}
 		if (EffectReference != null) {
-			var result = Instantiate(EffectReference, transform.position, EffectReference.transform.rotation);
-			var settings = result.GetComponent<EffectSettingsComponent>();
+			var effect = Instantiate(EffectReference, transform.position, EffectReference.transform.rotation);
+			var settings = effect.GetComponent<EffectSettingsComponent>();
 			if (settings != null) {
 				if (settings.Settings.Attached) {
-					result.transform.parent = transform;
+					effect.transform.parent = transform;
 				}
 			}
 		}
