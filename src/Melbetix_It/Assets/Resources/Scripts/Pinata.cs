@@ -12,13 +12,13 @@ public class Pinata : MonoBehaviour {
 
     void SpawnBean() {
         if (_prefabToSpawn != null) {
-            GameObject result = Instantiate(_prefabToSpawn, transform.position, transform.rotation);
+            GameObject bean = Instantiate(_prefabToSpawn, transform.position, transform.rotation);
 
-            HelperFunctions.ToggleIgnoreCollision(result.transform, transform, true, false);
+            HelperFunctions.ToggleIgnoreCollision(bean.transform, transform, true, false);
 
-            if (result.GetComponent<Rigidbody>() != null) {
-                result.GetComponent<Rigidbody>().velocity = Vector3.Scale(Random.onUnitSphere + Vector3.up, new Vector3(4f, 20f, 4f));
-                result.GetComponent<Rigidbody>().angularVelocity = Random.onUnitSphere * 2f;
+            if (bean.GetComponent<Rigidbody>() != null) {
+                bean.GetComponent<Rigidbody>().velocity = Vector3.Scale(Random.onUnitSphere + Vector3.up, new Vector3(4f, 20f, 4f));
+                bean.GetComponent<Rigidbody>().angularVelocity = Random.onUnitSphere * 2f;
             }
 
         }       
