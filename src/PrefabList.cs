@@ -20,11 +20,11 @@ public class PrefabList
 
             if (json is JSONClass)
             {
-                var prefameJson = json["prefix"];
+                var prefixJson = json["prefix"];
 
-                if (prefameJson != null && (string.IsNullOrEmpty(prefameJson.Value) == false))
+                if (prefixJson != null && (string.IsNullOrEmpty(prefixJson.Value) == false))
                 {
-                    prefix = prefameJson.Value;
+                    prefix = prefixJson.Value;
                 }
 
                 json = json["list"];
