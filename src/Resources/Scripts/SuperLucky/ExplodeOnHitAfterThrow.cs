@@ -22,7 +22,7 @@ public class ExplodeOnHitAfterThrow : Element
 
 	private bool _hasExploded;
 
-	private int _playerID;
+	private int _playerLayer;
 
 	public ScaleSphereColliderOverTime ColliderScaler;
 
@@ -40,7 +40,7 @@ public class ExplodeOnHitAfterThrow : Element
 	void Start()
 	{
 		Events.RegisterEventHandler<PickupController.ThrownEvent>(OnThrow);
-		_playerID = LayerMask.NameToLayer("Player");
+		_playerLayer = LayerMask.NameToLayer("Player");
 	}
 
 	void OnCollisionEnter(Collision col)
@@ -52,7 +52,7 @@ public class ExplodeOnHitAfterThrow : Element
 
 		if(Primed)
 		{
-			if(DestroyOnTouchPlayer || (col.gameObject.layer != _playerID))
+			if(DestroyOnTouchPlayer || (col.gameObject.layer != _playerLayer))
 			{
 				_hasExploded = true;
 
