@@ -40,9 +40,9 @@ public class MakePlayerSquintOnLook : MonoBehaviour
         {
             bool canLook = Time.time < (_lastSquint + DurationToKeepSquint);
             
-            Vector3 direction = _headLookController.HeadTransformForward.position;
+            Vector3 headPosition = _headLookController.HeadTransformForward.position;
             
-            Quaternion targetRot = Quaternion.LookRotation(direction - transform.position);
+            Quaternion targetRot = Quaternion.LookRotation(headPosition - transform.position);
             
             if (Quaternion.Angle(targetRot, transform.rotation) < LookAngle)
             {
