@@ -114,15 +114,15 @@ public class MappedTransformDictionary : MonoBehaviour
         {
             for (int i = 0; i < theList.Count; i++)
             {
-                MappedTransform transform = theList[i];
+                MappedTransform mappedTransform = theList[i];
 
-                if (transform != null)
+                if (mappedTransform != null)
                 {
-                    float testDistance = Mathf.Abs(targetDistance * targetDistance - (transform.transform.position - position).sqrMagnitude);
+                    float testDistance = Mathf.Abs(targetDistance * targetDistance - (mappedTransform.transform.position - position).sqrMagnitude);
                     
                     if (result == null || testDistance < distance)
                     {
-                        result = transform;
+                        result = mappedTransform;
                         distance = testDistance;
                     }
                 }
