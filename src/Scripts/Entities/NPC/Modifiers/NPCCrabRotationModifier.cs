@@ -71,14 +71,14 @@ public class NPCCrabRotationModifier : NPCModifier
                 var rightDestination = transform.position + moveForward;
                 var leftDestination = transform.position - moveForward;
 
-                var rightDistance = (NPC.Waypoint - leftDestination).sqrMagnitude;
-                var leftDistance = (NPC.Waypoint - rightDestination).sqrMagnitude;
+                var leftDistance = (NPC.Waypoint - leftDestination).sqrMagnitude;
+                var rightDistance = (NPC.Waypoint - rightDestination).sqrMagnitude;
 
                 var waypointDelta = NPC.Waypoint - transform.position;
                 waypointDelta.y = 0;
 
                 var waypointRotation = Quaternion.LookRotation(waypointDelta);
-                var movingRight = leftDistance < rightDistance;
+                var movingRight = rightDistance < leftDistance;
                 var angleForTurn = movingRight ? -90 : 90;
 
                 _targetRotation = waypointRotation * Quaternion.AngleAxis(angleForTurn, Vector3.up);
