@@ -118,7 +118,7 @@ public class GroundCollisionTracker : MonoBehaviour {
 			}
 		}
 
-		public void Init (GroundCollisionTracker owner, Vector3 point, Vector3 normal, Rigidbody hitBody, Collider thisCollider, Collider otherCollider, SurfaceModifier _existingModifier = null) {
+		public void Init (GroundCollisionTracker owner, Vector3 point, Vector3 normal, Rigidbody hitBody, Collider thisCollider, Collider otherCollider, SurfaceModifier existingModifier = null) {
 			Owner = owner;
 			if (otherCollider != null) {
 				TrackingCollider = (otherCollider.transform.IsDeepChildOf( owner.transform) ? thisCollider : otherCollider);
@@ -162,8 +162,8 @@ public class GroundCollisionTracker : MonoBehaviour {
 			}
 			TrackBeginTime = Time.time;
 
-			_lastModifier = _existingModifier;
-			_lastSettings = (_existingModifier != null ? _existingModifier.CombinedSettings : null);
+			_lastModifier = existingModifier;
+			_lastSettings = (existingModifier != null ? existingModifier.CombinedSettings : null);
 			_hasReadSurfaceSettings = (_lastSettings != null);
 
 			_lastCalculationFrame = Owner.CurrentFrame;
