@@ -48,14 +48,14 @@ public class NPCTurretController : NPCControllerElement
                 }
                 else
                 {
-                    var vector = rotation * Vector3.forward;
+                    var velocity = rotation * Vector3.forward;
                     if (LaunchAngleIsHorizontal)
                     {
-                        vector.y = 0;
+                        velocity.y = 0;
                     }
 
-                    vector *= LaunchSpeed;
-                    spawned.GetComponent<Rigidbody>().velocity = vector;
+                    velocity *= LaunchSpeed;
+                    spawned.GetComponent<Rigidbody>().velocity = velocity;
                 }
                 
 
