@@ -165,18 +165,18 @@ namespace Melbetix.Unity.Audio
         // used for pooling
         MelbetixAudioObject CreateAudioObject()
         {
-            var go = CreateAudioObjectInternal("pooled");
+            var audioObject = CreateAudioObjectInternal("pooled");
 
-            if (go == null)
+            if (audioObject == null)
             {
                 return null;
             }
             
-            go.transform.parent = transform;
-            go.transform.position = Vector3.zero;
-            go.gameObject.SetActive(false);
+            audioObject.transform.parent = transform;
+            audioObject.transform.position = Vector3.zero;
+            audioObject.gameObject.SetActive(false);
 
-            return go;
+            return audioObject;
         }
 
         protected virtual MelbetixAudioObject CreateAudioObjectInternal(string soundName = "", bool pooled = true)
@@ -301,18 +301,18 @@ namespace Melbetix.Unity.Audio
 
         private IEnumerator PlaySound(string url)
         {
-            WWW wwWwAudioSource = new WWW(url);
+            WWW request = new WWW(url);
             
-            yield return wwWwAudioSource;
+            yield return request;
             
-            if (wwWwAudioSource.error != null)
+            if (request.error != null)
             {
-                DebugMelbetix.LogError("Error playing sound: " + wwWwAudioSource.error);
+                DebugMelbetix.LogError("Error playing sound: " + request.error);
                 yield break;
             }
             
             Instance._debugAudioSource.clip = 
-                wwWwAudioSource.GetAudioClip(
+                request.GetAudioClip(
                     false,
                     true, 
                     AudioType.WAV);
