@@ -6,7 +6,7 @@ public class PuzzleElement : Element
 	[SerializeField]
 	private string _id;
 
-	static Dictionary<string,PuzzleElement> _tagsByName = new Dictionary<string, PuzzleElement>();
+	static Dictionary<string,PuzzleElement> _puzzlesById = new Dictionary<string, PuzzleElement>();
 
 	[SerializeField]
 	private List<string> _requiredPieces = new List<string>();
@@ -26,14 +26,14 @@ public class PuzzleElement : Element
 			{	
 				if ( !string.IsNullOrEmpty( _id ) )
 				{
-					_tagsByName.Remove( _id );
+					_puzzlesById.Remove( _id );
 				}
 
 				_id = value;
 
 				if ( !string.IsNullOrEmpty( _id ) )
 				{
-					_tagsByName[_id] = this;
+					_puzzlesById[_id] = this;
 				}
 			}
 		}
@@ -47,8 +47,8 @@ public class PuzzleElement : Element
 	{
 		if (targetObject != null)
 		{
-			PuzzleElement CTagScript = targetObject.EnsureComponent<PuzzleElement>();
-			CTagScript.ID = newTag;
+			PuzzleElement puzzle = targetObject.EnsureComponent<PuzzleElement>();
+			puzzle.ID = newTag;
 		}
 	}
 
@@ -68,9 +68,9 @@ public class PuzzleElement : Element
 	/// </summary>
 	public static PuzzleElement Get(string targetTag)
 	{
-		PuzzleElement tag;
-		_tagsByName.TryGetValue(targetTag, out tag);
-		return tag;
+		PuzzleElement puzzle;
+		_puzzlesById.TryGetValue(targetTag, out puzzle);
+		return puzzle;
 	}
 
 	/// <summary>
@@ -78,11 +78,11 @@ public class PuzzleElement : Element
 	/// </summary>
 	public static GameObject GetObject(string targetTag)
 	{
-		PuzzleElement tag;
-		_tagsByName.TryGetValue(targetTag, out tag);
-		if (tag != null)
+		PuzzleElement puzzle;
+		_puzzlesById.TryGetValue(targetTag, out puzzle);
+		if (puzzle != null)
 		{
-			return tag.gameObject;
+			return puzzle.gameObject;
 		}
 		else
 		{
@@ -126,6 +126,6 @@ public class PuzzleElement : Element
 			this._id = this.name;
 		}
 
-		_tagsByName[this._id] = this;
+		_puzzlesById[this._id] = this;
 	}
 }
