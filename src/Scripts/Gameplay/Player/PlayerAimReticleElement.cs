@@ -58,34 +58,34 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 		{
 			if (this.AimArrow == null)
 			{
-				GameObject gameObject = GameDB.CreatePrefab("AimLineIndicator", base.transform.position, base.transform.rotation);
-				if (gameObject != null)
+				GameObject aimArrowObject = GameDB.CreatePrefab("AimLineIndicator", base.transform.position, base.transform.rotation);
+				if (aimArrowObject != null)
 				{
-					this.AimArrow = gameObject.transform;
+					this.AimArrow = aimArrowObject.transform;
 					this.AimArrow.parent = base.transform;
-					gameObject.SetActive(false);
+					aimArrowObject.SetActive(false);
 				}
 			}
 			if (this.TargetIndicator == null)
 			{
-				GameObject gameObject2 = GameDB.CreatePrefab("LookTargetIndicator", base.transform.position, base.transform.rotation);
-				if (gameObject2 != null)
+				GameObject targetIndicatorObject = GameDB.CreatePrefab("LookTargetIndicator", base.transform.position, base.transform.rotation);
+				if (targetIndicatorObject != null)
 				{
-					this.TargetIndicator = gameObject2.transform;
+					this.TargetIndicator = targetIndicatorObject.transform;
 					this.TargetIndicator.parent = base.transform;
-					gameObject2.SetActive(false);
+					targetIndicatorObject.SetActive(false);
 				}
 			}
 		}
 
 		private bool CalculateLaunchAngleAndSpeed(Vector3 point, out float angle, out float speed)
 		{
-			Vector3 vector = point - base.transform.position;
-			float y = vector.y;
-			vector.y = 0f;
-			float magnitude = vector.magnitude;
+			Vector3 toPoint = point - base.transform.position;
+			float height = toPoint.y;
+			toPoint.y = 0f;
+			float horizontalDistance = toPoint.magnitude;
 			speed = this.LaunchSpeed;
-			while (float.IsNaN(angle = Melbetix.Unity.Physics.Ballistics.CalculateLaunchAngle(magnitude, y, speed, -Physics.gravity.y, this.HighArc)) && speed < this.MaximumLaunchSpeed)
+			while (float.IsNaN(angle = Melbetix.Unity.Physics.Ballistics.CalculateLaunchAngle(horizontalDistance, height, speed, -Physics.gravity.y, this.HighArc)) && speed < this.MaximumLaunchSpeed)
 			{
 				speed = Mathf.Min(speed + 5f, this.MaximumLaunchSpeed);
 			}
@@ -131,33 +131,33 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 			{
 			case PlayerAimReticleElement.AimType.LookDirection:
 			{
-				Vector3 vector = (Camera.main != null) ? Camera.main.transform.forward : base.transform.forward;
-				vector.x *= 4f;
-				vector.y *= 2f;
-				vector.Normalize();
+				Vector3 lookDirection = (Camera.main != null) ? Camera.main.transform.forward : base.transform.forward;
+				lookDirection.x *= 4f;
+				lookDirection.y *= 2f;
+				lookDirection.Normalize();
 				if (this.HighArc)
 				{
-					this.LastForward = Quaternion.LookRotation(vector) * Quaternion.AngleAxis(XAngleOffset, Vector3.right) * Vector3.forward;
+					this.LastForward = Quaternion.LookRotation(lookDirection) * Quaternion.AngleAxis(XAngleOffset, Vector3.right) * Vector3.forward;
 				}
 				else
 				{
-					this.LastForward = vector;
+					this.LastForward = lookDirection;
 				}
 				break;
 			}
 			case PlayerAimReticleElement.AimType.LookTarget:
 			{
-				Vector3 vector2;
-				this.GetLookTarget(out vector2);
-				Vector3 vector3 = vector2 - base.transform.position;
-				vector3.y = 0f;
-				float f;
+				Vector3 lookTarget;
+				this.GetLookTarget(out lookTarget);
+				Vector3 flatToTarget = lookTarget - base.transform.position;
+				flatToTarget.y = 0f;
+				float launchAngle;
 				float lastSpeed;
-				bool flag = this.CalculateLaunchAngleAndSpeed(vector2, out f, out lastSpeed);
+				bool flag = this.CalculateLaunchAngleAndSpeed(lookTarget, out launchAngle, out lastSpeed);
 				if (flag)
 				{
 					this.LastSpeed = lastSpeed;
-					this.LastForward = Quaternion.LookRotation(vector3) * Quaternion.AngleAxis(f * 57.29578f, Vector3.left) * Vector3.forward;
+					this.LastForward = Quaternion.LookRotation(flatToTarget) * Quaternion.AngleAxis(launchAngle * 57.29578f, Vector3.left) * Vector3.forward;
 				}
 				else
 				{
@@ -191,23 +191,23 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 
 		private void OrientArrowTowardsPath()
 		{
-			Vector3 vector = this.CalculateForward();
+			Vector3 forward = this.CalculateForward();
 			if (this.AimArrow != null)
 			{
-				this.AimArrow.transform.rotation = Quaternion.LookRotation(vector);
-				StaticLineRenderer component = this.AimArrow.GetComponent<StaticLineRenderer>();
-				if (component != null)
+				this.AimArrow.transform.rotation = Quaternion.LookRotation(forward);
+				StaticLineRenderer lineRenderer = this.AimArrow.GetComponent<StaticLineRenderer>();
+				if (lineRenderer != null)
 				{
-					component.PositionCount = 3;
+					lineRenderer.PositionCount = 3;
 					Vector3 gravity = Physics.gravity;
 					Vector3 position = base.transform.position;
-					Vector3 vector2 = vector * this.LastSpeed;
-					component[0] = base.transform.position;
+					Vector3 velocity = forward * this.LastSpeed;
+					lineRenderer[0] = base.transform.position;
 					for (int i = 1; i < 3; i++)
 					{
-						vector2 += gravity * 0.1f;
-						position += vector2 * 0.1f;
-						component[i] = position;
+						velocity += gravity * 0.1f;
+						position += velocity * 0.1f;
+						lineRenderer[i] = position;
 					}
 				}
 			}
@@ -230,25 +230,25 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 				this.Events.SendEvent(new PlayerAimReticleInitializationEvent(this._reticleState));
 				this.Events.RegisterEventHandler<PlayerCompanionCollectionCompletedEvent>(new Action<PlayerCompanionCollectionCompletedEvent>(this.OnCompanionCollectionCompleted));
 			}
-			bool flag = PlayerController.Instance.PerformAlternateAction && !this._companionCollectableInProgress && PlayerController.Instance.CompanionManager.DoesCompanionNeedReticle();
-			if (flag)
+			bool showIndicators = PlayerController.Instance.PerformAlternateAction && !this._companionCollectableInProgress && PlayerController.Instance.CompanionManager.DoesCompanionNeedReticle();
+			if (showIndicators)
 			{
 				this.CreateIndicators();
 				this.OrientArrowTowardsPath();
 			}
 			if (this.HideAllIndicators)
 			{
-				flag = false;
+				showIndicators = false;
 			}
-			bool flag2 = flag && !this.HidePathToTarget;
-			if (this.AimArrow != null && this.AimArrow.gameObject.activeSelf != flag2)
+			bool showAimArrow = showIndicators && !this.HidePathToTarget;
+			if (this.AimArrow != null && this.AimArrow.gameObject.activeSelf != showAimArrow)
 			{
-				this.AimArrow.gameObject.SetActive(flag2);
+				this.AimArrow.gameObject.SetActive(showAimArrow);
 			}
-			bool flag3 = flag && this.LookType == PlayerAimReticleElement.AimType.LookTarget;
-			if (this.TargetIndicator != null && this.TargetIndicator.gameObject.activeSelf != flag3)
+			bool showTargetIndicator = showIndicators && this.LookType == PlayerAimReticleElement.AimType.LookTarget;
+			if (this.TargetIndicator != null && this.TargetIndicator.gameObject.activeSelf != showTargetIndicator)
 			{
-				this.TargetIndicator.gameObject.SetActive(flag3);
+				this.TargetIndicator.gameObject.SetActive(showTargetIndicator);
 			}
 			if (PlayerController.Instance.Input.ActionButtonPressed && PlayerController.Instance.PerformAlternateAction)
 			{
