@@ -153,8 +153,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 				flatToTarget.y = 0f;
 				float launchAngle;
 				float lastSpeed;
-				bool flag = this.CalculateLaunchAngleAndSpeed(lookTarget, out launchAngle, out lastSpeed);
-				if (flag)
+				if (this.CalculateLaunchAngleAndSpeed(lookTarget, out launchAngle, out lastSpeed))
 				{
 					this.LastSpeed = lastSpeed;
 					this.LastForward = Quaternion.LookRotation(flatToTarget) * Quaternion.AngleAxis(launchAngle * 57.29578f, Vector3.left) * Vector3.forward;
