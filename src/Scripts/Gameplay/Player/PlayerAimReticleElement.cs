@@ -87,7 +87,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 			speed = this.LaunchSpeed;
 			while (float.IsNaN(angle = Melbetix.Unity.Physics.Ballistics.CalculateLaunchAngle(horizontalDistance, height, speed, -Physics.gravity.y, this.HighArc)) && speed < this.MaximumLaunchSpeed)
 			{
-				speed = Mathf.Min(speed + 5f, this.MaximumLaunchSpeed);
+				speed = Mathf.Min(speed + SpeedStep, this.MaximumLaunchSpeed);
 			}
 			return !float.IsNaN(angle);
 		}
@@ -132,8 +132,8 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 			case PlayerAimReticleElement.AimType.LookDirection:
 			{
 				Vector3 lookDirection = (Camera.main != null) ? Camera.main.transform.forward : base.transform.forward;
-				lookDirection.x *= 4f;
-				lookDirection.y *= 2f;
+				lookDirection.x *= XNormalMultiplier;
+				lookDirection.y *= YNormalMultiplier;
 				lookDirection.Normalize();
 				if (this.HighArc)
 				{
