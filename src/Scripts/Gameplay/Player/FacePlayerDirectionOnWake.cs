@@ -6,8 +6,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 	{
 		private void Start()
 		{
-			PlayerController instance = PlayerController.Instance;
-			base.transform.forward = instance.transform.forward;
+			base.transform.forward = PlayerController.Instance.transform.forward;
 		}
 	}
 }
