@@ -37,7 +37,7 @@ public class PlatformRotating : LT.Platform
 
     public float GetSurfaceVelocity()
     {
-        return Radius * 0.017453292f * _rotationPerSecond * transform.localScale.y;
+        return Radius * Mathf.Deg2Rad * _rotationPerSecond * transform.localScale.y;
     }
 
     public void SetSpeed(float num)
