@@ -40,9 +40,9 @@ public class PlatformRotating : LT.Platform
         return Radius * Mathf.Deg2Rad * _rotationPerSecond * transform.localScale.y;
     }
 
-    public void SetSpeed(float num)
+    public void SetSpeed(float rotationPerSecond)
     {
-        _rotationPerSecond = num;
+        _rotationPerSecond = rotationPerSecond;
     }
 
     public float GetSpeed()
