@@ -28,10 +28,10 @@ namespace Melbetix.SuperLucky.Gameplay {
 
         static void ApplyToSingleObject(GameObject obj, int newLayer, float duration) {
             // add the component
-            TemporaryLayerToggle bio = obj.AddComponent<TemporaryLayerToggle>();
+            TemporaryLayerToggle layerToggle = obj.AddComponent<TemporaryLayerToggle>();
 
             // setup the component
-            bio.Setup(newLayer, duration);
+            layerToggle.Setup(newLayer, duration);
         }
 
         public static void ApplyToObject(GameObject obj, int newLayer, float duration, int requiredMask = 0) {
