@@ -61,7 +61,7 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Platforms
 	        for (var i = 1; i < NumberOfCubes+1; i++)
 	        {
 	            var loc = new Vector3(direction * i * _cubeWidth, _cubeHeight, 0);
-	            var newCube = (Transform)Instantiate(CubePrefab, loc, transform.rotation);
+	            var newCube = Instantiate(CubePrefab, loc, transform.rotation);
 	            newCube.parent = transform.GetChild(0);
 	            newCube.transform.localPosition = loc;
 	            newCube.transform.localScale = newCube.parent.transform.localScale;
@@ -98,7 +98,7 @@ namespace Melbetix.Assets.SuperLucky.Gameplay.Platforms
 	        if (ExtraObject != null)
 	        {
 	            var newPos = cube.localPosition + ExtraObjectOffset;
-	            var go = (Transform) Instantiate(ExtraObject, newPos, cube.rotation);
+	            var go = Instantiate(ExtraObject, newPos, cube.rotation);
 	            go.parent = transform.GetChild(0);
 	            go.transform.localPosition = newPos;
 				if (ExtraObjectDetach)
