@@ -269,7 +269,7 @@ public class WorldSelectBalloonController : MonoBehaviour
 			float dot = Vector2.Dot(dirFromCurrent, _rawInput);
 
 			// Also use a threshold to make sure the stick is really being pushed towards the world
-			float threshold = 0.4f;
+			float threshold = _inputTargetDotThreshold;
 
 			// Select the world as the neighbor if our dot is better AND exceeds the threshold
 			if(dot > highestDot && dot > threshold)
