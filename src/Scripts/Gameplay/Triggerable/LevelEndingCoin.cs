@@ -34,7 +34,7 @@ namespace Melbetix.SuperLucky.Gameplay.Triggerable
             Count
         }
 
-        [SerializeField] private MegaCoin[] _coins = new MegaCoin[2];
+        [SerializeField] private MegaCoin[] _coins = new MegaCoin[(int)MegaCoinType.Count];
         [SerializeField] private string _celebrationParticleEffect = "EndLevelConfetti";
         [SerializeField] private Transform _celebrationEffectOrigin;
         [SerializeField] private GameObject _celebrationFireworks;
