@@ -131,16 +131,16 @@ namespace Melbetix.SuperLucky.LevelGeneration
             {
                 if(UIStoreHighlightChanged.IsObjectHighlighted(gameObject))
                 {
-                    int left = 0;
+                    int indexStep = 0;
 
                     if(InControl.InputManager.ActiveDevice.DPadUp.WasPressed)
-                        left = -1;
+                        indexStep = -1;
                     else if(InControl.InputManager.ActiveDevice.DPadDown.WasPressed)
-                        left = 1;
+                        indexStep = 1;
 
-                    if(left != 0)
+                    if(indexStep != 0)
                     {
-                        SetIndex(_currentIndex + left);
+                        SetIndex(_currentIndex + indexStep);
                         RefreshText();
                     }
                 }
