@@ -72,8 +72,7 @@ public class Stream
 			return null;
 		}
 
-		var obj = _readData[_currentItem];
-		return obj;
+		return _readData[_currentItem];
 	}
 
 	public void WriteNext(object obj)
