@@ -44,9 +44,9 @@ public class ScenePersistence : Persistence
 	{
 		if (Instance == null)
 		{
-			ScenePersistence person = new GameObject().AddComponent<ScenePersistence>();
-			person.name = "ScenePersistence";
-			Instance = person;
+			ScenePersistence scenePersistence = new GameObject().AddComponent<ScenePersistence>();
+			scenePersistence.name = "ScenePersistence";
+			Instance = scenePersistence;
 		}
 	}
 
