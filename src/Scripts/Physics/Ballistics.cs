@@ -29,23 +29,23 @@ namespace Melbetix.Unity.Physics
 			float speedSqr = speed * speed;
 			float speedFour = speedSqr * speedSqr;
 			float distSqr = distance * distance;
-			float gSqr = gravity;
+			float g = gravity;
 
-			float underRoot = speedFour - gSqr * (gSqr * distSqr + 2f * elevation * speedSqr);
+			float underRoot = speedFour - g * (g * distSqr + 2f * elevation * speedSqr);
 
-			float result = Mathf.Sqrt(underRoot);
-			if (float.IsNaN(result))
+			float root = Mathf.Sqrt(underRoot);
+			if (float.IsNaN(root))
 			{
 				return float.NaN;
 			}
 
 			if (highArc)
 			{
-				return Mathf.Atan2(speedSqr + result, gSqr * distance);
+				return Mathf.Atan2(speedSqr + root, g * distance);
 			}
 			else
 			{
-				return Mathf.Atan2(speedSqr - result, gSqr * distance);
+				return Mathf.Atan2(speedSqr - root, g * distance);
 			}
 		}
 
