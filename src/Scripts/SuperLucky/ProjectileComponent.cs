@@ -19,7 +19,7 @@ public class ProjectileComponent : MonoBehaviour
     {
         if (_impactPrefab != null)
         {
-            GameObject impactObject = GameObject.Instantiate(_impactPrefab, transform.position, Quaternion.identity) as GameObject;
+            GameObject impactObject = GameObject.Instantiate(_impactPrefab, transform.position, Quaternion.identity);
 
             GameObject.Destroy(impactObject, 2f);
         }
@@ -38,7 +38,7 @@ public class ProjectileComponent : MonoBehaviour
 		{
             if(_platformPrefab != null)
 			{
-			    GameObject playPlatform = GameObject.Instantiate(_platformPrefab, transform.position, Quaternion.identity) as GameObject;
+			    GameObject playPlatform = GameObject.Instantiate(_platformPrefab, transform.position, Quaternion.identity);
                 GameObject.Destroy(playPlatform, 5.0f);
 			}
 		}
