@@ -21,11 +21,11 @@ public class RiverLogMover : Element
 		this.moveSpeed = speed;
 		if (life > 0f)
 		{
-			SelfDestruct component = base.GetComponent<SelfDestruct>();
-			if (component != null)
+			SelfDestruct selfDestruct = base.GetComponent<SelfDestruct>();
+			if (selfDestruct != null)
 			{
-				component.Delay = life;
-				component.enabled = true;
+				selfDestruct.Delay = life;
+				selfDestruct.enabled = true;
 			}
 
 			if (useSpikes && spikes != null)
