@@ -67,7 +67,7 @@ public class UISlider : Element,
         var ray = camera.ScreenPointToRay(mousePosition);
         var hit = new RaycastHit();
 
-        var mouseCollider = (MouseCollider)this.GetComponent<MouseCollider>();
+        var mouseCollider = this.GetComponent<MouseCollider>();
 
         if (mouseCollider.Collider.Raycast(ray, out hit, float.MaxValue))
         {
