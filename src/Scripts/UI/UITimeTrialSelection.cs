@@ -39,7 +39,7 @@ public class UITimeTrialSelection : Element
             return null;
         }
 
-        GameObject lockedPrefab = (GameObject)Object.Instantiate(this.LockedPrefab, Vector3.zero, Quaternion.identity);
+        GameObject lockedPrefab = Object.Instantiate(this.LockedPrefab, Vector3.zero, Quaternion.identity);
         lockedPrefab.transform.SetParent(this.transform.parent, false);
 
         return lockedPrefab;
