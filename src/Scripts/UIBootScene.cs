@@ -74,8 +74,8 @@ public class UIBootScene : MonoBehaviour
             if (currentItem.ToEnable != null)
             {
                 currentItem.ToEnable.SetActive(true);
-                Transform i2 = currentItem.ToEnable.transform;
-                ScaleTo.PlayTween(i2, i2.localScale, 0.01f, 1.2f, 0.35f, beginScaled: true, reverseProgress: false, beginActive: true);
+                Transform currentTransform = currentItem.ToEnable.transform;
+                ScaleTo.PlayTween(currentTransform, currentTransform.localScale, 0.01f, 1.2f, 0.35f, beginScaled: true, reverseProgress: false, beginActive: true);
             }
             _nextSkip = Time.time + currentItem.SkipDelay;
         }
