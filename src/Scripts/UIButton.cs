@@ -92,13 +92,13 @@ public class UIButton : Element, IMouseClickable
             string text = "*" + _buttonLabel.text;
             if (TitleScreen.Instance != null && _upwardsList != null)
             {
-                GameObject gameObject = _buttonLabel.gameObject;
-                GameObject gameObject2 = Instantiate(_buttonLabel.gameObject, _buttonLabel.gameObject.transform.parent);
-                gameObject2.name = gameObject.name;
-                _upwardsList.SwapListObject(gameObject, gameObject2);
-                gameObject2.GetComponent<TextMeshPro>().text = text;
-                gameObject2.GetComponent<UIButton>()._currentlyUnseen = true;
-                Destroy(gameObject);
+                GameObject oldLabelObject = _buttonLabel.gameObject;
+                GameObject newLabelObject = Instantiate(_buttonLabel.gameObject, _buttonLabel.gameObject.transform.parent);
+                newLabelObject.name = oldLabelObject.name;
+                _upwardsList.SwapListObject(oldLabelObject, newLabelObject);
+                newLabelObject.GetComponent<TextMeshPro>().text = text;
+                newLabelObject.GetComponent<UIButton>()._currentlyUnseen = true;
+                Destroy(oldLabelObject);
             }
             else
             {
