@@ -29,15 +29,15 @@ public class UICloseOnButtonPress : MonoBehaviour
     private void Start()
     {
         _spawnTime = Time.unscaledTime;
-        PlayerController instance = PlayerController.Instance;
-        if (instance != null)
+        PlayerController player = PlayerController.Instance;
+        if (player != null)
         {
             PlayerController.Instance.AddControlOverride(this);
-            instance.SetXZVelocity(Vector3.zero);
-            instance.SetTargetXZVelocity(Vector3.zero);
-            Vector3 velocity = instance.Velocity;
+            player.SetXZVelocity(Vector3.zero);
+            player.SetTargetXZVelocity(Vector3.zero);
+            Vector3 velocity = player.Velocity;
             velocity.x = (velocity.z = 0f);
-            instance.Velocity = velocity;
+            player.Velocity = velocity;
         }
         if (ScaleTarget != null)
         {
