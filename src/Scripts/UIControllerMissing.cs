@@ -33,17 +33,17 @@ public class UIControllerMissing : MonoBehaviour
             DebugMelbetix.LogError("Missing UIControllerMissing Prefab!");
             return null;
         }
-        GameObject gameObject = Object.Instantiate(original);
-        if (gameObject != null)
+        GameObject controllerMissingObject = Object.Instantiate(original);
+        if (controllerMissingObject != null)
         {
-            UIControllerMissing component = gameObject.GetComponent<UIControllerMissing>();
-            if (component != null)
+            UIControllerMissing controllerMissing = controllerMissingObject.GetComponent<UIControllerMissing>();
+            if (controllerMissing != null)
             {
-                component.ShowMissingHardwareText(missingController, missingHeadset);
-                EffectUtil.PlayEffect(component, component.ShowScreenEffect, asPrefab: false);
+                controllerMissing.ShowMissingHardwareText(missingController, missingHeadset);
+                EffectUtil.PlayEffect(controllerMissing, controllerMissing.ShowScreenEffect, asPrefab: false);
             }
         }
-        return gameObject;
+        return controllerMissingObject;
     }
 
     public void Destroy()
