@@ -111,12 +111,12 @@ public class UICoinCount : MonoBehaviour
         TextMeshPro[] textMeshes = _textMeshes;
         foreach (TextMeshPro textMeshPro in textMeshes)
         {
-            Color color = textMeshPro.color;
-            color.a = 1f;
-            Color color2 = textMeshPro.color;
-            color2.a = 0f;
+            Color opaqueColor = textMeshPro.color;
+            opaqueColor.a = 1f;
+            Color transparentColor = textMeshPro.color;
+            transparentColor.a = 0f;
             float t = (Time.time - SpawnTime - _beginFadeAt) / (_endFadeAt - _beginFadeAt);
-            textMeshPro.color = Color.Lerp(color, color2, t);
+            textMeshPro.color = Color.Lerp(opaqueColor, transparentColor, t);
         }
     }
 
