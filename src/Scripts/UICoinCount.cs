@@ -67,8 +67,7 @@ public class UICoinCount : MonoBehaviour
         {
             return;
         }
-        TextMeshPro[] textMeshes = _textMeshes;
-        foreach (TextMeshPro textMeshPro in textMeshes)
+        foreach (TextMeshPro textMeshPro in _textMeshes)
         {
             Color color = textMeshPro.color;
             color.a = 1f;
@@ -108,8 +107,7 @@ public class UICoinCount : MonoBehaviour
             base.gameObject.SetActive(false);
             return;
         }
-        TextMeshPro[] textMeshes = _textMeshes;
-        foreach (TextMeshPro textMeshPro in textMeshes)
+        foreach (TextMeshPro textMeshPro in _textMeshes)
         {
             Color opaqueColor = textMeshPro.color;
             opaqueColor.a = 1f;
