@@ -49,16 +49,16 @@ public class UICreditsSceneController : MonoBehaviour
 
     private void Update()
     {
-        float num = Duration - (Time.time - _startTime);
+        float timeRemaining = Duration - (Time.time - _startTime);
         if (TimeRemainingText != null)
         {
-            TimeRemainingText.text = $"{Mathf.Max(num, 0f):0.0}";
+            TimeRemainingText.text = $"{Mathf.Max(timeRemaining, 0f):0.0}";
         }
         if (_doingTheThing)
         {
             return;
         }
-        if (num <= 0f)
+        if (timeRemaining <= 0f)
         {
             StartCoroutine(DoTheThing());
         }
