@@ -72,8 +72,8 @@ public class UIDeathScreen : MonoBehaviour
     {
         if (!(LuckyHead == null))
         {
-            Texture value = (angry ? AngryHead : NormalHead);
-            LuckyHead.material.SetTexture("_Texture", value);
+            Texture headTexture = (angry ? AngryHead : NormalHead);
+            LuckyHead.material.SetTexture("_Texture", headTexture);
         }
     }
 
@@ -101,14 +101,14 @@ public class UIDeathScreen : MonoBehaviour
         DamageType damageType = CheckpointManager.LastDamageType;
         for (int i = 0; i < _effectPairs.Count; i++)
         {
-            DeathEffectPair item = _effectPairs[i];
-            if (item.DeathType != type || item.DamageType != damageType)
+            DeathEffectPair effectPair = _effectPairs[i];
+            if (effectPair.DeathType != type || effectPair.DamageType != damageType)
             {
                 continue;
             }
-            for (int j = 0; j < item.Effects.Count; j++)
+            for (int j = 0; j < effectPair.Effects.Count; j++)
             {
-                EffectUtil.PlayCenteredEffect(LuckyHead, item.Effects[j]);
+                EffectUtil.PlayCenteredEffect(LuckyHead, effectPair.Effects[j]);
             }
         }
     }
