@@ -165,13 +165,13 @@ public class BossEyeController : BossPhaseAction<BossEyeControllerSettings>
     {
         if(_activeTween == null || _activeTween.state != GoTweenState.Running)
         {
-            var go = new GoTweenChain();
-            go.append(new GoTween(_eyeTransform, BlinkSpeed, new GoTweenConfig().scale(scale)));
-            go.appendDelay(BlinkHoldDuration);
-            go.append(new GoTween(_eyeTransform, BlinkSpeed, new GoTweenConfig().scale(_initialScale)));
+            var blinkChain = new GoTweenChain();
+            blinkChain.append(new GoTween(_eyeTransform, BlinkSpeed, new GoTweenConfig().scale(scale)));
+            blinkChain.appendDelay(BlinkHoldDuration);
+            blinkChain.append(new GoTween(_eyeTransform, BlinkSpeed, new GoTweenConfig().scale(_initialScale)));
 
-            go.play();
-            _activeTween = go;
+            blinkChain.play();
+            _activeTween = blinkChain;
         }
     }
 
