@@ -511,9 +511,9 @@ public class LobbableBombController : MonoBehaviour
         {
             if(!collider.isTrigger)
             {
-                var eventt = new LobbableBombExplosionHitEvent(transform.position, collider);
+                var hitEvent = new LobbableBombExplosionHitEvent(transform.position, collider);
                 collider.SendExplicitEvent(aoeEvent);
-                collider.SendExplicitEvent(eventt);
+                collider.SendExplicitEvent(hitEvent);
 
                 if(collider.GetComponent<Rigidbody>() != null)
                 {
