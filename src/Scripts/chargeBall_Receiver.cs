@@ -27,8 +27,7 @@ public class chargeBall_Receiver : MonoBehaviour
 
 	private chargeBall_Receiver getChargeScript(GameObject target)
 	{
-		chargeBall_Receiver component = target.GetComponent<chargeBall_Receiver>();
-		return component;
+		return target.GetComponent<chargeBall_Receiver>();
 	}
 
 	private bool hasChargeScript(GameObject target)
