@@ -43,8 +43,8 @@ public class chargeBall_Receiver : MonoBehaviour
 	{
 		if (target.GetComponent<chargeBall_proximity>() != null)
 		{
-			chargeBall_proximity component = target.GetComponent<chargeBall_proximity>();
-			if (component.PolarityColor == PolarityColor)
+			chargeBall_proximity proximity = target.GetComponent<chargeBall_proximity>();
+			if (proximity.PolarityColor == PolarityColor)
 			{
 				return true;
 			}
@@ -83,8 +83,8 @@ public class chargeBall_Receiver : MonoBehaviour
 		if (!charged)
 		{
 			charged = true;
-			Renderer component = activeMesh.GetComponent<Renderer>();
-			component.enabled = true;
+			Renderer activeMeshRenderer = activeMesh.GetComponent<Renderer>();
+			activeMeshRenderer.enabled = true;
 			if (!isSwitch)
 			{
 				SharedTrigger.Send(this, onTriggerName, base.gameObject, ClockworkTriggerType.Manual);
@@ -95,12 +95,12 @@ public class chargeBall_Receiver : MonoBehaviour
 			}
 			if (canTransferCharge)
 			{
-				Collider[] array = Physics.OverlapSphere(base.transform.position, chargeTransferDistance, 19);
-				for (int i = 0; i < array.Length; i++)
+				Collider[] nearbyColliders = Physics.OverlapSphere(base.transform.position, chargeTransferDistance, 19);
+				for (int i = 0; i < nearbyColliders.Length; i++)
 				{
-					if (hasChargeScript(array[i].gameObject))
+					if (hasChargeScript(nearbyColliders[i].gameObject))
 					{
-						chargeBall_Receiver chargeScript = getChargeScript(array[i].gameObject);
+						chargeBall_Receiver chargeScript = getChargeScript(nearbyColliders[i].gameObject);
 						chargeScript.chargeTransferOn();
 					}
 				}
@@ -142,8 +142,8 @@ public class chargeBall_Receiver : MonoBehaviour
 		if (charged)
 		{
 			charged = false;
-			Renderer component = activeMesh.GetComponent<Renderer>();
-			component.enabled = false;
+			Renderer activeMeshRenderer = activeMesh.GetComponent<Renderer>();
+			activeMeshRenderer.enabled = false;
 			if (!isSwitch)
 			{
 				SharedTrigger.Send(this, offTriggerName, base.gameObject, ClockworkTriggerType.Manual);
@@ -154,12 +154,12 @@ public class chargeBall_Receiver : MonoBehaviour
 			}
 			if (canTransferCharge)
 			{
-				Collider[] array = Physics.OverlapSphere(base.transform.position, chargeTransferDistance, 19);
-				for (int i = 0; i < array.Length; i++)
+				Collider[] nearbyColliders = Physics.OverlapSphere(base.transform.position, chargeTransferDistance, 19);
+				for (int i = 0; i < nearbyColliders.Length; i++)
 				{
-					if (hasChargeScript(array[i].gameObject))
+					if (hasChargeScript(nearbyColliders[i].gameObject))
 					{
-						chargeBall_Receiver chargeScript = getChargeScript(array[i].gameObject);
+						chargeBall_Receiver chargeScript = getChargeScript(nearbyColliders[i].gameObject);
 						chargeScript.chargeTransferOff();
 					}
 				}
