@@ -22,13 +22,13 @@ public class mrBits_tile : MonoBehaviour
 	{
 		if (hitPoints < maxHitPoints)
 		{
-			GameObject obj = hitVisuals[hitPoints];
-			Renderer component = obj.GetComponent<Renderer>();
-			component.enabled = false;
+			GameObject lostHitVisual = hitVisuals[hitPoints];
+			Renderer lostHitRenderer = lostHitVisual.GetComponent<Renderer>();
+			lostHitRenderer.enabled = false;
 		}
-		GameObject gameObject1 = hitVisuals[hitPoints - 1];
-		Renderer component1 = gameObject1.GetComponent<Renderer>();
-		component1.enabled = true;
+		GameObject currentHitVisual = hitVisuals[hitPoints - 1];
+		Renderer currentHitRenderer = currentHitVisual.GetComponent<Renderer>();
+		currentHitRenderer.enabled = true;
 	}
 
 	public void damageTile()
