@@ -188,10 +188,10 @@ namespace Melbetix.SuperLucky.Sequences
         {
             if (_isCutSceneActive)
             {
-                Camera lucky = Camera.main;
+                Camera luckyCamera = Camera.main;
                 PlayerController.Instance.transform.position = _luckyVisual.transform.position;
                 PlayerController.Instance.transform.rotation = _luckyVisual.transform.rotation;
-                lucky.transform.parent.position = _ninjaCatCam.transform.position;
+                luckyCamera.transform.parent.position = _ninjaCatCam.transform.position;
             }
         }
 
