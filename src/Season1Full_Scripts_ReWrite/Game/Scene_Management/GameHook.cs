@@ -666,12 +666,12 @@ public class GameHook : MonoBehaviour {
 			}
 		}
 
-		var pclown = UIInputManager.ShowMenu;
-		if( pclown.WasPressed )
+		var showMenu = UIInputManager.ShowMenu;
+		if( showMenu.WasPressed )
 		{
 			if( _pauseScreen != null ) _lastTimePaused = Time.time;
 
-			bool should_do_pclown = PlayerController.Instance != null
+			bool should_show_pause_menu = PlayerController.Instance != null
 									&& !PlayerController.Instance.IsDead
 									&& Time.time > PlayerController.Instance.LastSpawn + 1.0f
 									&& !Game.IsSimulationStopped
@@ -680,33 +680,33 @@ public class GameHook : MonoBehaviour {
 									&& !UiDialogueBox.IsDialogueActive()
 									&& !CutsceneSequence.HasActiveCutscene
 									&& ( UIScreenCostume.Instance == null || !UIScreenCostume.Instance.gameObject.activeInHierarchy );
-			if( should_do_pclown && _pauseScreen == null && FindObjectOfType<UIPause>() == null && !InMetabook() )
+			if( should_show_pause_menu && _pauseScreen == null && FindObjectOfType<UIPause>() == null && !InMetabook() )
 			{
 				InputManager.ActiveDevice.StopVibration();
-				Vector3 pclown_pos;
+				Vector3 pause_menu_pos;
 				if( PlayerController.Instance != null )
 				{
-					pclown_pos = PlayerController.Instance.transform.position;
+					pause_menu_pos = PlayerController.Instance.transform.position;
 				}
 				else if( CameraMotor.Instance != null )
 				{
-					pclown_pos = CameraMotor.Instance.transform.position + CameraMotor.Instance.transform.forward * 10.0f;
+					pause_menu_pos = CameraMotor.Instance.transform.position + CameraMotor.Instance.transform.forward * 10.0f;
 				}
 				else
 				{
-					pclown_pos = Vector3.zero;
+					pause_menu_pos = Vector3.zero;
 					DebugMelbetix.LogError( "SPAWN POSITION IS ZERO NO PLAYERCONTROLLER OR MOTOR" );
 				}
 				if( CameraMotor.Instance != null )
 				{
-					pclown_pos.y = CameraMotor.Instance.transform.position.y;
+					pause_menu_pos.y = CameraMotor.Instance.transform.position.y;
 				}
-				_pauseScreen = GameDB.CreatePrefab( "UI/UIPawsMenu", pclown_pos );
+				_pauseScreen = GameDB.CreatePrefab( "UI/UIPawsMenu", pause_menu_pos );
 			}
 		}
 
-		bool hax = UIPauseScreen.Instance == null && !Game.IsSimulationStopped;
-		DelayedWork.SetEnabled( hax );
+		bool delayedWorkEnabled = UIPauseScreen.Instance == null && !Game.IsSimulationStopped;
+		DelayedWork.SetEnabled( delayedWorkEnabled );
 
 		_game.OnUpdate();
 
