@@ -13,9 +13,9 @@ public class FaceUpright : MonoBehaviour
         Vector3 difference = new Vector3(Mathf.DeltaAngle(currentEuler.x, targetEuler.x),
             Mathf.DeltaAngle(currentEuler.y, targetEuler.y),
             Mathf.DeltaAngle(currentEuler.z, targetEuler.z));
-        Vector3 D = difference * Mathf.Deg2Rad * 100;
+        Vector3 desiredAngularVelocity = difference * Mathf.Deg2Rad * 100;
 
         Vector3 currentAngularVelocity = GetComponent<Rigidbody>().angularVelocity;
-        GetComponent<Rigidbody>().angularVelocity = Vector3.MoveTowards(currentAngularVelocity, D, Time.deltaTime * 50);
+        GetComponent<Rigidbody>().angularVelocity = Vector3.MoveTowards(currentAngularVelocity, desiredAngularVelocity, Time.deltaTime * 50);
     }
 }
