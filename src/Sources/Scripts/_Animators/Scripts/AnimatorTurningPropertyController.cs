@@ -38,12 +38,12 @@ namespace Melbetix.SuperLucky.Animators
                 return;
 
             Quaternion localRotation = transform.localRotation;
-            float d = 1f - (Vector3.Dot(localRotation * _forwardDirection, _lastLocalRotation * _forwardDirection) + 1f) * 0.5f;
-            d *= Mathf.Sign(Vector3.Dot(localRotation * _forwardDirection, _lastLocalRotation * _rightDirection));
-            d *= _propertyMultiplier;
+            float turnDelta = 1f - (Vector3.Dot(localRotation * _forwardDirection, _lastLocalRotation * _forwardDirection) + 1f) * 0.5f;
+            turnDelta *= Mathf.Sign(Vector3.Dot(localRotation * _forwardDirection, _lastLocalRotation * _rightDirection));
+            turnDelta *= _propertyMultiplier;
             _lastLocalRotation = localRotation;
             _turningValue = Mathf.MoveTowards(_turningValue, 0, _propertyLinearDamping * Time.deltaTime);
-            _turningValue += d;
+            _turningValue += turnDelta;
             _turningValue = Mathf.Clamp(_turningValue, -1, 1);
             _animator.SetFloat(_propertyName, _turningValue);
         }
