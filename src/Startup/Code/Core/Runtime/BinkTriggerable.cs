@@ -167,9 +167,7 @@ namespace Melbetix.Unity.Bink
                 int bufferType = 0;
                 IntPtr depthBufferRef = owner._renderTexture.GetNativeDepthBufferPtr();
                 int status = BinkPlugin.Bink.ScheduleToTexture(_binkHandle, upperLeft.x, upperLeft.y, lowerRight.x, lowerRight.y, bufferType, depthBufferRef, (uint)owner._renderTexture.width, (uint)owner._renderTexture.height);
-                var result = (status != 0);
-
-                return result;
+                return (status != 0);
             }
 
             public void SetLoopCount(uint numLoops)
