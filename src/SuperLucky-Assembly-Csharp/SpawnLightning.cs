@@ -31,19 +31,19 @@ namespace Melbetix.SuperLucky.Effects
       this._timer -= Time.deltaTime;
       if ((double) this._timer > 0.0)
         return;
-      Vector3 position = PlayerController.Instance.transform.position;
-      Vector3 vector3_1 = new Vector3(Random.Range(-1f, 1f), 0.0f, Random.Range(-1f, 1f));
+      Vector3 playerPosition = PlayerController.Instance.transform.position;
+      Vector3 randomOffset = new Vector3(Random.Range(-1f, 1f), 0.0f, Random.Range(-1f, 1f));
       Vector3 forward = Camera.main.transform.forward;
-      Vector3 vector3_2 = vector3_1 + forward;
-      vector3_2.y = 0.0f;
-      vector3_2.Normalize();
-      Vector3 vector3_3 = position + vector3_2 * this._distanceToSpawn;
-      vector3_3.y = this.transform.position.y;
+      Vector3 spawnDirection = randomOffset + forward;
+      spawnDirection.y = 0.0f;
+      spawnDirection.Normalize();
+      Vector3 spawnPosition = playerPosition + spawnDirection * this._distanceToSpawn;
+      spawnPosition.y = this.transform.position.y;
       if ((Object) this._lightningObject != (Object) null)
       {
         if (!string.IsNullOrEmpty(this._playSpawnEffect))
-          Effect.PlayUnattached(this._playSpawnEffect, vector3_3, Quaternion.identity);
-        Object.Instantiate<GameObject>(this._lightningObject, vector3_3, Quaternion.identity);
+          Effect.PlayUnattached(this._playSpawnEffect, spawnPosition, Quaternion.identity);
+        Object.Instantiate<GameObject>(this._lightningObject, spawnPosition, Quaternion.identity);
       }
       this._timer = Random.Range(this._spawnTimeMin, this._spawnTimeMax);
     }
