@@ -28,20 +28,20 @@ namespace Melbetix.SuperLucky.Effects
 
     private void Update()
     {
-      bool flag = false;
+      bool shouldSpawn = false;
       if (!this._useKeyAndCenterScreen && Input.GetMouseButtonDown(0))
       {
         if (this._useKeyAndMouse)
         {
           if (Input.GetKey(this._keyCode))
-            flag = true;
+            shouldSpawn = true;
         }
         else
-          flag = true;
+          shouldSpawn = true;
       }
       if (this._useKeyAndCenterScreen && Input.GetKeyDown(this._keyCode))
-        flag = true;
-      if (!flag || !(bool) (Object) Camera.main)
+        shouldSpawn = true;
+      if (!shouldSpawn || !(bool) (Object) Camera.main)
         return;
       Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
       if (this._useKeyAndCenterScreen)
