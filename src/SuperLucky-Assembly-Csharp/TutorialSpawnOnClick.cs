@@ -57,7 +57,7 @@ namespace Melbetix.SuperLucky.Effects
         Vector3 upwards = Vector3.Cross(hitInfo.normal, new Vector3(0.0f, 0.0f, 1f));
         rotation = Quaternion.LookRotation(normal, upwards);
       }
-      GameObject gameObject = Object.Instantiate<GameObject>(this._objectToSpawn, point, rotation);
+      Object.Instantiate<GameObject>(this._objectToSpawn, point, rotation);
     }
   }
 }
