@@ -32,11 +32,11 @@ namespace Melbetix.SuperLucky.Effects
       if (this._spawned)
         return;
       this._spawned = true;
-      GameObject gameObject = Object.Instantiate<GameObject>(this._prafab, this.transform.position, Quaternion.identity);
+      GameObject spawnedObject = Object.Instantiate<GameObject>(this._prafab, this.transform.position, Quaternion.identity);
       if (this.inheritRotation)
-        gameObject.transform.rotation = this.transform.rotation;
+        spawnedObject.transform.rotation = this.transform.rotation;
       if (this.spawnAsChild)
-        gameObject.transform.parent = this.transform;
+        spawnedObject.transform.parent = this.transform;
       Object.Destroy((Object) this);
     }
 
