@@ -117,9 +117,9 @@ public class FlashlightOnPlayerProvidedTarget : NPCModifier
 			{
 				_glowTarget = new GameObject("LanternTarget");
 			}
-			Vector3 normalized = (base.transform.position - e.PlayerAimTarget).normalized;
-			Vector3 vector = normalized * _offsetFromSurfaceGlowLantern;
-			_glowTarget.transform.position = e.PlayerAimTarget + vector;
+			Vector3 directionFromTarget = (base.transform.position - e.PlayerAimTarget).normalized;
+			Vector3 offsetFromTarget = directionFromTarget * _offsetFromSurfaceGlowLantern;
+			_glowTarget.transform.position = e.PlayerAimTarget + offsetFromTarget;
 			_glowTarget.transform.rotation = base.transform.localRotation;
 			StartCoroutine(TransitionBetweenLights(isFlashlightOn: false));
 			PlayerController.Instance.Events.SendEvent(new PlayerCompanionGoToEvent(_glowTarget.transform));
