@@ -159,7 +159,7 @@ public class FlashlightOnPlayerProvidedTarget : NPCModifier
 				_isAiming = _companion.ReticleState.IsReticleActive;
 				StartCoroutine(TransitionBetweenLights(_companion.ReticleState.IsReticleActive));
 			}
-			_distanceToAimTarget = Vector3.Distance(_companion.ReticleState.ReticleWorldPosition, _spotLight.transform.position) + 3f;
+			_distanceToAimTarget = Vector3.Distance(_companion.ReticleState.ReticleWorldPosition, _spotLight.transform.position) + _spotLightRangeExtension;
 		}
 	}
 }
