@@ -134,8 +134,8 @@ namespace Melbetix.SuperLucky.Sequences
 
         private IEnumerator OpenChest(GameObject chest, RewardPackage rewardPackage)
         {
-            Animator _chestAnimator = chest.GetComponentInChildren<Animator>();
-            _chestAnimator.SetTrigger(_chestOpenTrigger);
+            Animator chestAnimator = chest.GetComponentInChildren<Animator>();
+            chestAnimator.SetTrigger(_chestOpenTrigger);
             yield return new WaitForSeconds(_delayAfterChestOpensBeforeTreasureSpawns);
 
             RewardChest rewardChest = chest.GetComponent<RewardChest>();
@@ -150,7 +150,7 @@ namespace Melbetix.SuperLucky.Sequences
             }
 
             PlayerController.Instance.TailSwipe(Vector3.zero);
-            _chestAnimator.SetTrigger(_chestDisappearTrigger);
+            chestAnimator.SetTrigger(_chestDisappearTrigger);
 
             SelfDestruct rewardDestruct = reward.AddComponent<SelfDestruct>();
             rewardDestruct.Delay = _delayAfterSwipeBeforeRewardDisappears;
