@@ -241,9 +241,9 @@ namespace MelbeTix.Superlucky.Gameplay.BossBattle
                     {
                         continue;
                     }
-                    var safe = x == Mathf.RoundToInt(_discoBallCoordinates.x) && y == Mathf.RoundToInt(_discoBallCoordinates.y);
-                    tile.SetDangerous(safe);
-                    tile.SetColor(safe ? _damageColor : _safeColor);
+                    var isDiscoBallSpace = x == Mathf.RoundToInt(_discoBallCoordinates.x) && y == Mathf.RoundToInt(_discoBallCoordinates.y);
+                    tile.SetDangerous(isDiscoBallSpace);
+                    tile.SetColor(isDiscoBallSpace ? _damageColor : _safeColor);
                 }
             }
         }
