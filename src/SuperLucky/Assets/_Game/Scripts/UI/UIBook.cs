@@ -1579,7 +1579,7 @@ public class UIBook : Element {
 	}
 
 	public void EvaluateBookmarkState() {
-		bool shouldRevear = false;
+		bool shouldReveal = false;
 
 		var scoreScreenData = StaticData.Get<ScoreScreenData>();
 		if (scoreScreenData.ActiveSaveFile == null) {
@@ -1594,12 +1594,12 @@ public class UIBook : Element {
 			}
 			var levelToCheck = scoreScreenData.ActiveSaveFile.GetOrCreateLevelInfo(levelToCheckInfo.Scene);
 			if (levelToCheck.Bookmarked && levelToCheck.Unlocked) {
-				shouldRevear = true;
+				shouldReveal = true;
 				break;
 			}
 		}
 
-		ToggleBookmark(shouldRevear);
+		ToggleBookmark(shouldReveal);
 	}
 
 	private void LoadLevelInfo() {
