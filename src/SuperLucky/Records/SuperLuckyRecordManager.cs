@@ -174,9 +174,7 @@ namespace Melbetix.SuperLucky.Records
         {
             if (ActiveLevelContainer == null) { return null; }
 
-            Record record = ActiveLevelContainer.GetOrCreateRecord(recordID);
-
-            return record;
+            return ActiveLevelContainer.GetOrCreateRecord(recordID);
         }
 
         private bool CopyMaxPermanence(Record record, RecordElement element, RecordPermanence minPermanence, RecordPermanence maxPermanence)
