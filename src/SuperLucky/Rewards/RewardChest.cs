@@ -101,11 +101,11 @@ namespace Melbetix.SuperLucky.Rewards
 
             int lottery = UnityEngine.Random.Range(0, totalWeight);
 
-            int x = 0;
+            int cumulativeWeight = 0;
             for (int i = 0; i < rewardOptions.Count; i++)
             {
-                x += rewardOptions[i].DropWeight;
-                if (x > lottery) { return rewardOptions[i]; }
+                cumulativeWeight += rewardOptions[i].DropWeight;
+                if (cumulativeWeight > lottery) { return rewardOptions[i]; }
             }
 
             Melbetix.Unity.Debug.DebugMelbetix.LogError("Reward undecided, lottery failed");
