@@ -13,7 +13,7 @@ namespace Melbetix.SuperLucky.Gameplay.Obstacles
         [SerializeField]
         private float _crushHoldDuration = 0.5f;
 
-        private float _crushEndDuration;
+        private float _crushEndTime;
 
         private bool _crushing;
 
@@ -26,12 +26,12 @@ namespace Melbetix.SuperLucky.Gameplay.Obstacles
 
             if (_crushing)
             {
-                _crushEndDuration = Time.time + _crushHoldDuration;
+                _crushEndTime = Time.time + _crushHoldDuration;
             }
             else
             {
                 _crushing = true;
-                _crushEndDuration = Time.time + _crushHoldDuration;
+                _crushEndTime = Time.time + _crushHoldDuration;
 
                 PlayerController player = PlayerController.Instance;
 
@@ -106,7 +106,7 @@ namespace Melbetix.SuperLucky.Gameplay.Obstacles
             //Average out the position of this trigger so we have a velocity to work off of
             _lastPosition += (transform.position - _lastPosition) / AveragingSamples;
 
-            if (_crushing && Time.time > _crushEndDuration)
+            if (_crushing && Time.time > _crushEndTime)
             {
                 EndCrush();
             }
