@@ -57,9 +57,9 @@ namespace Melbetix.SuperLucky.Interactions
 			if(comp == null)
 				return defaultValue;
 			
-			var hitbox = comp.GetComponent<WeightClass>();
-			if(hitbox != null)
-				return hitbox.Weight;
+			var weightClass = comp.GetComponent<WeightClass>();
+			if(weightClass != null)
+				return weightClass.Weight;
 			
 			return defaultValue;
 		}
