@@ -106,8 +106,7 @@ public class BossController : Element
 
  public void Die()
  {
-  bool isDead = this.IsDead;
-  if (!isDead)
+  if (!this.IsDead)
   {
    this.IsDead = true;
    base.Events.SendEvent(new BossDeathEvent(this));
@@ -118,8 +117,7 @@ public class BossController : Element
  {
   BossRequestActionEvent bossRequestActionEvent = new BossRequestActionEvent(this, actionName);
   base.Events.SendEvent(bossRequestActionEvent);
-  bool flag = !bossRequestActionEvent.Received && bossRequestActionEvent.ActionName != "nothing";
-  if (flag)
+  if (!bossRequestActionEvent.Received && bossRequestActionEvent.ActionName != "nothing")
   {
    Melbetix.Unity.Debug.DebugMelbetix.LogError("Standalone action not handled:" + bossRequestActionEvent.ActionName);
   }
@@ -131,16 +129,13 @@ public class BossController : Element
   this._pendingActionCompleted = false;
   BossController.BossPhase bossPhase = this.CurrentPhaseInfo();
   BossController.PhaseAction pendingAction = this.GetPendingAction();
-  bool flag = pendingAction != null && this._pendingActionIndex < bossPhase.Actions.Count;
-  if (flag)
+  if (pendingAction != null && this._pendingActionIndex < bossPhase.Actions.Count)
   {
    BossRequestActionEvent bossRequestActionEvent = new BossRequestActionEvent(this, pendingAction.ActionName);
    base.Events.SendEvent(bossRequestActionEvent);
-   bool flag2 = !bossRequestActionEvent.Received;
-   if (flag2)
+   if (!bossRequestActionEvent.Received)
    {
-    bool flag3 = bossRequestActionEvent.ActionName != "nothing";
-    if (flag3)
+    if (bossRequestActionEvent.ActionName != "nothing")
     {
      Melbetix.Unity.Debug.DebugMelbetix.LogError("Action not handled:" + bossRequestActionEvent.ActionName);
     }
@@ -149,8 +144,7 @@ public class BossController : Element
   }
   else
   {
-   bool moveToNextPhaseWhenActionsAreCompleted = bossPhase.MoveToNextPhaseWhenActionsAreCompleted;
-   if (moveToNextPhaseWhenActionsAreCompleted)
+   if (bossPhase.MoveToNextPhaseWhenActionsAreCompleted)
    {
     this.NextPhase();
    }
@@ -164,40 +158,32 @@ public class BossController : Element
 
  private BossController.BossPhase CurrentPhaseInfo()
  {
-  bool flag = this.CurrentPhase >= 0 && this.CurrentPhase < this.MaxPhases;
-  BossController.BossPhase result;
-  if (flag)
+  if (this.CurrentPhase >= 0 && this.CurrentPhase < this.MaxPhases)
   {
-   result = this._phases[this.CurrentPhase];
+   return this._phases[this.CurrentPhase];
   }
   else
   {
-   result = null;
+   return null;
   }
-  return result;
  }
 
  private BossController.PhaseAction GetPendingAction()
  {
   BossController.BossPhase bossPhase = this.CurrentPhaseInfo();
-  bool flag = bossPhase != null && this._pendingActionIndex >= 0 && this._pendingActionIndex < bossPhase.Actions.Count;
-  BossController.PhaseAction result;
-  if (flag)
+  if (bossPhase != null && this._pendingActionIndex >= 0 && this._pendingActionIndex < bossPhase.Actions.Count)
   {
-   result = bossPhase.Actions[this._pendingActionIndex];
+   return bossPhase.Actions[this._pendingActionIndex];
   }
   else
   {
-   result = null;
+   return null;
   }
-  return result;
  }
 
  public bool NextPhase()
  {
-  bool flag = this.CurrentPhase < this.MaxPhases - 1;
-  bool result;
-  if (flag)
+  if (this.CurrentPhase < this.MaxPhases - 1)
   {
    base.StopAllCoroutines();
    this.CurrentPhase++;
@@ -207,8 +193,7 @@ public class BossController : Element
    base.Events.SendEvent(bossPhaseChangedEvent);
    Melbetix.Unity.Events.GlobalEvents.Node.SendEvent(bossPhaseChangedEvent);
    BossController.BossPhase bossPhase = this.CurrentPhaseInfo();
-   bool flag2 = bossPhase.PhaseStartDelay > 0f;
-   if (flag2)
+   if (bossPhase.PhaseStartDelay > 0f)
    {
     HelperFunctions.DelayAction(this, new System.Action(this.NextAction), bossPhase.PhaseStartDelay);
    }
@@ -216,26 +201,23 @@ public class BossController : Element
    {
     this.NextAction();
    }
-   result = true;
+   return true;
   }
   else
   {
    AllBossPhasesCompleteEvent allBossPhasesCompleteEvent = new AllBossPhasesCompleteEvent(this);
    base.Events.SendEvent(allBossPhasesCompleteEvent);
    Melbetix.Unity.Events.GlobalEvents.Node.SendEvent(allBossPhasesCompleteEvent);
-   result = false;
+   return false;
   }
-  return result;
  }
 
  private void OnBossActionCompletedEvent(BossActionCompletedEvent e)
  {
-  bool flag = !this._pendingActionCompleted;
-  if (flag)
+  if (!this._pendingActionCompleted)
   {
    BossController.PhaseAction pendingAction = this.GetPendingAction();
-   bool flag2 = pendingAction != null && pendingAction.ActionName == e.ActionName;
-   if (flag2)
+   if (pendingAction != null && pendingAction.ActionName == e.ActionName)
    {
     this._pendingActionCompleted = true;
     HelperFunctions.DelayAction(this, new System.Action(this.NextAction), pendingAction.DelayAfterCompleted);

@@ -28,12 +28,10 @@ public class BossPhaseAction<T> : Element
   }
   set
   {
-   bool flag = this._canceled != value;
-   if (flag)
+   if (this._canceled != value)
    {
     this._canceled = value;
-    bool canceled = this._canceled;
-    if (canceled)
+    if (this._canceled)
     {
      this.OnCancel();
      this.DoingAction = false;
@@ -45,8 +43,7 @@ public class BossPhaseAction<T> : Element
  {
   get
   {
-   bool flag = this._boss == null;
-   if (flag)
+   if (this._boss == null)
    {
     this._boss = HelperFunctions.FindComponentUpwards<BossController>(base.transform, false);
    }
@@ -57,17 +54,14 @@ public class BossPhaseAction<T> : Element
  {
   get
   {
-   bool flag = this._phaseSettings.Count > 0;
-   T result;
-   if (flag)
+   if (this._phaseSettings.Count > 0)
    {
-    result = this._phaseSettings[Mathf.Clamp(this.Boss.CurrentPhase, 0, this._phaseSettings.Count - 1)];
+    return this._phaseSettings[Mathf.Clamp(this.Boss.CurrentPhase, 0, this._phaseSettings.Count - 1)];
    }
    else
    {
-    result = default(T);
+    return default(T);
    }
-   return result;
   }
  }
  protected virtual void OnBossPhaseChange(BossPhaseChangedEvent e)
@@ -79,11 +73,9 @@ public class BossPhaseAction<T> : Element
  }
  protected virtual void OnBossRequestActionEvent(BossRequestActionEvent e)
  {
-  bool flag = this == null;
-  if (!flag)
+  if (this != null)
   {
-   bool flag2 = this.ActionName == e.ActionName;
-   if (flag2)
+   if (this.ActionName == e.ActionName)
    {
     e.MarkReceived();
     this.Canceled = false;
@@ -100,12 +92,10 @@ public class BossPhaseAction<T> : Element
  }
  protected void FinishAction()
  {
-  bool flag = this == null;
-  if (!flag)
+  if (this != null)
   {
    this.DoingAction = false;
-   bool flag2 = !this.Canceled;
-   if (flag2)
+   if (!this.Canceled)
    {
     base.Events.SendEvent(new BossActionCompletedEvent(this.Boss, this.ActionName));
    }

@@ -24,11 +24,9 @@ public class EmitSoundsOnPath : MonoBehaviour
   {
    return;
   }
-  bool flag = Time.time > this.nextEmitTime;
-  if (flag)
+  if (Time.time > this.nextEmitTime)
   {
-   bool flag2 = (main.transform.position - base.transform.position).sqrMagnitude < this.MaxRangeToEmitSound * this.MaxRangeToEmitSound;
-   if (flag2)
+   if ((main.transform.position - base.transform.position).sqrMagnitude < this.MaxRangeToEmitSound * this.MaxRangeToEmitSound)
    {
     this.Emit();
    }
@@ -36,8 +34,7 @@ public class EmitSoundsOnPath : MonoBehaviour
  }
  private void Emit()
  {
-  bool flag = this.Length <= Mathf.Epsilon || this.Speed <= Mathf.Epsilon;
-  if (flag)
+  if (this.Length <= Mathf.Epsilon || this.Speed <= Mathf.Epsilon)
   {
    Melbetix.Unity.Debug.DebugMelbetix.LogError("Invalid length/speed in PlaySoundsOnPath");
   }
@@ -73,23 +70,20 @@ public class EmitSoundsOnPath : MonoBehaviour
  }
  private LoopingEffect GetOrCreateLoopingEffect()
  {
-  bool flag = this.availableEffects.Count > 0;
-  LoopingEffect result;
-  if (flag)
+  if (this.availableEffects.Count > 0)
   {
    LoopingEffect loopingEffect = this.availableEffects[this.availableEffects.Count - 1];
    this.availableEffects.RemoveAt(this.availableEffects.Count - 1);
    loopingEffect.gameObject.SetActive(true);
    loopingEffect.transform.parent = base.transform;
    loopingEffect.transform.localPosition = Vector3.zero;
-   result = loopingEffect;
+   return loopingEffect;
   }
   else
   {
-   LoopingEffect loopingEffect2 = LoopingEffect.Create(this.StartSound, base.transform);
-   loopingEffect2.EndEvent = this.StopSound;
-   result = loopingEffect2;
+   LoopingEffect loopingEffect = LoopingEffect.Create(this.StartSound, base.transform);
+   loopingEffect.EndEvent = this.StopSound;
+   return loopingEffect;
   }
-  return result;
  }
 }

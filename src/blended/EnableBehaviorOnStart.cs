@@ -8,30 +8,25 @@ public class EnableBehaviorOnStart : MonoBehaviour
  public bool SetEnabled = true;
  private IEnumerator Start()
  {
-  bool flag = this.Delay > 0f;
-  if (flag)
+  if (this.Delay > 0f)
   {
    yield return new WaitForSeconds(this.Delay);
   }
-  bool flag2 = this.Component != null;
-  if (flag2)
+  if (this.Component != null)
   {
-   bool flag3 = this.Component is Behaviour;
-   if (flag3)
+   if (this.Component is Behaviour)
    {
     (this.Component as Behaviour).enabled = this.SetEnabled;
    }
    else
    {
-    bool flag4 = this.Component is Renderer;
-    if (flag4)
+    if (this.Component is Renderer)
     {
      (this.Component as Renderer).enabled = this.SetEnabled;
     }
     else
     {
-     bool flag5 = this.Component is Collider;
-     if (flag5)
+     if (this.Component is Collider)
      {
       (this.Component as Collider).enabled = this.SetEnabled;
      }

@@ -11,8 +11,7 @@ public class EnableComponentWhileMovingInForward : MonoBehaviour
  }
  private void Update()
  {
-  bool flag = this._componentToEnable != null && base.transform.position != this._lastPosition;
-  if (flag)
+  if (this._componentToEnable != null && base.transform.position != this._lastPosition)
   {
    Vector3 lhs = base.transform.position - this._lastPosition;
    this._componentToEnable.enabled = (Vector3.Dot(base.transform.forward, lhs) > 0f);

@@ -11,28 +11,23 @@ public class EnableObjectIfOnGround : MonoBehaviour
  private static int _layerMask;
  private void Start()
  {
-  bool flag = this.ObjectToEnable == null;
-  if (!flag)
+  if (this.ObjectToEnable != null)
   {
-   bool flag2 = EnableObjectIfOnGround._layerMask == 0;
-   if (flag2)
+   if (EnableObjectIfOnGround._layerMask == 0)
    {
     EnableObjectIfOnGround._layerMask = 1 << LayerMask.NameToLayer("Default");
    }
    RaycastHit hit;
-   bool flag3 = Physics.Raycast(base.transform.position, Vector3.down, out hit, 0.1f, EnableObjectIfOnGround._layerMask);
-   if (flag3)
+   if (Physics.Raycast(base.transform.position, Vector3.down, out hit, 0.1f, EnableObjectIfOnGround._layerMask))
    {
     base.transform.position = hit.point + Vector3.up * 0.01f;
     HelperFunctions.TopLevelParent(base.transform).parent = hit.collider.transform;
     Vector3 normal = hit.normal;
-    bool flag4 = this.OrientToPlayer && PlayerController.Instance != null;
-    if (flag4)
+    if (this.OrientToPlayer && PlayerController.Instance != null)
     {
      base.transform.rotation = PlayerController.Instance.transform.rotation;
     }
-    bool matchGroundNormal = this.MatchGroundNormal;
-    if (matchGroundNormal)
+    if (this.MatchGroundNormal)
     {
      float angle = Mathf.Atan2(normal.y, -normal.z) * 57.29578f - 90f;
      float angle2 = Mathf.Atan2(normal.y, normal.x) * 57.29578f - 90f;

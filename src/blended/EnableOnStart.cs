@@ -8,24 +8,21 @@ public class EnableOnStart : MonoBehaviour
  private bool _enableInAwakeInstead;
  private void TurnOnObject()
  {
-  bool flag = this._targetObject != null;
-  if (flag)
+  if (this._targetObject != null)
   {
    this._targetObject.SetActive(true);
   }
  }
  private void Awake()
  {
-  bool enableInAwakeInstead = this._enableInAwakeInstead;
-  if (enableInAwakeInstead)
+  if (this._enableInAwakeInstead)
   {
    this.TurnOnObject();
   }
  }
  private void Start()
  {
-  bool flag = !this._enableInAwakeInstead;
-  if (flag)
+  if (!this._enableInAwakeInstead)
   {
    this.TurnOnObject();
   }

@@ -21,13 +21,11 @@ public class EndLevelScoreController : MonoBehaviour
  private bool _startedSpawning;
  private void SpawnBean()
  {
-  bool flag = this._prefabToSpawn != null;
-  if (flag)
+  if (this._prefabToSpawn != null)
   {
    GameObject gameObject = Object.Instantiate<GameObject>(this._prefabToSpawn, this._spawnPosition.position, this._spawnPosition.rotation);
    HelperFunctions.ToggleIgnoreCollision(gameObject.transform, base.transform, true, false);
-   bool flag2 = gameObject.GetComponent<Rigidbody>() != null;
-   if (flag2)
+   if (gameObject.GetComponent<Rigidbody>() != null)
    {
     Vector3 a = Vector3.Scale(Random.onUnitSphere + Vector3.forward, new Vector3(4f, 4f, 20f));
     Vector3 velocity = this._spawnPosition.right * a.x + this._spawnPosition.up * a.y + this._spawnPosition.forward * a.z;
@@ -38,8 +36,7 @@ public class EndLevelScoreController : MonoBehaviour
  }
  private void SpawnBeanIfAnyRemain()
  {
-  bool flag = this._beansRemaining > 0;
-  if (flag)
+  if (this._beansRemaining > 0)
   {
    this._beansRemaining--;
    this.SpawnBean();
@@ -51,12 +48,10 @@ public class EndLevelScoreController : MonoBehaviour
  }
  private void Boom()
  {
-  bool flag = !this._startedSpawning;
-  if (flag)
+  if (!this._startedSpawning)
   {
    this._startedSpawning = true;
-   bool flag2 = this._confettiParticle != null;
-   if (flag2)
+   if (this._confettiParticle != null)
    {
     this._confettiParticle.SetActive(true);
    }
@@ -69,16 +64,13 @@ public class EndLevelScoreController : MonoBehaviour
  }
  private void Update()
  {
-  bool startedSpawning = this._startedSpawning;
-  if (startedSpawning)
+  if (this._startedSpawning)
   {
-   bool flag = this._beansRemaining > 0;
-   if (flag)
+   if (this._beansRemaining > 0)
    {
     this._currentBeansPerSecond += (float)this._beansRemaining * this._beanRatioToSpawnPerSecond * Time.deltaTime;
     int num = (int)this._currentBeansPerSecond;
-    bool flag2 = num > 0;
-    if (flag2)
+    if (num > 0)
     {
      this._currentBeansPerSecond -= (float)num;
      for (int i = 0; i < num; i++)

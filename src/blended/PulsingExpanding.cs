@@ -63,29 +63,24 @@ public class PulsingExpanding : Element
  public bool DoingSequence { get; private set; }
  private GoTween CreateScaleTween(float duration, float scale, Transform target = null)
  {
-  bool flag = target == null;
-  if (flag)
+  if (target == null)
   {
    target = base.transform;
   }
   GoTweenConfig goTweenConfig = new GoTweenConfig();
   goTweenConfig.scale(this._baseScale * scale, false);
   goTweenConfig.setEaseType(GoEaseType.SineInOut);
-  GoTween result = new GoTween(target, duration, goTweenConfig, null);
-  return result;
+  return new GoTween(target, duration, goTweenConfig, null);
  }
  private void OnWarn(AbstractGoTween tween)
  {
   base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Warning));
-  bool flag = base.gameObject.activeInHierarchy && this.CheckSafeFromCamera() && !string.IsNullOrEmpty(this.WarningSound);
-  if (flag)
+  if (base.gameObject.activeInHierarchy && this.CheckSafeFromCamera() && !string.IsNullOrEmpty(this.WarningSound))
   {
-   bool flag2 = this._npc == null || this._npc.InVisualSimulationRange;
-   if (flag2)
+   if (this._npc == null || this._npc.InVisualSimulationRange)
    {
     MelbetixAudio.PostEventAttached(this.WarningSound, base.transform, null);
-    bool flag3 = this.WarningPFX != null;
-    if (flag3)
+    if (this.WarningPFX != null)
     {
      this.WarningPFX.SetActive(true);
     }
@@ -94,24 +89,20 @@ public class PulsingExpanding : Element
  }
  private void OnExpand(AbstractGoTween tween)
  {
-  bool flag = this.FlashColorIndicator != null;
-  if (flag)
+  if (this.FlashColorIndicator != null)
   {
    this.FlashColorIndicator.FlashColor(this.DamageColor);
   }
   base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Expanding));
-  bool flag2 = base.gameObject.activeInHierarchy && this.CheckSafeFromCamera() && !string.IsNullOrEmpty(this.ExpandingSound);
-  if (flag2)
+  if (base.gameObject.activeInHierarchy && this.CheckSafeFromCamera() && !string.IsNullOrEmpty(this.ExpandingSound))
   {
-   bool flag3 = this._npc == null || this._npc.InVisualSimulationRange;
-   if (flag3)
+   if (this._npc == null || this._npc.InVisualSimulationRange)
    {
     MelbetixAudio.PostEventAttached(this.ExpandingSound, base.transform, null);
     EffectUtil.PlayEffect(this, this.ExpandEffect, false, false);
    }
   }
-  bool flag4 = this.WarningPFX != null;
-  if (flag4)
+  if (this.WarningPFX != null)
   {
    this.WarningPFX.SetActive(false);
   }
@@ -119,32 +110,27 @@ public class PulsingExpanding : Element
  private void OnShrink(AbstractGoTween tween)
  {
   base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Shrinking));
-  bool flag = this.WarningPFX != null;
-  if (flag)
+  if (this.WarningPFX != null)
   {
    this.WarningPFX.SetActive(false);
   }
  }
  public void StopExpanding(float duration = -1f)
  {
-  bool flag = Time.frameCount == this._lastStop;
-  if (!flag)
+  if (Time.frameCount != this._lastStop)
   {
-   bool flag2 = this.FlashColorIndicator != null && this.DoingSequence;
-   if (flag2)
+   if (this.FlashColorIndicator != null && this.DoingSequence)
    {
     this.FlashColorIndicator.FlashColor(this.WarningColor, FlashColorType.InstantOnSineOff);
    }
    this._lastStop = Time.frameCount;
    this.DoingSequence = false;
-   bool flag3 = this._lethalTween != null;
-   if (flag3)
+   if (this._lethalTween != null)
    {
     this._lethalTween.pause();
    }
    Go.removeTween(this._lethalTween);
-   bool flag4 = this._indicatorTween != null;
-   if (flag4)
+   if (this._indicatorTween != null)
    {
     this._indicatorTween.pause();
    }
@@ -154,8 +140,7 @@ public class PulsingExpanding : Element
    goTweenChain.append(goTween);
    this._lethalTween = goTweenChain;
    goTweenChain.play();
-   bool flag5 = this.WarningIndicator != null;
-   if (flag5)
+   if (this.WarningIndicator != null)
    {
     GoTweenChain goTweenChain2 = new GoTweenChain();
     goTweenChain2.append(this.CreateScaleTween(this.ShrinkDuration, 1f, this.WarningIndicator));
@@ -163,13 +148,11 @@ public class PulsingExpanding : Element
     goTweenChain2.play();
    }
    base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Shrunk));
-   bool flag6 = this.DamageSource != null;
-   if (flag6)
+   if (this.DamageSource != null)
    {
     this.DamageSource.enabled = false;
    }
-   bool flag7 = this.WarningPFX != null;
-   if (flag7)
+   if (this.WarningPFX != null)
    {
     this.WarningPFX.SetActive(false);
    }
@@ -177,26 +160,22 @@ public class PulsingExpanding : Element
  }
  private bool CheckSafeFromCamera()
  {
-  bool result;
   if (!this.DisablesCloseToCamera)
   {
-   result = true;
+   return true;
   }
   else
   {
-   bool flag = CameraMotor.Instance != null;
-   if (flag)
+   if (CameraMotor.Instance != null)
    {
-    bool flag2 = (CameraMotor.Instance.CameraTransform.position - base.transform.position).sqrMagnitude < this.CloseToCameraDistance * this.CloseToCameraDistance;
-    if (flag2)
+    if ((CameraMotor.Instance.CameraTransform.position - base.transform.position).sqrMagnitude < this.CloseToCameraDistance * this.CloseToCameraDistance)
     {
      this.StopExpanding(-1f);
      return false;
     }
    }
-   result = true;
+   return true;
   }
-  return result;
  }
  private void LateUpdate()
  {
@@ -209,8 +188,7 @@ public class PulsingExpanding : Element
  private void OnTweenComplete(AbstractGoTween tween)
  {
   this.DoingSequence = false;
-  bool flag = this.DamageSource != null;
-  if (flag)
+  if (this.DamageSource != null)
   {
    this.DamageSource.enabled = false;
   }
@@ -219,8 +197,7 @@ public class PulsingExpanding : Element
  public void Expand()
  {
   this.DoingSequence = true;
-  bool flag = this.DamageSource != null;
-  if (flag)
+  if (this.DamageSource != null)
   {
    this.DamageSource.enabled = true;
   }
@@ -239,13 +216,11 @@ public class PulsingExpanding : Element
   goTweenChain.setOnCompleteHandler(new Action<AbstractGoTween>(this.OnTweenComplete));
   goTweenChain.play();
   this._lethalTween = goTweenChain;
-  bool flag2 = this.FlashColorIndicator != null;
-  if (flag2)
+  if (this.FlashColorIndicator != null)
   {
    this.FlashColorIndicator.FlashColor(this.WarningColor, FlashColorType.FadeOn);
   }
-  bool flag3 = this.WarningIndicator != null;
-  if (flag3)
+  if (this.WarningIndicator != null)
   {
    GoTweenChain goTweenChain2 = new GoTweenChain();
    GoTween tween = this.CreateScaleTween(this.WarningExpandDuration, this.ExpandedScale, this.WarningIndicator);
@@ -260,8 +235,7 @@ public class PulsingExpanding : Element
  private void OnDisable()
  {
   this.DoingSequence = false;
-  bool flag = this._lethalTween != null;
-  if (flag)
+  if (this._lethalTween != null)
   {
    this._lethalTween.pause();
    Go.removeTween(this._lethalTween);
