@@ -18,9 +18,9 @@ public class EnableObjectIfOnGround : MonoBehaviour
     EnableObjectIfOnGround._layerMask = 1 << LayerMask.NameToLayer("Default");
    }
    RaycastHit hit;
-   if (Physics.Raycast(base.transform.position, Vector3.down, out hit, 0.1f, EnableObjectIfOnGround._layerMask))
+   if (Physics.Raycast(base.transform.position, Vector3.down, out hit, EnableObjectIfOnGround.TraceDistance, EnableObjectIfOnGround._layerMask))
    {
-    base.transform.position = hit.point + Vector3.up * 0.01f;
+    base.transform.position = hit.point + Vector3.up * EnableObjectIfOnGround.RestOffset;
     HelperFunctions.TopLevelParent(base.transform).parent = hit.collider.transform;
     Vector3 normal = hit.normal;
     if (this.OrientToPlayer && PlayerController.Instance != null)
