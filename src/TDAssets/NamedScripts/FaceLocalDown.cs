@@ -13,12 +13,12 @@ public class FaceLocalDown : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		Quaternion quaternion = ((base.transform.parent == null) ? _baseRotation : (base.transform.parent.rotation * _baseRotation));
-		Vector3 vector = quaternion * Vector3.forward;
-		float num = Vector3.Angle(vector, Vector3.down);
-		Quaternion quaternion2 = quaternion * Quaternion.AngleAxis(num, Axis);
-		Quaternion quaternion3 = quaternion * Quaternion.AngleAxis(0f - num, Axis);
-		quaternion = (((quaternion2 * Vector3.forward).y < (quaternion3 * Vector3.forward).y) ? quaternion2 : quaternion3);
-		base.transform.rotation = quaternion;
+		Quaternion rotation = ((base.transform.parent == null) ? _baseRotation : (base.transform.parent.rotation * _baseRotation));
+		Vector3 forward = rotation * Vector3.forward;
+		float angleToDown = Vector3.Angle(forward, Vector3.down);
+		Quaternion positiveTilt = rotation * Quaternion.AngleAxis(angleToDown, Axis);
+		Quaternion negativeTilt = rotation * Quaternion.AngleAxis(0f - angleToDown, Axis);
+		rotation = (((positiveTilt * Vector3.forward).y < (negativeTilt * Vector3.forward).y) ? positiveTilt : negativeTilt);
+		base.transform.rotation = rotation;
 	}
 }
