@@ -23,11 +23,10 @@ public class CullDistances : MonoBehaviour
 
 	public void ApplySettings()
 	{
-		if (!(base.gameObject == null))
+		if (base.gameObject != null)
 		{
 			_distances = new float[32];
-			LayerDistance[] distanceList = DistanceList;
-			foreach (LayerDistance layerDistance in distanceList)
+			foreach (LayerDistance layerDistance in DistanceList)
 			{
 				int num = LayerMask.NameToLayer(layerDistance.LayerName);
 				if (num >= 0 && num < _distances.Length)
