@@ -28,10 +28,10 @@ public class CullDistances : MonoBehaviour
 			_distances = new float[32];
 			foreach (LayerDistance layerDistance in DistanceList)
 			{
-				int num = LayerMask.NameToLayer(layerDistance.LayerName);
-				if (num >= 0 && num < _distances.Length)
+				int layer = LayerMask.NameToLayer(layerDistance.LayerName);
+				if (layer >= 0 && layer < _distances.Length)
 				{
-					_distances[num] = (_hasReceivedLevelStart ? layerDistance.Distance : 10000f);
+					_distances[layer] = (_hasReceivedLevelStart ? layerDistance.Distance : 10000f);
 				}
 			}
 		}
@@ -109,13 +109,13 @@ public class CullDistances : MonoBehaviour
 		{
 			return false;
 		}
-		Camera[] array = UnityEngine.Object.FindObjectsOfType<Camera>();
-		if (array.Length > 0)
+		Camera[] cameras = UnityEngine.Object.FindObjectsOfType<Camera>();
+		if (cameras.Length > 0)
 		{
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < cameras.Length; i++)
 			{
-				array[i].layerCullSpherical = true;
-				array[i].layerCullDistances = _distances;
+				cameras[i].layerCullSpherical = true;
+				cameras[i].layerCullDistances = _distances;
 			}
 			return true;
 		}
