@@ -39,8 +39,8 @@ namespace Melbetix.SuperLucky.QuestSystem
 
 		private void Start()
 		{
-			RecordRootComponent componentInParent = base.GetComponentInParent<RecordRootComponent>();
-			this._element = componentInParent.RegisterElement(this, this.OnlyRememberAtCheckpoint ? RecordPermanence.InThisCheckpoint : RecordPermanence.Level, RecordPermanence.Level);
+			RecordRootComponent recordRoot = base.GetComponentInParent<RecordRootComponent>();
+			this._element = recordRoot.RegisterElement(this, this.OnlyRememberAtCheckpoint ? RecordPermanence.InThisCheckpoint : RecordPermanence.Level, RecordPermanence.Level);
 		}
 
 		private void OnDestroy()
