@@ -10,18 +10,18 @@ public abstract class EmitEventOnTrigger<T> : MonoBehaviour
  }
  private void OnTriggerEnter(Collider other)
  {
-  T t = this.GenerateEvent(other);
-  if (t != null)
+  T generatedEvent = this.GenerateEvent(other);
+  if (generatedEvent != null)
   {
-   this.SendGeneratedEvent(t, other);
+   this.SendGeneratedEvent(generatedEvent, other);
   }
  }
  private void OnCollisionEnter(Collision collision)
  {
-  T t = this.GenerateEvent(collision.collider);
-  if (t != null)
+  T generatedEvent = this.GenerateEvent(collision.collider);
+  if (generatedEvent != null)
   {
-   this.SendGeneratedEvent(t, collision.collider);
+   this.SendGeneratedEvent(generatedEvent, collision.collider);
   }
  }
 }

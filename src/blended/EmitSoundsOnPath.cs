@@ -41,15 +41,15 @@ public class EmitSoundsOnPath : MonoBehaviour
   else
   {
    float duration = this.Length / this.Speed;
-   LoopingEffect orCreateLoopingEffect = this.GetOrCreateLoopingEffect();
-   orCreateLoopingEffect.Play();
-   GameObject go = orCreateLoopingEffect.gameObject;
-   Vector3 localPosition = base.transform.position + base.transform.right * this.Length;
+   LoopingEffect loopingEffect = this.GetOrCreateLoopingEffect();
+   loopingEffect.Play();
+   GameObject go = loopingEffect.gameObject;
+   Vector3 endPosition = base.transform.position + base.transform.right * this.Length;
    GoTweenConfig goTweenConfig = new GoTweenConfig();
-   goTweenConfig.position(localPosition, false);
+   goTweenConfig.position(endPosition, false);
    goTweenConfig.onComplete(delegate(AbstractGoTween t)
    {
-    this.PathComplete(go, orCreateLoopingEffect);
+    this.PathComplete(go, loopingEffect);
    });
    Go.to(go.transform, duration, goTweenConfig);
    this.nextEmitTime = Time.time + this.EmitTime;
@@ -63,10 +63,10 @@ public class EmitSoundsOnPath : MonoBehaviour
  }
  protected virtual void OnDrawGizmos()
  {
-  Vector3 localPosition = base.transform.position;
-  Vector3 to = localPosition + base.transform.right * this.Length;
+  Vector3 from = base.transform.position;
+  Vector3 to = from + base.transform.right * this.Length;
   Gizmos.color = Color.red;
-  Gizmos.DrawLine(localPosition, to);
+  Gizmos.DrawLine(from, to);
  }
  private LoopingEffect GetOrCreateLoopingEffect()
  {

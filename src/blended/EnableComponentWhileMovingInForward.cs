@@ -13,8 +13,8 @@ public class EnableComponentWhileMovingInForward : MonoBehaviour
  {
   if (this._componentToEnable != null && base.transform.position != this._lastPosition)
   {
-   Vector3 lhs = base.transform.position - this._lastPosition;
-   this._componentToEnable.enabled = (Vector3.Dot(base.transform.forward, lhs) > 0f);
+   Vector3 movement = base.transform.position - this._lastPosition;
+   this._componentToEnable.enabled = (Vector3.Dot(base.transform.forward, movement) > 0f);
    this._lastPosition = base.transform.position;
   }
  }

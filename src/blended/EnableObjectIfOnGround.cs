@@ -29,10 +29,10 @@ public class EnableObjectIfOnGround : MonoBehaviour
     }
     if (this.MatchGroundNormal)
     {
-     float angle = Mathf.Atan2(normal.y, -normal.z) * 57.29578f - 90f;
-     float angle2 = Mathf.Atan2(normal.y, normal.x) * 57.29578f - 90f;
-     base.transform.rotation *= Quaternion.AngleAxis(angle, Vector3.right);
-     base.transform.rotation *= Quaternion.AngleAxis(angle2, Vector3.forward);
+     float angleAroundRight = Mathf.Atan2(normal.y, -normal.z) * 57.29578f - 90f;
+     float angleAroundForward = Mathf.Atan2(normal.y, normal.x) * 57.29578f - 90f;
+     base.transform.rotation *= Quaternion.AngleAxis(angleAroundRight, Vector3.right);
+     base.transform.rotation *= Quaternion.AngleAxis(angleAroundForward, Vector3.forward);
     }
     this.ObjectToEnable.SetActive(true);
    }

@@ -23,14 +23,14 @@ public class EndLevelScoreController : MonoBehaviour
  {
   if (this._prefabToSpawn != null)
   {
-   GameObject gameObject = Object.Instantiate<GameObject>(this._prefabToSpawn, this._spawnPosition.position, this._spawnPosition.rotation);
-   HelperFunctions.ToggleIgnoreCollision(gameObject.transform, base.transform, true, false);
-   if (gameObject.GetComponent<Rigidbody>() != null)
+   GameObject bean = Object.Instantiate<GameObject>(this._prefabToSpawn, this._spawnPosition.position, this._spawnPosition.rotation);
+   HelperFunctions.ToggleIgnoreCollision(bean.transform, base.transform, true, false);
+   if (bean.GetComponent<Rigidbody>() != null)
    {
-    Vector3 a = Vector3.Scale(Random.onUnitSphere + Vector3.forward, new Vector3(4f, 4f, 20f));
-    Vector3 velocity = this._spawnPosition.right * a.x + this._spawnPosition.up * a.y + this._spawnPosition.forward * a.z;
-    gameObject.GetComponent<Rigidbody>().velocity = velocity;
-    gameObject.GetComponent<Rigidbody>().angularVelocity = Random.onUnitSphere * 2f;
+    Vector3 localVelocity = Vector3.Scale(Random.onUnitSphere + Vector3.forward, new Vector3(4f, 4f, 20f));
+    Vector3 velocity = this._spawnPosition.right * localVelocity.x + this._spawnPosition.up * localVelocity.y + this._spawnPosition.forward * localVelocity.z;
+    bean.GetComponent<Rigidbody>().velocity = velocity;
+    bean.GetComponent<Rigidbody>().angularVelocity = Random.onUnitSphere * 2f;
    }
   }
  }
@@ -69,11 +69,11 @@ public class EndLevelScoreController : MonoBehaviour
    if (this._beansRemaining > 0)
    {
     this._currentBeansPerSecond += (float)this._beansRemaining * this._beanRatioToSpawnPerSecond * Time.deltaTime;
-    int num = (int)this._currentBeansPerSecond;
-    if (num > 0)
+    int beansToSpawn = (int)this._currentBeansPerSecond;
+    if (beansToSpawn > 0)
     {
-     this._currentBeansPerSecond -= (float)num;
-     for (int i = 0; i < num; i++)
+     this._currentBeansPerSecond -= (float)beansToSpawn;
+     for (int i = 0; i < beansToSpawn; i++)
      {
       this.SpawnBeanIfAnyRemain();
      }

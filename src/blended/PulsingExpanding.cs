@@ -136,16 +136,16 @@ public class PulsingExpanding : Element
    }
    Go.removeTween(this._indicatorTween);
    GoTweenChain goTweenChain = new GoTweenChain();
-   GoTween goTween = this.CreateScaleTween(this.ShrinkDuration, 1f, null);
-   goTweenChain.append(goTween);
+   GoTween shrinkTween = this.CreateScaleTween(this.ShrinkDuration, 1f, null);
+   goTweenChain.append(shrinkTween);
    this._lethalTween = goTweenChain;
    goTweenChain.play();
    if (this.WarningIndicator != null)
    {
-    GoTweenChain goTweenChain2 = new GoTweenChain();
-    goTweenChain2.append(this.CreateScaleTween(this.ShrinkDuration, 1f, this.WarningIndicator));
-    this._indicatorTween = goTweenChain2;
-    goTweenChain2.play();
+    GoTweenChain indicatorChain = new GoTweenChain();
+    indicatorChain.append(this.CreateScaleTween(this.ShrinkDuration, 1f, this.WarningIndicator));
+    this._indicatorTween = indicatorChain;
+    indicatorChain.play();
    }
    base.Events.SendEvent(new PulseExpandEvent(this, PulseExpandState.Shrunk));
    if (this.DamageSource != null)
@@ -202,17 +202,17 @@ public class PulsingExpanding : Element
    this.DamageSource.enabled = true;
   }
   GoTweenChain goTweenChain = new GoTweenChain();
-  GoTween goTween = this.CreateScaleTween(this.WarningExpandDuration, this.WarningScale, null);
-  goTween.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnWarn));
-  goTweenChain.append(goTween);
+  GoTween warningTween = this.CreateScaleTween(this.WarningExpandDuration, this.WarningScale, null);
+  warningTween.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnWarn));
+  goTweenChain.append(warningTween);
   goTweenChain.appendDelay(this.WarningDuration);
-  GoTween goTween2 = this.CreateScaleTween(this.ExpandDuration, this.ExpandedScale, null);
-  goTween2.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnExpand));
-  goTweenChain.append(goTween2);
+  GoTween expandTween = this.CreateScaleTween(this.ExpandDuration, this.ExpandedScale, null);
+  expandTween.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnExpand));
+  goTweenChain.append(expandTween);
   goTweenChain.appendDelay(this.ExpandHoldDuration);
-  GoTween goTween3 = this.CreateScaleTween(this.ShrinkDuration, 1f, null);
-  goTween3.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnShrink));
-  goTweenChain.append(goTween3);
+  GoTween shrinkTween = this.CreateScaleTween(this.ShrinkDuration, 1f, null);
+  shrinkTween.setonIterationStartHandler(new Action<AbstractGoTween>(this.OnShrink));
+  goTweenChain.append(shrinkTween);
   goTweenChain.setOnCompleteHandler(new Action<AbstractGoTween>(this.OnTweenComplete));
   goTweenChain.play();
   this._lethalTween = goTweenChain;
@@ -222,14 +222,14 @@ public class PulsingExpanding : Element
   }
   if (this.WarningIndicator != null)
   {
-   GoTweenChain goTweenChain2 = new GoTweenChain();
-   GoTween tween = this.CreateScaleTween(this.WarningExpandDuration, this.ExpandedScale, this.WarningIndicator);
-   GoTween tween2 = this.CreateScaleTween(this.ShrinkDuration, 1f, this.WarningIndicator);
-   goTweenChain2.append(tween);
-   goTweenChain2.appendDelay(this.WarningDuration + this.ExpandDuration + this.ExpandHoldDuration);
-   goTweenChain2.append(tween2);
-   goTweenChain2.play();
-   this._indicatorTween = goTweenChain2;
+   GoTweenChain indicatorChain = new GoTweenChain();
+   GoTween indicatorExpandTween = this.CreateScaleTween(this.WarningExpandDuration, this.ExpandedScale, this.WarningIndicator);
+   GoTween indicatorShrinkTween = this.CreateScaleTween(this.ShrinkDuration, 1f, this.WarningIndicator);
+   indicatorChain.append(indicatorExpandTween);
+   indicatorChain.appendDelay(this.WarningDuration + this.ExpandDuration + this.ExpandHoldDuration);
+   indicatorChain.append(indicatorShrinkTween);
+   indicatorChain.play();
+   this._indicatorTween = indicatorChain;
   }
  }
  private void OnDisable()
