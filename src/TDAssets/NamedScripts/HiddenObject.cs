@@ -106,8 +106,7 @@ public class HiddenObject : TriggerOnPlayerTrigger
 		List<HiddenObject> list = new List<HiddenObject>(objects.Count);
 		for (int i = 0; i < objects.Count; i++)
 		{
-			HiddenObject item = objects[i];
-			list.Add(item);
+			list.Add(objects[i]);
 		}
 		return list;
 	}
@@ -283,7 +282,7 @@ public class HiddenObject : TriggerOnPlayerTrigger
 
 	private void OnPlayerActionStateChanged(PlayerControllerActionStateChangeEvent e)
 	{
-		if (!(this == null) && e.CurrentState == PlayerActionState.Stomping)
+		if (this != null && e.CurrentState == PlayerActionState.Stomping)
 		{
 			float num = (e.Controller.transform.position - base.transform.position).sqrMagnitude;
 			if (num < 100f)
