@@ -131,7 +131,7 @@ public class HiddenObject : TriggerOnPlayerTrigger
 			_replacedMaterials.Add(rendererMaterialInfo);
 			rendererMaterialInfo.ReplaceMaterials(HiddenObjectMaterial);
 		}
-		HiddenObjectMaterial.SetFloat("_Refraction", 0f);
+		HiddenObjectMaterial.SetFloat("_Refraction", HiddenRefraction);
 		GlobalEvents.Node.RegisterEventHandler<PlayerControllerActionStateChangeEvent>(OnPlayerActionStateChanged);
 		if (StartsHidden)
 		{
@@ -225,13 +225,13 @@ public class HiddenObject : TriggerOnPlayerTrigger
 	{
 		if (_hidden && _showRemaining > 0f)
 		{
-			_showRemaining -= deltaTime / 0.35f;
+			_showRemaining -= deltaTime / ShowDuration;
 			if (_showRemaining <= 0f)
 			{
 				_showRemaining = 0f;
 				_visibleRemaining = 1f;
 			}
-			HiddenObjectMaterial.SetFloat("_Refraction", Mathf.Lerp(_revealedRefraction, 0f, _showRemaining));
+			HiddenObjectMaterial.SetFloat("_Refraction", Mathf.Lerp(_revealedRefraction, HiddenRefraction, _showRemaining));
 		}
 	}
 
