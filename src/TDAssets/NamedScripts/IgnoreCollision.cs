@@ -11,7 +11,7 @@ public class IgnoreCollision : MonoBehaviour
 		for (int i = 0; i < ToIgnore.Count; i++)
 		{
 			GameObject gameObject = ToIgnore[i];
-			if (!(gameObject == null))
+			if (gameObject != null)
 			{
 				Collider[] componentsInChildren2 = gameObject.GetComponentsInChildren<Collider>();
 				for (int j = 0; j < componentsInChildren.Length; j++)
@@ -20,7 +20,7 @@ public class IgnoreCollision : MonoBehaviour
 					{
 						Collider collider = componentsInChildren[j];
 						Collider collider2 = componentsInChildren2[k];
-						if (!(collider == collider2))
+						if (collider != collider2)
 						{
 							Physics.IgnoreCollision(collider, collider2);
 						}
