@@ -7,22 +7,22 @@ public class IgnoreCollision : MonoBehaviour
 
 	private void Start()
 	{
-		Collider[] componentsInChildren = GetComponentsInChildren<Collider>();
+		Collider[] ownColliders = GetComponentsInChildren<Collider>();
 		for (int i = 0; i < ToIgnore.Count; i++)
 		{
-			GameObject gameObject = ToIgnore[i];
-			if (gameObject != null)
+			GameObject ignoredObject = ToIgnore[i];
+			if (ignoredObject != null)
 			{
-				Collider[] componentsInChildren2 = gameObject.GetComponentsInChildren<Collider>();
-				for (int j = 0; j < componentsInChildren.Length; j++)
+				Collider[] otherColliders = ignoredObject.GetComponentsInChildren<Collider>();
+				for (int j = 0; j < ownColliders.Length; j++)
 				{
-					for (int k = 0; k < componentsInChildren2.Length; k++)
+					for (int k = 0; k < otherColliders.Length; k++)
 					{
-						Collider collider = componentsInChildren[j];
-						Collider collider2 = componentsInChildren2[k];
-						if (collider != collider2)
+						Collider ownCollider = ownColliders[j];
+						Collider otherCollider = otherColliders[k];
+						if (ownCollider != otherCollider)
 						{
-							Physics.IgnoreCollision(collider, collider2);
+							Physics.IgnoreCollision(ownCollider, otherCollider);
 						}
 					}
 				}
