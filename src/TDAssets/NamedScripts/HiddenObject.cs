@@ -30,12 +30,12 @@ public class HiddenObject : TriggerOnPlayerTrigger
 		{
 			if (ReplacedRenderer != null)
 			{
-				Material[] array = new Material[ReplacedMaterials.Length];
-				for (int i = 0; i < array.Length; i++)
+				Material[] materials = new Material[ReplacedMaterials.Length];
+				for (int i = 0; i < materials.Length; i++)
 				{
-					array[i] = newMaterial;
+					materials[i] = newMaterial;
 				}
-				ReplacedRenderer.sharedMaterials = array;
+				ReplacedRenderer.sharedMaterials = materials;
 				ReplacedRenderer.shadowCastingMode = ShadowCastingMode.Off;
 			}
 		}
@@ -103,12 +103,12 @@ public class HiddenObject : TriggerOnPlayerTrigger
 	{
 		_hiddenObjects.BringOutTheDead();
 		List<HiddenObject> objects = _hiddenObjects.Objects;
-		List<HiddenObject> list = new List<HiddenObject>(objects.Count);
+		List<HiddenObject> copy = new List<HiddenObject>(objects.Count);
 		for (int i = 0; i < objects.Count; i++)
 		{
-			list.Add(objects[i]);
+			copy.Add(objects[i]);
 		}
-		return list;
+		return copy;
 	}
 
 	private IEnumerator Start()
@@ -143,20 +143,20 @@ public class HiddenObject : TriggerOnPlayerTrigger
 		}
 		DelayedWork.AddRepeated(new DelayedWorkAction(this, RevealCheck, null), 10);
 		DelayedWork.AddDynamicallyStepped(PlayerController.Instance.gameObject, this, DoUpdate);
-		DisableProjectorAtRange[] componentsInChildren = GetComponentsInChildren<DisableProjectorAtRange>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		DisableProjectorAtRange[] projectorDisablers = GetComponentsInChildren<DisableProjectorAtRange>(true);
+		for (int i = 0; i < projectorDisablers.Length; i++)
 		{
-			Object.Destroy(componentsInChildren[i]);
+			Object.Destroy(projectorDisablers[i]);
 		}
-		ReplaceProjectorWithDecal[] componentsInChildren2 = GetComponentsInChildren<ReplaceProjectorWithDecal>(true);
-		for (int j = 0; j < componentsInChildren2.Length; j++)
+		ReplaceProjectorWithDecal[] decalReplacers = GetComponentsInChildren<ReplaceProjectorWithDecal>(true);
+		for (int j = 0; j < decalReplacers.Length; j++)
 		{
-			Object.Destroy(componentsInChildren2[j]);
+			Object.Destroy(decalReplacers[j]);
 		}
-		Projector[] componentsInChildren3 = GetComponentsInChildren<Projector>(true);
-		for (int k = 0; k < componentsInChildren3.Length; k++)
+		Projector[] projectors = GetComponentsInChildren<Projector>(true);
+		for (int k = 0; k < projectors.Length; k++)
 		{
-			Object.Destroy(componentsInChildren3[k]);
+			Object.Destroy(projectors[k]);
 		}
 		if (DestroyIfNoResettable)
 		{
@@ -172,8 +172,8 @@ public class HiddenObject : TriggerOnPlayerTrigger
 	{
 		if (_hidden && PlayerController.Instance != null)
 		{
-			float num = (PlayerController.Instance.transform.position - base.transform.position).sqrMagnitude;
-			if (num < ProximityRevealRange * ProximityRevealRange)
+			float sqrDistance = (PlayerController.Instance.transform.position - base.transform.position).sqrMagnitude;
+			if (sqrDistance < ProximityRevealRange * ProximityRevealRange)
 			{
 				if (CanDoFullReveal)
 				{
@@ -188,12 +188,12 @@ public class HiddenObject : TriggerOnPlayerTrigger
 				{
 					return;
 				}
-				Vector3 position = CameraMotor.Instance.CameraTransform.position;
-				Vector3 dir = base.transform.position - position;
+				Vector3 cameraPosition = CameraMotor.Instance.CameraTransform.position;
+				Vector3 dir = base.transform.position - cameraPosition;
 				if (dir.sqrMagnitude < 400f)
 				{
-					float num2 = Vector3.Angle(main.transform.forward, dir);
-					if (num2 < ConeHalfAngle)
+					float angleToCamera = Vector3.Angle(main.transform.forward, dir);
+					if (angleToCamera < ConeHalfAngle)
 					{
 						if (CanDoFullReveal)
 						{
@@ -284,8 +284,8 @@ public class HiddenObject : TriggerOnPlayerTrigger
 	{
 		if (this != null && e.CurrentState == PlayerActionState.Stomping)
 		{
-			float num = (e.Controller.transform.position - base.transform.position).sqrMagnitude;
-			if (num < 100f)
+			float sqrDistance = (e.Controller.transform.position - base.transform.position).sqrMagnitude;
+			if (sqrDistance < 100f)
 			{
 				Reveal();
 			}
