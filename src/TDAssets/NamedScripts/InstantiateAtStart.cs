@@ -6,7 +6,7 @@ public class InstantiateAtStart : MonoBehaviour
 
 	private void Start()
 	{
-		if (!(ObjectToInstantiate != null))
+		if (ObjectToInstantiate == null)
 		{
 			return;
 		}

@@ -82,7 +82,7 @@ public class ItemDispenser : MonoBehaviour
 			SpawnPoint spawnPoint = _spawnInstances[i];
 			if (Active && spawnPoint.SpawnParent != _firstSpawn)
 			{
-				if (!(spawnPoint.ActiveItem == null) && !(spawnPoint.ActiveItem.transform.parent != spawnPoint.SpawnParent))
+				if (spawnPoint.ActiveItem != null && spawnPoint.ActiveItem.transform.parent == spawnPoint.SpawnParent)
 				{
 					continue;
 				}
@@ -116,7 +116,7 @@ public class ItemDispenser : MonoBehaviour
 		if (_itemPrefab != null)
 		{
 			GameObject gameObject = (GameObject)Object.Instantiate(_itemPrefab);
-			Vector3 vector = ((!(spawnParent == null)) ? spawnParent.transform.position : base.transform.position);
+			Vector3 vector = ((spawnParent != null) ? spawnParent.transform.position : base.transform.position);
 			gameObject.transform.parent = spawnParent;
 			gameObject.transform.position = vector;
 			MelbetixAudio.PostEventAt(Sound, base.transform.position, null);

@@ -25,7 +25,7 @@ public class SelfDestruct : MonoBehaviour
 
 	private void DoScaleOut()
 	{
-		if (!(this == null))
+		if (this != null)
 		{
 			_tween = Go.to(base.transform, ScaleOutDuration, new GoTweenConfig().scale(0.01f, false));
 		}
@@ -33,7 +33,7 @@ public class SelfDestruct : MonoBehaviour
 
 	private void DoEmitStop()
 	{
-		if (!(this == null))
+		if (this != null)
 		{
 			ParticleSystem componentInChildren = GetComponentInChildren<ParticleSystem>();
 			if (componentInChildren != null)
@@ -46,7 +46,7 @@ public class SelfDestruct : MonoBehaviour
 
 	private void DoDestruct()
 	{
-		if (!(this == null))
+		if (this != null)
 		{
 			Animator componentInChildren = GetComponentInChildren<Animator>();
 			if (componentInChildren != null)
