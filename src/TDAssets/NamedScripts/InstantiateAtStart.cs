@@ -10,7 +10,7 @@ public class InstantiateAtStart : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = (GameObject)Object.Instantiate(ObjectToInstantiate);
+		GameObject gameObject = Object.Instantiate(ObjectToInstantiate);
 		gameObject.transform.parent = base.transform;
 		gameObject.transform.localPosition = Vector3.zero;
 		gameObject.transform.localRotation = Quaternion.identity;

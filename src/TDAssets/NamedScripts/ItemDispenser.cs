@@ -115,7 +115,7 @@ public class ItemDispenser : MonoBehaviour
 	{
 		if (_itemPrefab != null)
 		{
-			GameObject gameObject = (GameObject)Object.Instantiate(_itemPrefab);
+			GameObject gameObject = Object.Instantiate(_itemPrefab);
 			Vector3 vector = ((spawnParent != null) ? spawnParent.transform.position : base.transform.position);
 			gameObject.transform.parent = spawnParent;
 			gameObject.transform.position = vector;
