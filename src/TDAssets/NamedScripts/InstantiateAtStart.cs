@@ -10,10 +10,10 @@ public class InstantiateAtStart : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = Object.Instantiate(ObjectToInstantiate);
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		gameObject.transform.localScale = Vector3.one;
+		GameObject instance = Object.Instantiate(ObjectToInstantiate);
+		instance.transform.parent = base.transform;
+		instance.transform.localPosition = Vector3.zero;
+		instance.transform.localRotation = Quaternion.identity;
+		instance.transform.localScale = Vector3.one;
 	}
 }

@@ -58,19 +58,19 @@ public class ItemDispenser : MonoBehaviour
 			{
 				spawnPoint.GetComponent<Renderer>().enabled = false;
 			}
-			SpawnPoint spawnPoint2 = new SpawnPoint();
-			spawnPoint2.SpawnParent = spawnPoint;
+			SpawnPoint spawnInstance = new SpawnPoint();
+			spawnInstance.SpawnParent = spawnPoint;
 			if (_firstSpawn == null)
 			{
 				_firstSpawn = spawnPoint;
 			}
-			_spawnInstances.Add(spawnPoint2);
+			_spawnInstances.Add(spawnInstance);
 		}
 		if (_spawnInstances.Count == 0)
 		{
-			SpawnPoint spawnPoint3 = new SpawnPoint();
-			spawnPoint3.SpawnParent = base.transform;
-			_spawnInstances.Add(spawnPoint3);
+			SpawnPoint spawnInstance = new SpawnPoint();
+			spawnInstance.SpawnParent = base.transform;
+			_spawnInstances.Add(spawnInstance);
 		}
 		Active = true;
 	}
@@ -115,12 +115,12 @@ public class ItemDispenser : MonoBehaviour
 	{
 		if (_itemPrefab != null)
 		{
-			GameObject gameObject = Object.Instantiate(_itemPrefab);
-			Vector3 vector = ((spawnParent != null) ? spawnParent.transform.position : base.transform.position);
-			gameObject.transform.parent = spawnParent;
-			gameObject.transform.position = vector;
+			GameObject item = Object.Instantiate(_itemPrefab);
+			Vector3 position = ((spawnParent != null) ? spawnParent.transform.position : base.transform.position);
+			item.transform.parent = spawnParent;
+			item.transform.position = position;
 			MelbetixAudio.PostEventAt(Sound, base.transform.position, null);
-			return gameObject;
+			return item;
 		}
 		DebugMelbetix.LogError("No prefab!");
 		return null;

@@ -14,13 +14,13 @@ public class MoveToTransform : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		float num = Time.deltaTime * _speed;
-		Vector3 vector = _targetTransform.position - base.transform.position;
-		if (vector.sqrMagnitude < num * num)
+		float step = Time.deltaTime * _speed;
+		Vector3 toTarget = _targetTransform.position - base.transform.position;
+		if (toTarget.sqrMagnitude < step * step)
 		{
-			num = vector.magnitude;
+			step = toTarget.magnitude;
 		}
-		base.transform.position += vector.normalized * num;
+		base.transform.position += toTarget.normalized * step;
 		if (Vector3.Distance(_targetTransform.position, base.transform.position) < 0.01f)
 		{
 			base.transform.parent = _targetTransform;

@@ -53,11 +53,11 @@ public class PlayerBlink : MonoBehaviour
 		case eBlinkState.Closing:
 		{
 			_blinkElapsed += Time.deltaTime;
-			float f2 = Mathf.Clamp01(_blinkElapsed / (BlinkDuration * 0.5f));
+			float closedAmount = Mathf.Clamp01(_blinkElapsed / (BlinkDuration * 0.5f));
 			for (int j = 0; j < EyeLids.Length; j++)
 			{
 				EyeLids[j].localRotation = _initialLocalRotations[j];
-				EyeLids[j].Rotate(Vector3.right, f2 * (0f - BlinkRotationAngle), Space.Self);
+				EyeLids[j].Rotate(Vector3.right, closedAmount * (0f - BlinkRotationAngle), Space.Self);
 			}
 			if (_blinkElapsed >= BlinkDuration * 0.5f)
 			{
@@ -68,11 +68,11 @@ public class PlayerBlink : MonoBehaviour
 		case eBlinkState.Opening:
 		{
 			_blinkElapsed += Time.deltaTime;
-			float f = Mathf.Clamp01(1f - (_blinkElapsed - BlinkDuration * 0.5f) / (BlinkDuration * 0.5f));
+			float closedAmount = Mathf.Clamp01(1f - (_blinkElapsed - BlinkDuration * 0.5f) / (BlinkDuration * 0.5f));
 			for (int i = 0; i < EyeLids.Length; i++)
 			{
 				EyeLids[i].localRotation = _initialLocalRotations[i];
-				EyeLids[i].Rotate(Vector3.right, f * (0f - BlinkRotationAngle), Space.Self);
+				EyeLids[i].Rotate(Vector3.right, closedAmount * (0f - BlinkRotationAngle), Space.Self);
 			}
 			if (_blinkElapsed >= BlinkDuration)
 			{

@@ -35,10 +35,10 @@ public class SelfDestruct : MonoBehaviour
 	{
 		if (this != null)
 		{
-			ParticleSystem componentInChildren = GetComponentInChildren<ParticleSystem>();
-			if (componentInChildren != null)
+			ParticleSystem particles = GetComponentInChildren<ParticleSystem>();
+			if (particles != null)
 			{
-				ParticleSystem.EmissionModule emission = componentInChildren.emission;
+				ParticleSystem.EmissionModule emission = particles.emission;
 				emission.enabled = false;
 			}
 		}
@@ -48,17 +48,17 @@ public class SelfDestruct : MonoBehaviour
 	{
 		if (this != null)
 		{
-			Animator componentInChildren = GetComponentInChildren<Animator>();
-			if (componentInChildren != null)
+			Animator animator = GetComponentInChildren<Animator>();
+			if (animator != null)
 			{
-				componentInChildren.SetTrigger("Squish");
+				animator.SetTrigger("Squish");
 			}
 			EffectUtil.PlayEffect(this, SelfDestructEffect, false, false);
 			if (_shouldSpawnRewardOnDestruct && _reward != null)
 			{
-				Vector3 a = PlayerController.Instance.transform.position - base.transform.position;
-				a.y = 0f;
-				Object.Instantiate(_reward, base.transform.position, Quaternion.LookRotation(a, Vector3.up));
+				Vector3 toPlayer = PlayerController.Instance.transform.position - base.transform.position;
+				toPlayer.y = 0f;
+				Object.Instantiate(_reward, base.transform.position, Quaternion.LookRotation(toPlayer, Vector3.up));
 			}
 			Go.removeTween(_tween);
 			Object.Destroy(base.gameObject);
