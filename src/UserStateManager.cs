@@ -18,9 +18,9 @@ namespace Melbetix.SuperLucky.UserManagement {
 	public class UserStateManager : MonoBehaviour {
 		public static bool IsUserLoggedIn() {
 			var userManager = TypeRegistry.Resolve<IUserManager>();
-			var userState = userManager.GetPrimaryUser();
+			var primaryUser = userManager.GetPrimaryUser();
 
-			return userState != null && userState.GetState() == UserState.LoggedIn;
+			return primaryUser != null && primaryUser.GetState() == UserState.LoggedIn;
 		}
 
 		#region Unity Lifecycle

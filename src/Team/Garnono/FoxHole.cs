@@ -753,14 +753,14 @@ public class FoxHole : PlayerControlOverride
             // NOTE: When entering the foxhole, sets position lock on to pick action type.
             player.AddPositionLock(this);
 
-            var duration = EnterMoveDuration > 0f ? (Time.time - _startTime) / EnterMoveDuration : 1f;
+            var progress = EnterMoveDuration > 0f ? (Time.time - _startTime) / EnterMoveDuration : 1f;
 
             if (OnlyTriggersOnJump)
             {
                 _jumpOffset += JumpVelocity * Time.deltaTime;
             }
 
-            player.transform.position = Vector3.Lerp(_startPosition, Position, duration) + _jumpOffset;
+            player.transform.position = Vector3.Lerp(_startPosition, Position, progress) + _jumpOffset;
 
             player.transform.rotation = _targetRotation;
             player.ClearVelocity();

@@ -34,11 +34,11 @@ public class SetActiveOnDioramaLoadedEvent : Element {
 
 		for(int i = 0 ; i < ObjectsToActivate.Count ; i++)
 		{
-			GameObject gameObject = ObjectsToActivate [i];
-			if (gameObject == null)
+			GameObject objectToActivate = ObjectsToActivate [i];
+			if (objectToActivate == null)
 				continue;
 			
-			gameObject.SetActive (state);
+			objectToActivate.SetActive (state);
 
 		}
 	}

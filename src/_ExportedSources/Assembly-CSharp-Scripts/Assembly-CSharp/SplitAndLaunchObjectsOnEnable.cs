@@ -35,7 +35,7 @@ public class SplitAndLaunchObjectsOnEnable : MonoBehaviour
 
         if (ForwardAnchor == null) ForwardAnchor = transform;
 
-        var anchor = ForwardAnchor.forward;
+        var forward = ForwardAnchor.forward;
         var right = ForwardAnchor.right;
         var up = ForwardAnchor.up;
 
@@ -45,7 +45,7 @@ public class SplitAndLaunchObjectsOnEnable : MonoBehaviour
 
             rd.isKinematic = false;
 
-            var vel = (anchor * ForwardVelocity) + (right * Random.Range(-OffsetVelocity, OffsetVelocity)) + (up * Random.Range(-OffsetVelocity, OffsetVelocity));
+            var vel = (forward * ForwardVelocity) + (right * Random.Range(-OffsetVelocity, OffsetVelocity)) + (up * Random.Range(-OffsetVelocity, OffsetVelocity));
 
             rd.velocity = vel;
 
