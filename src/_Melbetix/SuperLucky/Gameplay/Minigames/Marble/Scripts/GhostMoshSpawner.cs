@@ -45,7 +45,7 @@ public class GhostMoshSpawner : MonoBehaviour
                 var x = _groundCollider.bounds.min.x + (_ghostCollider.radius * distanceApart) * i;
                 var z = _groundCollider.bounds.min.z + (_ghostCollider.radius * distanceApart) * j;
                 var y = _groundCollider.ClosestPointOnBounds(new Vector3(x, -10000.0f, z)).y;
-                GameObject ghost = (GameObject) Instantiate(_ghostPrefab, new Vector3(x, y, z), Quaternion.identity);
+                GameObject ghost = Instantiate(_ghostPrefab, new Vector3(x, y, z), Quaternion.identity);
                 if (ghost != null)
                 {
                     ghost.transform.parent = transform;
