@@ -11,10 +11,10 @@ namespace Melbetix.SuperLucky.Interactions
         {
             if(col.IsPlayerCollider())
             {
-                var _playerGlideMotor = PlayerController.Instance.ActiveMotor as PlayerGlideMotor;
-                if(_playerGlideMotor != null)
+                var glideMotor = PlayerController.Instance.ActiveMotor as PlayerGlideMotor;
+                if(glideMotor != null)
                 {
-                    _playerGlideMotor.SetUpwardsGlideAcceleration();
+                    glideMotor.SetUpwardsGlideAcceleration();
                 }
             }
         }
@@ -23,10 +23,10 @@ namespace Melbetix.SuperLucky.Interactions
         {
             if (col.IsPlayerCollider())
             {
-                var _playerGlideMotor = PlayerController.Instance.ActiveMotor as PlayerGlideMotor;
-                if (_playerGlideMotor != null)
+                var glideMotor = PlayerController.Instance.ActiveMotor as PlayerGlideMotor;
+                if (glideMotor != null)
                 {
-                    _playerGlideMotor.SetDownwardsGlideAcceleration();
+                    glideMotor.SetDownwardsGlideAcceleration();
                 }
             }
         }
