@@ -106,42 +106,42 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
 
         public void SetSplineTransform(GameObject go, float deltaTime, int tailIndexPlusOne)
         {
-            NpcSplineWaypointController pasp;
-            if ((pasp = go.GetComponent<NpcSplineWaypointController>()))
+            NpcSplineWaypointController splineController;
+            if ((splineController = go.GetComponent<NpcSplineWaypointController>()))
             {
-                if (pasp.IsSplineHead)
+                if (splineController.IsSplineHead)
                 {
                     if (SplineTravel == SplineTravelType.Speed)
                     {
                         //higher SplineTravelSpeedTime = faster spline movement
-                        pasp.SplineProgressPercent += deltaTime * SplineTravelSpeedTime / SplinePath.Length;
+                        splineController.SplineProgressPercent += deltaTime * SplineTravelSpeedTime / SplinePath.Length;
                     }
                     else
                     {
-                        pasp.SplineProgressPercent += deltaTime / SplineTravelSpeedTime;
+                        splineController.SplineProgressPercent += deltaTime / SplineTravelSpeedTime;
                     }
                 }
                 else
                 {
                     //as the offset increases (meaning this should be having less progress percent, the higher the tailIndexPlus1 is - so progress percent = offset at time * tail index plus 1
-                    pasp.SplineProgressPercent = SplineProgressPercent - (SplineTailOffsetDistance / SplinePath.Length * tailIndexPlusOne);
+                    splineController.SplineProgressPercent = SplineProgressPercent - (SplineTailOffsetDistance / SplinePath.Length * tailIndexPlusOne);
                 }
 
                 if (LoopPathing)
                 {
                 }
-                else if (pasp.SplineProgressPercent >= 1.0f)
+                else if (splineController.SplineProgressPercent >= 1.0f)
                 {
                     _finishedPath = true;
                 }
 
                 //Apply Spline Position
-                go.transform.position = SplinePath.GetPositionOnSpline(pasp.SplineProgressPercent);
+                go.transform.position = SplinePath.GetPositionOnSpline(splineController.SplineProgressPercent);
 
                 //Apply Spline Rotation
                 if (UseSplineRotation)
                 {
-                    Vector3 lookToVector = SplinePath.GetTangentToSpline(pasp.SplineProgressPercent);
+                    Vector3 lookToVector = SplinePath.GetTangentToSpline(splineController.SplineProgressPercent);
                     go.transform.rotation = Quaternion.LookRotation(lookToVector);
                 }
             }
@@ -170,14 +170,14 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
             }
             else 
             {
-                float dist, distDot = 999999;
+                float dist, closestDist = 999999;
                 for (int i = 0; i < _waypoints.Count; i++) 
                 {
                     Transform waypoint = _waypoints[i];
                     dist = Vector3.Distance(transform.position, waypoint.position);
-                    if (dist < distDot) 
+                    if (dist < closestDist) 
                     {
-                        distDot = dist;
+                        closestDist = dist;
                         CurrentWaypoint = _waypoints[i].position;
                         _currentWaypointIndex = i;
                     }
