@@ -136,12 +136,12 @@ namespace Melbetix.SuperLucky.Ui
 
       IWorldMapManager worldMapManager = TypeRegistry.Resolve<IWorldMapManager>();
       LevelInfo levelInfo = worldMapManager.GetLevelInfo(levelId);
-      string shamrockAmount = "...";
+      string levelName = "...";
       if (levelInfo != null)
       {
-        shamrockAmount = levelInfo.GetLocalizedName();
+        levelName = levelInfo.GetLocalizedName();
       }
-      _levelNameText.text = shamrockAmount;
+      _levelNameText.text = levelName;
 
       _activeRoutine = StartCoroutine(ShowLevelRoutine());
     }
@@ -151,12 +151,12 @@ namespace Melbetix.SuperLucky.Ui
       SuperLuckyRecordManager.LevelInfo levelInfo = SuperLuckyRecordManager.Instance.GetOrCreateLevelInfo(_levelToLoad);
       for (int i = 0; i < _collectibles.Count; ++i)
       {
-        CollectiblePair collection = _collectibles[i];
-        bool isCollected = levelInfo.LevelStats.HasCollectedItem(collection.ItemId);
-        if (collection.ToEnable != null)
-          collection.ToEnable.SetActive(isCollected);
-        if (collection.ToDisable != null)
-          collection.ToDisable.SetActive(!isCollected);
+        CollectiblePair collectible = _collectibles[i];
+        bool isCollected = levelInfo.LevelStats.HasCollectedItem(collectible.ItemId);
+        if (collectible.ToEnable != null)
+          collectible.ToEnable.SetActive(isCollected);
+        if (collectible.ToDisable != null)
+          collectible.ToDisable.SetActive(!isCollected);
       }
     }
 
