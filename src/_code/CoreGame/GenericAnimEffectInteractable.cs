@@ -208,9 +208,9 @@ public class GenericAnimEffectInteractable : TriggerOnPlayerTrigger
     {
         // Hack for walmoss
         if (attemptResetScheduleHack && !Ready && _isResetScheduled) {
-            float _scheduledResetDelayBU = _scheduledResetDelay;
+            float previousResetDelay = _scheduledResetDelay;
             ClearScheduledReset (true);
-            ScheduleReset (_scheduledResetDelayBU);
+            ScheduleReset (previousResetDelay);
             return false;
         }
 
