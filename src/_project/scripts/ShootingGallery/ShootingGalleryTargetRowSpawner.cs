@@ -110,8 +110,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
 			{
 				return null;
 			}
-			GameObject result = Object.Instantiate(prefab);
-			return result;
+			return Object.Instantiate(prefab);
 		}
 
 		private void OnRoundStartEvent(ShootingGalleryManager.RoundStartEvent e)
