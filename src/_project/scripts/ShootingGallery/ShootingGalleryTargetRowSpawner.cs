@@ -73,8 +73,8 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
 		{
 			for (int i = 0; i < _targetSlots.Length; i++)
 			{
-				float value = Random.Range(0f, 1f);
-				if (value < _targetSlots[i].PercentageChance)
+				float roll = Random.Range(0f, 1f);
+				if (roll < _targetSlots[i].PercentageChance)
 				{
 					GameObject newTarget = GetNewTarget();
 					if (newTarget != null)
@@ -88,14 +88,14 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
 
 		private void CleanupTargets()
 		{
-			List<Transform> list = new List<Transform>(base.transform.childCount);
+			List<Transform> children = new List<Transform>(base.transform.childCount);
 			for (int i = 0; i < base.transform.childCount; i++)
 			{
-				list.Add(base.transform.GetChild(i));
+				children.Add(base.transform.GetChild(i));
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < children.Count; j++)
 			{
-				Object.Destroy(list[j].gameObject);
+				Object.Destroy(children[j].gameObject);
 			}
 		}
 
@@ -149,12 +149,12 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.ShootingGallery
 			Gizmos.DrawLine(base.transform.position, base.transform.position + Vector3.right * (_targetSlots.Length - 1) * _unitsBetweenEachTarget);
 			for (int i = 0; i < _targetSlots.Length; i++)
 			{
-				Vector3 vector = base.transform.position + Vector3.right * i * _unitsBetweenEachTarget;
-				Vector3 vector2 = vector + base.transform.forward;
+				Vector3 slotPosition = base.transform.position + Vector3.right * i * _unitsBetweenEachTarget;
+				Vector3 slotForward = slotPosition + base.transform.forward;
 				Gizmos.color = Color.red;
-				Gizmos.DrawLine(vector, vector2);
+				Gizmos.DrawLine(slotPosition, slotForward);
 				Gizmos.color = Color.green;
-				Gizmos.DrawLine(vector, vector + (vector2 - vector) * _targetSlots[i].PercentageChance);
+				Gizmos.DrawLine(slotPosition, slotPosition + (slotForward - slotPosition) * _targetSlots[i].PercentageChance);
 			}
 		}
 	}
