@@ -67,7 +67,7 @@ namespace Melbetix.SuperLucky.Ui
 
             GraphicsSettings.Instance.Shadows = (ShadowQuality)shadowSettingInput;
             GraphicsSettings.Instance.EffectQualitySetting = (GraphicsSettings.EffectQuality)effectQualityInput;
-            GraphicsSettings.Instance.TextureQualitySetting = (GraphicsSettings.TextureQuality)(3 - textureQualityInput);
+            GraphicsSettings.Instance.TextureQualitySetting = (GraphicsSettings.TextureQuality)((int)GraphicsSettings.TextureQuality.Low - textureQualityInput);
             GraphicsSettings.Instance.VSyncEnabled = _vsyncButtonToggle.Value;
 
             GraphicsSettings.Instance.ApplyAllSettings(false);
