@@ -70,46 +70,46 @@ namespace Melbetix.SuperLucky.Ui
             var worldMapManager = TypeRegistry.Resolve<IWorldMapManager>();
             _regionShamrocksTotal = worldMapManager.GetRegionTotalShamrockCount(_regionID);
              
-            int _regionValue = 0;
+            int regionUnlockedValue = 0;
             switch (_regionID)
             {
                 case "chapter_a":
-                    _regionValue = SuperLuckyRecordManager.Instance.ProfileStats.SkyWorldUnlocked.GetIntValue();
+                    regionUnlockedValue = SuperLuckyRecordManager.Instance.ProfileStats.SkyWorldUnlocked.GetIntValue();
                     break;
                 case "chapter_b":
-                    _regionValue = SuperLuckyRecordManager.Instance.ProfileStats.VeggieVillageUnlocked.GetIntValue();
+                    regionUnlockedValue = SuperLuckyRecordManager.Instance.ProfileStats.VeggieVillageUnlocked.GetIntValue();
                     break;
                 case "chapter_c":
-                    _regionValue = SuperLuckyRecordManager.Instance.ProfileStats.HolidayCanyonUnlocked.GetIntValue();
+                    regionUnlockedValue = SuperLuckyRecordManager.Instance.ProfileStats.HolidayCanyonUnlocked.GetIntValue();
                     break;
                 case "chapter_d":
-                    _regionValue = SuperLuckyRecordManager.Instance.ProfileStats.MostlyGhostlyUnlocked.GetIntValue();
+                    regionUnlockedValue = SuperLuckyRecordManager.Instance.ProfileStats.MostlyGhostlyUnlocked.GetIntValue();
                     break;
             }
-            isUnlocked = _regionValue > 0;
+            isUnlocked = regionUnlockedValue > 0;
 
             gameObject.AddComponent<MouseCollider>(); 
         }  
 
         public void OnClicked(Vector3 mousePosition)
         {            
-            WorldSwapping parentButton = gameObject.GetComponentInParent<WorldSwapping>();
+            WorldSwapping worldSwapping = gameObject.GetComponentInParent<WorldSwapping>();
             int index = -1;
 
-            foreach (GameObject button in parentButton.RegionButtons)
+            foreach (GameObject button in worldSwapping.RegionButtons)
             {
                 index++;
 
                 if (button.GetComponent<RegionSelectButton>() == this)
                 {
-                    if (parentButton._regionIndex != index)
+                    if (worldSwapping._regionIndex != index)
                     {
-                        parentButton._regionIndex = index;
-                        parentButton.Open();
+                        worldSwapping._regionIndex = index;
+                        worldSwapping.Open();
                     }
                     else
                     {
-                        parentButton.Close();
+                        worldSwapping.Close();
                         LoadRegionHubWorld();
                     }
                 }
