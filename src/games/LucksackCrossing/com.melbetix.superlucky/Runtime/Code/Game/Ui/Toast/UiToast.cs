@@ -191,17 +191,17 @@ namespace Melbetix.SuperLucky.Ui
     {
       if (GetVisibleBool())
       {
-        float deltaTime = _visibleBeginTime;
+        float hideTime = _visibleBeginTime;
         if (_hasToastData)
         {
-          deltaTime += _multiVisibilityTime;
+          hideTime += _multiVisibilityTime;
         }
         else
         {
-          deltaTime += _idleVisibilityTime;
+          hideTime += _idleVisibilityTime;
         }
 
-        if (Time.unscaledTime > deltaTime)
+        if (Time.unscaledTime > hideTime)
         {
           SetVisible(false);
         }
