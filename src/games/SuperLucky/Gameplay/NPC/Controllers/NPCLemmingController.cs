@@ -45,12 +45,12 @@ namespace Melbetix.SuperLucky.Gameplay.Npc {
             }
 
             //Counting on the heading triggers to have rigidbodies
-            LemmingHeadingTrigger lht = body.GetComponent<LemmingHeadingTrigger>();
-            if(lht == null) {
+            LemmingHeadingTrigger headingTrigger = body.GetComponent<LemmingHeadingTrigger>();
+            if(headingTrigger == null) {
                 return;
             }
 
-            Transform t = lht.GetClosestHeading(transform.forward);
+            Transform t = headingTrigger.GetClosestHeading(transform.forward);
             if(t != null) {
                 _hasHeadingOrigin = true;
                 _headingOrigin = t.position;

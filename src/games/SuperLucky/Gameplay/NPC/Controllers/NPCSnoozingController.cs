@@ -35,9 +35,9 @@ public class NPCSnoozingController : NPCControllerElement
         if(targeting != null) {
             targeting.LimitedSightRange = isSnoozing;
         }
-        LookAtTarget lat = GetComponent<LookAtTarget>();
-        if(lat != null) {
-            lat.enabled = !isSnoozing;
+        LookAtTarget lookAtTarget = GetComponent<LookAtTarget>();
+        if(lookAtTarget != null) {
+            lookAtTarget.enabled = !isSnoozing;
         }
         for(int i = 0; i < ToShowWhileSnoozing.Count; i++) {
             GameObject obj = ToShowWhileSnoozing[i];
