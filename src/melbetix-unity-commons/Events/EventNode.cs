@@ -156,9 +156,7 @@ namespace Melbetix.Unity.Events
 
         public bool SendExplicitEvent<T>(T eventObject)
         {
-            bool sent = false;
-            sent = SendEvent(typeof (T), eventObject);
-            return sent;
+            return SendEvent(typeof (T), eventObject);
         }
 
         public bool SendEvent(object eventObject)
@@ -174,9 +172,7 @@ namespace Melbetix.Unity.Events
 
         public bool SendStringEvent(string eventName)
         {
-            bool sent = false;
-            sent = SendEvent(eventName.GetHashCode(), eventName);
-            return sent;
+            return SendEvent(eventName.GetHashCode(), eventName);
         }
 
         public void CopyEventHandlersFromSource(EventNode source)
