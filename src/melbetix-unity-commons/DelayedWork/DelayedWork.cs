@@ -151,11 +151,11 @@ public class DelayedWork : MonoBehaviour
     {
         if (workCallback != null)
         {
-            DelayedTimedWorkAction.TimeReference _timeReference = new DelayedTimedWorkAction.TimeReference();
-            var s1 = new DelayedTimedWorkAction(target, workCallback, _timeReference);
-            var s2 = new DelayedTimedWorkAction(target, workCallback, _timeReference);
-            var s3 = new DelayedTimedWorkAction(target, workCallback, _timeReference);
-            var s4 = new DelayedTimedWorkAction(target, workCallback, _timeReference);
+            DelayedTimedWorkAction.TimeReference timeReference = new DelayedTimedWorkAction.TimeReference();
+            var s1 = new DelayedTimedWorkAction(target, workCallback, timeReference);
+            var s2 = new DelayedTimedWorkAction(target, workCallback, timeReference);
+            var s3 = new DelayedTimedWorkAction(target, workCallback, timeReference);
+            var s4 = new DelayedTimedWorkAction(target, workCallback, timeReference);
             var finder = new DelayedWorkAction(target, delegate ()
             {
                 if ((target != null) && (trackedGameObject != null))

@@ -17,11 +17,11 @@ namespace Melbetix.SuperLucky.Events
         {
             for (int i = 0; i < CostumesRequired.Length; ++i)
             {
-                var chekCostume = CostumesRequired[i];
-                if (chekCostume != null)
+                var requiredCostume = CostumesRequired[i];
+                if (requiredCostume != null)
                 {
-                    if (String.Compare(PlayerCostumeManager.Instance.ActiveCostumeHead.name, chekCostume, StringComparison.OrdinalIgnoreCase) != 0 &&
-                        String.Compare(PlayerCostumeManager.Instance.ActiveCostumeBody.name, chekCostume, StringComparison.OrdinalIgnoreCase) != 0)
+                    if (String.Compare(PlayerCostumeManager.Instance.ActiveCostumeHead.name, requiredCostume, StringComparison.OrdinalIgnoreCase) != 0 &&
+                        String.Compare(PlayerCostumeManager.Instance.ActiveCostumeBody.name, requiredCostume, StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         return;
                     }
