@@ -55,7 +55,7 @@ using UnityEngine;
 					break;
 			}
 
-			GameObject flyoff = (GameObject)Instantiate(_instance.FlyoffPrefab, position, Quaternion.identity);
+			GameObject flyoff = Instantiate(_instance.FlyoffPrefab, position, Quaternion.identity);
 			flyoff.GetComponent<TextMesh>().text = text;
 			flyoff.GetComponent<Renderer>().material.color = c;
 
