@@ -47,7 +47,7 @@ namespace Melbetix.Unity.ProjectileSystem
         public Vector3 Velocity;
 
         private bool _isDestroyed;
-        private RigidbodyConstraints _rbc;
+        private RigidbodyConstraints _storedConstraints;
         public float DefaultLaunchTimeToTarget = 1.0f;
 
         private bool _isStuckInWorld;
@@ -63,7 +63,7 @@ namespace Melbetix.Unity.ProjectileSystem
             Rigidbody rb = transform.GetComponent<Rigidbody>();
             if (rb != null)
             {
-                _rbc = rb.constraints;
+                _storedConstraints = rb.constraints;
                 rb.constraints |= RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionZ;
             }
 
@@ -72,7 +72,7 @@ namespace Melbetix.Unity.ProjectileSystem
                 //  reset rigidbody constraints
                 if (rb != null)
                 {
-                    rb.constraints = _rbc;
+                    rb.constraints = _storedConstraints;
                 }
             }, projectileSpawner.IgnoreCollisionProjectileDuration);
         }
@@ -151,12 +151,12 @@ namespace Melbetix.Unity.ProjectileSystem
             AutoRotate spin = GetComponentInChildren<AutoRotate>();
             if (spin != null)
                 spin.enabled = enabled;
-            OrientToVelocity oTV = GetComponentInChildren<OrientToVelocity>();
-            if (oTV != null)
-                oTV.enabled = enabled;
-            LocalToWorldRotation lTWR = GetComponentInChildren<LocalToWorldRotation>();
-            if (lTWR != null)
-                lTWR.enabled = enabled;
+            OrientToVelocity orientToVelocity = GetComponentInChildren<OrientToVelocity>();
+            if (orientToVelocity != null)
+                orientToVelocity.enabled = enabled;
+            LocalToWorldRotation localToWorldRotation = GetComponentInChildren<LocalToWorldRotation>();
+            if (localToWorldRotation != null)
+                localToWorldRotation.enabled = enabled;
         }
 
         protected virtual void SpecializedUpdate() { }
