@@ -102,9 +102,9 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
 
 			if (!_spawning)
 			{
-				Vector3 smashOffset = _spawnTarget.transform.position - transform.position;
-				smashOffset.y = 0f;
-				NPC.transform.rotation = Quaternion.RotateTowards(NPC.transform.rotation, Quaternion.LookRotation(smashOffset, Vector3.up), 360f * Time.deltaTime);
+				Vector3 targetOffset = _spawnTarget.transform.position - transform.position;
+				targetOffset.y = 0f;
+				NPC.transform.rotation = Quaternion.RotateTowards(NPC.transform.rotation, Quaternion.LookRotation(targetOffset, Vector3.up), 360f * Time.deltaTime);
 			}
 
 			if (!_alertingCompleted && Time.time > _lastTimeAlertStarted + _alertLength)

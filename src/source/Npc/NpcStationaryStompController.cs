@@ -55,15 +55,15 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
 			if (NPC.Target != null)
 			{
 				var health = GetComponent<Melbetix.SuperLucky.Gameplay.Character.CharacterHealth>();
-				bool shouldFlee = health == null || health.CurrentHealth > MinHealthToStomp;
+				bool shouldStomp = health == null || health.CurrentHealth > MinHealthToStomp;
 
-				if (_animator != null && !_signaledStomp && Time.time >= _lastTimeStomped + StompCooldown + _currentStompRandom - _warningAnimationDelay && shouldFlee)
+				if (_animator != null && !_signaledStomp && Time.time >= _lastTimeStomped + StompCooldown + _currentStompRandom - _warningAnimationDelay && shouldStomp)
 				{
 					_animator.SetTrigger("Wobble");
 					_signaledStomp = true;
 				}
 				// If above the health threshold, stomp at the target
-				if (Time.time >= _lastTimeStomped + StompCooldown + _currentStompRandom && shouldFlee)
+				if (Time.time >= _lastTimeStomped + StompCooldown + _currentStompRandom && shouldStomp)
 				{
 					if (_animator != null)
 					{
@@ -73,7 +73,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc
 				}
 
 				// If above the health threshold, stomp at the target
-				if (shouldFlee)
+				if (shouldStomp)
 				{
 					NPC.Waypoint = NPC.Target.transform.position;
 					NPC.SetTargetSpeed(0);

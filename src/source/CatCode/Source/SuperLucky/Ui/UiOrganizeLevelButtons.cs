@@ -66,13 +66,13 @@ namespace Melbetix.SuperLucky.Ui
       _levelButtons[0].GetComponent<LevelSelectButton>().UnlockLevel();
     }
 
-    private List<LevelInfo> GetOnlyMainLevels(RegionInfo _regionInfo)
+    private List<LevelInfo> GetOnlyMainLevels(RegionInfo regionInfo)
     {
       List<LevelInfo> levelInfos = new List<LevelInfo>();
 
-      for (int i = 0; i < _regionInfo.LevelInfoCount; i++)
+      for (int i = 0; i < regionInfo.LevelInfoCount; i++)
       {
-        LevelInfo info = _regionInfo.GetLevelInfoAt(i);
+        LevelInfo info = regionInfo.GetLevelInfoAt(i);
 
         if (info != null && info.IsMain)
         {
