@@ -94,10 +94,10 @@ namespace Melbetix.SuperLucky.Camera
                     bool found = false;
                     if (!_toRemove[i].IsStillValid)
                     {
-                        UnityEngine.Renderer[] assoc = GameConfiguration.Instance.ActiveLevelColliderRendererMap.GetAssociatedRenderersForCollider(_toRemove[i].ClipCollider);
-                        for(int j = 0; j < assoc.Length; ++j)
+                        UnityEngine.Renderer[] associatedRenderers = GameConfiguration.Instance.ActiveLevelColliderRendererMap.GetAssociatedRenderersForCollider(_toRemove[i].ClipCollider);
+                        for(int j = 0; j < associatedRenderers.Length; ++j)
                         {
-                            UnityEngine.Renderer rend = assoc[j];
+                            UnityEngine.Renderer rend = associatedRenderers[j];
                             //--
                             for(int l = 0; l < rend.materials.Length; ++l)
                             {
