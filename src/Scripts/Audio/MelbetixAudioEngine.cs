@@ -119,7 +119,7 @@ namespace Melbetix.Unity.Audio
             
         }
 
-        public virtual void StopAllWithFade(float fadeDuratino)
+        public virtual void StopAllWithFade(float fadeDuration)
         {
             
         }

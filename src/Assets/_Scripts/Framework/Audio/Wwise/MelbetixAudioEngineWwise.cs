@@ -205,7 +205,7 @@ namespace Melbetix.Unity.Audio.Wwise
             AkSoundEngine.StopAll();
         }
 
-        public override void StopAllWithFade(float fadeDuratino)
+        public override void StopAllWithFade(float fadeDuration)
         {
             DebugMelbetix.LogError("WWise - need a fade all with duration");
             StopAll();
