@@ -288,7 +288,7 @@ public class PlatformBounce : LT.Platform {
             if (controller.ActionState != PlayerActionState.Stomping) {
                 _lastBounce = Time.time;
                 _controllerToBounce = null;
-                controller.ForceJumpWithVelocity((HelperFunctions.CalculateLaunchVelocity(this, controller.transform.position, true, 5f, 1000f)), PlayerJumpType.PlatformBounce);
+                controller.ForceJumpWithVelocity((HelperFunctions.CalculateLaunchVelocity(this, controller.transform.position, true, HelperFunctions.MinLaunchSpeed, HelperFunctions.MaxLaunchSpeed)), PlayerJumpType.PlatformBounce);
 
                 TriggerCycle(strongBounce);
             } else {
