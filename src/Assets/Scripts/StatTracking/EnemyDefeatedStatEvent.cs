@@ -32,14 +32,14 @@ namespace Melbetix.SuperLucky.StatTracking
 
         public override void MergeWith(IStatEvent statEventToMergeWith)
         {
-            EnemyDefeatedStatEvent EnemyDefeatedEvent = statEventToMergeWith as EnemyDefeatedStatEvent;
+            EnemyDefeatedStatEvent enemyDefeatedEvent = statEventToMergeWith as EnemyDefeatedStatEvent;
 
-            if (EnemyDefeatedEvent == null)
+            if (enemyDefeatedEvent == null)
             {
                 return;
             }
 
-            EnemyDefeatedEvent.Count += this.Count;
+            enemyDefeatedEvent.Count += this.Count;
         }
 
         public override void DebugLog()
