@@ -181,24 +181,22 @@ public static class HelperFunctions
 	{
 		Transform transform = comp.transform;
 		T component = transform.GetComponent<T>();
-		T result;
 		if (component != null)
 		{
-			result = component;
+			return component;
 		}
 		else
 		{
 			component = transform.GetComponentInChildren<T>();
 			if (component != null)
 			{
-				result = component;
+				return component;
 			}
 			else
 			{
-				result = HelperFunctions.FindComponentUpwards<T>(comp, false);
+				return HelperFunctions.FindComponentUpwards<T>(comp, false);
 			}
 		}
-		return result;
 	}
 
 	public static T FindComponent<T>(this Component comp, bool checkSiblings) where T : Component
@@ -214,10 +212,9 @@ public static class HelperFunctions
 	private static T FindComponentInChildrenInternal<T>(Transform parent, Transform ignore = null) where T : Component
 	{
 		T component = parent.GetComponent<T>();
-		T result;
 		if (component != null)
 		{
-			result = component;
+			return component;
 		}
 		else
 		{
@@ -233,9 +230,8 @@ public static class HelperFunctions
 					}
 				}
 			}
-			result = default(T);
+			return default(T);
 		}
-		return result;
 	}
 
 	public static T FindComponentInChildren<T>(this Component comp) where T : Component
@@ -252,10 +248,9 @@ public static class HelperFunctions
 
 	public static T FindComponentUpwards<T>(this Component comp, bool stopAtBody = false) where T : Component
 	{
-		T result;
 		if (comp == null)
 		{
-			result = default(T);
+			return default(T);
 		}
 		else
 		{
@@ -273,17 +268,15 @@ public static class HelperFunctions
 				}
 				transform = transform.parent;
 			}
-			result = default(T);
+			return default(T);
 		}
-		return result;
 	}
 
 	public static List<T> FindComponentsUpwards<T>(this Component comp) where T : Component
 	{
-		List<T> result;
 		if (comp == null)
 		{
-			result = null;
+			return null;
 		}
 		else
 		{
@@ -298,9 +291,8 @@ public static class HelperFunctions
 				}
 				transform = transform.parent;
 			}
-			result = list;
+			return list;
 		}
-		return result;
 	}
 
 	public static void SetChildObjectLayers(this GameObject go, int newLayer)
@@ -328,16 +320,14 @@ public static class HelperFunctions
 		{
 			HelperFunctions._mainCamera = Camera.main;
 		}
-		bool result;
 		if (HelperFunctions._mainCamera != null)
 		{
-			result = ((HelperFunctions._mainCamera.transform.position - trans.position).sqrMagnitude < range * range);
+			return ((HelperFunctions._mainCamera.transform.position - trans.position).sqrMagnitude < range * range);
 		}
 		else
 		{
-			result = true;
+			return true;
 		}
-		return result;
 	}
 
 	public static List<T> FindComponentsInChildren<T>(this Component comp) where T : Component
@@ -381,10 +371,9 @@ public static class HelperFunctions
 
 	public static bool IsDeepChildOf(this Transform trans, Transform other)
 	{
-		bool result;
 		if (other == null)
 		{
-			result = false;
+			return false;
 		}
 		else
 		{
@@ -397,9 +386,8 @@ public static class HelperFunctions
 				}
 				transform = transform.parent;
 			}
-			result = false;
+			return false;
 		}
-		return result;
 	}
 
 	private static List<T> FindComponentsRecursive<T>(Transform parent, bool checkSiblings) where T : Component
@@ -451,17 +439,15 @@ public static class HelperFunctions
 	public static bool TryEnsureComponent<T>(this Component comp, out T component) where T : Component
 	{
 		component = comp.GetComponent<T>();
-		bool result;
 		if (component == null)
 		{
 			component = comp.gameObject.AddComponent<T>();
-			result = true;
+			return true;
 		}
 		else
 		{
-			result = false;
+			return false;
 		}
-		return result;
 	}
 
 	public static bool TryEnsureComponent<T>(this GameObject obj, out T component) where T : Component
@@ -500,7 +486,6 @@ public static class HelperFunctions
 			yield return new WaitForEndOfFrame();
 		}
 		action();
-		yield break;
 	}
 
 	public static void DelayAction(this MonoBehaviour behaviour, Action action, float delay = 0f)
@@ -515,10 +500,9 @@ public static class HelperFunctions
 
 	public static Transform FindChildObject(this Transform parent, string name)
 	{
-		Transform result;
 		if (parent == null)
 		{
-			result = null;
+			return null;
 		}
 		else
 		{
@@ -530,9 +514,8 @@ public static class HelperFunctions
 					return componentsInChildren[i];
 				}
 			}
-			result = null;
+			return null;
 		}
-		return result;
 	}
 
 	public static Transform FindChildObjectRecursive(this Transform parent, string name)
@@ -689,7 +672,6 @@ public static class HelperFunctions
 		setFunction(before);
 		yield return new WaitForSeconds(afterDelay);
 		setFunction(after);
-		yield break;
 	}
 
 	public static void ToggleValue<T>(Action<T> setFunction, T before, T after, float afterDelay)
@@ -713,16 +695,14 @@ public static class HelperFunctions
 	public static SurfaceSettings GetSurfaceSettings(this GameObject obj)
 	{
 		SurfaceModifier component = obj.GetComponent<SurfaceModifier>();
-		SurfaceSettings result;
 		if (component != null)
 		{
-			result = component.CombinedSettings;
+			return component.CombinedSettings;
 		}
 		else
 		{
-			result = SurfaceModifier.GetSurfaceSettings(SurfaceType.Normal);
+			return SurfaceModifier.GetSurfaceSettings(SurfaceType.Normal);
 		}
-		return result;
 	}
 
 	public static Vector3 CalculateLaunchVelocity(this Component comp, Vector3 position, bool highArc = true, float minimumSpeed = HelperFunctions.MinLaunchSpeed, float maximumSpeed = HelperFunctions.MaxLaunchSpeed)
@@ -751,16 +731,14 @@ public static class HelperFunctions
 	public static Vector3 GetCenter(this Component comp)
 	{
 		MeshFilter componentInChildren = comp.GetComponentInChildren<MeshFilter>();
-		Vector3 result;
 		if (componentInChildren != null && componentInChildren.sharedMesh != null)
 		{
-			result = comp.transform.TransformPoint(componentInChildren.sharedMesh.bounds.center);
+			return comp.transform.TransformPoint(componentInChildren.sharedMesh.bounds.center);
 		}
 		else
 		{
-			result = comp.transform.position;
+			return comp.transform.position;
 		}
-		return result;
 	}
 
 	public static void MoveToGameObject(this GameObject source, GameObject target, float duration)
@@ -789,16 +767,14 @@ public static class HelperFunctions
 
 	public static T RandomSample<T>(this List<T> list)
 	{
-		T result;
 		if (list.Count > 0)
 		{
-			result = list[UnityEngine.Random.Range(0, list.Count)];
+			return list[UnityEngine.Random.Range(0, list.Count)];
 		}
 		else
 		{
-			result = default(T);
+			return default(T);
 		}
-		return result;
 	}
 
 	public static float CalculateSineLerpProgress(float ratio)
@@ -963,17 +939,15 @@ public static class HelperFunctions
 		{
 			HelperFunctions._mainCamera = Camera.main;
 		}
-		bool result;
 		if (HelperFunctions._mainCamera == null)
 		{
-			result = false;
+			return false;
 		}
 		else
 		{
 			Plane[] planes = GeometryUtility.CalculateFrustumPlanes(HelperFunctions._mainCamera);
-			result = GeometryUtility.TestPlanesAABB(planes, collider.bounds);
+			return GeometryUtility.TestPlanesAABB(planes, collider.bounds);
 		}
-		return result;
 	}
 
 	public static void DrawGizmoWireCircle(Vector3 position, float radius)

@@ -33,6 +33,5 @@ public class EnableBehaviorOnStart : MonoBehaviour
     }
    }
   }
-  yield break;
  }
 }
