@@ -60,7 +60,7 @@ public class UIButton : Element, IMouseClickable
 
     public void OnClicked(Vector3 mousePosition)
     {
-        if (!(_upwardsList != null) || GlobalInputManager.HasFocus(_upwardsList))
+        if (_upwardsList == null || GlobalInputManager.HasFocus(_upwardsList))
         {
             OnClick();
         }

@@ -55,7 +55,7 @@ public class UICloseOnButtonPress : MonoBehaviour
 
     private void BloopInButton()
     {
-        if (!(ToBloopInAfterDelay == null))
+        if (ToBloopInAfterDelay != null)
         {
             ToBloopInAfterDelay.SetActive(true);
             Vector3 localScale = ToBloopInAfterDelay.transform.localScale;

@@ -70,7 +70,7 @@ public class UIDeathScreen : MonoBehaviour
 
     public void SetHeadTexture(bool angry)
     {
-        if (!(LuckyHead == null))
+        if (LuckyHead != null)
         {
             Texture headTexture = (angry ? AngryHead : NormalHead);
             LuckyHead.material.SetTexture("_Texture", headTexture);
@@ -93,7 +93,7 @@ public class UIDeathScreen : MonoBehaviour
             EffectUtil.PlayCenteredEffect(OldLifeText, LifeLostEffect);
         }
         MelbetixAudio.PostEvent("Vox_DeathScreenTick");
-        if (!(LuckyHead != null))
+        if (LuckyHead == null)
         {
             return;
         }

@@ -43,9 +43,9 @@ public class FishController : MonoBehaviour
 
 	private void RotateTransform(Transform trans, Quaternion targetRotation, float lerpSpeed)
 	{
-		if (!(trans == null))
+		if (trans != null)
 		{
-			Quaternion rotation = ((!(trans.GetComponent<Rigidbody>() != null)) ? trans.rotation : trans.GetComponent<Rigidbody>().rotation);
+			Quaternion rotation = ((trans.GetComponent<Rigidbody>() == null) ? trans.rotation : trans.GetComponent<Rigidbody>().rotation);
 			rotation = Quaternion.Lerp(rotation, targetRotation, lerpSpeed * Time.deltaTime);
 			if (trans.GetComponent<Rigidbody>() != null)
 			{

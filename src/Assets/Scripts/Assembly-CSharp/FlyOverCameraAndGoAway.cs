@@ -110,7 +110,7 @@ public class FlyOverCameraAndGoAway : MonoBehaviour
 					Vector3 lookTarget = TargetPosition;
 					if (HasReachedHoverLocation && !HasFinishedHovering)
 					{
-						lookTarget = ((!(Camera.main != null)) ? lookTarget : Camera.main.transform.position);
+						lookTarget = ((Camera.main == null) ? lookTarget : Camera.main.transform.position);
 					}
 					base.transform.rotation = Quaternion.RotateTowards(base.transform.rotation, Quaternion.LookRotation(lookTarget - base.transform.position), _rotationSpeed * Time.deltaTime);
 				}

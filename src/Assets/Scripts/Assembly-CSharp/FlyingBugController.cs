@@ -303,7 +303,7 @@ public class FlyingBugController : Element
 
 	private void UpdateRotation(LookType lookType)
 	{
-		Quaternion targetRotation = ((!_lookingAtCamera) ? CalculateTargetRotation(lookType) : (((!(Camera.main != null)) ? GetComponent<Rigidbody>().rotation : Quaternion.LookRotation(Camera.main.transform.position - base.transform.position))));
+		Quaternion targetRotation = ((!_lookingAtCamera) ? CalculateTargetRotation(lookType) : (((Camera.main == null) ? GetComponent<Rigidbody>().rotation : Quaternion.LookRotation(Camera.main.transform.position - base.transform.position))));
 		LastTargetRotation = targetRotation;
 		Quaternion newRotation = Quaternion.RotateTowards(GetComponent<Rigidbody>().rotation, targetRotation, RotationSpeed * Time.deltaTime);
 		GetComponent<Rigidbody>().MoveRotation(newRotation);

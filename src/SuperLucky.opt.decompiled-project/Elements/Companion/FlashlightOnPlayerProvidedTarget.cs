@@ -110,7 +110,7 @@ public class FlashlightOnPlayerProvidedTarget : NPCModifier
 
 	private void OnFirePressedEvent(PlayerCompanionFireEvent e)
 	{
-		if (!_isGlowLanternMode && !(_companion == null))
+		if (!_isGlowLanternMode && _companion != null)
 		{
 			_isGlowLanternMode = true;
 			if (_glowTarget == null)
@@ -148,7 +148,7 @@ public class FlashlightOnPlayerProvidedTarget : NPCModifier
 
 	private void Update()
 	{
-		if (!_isGlowLanternMode && !(_companion == null) && !(_companion.ReticleState == null))
+		if (!_isGlowLanternMode && _companion != null && _companion.ReticleState != null)
 		{
 			if (_isAiming)
 			{

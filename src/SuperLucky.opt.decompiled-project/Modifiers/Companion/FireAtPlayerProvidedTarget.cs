@@ -25,7 +25,7 @@ public class FireAtPlayerProvidedTarget : NPCModifier
 
 	private void SpawnProjectile(Vector3 targetPosition)
 	{
-		if (!(ProjectileType == null) && (!(_lastSpawn >= 0f) || !(Time.time - _lastSpawn < Cooldown)))
+		if (ProjectileType != null && (!(_lastSpawn >= 0f) || !(Time.time - _lastSpawn < Cooldown)))
 		{
 			Vector3 forward = targetPosition - base.transform.position;
 			Quaternion rotation = Quaternion.LookRotation(forward.normalized);
