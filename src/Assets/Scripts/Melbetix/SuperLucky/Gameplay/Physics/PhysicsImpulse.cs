@@ -31,9 +31,9 @@ namespace Melbetix.SuperLucky.Gameplay.Physics
             if (FireOnEnable)
             {
                 body.WakeUp();
-            }
 
-            body.AddForce(transform.forward * ImpulseStrength, ForceMode.Impulse);
+                body.AddForce(transform.forward * ImpulseStrength, ForceMode.Impulse);
+            }
         }
 
         void FireImpulse()
