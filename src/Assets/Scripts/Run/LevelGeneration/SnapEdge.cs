@@ -136,18 +136,18 @@ namespace Melbetix.SuperLucky.LevelGeneration
 				return false ;
 			}
 
+			foreach ( var c in GetComponents<SnapEdgeValidator>() ) {
+				if ( c.CanSnapTo( other ) == false ) {
+					return false ;
+				}
+			}
+
 			if ( CanBeRotated ) {
 				return true ;
 			}
 
 			if ( SnapType == Type.Arc ) {
 				return IsOtherArcWithinOurArc( -other.transform.forward, other.SnapType == Type.Arc ? other.ArcDegrees : 0f ) ;
-			}
-
-			foreach ( var c in GetComponents<SnapEdgeValidator>() ) {
-				if ( c.CanSnapTo( other ) == false ) {
-					return false ;
-				}
 			}
 
 			return true ;
