@@ -103,6 +103,7 @@ public class PuzzleElement : Element
 		if ( !string.IsNullOrEmpty( name ) && !CollectedPieces.Contains( name ) && RequiredPieces.Contains( name ) )
 		{	
 			CollectedPieces.Add( name );
+			Events.SendEvent( new PuzzlePieceCollectedEvent( this, name ) );
 
 			if ( IsCompleted )
 			{
