@@ -151,11 +151,8 @@ namespace SuperLucky.Gameplay.Platforms
             // Only check once every three frames
             if (Time.frameCount % _physicsFrameMod == 0f)
             {
-                if (CachedTransform.hasChanged)
-                {
-                    DetermineLightReceivers();
-                    CachedTransform.hasChanged = false;
-                }
+                DetermineLightReceivers();
+                CachedTransform.hasChanged = false;
             }
         }
     }
