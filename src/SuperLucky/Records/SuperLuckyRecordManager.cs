@@ -247,7 +247,7 @@ namespace Melbetix.SuperLucky.Records
             if (element != null)
             {
                 ElementMeta meta = element.Meta as ElementMeta;
-                if (meta == null) { meta = new ElementMeta(minPermanence, maxPermanence); }
+                if (meta == null) { meta = new ElementMeta(minPermanence, maxPermanence); element.SetMeta(meta); }
                 else { meta.Initialize(minPermanence, maxPermanence); }
 
                 element.SetSerializer(serializer);
