@@ -853,6 +853,7 @@ public class FoxHole : PlayerControlOverride
         }
 
         CurrentAction = FoxHoleAction.None;
+        Destroy(gameObject);
     }
 
     private void Update()
