@@ -34,6 +34,7 @@ namespace Melbetix.SuperLucky.Ui
     public void UpdateCounter(string regionID)
     {
       _totalShamrocksToCollect = _worldMapManager.GetRegionTotalShamrockCount(regionID);
+      _numCollectedShamrocks = HubDoorsManager.CalculateTotalCollectedShamrocksInRegion(regionID);
       _regionShamrockCount.text = Mathf.RoundToInt(_numCollectedShamrocks) + " / " + _totalShamrocksToCollect + " Clovers";
       ShamrockCollectionManager.Instance._currentRegionShamrockCount = _numCollectedShamrocks;
     }
