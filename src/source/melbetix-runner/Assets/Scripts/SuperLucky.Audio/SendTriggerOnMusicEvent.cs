@@ -49,15 +49,14 @@ namespace Melbetix.SuperLucky.Audio
 
             if (!_listeningForEvents)
             {
+                //register to play 
+                RegisterMusicEventHandler();
+                _listeningForEvents = true;
 
                 //send an initial event automatically - might not 
                 //be what you want in certain cases. Also the initial event should not be sent if 
                 //waiting to retrigger.
                 OnMusicEvent();
-
-                //register to play 
-                RegisterMusicEventHandler();
-                _listeningForEvents = true;
             }
         }
 
