@@ -85,6 +85,7 @@ namespace Melbetix.SuperLucky.Gameplay.Minigames.Marble
             {
                 Debug.Log($"Socketed: {state}");
                 SharedTrigger.Send(this, state ? _marbleEnterTrigger : _marbleExitTrigger, gameObject, ClockworkTriggerType.Manual);
+                SharedTrigger.SendSignal(this, _marbleSocketedSignal, state ? 1f : 0f, gameObject);
 
                 _socketed = state;
                 if (state)
