@@ -138,7 +138,7 @@ namespace Melbetix.SuperLucky.Gameplay.Npc.Companion
                 }
                 if (IsFollowingPlayer())
                 {
-                    _lookRotationSpeed = RotationSpeedOverride;
+                    _lookRotationSpeed = RotationSpeedOverride >= 0f ? RotationSpeedOverride : NPCTargetPlayerElement.LookRotationSpeed;
                     Vector3 enemyPosition = NPC.ActiveMotor.GetComponent<Rigidbody>().position;
                     Vector3 dir = new Vector3(NPC.Target.transform.position.x - enemyPosition.x, 0f,
                         NPC.Target.transform.position.z - enemyPosition.z);
