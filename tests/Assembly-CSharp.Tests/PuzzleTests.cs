@@ -74,7 +74,8 @@ namespace SuperLucky.Tests
         // J37: walking along a line the player picks up a timed sequence's triggering berry, which brings out its berries one by
         // one, and collects them in time: the reward comes out; a second sequence whose berries lie off the path runs out of
         // time and resets (berries back, hidden, and its triggering berry back). The player then picks up the two pieces its
-        // puzzle requires and the puzzle is complete; a piece naming a puzzle that does not exist is left uncollected.
+        // puzzle requires and the puzzle is complete (it tells its node of each piece as it comes); a piece naming a puzzle that does
+        // not exist is left uncollected.
         [Fact]
         public void TimedSequencesAndPuzzlesAreSolvedByTheirParts()
         {
@@ -93,6 +94,8 @@ namespace SuperLucky.Tests
             Assert.False(SceneRun.Find("Prize").activeSelf);
             Assert.False(SceneRun.Find("S1").activeSelf);
             PuzzlePiece stray = SceneRun.Get<PuzzlePiece>("Stray");
+            var collected = new System.Collections.Generic.List<string>();
+            SceneRun.Get<PuzzleElement>("Puzzle").Events.RegisterEventHandler<PuzzlePieceCollectedEvent>(e => collected.Add(e.Piece));
             run.Frames(28);
             Assert.True(SceneRun.Find("S1").activeSelf);
             Assert.False(SceneRun.Find("S2").activeSelf);
@@ -106,6 +109,7 @@ namespace SuperLucky.Tests
             PuzzleElement puzzle = SceneRun.Get<PuzzleElement>("Puzzle");
             Assert.True(puzzle.IsCompleted);
             Assert.Equal(new[] { "a", "b" }, puzzle.CollectedPieces);
+            Assert.Equal(new[] { "a", "b" }, collected);
             Assert.Null(SceneRun.Find("Stray"));
             Assert.False(stray.IsCollected);
         }
@@ -233,7 +237,8 @@ namespace SuperLucky.Tests
         // J37: hidden objects start unseen behind their hidden material; one near the player shows partly, and fully (its own
         // materials back) once the player walks into it; a lantern's cone fully reveals the one it faces and not one beside it;
         // one with nothing under it to reset goes. A marble rolling into a one-use socket is drawn into the hole, held, then
-        // launched out of it along the hole's forward: the socket sends its trigger (a door goes) and shows its used look.
+        // launched out of it along the hole's forward: the socket sends its trigger (a door goes) and shows its used look; its
+        // socketed signal turns on a lamp.
         [Fact]
         public void HiddenObjectsAreRevealedAndSocketsLaunchMarbles()
         {
@@ -248,9 +253,12 @@ namespace SuperLucky.Tests
                 { 'name': 'Marble', 'position': [-10, 0.5, 0], 'components': [ { 'type': 'UnityEngine.SphereCollider', 'fields': { 'radius': 0.5 } },
                     { 'type': 'UnityEngine.Rigidbody', 'fields': { 'useGravity': false, 'velocity': [0, 0, 5] } }, { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleController' } ] },
                 { 'name': 'Socket', 'position': [-10, 0.5, 4], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true, 'size': [2, 2, 2] } },
-                    { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleSocket', 'fields': { '_socketPosition': '@Hole', '_onlyOneUse': true, '_activationTrigger': 'marble_in',
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Minigames.Marble.MarbleSocket', 'fields': { '_socketPosition': '@Hole', '_onlyOneUse': true, '_activationTrigger': 'marble_in', '_marbleSocketedSignal': 'marble_socketed',
                       '_usedVisual': '@Used', '_unusedVisual': '@Unused' } } ], 'children': [ { 'name': 'Hole', 'rotation': [0, 90, 0] }, { 'name': 'Used' }, { 'name': 'Unused' } ] },
-                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'marble_in' } } ] } ],
+                { 'name': 'Door', 'components': [ { 'type': 'DestroyOnTrigger', 'fields': { '_trigger': 'marble_in' } } ] },
+                { 'name': 'Switch', 'components': [ { 'type': 'Melbetix.Unity.Events.SharedTriggerable', 'fields': { '_role': 'Combined', '_stimulus': 'OnSignalPattern',
+                    '_signalsRequired': [ { 'Name': 'marble_socketed', 'State': true } ], '_reaction': 'SetEnabled', '_enabled': true, '_objectToEnable': '@Lamp' } } ] },
+                { 'name': 'Lamp', 'active': false } ],
               'assets': [ { 'name': 'Rock', 'type': 'UnityEngine.Material' }, { 'name': 'Glass', 'type': 'UnityEngine.Material' } ],
               'input': [ { 'frame': 40, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 40 } ] }").Start("Hidden").Frames(30);
 
@@ -268,6 +276,7 @@ namespace SuperLucky.Tests
             Assert.Equal(new Vector3(-9.5f, 0.5f, 4f), marble.position);
             Assert.True(marble.GetComponent<Rigidbody>().isKinematic);
             Assert.NotNull(SceneRun.Find("Door"));
+            Assert.True(SceneRun.Find("Lamp").activeSelf);
             run.Frames(60);
             Assert.False(shy.Hidden);
             Assert.Equal("Rock", SceneRun.Get<MeshRenderer>("Shy").sharedMaterial.name);
@@ -279,14 +288,21 @@ namespace SuperLucky.Tests
         }
 
         // J37: a ghost lantern the player carries (its child) lights the ghost platform it is walked up to: the platform fades
-        // in and turns solid. (It stands on layer 31, where the lantern's mask of layers no scene names comes out.)
+        // in and turns solid. (It stands on layer 31, where the lantern's mask of layers no scene names comes out.) A lamp
+        // standing off the path blasts when the player nears a sender of its trigger, and lights a platform beyond its passive reach.
         [Fact]
         public void CarriedGhostLanternLightsAGhostPlatform()
         {
+            string receiver = @"'tag': 'GhostLightReceiver', 'layer': 31, 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
+                    { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Ghost' } }, { 'type': 'SuperLucky.Gameplay.Platforms.GhostLightReceiver', 'fields': { '_shouldToggleCollision': true } } ] }";
             SceneRun run = new SceneRun().Scene("Ghost", @"{ 'objects': [ " + Player.Replace("PlayerController' } ]", @"PlayerController' } ],
                 'children': [ { 'name': 'Lantern', 'position': [0, 1, 0], 'components': [ { 'type': 'SuperLucky.Gameplay.Platforms.GhostLightSource', 'fields': { '_passiveLightRadius': 1.5 } } ] } ]") + @",
-                { 'name': 'Platform', 'tag': 'GhostLightReceiver', 'layer': 31, 'position': [5, 0.5, 0], 'components': [ { 'type': 'UnityEngine.BoxCollider', 'fields': { 'isTrigger': true } },
-                    { 'type': 'UnityEngine.MeshRenderer', 'fields': { 'sharedMaterial': '@asset:Ghost' } }, { 'type': 'SuperLucky.Gameplay.Platforms.GhostLightReceiver', 'fields': { '_shouldToggleCollision': true } } ] } ],
+                { 'name': 'Platform', 'position': [5, 0.5, 0], " + receiver + @",
+                { 'name': 'Far', 'position': [0, 0.5, -6], " + receiver + @",
+                { 'name': 'Lamp', 'position': [0, 1, -10], 'components': [ { 'type': 'SuperLucky.Gameplay.Platforms.GhostLightSource', 'fields': { '_passiveLightRadius': 1, '_blastRadius': 6,
+                    '_visibilityDecayDelay': 5, '_listenForBlastTrigger': 'ghost_blast' } } ] },
+                { 'name': 'Blaster', 'position': [3, 0.5, 0], 'components': [ { 'type': 'Melbetix.Unity.Events.SharedTriggerable', 'fields': { '_role': 'Sender', '_stimulus': 'OnProximity',
+                    '_targetPlayer': true, '_proximity': 1, '_triggerOnlyOnce': true, '_step': 1, '_sendTrigger': 'ghost_blast' } } ] } ],
               'assets': [ { 'name': 'Ghost', 'type': 'UnityEngine.Material' } ],
               'input': [ { 'frame': 5, 'axis': 'LeftStickX', 'value': 1.0, 'frames': 45 } ] }").Start("Ghost").Frames(30);
             var platform = SceneRun.Get<SuperLucky.Gameplay.Platforms.GhostLightReceiver>("Platform");
@@ -294,6 +310,7 @@ namespace SuperLucky.Tests
             run.Frames(120);
             Assert.Equal(SuperLucky.Gameplay.Platforms.GhostLightReceiver.Visibility.Visible, platform.CurrentVisibility);
             Assert.False(SceneRun.Get<BoxCollider>("Platform").isTrigger);
+            Assert.Equal(SuperLucky.Gameplay.Platforms.GhostLightReceiver.Visibility.Visible, SceneRun.Get<SuperLucky.Gameplay.Platforms.GhostLightReceiver>("Far").CurrentVisibility);
         }
 
         // J35/J37: a flip platform started backwards plays its flip (its animator told so) and faces front; with the other
