@@ -261,7 +261,8 @@ namespace SuperLucky.Tests
 
         // J5: a designer's pair of fox holes: the player jumps at the entry hole (OnlyTriggersOnJump), is pulled into it, and
         // after the fade comes out of its partner hole; the partner, an exit only hole with no destination, is hidden
-        // (logged) until then and closes once the player has left it. UILoadLevelOnButtonPress then loads its level on Action.
+        // (logged) until then and closes once the player has left it, and is gone half a second later. UILoadLevelOnButtonPress
+        // then loads its level on Action.
         [Fact]
         public void FoxHoleWarpsThePlayerToItsPartnerThenActionButtonLoadsALevel()
         {
@@ -305,7 +306,9 @@ namespace SuperLucky.Tests
             Assert.True(player.MovementEnabled && player.Input.InputEnabled);
             Assert.False(holeB.CanBeEntered);
             Assert.Null(SceneRun.Find("CaveGround"));
-            run.Frames(100);
+            run.Frames(15);
+            Assert.Null(SceneRun.Find("HoleB"));
+            run.Frames(85);
             Assert.NotNull(SceneRun.Find("CaveGround"));
             Assert.False(SceneRun.Logged("[Exception]"));
         }
