@@ -184,7 +184,8 @@ namespace SuperLucky.Tests
               'assets': [ { 'name': 'Clover1', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover2', 'type': 'UnityEngine.Mesh' }, { 'name': 'Clover3', 'type': 'UnityEngine.Mesh' } ]";
 
         // J40: the world map manager lists the regions and their levels (main levels' shamrocks, its hub);
-        // the book lays out a button per region; opened as the scene starts, Right turns to Veggie Village, where Space loads nothing (it is
+        // the book lays out a button per region; opened as the scene starts, its counter shows the one shamrock of A1 in the save out of Sky World's
+        // five (and the shamrock manager holds that count for the level buttons); Right turns to Veggie Village, where Space loads nothing (it is
         // still locked in the records: the code checks); Left turns back to Sky World (open from the start): Space loads its hub.
         [Fact]
         public void WorldMapListsRegionsAndLoadsTheChosenUnlockedRegion()
@@ -198,11 +199,14 @@ namespace SuperLucky.Tests
             Assert.Equal(4, worldMap.GetRegionTotalShamrockCount("chapter_b"));
             Assert.Equal(3, worldMap.GetAllRegionInfos()["chapter_a"].LevelInfoCount);
             Assert.Equal("chapter_a_hub", worldMap.GetAllRegionInfos()["chapter_a"].GetRegionHubLevel().Scene);
+            SuperLuckyRecordManager.Instance.GetLevelStats("A1").CollectItem("shamrock1");
 
             UnityEngine.SceneManagement.SceneManager.LoadScene("WorldMap");
             run.Frames(2);
             Assert.Equal("chapter_b", SceneRun.Get<Melbetix.SuperLucky.Ui.RegionSelectButton>("VeggieButton").RegionId);
             Assert.Equal("Sky World", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
+            Assert.Equal("1 / 5 Clovers", SceneRun.Get<TMPro.TextMeshProUGUI>("Count").text);
+            Assert.Equal(1f, SceneRun.Get<Melbetix.SuperLucky.Ui.ShamrockCollectionManager>("Levels")._currentRegionShamrockCount);
             UntilFrame(run, 335);
             Assert.Equal("Veggie Village", SceneRun.Get<TMPro.TextMeshPro>("RegionText").text);
             Assert.NotNull(SceneRun.Find("Book"));
