@@ -7,9 +7,10 @@ namespace SuperLucky.Tests
     public class AudioTests
     {
         // J48/J49: the level's music starts through the Wwise engine; each beat sends the beat trigger, on which a
-        // sound component posts its event on its object; a sound trigger with no sound named posts nothing. The engine
-        // and its sound objects stand in the scene's Audio layer. The drum's event, named in the underwater replacement
-        // list, is posted as it is, and as its replacement in an underwater level.
+        // sound component posts its event on its object; a sound trigger with no sound named posts nothing; a beat
+        // sender that neither waits nor retriggers sends its trigger once only. The engine and its sound objects stand
+        // in the scene's Audio layer. The drum's event, named in the underwater replacement list, is posted as it is,
+        // and as its replacement in an underwater level.
         [Fact]
         public void MusicBeatsDriveTriggeredSounds()
         {
@@ -23,6 +24,8 @@ namespace SuperLucky.Tests
                 { 'name': 'Music', 'components': [ { 'type': 'Melbetix.Unity.Audio.MusicPlayInitialization', 'fields': { 'MusicPlayEvent': 'Music_Meadow' } } ] },
                 { 'name': 'Beat', 'components': [ { 'type': 'Melbetix.SuperLucky.Audio.SendTriggerOnMusicBeat', 'fields': { '_beatTriggerName': 'Stomp', '_beatsToWaitToRetrigger': 1 } } ] },
                 { 'name': 'Drum', 'components': [ { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'Stomp', 'PlaySound': 'Drum_Hit' } } ] },
+                { 'name': 'Bell', 'components': [ { 'type': 'Melbetix.SuperLucky.Audio.SendTriggerOnMusicBeat', 'fields': { '_beatTriggerName': 'Ring', '_beatsToWaitToStart': 0, '_beatsToWaitToRetrigger': 0 } },
+                    { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'Ring', 'PlaySound': 'Bell_Ring' } } ] },
                 { 'name': 'Mute', 'components': [ { 'type': 'Melbetix.SuperLucky.Triggerable.PlaySoundOnSharedTrigger', 'fields': { 'SharedTriggerName': 'Stomp' } } ] } ],
               'prefabs': [ { 'name': 'Setup', 'path': 'Setup' } ] }";
             SceneRun run = new SceneRun().Scene("Music", scene).Start("Music").Frames(10);
@@ -31,7 +34,8 @@ namespace SuperLucky.Tests
             run.Frames(125);
             string[] posts = Engine.Log.Where(line => line.Contains("[Wwise] PostEvent")).ToArray();
             Assert.InRange(posts.Count(line => line.Contains("PostEvent Drum_Hit on ")), 4, 5);
-            Assert.Equal(posts.Length - 1, posts.Count(line => line.Contains("PostEvent Drum_Hit on ")));
+            Assert.Equal(1, posts.Count(line => line.Contains("PostEvent Bell_Ring on ")));
+            Assert.Equal(posts.Length - 2, posts.Count(line => line.Contains("PostEvent Drum_Hit on ")));
             Assert.Equal(20, SceneRun.Find("Audio").layer);
             Assert.False(SceneRun.Logged("only be in one layer"));
 

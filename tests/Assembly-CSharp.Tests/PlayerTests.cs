@@ -315,7 +315,8 @@ namespace SuperLucky.Tests
         // J27: walking through fairy pickups that add a companion spawns a companion each (an NPC chasing its target);
         // the player's companion manager gives the first two its two anchor slots: the first follows the player there
         // as it walks on, the second, a glider, perches on the player's head and lets it glide; a third, past the
-        // manager's limit, gets no slot and stays where it was spawned.
+        // manager's limit, gets no slot and stays where it was spawned; caught up with its slot, the first faces the way
+        // the slot faces.
         [Fact]
         public void CompanionsFromFairiesFollowAndGlideWithThePlayerUpToTheLimit()
         {
@@ -341,6 +342,7 @@ namespace SuperLucky.Tests
             Assert.True(player.transform.position.x > 8f);
             Assert.Equal(new[] { "AnchorL", "AnchorR", sprites[1].name }, new[] { sprites[0], glider, sprites[1] }.Select(c => c.CompanionAnchor.name));
             Assert.True(Vector3.Distance(sprites[0].transform.position, SceneRun.Find("AnchorL").transform.position) < 1.5f);
+            Assert.InRange(Vector3.Angle(sprites[0].transform.forward, SceneRun.Find("AnchorL").transform.forward), 0f, 10f);
             Assert.Equal("Perch", glider.transform.parent.name);
             Assert.True(player.CanGlide);
             Assert.InRange(sprites[1].transform.position.x, 5.5f, 6.5f);
