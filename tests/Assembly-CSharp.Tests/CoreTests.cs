@@ -304,7 +304,8 @@ namespace SuperLucky.Tests
         }
 
         // J21: the rigidbody helpers act on a body as their fields say: speed is capped at 5, extra gravity pulls a
-        // weightless body down, the animation-event helpers freeze X and add a push on the next step.
+        // weightless body down, the animation-event helpers freeze X and add a push on the next step; a PhysicsImpulse not
+        // set to fire on enable rests while its trigger is not sent.
         [Fact]
         public void RigidbodyHelpersActOnTheirBody()
         {
@@ -315,7 +316,9 @@ namespace SuperLucky.Tests
                 { 'name': 'Heavy', 'position': [10, 0, 0], 'components': [ " + body + @", { 'type': 'GravityModifier', 'fields': { '_modifier': 1 } } ] },
                 { 'name': 'Crate', 'position': [20, 0, 0], 'components': [ " + body + @",
                     { 'type': 'FreezeRigidBody', 'fields': { 'rb': '@Crate/UnityEngine.Rigidbody', 'px': true } },
-                    { 'type': 'RigidBodyPeriodicForce', 'fields': { 'rb': '@Crate/UnityEngine.Rigidbody', 'force': [0, 0, 50] } } ] } ] }")
+                    { 'type': 'RigidBodyPeriodicForce', 'fields': { 'rb': '@Crate/UnityEngine.Rigidbody', 'force': [0, 0, 50] } } ] },
+                { 'name': 'Cork', 'position': [30, 0, 0], 'components': [ " + body + @",
+                    { 'type': 'Melbetix.SuperLucky.Gameplay.Physics.PhysicsImpulse', 'fields': { 'ImpulseTrigger': 'pop' } } ] } ] }")
                 .Start("Bodies").Frames(1);
 
             SceneRun.Get<Rigidbody>("Fast").velocity = new Vector3(30, 40, 0);
@@ -327,6 +330,7 @@ namespace SuperLucky.Tests
             Rigidbody crate = SceneRun.Get<Rigidbody>("Crate");
             Assert.Equal(RigidbodyConstraints.FreezePositionX, crate.constraints);
             Assert.Equal(1f, crate.velocity.z, 2);
+            Assert.Equal(new Vector3(30, 0, 0), SceneRun.Get<Rigidbody>("Cork").position);
         }
 
         // J18, J19: DisableOnStart hides its crate at once and the late one after its 0.5 s (not one whose component was
