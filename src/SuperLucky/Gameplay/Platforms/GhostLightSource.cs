@@ -152,7 +152,6 @@ namespace SuperLucky.Gameplay.Platforms
             if (Time.frameCount % _physicsFrameMod == 0f)
             {
                 DetermineLightReceivers();
-                CachedTransform.hasChanged = false;
             }
         }
     }
